@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Base.Lighting
+{
+    [ExecuteInEditMode]
+    public class LightingManagerUpdater : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace Base.ShaderControls
+{
+    /// <summary>
+    /// Standard is zero and therefore the default.
+    /// </summary>
+    public enum ShaderQuality
+    {
+        Standard=0,
+        Low=1
+    }
+}

@@ -1,0 +1,11 @@
+namespace PhoenixPoint.Common.Core
+{
+	public enum HitAlignment
+	{
+		/// <summary>
+		/// HitDirection is the zero value and so the default alignment.
+		/// </summary>
+		HitDirection,
+		SurfaceNormal
+	}
+}

@@ -1,0 +1,146 @@
+using System;
+using System.Collections.Generic;
+using Base.Serialization.General;
+using PhoenixPoint.Tactical.Entities.Equipments;
+using UnityEngine;
+
+namespace PhoenixPoint.Common.Entities
+{
+	/// <summary>
+	/// Tracks a weapon's charges as the sum of its loaded magazines; charges are consumed from the
+	/// front of the list.
+	/// </summary>
+	[SerializeType]
+	public class AmmoManager
+	{
+		[SerializeMember]
+		public ICommonItem ParentItem;
+
+		[SerializeMember]
+		public List<ICommonItem> LoadedMagazines = new List<ICommonItem>();
+
+		public int CurrentCharges => GetCurrentCharges();
+
+		public AmmoManager()
+		{
+		}
+
+		public AmmoManager(ICommonItem parentItem)
+		{
+			ParentItem = parentItem;
+		}
+
+		public void LoadMagazine(ICommonItem newMagazine)
+		{
+			LoadedMagazines.Add(newMagazine);
+			// Loading past ChargesMax drops the oldest magazine. It is discarded, not returned to
+			// the caller.
+			if (ParentItem.ItemDef.ChargesMax < CurrentCharges)
+			{
+				LoadedMagazines.RemoveAt(0);
+			}
+		}
+
+		public List<ICommonItem> UnloadMagazines()
+		{
+			List<ICommonItem> result = new List<ICommonItem>(LoadedMagazines);
+			LoadedMagazines.Clear();
+			return result;
+		}
+
+		/// <summary>
+		/// Returns false and changes nothing for a negative delta or more than is loaded. Otherwise
+		/// drains magazines in order and removes each one that reaches zero.
+		/// </summary>
+		public bool ConsumeCharges(int chargesDelta)
+		{
+			if (chargesDelta < 0)
+			{
+				Debug.LogError("trying to add charges using ConsumeCharges, use ReloadCharges insated!");
+				return false;
+			}
+			if (CurrentCharges < chargesDelta)
+			{
+				Debug.LogError("Trying to substract more charges than available!");
+				return false;
+			}
+			while (chargesDelta > 0)
+			{
+				ICommonItem commonItem = LoadedMagazines[0];
+				int num = Math.Min(commonItem.CommonItemData.TotalCharges, chargesDelta);
+				commonItem.CommonItemData.ModifyCharges(-num);
+				if (commonItem.CommonItemData.TotalCharges == 0)
+				{
+					if (!commonItem.ItemDef.DestroyAtZeroCharges)
+					{
+						Debug.LogError($"magazine {commonItem.ItemDef} should be destroyed at zero charges but the data says otherwise!");
+					}
+					LoadedMagazines.Remove(commonItem);
+				}
+				chargesDelta -= num;
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// Tops up partly empty magazines first. Any remainder is dropped unless canCreateMagazines
+		/// is set, and the total must stay within ChargesMax.
+		/// </summary>
+		public bool ReloadCharges(int chargesDelta, bool canCreateMagazines = false)
+		{
+			if (chargesDelta < 0)
+			{
+				Debug.LogError("trying to remove charges using RealodCharges, use ConsumeCharges insated!");
+				return false;
+			}
+			if (CurrentCharges + chargesDelta > ParentItem.ItemDef.ChargesMax)
+			{
+				Debug.LogError("Trying to substract more charges than available!");
+				return false;
+			}
+			int num = chargesDelta;
+			foreach (ICommonItem loadedMagazine in LoadedMagazines)
+			{
+				int num2 = loadedMagazine.CommonItemData.ItemDef.ChargesMax - loadedMagazine.CommonItemData.CurrentCharges;
+				if (num2 > 0)
+				{
+					int num3 = Math.Min(num2, num);
+					num -= num3;
+					loadedMagazine.CommonItemData.ModifyCharges(num3);
+				}
+				if (num <= 0)
+				{
+					return true;
+				}
+			}
+			if (!canCreateMagazines)
+			{
+				return true;
+			}
+			// New magazines always use the first compatible ammunition; an empty list throws here.
+			TacticalItemDef ammunitionDef = ParentItem.ItemDef.CompatibleAmmunition[0];
+			while (num > 0)
+			{
+				ICommonItem commonItem = ParentItem.Create(ammunitionDef);
+				// Empties the freshly created magazine so it holds only the charges assigned
+				// below.
+				commonItem.CommonItemData.ModifyCharges(-commonItem.CommonItemData.CurrentCharges);
+				int num4 = Math.Min(commonItem.CommonItemData.ItemDef.ChargesMax, num);
+				num -= num4;
+				commonItem.CommonItemData.ModifyCharges(num4);
+				LoadedMagazines.Add(commonItem);
+			}
+			return true;
+		}
+
+		private int GetCurrentCharges()
+		{
+			int num = 0;
+			foreach (ICommonItem loadedMagazine in LoadedMagazines)
+			{
+				num += loadedMagazine.CommonItemData.TotalCharges;
+			}
+			return num;
+		}
+	}
+}

@@ -1,0 +1,78 @@
+using System.Collections.Generic;
+using Base.UI;
+using PhoenixPoint.Common.UI;
+using UnityEngine;
+
+namespace PhoenixPoint.Common.View.ViewControllers
+{
+	/// <summary>
+	/// Fills a list of key bindings: the tactical header, then tactical entries, then the geoscape
+	/// header and geoscape entries, reusing pooled entries.
+	/// </summary>
+	public class KeyboardMouseControlSchemeMappingController : MonoBehaviour
+	{
+		public GameObject TacticalHeader;
+
+		public GameObject GeoscapeHeader;
+
+		public KeyboardMouseInputEntryController EntryPrefab;
+
+		public GameObject EntriesRoot;
+
+		private List<KeyboardMouseInputEntryController> _bindEntries;
+        private void Init()
+        {
+			_bindEntries = new List<KeyboardMouseInputEntryController>();
+			UIUtil.GetComponentsFromContainer(EntriesRoot.transform, _bindEntries);
+		}
+
+        public void SetKeyboardBindings(KeyboardMouseControlSchemeKeysDef bindings)
+        {
+            if (_bindEntries == null)
+            {
+				Init();
+            }
+			AddMissingInputEntries(bindings);
+			// All entries are hidden first so leftovers from a longer earlier list stay hidden.
+			foreach (KeyboardMouseInputEntryController bindEntry in _bindEntries)
+			{
+				bindEntry.gameObject.SetActive(value: false);
+			}
+			// Sibling order sets the layout: with 3 tactical bindings, the header is at 0, entries
+			// at 1 to 3 and the geoscape header at index 4.
+			TacticalHeader.transform.SetAsFirstSibling();
+			int num = 0;
+			for (int i = 0; i < bindings.TacticalBindings.Count; i++)
+			{
+				_bindEntries[num].SetEntry(bindings.TacticalBindings[i].Action, bindings.TacticalBindings[i].Key);
+				_bindEntries[num].gameObject.SetActive(value: true);
+				num++;
+			}
+			GeoscapeHeader.transform.SetSiblingIndex(bindings.TacticalBindings.Count + 1);
+			for (int j = 0; j < bindings.GeoscapeBindings.Count; j++)
+			{
+				_bindEntries[num].SetEntry(bindings.GeoscapeBindings[j].Action, bindings.GeoscapeBindings[j].Key);
+				_bindEntries[num].gameObject.SetActive(value: true);
+				num++;
+			}
+		}
+
+		/// <summary>
+		/// Only grows the pool; with 5 entries and 8 bindings, 3 are created and the list is read
+		/// again from the container.
+		/// </summary>
+		private void AddMissingInputEntries(KeyboardMouseControlSchemeKeysDef bindings)
+		{
+			int num = bindings.TacticalBindings.Count + bindings.GeoscapeBindings.Count;
+			int num2 = _bindEntries.Count - num;
+			if (num2 < 0)
+			{
+				for (int num3 = 0; num3 < Mathf.Abs(num2); num3++)
+				{
+					Object.Instantiate(EntryPrefab, EntriesRoot.transform);
+				}
+				UIUtil.GetComponentsFromContainer(EntriesRoot.transform, _bindEntries);
+			}
+		}
+	}
+}

@@ -1,0 +1,137 @@
+using System;
+using System.Linq;
+using PhoenixPoint.Common.Entities;
+using PhoenixPoint.Geoscape.Core;
+using PhoenixPoint.Geoscape.Entities;
+using PhoenixPoint.Geoscape.Entities.Missions;
+using PhoenixPoint.Geoscape.Entities.Sites;
+using PhoenixPoint.Tactical.Levels;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace PhoenixPoint.Geoscape.View.ViewControllers.Modal
+{
+	[RequireComponent(typeof(global::PhoenixPoint.Common.View.ViewControllers.UIModal))]
+	public class HavenInfiltrateMissionOutcomeDataBind : MonoBehaviour, IModalHandler
+	{
+		public TopBarController TopBar;
+
+		public Image Background;
+
+		public DescriptionController Description;
+
+		public RewardsController Rewards;
+
+		public AttitudeChangeController Attitude;
+
+		public HavenInfiltrateMissionOutcomeData Binds;
+
+		public Color PositiveColor = Color.green;
+
+		public Color NegativeColor = Color.red;
+
+		private bool _shown;
+
+		private global::PhoenixPoint.Common.View.ViewControllers.UIModal _modal;
+
+		public void ModalShowHandler(global::PhoenixPoint.Common.View.ViewControllers.UIModal modal)
+		{
+			// Guards against repeated show calls; cleared by ModalHideHandler.
+			if (!_shown)
+			{
+				_shown = true;
+				if ((UnityEngine.Object)_modal == (UnityEngine.Object)null)
+				{
+					_modal = GetComponent<global::PhoenixPoint.Common.View.ViewControllers.UIModal>();
+					_modal.OnModalHide += ModalHideHandler;
+				}
+				GeoMission obj = null;
+				GeoHavenZone zone = null;
+				// Only these four mission kinds are handled; each stores its zone under its own
+				// member name.
+				if (_modal.Data is GeoStealResourcesFromHavenMission)
+				{
+					GeoStealResourcesFromHavenMission geoStealResourcesFromHavenMission = (GeoStealResourcesFromHavenMission)_modal.Data;
+					_ = geoStealResourcesFromHavenMission.Haven;
+					zone = geoStealResourcesFromHavenMission.AttackedZone;
+					obj = geoStealResourcesFromHavenMission;
+				}
+				else if (_modal.Data is GeoSabotageZoneMission)
+				{
+					GeoSabotageZoneMission geoSabotageZoneMission = (GeoSabotageZoneMission)_modal.Data;
+					_ = geoSabotageZoneMission.Haven;
+					zone = geoSabotageZoneMission.AttackedZone;
+					obj = geoSabotageZoneMission;
+				}
+				else if (_modal.Data is GeoStealResearchMission)
+				{
+					GeoStealResearchMission geoStealResearchMission = (GeoStealResearchMission)_modal.Data;
+					_ = geoStealResearchMission.Haven;
+					zone = geoStealResearchMission.AttackedZone;
+					obj = geoStealResearchMission;
+				}
+				else if (_modal.Data is GeoStealAircraftMission)
+				{
+					GeoStealAircraftMission geoStealAircraftMission = (GeoStealAircraftMission)_modal.Data;
+					_ = geoStealAircraftMission.Haven;
+					zone = geoStealAircraftMission.Zone;
+					obj = geoStealAircraftMission;
+				}
+				// Any other data type logs an error and closes the modal instead of showing an
+				// empty outcome.
+				if (obj == null)
+				{
+					Debug.LogError((object)"ModalModule: Haven Missions Outcome type is not found. Skipping haven mission outcome.");
+					_modal.Close();
+					return;
+				}
+				// The outcome is read from the viewer faction's result, so "won" means the player
+				// won.
+				FactionResult resultByFacionDef = obj.Result.GetResultByFacionDef(obj.Site.GeoLevel.ViewerFaction.Def.PPFactionDef);
+				HavenInfiltrateMissionOutcomeFactionDataEntry havenInfiltrateMissionOutcomeFactionDataEntry = Binds.Missions.FirstOrDefault((HavenInfiltrateMissionOutcomeFactionDataEntry e) => e.Mission == obj.MissionDef);
+				// A mission type with no entry in Binds closes the modal, so each handled mission
+				// type needs one there.
+				if (havenInfiltrateMissionOutcomeFactionDataEntry == null)
+				{
+					Debug.LogError((object)"ModalModule: Haven Missions Outcome mission data bind is not found. Skipping haven mission outcome.");
+					_modal.Close();
+					return;
+				}
+				bool flag = resultByFacionDef.State == TacFactionState.Won;
+				TopBar.Icon.sprite = obj.Site.Owner.Def.GeoFactionViewDef.DefaultBaseIconLarge;
+				TopBar.Title.text = (flag ? havenInfiltrateMissionOutcomeFactionDataEntry.VictoryKey.Localize() : havenInfiltrateMissionOutcomeFactionDataEntry.DefeatKey.Localize());
+				TopBar.Title.color = (flag ? PositiveColor : NegativeColor);
+				TopBar.Subtitle.text = obj.Site.LocalizedSiteName;
+				Background.sprite = zone.GetZoneArt();
+				// Attitude changes come from the reward as already applied, not from a prediction.
+				GeoFactionRewardApplyResult applyResult = obj.Reward.ApplyResult;
+				Attitude.SetAttitudes(applyResult.Diplomacy);
+				Description.Description.text = (flag ? havenInfiltrateMissionOutcomeFactionDataEntry.VictoryDescription.Localize() : havenInfiltrateMissionOutcomeFactionDataEntry.DefeatDescription.Localize());
+				Rewards.SetReward(obj.Reward);
+			}
+		}
+
+		public void ModalHideHandler()
+		{
+			_shown = false;
+		}
+
+		/// <summary>
+		/// Positive deltas get a leading "+"; zero counts as negative and shows as "0" in
+		/// NegativeColor.
+		/// </summary>
+		private void UpdateDiplomacy(Text label, int delta)
+		{
+			if (delta > 0)
+			{
+				label.color = PositiveColor;
+				label.text = "+" + delta;
+			}
+			else
+			{
+				label.color = NegativeColor;
+				label.text = delta.ToString();
+			}
+		}
+	}
+}

@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Base.UI;
+using PhoenixPoint.Geoscape.Entities;
+using UnityEngine;
+
+namespace PhoenixPoint.Geoscape.View.ViewControllers.Roster
+{
+	/// <summary>
+	/// Pop-up listing the containers the chosen row's character can be moved to; child elements are
+	/// reused between openings.
+	/// </summary>
+	public class GeoRosterTransferActionMenu : MonoBehaviour
+	{
+		public event GeoRosterTransferActionMenu.MenuClosedHandler OnMenuClosed;
+
+		public void Init(List<IGeoCharacterContainer> allContainers)
+		{
+			this._allContainers = allContainers;
+		}
+
+		public void Hide()
+		{
+			foreach (GameObject gameObject in this.StaticItems)
+			{
+				gameObject.SetActive(false);
+			}
+			foreach (TransferActionMenuElement transferActionMenuElement in base.GetComponentsInChildren<TransferActionMenuElement>())
+			{
+				transferActionMenuElement.gameObject.SetActive(false);
+			}
+		}
+
+		public void Show(GeoRosterItem targetItem)
+		{
+			foreach (GameObject gameObject in this.StaticItems)
+			{
+				gameObject.SetActive(true);
+			}
+			this._targetItem = targetItem;
+			// The query is lazy and is re-run by Count and each ElementAt below, so containers
+			// must not change while the menu fills.
+			IEnumerable<IGeoCharacterContainer> enumerable = from c in this._allContainers
+			where c != targetItem.Container && c.CanTransferBetweenContainer(targetItem.Container)
+			select c;
+			// Inactive children are included so hidden elements from earlier openings are reused
+			// before new ones are made.
+			List<TransferActionMenuElement> list = base.GetComponentsInChildren<TransferActionMenuElement>(true).ToList<TransferActionMenuElement>();
+			int num = enumerable.Count<IGeoCharacterContainer>();
+			int num2 = num - list.Count<TransferActionMenuElement>();
+			int siblingIndex = this.InsertBefore.transform.GetSiblingIndex();
+			if (num2 > 0)
+			{
+				for (int i = 0; i < num2; i++)
+				{
+					TransferActionMenuElement transferActionMenuElement = UnityEngine.Object.Instantiate<TransferActionMenuElement>(this.LocationTransferPrefab, base.transform);
+					// New elements go just above the InsertBefore sibling so the static items keep
+					// their place.
+					transferActionMenuElement.transform.SetSiblingIndex(siblingIndex - 1);
+					list.Add(transferActionMenuElement);
+				}
+			}
+			else if (num2 < 0)
+			{
+				// Extra elements are unhooked and hidden, not destroyed, ready for a later
+				// opening.
+				for (int j = num; j < list.Count<TransferActionMenuElement>(); j++)
+				{
+					TransferActionMenuElement transferActionMenuElement2 = list[j];
+					transferActionMenuElement2.Uninit();
+					transferActionMenuElement2.TransferToContainer = null;
+					transferActionMenuElement2.gameObject.SetActive(false);
+				}
+			}
+			for (int k = 0; k < num; k++)
+			{
+				TransferActionMenuElement transferActionMenuElement3 = list[k];
+				IGeoCharacterContainer targetContainer = enumerable.ElementAt(k);
+				transferActionMenuElement3.Init(targetContainer, this._targetItem);
+				transferActionMenuElement3.TransferToContainer = new Action<IGeoCharacterContainer>(this.LocationTransferHandler);
+				transferActionMenuElement3.gameObject.SetActive(true);
+			}
+		}
+
+		private void LocationTransferHandler(IGeoCharacterContainer targetContainer)
+		{
+			Action<IGeoCharacterContainer, IGeoCharacterContainer> transferInitiated = this.TransferInitiated;
+			if (transferInitiated != null)
+			{
+				// The source is read from the row at click time, so it is the row's current
+				// container.
+				transferInitiated(this._targetItem.Container, targetContainer);
+			}
+			this.CloseMenu();
+		}
+
+		public void CloseMenu()
+		{
+			base.gameObject.SetActive(false);
+			GeoRosterTransferActionMenu.MenuClosedHandler onMenuClosed = this.OnMenuClosed;
+			if (onMenuClosed == null)
+			{
+				return;
+			}
+			onMenuClosed();
+		}
+
+		[LinkableUIAsset]
+		public TransferActionMenuElement LocationTransferPrefab;
+
+		[LinkableUIAsset]
+		public GameObject InsertBefore;
+
+		[LinkableUIAsset]
+		public GameObject[] StaticItems;
+
+		public Action<IGeoCharacterContainer, IGeoCharacterContainer> TransferInitiated;
+
+		private GeoRosterItem _targetItem;
+
+		private List<IGeoCharacterContainer> _allContainers;
+
+		public delegate void MenuClosedHandler();
+	}
+}

@@ -1,0 +1,393 @@
+using Base;
+using Base.Defs;
+using Base.Entities.Abilities;
+using Base.UI;
+using PhoenixPoint.Common.Core;
+using PhoenixPoint.Common.Entities;
+using PhoenixPoint.Common.View.ViewControllers;
+using PhoenixPoint.Geoscape.Entities.Abilities;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace PhoenixPoint.Geoscape.View.ViewModules
+{
+	/// <summary>
+	/// World-map panel of up to AbilitiesBarMaxElemets action buttons; a first click on a button
+	/// selects its ability and a second click on the same one raises ActionConfirmed.
+	/// </summary>
+	public class UIModuleActionsBar : UIModuleBehavior
+	{
+		public event Action<GeoAbility> ActionConfirmed;
+
+		public event Action HelpButtonPressed;
+
+		public bool GamepadAbilityScrolling;
+
+		[Header("Linkable objects")]
+		[LinkableUIAsset]
+		public GameObject ActionButtonPrefab;
+
+		[LinkableUIAsset]
+		public GameObject VehicleActionsBarRoot;
+
+		[LinkableUIAsset]
+		public int AbilitiesBarMaxElemets;
+
+		[LinkableUIAsset]
+		public GameObject DescriptionPanel;
+
+		[LinkableUIAsset]
+		public PhoenixGeneralButton ConfirmationButton;
+
+		[LinkableUIAsset]
+		public Text ConfirmationAbilityText;
+
+		[LinkableUIAsset]
+		public Text AbilityText;
+
+		[LinkableUIAsset]
+		public Text AbilityErrorText;
+
+		[LinkableUIAsset]
+		public Text FoodCostValue;
+
+		[LinkableUIAsset]
+		public Text MaterialsCostValue;
+
+		[LinkableUIAsset]
+		public Text TechCostValue;
+
+		[LinkableUIAsset]
+		public Button HelpScreenButton;
+
+		public GeoAbility SelectedAbility;
+
+		private List<AbilityButtonController> _vehicleActionsBar;
+
+		private List<AbilityButtonController> _baseActionsBar;
+
+		private int _selectedActionButtonIndex;
+
+		public Func<GeoAbility, bool> AbilityFilter;
+
+		public GeoAbility HighlightAbility;
+
+		private void Awake()
+		{
+			_vehicleActionsBar = new List<AbilityButtonController>();
+			_baseActionsBar = new List<AbilityButtonController>();
+			// Buttons already under the root are destroyed before the fixed set is built, so the
+			// bar holds only buttons made by AddActionButtons. Destroy takes effect at the end of
+			// the frame.
+			CleanActionsBar();
+			AddActionButtons(AbilitiesBarMaxElemets, _vehicleActionsBar, VehicleActionsBarRoot);
+			ConfirmationButton.GetComponent<PhoenixGeneralButton>().BaseButton.onClick.AddListener(delegate
+			{
+				if (this.ActionConfirmed != null)
+				{
+					this.ActionConfirmed(this.SelectedAbility);
+				}
+			});
+			HelpScreenButton.onClick.AddListener(delegate
+			{
+				if (this.HelpButtonPressed != null)
+				{
+					this.HelpButtonPressed();
+				}
+			});
+		}
+
+		private void OnConfirmationButtonPointerClicked()
+		{
+			if (this.ActionConfirmed != null)
+			{
+				this.ActionConfirmed(SelectedAbility);
+			}
+		}
+
+		public void CleanActionsBar()
+		{
+			foreach (Transform item in VehicleActionsBarRoot.transform)
+			{
+				if (item.GetComponent<AbilityButtonController>() != null)
+				{
+					UnityEngine.Object.Destroy(item.gameObject);
+				}
+			}
+			DescriptionPanel.SetActive(false);
+			ConfirmationButton.gameObject.SetActive(false);
+		}
+
+		public void ClearAbilitySelection()
+		{
+			ExitGamepadScrollingState();
+			DescriptionPanel.SetActive(false);
+			ConfirmationButton.gameObject.SetActive(false);
+			if (SelectedAbility != null)
+			{
+				// Kept so the button that showed this ability can be redrawn as unpressed after
+				// SelectedAbility is cleared.
+				GeoAbility oldAbility = SelectedAbility;
+				SelectedAbility.OnDeselect();
+				SelectedAbility = null;
+				foreach (AbilityButtonController item in _vehicleActionsBar)
+				{
+					if (item.Ability == oldAbility)
+					{
+						UpdateActionButton(item, oldAbility);
+					}
+				}
+				foreach (AbilityButtonController item2 in _baseActionsBar)
+				{
+					if (item2.Ability == oldAbility)
+					{
+						UpdateActionButton(item2, oldAbility);
+					}
+				}
+			}
+		}
+
+		public void AddActionButtons(int actionsButtonMax, List<AbilityButtonController> collection, GameObject parentRoot)
+		{
+			for (int i = 0; i < actionsButtonMax; i++)
+			{
+				AbilityButtonController component = UnityEngine.Object.Instantiate(ActionButtonPrefab, parentRoot.transform).GetComponent<AbilityButtonController>();
+				component.EnterGeoAbilityButton();
+				component.OnAbilityButtonHover += OnAbilityButtonHoverHandler;
+				collection.Add(component);
+			}
+		}
+
+		public void SetActions(IEnumerable<GeoAbility> actions)
+		{
+			IEnumerable<GeoAbility> actions2 = (AbilityFilter == null) ? actions : actions.Where((GeoAbility ability) => AbilityFilter(ability));
+			SetActionsBar(actions2, _vehicleActionsBar);
+		}
+
+		private void SetActionsBar(IEnumerable<GeoAbility> actions, List<AbilityButtonController> actionsCollection)
+		{
+			// Only repair and scan actions are shown. Abilities beyond the button count are
+			// dropped, and spare buttons are hidden; for example 3 matches on 5 buttons fill 0 to
+			// 2 and hide 3 and 4.
+			List<GeoAbility> list = actions.Where((GeoAbility a) => a is EmergencyRepairAbility || a is ScanAbility).ToList();
+			int i = 0;
+			for (int num = Math.Min(actionsCollection.Count, list.Count()); i < num; i++)
+			{
+				AbilityButtonController abilityButtonController = actionsCollection[i];
+				abilityButtonController.gameObject.SetActive(true);
+				UpdateActionButton(abilityButtonController, list[i]);
+			}
+			for (; i < actionsCollection.Count; i++)
+			{
+				actionsCollection[i].gameObject.SetActive(false);
+			}
+		}
+
+		public void HoverFirstAvailableAction()
+		{
+			_selectedActionButtonIndex = 0;
+			foreach (AbilityButtonController item in _vehicleActionsBar)
+			{
+				if (item.Ability != null && item.IsAbilityActive)
+				{
+					item.OnPointerHover(true);
+					_selectedActionButtonIndex = _vehicleActionsBar.IndexOf(item);
+					return;
+				}
+			}
+			// No enabled action was found, so button 0 is hovered even if it holds no ability.
+			_vehicleActionsBar[_selectedActionButtonIndex].OnPointerHover(true);
+		}
+
+		public void HoverNextAction()
+		{
+			ScrollThroughActions(increment: true);
+		}
+
+		public void HoverPreviousAction()
+		{
+			ScrollThroughActions(increment: false);
+		}
+
+		public void TriggerGamepadSelection()
+		{
+			// The click goes through the button's own listener, so OnAbilitySelected runs while
+			// GamepadAbilityScrolling is still true and confirms at once.
+			_vehicleActionsBar[_selectedActionButtonIndex].Button.BaseButton.onClick?.Invoke();
+			ExitGamepadScrollingState();
+		}
+
+		public void TriggerGamepadScrollingState()
+		{
+			GamepadAbilityScrolling = !GamepadAbilityScrolling;
+			if (GamepadAbilityScrolling)
+			{
+				HoverFirstAvailableAction();
+			}
+			else
+			{
+				ExitGamepadScrollingState();
+			}
+		}
+
+		private void ExitGamepadScrollingState()
+		{
+			_vehicleActionsBar[_selectedActionButtonIndex].OnPointerHover(false);
+			_selectedActionButtonIndex = 0;
+			// Cleared here as well as in TriggerGamepadScrollingState, because selection and
+			// ClearAbilitySelection also leave scrolling through this method.
+			GamepadAbilityScrolling = false;
+			ConfirmationButton.gameObject.SetActive(false);
+		}
+
+		private void ScrollThroughActions(bool increment)
+		{
+			_vehicleActionsBar[_selectedActionButtonIndex].OnPointerHover(false);
+			AbilityButtonController abilityButtonController = null;
+			// Loops until a button with an ability is found. If every button has a null Ability
+			// this never ends, so callers must fill the bar before scrolling.
+			while (abilityButtonController == null)
+			{
+				if (increment)
+				{
+					_selectedActionButtonIndex = Global.IncRotate(_selectedActionButtonIndex, _vehicleActionsBar.Count);
+				}
+				else
+				{
+					_selectedActionButtonIndex = Global.DecRotate(_selectedActionButtonIndex, _vehicleActionsBar.Count);
+				}
+				if (_vehicleActionsBar[_selectedActionButtonIndex].Ability != null)
+				{
+					abilityButtonController = _vehicleActionsBar[_selectedActionButtonIndex];
+				}
+			}
+			abilityButtonController.OnPointerHover(true);
+		}
+
+		private void UpdateActionButton(AbilityButtonController actionButton, GeoAbility ability)
+		{
+			bool areActive = false;
+			// Reference equality decides which button is drawn as pressed, so the same GeoAbility
+			// instance must be passed in again.
+			bool isAbilityPressed = ability == SelectedAbility;
+			if (ability.IsEnabled(null))
+			{
+				areActive = true;
+			}
+			actionButton.IsPressedButton = isAbilityPressed;
+			actionButton.Ability = ability;
+			actionButton.SetButton(ability.GeoscapeAbilityDef.ViewElementDef.SmallIcon, areActive);
+			// Buttons are reused across SetActions calls. Removing old listeners keeps one click
+			// from firing for an ability the button held before.
+			actionButton.Button.BaseButton.onClick.RemoveAllListeners();
+			actionButton.Button.BaseButton.onClick.AddListener(delegate
+			{
+				OnAbilitySelected(ability);
+			});
+			if (actionButton.Highlight != null)
+			{
+				if (HighlightAbility == ability)
+				{
+					actionButton.Highlight.SetActive(true);
+				}
+				else
+				{
+					actionButton.Highlight.SetActive(false);
+				}
+			}
+		}
+
+		private void UpdateAbilityInformation(GeoAbility geoAbility)
+		{
+			AbilityText.text = geoAbility.GeoscapeAbilityDef.ViewElementDef.Description.Localize();
+			ConfirmationAbilityText.text = geoAbility.GeoscapeAbilityDef.ViewElementDef.DisplayName1.Localize();
+			ResourcePack resourceCost = geoAbility.GetResourceCost();
+			// Find returns the default ResourceUnit when a type is missing from the cost, so that
+			// resource then shows its default rounded value.
+			ResourceUnit resourceUnit = resourceCost.Values.Find((ResourceUnit r) => r.Type == ResourceType.Supplies);
+			ResourceUnit resourceUnit2 = resourceCost.Values.Find((ResourceUnit r) => r.Type == ResourceType.Materials);
+			ResourceUnit resourceUnit3 = resourceCost.Values.Find((ResourceUnit r) => r.Type == ResourceType.Tech);
+			FoodCostValue.text = resourceUnit.RoundedValue.ToString();
+			MaterialsCostValue.text = resourceUnit2.RoundedValue.ToString();
+			TechCostValue.text = resourceUnit3.RoundedValue.ToString();
+			AbilityDisabledState disabledState = geoAbility.GetDisabledState();
+			if (disabledState == AbilityDisabledState.NotDisabled)
+			{
+				AbilityText.gameObject.SetActive(true);
+				AbilityErrorText.gameObject.SetActive(false);
+				ConfirmationButton.SetInteractable(true);
+			}
+			else
+			{
+				AbilityErrorText.gameObject.SetActive(true);
+				AbilityText.gameObject.SetActive(false);
+				ConfirmationButton.SetInteractable(false);
+				// The error text is the raw enum name of the disabled state, not localized text.
+				AbilityErrorText.text = disabledState.ToString();
+			}
+			ConfirmationButton.ResetButtonAnimations();
+		}
+
+		private void OnAbilityButtonHoverHandler(Ability ability, bool isHovered)
+		{
+			// While an ability is selected, hovering other buttons leaves the description and cost
+			// of the selected one on screen.
+			if (SelectedAbility != null)
+			{
+				return;
+			}
+			_ = (GeoAbility)ability;
+			if (SelectedAbility == null || GamepadAbilityScrolling)
+			{
+				DescriptionPanel.SetActive(isHovered);
+				ConfirmationButton.gameObject.SetActive(isHovered);
+			}
+			UpdateAbilityInformation((GeoAbility)ability);
+		}
+
+		private void OnAbilitySelected(GeoAbility ability)
+		{
+			// A click on the already selected ability, or any click while gamepad scrolling is on,
+			// confirms instead of selecting, so one gamepad press acts directly.
+			if (GamepadAbilityScrolling || SelectedAbility == ability)
+			{
+				ActionConfirmed?.Invoke(ability);
+				return;
+			}
+			SelectedAbility?.OnDeselect();
+			// Cleared before the refresh so that no button stays drawn as pressed. SelectedAbility
+			// is set again only after that.
+			SelectedAbility = null;
+			// Union removes duplicates, so a controller in both lists is refreshed once. The query
+			// is lazy and is evaluated again by the second loop.
+			IEnumerable<AbilityButtonController> enumerable = _vehicleActionsBar.Union(_baseActionsBar);
+			foreach (AbilityButtonController item in enumerable)
+			{
+				// Inactive buttons may still hold an ability from an earlier SetActions call, so
+				// they are skipped.
+				if (item.gameObject.activeInHierarchy)
+				{
+					UpdateActionButton(item, (GeoAbility)item.Ability);
+				}
+			}
+			SelectedAbility = ability;
+			foreach (AbilityButtonController item2 in enumerable)
+			{
+				if (item2.gameObject.activeInHierarchy && item2.Ability == SelectedAbility)
+				{
+					UpdateAbilityInformation(SelectedAbility);
+					UpdateActionButton(item2, SelectedAbility);
+				}
+			}
+			SelectedAbility.OnSelect();
+		}
+
+		public void OnValidate()
+		{
+			ValidateObject();
+		}
+	}
+}

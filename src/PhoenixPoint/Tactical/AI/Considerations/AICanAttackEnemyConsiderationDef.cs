@@ -1,0 +1,26 @@
+using Base.AI.Defs;
+using Base.Defs;
+using Base.Eventus;
+using Base.UI.MessageBox;
+using Base.UI.VideoPlayer;
+using Base.Utils.GameConsoles;
+using PhoenixPoint.Common.Entities;
+using PhoenixPoint.Common.Entities.GameTags;
+using PhoenixPoint.Common.UI.Special;
+using PhoenixPoint.Tactical.Entities.Effects;
+using PhoenixPoint.Tactical.Entities.Equipments;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+
+namespace PhoenixPoint.Tactical.AI.Considerations
+{
+  [CreateAssetMenu(fileName = "CanAttackEnemy_AIConsiderationDef", menuName = "Defs/AI/Considerations/CanAttackEnemy_AIConsiderationDef")]
+  [DefTarget(typeof (AICanAttackEnemyConsideration))]
+  public class AICanAttackEnemyConsiderationDef : AIConsiderationDef
+  {
+    /// <summary>
+    /// When false the score is inverted, so positions without a shot score 1.
+    /// </summary>
+    public bool CanAttack = true;
+  }
+}

@@ -1,0 +1,65 @@
+using PhoenixPoint.Tactical.Entities;
+using UnityEngine;
+using PhoenixPoint.Tactical.Entities.Equipments;
+using Base.AI.Defs;
+using Base.AI;
+using Base.Core;
+using Base.Defs;
+using PhoenixPoint.Tactical;
+
+
+namespace PhoenixPoint.Tactical.AI.Considerations
+{
+    [CreateAssetMenu(fileName = "TravelDistance_AIConsiderationDef", menuName = "Defs/AI/Considerations/TravelDistance_AIConsiderationDef")]
+    [DefTarget(typeof(AITravelDistanceConsideration))]
+    public class AITravelDistanceConsiderationDef : AIConsiderationDef
+    {
+        public DistanceType DistanceType;
+        
+        public float DestinationRadius;
+
+        public float MinDistance;
+
+        public float MaxDistance;
+
+        public TravelMode TravelMode;
+    }
+
+    public class AITravelDistanceConsideration : AIConsideration
+    {
+        public AITravelDistanceConsiderationDef Def
+        {
+            get
+            {
+                return (AITravelDistanceConsiderationDef)this.BaseDef;
+            }
+        }
+
+        /// <summary>
+        /// Maps the distance to [0,1] between MinDistance and MaxDistance, inverted for Away.
+        /// Example: Min 0, Max 20, distance 5 gives 0.25 toward and 0.75 away. MinDistance must
+        /// differ from MaxDistance, otherwise the result is NaN.
+        /// </summary>
+        public override float Evaluate(IAIActor actor, IAITarget target, object context)
+        {
+            TacticalActor tacticalActor = (TacticalActor)actor;
+            TacAITarget tacAITarget = (TacAITarget)target;
+            // Any other DistanceType keeps infinity, which clamps to MaxDistance.
+            float a = float.PositiveInfinity;
+            if (Def.DistanceType == DistanceType.Straight)
+            {
+                a = (tacticalActor.Pos - tacAITarget.Pos).magnitude;
+            }
+            else if (Def.DistanceType == DistanceType.PathLength)
+            {
+                a = (float)AIUtil.GetPathLength(tacticalActor, tacticalActor.Pos, tacAITarget.Pos, false, Def.DestinationRadius, null);
+            }
+            float num = Mathf.Clamp(a, Def.MinDistance, Def.MaxDistance);
+            if (Def.TravelMode == TravelMode.Away)
+            {
+                return 1f - (num - Def.MinDistance) / (Def.MaxDistance - Def.MinDistance);
+            }
+            return (num - Def.MinDistance) / (Def.MaxDistance - Def.MinDistance);
+        }
+    }
+}

@@ -1,0 +1,529 @@
+using System;
+using System.Collections.Generic;
+using Base;
+using Base.Core;
+using Base.Defs;
+using Base.Entities;
+using Base.Serialization.General;
+using Base.Utils.GameConsole;
+using PhoenixPoint.Common.Utils;
+using PhoenixPoint.Tactical.Entities;
+using PhoenixPoint.Tactical.Eventus.Contexts;
+using PhoenixPoint.Tactical.Levels;
+using UnityEngine;
+
+namespace PhoenixPoint.Tactical.Entities.Abilities
+{
+	/// <summary>
+	/// Hurt reaction that animates shield walls around a TacticalActorYuggoth and the queens wall,
+	/// and requests a nav map update over their colliders once each animation finishes.
+	/// </summary>
+	public class YuggothShieldsAbility : TacticalHurtReactionAbility
+	{
+		/// <summary>
+		/// Holds the raised and lowered pose of one wall; all lerps start from the pose captured
+		/// when the animation began.
+		/// </summary>
+		private class Lerper
+		{
+			public Vector3 RaisedPos;
+
+			public Vector3 LowerdPos;
+
+			public Quaternion RaisedRot;
+
+			public Quaternion LowerdRot;
+
+			public Vector3 LerpRaise(Vector3 initPos, float t)
+			{
+				return Vector3.Lerp(initPos, RaisedPos, t);
+			}
+
+			public Vector3 LerpLower(Vector3 initPos, float t)
+			{
+				return Vector3.Lerp(initPos, LowerdPos, t);
+			}
+
+			public void LerpRaiseRot(Vector3 initPos, Quaternion initRot, float t, out Vector3 pos, out Quaternion rot)
+			{
+				pos = Vector3.Lerp(initPos, RaisedPos, t);
+				rot = Quaternion.Lerp(initRot, RaisedRot, t);
+			}
+
+			public void LerpLowerRot(Vector3 initPos, Quaternion initRot, float t, out Vector3 pos, out Quaternion rot)
+			{
+				pos = Vector3.Lerp(initPos, LowerdPos, t);
+				rot = Quaternion.Lerp(initRot, LowerdRot, t);
+			}
+		}
+
+		[ConsoleVariable(Alias = "yuggoth_shield_always_swap", Description = "Always play the shield swap on turn start, no mater if hit. 1: swap, 2: lower all shields, 3: lower the Queens Wall")]
+		public static int AlwaysSwap = 0;
+
+		[ConsoleVariable(Alias = "yuggoth_shield_animation_type", Description = "Animation type. 0: translate, 1: rotate.")]
+		public static int AnimationType = 1;
+
+		private const float SwapSpeed = 1.5f;
+
+		private const float MoveAllSpeed = 1.5f;
+
+		private Lerper[] _shieldLerps;
+
+		private Lerper _queensWallLerp;
+
+		private TacticalActorYuggoth _actor => base.Actor as TacticalActorYuggoth;
+
+		public YuggothShieldsAbilityDef YuggothShieldsAbilityDef => (YuggothShieldsAbilityDef)base.BaseDef;
+
+		/// <summary>
+		/// Only shield colliders are returned; hasNavBlockers is set when any collider sits on a
+		/// FloorWallsAll layer, but the map update here ignores it.
+		/// </summary>
+		private Collider[] GetShieldColliders(out bool hasNavBlockers)
+		{
+			hasNavBlockers = false;
+			List<Collider> list = new List<Collider>();
+			GameObject[] shields = _actor.Shields;
+			foreach (GameObject obj in shields)
+			{
+				list.AddRange(obj.GetComponentsInChildren<Collider>());
+			}
+			foreach (Collider item in list)
+			{
+				if (((uint)UnityLayers.FloorWallsAll & (uint)(1 << item.gameObject.layer)) != 0)
+				{
+					hasNavBlockers = true;
+				}
+			}
+			return list.ToArray();
+		}
+
+		private void UpdateMap(Collider[] colliders)
+		{
+			// If no bounds can be built from the colliders, no map update is requested.
+			if (Boxify.GetBoundsOfColliders(colliders, out var bounds))
+			{
+				_actor.Map.RequestMapUpdate(new TacticalMap.MapUpdateRequest(bounds, "Yuggoth shields or walls moved."));
+			}
+		}
+
+		private void UpdateMapForShields()
+		{
+			bool hasNavBlockers;
+			Collider[] shieldColliders = GetShieldColliders(out hasNavBlockers);
+			UpdateMap(shieldColliders);
+		}
+
+		private bool CheckAndErr()
+		{
+			TacticalActorYuggoth actor = _actor;
+			if (!actor)
+			{
+				Debug.LogError("YuggothShieldsAbility: Not attached to a TacticalActorYuggoth.");
+				return false;
+			}
+			if (actor.Shields == null || actor.Shields.Length == 0)
+			{
+				Debug.LogError("YuggothShieldsAbility: TacticalActorYuggoth has no shields nearby.");
+				return false;
+			}
+			return true;
+		}
+
+		public void InitShields()
+		{
+			if (!CheckAndErr())
+			{
+				return;
+			}
+			Debug.Log("YuggothShieldsAbility: Initialize shields.");
+			TacticalActorYuggoth actor = _actor;
+			int num = actor.Shields.Length;
+			_shieldLerps = new Lerper[num];
+			for (int i = 0; i < num; i++)
+			{
+				Lerper lerper = new Lerper();
+				Transform transform = actor.Shields[i].transform;
+				// Translate mode: lowered pose is 5.5 units down and 2 units outward on the
+				// horizontal plane, away from the actor. If no collider bounds exist, LowerdPos
+				// stays at the zero vector.
+				if (AnimationType == 0)
+				{
+					lerper.RaisedPos = transform.position;
+					if (Boxify.GetBoundsOfColliders(transform.GetComponentsInChildren<Collider>(), out var bounds))
+					{
+						Vector3 normalized = (bounds.center - _actor.transform.position).normalized;
+						normalized *= 2f;
+						lerper.LowerdPos = transform.position + new Vector3(normalized.x, -5.5f, normalized.z);
+					}
+				}
+				else
+				{
+					lerper.RaisedPos = transform.position;
+					lerper.RaisedRot = transform.rotation;
+					// Rotate mode: lowered pose is the shield tipped 70 degrees about its parent;
+					// the transform itself is left unchanged.
+					RotateAroundParent(i, 70f, out lerper.LowerdPos, out lerper.LowerdRot);
+				}
+				_shieldLerps[i] = lerper;
+			}
+			// -1 means no shield is lowered yet; otherwise the stored index is kept so a restored
+			// state is reproduced.
+			if (actor.LoweredShield == -1)
+			{
+				actor.LoweredShield = UnityEngine.Random.Range(0, actor.Shields.Length);
+				Debug.Log("YuggothShieldsAbility: Picking random shield: " + actor.LoweredShield);
+			}
+			Transform transform2 = actor.Shields[actor.LoweredShield].transform;
+			transform2.position = _shieldLerps[actor.LoweredShield].LowerdPos;
+			if (AnimationType != 0)
+			{
+				transform2.rotation = _shieldLerps[actor.LoweredShield].LowerdRot;
+			}
+			UpdateMapForShields();
+		}
+
+		public override void Activate(object parameter)
+		{
+			base.Activate(parameter);
+			Debug.Log("YuggothShieldsAbility: Activating... num hurts: " + _actor.NumHurtsThisTurn);
+		}
+
+		/// <summary>
+		/// Hurt counter is only reset when something was played or forced, so a turn with zero
+		/// hurts leaves it untouched.
+		/// </summary>
+		public override void StartTurn()
+		{
+			if (AlwaysSwap > 0 || _actor.NumHurtsThisTurn > 0)
+			{
+				if (CheckAndErr())
+				{
+					if (AlwaysSwap == 2)
+					{
+						LowerAllShields();
+					}
+					else if (AlwaysSwap == 3)
+					{
+						LowerQueensWall();
+					}
+					else
+					{
+						PlayAction(SwapShieldsCrt);
+					}
+				}
+				_actor.NumHurtsThisTurn = 0;
+			}
+		}
+
+		private void PlayShieldMovedEvent(Transform shield)
+		{
+			if ((bool)YuggothShieldsAbilityDef.ShieldMoveEvent)
+			{
+				TacActorEventContext tacActorEventContext = new TacActorEventContext(_actor, _actor, shield, new TacticalAbilityTarget(_actor, AttackType.Regular));
+				GameUtl.Game().GetComponent<Base.Eventus.EventusManager>().PlayEventDirect(YuggothShieldsAbilityDef.ShieldMoveEvent, tacActorEventContext);
+			}
+			else
+			{
+				Debug.LogWarning("YuggothShieldsAbility: shiled move vfx/audio event not supplied.");
+			}
+		}
+
+		private IEnumerator<NextUpdate> SwapShieldsCrt(PlayingAction action)
+		{
+			// The ref count marks terrain as moving; every IncRef must reach its DecRef, so the
+			// loop must not exit early.
+			TacticalActor.TacticalLevel.AnyTerrainMovingInYuggothMission.IncRef();
+			TacticalActorYuggoth actor = _actor;
+			int toRaise = actor.LoweredShield;
+			// Random.Range on ints excludes the max, so the offset is 1..Length-2 and toLower
+			// never equals toRaise. Example: 5 shields, lowered 3, offset 2 gives toLower 0. With
+			// 2 shields the offset is always 1; with 1 shield the range is empty.
+			int num = UnityEngine.Random.Range(1, actor.Shields.Length - 1);
+			int toLower = (toRaise + num) % actor.Shields.Length;
+			actor.LoweredShield = toLower;
+			Debug.Log($"YuggothShieldsAbility: Rotating the shields. Raising {toRaise} Lowering: {toLower}");
+			Transform tr = actor.Shields[toRaise].transform;
+			Transform tl = actor.Shields[toLower].transform;
+			Vector3 ir = tr.position;
+			Vector3 il = tl.position;
+			Quaternion iqr = tr.rotation;
+			Quaternion iql = tl.rotation;
+			PlayShieldMovedEvent(tr);
+			float t = 0f;
+			// t grows by deltaTime * 1.5, so the swap takes about 0.67 s; the clamp guarantees a
+			// final frame exactly at the target pose.
+			while (t <= 1f)
+			{
+				t += Time.deltaTime * 1.5f;
+				float num2 = Mathf.Min(t, 1f);
+				if (AnimationType == 0)
+				{
+					tr.position = _shieldLerps[toRaise].LerpRaise(ir, num2);
+					tl.position = _shieldLerps[toLower].LerpLower(il, num2);
+				}
+				else
+				{
+					_shieldLerps[toRaise].LerpRaiseRot(ir, iqr, num2, out var pos, out var rot);
+					tr.position = pos;
+					tr.rotation = rot;
+					_shieldLerps[toLower].LerpLowerRot(il, iql, num2, out pos, out rot);
+					tl.position = pos;
+					tl.rotation = rot;
+				}
+				yield return NextUpdate.NextFrame;
+			}
+			// The nav map is refreshed only after the shields settle, not per frame.
+			UpdateMapForShields();
+			TacticalActor.TacticalLevel.AnyTerrainMovingInYuggothMission.DecRef();
+		}
+
+		private Quaternion[] StoreInitialRots()
+		{
+			int num = _actor.Shields.Length;
+			Quaternion[] array = new Quaternion[num];
+			for (int i = 0; i < num; i++)
+			{
+				array[i] = _actor.Shields[i].transform.rotation;
+			}
+			return array;
+		}
+
+		private Vector3[] StoreInitialPoses()
+		{
+			int num = _actor.Shields.Length;
+			Vector3[] array = new Vector3[num];
+			for (int i = 0; i < num; i++)
+			{
+				array[i] = _actor.Shields[i].transform.position;
+			}
+			return array;
+		}
+
+		public IEnumerator<NextUpdate> RestoreShieldsCrt(PlayingAction action = null)
+		{
+			if (!CheckAndErr())
+			{
+				yield break;
+			}
+			TacticalActor.TacticalLevel.AnyTerrainMovingInYuggothMission.IncRef();
+			Debug.Log("YuggothShieldsAbility: Restore shields config after being lowered. Lowered shield: " + _actor.LoweredShield);
+			// The event is played at the actor itself since several shields move at once.
+			PlayShieldMovedEvent(_actor.transform);
+			Vector3[] ir = StoreInitialPoses();
+			Quaternion[] iqr = StoreInitialRots();
+			int num = ir.Length;
+			float t = 0f;
+			while (t <= 1f)
+			{
+				t += Time.deltaTime * 1.5f;
+				float num2 = Mathf.Min(t, 1f);
+				// Starting after LoweredShield and stopping at num - 1 raises every shield except
+				// the lowered one. Example: 4 shields, lowered 1 gives indices 2, 3, 0.
+				int num3 = _actor.LoweredShield + 1;
+				for (int i = 0; i < num - 1; i++)
+				{
+					int num4 = (num3 + i) % num;
+					if (AnimationType == 0)
+					{
+						_actor.Shields[num4].transform.position = _shieldLerps[num4].LerpRaise(ir[num4], num2);
+					}
+					else
+					{
+						Transform transform = _actor.Shields[num4].transform;
+						_shieldLerps[num4].LerpRaiseRot(ir[num4], iqr[num4], num2, out var pos, out var rot);
+						transform.position = pos;
+						transform.rotation = rot;
+					}
+				}
+				yield return NextUpdate.NextFrame;
+			}
+			UpdateMapForShields();
+			TacticalActor.TacticalLevel.AnyTerrainMovingInYuggothMission.DecRef();
+		}
+
+		public IEnumerator<NextUpdate> LowerAllShieldsCrt(PlayingAction action = null)
+		{
+			if (!CheckAndErr())
+			{
+				yield break;
+			}
+			TacticalActor.TacticalLevel.AnyTerrainMovingInYuggothMission.IncRef();
+			Debug.Log("YuggothShieldsAbility: Lower all shields. Lowered shield: " + _actor.LoweredShield);
+			PlayShieldMovedEvent(_actor.transform);
+			Vector3[] il = StoreInitialPoses();
+			Quaternion[] iql = StoreInitialRots();
+			float t = 0f;
+			while (t <= 1f)
+			{
+				t += Time.deltaTime * 1.5f;
+				float num = Mathf.Min(t, 1f);
+				for (int i = 0; i < il.Length; i++)
+				{
+					if (AnimationType == 0)
+					{
+						_actor.Shields[i].transform.position = _shieldLerps[i].LerpLower(il[i], num);
+						continue;
+					}
+					Transform transform = _actor.Shields[i].transform;
+					_shieldLerps[i].LerpLowerRot(il[i], iql[i], num, out var pos, out var rot);
+					transform.position = pos;
+					transform.rotation = rot;
+				}
+				yield return NextUpdate.NextFrame;
+			}
+			UpdateMapForShields();
+			TacticalActor.TacticalLevel.AnyTerrainMovingInYuggothMission.DecRef();
+		}
+
+		public void RestoreShields()
+		{
+			// Played on the ActorReactions channel as a recurring action.
+			ActionComponent.PlayAction(ActionChannel.ActorReactions, recurring: true, null, RestoreShieldsCrt, StartPlayingAction, ClearPlayingAction);
+		}
+
+		public void LowerAllShields()
+		{
+			ActionComponent.PlayAction(ActionChannel.ActorReactions, recurring: true, null, LowerAllShieldsCrt, StartPlayingAction, ClearPlayingAction);
+		}
+
+		public void InitQueensWall()
+		{
+			if (!_actor.QueensWall)
+			{
+				Debug.Log("YuggothShieldsAbility: No QueensWall supplided on the map.");
+				return;
+			}
+			Debug.Log("YuggothShieldsAbility: Initialize queens wall.");
+			_queensWallLerp = new Lerper();
+			Transform transform = _actor.QueensWall.transform;
+			_queensWallLerp.RaisedPos = transform.position;
+			if (Boxify.GetBoundsOfColliders(GetQueensWallColliders(), out var bounds))
+			{
+				// The wall sinks by its own collider height, so it ends fully below its raised
+				// position.
+				_queensWallLerp.LowerdPos = transform.position + new Vector3(0f, 0f - bounds.size.y, 0f);
+			}
+			// QueenWallDownOnTurn other than -1 means the wall already dropped, so it is snapped
+			// down without animation on init.
+			if (_actor.QueenWallDownOnTurn != -1)
+			{
+				_actor.QueensWall.transform.position = _queensWallLerp.LowerdPos;
+				UpdateMapForQueensWall();
+			}
+		}
+
+		private Collider[] GetQueensWallColliders()
+		{
+			return _actor.QueensWall.GetComponentsInChildren<Collider>();
+		}
+
+		private void UpdateMapForQueensWall()
+		{
+			UpdateMap(GetQueensWallColliders());
+		}
+
+		private IEnumerator<NextUpdate> LowerQueensWallCrt(PlayingAction action)
+		{
+			TacticalActor.TacticalLevel.AnyTerrainMovingInYuggothMission.IncRef();
+			Debug.Log("YuggothShieldsAbility: Lower the queens wall.");
+			PlayShieldMovedEvent(_actor.QueensWall.transform);
+			Vector3 initialPos = _actor.QueensWall.transform.position;
+			float t = 0f;
+			while (t <= 1f)
+			{
+				// Speed 0.5 makes the queens wall drop take about 2 s, slower than the shields.
+				t += Time.deltaTime * 0.5f;
+				float t2 = Mathf.Min(t, 1f);
+				_actor.QueensWall.transform.position = _queensWallLerp.LerpLower(initialPos, t2);
+				yield return NextUpdate.NextFrame;
+			}
+			UpdateMapForQueensWall();
+			TacticalActor.TacticalLevel.AnyTerrainMovingInYuggothMission.DecRef();
+		}
+
+		public void LowerQueensWall()
+		{
+			if (!_actor.QueensWall)
+			{
+				Debug.Log("YuggothShieldsAbility: No QueensWall supplided on the map.");
+				return;
+			}
+			// Guard makes the drop happen at most once.
+			if (_actor.QueenWallDownOnTurn != -1)
+			{
+				return;
+			}
+			_actor.QueenWallDownOnTurn = _actor.TacticalFaction.TurnNumber;
+			// Outside the actor's own faction turn the recorded turn is one later than the
+			// faction's current turn number.
+			if (_actor.TacticalFaction != _actor.TacticalLevel.CurrentFaction)
+			{
+				_actor.QueenWallDownOnTurn++;
+			}
+			_actor.TacticalActorViewBase.DoCameraChaseParam(_actor.QueensWall.transform, null, mouseControlsCamera: false, overrideState: false, ignoreShowActorFunc: false);
+			PlayAction(LowerQueensWallCrt);
+		}
+
+		private bool IsQueen(TacticalActorBase a)
+		{
+			return a.HasGameTag(YuggothShieldsAbilityDef.QueenTag);
+		}
+
+		private int GetNumQueens()
+		{
+			int num = 0;
+			foreach (TacticalActor actor in _actor.Map.GetActors<TacticalActor>())
+			{
+				num += (IsQueen(actor) && actor.IsAlive) ? 1 : 0;
+			}
+			return num;
+		}
+
+		public void OnSomeoneDied(DeathReport death)
+		{
+			// Only a queen's death triggers a recount; the wall drops when no living queen
+			// remains.
+			if (!(death.Actor == null) && IsQueen(death.Actor))
+			{
+				int numQueens = GetNumQueens();
+				if (numQueens > 0)
+				{
+					Debug.Log($"YuggothShieldsAbility: Num queens left: {numQueens}");
+				}
+				else
+				{
+					LowerQueensWall();
+				}
+			}
+		}
+
+		private void RotateAroundParent(int shield, float angle, out Vector3 pos, out Quaternion rot)
+		{
+			Transform transform = _actor.Shields[shield].transform;
+			Vector3 position = transform.position;
+			Quaternion rotation = transform.rotation;
+			MeshFilter componentInChildren = transform.GetComponentInChildren<MeshFilter>();
+			if ((bool)componentInChildren)
+			{
+				Vector3 geomCenter = Boxify.GetGeomCenter(componentInChildren);
+				Vector3 position2 = transform.parent.position;
+				Vector3 normalized = Vector3.Cross(position2 - geomCenter, Vector3.up).normalized;
+				// Rotates about the horizontal axis perpendicular to the line from the shield
+				// centre to the parent, tipping the shield outward or inward, then puts the
+				// transform back.
+				transform.RotateAround(position2, normalized, angle);
+				pos = transform.position;
+				rot = transform.rotation;
+				transform.position = position;
+				transform.rotation = rotation;
+			}
+			else
+			{
+				Debug.LogError("YuggothShieldsAbility: Shield require atleast one mesh filter.");
+				pos = position;
+				rot = rotation;
+			}
+		}
+	}
+}

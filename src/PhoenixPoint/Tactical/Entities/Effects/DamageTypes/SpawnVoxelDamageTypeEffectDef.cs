@@ -1,0 +1,15 @@
+using Base.Defs;
+using Base.Entities.Effects;
+using Base.Serialization.General;
+using PhoenixPoint.Tactical.Levels;
+using PhoenixPoint.Tactical.Levels.Damage;
+using UnityEngine;
+
+namespace PhoenixPoint.Tactical.Entities.Effects.DamageTypes
+{
+    [SerializeType(InheritCustomCreateFrom = typeof(EffectDef))]
+    [CreateAssetMenu(fileName = "SpawnVoxelDamageTypeEffectDef", menuName = "Defs/DamageTypes/SpawnVoxelDamageTypeEffect")]
+    public class SpawnVoxelDamageTypeEffectDef : DamageTypeBaseEffectDef
+    {     
+    }
+}

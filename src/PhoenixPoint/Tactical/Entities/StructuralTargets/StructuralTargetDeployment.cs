@@ -1,0 +1,158 @@
+using Base;
+using Base.Core;
+using Base.Entities;
+using Base.Levels;
+using Base.Serialization.General;
+using Base.UI;
+using Base.Utils.Maths;
+using PhoenixPoint.Common.Core;
+using PhoenixPoint.Common.Levels.Missions;
+using PhoenixPoint.Common.UI;
+using PhoenixPoint.Tactical.Entities.ActorsInstance;
+using PhoenixPoint.Tactical.Levels;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Serialization;
+
+namespace PhoenixPoint.Tactical.Entities.StructuralTargets
+{
+    // Token: 0x0200027E RID: 638
+    [SerializeType(InheritCustomCreateFrom = typeof(TacticalActorBase))]
+    public class StructuralTargetDeployment : TacticalActorBase
+    {
+        // Token: 0x1700034A RID: 842
+        // (get) Token: 0x06000F53 RID: 3923 RVA: 0x00015C25 File Offset: 0x00013E25
+        private StructuralTargetDeploymentDef StructuralTargetDeploymentDef
+        {
+            get
+            {
+                return (StructuralTargetDeploymentDef)BaseDef;
+            }
+        }
+
+        // Token: 0x1700034C RID: 844
+        // (get) Token: 0x06000F55 RID: 3925 RVA: 0x00015C7B File Offset: 0x00013E7B
+        // (set) Token: 0x06000F56 RID: 3926 RVA: 0x00015C83 File Offset: 0x00013E83
+        public int FacilityID { get; set; }
+
+        // Token: 0x06000F5C RID: 3932 RVA: 0x00091118 File Offset: 0x0008F318
+        protected override void OnEnterPlay()
+        {
+            // The level may not be set yet when entering play, so Initialize runs first; the
+            // mission lookup below needs TacticalLevel.
+            if (TacticalLevel == null)
+            {
+                Initialize();
+            }
+            base.OnEnterPlay();
+            TacMissionDef tacMissionDef = TacticalLevel.TacMissionDef;
+            // Spawn only when there is no mission def or the mission allows crate structural
+            // targets, and only once: a target restored by serialization is not spawned again.
+            if ((!(tacMissionDef != null) || tacMissionDef.MissionData.CrateStructuralTargets) && _spawnedStructuralTarget == null)
+            {
+                // Without a mission def the target spawns at full mission integrity (ratio 1).
+                _spawnedStructuralTarget = SpawnStructuralTarget(tacMissionDef != null ? tacMissionDef.MissionData.StructuralTargetsIntegrity : 1f);
+            }
+        }
+
+        // Token: 0x06000F5E RID: 3934 RVA: 0x00091168 File Offset: 0x0008F368
+        public IEnumerable<Transform> GetRootObjects()
+        {
+            // Nulls are filtered and duplicates removed, so a root list that also holds this
+            // transform yields it once.
+            if (UseSelfAsRootObject)
+            {
+                return (from t in Global.Enumerate(new Transform[]
+                    {
+                        transform
+                    }).Concat(_rootObjects)
+                    where t != null
+                    select t).Distinct();
+            }
+            return (from t in _rootObjects
+                    where t != null
+                    select t).Distinct();
+        }
+
+        // Token: 0x06000F5F RID: 3935 RVA: 0x000916A4 File Offset: 0x0008F8A4
+        private StructuralTarget SpawnStructuralTarget(float initalHealthRatio = 1f)
+        {
+            // Builds instance data from the def's component set; the view element is overridden
+            // only when one is assigned on this deployment.
+            TacActorData tacActorData = new TacActorData
+            {
+                ComponentSetTemplate = StructuralTargetDeploymentDef.ComponentSet
+            };
+            if (ViewElementDef != null)
+            {
+                tacActorData.ViewElementDef = ViewElementDef;
+            }
+            var baseData = tacActorData.GenerateInstanceData();
+            // Assumes the component set generates StructuralTargetInstanceData; any other type
+            // makes the cast null and the next line throws.
+            StructuralTargetInstanceData structuralTargetInstanceData = baseData as StructuralTargetInstanceData;
+            structuralTargetInstanceData.FacilityID = FacilityID;
+            structuralTargetInstanceData.UIElementWorldOffset = UIElementWorldOffset;
+            structuralTargetInstanceData.UIElementScreenOffset = UIElementScreenOffset;
+            // Health is the product of both ratios, rounded. Example: MaxHealth 200,
+            // StartingHealthRatio 0.5, mission integrity 0.3 gives 30.
+            structuralTargetInstanceData.Health = Mathf.RoundToInt(MaxHealth * StartingHealthRatio * initalHealthRatio);
+            structuralTargetInstanceData.Armor = MaxArmor;
+            structuralTargetInstanceData.Source = this;
+            // Only logs; a target at 5 HP or below is still spawned.
+            if (Utl.LesserThanOrEqualTo(structuralTargetInstanceData.Health, 5f, 1E-05f))
+            {
+                Debug.Log(string.Format("Spawning {0} structural target with low health: {1:0.00} HP. StartingHealthRatio {2}. InitialHealthRatio {3}.", name, structuralTargetInstanceData.Health, StartingHealthRatio, initalHealthRatio), this);
+            }
+            StructuralTarget structuralTarget = ActorSpawner.SpawnActor<StructuralTarget>(tacActorData.GenerateInstanceComponentSetDef(), baseData);
+            GameObject gameObject = structuralTarget.gameObject;
+            Transform transform = base.transform;
+            // Position is snapped on X and Z to the tactical grid; rotation and scale are copied
+            // unchanged.
+            gameObject.transform.position = TacticalMap.SnapXZToGrid(transform.position);
+            gameObject.transform.rotation = transform.rotation;
+            gameObject.transform.localScale = transform.localScale;
+            // Deployment is linked before DoEnterPlay so the target can reach its source during
+            // entering play.
+            structuralTarget.Deployment = this;
+            structuralTarget.DoEnterPlay();
+            return structuralTarget;
+        }
+
+        // Token: 0x0400086E RID: 2158
+        [SerializeField]
+        [FormerlySerializedAs("RootObjects")]
+        private List<Transform> _rootObjects;
+
+        // Token: 0x0400086F RID: 2159
+        public ViewElementDef ViewElementDef;
+
+        // Token: 0x04000870 RID: 2160
+        public bool UseSelfAsRootObject = true;
+
+        // Token: 0x04000871 RID: 2161
+        [Header("Gameplay")]
+        public int MaxHealth;
+
+        // Token: 0x04000872 RID: 2162
+        public int MaxArmor;
+
+        // Token: 0x04000873 RID: 2163
+        public int StructuralValue;
+
+        // Token: 0x04000874 RID: 2164
+        [Header("Visuals")]
+        public Vector3 UIElementWorldOffset = Vector3.zero;
+
+        // Token: 0x04000875 RID: 2165
+        public Vector3 UIElementScreenOffset = Vector3.zero;
+
+        // Token: 0x04000876 RID: 2166
+        public float StartingHealthRatio = 1f;
+
+        // Token: 0x04000877 RID: 2167
+        [SerializeMember]
+        private StructuralTarget _spawnedStructuralTarget;
+    }
+}

@@ -1,0 +1,42 @@
+using Base.Defs;
+using Base.Eventus;
+using PhoenixPoint.Tactical.Eventus.Contexts;
+using PhoenixPoint.Tactical.Entities;
+using UnityEngine;
+
+namespace PhoenixPoint.Tactical.Eventus.Filters
+{
+  /// <summary>
+  /// Runs one filter list against the sender and another against the receiving actor; all must
+  /// pass.
+  /// </summary>
+  [CreateAssetMenu(fileName = "TacActorsInteractingEventFilterDef", menuName = "Defs/Events/Actors Interacting Filter", order = 210)]
+  [DontCreateDefaultDefInstance]
+  public class TacActorsInteractingEventFilterDef : BaseEventFilterDef
+  {
+    public BaseEventFilterDef[] SourceActorFilters;
+    public BaseEventFilterDef[] TargetActorFilters;
+
+    public override bool ShouldPlayEvent(BaseEventContext context)
+    {
+      var context1 = (TacActorEventContext) context;
+      // Swaps roles: the sender becomes the actor, so actor-based filters judge the source. The
+      // sender must be a TacticalActor or the cast throws.
+      var context2 = new TacActorEventContext(context1.Actor, (TacticalActor) context1.Sender, context1.TargetTransform, context1.AbilityTarget);
+      var sourceActorFilters = this.SourceActorFilters;
+      for (int index = 0; index < sourceActorFilters.Length; ++index)
+      {
+        if (!sourceActorFilters[index].ShouldPlayEvent(context2))
+          return false;
+      }
+      var targetActorFilters = this.TargetActorFilters;
+      for (int index = 0; index < targetActorFilters.Length; ++index)
+      {
+        // Target filters see the original context, where the actor is the receiver.
+        if (!targetActorFilters[index].ShouldPlayEvent(context1))
+          return false;
+      }
+      return true;
+    }
+  }
+}

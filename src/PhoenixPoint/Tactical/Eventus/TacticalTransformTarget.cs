@@ -1,0 +1,13 @@
+namespace PhoenixPoint.Tactical.Eventus {
+   /// <summary>
+   /// SourceActor is 0 and is the default.
+   /// </summary>
+   public enum TacticalTransformTarget {
+      
+      SourceActor,
+      
+      TargetActor,
+      
+      SourceActiveEquipment,
+   }
+}

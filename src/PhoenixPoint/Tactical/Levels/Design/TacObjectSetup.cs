@@ -1,0 +1,22 @@
+using Base.Core;
+using Base.Eventus;
+using Base.Levels;
+using Base.UI.MapLocationSelector;
+using Base.Utils.GameConsole;
+using PhoenixPoint.Common.Entities.GameTagsTypes;
+using PhoenixPoint.Tactical.Levels.Destruction;
+using PhoenixPoint.Tactical.View;
+using UnityEngine;
+using UnityEngine.AI;
+using static Cinemachine.CinemachineTargetGroup;
+
+namespace PhoenixPoint.Tactical.Levels.Design
+{
+    /// <summary>
+    /// Empty marker component that runs in edit mode as well.
+    /// </summary>
+    [ExecuteInEditMode]
+    public class TacObjectSetup : MonoBehaviour
+    {
+    }
+}

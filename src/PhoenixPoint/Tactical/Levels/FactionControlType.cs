@@ -1,0 +1,11 @@
+namespace PhoenixPoint.Tactical.Levels {
+   /// <summary>
+   /// Human is 0, so the default is human control.
+   /// </summary>
+   public enum FactionControlType {
+      
+      Human,
+      
+      AI,
+   }
+}

@@ -1,0 +1,484 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Base;
+using Base.Core;
+using Base.Defs;
+using Base.Levels;
+using Base.Levels.Entities;
+using Base.Levels.Layers;
+using Base.Levels.SceneObjectIds;
+using Base.Serialization.General;
+using Base.UI;
+using Base.Utils;
+using Base.Utils.GameConsole;
+using PhoenixPoint.Common.Core;
+using PhoenixPoint.Common.Levels.Missions;
+using PhoenixPoint.Common.Levels.Params;
+using PhoenixPoint.Tactical.Entities;
+using PhoenixPoint.Tactical.Levels.ActorDeployment;
+using PhoenixPoint.Tactical.Levels.FactionEffects;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace PhoenixPoint.Tactical.Levels.Missions
+{
+	[SerializeType(InheritCustomCreateFrom = typeof(Defineable))]
+	public class TacMission : Defineable
+	{
+		public BaseDef BaseDef { get; set; }
+
+		public TacMissionDef TacMissionDef
+		{
+			get
+			{
+				return this.Def<TacMissionDef>();
+			}
+		}
+
+		public TacticalLevelController TacticalLevel { get; protected set; }
+
+		public SceneLayerManager LayerManager { get; protected set; }
+
+		public SharedData SharedData
+		{
+			get
+			{
+				return this.TacticalLevel.SharedData;
+			}
+		}
+
+		public TacDeploymentRulesDef DeploymentRules { get; private set; }
+
+		private TacMissionData TacMissionData
+		{
+			get
+			{
+				return this.TacMissionDef.MissionData;
+			}
+		}
+
+		/// <summary>
+		/// Problems is static, so entries collect across missions until something clears the list.
+		/// </summary>
+		public static void ReportProblem(string message, UnityEngine.Object context = null)
+		{
+			Debug.LogError(message, context);
+			TacMission.Problems.Add(new TacMission.DeploymentProblem
+			{
+				Message = message,
+				Context = context
+			});
+		}
+
+		public void Init(BaseDef def, DefRepository repo)
+		{
+			this.BaseDef = def;
+		}
+
+		public void SetTacticalLevel(TacticalLevelController level)
+		{
+			this.TacticalLevel = level;
+			this._levelParams = level.TacticalGameParams;
+			this.LayerManager = level.GetComponent<SceneLayerManager>();
+			// Order matters: participant kinds must be set before mission relations, which look
+			// factions up by ParticipantKind, and default relations are set first so mission
+			// relations override them.
+			this.InitSceneLayers();
+			this.SetParticipantKindsAndEffects();
+			this.SetDefaultFactionRelations();
+			this.SetMissionFactionRelations();
+			this.DeploymentRules = this.TacMissionDef.MissionData.MissionType.DefaultDeploymentRules;
+			this.RunMissionActivators();
+		}
+
+		/// <summary>
+		/// Assigns each faction its mission role and experience multiplier and applies the
+		/// mission's faction effects, skipping effects the faction already has so a reload does not
+		/// stack them.
+		/// </summary>
+		private void SetParticipantKindsAndEffects()
+		{
+			TacticalFaction tacticalFaction = this.TacticalLevel.GetTacticalFaction(this.TacticalLevel.TacticalLevelControllerDef.EnvironmentFaction);
+			tacticalFaction.ParticipantKind = TacMissionParticipant.Environment;
+			foreach (TacticalFaction tacticalFaction2 in this.TacticalLevel.Factions)
+			{
+				TacMissionFactionData tacMissionFactionData = this.TacMissionData.MissionParticipants.FirstOrDefault((TacMissionFactionData f) => f.FactionDef == tacticalFaction2.Faction.FactionDef);
+				if (tacMissionFactionData != null)
+				{
+					tacticalFaction2.ParticipantKind = tacMissionFactionData.ParticipantKind;
+					tacticalFaction2.ExperienceMutliplier = tacMissionFactionData.ExperienceMultiplier;
+					// Only the level's environment faction may be the Environment participant, and
+					// it may be nothing else; a mismatch is logged but still applied.
+					if (tacticalFaction2 != tacticalFaction && tacticalFaction2.ParticipantKind == TacMissionParticipant.Environment)
+					{
+						Debug.LogError(string.Format("Environment participant should always be Environment faction, not {0}, {1}", tacticalFaction2, TacMissionDef.name), TacMissionDef);
+					}
+					if (tacticalFaction2 == tacticalFaction && tacticalFaction2.ParticipantKind != TacMissionParticipant.Environment)
+					{
+						Debug.LogError(string.Format("Environment faction should always be Environment participant, not {0}, {1}", tacticalFaction2.ParticipantKind, TacMissionDef.name), TacMissionDef);
+					}
+					if (tacMissionFactionData.ActorModifierEffects != null && tacMissionFactionData.ActorModifierEffects.Count != 0)
+					{
+						foreach (TacticalFactionEffectDef factionEffectDef in tacMissionFactionData.ActorModifierEffects.OfType<TacticalFactionEffectDef>())
+						{
+							if (!tacticalFaction2.HasFactionEffect((TacticalFactionEffect e) => e.TacticalFactionEffectDef == factionEffectDef))
+							{
+								TacticalFactionEffect.ApplyToFaction(tacticalFaction2.Repo, factionEffectDef, tacticalFaction2, null, false);
+							}
+						}
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Baseline: environment is neutral to everyone, wild beasts are hostile to everyone
+		/// including themselves, and every other faction is friendly to itself.
+		/// </summary>
+		private void SetDefaultFactionRelations()
+		{
+			TacticalFaction tacticalFaction = this.TacticalLevel.GetTacticalFaction(this.TacticalLevel.TacticalLevelControllerDef.EnvironmentFaction);
+			TacticalFaction tacticalFaction2 = this.TacticalLevel.GetTacticalFaction(this.TacticalLevel.TacticalLevelControllerDef.WildBeastFaction);
+			TacticalFaction.SetMutualRelation(tacticalFaction, tacticalFaction, FactionRelation.Neutral);
+			TacticalFaction.SetMutualRelation(tacticalFaction2, tacticalFaction2, FactionRelation.Enemy);
+			foreach (TacticalFaction tacticalFaction3 in this.TacticalLevel.Factions)
+			{
+				if (tacticalFaction3 != tacticalFaction && tacticalFaction3 != tacticalFaction2)
+				{
+					TacticalFaction.SetMutualRelation(tacticalFaction3, tacticalFaction3, FactionRelation.Friend);
+					TacticalFaction.SetMutualRelation(tacticalFaction, tacticalFaction3, FactionRelation.Neutral);
+					TacticalFaction.SetMutualRelation(tacticalFaction2, tacticalFaction3, FactionRelation.Enemy);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Each pair uses the first faction with the given participant kind; a pair with a missing
+		/// side is logged and skipped.
+		/// </summary>
+		private void SetMissionFactionRelations()
+		{
+			MutualParticipantsRelations[] participantsRelations = this.TacMissionData.MissionType.ParticipantsRelations;
+			for (int i = 0; i < participantsRelations.Length; i++)
+			{
+				MutualParticipantsRelations relation = participantsRelations[i];
+				TacticalFaction tacticalFaction = this.TacticalLevel.Factions.FirstOrDefault((TacticalFaction f) => f.ParticipantKind == relation.FirstParticipant);
+				TacticalFaction tacticalFaction2 = this.TacticalLevel.Factions.FirstOrDefault((TacticalFaction f) => f.ParticipantKind == relation.SecondParticipant);
+				if (tacticalFaction == null)
+				{
+					Debug.LogError(string.Format("No faction for relation participant {0}", relation.FirstParticipant));
+				}
+				else if (tacticalFaction2 == null)
+				{
+					Debug.LogError(string.Format("No faction for relation participant {0}", relation.SecondParticipant));
+				}
+				else
+				{
+					TacticalFaction.SetMutualRelation(tacticalFaction, tacticalFaction2, relation.MutualRelation);
+				}
+			}
+		}
+
+		public static void PrepareMissionActivators()
+		{
+			for (int i = 0; i < SceneManager.sceneCount; i++)
+			{
+				Scene sceneAt = SceneManager.GetSceneAt(i);
+				if (sceneAt.isLoaded)
+				{
+					foreach (GameObject rootObject in sceneAt.GetRootGameObjects())
+					{
+						foreach (Transform transform in UnityUtil.GetTransformsInChildrenStable(rootObject))
+						{
+							// Activators must start active so RunMissionActivators can find them
+							// and decide their state; only inactive objects carrying one of the
+							// two activator components are switched on.
+							if (!transform.gameObject.activeSelf && (transform.GetComponent<TacMissionObjectActivator>() != null || transform.GetComponent<TacMissionDeploymentSetActivator>() != null))
+							{
+								transform.gameObject.SetActive(true);
+							}
+						}
+					}
+				}
+			}
+		}
+
+		private void RunMissionActivators()
+		{
+			List<TacMissionDeploymentSetActivator> list = new List<TacMissionDeploymentSetActivator>();
+			List<TacMissionDeploymentSetActivator> list2 = new List<TacMissionDeploymentSetActivator>();
+			Action<Transform> action = delegate (Transform transform)
+			{
+				foreach (TacticalActorBase tacticalActorBase in transform.GetComponentsInChildren<TacticalActorBase>())
+				{
+					if (tacticalActorBase.InPlay)
+					{
+						tacticalActorBase.OnExitPlay();
+					}
+				}
+			};
+			for (int i = 0; i < SceneManager.sceneCount; i++)
+			{
+				Scene sceneAt = SceneManager.GetSceneAt(i);
+				if (sceneAt.isLoaded)
+				{
+					foreach (GameObject rootObject in sceneAt.GetRootGameObjects())
+					{
+						foreach (Transform transform2 in UnityUtil.GetTransformsInChildrenStable(rootObject))
+						{
+							Component component = transform2;
+							TacMissionObjectActivator component2 = component.GetComponent<TacMissionObjectActivator>();
+							TacMissionDeploymentSetActivator component3;
+							if (component2 != null)
+							{
+								bool flag = component2.Missions.Contains(this.TacMissionData.MissionType);
+								if (!flag)
+								{
+									// Actors leave play before their object is deactivated,
+									// matching the deployment set handling below.
+									action(component2.transform);
+								}
+								Debug.Log(string.Format("Applying activator {0} to {1}", component2.name, flag), component2);
+								component2.gameObject.SetActive(flag);
+							}
+							component3 = component.GetComponent<TacMissionDeploymentSetActivator>();
+							if (component3 != null)
+							{
+								list.Add(component3);
+								if (component3.Missions.Contains(this.TacMissionData.MissionType))
+								{
+									list2.Add(component3);
+								}
+							}
+						}
+					}
+				}
+			}
+			if (list.Count > 0)
+			{
+				// With no activator matching the mission type, -1 is the marker that no deployment
+				// set is chosen; a random pick is then overwritten when a saved set id is present.
+				int num = (list2.Count > 0) ? (this.SharedData.Random.Next() % list2.Count) : -1;
+				if (this.DeploymentSetId.IsValid)
+				{
+					TacMissionDeploymentSetActivator tacMissionDeploymentSetActivator = SceneObjectIdsComponent.GetObjectById(this.DeploymentSetId, SceneManager.GetActiveScene(), true)?.GetComponent<TacMissionDeploymentSetActivator>();
+					if (tacMissionDeploymentSetActivator != null)
+					{
+						// A saved set restores the choice made before saving, so a reloaded game
+						// keeps the same deployment set instead of rolling a new one.
+						num = list2.IndexOf(tacMissionDeploymentSetActivator);
+						if (num == -1)
+						{
+							Debug.LogError("Loaded game with " + tacMissionDeploymentSetActivator.name + " deployment set, but it doesn't match the currently loaded mission type " + this.TacMissionData.MissionType.name, tacMissionDeploymentSetActivator);
+							// Falls back to the first matching set; if no set matches, list2 is
+							// empty and the index is not used because the selection below checks
+							// the count first.
+							num = 0;
+						}
+					}
+					else
+					{
+						Debug.LogError("Loaded game with saved deployment set that is missing from the level. It was probably deleted. Using random deployment set.");
+					}
+				}
+				// When nothing matches the mission, every deployment set activator below is
+				// switched off.
+				TacMissionDeploymentSetActivator tacMissionDeploymentSetActivator2 = (list2.Count > 0) ? list2[num] : null;
+				foreach (TacMissionDeploymentSetActivator tacMissionDeploymentSetActivator3 in list)
+				{
+					bool flag2 = tacMissionDeploymentSetActivator3 == tacMissionDeploymentSetActivator2;
+					if (!flag2)
+					{
+						// Actors under a set being disabled are taken out of play first, so no
+						// in-play actor stays registered on an inactive object.
+						action(tacMissionDeploymentSetActivator3.transform);
+					}
+					Debug.Log(string.Format("Applying deployment set activator {0} to {1}", tacMissionDeploymentSetActivator3.name, flag2), tacMissionDeploymentSetActivator3);
+					tacMissionDeploymentSetActivator3.gameObject.SetActive(flag2);
+				}
+				if (tacMissionDeploymentSetActivator2)
+				{
+					// The chosen set's id is stored so a saved game reloads the same set; it is
+					// only updated when a set was actually chosen.
+					this.DeploymentSetId = SceneObjectIdsComponent.GetIdInScene(tacMissionDeploymentSetActivator2.gameObject, tacMissionDeploymentSetActivator2.gameObject.scene, false);
+					return;
+				}
+			}
+			else if (this.DeploymentSetId.IsValid)
+			{
+				Debug.LogError("Loaded game doesn't have any deployment sets matching the current mission, but has saved deployment set. Will do nothing.");
+			}
+		}
+
+		public void OnLevelStart()
+		{
+			this.InitDeployZones();
+			// A null list means a fresh level: spawns are built and turn 0 is deployed. A list
+			// loaded from a save is only re-initialized, without deploying again.
+			if (this.ParticipantSpawns == null)
+			{
+				this.ParticipantSpawns = new List<TacParticipantSpawn>();
+				HashSet<TacMissionFactionData> hashSet = new HashSet<TacMissionFactionData>(from mp in this.TacMissionData.MissionParticipants
+				where mp.ParticipantKind != TacMissionParticipant.None
+				select mp);
+				// Participants named in OrderOfDeployment are spawned first, in that order; the
+				// rest follow in set order. Participants of kind None never get a spawn.
+				foreach (TacMissionParticipant participantKind in this.DeploymentRules.OrderOfDeployment)
+				{
+					TacMissionFactionData tacMissionFactionData = hashSet.FirstOrDefault((TacMissionFactionData mp) => mp.ParticipantKind == participantKind);
+					if (tacMissionFactionData != null)
+					{
+						hashSet.Remove(tacMissionFactionData);
+						this.ParticipantSpawns.Add(new TacParticipantSpawn(tacMissionFactionData, this));
+					}
+				}
+				this.ParticipantSpawns.AddRange(hashSet.Select((TacMissionFactionData mp) => new TacParticipantSpawn(mp, this)));
+				using (List<TacParticipantSpawn>.Enumerator enumerator2 = this.ParticipantSpawns.GetEnumerator())
+				{
+					while (enumerator2.MoveNext())
+					{
+						TacParticipantSpawn tacParticipantSpawn = enumerator2.Current;
+						tacParticipantSpawn.Initialize();
+						tacParticipantSpawn.DeployForTurn(0);
+					}
+					return;
+				}
+			}
+			foreach (TacParticipantSpawn tacParticipantSpawn2 in this.ParticipantSpawns)
+			{
+				tacParticipantSpawn2.Initialize();
+			}
+		}
+
+		private void InitSceneLayers()
+		{
+			this.LayerManager.SetLayerTags(this._levelParams.MapPlotGenerationData.Tags);
+		}
+
+		private void InitDeployZones()
+		{
+			using (List<TacticalDeployZone>.Enumerator enumerator = this.TacticalLevel.Map.GetActors<TacticalDeployZone>(null).ToList<TacticalDeployZone>().GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					TacticalDeployZone tacticalDeployZone = enumerator.Current;
+					// Zones for a participant absent from this mission keep their faction but lose
+					// their participant kind.
+					if (tacticalDeployZone.MissionParticipant != TacMissionParticipant.None)
+					{
+						TacMissionFactionData missionFactionData = this.GetMissionFactionData(tacticalDeployZone.MissionParticipant);
+						if (missionFactionData == null)
+						{
+							tacticalDeployZone.SetFaction(tacticalDeployZone.TacticalFaction, TacMissionParticipant.None);
+						}
+						else
+						{
+							tacticalDeployZone.SetFaction(this.TacticalLevel.GetTacticalFaction(missionFactionData.FactionDef), tacticalDeployZone.MissionParticipant);
+						}
+					}
+				}
+			}
+		}
+
+		public TacMissionFactionData GetMissionFactionData(TacMissionParticipant participant)
+		{
+			return this.TacMissionData.MissionParticipants.FirstOrDefault((TacMissionFactionData p) => p.ParticipantKind == participant);
+		}
+
+		public TacMissionFactionData GetMissionFactionData(TacticalFactionDef tacticalFactionDef)
+		{
+			return this.TacMissionData.MissionParticipants.FirstOrDefault((TacMissionFactionData p) => p.FactionDef == tacticalFactionDef.FactionDef);
+		}
+
+		public void OnLevelEnd()
+		{
+			this.ParticipantSpawns = null;
+		}
+
+		public TacParticipantSpawn GetParticipantSpawn(TacticalFaction faction)
+		{
+			// Throws if called while ParticipantSpawns is null, that is after OnLevelEnd or before
+			// OnLevelStart.
+			return this.ParticipantSpawns.FirstOrDefault((TacParticipantSpawn p) => p.MissionFactionData.FactionDef == faction.Faction.FactionDef);
+		}
+
+		public void OnNewTurn(TacticalFaction prevFaction, TacticalFaction nextFaction)
+		{
+			TacParticipantSpawn tacParticipantSpawn = this.GetParticipantSpawn(nextFaction);
+			if (tacParticipantSpawn == null)
+			{
+				return;
+			}
+			// Turn numbers are offset by one because turn 0 is deployed at level start.
+			tacParticipantSpawn.DeployForTurn(nextFaction.TurnNumber + 1);
+		}
+
+		public bool HasFinishedDeploying(TacticalDeployZone zone)
+		{
+			TacParticipantSpawn participantSpawn = this.GetParticipantSpawn(zone.TacticalFaction);
+			// Zones of a faction with no spawn count as finished deploying.
+			return participantSpawn == null || participantSpawn.HasFinishedDeploying();
+		}
+
+		public void WriteDebugInfo(TextWriter writer, string prefix)
+		{
+			writer.WriteLine(prefix + "[TacticalMission]");
+			writer.WriteLine(prefix + "  MissionDef: " + this.TacMissionDef?.name);
+			writer.WriteLine(prefix + "  MissionTypeDef: " + this.TacMissionDef?.MissionData.MissionType.name);
+			// Prints -1 when no mission def is set.
+			writer.WriteLine(prefix + "  StructuralTargetsIntegrity: " + (this.TacMissionDef?.MissionData.StructuralTargetsIntegrity ?? -1f));
+			writer.WriteLine(prefix + "  DeploymentRules: " + this.DeploymentRules?.name);
+			if (this.ParticipantSpawns != null)
+			{
+				writer.WriteLine(prefix + "  TacParticipantSpawns: " + this.ParticipantSpawns.Count);
+				writer.WriteLine(prefix + "    ~~ C-Chance, DC-DeploymentCost, U-Unique, P-Priority, I-Initial, R-Reinforcement ~~");
+				foreach (TacParticipantSpawn tacParticipantSpawn in this.ParticipantSpawns)
+				{
+					// Spawns with no deployment points print only their participant kind and
+					// total.
+					if (tacParticipantSpawn.DeploymentPointsTotal > 0f)
+					{
+						tacParticipantSpawn.WriteDebugInfo(writer, prefix + "    ");
+					}
+					else
+					{
+						writer.WriteLine(prefix + "    [TacParticipantSpawn]");
+						writer.WriteLine(prefix + "    " + string.Format("    {0} with {1} deployment points.", tacParticipantSpawn.ParticipantKind, tacParticipantSpawn.DeploymentPointsTotal));
+					}
+				}
+			}
+		}
+
+		[ConsoleCommand(Command = "mission_details", Description = "displays mission details.")]
+		public static void MissionDetails(IConsole console)
+		{
+			TacticalLevelController component = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>();
+			if (component == null)
+			{
+				return;
+			}
+			StringWriter stringWriter = new StringWriter();
+			component.TacMission.WriteDebugInfo(stringWriter, "");
+			console.WriteLine(stringWriter.ToString(), Array.Empty<object>());
+		}
+
+		[SerializeMember]
+		public List<TacParticipantSpawn> ParticipantSpawns;
+
+		[SerializeMember]
+		private SceneObjectId DeploymentSetId;
+
+		private TacticalGameParams _levelParams;
+
+		public static readonly List<TacMission.DeploymentProblem> Problems = new List<TacMission.DeploymentProblem>();
+
+		public struct DeploymentProblem
+		{
+			public string Message;
+
+			public object Context;
+		}
+	}
+}

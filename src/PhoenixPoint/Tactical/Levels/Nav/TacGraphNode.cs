@@ -1,0 +1,94 @@
+using Base.Levels;
+using Base.Serialization.General;
+using Base.Utils.Maths;
+using PhoenixPoint.Common.Utils;
+using UnityEngine;
+
+namespace PhoenixPoint.Tactical.Levels.Nav
+{
+	[SerializeType]
+	public class TacGraphNode : Base.Levels.Nav.Tiled.GraphNode
+	{
+		protected Plane _plane;
+
+		protected TacticalMap TacticalMap => (TacticalMap)base.Graph.NavMeshMap;
+
+		protected TacGraphNode()
+		{
+		}
+
+		public TacGraphNode(Vector3 center, Base.Levels.Nav.Tiled.NodeAreas areas)
+			: base(center, areas)
+		{
+		}
+
+		/// <summary>
+		/// Fits a plane to floor heights sampled at the centre and four corners at 0.375 of the
+		/// node size; a zero normal marks it as not yet computed.
+		/// </summary>
+		public Plane GetPlane()
+		{
+			if (Utl.IsZero(_plane.normal, 1E-05f))
+			{
+				Vector3 vector = NodeSize * 0.375f;
+				Vector3[] array = new Vector3[5]
+				{
+					Vector3.zero,
+					new Vector3(0f - vector.x, 0f, 0f - vector.z),
+					new Vector3(0f - vector.x, 0f, vector.z),
+					new Vector3(vector.x, 0f, 0f - vector.z),
+					new Vector3(vector.x, 0f, vector.z)
+				};
+				Matrix matrix = new Matrix(array.Length, 1);
+				Matrix matrix2 = new Matrix(array.Length, 3);
+				Matrix matrix3 = new Matrix(3, 1);
+				Base.Levels.Nav.NavAreas navAreas = new Base.Levels.Nav.NavAreas(_originalAreas.AreaMask);
+				float slope = TacticalMap.MaxSlopeForNavAreas(navAreas);
+				LayerMask mask = TacticalMap.LayersForNavAreas(navAreas) & (int)UnityLayers.FloorAllMask;
+				// Casts start this far above each sample: half node height times tan of the max
+				// slope.
+				float num = NodeSize.y / 2f * Mathf.Tan(Mathf.Deg2Rad * slope);
+				Vector3 vector2 = new Vector3(0f, num, 0f);
+				for (int i = 0; i < array.Length; i++)
+				{
+					Vector3 start = Center + array[i] + vector2;
+					CastResult castResult = TacticalMap.CastFirstFloorAt(start, mask);
+					// Misses or hits too far below fall back to the centre height, keeping the fit
+					// near level.
+					Vector3 vector3 = ((!castResult.IsValid || castResult.Point.y < Center.y - num) ? new Vector3(start.x, Center.y, start.z) : castResult.Point);
+					matrix[i, 0] = vector3.y;
+					matrix2[i, 0] = 1f;
+					matrix2[i, 1] = vector3.x;
+					matrix2[i, 2] = vector3.z;
+				}
+				// Least squares y = d + a x + b z; the plane normal is then (a, -1, b) and
+				// distance d, both normalised.
+				Matrix.RegressLinear(matrix2, matrix, matrix3);
+				float x = matrix3[1, 0];
+				float y = -1f;
+				float z = matrix3[2, 0];
+				float d = matrix3[0, 0];
+				Vector3 vector4 = new Vector3(x, y, z);
+				float magnitude = vector4.magnitude;
+				vector4 /= magnitude;
+				d /= magnitude;
+				_plane.normal = vector4;
+				_plane.distance = d;
+			}
+			return _plane;
+		}
+
+		public override Vector3 GetSurfaceNormal(float x, float z)
+		{
+			return GetPlane().normal;
+		}
+
+		public override float GetSurfaceY(float x, float z)
+		{
+			Plane plane = GetPlane();
+			// Solves the plane equation for y at (x, z); relies on a nonzero normal.y, which the
+			// -1 term guarantees.
+			return (0f - (plane.normal.x * x + plane.normal.z * z + plane.distance)) / plane.normal.y;
+		}
+	}
+}

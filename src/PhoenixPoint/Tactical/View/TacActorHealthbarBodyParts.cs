@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Base;
+using Base.Entities.Statuses;
+using Base.UI;
+using Base.Utils.Maths;
+using PhoenixPoint.Common.Entities.Addons;
+using PhoenixPoint.Tactical.Entities;
+using PhoenixPoint.Tactical.Entities.Equipments;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace PhoenixPoint.Tactical.View
+{
+    // Token: 0x020011E7 RID: 4583
+    public class TacActorHealthbarBodyParts : MonoBehaviour
+    {
+        // Token: 0x06007DF6 RID: 32246 RVA: 0x0048AA28 File Offset: 0x00488C28
+        public void SetBodyParts(IEnumerable<ItemSlot> actorSlots)
+        {
+            if (CharacterAddonsManagerDef == null)
+            {
+                Debug.LogError("No CharacterAddonsManagerDef set for body part health icons group at " + base.name, this);
+            }
+
+            if (_partsGroups == null)
+            {
+                // Children are collected once on first call and cached, so icon groups added under
+                // this transform later are never seen.
+                _partsGroups = UnityUtil.GetChildren(base.transform).Select((Transform tx) => tx.gameObject).ToArray();
+            }
+            
+            foreach (GameObject o in _partsGroups)
+            {
+                o.SetActive(false);
+            }
+
+            bool flag = false;
+            foreach (ItemSlot slot in actorSlots)
+            {
+                // Matches by name suffix, so a child named for one slot can also match a longer
+                // slot name that ends the same way; the first match wins.
+                GameObject gameObject = _partsGroups.FirstOrDefault((GameObject go) => go.name.EndsWith(slot.GetSlotName()));
+                if (gameObject == null)
+                {
+                    Debug.LogError("Couldn't find health bar body part icon for slot " + slot.GetSlotName() + " in group " + base.name, this);
+                }
+                else
+                {
+                    StatusStat health = slot.GetHealth();
+                    // A part with no maximum health (below 1e-5) has no icon at all rather than a
+                    // disabled one.
+                    if (health.Max < 1E-05f)
+                    {
+                        gameObject.SetActive(false);
+                    }
+                    else
+                    {
+                        gameObject.SetActive(true);
+                        bool flag2 = health.Value < health.Max;
+                        bool flag3 = health.Value < 1E-05f;
+                        if (flag2)
+                        {
+                            flag = true;
+                        }
+
+                        // Damaged and Disabled are exclusive: a part at zero health shows only
+                        // Disabled.
+                        UnityUtil.FindTransformInChildren(gameObject.transform, "Damaged").gameObject.SetActive(flag2 && !flag3);
+                        UnityUtil.FindTransformInChildren(gameObject.transform, "Disabled").gameObject.SetActive(flag3);
+                    }
+                }
+            }
+
+            // The whole group is hidden unless at least one shown part is below its maximum, so an
+            // unharmed soldier shows no icons.
+            base.gameObject.SetActive(flag);
+        }
+
+        // Token: 0x04006424 RID: 25636
+        public AddonsManagerDef CharacterAddonsManagerDef;
+
+        // Token: 0x04006426 RID: 25638
+        private GameObject[] _partsGroups;
+    }
+}

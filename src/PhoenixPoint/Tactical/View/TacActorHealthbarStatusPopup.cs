@@ -1,0 +1,175 @@
+using System;
+using Base;
+using Base.Localization;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace PhoenixPoint.Tactical.View
+{
+    // Token: 0x020011EA RID: 4586
+    public class TacActorHealthbarStatusPopup : MonoBehaviour
+    {
+        // Token: 0x170013E2 RID: 5090
+        // (get) Token: 0x06007DF8 RID: 32248 RVA: 0x0048AB73 File Offset: 0x00488D73
+        // (set) Token: 0x06007DF9 RID: 32249 RVA: 0x0048AB7B File Offset: 0x00488D7B
+        public TacActorHealthbarPopupInfo PopupInfo { get; private set; }
+
+        // Token: 0x06007DFA RID: 32250 RVA: 0x0048AB84 File Offset: 0x00488D84
+        public void SetData(TacActorHealthbarPopupInfo info, Sprite icon, string text, int? val)
+        {
+            _currentPopupInfo = info;
+            // Only sums when both the old and new values exist; a null on either side replaces the
+            // total, e.g. 5 then 3 shows 8, but 5 then null hides the number.
+            if (info.CumulativeValue && _currentVal != null && val != null)
+            {
+                val = _currentVal + val;
+            }
+
+            PopupInfo = info;
+            Image component = UnityUtil.FindTransformInChildren(base.transform, "Icon").GetComponent<Image>();
+            component.sprite = ((info.Icon == null) ? icon : info.Icon);
+            component.color = info.Color;
+            Text text2 = UnityUtil.FindTransformInChildren(base.transform, "Value").GetComponent<Text>();
+            Text text3 = UnityUtil.FindTransformInChildren(base.transform, "Label").GetComponent<Text>();
+            text2.gameObject.SetActive(val != null);
+            if (val != null)
+            {
+                text2.color = info.Color;
+                // A zero value gets no sign, so with ShowPlusSign 4 becomes "+4" and 0 stays "0".
+                if (info.ShowPlusSign && val > 0)
+                {
+                    text2.text = "+" + val;
+                }
+                else
+                {
+                    text2.text = val.ToString();
+                }
+            }
+
+            text3.color = info.Color;
+            if (info.AppendValue || info.AppendValueIfNotFound)
+            {
+                // The first text becomes the base; later texts are already prepended by
+                // AppendsWith before this runs.
+                if (string.IsNullOrEmpty(_currentText))
+                {
+                    _currentText = text;
+                }
+
+                string text4 = "";
+                if (info.MessageId == "BodyPartDisabled")
+                {
+                    text4 = "KEY_DISABLED_BODYPART_SUFFIX";
+                }
+                else if (info.MessageId == "BodyPartEnabled")
+                {
+                    text4 = "KEY_ENABLED_BODYPART_SUFFIX";
+                }
+
+                if (!string.IsNullOrEmpty(text4))
+                {
+                    // Wraps the joined part names in a localized suffix each time SetData runs, so
+                    // repeated calls wrap text that was already wrapped.
+                    _currentText = text4.LocalizeWithParams(new string[] { _currentText });
+                }
+            }
+            else
+            {
+                // A non-empty localized key always wins over the passed text; text is only the
+                // fallback.
+                _currentText =
+                    !string.IsNullOrEmpty(info.LocalizationKey.Localize() ) ? info.LocalizationKey.Localize() : (text ?? "");
+            }
+
+            text3.text = _currentText;
+            base.gameObject.SetActive(true);
+            // Restarting the timer lets a stacked or appended popup stay up a full Duration from
+            // its latest update.
+            base.CancelInvoke("DestroyGameObject");
+            base.Invoke("DestroyGameObject", Duration);
+            // Fading starts FadeDuration before destruction, e.g. Duration 3 and FadeDuration 1
+            // fade from second 2 to 3.
+            _startTime = Time.time + Duration - FadeDuration;
+            _currentVal = val;
+        }
+
+        // Token: 0x06007DFB RID: 32251 RVA: 0x0048ADC1 File Offset: 0x00488FC1
+        private void OnEnable()
+        {
+            // Remembers the prefab's alpha so the fade scales from it rather than from full
+            // opacity.
+            _initialAlpha = GetComponent<CanvasGroup>().alpha;
+        }
+
+        // Token: 0x06007DFC RID: 32252 RVA: 0x0048ADD4 File Offset: 0x00488FD4
+        private void Update()
+        {
+            // Before _startTime the factor exceeds 1 and is clamped, so the popup stays at the
+            // clamped alpha until fading begins.
+            float num = _initialAlpha * (1f - (Time.time - _startTime) / FadeDuration);
+            GetComponent<CanvasGroup>().alpha = Mathf.Clamp01(num);
+        }
+
+        // Token: 0x06007DFD RID: 32253 RVA: 0x0048AE14 File Offset: 0x00489014
+        private void DestroyGameObject()
+        {
+            Destroy(base.gameObject);
+        }
+
+        // Token: 0x06007DFE RID: 32254 RVA: 0x0048AE24 File Offset: 0x00489024
+        public bool StacksWith(TacActorHealthbarPopupInfo info, Sprite icon, string text, int? val)
+        {
+            string text2 = !string.IsNullOrEmpty(info.LocalizationKey.Localize()) ? info.LocalizationKey.Localize() : (text ?? "");
+            // Compares by reference to the info object and by the resolved text, so the same
+            // message with different text opens a separate popup.
+            return _currentPopupInfo == info && _currentText == text2;
+        }
+
+        // Token: 0x06007DFF RID: 32255 RVA: 0x0048AE80 File Offset: 0x00489080
+        public bool AppendsWith(TacActorHealthbarPopupInfo info, Sprite icon, string text, int? val)
+        {
+            if (info.MessageId != PopupInfo.MessageId)
+            {
+                return false;
+            }
+
+            // With AppendValueIfNotFound, a text already listed is absorbed without being added
+            // twice.
+            if (info.AppendValueIfNotFound && _currentText.Contains(text))
+            {
+                return true;
+            }
+
+            // Any other text is joined in front, newest first; this changes the popup's text even
+            // before SetData runs.
+            _currentText = text + ", " + _currentText;
+            return true;
+        }
+
+        // Token: 0x06007E01 RID: 32257 RVA: 0x00002BEA File Offset: 0x00000DEA
+        public TacActorHealthbarStatusPopup()
+        {
+        }
+
+        // Token: 0x0400643C RID: 25660
+        public float Duration;
+
+        // Token: 0x0400643D RID: 25661
+        public float FadeDuration;
+
+        // Token: 0x04006441 RID: 25665
+        private float _initialAlpha;
+
+        // Token: 0x04006442 RID: 25666
+        private float _startTime;
+
+        // Token: 0x0400643E RID: 25662
+        private TacActorHealthbarPopupInfo _currentPopupInfo;
+
+        // Token: 0x04006440 RID: 25664
+        private string _currentText;
+
+        // Token: 0x0400643F RID: 25663
+        private int? _currentVal;
+    }
+}

@@ -1,0 +1,122 @@
+using System;
+using System.Linq;
+using Base;
+using PhoenixPoint.Tactical.View.ViewStates;
+using UnityEngine;
+
+namespace PhoenixPoint.Tactical.View
+{
+    /// <summary>
+    /// Class that handles notification popups on actors actionpoints ui.
+    /// </summary>
+    // Token: 0x020011EB RID: 4587
+    public class TacActorHealthbarStatusPopups : MonoBehaviour
+    {
+        // Token: 0x170013E3 RID: 5091
+        // (get) Token: 0x06007E03 RID: 32259 RVA: 0x0048B110 File Offset: 0x00489310
+        public bool ShowingNotifications => _entryPrefab.transform.parent.childCount > 1;
+
+        // Token: 0x06007E04 RID: 32260 RVA: 0x0048B129 File Offset: 0x00489329
+        private void Awake()
+        {
+            // The template child stays inactive under the same parent as the live popups; every
+            // popup is a copy of it.
+            _entryPrefab = UnityUtil.FindTransformInChildren(base.transform, "UI_Status_00").gameObject;
+            _entryPrefab.SetActive(false);
+        }
+
+        // Token: 0x06007E05 RID: 32261 RVA: 0x0048B14C File Offset: 0x0048934C
+        public void AddStatusPopup(string messageId, Sprite icon = null, string text = null, int? val = null)
+        {
+            // 根据ID查找信息
+            TacActorHealthbarPopupInfo info = PopupsDef.PopupInfos.FirstOrDefault((TacActorHealthbarPopupInfo ppi) => ppi.MessageId == messageId);
+            if (info == null)
+            {
+                Debug.LogError("Cannot find status popup message named " + messageId + " in def " + PopupsDef);
+                return;
+            }
+
+            AddEntry(info, icon, text, val);
+        }
+
+        // Token: 0x06007E06 RID: 32262 RVA: 0x0048B1C0 File Offset: 0x004893C0
+        public void AddEntry(TacActorHealthbarPopupInfo info, Sprite icon = null, string text = null, int? val = null)
+        {
+            if (!info.ShowZeroValue && val != null && val == 0)
+            {
+                return;
+            }
+
+            Transform transform = null;
+            if (info.CumulativeValue)
+            {
+                // Stops at index 1 because child 0 is the inactive template, not a popup.
+                for (int i = base.transform.childCount - 1; i > 0; i--)
+                {
+                    Transform entry = base.transform.GetChild(i);
+                    if (entry.GetComponent<TacActorHealthbarStatusPopup>().StacksWith(info, icon, text, val))
+                    {
+                        transform = entry;
+                        // Moves the matched popup to the end of the sibling order so the refreshed
+                        // entry is drawn as the newest.
+                        UnityUtil.SortSiblings(base.transform, (a, b) => b == entry);
+                        break;
+                    }
+                }
+            }
+
+            if (info.AppendValue || info.AppendValueIfNotFound)
+            {
+                // Runs after the stacking search and can override its match when both flags are
+                // set.
+                for (int j = base.transform.childCount - 1; j > 0; j--)
+                {
+                    Transform transform2 = base.transform.GetChild(j);
+                    if (transform2.GetComponent<TacActorHealthbarStatusPopup>().AppendsWith(info, icon, text, val))
+                    {
+                        transform = transform2;
+                        break;
+                    }
+                }
+            }
+
+            if (transform == null)
+            {
+                // Clones the template, which starts inactive; SetData activates it.
+                transform = Instantiate(_entryPrefab).transform;
+                transform.SetParent(_entryPrefab.transform.parent, false);
+            }
+
+            transform.GetComponent<TacActorHealthbarStatusPopup>().SetData(info, icon, text, val);
+        }
+
+        // Token: 0x06007E07 RID: 32263 RVA: 0x0048B288 File Offset: 0x00489488
+        public void WaitForClear(Action onClear)
+        {
+            _onClear = onClear;
+        }
+
+        // Token: 0x06007E08 RID: 32264 RVA: 0x0048B291 File Offset: 0x00489491
+        public void LateUpdate()
+        {
+            // ShowingNotifications counts the template as one child, so clear means no popup
+            // besides it remains.
+            if (_onClear != null && !ShowingNotifications)
+            {
+                _onClear();
+                // The callback fires once and is then dropped; a second WaitForClear before
+                // clearing replaces the first.
+                _onClear = null;
+            }
+        }
+
+        // Token: 0x04006444 RID: 25668
+        public TacActorHealthbarPopupsDef PopupsDef;
+
+        // Token: 0x04006445 RID: 25669
+        private GameObject _entryPrefab;
+
+        // Token: 0x04006446 RID: 25670
+        private Action _onClear;
+    }
+}

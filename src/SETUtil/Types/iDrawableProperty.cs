@@ -1,0 +1,7 @@
+namespace SETUtil.Types
+{
+	public interface iDrawableProperty
+	{
+		void DrawAsProperty();
+	}
+}

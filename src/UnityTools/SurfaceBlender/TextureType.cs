@@ -1,0 +1,11 @@
+namespace UnityTools.SurfaceBlender
+{
+	public enum TextureType
+	{
+		/// <summary>
+		/// Default is the implicit 0.
+		/// </summary>
+		Default,
+		Normal
+	}
+}
