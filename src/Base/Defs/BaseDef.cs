@@ -37,7 +37,7 @@ public class DefTarget : Attribute
 }
 
 [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
-public class DontCreateDefaultDefInstance : Attribute
+public class DontCreateDefaultDefInstanceAttribute : Attribute
 {}
 
 /// <summary>Specifies that the #ref{Def} navigator shouldn't try to display this type inline and instead create an expand button.</summary>

@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Base.Core;
+using UnityEngine;
+
+namespace Base.Entities
+{
+    /// <summary>
+    /// Plays an actor's actions. Each channel plays one action at a time and keeps the others
+    /// waiting in order; when the playing action ends, the next waiting one starts.
+    /// </summary>
+    public class ActionComponent : MonoBehaviour
+    {
+        private readonly Dictionary<ActionChannel, List<PlayingAction>> _channels = new Dictionary<ActionChannel, List<PlayingAction>>();
+
+        private Timing Timing => GetComponent<TimeSource>()?.Timing ?? TimingScheduler.CurrentScheduler?.Timing;
+
+        private List<PlayingAction> Queue(ActionChannel channel)
+        {
+            if (!_channels.TryGetValue(channel, out List<PlayingAction> queue)) {
+                queue = new List<PlayingAction>();
+                _channels[channel] = queue;
+            }
+            return queue;
+        }
+
+        /// <summary>
+        /// Queues the action on the channel and starts it at once when the channel is idle.
+        /// With includingWaiting it waits behind the actions already waiting too; without, it
+        /// goes right after the playing one.
+        /// </summary>
+        public PlayingAction PlayAction(ActionChannel channel, bool includingWaiting, object param, Func<PlayingAction, IEnumerator<NextUpdate>> coroutine, Action<PlayingAction> onStart = null, Action<PlayingAction> onEnd = null)
+        {
+            var action = new PlayingAction(this, channel, param, coroutine, onStart, onEnd);
+            List<PlayingAction> queue = Queue(channel);
+            if (includingWaiting || queue.Count == 0) {
+                queue.Add(action);
+            } else {
+                queue.Insert(1, action);
+            }
+            StartNext(channel);
+            return action;
+        }
+
+        /// <summary>
+        /// Queues the action right after the playing one. A solo action drops the actions that
+        /// were waiting on the channel.
+        /// </summary>
+        public PlayingAction PlayActionAfterCurrent(ActionChannel channel, bool soloAfterCurrent, object param, Func<PlayingAction, IEnumerator<NextUpdate>> coroutine, Action<PlayingAction> onStart = null, Action<PlayingAction> onEnd = null)
+        {
+            if (soloAfterCurrent) {
+                List<PlayingAction> queue = Queue(channel);
+                foreach (PlayingAction waiting in queue.Skip(1).ToList()) {
+                    queue.Remove(waiting);
+                    waiting.Cancel();
+                }
+            }
+            return PlayAction(channel, false, param, coroutine, onStart, onEnd);
+        }
+
+        public void CancelAction(PlayingAction action)
+        {
+            if (action == null) {
+                return;
+            }
+            bool wasPlaying = action.State == PlayState.Playing;
+            Queue(action.Channel).Remove(action);
+            action.Cancel();
+            if (wasPlaying) {
+                StartNext(action.Channel);
+            }
+        }
+
+        public void CancelAllActions()
+        {
+            foreach (List<PlayingAction> queue in _channels.Values) {
+                List<PlayingAction> actions = queue.ToList();
+                queue.Clear();
+                foreach (PlayingAction action in actions) {
+                    action.Cancel();
+                }
+            }
+        }
+
+        internal void OnActionEnded(PlayingAction action)
+        {
+            List<PlayingAction> queue = Queue(action.Channel);
+            if (queue.Remove(action)) {
+                StartNext(action.Channel);
+            }
+        }
+
+        private void StartNext(ActionChannel channel)
+        {
+            List<PlayingAction> queue = Queue(channel);
+            if (queue.Count > 0 && queue[0].State == PlayState.NotStarted) {
+                queue[0].Start(Timing);
+            }
+        }
+    }
+}
