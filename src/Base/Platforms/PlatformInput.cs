@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Base.Core;
+using Base.Utils;
 using Base.Defs;
 using UnityEngine;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Base.Core;
+using Base.Utils;
 using Base.Defs;
 using UnityEngine;
 

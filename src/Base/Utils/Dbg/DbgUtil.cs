@@ -11,7 +11,7 @@ namespace Base.Utils.Dbg
 	/// </summary>
 	public static class DbgUtil
 	{
-		public static DbgContext CtxGeneral { get; }
+		public static DbgContext CtxGeneral { get; } = new DbgContext(null, "General");
 		public static DebugDraw DefaultDebugDraw => UnityDebugDraw.Instance;
 
 		/// <summary>

@@ -1,0 +1,21 @@
+using Base.Defs;
+using Base.UI;
+using UnityEngine;
+
+namespace Base.Platforms
+{
+    /// <summary>
+    /// Content a user may own, such as an add-on: how it is shown on the home screen and where the
+    /// store knows it.
+    /// </summary>
+    [CreateAssetMenu(fileName = "EntitlementDef", menuName = "Defs/Platforms/Entitlement")]
+    public class EntitlementDef : BaseDef
+    {
+        public LocalizedTextBind Name;
+        public Sprite Image;
+        public bool VisibleOnHomeScreen = true;
+        public bool Released = true;
+        public string EpicGamesStoreEntitlementId;
+        public string EpicGamesStoreInfoUrl;
+    }
+}
