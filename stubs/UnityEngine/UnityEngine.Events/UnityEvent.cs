@@ -1,0 +1,37 @@
+// Stand-in of the Unity engine's UnityEvent: listeners are added, removed and invoked for real.
+using System;
+
+namespace UnityEngine.Events
+{
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) => AddDelegate(call);
+
+        public void RemoveListener(UnityAction call) => RemoveDelegate(call);
+
+        public void Invoke()
+        {
+            foreach (Delegate listener in Listeners)
+            {
+                ((UnityAction)listener)();
+            }
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) => AddDelegate(call);
+
+        public void RemoveListener(UnityAction<T0> call) => RemoveDelegate(call);
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (Delegate listener in Listeners)
+            {
+                ((UnityAction<T0>)listener)(arg0);
+            }
+        }
+    }
+}
