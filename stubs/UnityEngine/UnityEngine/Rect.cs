@@ -1,0 +1,110 @@
+// Stand-in of the Unity engine's Rect: an axis-aligned 2D rectangle of floats, computed for real.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Rect : IEquatable<Rect>
+    {
+        private float m_XMin;
+        private float m_YMin;
+        private float m_Width;
+        private float m_Height;
+
+        public Rect(float x, float y, float width, float height) { m_XMin = x; m_YMin = y; m_Width = width; m_Height = height; }
+        public Rect(Vector2 position, Vector2 size) { m_XMin = position.x; m_YMin = position.y; m_Width = size.x; m_Height = size.y; }
+        public Rect(Rect source) { m_XMin = source.m_XMin; m_YMin = source.m_YMin; m_Width = source.m_Width; m_Height = source.m_Height; }
+
+        public static Rect zero => new Rect(0f, 0f, 0f, 0f);
+
+        public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
+
+        public void Set(float x, float y, float width, float height) { m_XMin = x; m_YMin = y; m_Width = width; m_Height = height; }
+
+        public float x { get => m_XMin; set => m_XMin = value; }
+        public float y { get => m_YMin; set => m_YMin = value; }
+        public float width { get => m_Width; set => m_Width = value; }
+        public float height { get => m_Height; set => m_Height = value; }
+        public Vector2 position
+        {
+            get => new Vector2(m_XMin, m_YMin);
+            set { m_XMin = value.x; m_YMin = value.y; }
+        }
+        public Vector2 size
+        {
+            get => new Vector2(m_Width, m_Height);
+            set { m_Width = value.x; m_Height = value.y; }
+        }
+        public Vector2 center
+        {
+            get => new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f);
+            set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
+        }
+        public Vector2 min
+        {
+            get => new Vector2(xMin, yMin);
+            set { xMin = value.x; yMin = value.y; }
+        }
+        public Vector2 max
+        {
+            get => new Vector2(xMax, yMax);
+            set { xMax = value.x; yMax = value.y; }
+        }
+        public float xMin
+        {
+            get => m_XMin;
+            set { float oldXMax = xMax; m_XMin = value; m_Width = oldXMax - m_XMin; }
+        }
+        public float yMin
+        {
+            get => m_YMin;
+            set { float oldYMax = yMax; m_YMin = value; m_Height = oldYMax - m_YMin; }
+        }
+        public float xMax { get => m_Width + m_XMin; set => m_Width = value - m_XMin; }
+        public float yMax { get => m_Height + m_YMin; set => m_Height = value - m_YMin; }
+
+        public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
+        public bool Contains(Vector3 point) => Contains((Vector2)point);
+        public bool Contains(Vector3 point, bool allowInverse)
+        {
+            if (!allowInverse) return Contains(point);
+            bool inX = (width < 0f && point.x <= xMin && point.x > xMax) || (width >= 0f && point.x >= xMin && point.x < xMax);
+            bool inY = (height < 0f && point.y <= yMin && point.y > yMax) || (height >= 0f && point.y >= yMin && point.y < yMax);
+            return inX && inY;
+        }
+
+        private static Rect OrderMinMax(Rect rect)
+        {
+            if (rect.xMin > rect.xMax) { float t = rect.xMin; rect.xMin = rect.xMax; rect.xMax = t; }
+            if (rect.yMin > rect.yMax) { float t = rect.yMin; rect.yMin = rect.yMax; rect.yMax = t; }
+            return rect;
+        }
+
+        public bool Overlaps(Rect other) => other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
+        public bool Overlaps(Rect other, bool allowInverse)
+        {
+            Rect self = this;
+            if (allowInverse)
+            {
+                self = OrderMinMax(self);
+                other = OrderMinMax(other);
+            }
+            return self.Overlaps(other);
+        }
+
+        public static Vector2 NormalizedToPoint(Rect rectangle, Vector2 normalizedRectCoordinates)
+            => new Vector2(Mathf.Lerp(rectangle.x, rectangle.xMax, normalizedRectCoordinates.x), Mathf.Lerp(rectangle.y, rectangle.yMax, normalizedRectCoordinates.y));
+        public static Vector2 PointToNormalized(Rect rectangle, Vector2 point)
+            => new Vector2(Mathf.InverseLerp(rectangle.x, rectangle.xMax, point.x), Mathf.InverseLerp(rectangle.y, rectangle.yMax, point.y));
+
+        public static bool operator ==(Rect lhs, Rect rhs) => lhs.Equals(rhs);
+        public static bool operator !=(Rect lhs, Rect rhs) => !lhs.Equals(rhs);
+
+        public bool Equals(Rect other) => m_XMin == other.m_XMin && m_YMin == other.m_YMin && m_Width == other.m_Width && m_Height == other.m_Height;
+        public override bool Equals(object other) => other is Rect r && Equals(r);
+        public override int GetHashCode() => x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1);
+        public override string ToString()
+            => "(x:" + x.ToString("F2", CultureInfo.InvariantCulture) + ", y:" + y.ToString("F2", CultureInfo.InvariantCulture) + ", width:" + width.ToString("F2", CultureInfo.InvariantCulture) + ", height:" + height.ToString("F2", CultureInfo.InvariantCulture) + ")";
+    }
+}
