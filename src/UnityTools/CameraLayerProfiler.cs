@@ -1,9 +1,7 @@
 using System;
 using Base.Cameras;
 using Base.Core;
-using Base.Unity.Layer;
 using SETUtil;
-using SETUtil.Common.Extend;
 using UnityEngine;
 
 namespace UnityTools

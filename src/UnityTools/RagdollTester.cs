@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Base.Entities.Abilities;
 using Base.Entities.Animations;
-using Base.Unity.Interfaces;
 using Base.Utils;
 using PhoenixPoint.Common.Entities.Addons;
 using PhoenixPoint.Tactical.Entities.Abilities;

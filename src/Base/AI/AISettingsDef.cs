@@ -1,7 +1,6 @@
 using System;
 using Base.Core;
 using Base.Defs;
-using Base.Utils.PropertyAttributes;
 using PhoenixPoint.Common.Entities.GameTagsTypes;
 using PhoenixPoint.Tactical.AI;
 using PhoenixPoint.Tactical.Entities.Statuses;

@@ -3,8 +3,6 @@ using Base.Audio;
 using Base.Core;
 using Base.Defs;
 using Base.Eventus;
-using Base.Inventories;
-using Base.Inventory;
 using Base.Levels;
 using System;
 using System.Collections.Generic;

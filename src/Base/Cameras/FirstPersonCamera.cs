@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Base.Core;
-using Base.Unity;
 using UnityEngine.EventSystems;
 using Base.Input;
 using Base.Utils;

@@ -8,7 +8,6 @@ using Base.Levels;
 using Base.UI;
 using Base.UI.MessageBox;
 using Base.Utils.GameConsole;
-using PhoenixPoint.Common.Cameras;
 using PhoenixPoint.Common.Core;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;

@@ -3,7 +3,6 @@ using Base.Defs;
 using Base.UI;
 using Base.Utils.GameConsole;
 using PhoenixPoint.Tactical;
-using PhoenixPoint.Tactical.Core;
 using System.Linq;
 using UnityEngine;
 

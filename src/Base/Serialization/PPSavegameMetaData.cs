@@ -2,7 +2,6 @@ using System;
 using Base.Platforms;
 using Base.Serialization.General;
 using Base.UI;
-using Base.UI.Parsers;
 using Base.Utils;
 using PhoenixPoint.Common.Core;
 using UnityEngine;

@@ -1,10 +1,8 @@
 using Base.Core;
 using Base.Defs;
-using Base.Defs.RuntimeDefs;
 using Base.Entities.Statuses;
 using Base.Platforms;
 using Base.Rendering.ObjectRendering;
-using Base.Rendering.Sprites;
 using Base.Serialization;
 using Base.Serialization.General;
 using Base.Utils;
@@ -12,10 +10,7 @@ using Base.Utils.Maths;
 using Base.UI;
 using Base.UI.MessageBox;
 using Base.UI.VideoPlayback;
-using Base.UI.VideoPlayback.Sequences;
 using UnityEngine;
-using PhoenixPoint.Common.Timeline;
-using PhoenixPoint.Common.TutorialEvents;
 using PhoenixPoint.Common.UI;
 using PhoenixPoint.Common.Core;
 

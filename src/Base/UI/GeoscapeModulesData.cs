@@ -1,4 +1,3 @@
-using PhoenixPoint.Common.View.ViewComponents;
 using PhoenixPoint.Common.View.ViewModules;
 using PhoenixPoint.Geoscape.View.ViewModules;
 using PhoenixPoint.Tactical.View.ViewModules;

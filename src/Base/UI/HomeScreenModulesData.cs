@@ -1,4 +1,3 @@
-using PhoenixPoint.Common.View.ViewComponents;
 using PhoenixPoint.Home.View.ViewModules;
 using UnityEngine;
 

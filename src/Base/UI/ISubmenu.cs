@@ -1,4 +1,3 @@
-using Base.UI.ObjectTracking;
 
 namespace Base.UI
 {

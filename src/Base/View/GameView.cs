@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.SceneManagement;
 using Base.Core;
-using Base.Core.BaseTypes.ImplementationFactories;
 using System;
 using Base.Cameras;
 using Base.Defs;

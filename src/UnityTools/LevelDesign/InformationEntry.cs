@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using SETUtil;
-using SETUtil.Common.Extend;
 
 namespace UnityTools.LevelDesign
 {

@@ -1,9 +1,7 @@
 using Base.Core;
 using Base.Defs;
-using Base.UI.Windows.Dialog;
 using PhoenixPoint.Tactical;
 using PhoenixPoint.Tactical.View.ViewControllers;
-using SETUtil.Common.Extend;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Base.Core;
-using Base.Destructibles;
 using UnityEngine.UI;
 
 namespace Base.Serialization.General

@@ -7,9 +7,6 @@ using System.Reflection;
 using Base.Serialization.Streams;
 using Base.Utils;
 using Base.Utils.Dbg;
-using Base.Utils.Math;
-using Base.Utils.Unity;
-using Global;
 using JetBrains.Annotations;
 
 namespace Base.Serialization.General

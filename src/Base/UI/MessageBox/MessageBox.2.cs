@@ -1,6 +1,5 @@
 using System;
 using Base.Core;
-using Base.UI.Submenus;
 
 namespace Base.UI.MessageBox
 {

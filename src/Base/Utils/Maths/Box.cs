@@ -1,5 +1,5 @@
 using UnityEngine;
-using Utl = Base.Utils.Maths.MyUtils;
+using Utl = Base.Utils.Maths.Utl;
 namespace Base.Utils.Maths
 {
     /// <summary>

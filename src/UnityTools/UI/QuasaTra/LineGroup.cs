@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Base.UI.MapObjectDetails;
 
 namespace UnityTools.UI.QuasaTra
 {

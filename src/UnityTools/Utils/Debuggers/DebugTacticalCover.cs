@@ -2,7 +2,6 @@ using UnityEngine;
 using Base.Utils.Dbg;
 using PhoenixPoint.Tactical;
 using Base.Utils.Maths;
-using PhoenixPoint.Home.View.ViewControllers.Geoscape.Missions;
 using PhoenixPoint.Tactical.View;
 using PhoenixPoint.Tactical.Entities;
 

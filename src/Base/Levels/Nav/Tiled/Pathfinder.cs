@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Base.Collections;
 
 namespace Base.Levels.Nav.Tiled {
     /// <summary>
