@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace Base.Core {
     [SerializeType]
-    public sealed class ComponentSet : DefineableBehavior, SceneObjectIds.ISceneObjectIdTarget {
+    public sealed class ComponentSet : DefineableBehavior, Levels.SceneObjectIds.ISceneObjectIdTarget {
         public ComponentSetDef SetDef => this.Def();
 
         /// <summary>
