@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     [Serializable]
-    public class AnimationCurve : IEquatable<AnimationCurve>
+    public class AnimationCurve
     {
         private List<Keyframe> m_Keys = new List<Keyframe>();
 
@@ -26,13 +26,9 @@ namespace UnityEngine
             }
         }
 
-        public Keyframe this[int index] => m_Keys[index];
         public int length => m_Keys.Count;
-        public WrapMode preWrapMode { get; set; } = WrapMode.ClampForever;
-        public WrapMode postWrapMode { get; set; } = WrapMode.ClampForever;
 
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-
+        // A key at the time of an existing one is not added.
         public int AddKey(Keyframe key)
         {
             for (int i = 0; i < m_Keys.Count; i++)
@@ -48,38 +44,17 @@ namespace UnityEngine
             return m_Keys.Count - 1;
         }
 
-        public int MoveKey(int index, Keyframe key)
-        {
-            m_Keys.RemoveAt(index);
-            return AddKey(key);
-        }
-
-        public void RemoveKey(int index) => m_Keys.RemoveAt(index);
-
         public float Evaluate(float time)
         {
             int count = m_Keys.Count;
             if (count == 0) return 0f;
             if (count == 1) return m_Keys[0].value;
-            float start = m_Keys[0].time, end = m_Keys[count - 1].time, span = end - start;
-            if (time < start) time = Wrap(time, start, span, preWrapMode);
-            else if (time > end) time = Wrap(time, start, span, postWrapMode);
-            if (time <= start) return m_Keys[0].value;
-            if (time >= end) return m_Keys[count - 1].value;
+            // Before the first key and after the last, the curve holds the end value.
+            if (time <= m_Keys[0].time) return m_Keys[0].value;
+            if (time >= m_Keys[count - 1].time) return m_Keys[count - 1].value;
             int i = 1;
             while (m_Keys[i].time < time) i++;
             return EvaluateSegment(m_Keys[i - 1], m_Keys[i], time);
-        }
-
-        private static float Wrap(float time, float start, float span, WrapMode mode)
-        {
-            if (span <= 0f) return start;
-            switch (mode)
-            {
-                case WrapMode.Loop: return start + Mathf.Repeat(time - start, span);
-                case WrapMode.PingPong: return start + Mathf.PingPong(time - start, span);
-                default: return Mathf.Clamp(time, start, start + span);
-            }
         }
 
         private static float EvaluateSegment(Keyframe k0, Keyframe k1, float time)
@@ -106,9 +81,6 @@ namespace UnityEngine
             m_Keys[index] = key;
         }
 
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-            => new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
-
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
@@ -121,18 +93,5 @@ namespace UnityEngine
             if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
         }
-
-        public bool Equals(AnimationCurve other)
-        {
-            if (other is null) return false;
-            if (ReferenceEquals(this, other)) return true;
-            if (m_Keys.Count != other.m_Keys.Count || preWrapMode != other.preWrapMode || postWrapMode != other.postWrapMode) return false;
-            for (int i = 0; i < m_Keys.Count; i++)
-                if (!m_Keys[i].Equals(other.m_Keys[i])) return false;
-            return true;
-        }
-
-        public override bool Equals(object o) => o is AnimationCurve c && Equals(c);
-        public override int GetHashCode() => m_Keys.Count.GetHashCode();
     }
 }

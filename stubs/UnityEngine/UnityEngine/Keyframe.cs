@@ -10,8 +10,6 @@ namespace UnityEngine
         private float m_Value;
         private float m_InTangent;
         private float m_OutTangent;
-        private float m_InWeight;
-        private float m_OutWeight;
 
         public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
 
@@ -21,22 +19,11 @@ namespace UnityEngine
             m_Value = value;
             m_InTangent = inTangent;
             m_OutTangent = outTangent;
-            m_InWeight = 1f / 3f;
-            m_OutWeight = 1f / 3f;
-        }
-
-        public Keyframe(float time, float value, float inTangent, float outTangent, float inWeight, float outWeight)
-            : this(time, value, inTangent, outTangent)
-        {
-            m_InWeight = inWeight;
-            m_OutWeight = outWeight;
         }
 
         public float time { get => m_Time; set => m_Time = value; }
         public float value { get => m_Value; set => m_Value = value; }
         public float inTangent { get => m_InTangent; set => m_InTangent = value; }
         public float outTangent { get => m_OutTangent; set => m_OutTangent = value; }
-        public float inWeight { get => m_InWeight; set => m_InWeight = value; }
-        public float outWeight { get => m_OutWeight; set => m_OutWeight = value; }
     }
 }

@@ -99,45 +99,6 @@ namespace UnityEngine
             if (Math.Abs(target - current) <= maxDelta) return target;
             return current + Sign(target - current) * maxDelta;
         }
-        public static float MoveTowardsAngle(float current, float target, float maxDelta)
-        {
-            float delta = DeltaAngle(current, target);
-            if (-maxDelta < delta && delta < maxDelta) return target;
-            return MoveTowards(current, current + delta, maxDelta);
-        }
-        public static float SmoothStep(float from, float to, float t)
-        {
-            t = Clamp01(t);
-            t = t * t * (3f - 2f * t);
-            return from + (to - from) * t;
-        }
-        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-        {
-            // Critically damped spring, solved in closed form for one step.
-            smoothTime = Max(0.0001f, smoothTime);
-            float omega = 2f / smoothTime;
-            float x = omega * deltaTime;
-            float decay = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
-            float change = current - target;
-            float originalTarget = target;
-            float maxChange = maxSpeed * smoothTime;
-            change = Clamp(change, -maxChange, maxChange);
-            target = current - change;
-            float temp = (currentVelocity + omega * change) * deltaTime;
-            currentVelocity = (currentVelocity - omega * temp) * decay;
-            float result = target + (change + temp) * decay;
-            if (originalTarget - current > 0f == result > originalTarget)
-            {
-                result = originalTarget;
-                currentVelocity = (result - originalTarget) / deltaTime;
-            }
-            return result;
-        }
-        public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-        {
-            target = current + DeltaAngle(current, target);
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, deltaTime);
-        }
 
         public static bool Approximately(float a, float b)
             => Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8f);
@@ -152,65 +113,6 @@ namespace UnityEngine
             float delta = Repeat(target - current, 360f);
             if (delta > 180f) delta -= 360f;
             return delta;
-        }
-        public static bool IsPowerOfTwo(int value) => value > 0 && (value & (value - 1)) == 0;
-        public static int NextPowerOfTwo(int value)
-        {
-            int p = 1;
-            while (p < value) p <<= 1;
-            return p;
-        }
-        public static int ClosestPowerOfTwo(int value)
-        {
-            int next = NextPowerOfTwo(value);
-            int prev = next >> 1;
-            return prev > 0 && value - prev < next - value ? prev : next;
-        }
-        public static float PerlinNoise(float x, float y) => PerlinNoiseImpl.Noise(x, y);
-
-        private static class PerlinNoiseImpl
-        {
-            private static readonly int[] Perm = Build();
-
-            private static int[] Build()
-            {
-                var rng = new System.Random(0);
-                var p = new int[512];
-                var basis = new int[256];
-                for (int i = 0; i < 256; i++) basis[i] = i;
-                for (int i = 255; i > 0; i--)
-                {
-                    int j = rng.Next(i + 1);
-                    (basis[i], basis[j]) = (basis[j], basis[i]);
-                }
-                for (int i = 0; i < 512; i++) p[i] = basis[i & 255];
-                return p;
-            }
-
-            private static float Fade(float t) => t * t * t * (t * (t * 6f - 15f) + 10f);
-
-            private static float Grad(int hash, float x, float y)
-            {
-                switch (hash & 3)
-                {
-                    case 0: return x + y;
-                    case 1: return -x + y;
-                    case 2: return x - y;
-                    default: return -x - y;
-                }
-            }
-
-            public static float Noise(float x, float y)
-            {
-                int xi = (int)Math.Floor(x) & 255, yi = (int)Math.Floor(y) & 255;
-                float xf = x - (float)Math.Floor(x), yf = y - (float)Math.Floor(y);
-                float u = Fade(xf), v = Fade(yf);
-                int aa = Perm[Perm[xi] + yi], ab = Perm[Perm[xi] + yi + 1];
-                int ba = Perm[Perm[xi + 1] + yi], bb = Perm[Perm[xi + 1] + yi + 1];
-                float x1 = LerpUnclamped(Grad(aa, xf, yf), Grad(ba, xf - 1f, yf), u);
-                float x2 = LerpUnclamped(Grad(ab, xf, yf - 1f), Grad(bb, xf - 1f, yf - 1f), u);
-                return Clamp01((LerpUnclamped(x1, x2, v) + 1f) * 0.5f);
-            }
         }
     }
 }
