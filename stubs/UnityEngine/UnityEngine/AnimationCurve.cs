@@ -26,6 +26,7 @@ namespace UnityEngine
             }
         }
 
+        public Keyframe this[int index] => m_Keys[index];
         public int length => m_Keys.Count;
 
         // A key at the time of an existing one is not added.

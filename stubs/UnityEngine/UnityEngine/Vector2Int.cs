@@ -45,6 +45,12 @@ namespace UnityEngine
         public static Vector2Int Max(Vector2Int a, Vector2Int b) => new Vector2Int(Math.Max(a.x, b.x), Math.Max(a.y, b.y));
         public static Vector2Int FloorToInt(Vector2 v) => new Vector2Int(Mathf.FloorToInt(v.x), Mathf.FloorToInt(v.y));
 
+        public void Clamp(Vector2Int min, Vector2Int max)
+        {
+            x = Math.Max(min.x, Math.Min(max.x, x));
+            y = Math.Max(min.y, Math.Min(max.y, y));
+        }
+
         public static implicit operator Vector2(Vector2Int v) => new Vector2(v.x, v.y);
         public static explicit operator Vector3Int(Vector2Int v) => new Vector3Int(v.x, v.y, 0);
         public static Vector2Int operator -(Vector2Int v) => new Vector2Int(-v.x, -v.y);

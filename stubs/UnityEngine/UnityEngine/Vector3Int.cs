@@ -46,6 +46,8 @@ namespace UnityEngine
         public static Vector3Int forward => new Vector3Int(0, 0, 1);
         public static Vector3Int back => new Vector3Int(0, 0, -1);
 
+        public int sqrMagnitude => x * x + y * y + z * z;
+
         public void Set(int newX, int newY, int newZ) { x = newX; y = newY; z = newZ; }
         public static Vector3Int Min(Vector3Int a, Vector3Int b) => new Vector3Int(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
         public static Vector3Int Max(Vector3Int a, Vector3Int b) => new Vector3Int(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
