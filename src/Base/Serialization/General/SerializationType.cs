@@ -1021,7 +1021,7 @@ namespace Base.Serialization.General
 						writer.WriteLine($"{indent}{serMember.SerializationType.Type.FullName} {serMember.OwnName} {{");
 
 						indent = Indent(++ind);
-						var serializeMode = serMember.SerializeMemberAttribute?.SerializeMode ?? SerializeMode.Member;
+						var serializeMode = serMember.SerializeMemberAttribute?.SerializeMode ?? SerializeMode.ReadWrite;
 						writer.WriteLine($"{indent}SerializeMode: {serializeMode}");
 						var previousNames = String.Join(", ", serMember.SerializeMemberAttribute?.PreviousNames ?? new string[0]);
 						writer.WriteLine($"{indent}PreviousNames: {previousNames}");

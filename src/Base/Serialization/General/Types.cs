@@ -28,6 +28,7 @@ namespace Base.Serialization.General
     {
         DoNotSerialize,
         WriteOnly,
-        ReadWrite
+        ReadWrite,
+        DontSerialize = DoNotSerialize
     }
 }
