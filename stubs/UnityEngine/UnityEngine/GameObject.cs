@@ -1,0 +1,596 @@
+// Stand-in of the Unity engine's GameObject: holds its components and its Transform, has a name, tag,
+// layer and active state, runs its scripts' Awake/OnEnable/OnDisable as it is activated and
+// deactivated, and finds objects by name and tag.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> ComponentList = new List<Component>();
+        private bool activeSelfFlag = true;
+        private string tagName = "Untagged";
+        private Transform transformComponent;
+        internal SceneManager.SceneData ownScene;
+        /// <summary>Set while Instantiate builds a copy: no messages are sent until it is complete.</summary>
+        internal bool dormant;
+
+        public GameObject() : this("New Game Object")
+        {
+        }
+
+        public GameObject(string name) : this(name, Type.EmptyTypes)
+        {
+        }
+
+        public GameObject(string name, params Type[] components)
+        {
+            this.name = name;
+            Type transformType = components.FirstOrDefault(t => typeof(Transform).IsAssignableFrom(t)) ?? typeof(Transform);
+            transformComponent = (Transform)Component.Create(transformType, this);
+            ComponentList.Add(transformComponent);
+            SceneManager.AddRoot(this, SceneManager.ActiveSceneData);
+            foreach (Type type in components)
+            {
+                if (!typeof(Transform).IsAssignableFrom(type))
+                {
+                    AddComponent(type);
+                }
+            }
+        }
+
+        /// <summary>A dormant copy under construction by Instantiate.</summary>
+        internal GameObject(string name, Type transformType, Transform parent)
+        {
+            this.name = name;
+            dormant = true;
+            transformComponent = (Transform)Component.Create(transformType, this);
+            ComponentList.Add(transformComponent);
+            if (parent != null)
+            {
+                transformComponent.AttachTo(parent);
+            }
+            else
+            {
+                SceneManager.AddRoot(this, SceneManager.ActiveSceneData);
+            }
+        }
+
+        public Transform transform => transformComponent;
+
+        public GameObject gameObject => this;
+
+        public int layer { get; set; }
+
+        public bool isStatic { get; set; }
+
+        public string tag
+        {
+            get => tagName;
+            set => tagName = string.IsNullOrEmpty(value) ? "Untagged" : value;
+        }
+
+        public bool CompareTag(string tag) => tagName == tag;
+
+        public Scene scene => new Scene(transformComponent.root.gameObject.ownScene);
+
+        public bool activeSelf => activeSelfFlag;
+
+        public bool activeInHierarchy
+        {
+            get
+            {
+                for (Transform t = transformComponent; t != null; t = t.parent)
+                {
+                    if (!t.gameObject.activeSelfFlag)
+                    {
+                        return false;
+                    }
+                }
+                return !destroyed;
+            }
+        }
+
+        public void SetActive(bool value)
+        {
+            if (activeSelfFlag == value || destroyed)
+            {
+                return;
+            }
+            bool wasActive = activeInHierarchy;
+            activeSelfFlag = value;
+            ActiveStateChanged(wasActive);
+        }
+
+        /// <summary>Sends the messages due when activeInHierarchy may have changed from the given value.</summary>
+        internal void ActiveStateChanged(bool wasActive)
+        {
+            bool isActive = activeInHierarchy;
+            if (dormant || wasActive == isActive)
+            {
+                return;
+            }
+            if (isActive)
+            {
+                Activate(this);
+            }
+            else
+            {
+                Deactivate(this);
+            }
+        }
+
+        private static void Activate(GameObject go)
+        {
+            if (!go.activeSelfFlag || go.destroyed)
+            {
+                return;
+            }
+            foreach (Component component in go.ComponentList.ToArray())
+            {
+                if (component is MonoBehaviour behaviour && !behaviour.destroyed)
+                {
+                    behaviour.RunAwake();
+                    if (!go.activeInHierarchy)
+                    {
+                        return;
+                    }
+                    behaviour.RunEnable();
+                }
+            }
+            foreach (Transform child in go.transformComponent.ChildList.ToArray())
+            {
+                Activate(child.gameObject);
+            }
+        }
+
+        private static void Deactivate(GameObject go)
+        {
+            if (!go.activeSelfFlag)
+            {
+                return;
+            }
+            foreach (Component component in go.ComponentList.ToArray())
+            {
+                if (component is MonoBehaviour behaviour)
+                {
+                    behaviour.RunDisable();
+                    behaviour.StopAllCoroutines();
+                }
+            }
+            foreach (Transform child in go.transformComponent.ChildList.ToArray())
+            {
+                Deactivate(child.gameObject);
+            }
+        }
+
+        // ---- components ----
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+
+        public Component AddComponent(Type componentType)
+        {
+            if (destroyed)
+            {
+                throw new InvalidOperationException("Cannot add a component to a destroyed GameObject.");
+            }
+            if (componentType.IsAbstract || !typeof(Component).IsAssignableFrom(componentType))
+            {
+                Debug.LogError($"Cannot add component of type {componentType} to {name}.");
+                return null;
+            }
+            if (typeof(Transform).IsAssignableFrom(componentType))
+            {
+                return ReplaceTransform(componentType);
+            }
+            foreach (RequireComponent require in componentType.GetCustomAttributes<RequireComponent>(true))
+            {
+                foreach (Type required in require.RequiredTypes)
+                {
+                    if (GetComponent(required) == null)
+                    {
+                        AddComponent(required);
+                    }
+                }
+            }
+            if (componentType.IsDefined(typeof(DisallowMultipleComponent), true) && GetComponent(componentType) != null)
+            {
+                Debug.LogError($"Can't add component '{componentType.Name}' to {name} because such a component is already added to the game object!");
+                return null;
+            }
+            Component component = AddComponentDormant(componentType);
+            if (!dormant && activeInHierarchy && component is MonoBehaviour behaviour)
+            {
+                behaviour.RunAwake();
+                if (activeInHierarchy && !behaviour.destroyed)
+                {
+                    behaviour.RunEnable();
+                }
+            }
+            return component;
+        }
+
+        internal Component AddComponentDormant(Type componentType)
+        {
+            Component component = Component.Create(componentType, this);
+            ComponentList.Add(component);
+            return component;
+        }
+
+        private Component ReplaceTransform(Type transformType)
+        {
+            if (transformType.IsInstanceOfType(transformComponent))
+            {
+                return transformComponent;
+            }
+            var replacement = (Transform)Component.Create(transformType, this);
+            replacement.TakeOverFrom(transformComponent);
+            transformComponent.destroyed = true;
+            ComponentList[0] = replacement;
+            transformComponent = replacement;
+            return replacement;
+        }
+
+        /// <summary>Removes a component (Destroy): its messages are sent, and it compares equal to null afterwards.</summary>
+        internal void RemoveComponent(Component component)
+        {
+            if (component is Transform)
+            {
+                Debug.LogError("Can't destroy Transform component of " + name + ". If you want to destroy the game object, please call 'Destroy' on the game object instead.");
+                return;
+            }
+            bool wasActive = !dormant && activeInHierarchy;
+            component.OnRemoved(wasActive);
+            ComponentList.Remove(component);
+            component.destroyed = true;
+        }
+
+        internal override void DestroyNow()
+        {
+            if (destroyed)
+            {
+                return;
+            }
+            bool wasActive = !dormant && activeInHierarchy;
+            if (wasActive)
+            {
+                Deactivate(this);
+            }
+            TearDown();
+            transformComponent.Detach();
+            SceneManager.RemoveRoot(this);
+        }
+
+        private void TearDown()
+        {
+            foreach (Component component in ComponentList.ToArray())
+            {
+                component.OnRemoved(false);
+                component.destroyed = true;
+            }
+            destroyed = true;
+            foreach (Transform child in transformComponent.ChildList.ToArray())
+            {
+                child.gameObject.TearDown();
+            }
+        }
+
+        /// <summary>Finishes a copy made by Instantiate: sends Awake and OnEnable if it is active.</summary>
+        internal void ActivateClone(Dictionary<Object, Object> map)
+        {
+            foreach (Object copy in map.Values)
+            {
+                if (copy is GameObject go)
+                {
+                    go.dormant = false;
+                }
+            }
+            if (activeInHierarchy)
+            {
+                Activate(this);
+            }
+        }
+
+        internal void CopyStateFrom(GameObject original)
+        {
+            activeSelfFlag = original.activeSelfFlag;
+            tagName = original.tagName;
+            layer = original.layer;
+            isStatic = original.isStatic;
+            hideFlags = original.hideFlags;
+        }
+
+        private static bool Matches<T>(Component component) => component is T && !component.destroyed;
+
+        public T GetComponent<T>()
+        {
+            foreach (Component component in ComponentList)
+            {
+                if (Matches<T>(component))
+                {
+                    return (T)(object)component;
+                }
+            }
+            return default;
+        }
+
+        public Component GetComponent(Type type)
+        {
+            foreach (Component component in ComponentList)
+            {
+                if (type.IsInstanceOfType(component) && !component.destroyed)
+                {
+                    return component;
+                }
+            }
+            return null;
+        }
+
+        public Component GetComponent(string type) =>
+            ComponentList.FirstOrDefault(c => !c.destroyed && (c.GetType().Name == type || c.GetType().FullName == type));
+
+        public bool TryGetComponent<T>(out T component)
+        {
+            component = GetComponent<T>();
+            return component != null;
+        }
+
+        public bool TryGetComponent(Type type, out Component component)
+        {
+            component = GetComponent(type);
+            return component != null;
+        }
+
+        public T[] GetComponents<T>()
+        {
+            var results = new List<T>();
+            GetComponents(results);
+            return results.ToArray();
+        }
+
+        public void GetComponents<T>(List<T> results)
+        {
+            results.Clear();
+            foreach (Component component in ComponentList)
+            {
+                if (Matches<T>(component))
+                {
+                    results.Add((T)(object)component);
+                }
+            }
+        }
+
+        public Component[] GetComponents(Type type) => ComponentList.Where(c => type.IsInstanceOfType(c) && !c.destroyed).ToArray();
+
+        private IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
+        {
+            if (!includeInactive && !activeInHierarchy)
+            {
+                yield break;
+            }
+            yield return this;
+            foreach (Transform child in transformComponent.ChildList.ToArray())
+            {
+                foreach (GameObject go in child.gameObject.SelfAndDescendants(includeInactive))
+                {
+                    yield return go;
+                }
+            }
+        }
+
+        private IEnumerable<GameObject> SelfAndAncestors(bool includeInactive)
+        {
+            for (Transform t = transformComponent; t != null; t = t.parent)
+            {
+                if (includeInactive || t.gameObject.activeInHierarchy)
+                {
+                    yield return t.gameObject;
+                }
+            }
+        }
+
+        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
+
+        public T GetComponentInChildren<T>(bool includeInactive)
+        {
+            foreach (GameObject go in SelfAndDescendants(includeInactive))
+            {
+                T component = go.GetComponent<T>();
+                if (component != null)
+                {
+                    return component;
+                }
+            }
+            return default;
+        }
+
+        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
+
+        public Component GetComponentInChildren(Type type, bool includeInactive) =>
+            SelfAndDescendants(includeInactive).Select(go => go.GetComponent(type)).FirstOrDefault(c => c != null);
+
+        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        {
+            var results = new List<T>();
+            GetComponentsInChildren(includeInactive, results);
+            return results.ToArray();
+        }
+
+        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
+
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
+        {
+            results.Clear();
+            foreach (GameObject go in SelfAndDescendants(includeInactive))
+            {
+                foreach (Component component in go.ComponentList)
+                {
+                    if (Matches<T>(component))
+                    {
+                        results.Add((T)(object)component);
+                    }
+                }
+            }
+        }
+
+        public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
+
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive) =>
+            SelfAndDescendants(includeInactive).SelectMany(go => go.GetComponents(type)).ToArray();
+
+        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
+
+        public T GetComponentInParent<T>(bool includeInactive)
+        {
+            foreach (GameObject go in SelfAndAncestors(includeInactive))
+            {
+                T component = go.GetComponent<T>();
+                if (component != null)
+                {
+                    return component;
+                }
+            }
+            return default;
+        }
+
+        public Component GetComponentInParent(Type type) =>
+            SelfAndAncestors(false).Select(go => go.GetComponent(type)).FirstOrDefault(c => c != null);
+
+        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
+
+        public T[] GetComponentsInParent<T>(bool includeInactive)
+        {
+            var results = new List<T>();
+            GetComponentsInParent(includeInactive, results);
+            return results.ToArray();
+        }
+
+        public void GetComponentsInParent<T>(bool includeInactive, List<T> results)
+        {
+            results.Clear();
+            foreach (GameObject go in SelfAndAncestors(includeInactive))
+            {
+                foreach (Component component in go.ComponentList)
+                {
+                    if (Matches<T>(component))
+                    {
+                        results.Add((T)(object)component);
+                    }
+                }
+            }
+        }
+
+        // ---- messages ----
+
+        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
+
+        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
+
+        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
+
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        {
+            if (!Deliver(methodName, value) && options == SendMessageOptions.RequireReceiver)
+            {
+                Debug.LogError($"SendMessage {methodName} has no receiver!", this);
+            }
+        }
+
+        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            bool received = false;
+            foreach (GameObject go in SelfAndAncestors(false).ToArray())
+            {
+                received |= go.Deliver(methodName, value);
+            }
+            if (!received && options == SendMessageOptions.RequireReceiver)
+            {
+                Debug.LogError($"SendMessage {methodName} has no receiver!", this);
+            }
+        }
+
+        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            bool received = false;
+            foreach (GameObject go in SelfAndDescendants(false).ToArray())
+            {
+                received |= go.Deliver(methodName, parameter);
+            }
+            if (!received && options == SendMessageOptions.RequireReceiver)
+            {
+                Debug.LogError($"BroadcastMessage {methodName} has no receiver!", this);
+            }
+        }
+
+        private bool Deliver(string methodName, object value)
+        {
+            bool received = false;
+            foreach (Component component in ComponentList.ToArray())
+            {
+                if (!(component is MonoBehaviour behaviour) || behaviour.destroyed)
+                {
+                    continue;
+                }
+                MethodInfo method = MonoBehaviour.FindMethod(component.GetType(), methodName, value);
+                if (method == null)
+                {
+                    continue;
+                }
+                received = true;
+                try
+                {
+                    method.Invoke(component, method.GetParameters().Length == 0 ? null : new[] { value });
+                }
+                catch (TargetInvocationException e)
+                {
+                    Debug.LogException(e.InnerException ?? e, component);
+                }
+            }
+            return received;
+        }
+
+        // ---- finding ----
+
+        public static GameObject Find(string name)
+        {
+            string[] path = name.Split('/');
+            foreach (GameObject go in SceneManager.AllLoadedGameObjects())
+            {
+                if (go.activeInHierarchy && go.name == path[path.Length - 1] && MatchesPath(go.transform, path))
+                {
+                    return go;
+                }
+            }
+            return null;
+        }
+
+        private static bool MatchesPath(Transform transform, string[] path)
+        {
+            bool rooted = path[0].Length == 0;
+            int first = rooted ? 1 : 0;
+            for (int i = path.Length - 1; i >= first; i--)
+            {
+                if (transform == null || transform.name != path[i])
+                {
+                    return false;
+                }
+                transform = transform.parent;
+            }
+            return !rooted || transform == null;
+        }
+
+        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
+
+        public static GameObject FindGameObjectWithTag(string tag) =>
+            SceneManager.AllLoadedGameObjects().FirstOrDefault(go => go.activeInHierarchy && go.CompareTag(tag));
+
+        public static GameObject[] FindGameObjectsWithTag(string tag) =>
+            SceneManager.AllLoadedGameObjects().Where(go => go.activeInHierarchy && go.CompareTag(tag)).ToArray();
+    }
+}

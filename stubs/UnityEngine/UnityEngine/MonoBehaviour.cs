@@ -1,0 +1,226 @@
+// Stand-in of the Unity engine's MonoBehaviour: the script component. Its messages (Awake, OnEnable,
+// Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy...) are found by name and called by
+// the object model and by EngineLoop; coroutines and Invoke run on EngineLoop's frames.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public class MonoBehaviour : Behaviour
+    {
+        private static readonly Dictionary<(Type, string), MethodInfo> MessageCache = new Dictionary<(Type, string), MethodInfo>();
+
+        internal bool awoken;
+        internal bool enableSent;
+        internal bool started;
+        internal readonly long creationOrder = EngineLoop.NextCreationOrder();
+
+        public MonoBehaviour()
+        {
+            if (gameObject != null)
+            {
+                EngineLoop.Register(this);
+            }
+        }
+
+        public bool useGUILayout { get; set; } = true;
+
+        // ---- messages ----
+
+        internal static MethodInfo FindMessage(Type type, string name)
+        {
+            lock (MessageCache)
+            {
+                if (!MessageCache.TryGetValue((type, name), out MethodInfo method))
+                {
+                    for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                    {
+                        method = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                        if (method != null)
+                        {
+                            break;
+                        }
+                    }
+                    MessageCache[(type, name)] = method;
+                }
+                return method;
+            }
+        }
+
+        /// <summary>Calls a parameterless message if the script has it; an exception is logged, as the engine does.</summary>
+        internal bool SendLifecycleMessage(string name)
+        {
+            MethodInfo method = FindMessage(GetType(), name);
+            if (method == null)
+            {
+                return false;
+            }
+            try
+            {
+                object result = method.Invoke(this, null);
+                if (result is IEnumerator routine && gameObject.activeInHierarchy)
+                {
+                    StartCoroutine(routine);
+                }
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogException(e.InnerException ?? e, this);
+            }
+            return true;
+        }
+
+        internal void RunAwake()
+        {
+            if (awoken)
+            {
+                return;
+            }
+            awoken = true;
+            SendLifecycleMessage("Awake");
+        }
+
+        internal void RunEnable()
+        {
+            if (enableSent || !enabled || destroyed)
+            {
+                return;
+            }
+            enableSent = true;
+            SendLifecycleMessage("OnEnable");
+        }
+
+        internal void RunDisable()
+        {
+            if (!enableSent)
+            {
+                return;
+            }
+            enableSent = false;
+            SendLifecycleMessage("OnDisable");
+        }
+
+        internal void RunStart()
+        {
+            if (started)
+            {
+                return;
+            }
+            started = true;
+            SendLifecycleMessage("Start");
+        }
+
+        internal override void OnEnabledChanged()
+        {
+            if (!awoken || gameObject == null || gameObject.dormant || !gameObject.activeInHierarchy)
+            {
+                return;
+            }
+            if (enabled)
+            {
+                RunEnable();
+            }
+            else
+            {
+                RunDisable();
+            }
+        }
+
+        internal override void OnRemoved(bool wasActive)
+        {
+            if (wasActive)
+            {
+                RunDisable();
+            }
+            if (awoken)
+            {
+                SendLifecycleMessage("OnDestroy");
+            }
+            StopAllCoroutines();
+            CancelInvoke();
+            EngineLoop.Unregister(this);
+        }
+
+        // ---- coroutines ----
+
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            if (routine == null)
+            {
+                throw new NullReferenceException("routine is null");
+            }
+            if (gameObject == null || !gameObject.activeInHierarchy)
+            {
+                Debug.LogError($"Coroutine couldn't be started because the the game object '{name}' is inactive!", this);
+                return null;
+            }
+            return EngineLoop.StartCoroutine(this, routine);
+        }
+
+        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
+
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            MethodInfo method = FindMethod(GetType(), methodName, value);
+            if (method == null)
+            {
+                Debug.LogError($"Coroutine '{methodName}' couldn't be started!", this);
+                return null;
+            }
+            var routine = (IEnumerator)method.Invoke(this, method.GetParameters().Length == 0 ? null : new[] { value });
+            Coroutine coroutine = StartCoroutine(routine);
+            if (coroutine != null)
+            {
+                coroutine.methodName = methodName;
+            }
+            return coroutine;
+        }
+
+        public void StopCoroutine(Coroutine routine) => EngineLoop.StopCoroutines(this, c => c == routine);
+
+        public void StopCoroutine(IEnumerator routine) => EngineLoop.StopCoroutines(this, c => c.routine == routine);
+
+        public void StopCoroutine(string methodName) => EngineLoop.StopCoroutines(this, c => c.methodName == methodName);
+
+        public void StopAllCoroutines() => EngineLoop.StopCoroutines(this, c => true);
+
+        // ---- Invoke ----
+
+        public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1f);
+
+        public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.AddInvoke(this, methodName, time, repeatRate);
+
+        public void CancelInvoke() => EngineLoop.CancelInvokes(this, null);
+
+        public void CancelInvoke(string methodName) => EngineLoop.CancelInvokes(this, methodName);
+
+        public bool IsInvoking() => EngineLoop.IsInvoking(this, null);
+
+        public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
+
+        internal static MethodInfo FindMethod(Type type, string methodName, object value)
+        {
+            for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
+            {
+                foreach (MethodInfo method in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (method.Name != methodName)
+                    {
+                        continue;
+                    }
+                    ParameterInfo[] parameters = method.GetParameters();
+                    if (parameters.Length == 0 ||
+                        (parameters.Length == 1 && (value == null ? !parameters[0].ParameterType.IsValueType : parameters[0].ParameterType.IsInstanceOfType(value))))
+                    {
+                        return method;
+                    }
+                }
+            }
+            return null;
+        }
+
+        public static void print(object message) => Debug.Log(message);
+    }
+}

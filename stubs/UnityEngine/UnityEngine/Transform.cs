@@ -1,0 +1,393 @@
+// Stand-in of the Unity engine's Transform: a GameObject's place in the hierarchy, with local and
+// world position, rotation and scale computed through its parents.
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public class Transform : Component, IEnumerable
+    {
+        private Vector3 localPositionValue = Vector3.zero;
+        private Quaternion localRotationValue = Quaternion.identity;
+        private Vector3 localScaleValue = Vector3.one;
+        private Transform parentTransform;
+        internal readonly List<Transform> ChildList = new List<Transform>();
+
+        public bool hasChanged { get; set; } = true;
+
+        // ---- local pose ----
+
+        public Vector3 localPosition
+        {
+            get => localPositionValue;
+            set
+            {
+                localPositionValue = value;
+                hasChanged = true;
+            }
+        }
+
+        public Quaternion localRotation
+        {
+            get => localRotationValue;
+            set
+            {
+                localRotationValue = value;
+                hasChanged = true;
+            }
+        }
+
+        public Vector3 localScale
+        {
+            get => localScaleValue;
+            set
+            {
+                localScaleValue = value;
+                hasChanged = true;
+            }
+        }
+
+        public Vector3 localEulerAngles
+        {
+            get => localRotationValue.eulerAngles;
+            set => localRotation = Quaternion.Euler(value);
+        }
+
+        // ---- world pose ----
+
+        public Vector3 position
+        {
+            get => parentTransform == null ? localPositionValue : parentTransform.TransformPoint(localPositionValue);
+            set => localPosition = parentTransform == null ? value : parentTransform.InverseTransformPoint(value);
+        }
+
+        public Quaternion rotation
+        {
+            get => parentTransform == null ? localRotationValue : parentTransform.rotation * localRotationValue;
+            set => localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value;
+        }
+
+        public Vector3 eulerAngles
+        {
+            get => rotation.eulerAngles;
+            set => rotation = Quaternion.Euler(value);
+        }
+
+        public Vector3 lossyScale => parentTransform == null ? localScaleValue : Vector3.Scale(parentTransform.lossyScale, localScaleValue);
+
+        public Vector3 forward
+        {
+            get => rotation * Vector3.forward;
+            set => rotation = Quaternion.LookRotation(value);
+        }
+
+        public Vector3 up
+        {
+            get => rotation * Vector3.up;
+            set => rotation = Quaternion.FromToRotation(Vector3.up, value);
+        }
+
+        public Vector3 right
+        {
+            get => rotation * Vector3.right;
+            set => rotation = Quaternion.FromToRotation(Vector3.right, value);
+        }
+
+        public Matrix4x4 localToWorldMatrix
+        {
+            get
+            {
+                Matrix4x4 local = Matrix4x4.TRS(localPositionValue, localRotationValue, localScaleValue);
+                return parentTransform == null ? local : parentTransform.localToWorldMatrix * local;
+            }
+        }
+
+        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
+
+        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
+        {
+            this.position = position;
+            this.rotation = rotation;
+        }
+
+        public Vector3 TransformPoint(Vector3 point)
+        {
+            Vector3 inParent = localPositionValue + localRotationValue * Vector3.Scale(localScaleValue, point);
+            return parentTransform == null ? inParent : parentTransform.TransformPoint(inParent);
+        }
+
+        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
+
+        public Vector3 InverseTransformPoint(Vector3 point)
+        {
+            Vector3 inParent = parentTransform == null ? point : parentTransform.InverseTransformPoint(point);
+            return DivideByScale(Quaternion.Inverse(localRotationValue) * (inParent - localPositionValue), localScaleValue);
+        }
+
+        public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
+
+        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
+
+        public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
+
+        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
+
+        public Vector3 InverseTransformDirection(float x, float y, float z) => InverseTransformDirection(new Vector3(x, y, z));
+
+        public Vector3 TransformVector(Vector3 vector) => TransformPoint(vector) - TransformPoint(Vector3.zero);
+
+        public Vector3 InverseTransformVector(Vector3 vector) => InverseTransformPoint(vector) - InverseTransformPoint(Vector3.zero);
+
+        private static Vector3 DivideByScale(Vector3 v, Vector3 scale) =>
+            new Vector3(scale.x == 0f ? 0f : v.x / scale.x, scale.y == 0f ? 0f : v.y / scale.y, scale.z == 0f ? 0f : v.z / scale.z);
+
+        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
+
+        public void Translate(Vector3 translation, Space relativeTo) =>
+            position += relativeTo == Space.World ? translation : TransformDirection(translation);
+
+        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z), Space.Self);
+
+        public void Translate(float x, float y, float z, Space relativeTo) => Translate(new Vector3(x, y, z), relativeTo);
+
+        public void Translate(Vector3 translation, Transform relativeTo) =>
+            position += relativeTo != null ? relativeTo.TransformDirection(translation) : translation;
+
+        public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
+
+        public void Rotate(Vector3 eulers, Space relativeTo)
+        {
+            Quaternion delta = Quaternion.Euler(eulers);
+            if (relativeTo == Space.Self)
+            {
+                localRotation = localRotationValue * delta;
+            }
+            else
+            {
+                rotation = delta * rotation;
+            }
+        }
+
+        public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
+
+        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo) => Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
+
+        public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
+
+        public void Rotate(Vector3 axis, float angle, Space relativeTo)
+        {
+            Vector3 worldAxis = relativeTo == Space.Self ? TransformDirection(axis) : axis;
+            rotation = Quaternion.AngleAxis(angle, worldAxis) * rotation;
+        }
+
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            Quaternion delta = Quaternion.AngleAxis(angle, axis);
+            position = point + delta * (position - point);
+            rotation = delta * rotation;
+        }
+
+        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
+
+        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
+
+        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
+
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+        {
+            Vector3 direction = worldPosition - position;
+            if (direction != Vector3.zero)
+            {
+                rotation = Quaternion.LookRotation(direction, worldUp);
+            }
+        }
+
+        // ---- hierarchy ----
+
+        public Transform parent
+        {
+            get => parentTransform;
+            set => SetParent(value, true);
+        }
+
+        public Transform root
+        {
+            get
+            {
+                Transform t = this;
+                while (t.parentTransform != null)
+                {
+                    t = t.parentTransform;
+                }
+                return t;
+            }
+        }
+
+        public int childCount => ChildList.Count;
+
+        public Transform GetChild(int index) => ChildList[index];
+
+        public void SetParent(Transform parent) => SetParent(parent, true);
+
+        public void SetParent(Transform parent, bool worldPositionStays)
+        {
+            if (parent == parentTransform)
+            {
+                return;
+            }
+            if (parent != null && parent.IsChildOf(this))
+            {
+                Debug.LogError($"Cannot make {name} a child of its own child {parent.name}.");
+                return;
+            }
+            GameObject go = gameObject;
+            bool wasActive = go.activeInHierarchy;
+            SetParentWithoutActivation(parent, worldPositionStays);
+            go.ActiveStateChanged(wasActive);
+            if (!go.dormant)
+            {
+                go.SendMessage("OnTransformParentChanged", SendMessageOptions.DontRequireReceiver);
+            }
+        }
+
+        internal void SetParentWithoutActivation(Transform parent, bool worldPositionStays)
+        {
+            Vector3 worldPosition = position;
+            Quaternion worldRotation = rotation;
+            Vector3 worldScale = lossyScale;
+            SceneManager.SceneData scene = root.gameObject.ownScene;
+            Detach();
+            if (parent != null)
+            {
+                AttachTo(parent);
+            }
+            else
+            {
+                SceneManager.AddRoot(gameObject, scene ?? SceneManager.ActiveSceneData);
+            }
+            if (worldPositionStays)
+            {
+                rotation = worldRotation;
+                Vector3 parentScale = parentTransform == null ? Vector3.one : parentTransform.lossyScale;
+                localScale = DivideByScale(worldScale, parentScale);
+                position = worldPosition;
+            }
+            hasChanged = true;
+        }
+
+        internal void AttachTo(Transform parent)
+        {
+            parentTransform = parent;
+            parent.ChildList.Add(this);
+        }
+
+        /// <summary>Leaves the parent's children or the scene's roots.</summary>
+        internal void Detach()
+        {
+            if (parentTransform != null)
+            {
+                parentTransform.ChildList.Remove(this);
+                parentTransform = null;
+            }
+            else
+            {
+                SceneManager.RemoveRoot(gameObject);
+            }
+        }
+
+        internal void SetLocalPose(Vector3 position, Quaternion rotation, Vector3 scale)
+        {
+            localPositionValue = position;
+            localRotationValue = rotation;
+            localScaleValue = scale;
+        }
+
+        internal void CopyLocalPoseFrom(Transform other) => SetLocalPose(other.localPositionValue, other.localRotationValue, other.localScaleValue);
+
+        /// <summary>Takes the place of another Transform of the same GameObject (a RectTransform replacing a Transform).</summary>
+        internal void TakeOverFrom(Transform other)
+        {
+            CopyLocalPoseFrom(other);
+            parentTransform = other.parentTransform;
+            if (parentTransform != null)
+            {
+                parentTransform.ChildList[parentTransform.ChildList.IndexOf(other)] = this;
+            }
+            ChildList.AddRange(other.ChildList);
+            foreach (Transform child in ChildList)
+            {
+                child.parentTransform = this;
+            }
+            other.ChildList.Clear();
+            other.parentTransform = null;
+        }
+
+        public bool IsChildOf(Transform parent)
+        {
+            for (Transform t = this; t != null; t = t.parentTransform)
+            {
+                if (t == parent)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private List<Transform> Siblings => parentTransform != null ? parentTransform.ChildList : SceneManager.RootTransforms(root.gameObject.ownScene);
+
+        public int GetSiblingIndex() => Siblings.IndexOf(this);
+
+        public void SetSiblingIndex(int index)
+        {
+            List<Transform> siblings = Siblings;
+            siblings.Remove(this);
+            siblings.Insert(Mathf.Clamp(index, 0, siblings.Count), this);
+        }
+
+        public void SetAsFirstSibling() => SetSiblingIndex(0);
+
+        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
+
+        public void DetachChildren()
+        {
+            foreach (Transform child in ChildList.ToArray())
+            {
+                child.SetParent(null, true);
+            }
+        }
+
+        /// <summary>Finds a descendant by name or by a path of names separated by '/'.</summary>
+        public Transform Find(string n)
+        {
+            Transform current = this;
+            foreach (string part in n.Split('/'))
+            {
+                if (part.Length == 0)
+                {
+                    continue;
+                }
+                Transform next = null;
+                foreach (Transform child in current.ChildList)
+                {
+                    if (child.name == part)
+                    {
+                        next = child;
+                        break;
+                    }
+                }
+                if (next == null)
+                {
+                    return null;
+                }
+                current = next;
+            }
+            return current;
+        }
+
+        public IEnumerator GetEnumerator() => ChildList.ToArray().GetEnumerator();
+
+        internal override void DestroyNow() => gameObject.RemoveComponent(this);
+    }
+}
