@@ -148,12 +148,9 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Sends OnDisable through a hierarchy that was active; children that were inactive are skipped.</summary>
         private static void Deactivate(GameObject go)
         {
-            if (!go.activeSelfFlag)
-            {
-                return;
-            }
             foreach (Component component in go.ComponentList.ToArray())
             {
                 if (component is MonoBehaviour behaviour)
@@ -164,7 +161,10 @@ namespace UnityEngine
             }
             foreach (Transform child in go.transformComponent.ChildList.ToArray())
             {
-                Deactivate(child.gameObject);
+                if (child.gameObject.activeSelfFlag)
+                {
+                    Deactivate(child.gameObject);
+                }
             }
         }
 
