@@ -1,0 +1,18 @@
+// Stand-in of the engine maker's Unity.Collections Allocator and NativeArrayOptions: the stand-in's native containers live in managed memory, so these are only kept.
+namespace Unity.Collections
+{
+    public enum Allocator
+    {
+        Invalid,
+        None,
+        Temp,
+        TempJob,
+        Persistent
+    }
+
+    public enum NativeArrayOptions
+    {
+        UninitializedMemory,
+        ClearMemory
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in of the Unity engine's SpriteRenderer: keeps its sprite and colour.
+namespace UnityEngine
+{
+    public sealed class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+        public Color color { get; set; } = Color.white;
+        public bool flipX { get; set; }
+        public bool flipY { get; set; }
+        public Vector2 size { get; set; }
+    }
+}
