@@ -48,6 +48,7 @@ using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
+using Timer = System.Threading.Timer;
 
 internal class AmplitudeWebClient
 {

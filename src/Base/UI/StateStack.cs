@@ -7,7 +7,8 @@ namespace Base.UI
     {
         Push,
         ReplaceTop,
-        ClearStackAndPush
+        ClearStackAndPush,
+        PushOnTop = Push
     }
 
     public enum StateStackSwitchReason

@@ -32,6 +32,14 @@ namespace Base.Platforms.Epic
             return Username;
         }
 
+        /// <summary>
+        /// Only a user known to the store keeps data across sessions; the local user does not.
+        /// </summary>
+        public override bool IsPersistent()
+        {
+            return !IsLocalUser;
+        }
+
         public override bool IsSignedIn()
         {
             return AccountId != null;
