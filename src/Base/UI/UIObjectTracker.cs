@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Base.Utils.Maths;
 using UnityEngine;
+using Base.Core;
 
 namespace Base.UI
 {
@@ -164,5 +165,21 @@ namespace Base.UI
 
             ScreenPosition = p;
         }
+    }
+
+    public interface UIObjectTrackerHolder
+    {
+        /// <summary>
+        /// Get-only, so users of a holder can read its tracker but cannot replace it.
+        /// </summary>
+        UIObjectTracker UIObjectTracker
+        {
+            get;
+        }
+    }
+    
+    public interface IUITrackerController
+    {
+        void SetUITrackerVisible(bool visible);
     }
 }
