@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using Base.AI.Defs;
+using Base.Collections;
 using Base.Core;
 using Base.Defs;
 using Base.Utils;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using Base.Collections;
 
 namespace Base.Levels.Nav.Tiled {
     /// <summary>
