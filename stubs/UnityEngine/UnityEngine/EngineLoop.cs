@@ -127,6 +127,17 @@ namespace UnityEngine
             }
         }
 
+        internal static void SendApplicationQuit()
+        {
+            foreach (MonoBehaviour behaviour in OrderedBehaviours())
+            {
+                if (!behaviour.destroyed && behaviour.gameObject.activeInHierarchy)
+                {
+                    behaviour.SendLifecycleMessage("OnApplicationQuit");
+                }
+            }
+        }
+
         // ---- coroutines ----
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)

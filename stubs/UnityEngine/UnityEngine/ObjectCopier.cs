@@ -85,6 +85,7 @@ namespace UnityEngine
 
         private static void CopyFields(object source, object target, Dictionary<Object, Object> map)
         {
+            (source as ISerializationCallbackReceiver)?.OnBeforeSerialize();
             for (Type type = source.GetType(); type != null && !BookkeepingTypes.Contains(type); type = type.BaseType)
             {
                 bool engineType = type.Assembly == EngineAssembly;
@@ -96,6 +97,7 @@ namespace UnityEngine
                     }
                 }
             }
+            (target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
         }
 
         private static List<FieldInfo> FieldsOf(Type type)
@@ -195,10 +197,15 @@ namespace UnityEngine
                 return copy;
             }
             bool copyAllFields = type.Assembly == EngineAssembly;
+            if (copyAllFields && type.IsValueType)
+            {
+                return value;
+            }
             if (!copyAllFields && !IsSerializableType(type))
             {
                 return engineType ? value : null;
             }
+            (value as ISerializationCallbackReceiver)?.OnBeforeSerialize();
             object target = type.IsValueType ? value : NewInstance(type);
             for (Type declaring = type; declaring != null && declaring != typeof(object) && declaring != typeof(ValueType); declaring = declaring.BaseType)
             {
@@ -211,6 +218,7 @@ namespace UnityEngine
                     }
                 }
             }
+            (target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
             return target;
         }
 
