@@ -1,0 +1,50 @@
+// Stand-in of the Unity engine's UI Scrollbar: keeps its position and handle size between 0 and 1 and calls its
+// onValueChanged listeners whenever the position changes.
+using System;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class Scrollbar : Selectable, IBeginDragHandler
+    {
+        [Serializable]
+        public class ScrollEvent : UnityEvent<float>
+        {
+        }
+
+        private float _value;
+
+        private float _size = 0.2f;
+
+        public RectTransform handleRect;
+
+        public ScrollEvent onValueChanged = new ScrollEvent();
+
+        public float value
+        {
+            get => _value;
+            set
+            {
+                float clamped = Mathf.Clamp01(value);
+                if (_value == clamped)
+                {
+                    return;
+                }
+                _value = clamped;
+                onValueChanged.Invoke(_value);
+            }
+        }
+
+        public float size
+        {
+            get => _size;
+            set => _size = Mathf.Clamp01(value);
+        }
+
+        // No pointer moves in the stand-in, so a drag has no start offset to record.
+        public virtual void OnBeginDrag(PointerEventData eventData)
+        {
+        }
+    }
+}

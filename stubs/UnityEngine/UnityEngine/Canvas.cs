@@ -1,0 +1,28 @@
+// Stand-in of the Unity engine's Canvas: the root of a UI hierarchy. It keeps how and in what order it would be
+// drawn; nothing is drawn.
+namespace UnityEngine
+{
+    public enum RenderMode
+    {
+        ScreenSpaceOverlay,
+        ScreenSpaceCamera,
+        WorldSpace
+    }
+
+    public sealed class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; }
+
+        public int sortingOrder { get; set; }
+
+        public float scaleFactor { get; set; } = 1f;
+
+        // A canvas is a root canvas when no canvas stands above it.
+        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
+
+        // Canvases are rebuilt only when drawn, and nothing is drawn.
+        public static void ForceUpdateCanvases()
+        {
+        }
+    }
+}
