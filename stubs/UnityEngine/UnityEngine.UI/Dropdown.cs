@@ -11,10 +11,6 @@ namespace UnityEngine.UI
         [Serializable]
         public class OptionData
         {
-            public OptionData()
-            {
-            }
-
             public OptionData(string text)
             {
                 this.text = text;
@@ -35,7 +31,7 @@ namespace UnityEngine.UI
         {
         }
 
-        private List<OptionData> _options = new List<OptionData>();
+        private readonly List<OptionData> _options = new List<OptionData>();
 
         private int _value;
 
@@ -45,15 +41,7 @@ namespace UnityEngine.UI
 
         public DropdownEvent onValueChanged = new DropdownEvent();
 
-        public List<OptionData> options
-        {
-            get => _options;
-            set
-            {
-                _options = value;
-                RefreshShownValue();
-            }
-        }
+        public List<OptionData> options => _options;
 
         public int value
         {
@@ -71,9 +59,12 @@ namespace UnityEngine.UI
             }
         }
 
-        public void AddOptions(List<OptionData> options)
+        public void AddOptions(List<string> options)
         {
-            _options.AddRange(options);
+            foreach (string option in options)
+            {
+                _options.Add(new OptionData(option));
+            }
             RefreshShownValue();
         }
 

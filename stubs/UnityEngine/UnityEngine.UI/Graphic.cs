@@ -7,7 +7,11 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : UIBehaviour
     {
+        private static Material _defaultMaterial;
+
         private Color _color = Color.white;
+
+        private Material _material;
 
         public virtual Color color
         {
@@ -17,11 +21,25 @@ namespace UnityEngine.UI
 
         public virtual bool raycastTarget { get; set; } = true;
 
-        public virtual Material material { get; set; }
+        // Without a material of its own a graphic uses the shared default UI material.
+        public virtual Material material
+        {
+            get
+            {
+                if (_material != null)
+                {
+                    return _material;
+                }
+                if (_defaultMaterial == null)
+                {
+                    _defaultMaterial = new Material((Shader)null) { name = "Default UI Material" };
+                }
+                return _defaultMaterial;
+            }
+            set => _material = value;
+        }
 
         public RectTransform rectTransform => transform as RectTransform;
-
-        public Canvas canvas => GetComponentInParent<Canvas>();
 
         public CanvasRenderer canvasRenderer
         {

@@ -1,5 +1,5 @@
-// Stand-in of the Unity engine's UI Scrollbar: keeps its position and handle size between 0 and 1 and calls its
-// onValueChanged listeners whenever the position changes.
+// Stand-in of the Unity engine's UI Scrollbar: keeps its position between 0 and 1 and calls its onValueChanged
+// listeners whenever the position changes.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -14,8 +14,6 @@ namespace UnityEngine.UI
         }
 
         private float _value;
-
-        private float _size = 0.2f;
 
         public RectTransform handleRect;
 
@@ -34,12 +32,6 @@ namespace UnityEngine.UI
                 _value = clamped;
                 onValueChanged.Invoke(_value);
             }
-        }
-
-        public float size
-        {
-            get => _size;
-            set => _size = Mathf.Clamp01(value);
         }
 
         // No pointer moves in the stand-in, so a drag has no start offset to record.

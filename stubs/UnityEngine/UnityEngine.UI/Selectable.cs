@@ -39,8 +39,7 @@ namespace UnityEngine.UI
             base.OnDisable();
         }
 
-        // Interactable unless it or a CanvasGroup above it says otherwise; a group that ignores its parent
-        // groups ends the search.
+        // Interactable unless it or a CanvasGroup above it says otherwise.
         public virtual bool IsInteractable()
         {
             if (!_interactable)
@@ -50,16 +49,9 @@ namespace UnityEngine.UI
             for (Transform t = transform; t != null; t = t.parent)
             {
                 CanvasGroup group = t.GetComponent<CanvasGroup>();
-                if (group != null && group.enabled)
+                if (group != null && group.enabled && !group.interactable)
                 {
-                    if (!group.interactable)
-                    {
-                        return false;
-                    }
-                    if (group.ignoreParentGroups)
-                    {
-                        break;
-                    }
+                    return false;
                 }
             }
             return true;

@@ -1,5 +1,5 @@
-// Stand-in of the Unity engine's UI Slider: keeps its value within its range, rounded when it takes whole
-// numbers, and calls its onValueChanged listeners whenever the value changes.
+// Stand-in of the Unity engine's UI Slider: keeps its value within its range and calls its onValueChanged
+// listeners whenever the value changes.
 using System;
 using UnityEngine.Events;
 
@@ -15,8 +15,6 @@ namespace UnityEngine.UI
         private float _minValue;
 
         private float _maxValue = 1f;
-
-        private bool _wholeNumbers;
 
         private float _value;
 
@@ -46,35 +44,15 @@ namespace UnityEngine.UI
             }
         }
 
-        public bool wholeNumbers
-        {
-            get => _wholeNumbers;
-            set
-            {
-                _wholeNumbers = value;
-                Set(_value);
-            }
-        }
-
         public virtual float value
         {
             get => _value;
             set => Set(value);
         }
 
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(_minValue, _maxValue) ? 0f : Mathf.InverseLerp(_minValue, _maxValue, _value);
-            set => this.value = Mathf.Lerp(_minValue, _maxValue, value);
-        }
-
         private void Set(float input)
         {
             float clamped = _minValue <= _maxValue ? Mathf.Clamp(input, _minValue, _maxValue) : Mathf.Clamp(input, _maxValue, _minValue);
-            if (_wholeNumbers)
-            {
-                clamped = Mathf.Round(clamped);
-            }
             if (_value == clamped)
             {
                 return;

@@ -15,8 +15,6 @@ namespace UnityEngine.UI
 
         private bool _isOn;
 
-        public Graphic graphic;
-
         public ToggleEvent onValueChanged = new ToggleEvent();
 
         public bool isOn

@@ -1,18 +1,9 @@
-// Stand-in of the Unity engine's Canvas: the root of a UI hierarchy. It keeps how and in what order it would be
-// drawn; nothing is drawn.
+// Stand-in of the Unity engine's Canvas: the root of a UI hierarchy. It keeps its drawing order and scale; nothing
+// is drawn.
 namespace UnityEngine
 {
-    public enum RenderMode
-    {
-        ScreenSpaceOverlay,
-        ScreenSpaceCamera,
-        WorldSpace
-    }
-
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
-
         public int sortingOrder { get; set; }
 
         public float scaleFactor { get; set; } = 1f;

@@ -15,7 +15,5 @@ namespace UnityEngine
         public bool interactable { get; set; } = true;
 
         public bool blocksRaycasts { get; set; } = true;
-
-        public bool ignoreParentGroups { get; set; }
     }
 }
