@@ -11,16 +11,14 @@ namespace UnityEngine.EventSystems
         PointerEnter,
         PointerExit,
         PointerDown,
-        PointerUp,
         PointerClick,
         BeginDrag,
         Drag,
-        EndDrag,
         Scroll
     }
 
     public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler,
-        IPointerUpHandler, IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
+        IPointerClickHandler, IBeginDragHandler, IDragHandler, IScrollHandler
     {
         [Serializable]
         public class TriggerEvent : UnityEvent<BaseEventData>
@@ -60,15 +58,11 @@ namespace UnityEngine.EventSystems
 
         public virtual void OnPointerDown(PointerEventData eventData) => Execute(EventTriggerType.PointerDown, eventData);
 
-        public virtual void OnPointerUp(PointerEventData eventData) => Execute(EventTriggerType.PointerUp, eventData);
-
         public virtual void OnPointerClick(PointerEventData eventData) => Execute(EventTriggerType.PointerClick, eventData);
 
         public virtual void OnBeginDrag(PointerEventData eventData) => Execute(EventTriggerType.BeginDrag, eventData);
 
         public virtual void OnDrag(PointerEventData eventData) => Execute(EventTriggerType.Drag, eventData);
-
-        public virtual void OnEndDrag(PointerEventData eventData) => Execute(EventTriggerType.EndDrag, eventData);
 
         public virtual void OnScroll(PointerEventData eventData) => Execute(EventTriggerType.Scroll, eventData);
     }

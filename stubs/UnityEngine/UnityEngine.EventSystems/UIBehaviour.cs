@@ -27,9 +27,5 @@ namespace UnityEngine.EventSystems
         {
             return isActiveAndEnabled;
         }
-
-        protected virtual void OnRectTransformDimensionsChange()
-        {
-        }
     }
 }

@@ -13,13 +13,9 @@ namespace UnityEngine.UI
         {
         }
 
-        private ButtonClickedEvent _onClick = new ButtonClickedEvent();
+        private readonly ButtonClickedEvent _onClick = new ButtonClickedEvent();
 
-        public ButtonClickedEvent onClick
-        {
-            get => _onClick;
-            set => _onClick = value;
-        }
+        public ButtonClickedEvent onClick => _onClick;
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {

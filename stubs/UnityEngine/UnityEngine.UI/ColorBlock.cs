@@ -14,14 +14,5 @@ namespace UnityEngine.UI
         public float colorMultiplier { get; set; }
 
         public float fadeDuration { get; set; }
-
-        public static ColorBlock defaultColorBlock => new ColorBlock
-        {
-            normalColor = Color.white,
-            highlightedColor = Color.white,
-            pressedColor = Color.white,
-            disabledColor = Color.white,
-            colorMultiplier = 1f
-        };
     }
 }

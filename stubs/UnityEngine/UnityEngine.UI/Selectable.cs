@@ -13,7 +13,7 @@ namespace UnityEngine.UI
 
         public Graphic targetGraphic;
 
-        public ColorBlock colors = ColorBlock.defaultColorBlock;
+        public ColorBlock colors;
 
         public bool interactable
         {
