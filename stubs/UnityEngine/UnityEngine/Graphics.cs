@@ -15,6 +15,8 @@ namespace UnityEngine
 
         public static void SetRenderTarget(RenderTexture rt) => RenderTexture.active = rt;
 
+        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera = null, int submeshIndex = 0, MaterialPropertyBlock properties = null, bool castShadows = true, bool receiveShadows = true, bool useLightProbes = true) { }
+
         public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix, int materialIndex = 0) { }
 
         private static void Copy(Texture source, Texture dest)

@@ -11,5 +11,8 @@ namespace UnityEngine
         public Vector3 barycentricCoordinate { get; set; }
         public int triangleIndex { get; set; }
         public Vector2 textureCoord { get; set; }
+        public Collider collider { get; set; }
+        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
+        public Transform transform => collider != null ? collider.transform : null;
     }
 }

@@ -5,7 +5,6 @@ using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.View.ViewStates;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
-using UnityEngine.Assertions;
 using UnityEngine.Events;
 
 namespace PhoenixPoint.Tactical.AI

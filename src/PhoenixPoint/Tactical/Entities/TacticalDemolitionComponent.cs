@@ -11,7 +11,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 using PhoenixPoint.Common.Entities.Addons;
 using PhoenixPoint.Common.Utils;

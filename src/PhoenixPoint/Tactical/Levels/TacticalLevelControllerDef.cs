@@ -8,7 +8,6 @@ using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Levels.Missions;
 using PhoenixPoint.Common.UI;
 using UnityEngine;
-using UnityEngine.Timeline;
 
 namespace PhoenixPoint.Tactical.Levels
 {

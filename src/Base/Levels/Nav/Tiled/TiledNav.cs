@@ -13,7 +13,6 @@ using Base.Utils.GameConsole;
 using Base.Utils.Maths;
 using Base.Utils.UI;
 using UnityEngine;
-using UnityEngine.Profiling;
 using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 using UnityTools.Utils;

@@ -8,7 +8,6 @@ using PhoenixPoint.Common.Utils;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Profiling;
 
 namespace PhoenixPoint.Common.Entities.Addons
 {

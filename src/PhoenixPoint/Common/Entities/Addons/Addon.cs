@@ -9,7 +9,6 @@ using System;
 using PhoenixPoint.Common.Entities.GameTags;
 using PhoenixPoint.Common.Utils;
 using UnityEngine;
-using UnityEngine.Profiling;
 
 namespace PhoenixPoint.Common.Entities.Addons
 {

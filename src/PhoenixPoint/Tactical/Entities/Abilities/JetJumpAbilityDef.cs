@@ -35,7 +35,6 @@ using PhoenixPoint.Tactical.Levels;
 using PhoenixPoint.Tactical.Levels.Requests;
 using PhoenixPoint.Tactical.Levels.FactionLogic;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 namespace PhoenixPoint.Tactical.Entities.Abilities
 {

@@ -8,7 +8,6 @@ using PhoenixPoint.Tactical.Levels.Destruction;
 using PhoenixPoint.Tactical.View;
 using UnityEngine;
 using UnityEngine.AI;
-using static Cinemachine.CinemachineTargetGroup;
 
 namespace PhoenixPoint.Tactical.Levels.Design
 {

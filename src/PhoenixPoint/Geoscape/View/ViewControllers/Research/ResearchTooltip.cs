@@ -9,7 +9,6 @@ using PhoenixPoint.Geoscape.Entities.Research.Cost;
 using PhoenixPoint.Geoscape.Levels;
 using PhoenixPoint.Geoscape.View.ViewControllers.PhoenixBase;
 using UnityEngine;
-using UnityEngine.U2D;
 using UnityEngine.UI;
 
 namespace PhoenixPoint.Geoscape.View.ViewControllers.Research

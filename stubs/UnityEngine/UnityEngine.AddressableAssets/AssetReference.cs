@@ -1,0 +1,58 @@
+// Stand-in of the engine maker's UnityEngine.AddressableAssets AssetReference and its typed kinds: a reference by GUID to an asset; no asset exists, so a load completes at once, failed and with no result.
+using System;
+using UnityEngine.ResourceManagement.AsyncOperations;
+
+namespace UnityEngine.AddressableAssets
+{
+    [Serializable]
+    public class AssetReference
+    {
+        [SerializeField]
+        private string m_AssetGUID = string.Empty;
+
+        [SerializeField]
+        private string m_SubObjectName;
+
+        public AssetReference() { }
+
+        public AssetReference(string guid)
+        {
+            m_AssetGUID = guid;
+        }
+
+        public string AssetGUID => m_AssetGUID;
+        public string SubObjectName { get => m_SubObjectName; set => m_SubObjectName = value; }
+        public virtual object RuntimeKey => string.IsNullOrEmpty(m_SubObjectName) ? m_AssetGUID : $"{m_AssetGUID}[{m_SubObjectName}]";
+
+        /// <summary>The loaded asset: none, as no asset exists.</summary>
+        public Object Asset { get; private set; }
+
+        /// <summary>A key is valid when the GUID is a well-formed GUID.</summary>
+        public virtual bool RuntimeKeyIsValid() => Guid.TryParse(m_AssetGUID, out _);
+
+        public AsyncOperationHandle<TObject> LoadAssetAsync<TObject>()
+        {
+            return new AsyncOperationHandle<TObject>(default, AsyncOperationStatus.Failed, new InvalidOperationException($"No asset exists under key {RuntimeKey}."));
+        }
+
+        public void ReleaseAsset()
+        {
+            Asset = null;
+        }
+
+    }
+
+    [Serializable]
+    public class AssetReferenceT<TObject> : AssetReference where TObject : Object
+    {
+        public AssetReferenceT(string guid) : base(guid) { }
+
+        public AsyncOperationHandle<TObject> LoadAssetAsync() => LoadAssetAsync<TObject>();
+    }
+
+    [Serializable]
+    public class AssetReferenceGameObject : AssetReferenceT<GameObject>
+    {
+        public AssetReferenceGameObject(string guid) : base(guid) { }
+    }
+}
