@@ -32,7 +32,7 @@ namespace PhoenixPoint.Common.Game
 	/// <summary>
 	/// Root component of Phoenix Point game
 	/// </summary>
-	public class PhoenixGame : Core.Game
+	public class PhoenixGame : Base.Core.Game
 	{
 		[ConsoleVariable(Alias = "override_menu",
 			Description = "Name of a MenuLevelParamsDef instance to be used in the menu scene")]

@@ -1,4 +1,5 @@
 using Base.Serialization;
+using Base.Serialization.General;
 using Base.Utils;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.Entities.GameTags;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Base.Serialization;
+using Base.Serialization.General;
 using Base.Utils;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.Entities.GameTags;

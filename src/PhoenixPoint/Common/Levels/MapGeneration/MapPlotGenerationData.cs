@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+using Base.Serialization.General;
+using Base.Utils;
+
+namespace PhoenixPoint.Common.Levels.MapGeneration
+{
+	/// <summary>
+	/// The inputs of plot generation: the seed, the local time of day and the tags that pick
+	/// parcel variants.
+	/// </summary>
+	[Serializable]
+	[SerializeType(Embedded = true, SerializeMembersByDefault = SerializeMembersType.SerializeOwn)]
+	public class MapPlotGenerationData
+	{
+		public int RandomSeed;
+		public UnityDateTime LocalTime;
+		public List<string> Tags = new List<string>();
+	}
+}
