@@ -8,6 +8,7 @@ using Base.UI;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Game;
 using PhoenixPoint.Common.View.ViewControllers;
+using PhoenixPoint.Geoscape.View.ViewControllers;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
