@@ -1,6 +1,5 @@
 using Base.Core;
 using Base.Defs;
-using PhoenixPoint.Common.Configs;
 using UnityEngine;
 
 namespace PhoenixPoint.Common.Core

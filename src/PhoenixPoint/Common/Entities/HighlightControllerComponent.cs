@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Levels;
-using PhoenixPoint.Common.Levels.ElementDestructibility;
 using UnityEngine;
 
 namespace PhoenixPoint.Common.Entities;

@@ -4,7 +4,6 @@ using Base.Defs;
 using Base.Serialization.General;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Entities.Addons;
-using PhoenixPoint.Common.Equipments;
 using PhoenixPoint.Common.Levels.MapGeneration;
 using PhoenixPoint.Common.UI;
 using PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents;

@@ -1,5 +1,4 @@
 using Base;
-using Base.ContentLoader;
 using Base.Core;
 using Base.Defs;
 using Base.Levels;

@@ -6,7 +6,6 @@ using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Entities.GameTags;
 using PhoenixPoint.Common.Entities.GameTagsTypes;
 using PhoenixPoint.Tactical.Entities.Abilities;
-using PhoenixPoint.Tactical.Entities.DeathReactions;
 using PhoenixPoint.Tactical.Levels.FactionEffects;
 using System;
 using System.Collections.Generic;

@@ -31,9 +31,7 @@ using PhoenixPoint.Geoscape.Levels.Factions;
 using PhoenixPoint.Geoscape.Entities;
 using PhoenixPoint.Geoscape.Entities.Requirement;
 using PhoenixPoint.Geoscape.Entities.Sites;
-using PhoenixPoint.Geoscape.Entities.Sites.BaseLayout;
 using PhoenixPoint.Common.Core;
-using PhoenixPoint.Common.ViewControllers;
 using Base.Assets;
 
 namespace PhoenixPoint.Common.Entities.Items

@@ -7,7 +7,6 @@ using Base.Core;
 using Base.Defs;
 using Base.UI;
 using PhoenixPoint.Common.Core;
-using PhoenixPoint.Common.Entities.Abilities;
 using PhoenixPoint.Common.Entities.GameTags;
 using PhoenixPoint.Common.Game;
 using PhoenixPoint.Common.Levels.Missions;

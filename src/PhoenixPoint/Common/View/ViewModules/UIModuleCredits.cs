@@ -1,5 +1,4 @@
 using Base.UI;
-using PhoenixPoint.Common.View.ViewElements;
 using System;
 using System.Linq;
 using System.Collections.Generic;

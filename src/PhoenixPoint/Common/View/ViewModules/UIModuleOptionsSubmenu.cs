@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Base.Core;
-using Base.Eventus.SquadEvents;
 using Base.UI;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.View.ViewControllers;

@@ -11,7 +11,6 @@ using PhoenixPoint.Common.Game;
 using PhoenixPoint.Common.Levels.Params;
 using PhoenixPoint.Common.View.ViewControllers;
 using PhoenixPoint.Tactical.View;
-using PhoenixPoint.Tactical.View.Animations;
 using PhoenixPoint.Tactical.View.ViewControllers;
 using UnityEngine;
 using UnityEngine.UI;

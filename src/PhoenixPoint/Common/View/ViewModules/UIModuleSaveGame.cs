@@ -1,9 +1,7 @@
 using Base;
-using Base.Constants;
 using Base.Core;
 using Base.Defs;
 using Base.Levels;
-using Base.ScriptableObjects;
 using Base.Serialization;
 using Base.UI;
 using Base.Utils;

@@ -10,7 +10,6 @@ using UnityEngine.ResourceManagement.AsyncOperations;
 using System.Collections;
 using Base.Eventus;
 using Base.Core;
-using Base.Defs.RuntimeDefs;
 using PhoenixPoint.Common.Game;
 using PhoenixPoint.Common.Entities.Addons;
 using PhoenixPoint.Common.Entities.Characters;

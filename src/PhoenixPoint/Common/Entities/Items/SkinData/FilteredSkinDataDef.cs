@@ -12,7 +12,6 @@ using System.Collections;
 using Base.Eventus;
 using Base.Core;
 using System;
-using Base.Defs.RuntimeDefs;
 using PhoenixPoint.Common.Game;
 using PhoenixPoint.Common.Entities.Addons;
 
