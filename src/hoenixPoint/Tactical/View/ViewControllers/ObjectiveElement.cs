@@ -28,7 +28,7 @@ namespace hoenixPoint.Tactical.View.ViewControllers
         public void SetObjective(FactionObjective objective)
         {
             this.Description.text = objective.GetDescription();
-            if (objective.State == FactionObjectiveState.Active)
+            if (objective.State == FactionObjectiveState.InProgress)
             {
                 this.StatusText.gameObject.SetActive(false);
             }
