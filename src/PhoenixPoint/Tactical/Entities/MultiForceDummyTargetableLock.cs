@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using PhoenixPoint.Common.Game;
+using PhoenixPoint.Tactical.Entities.ActorsInstance;
 
 namespace PhoenixPoint.Tactical.Entities
 {

@@ -8,7 +8,6 @@ using Base.Entities.Statuses;
 using Base.Levels;
 using Base.Utils;
 using Base.Utils.Maths;
-using Common.Entities;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Tactical.Entities.DamageKeywords;
 using PhoenixPoint.Tactical.Entities.Effects;

@@ -33,7 +33,7 @@ namespace PhoenixPoint.Tactical.UI
 
         public override bool GetPositionMarkers(IEnumerable<MoveAbilityTargetData> validMoves, List<GroundMarker> markers, HashSet<Vector3> markedPositions)
         {
-            if (AreaOfEffectViewElementDef.TargetRadiusMarker == AreaOfEffectTargetRadiusMarker.None)
+            if (AreaOfEffectViewElementDef.TargetRadiusMarker == GroundMarkerType.None)
                 return true;
 
             markers.Add(GetMarker());

@@ -15,7 +15,7 @@ namespace PhoenixPoint.Tactical.UI
         /// </summary>
         protected override void DrawLineToCursor(TacticalViewContext context, Vector3 to, Vector3 from, TacticalAbilityTarget target)
         {
-            if (Def.LineToCursor == LineToCursorType.None)
+            if (Def.LineToCursor == GroundMarkerType.None)
                 return;
 
             if (!(Ability is ISpecialMoveAbility ability))

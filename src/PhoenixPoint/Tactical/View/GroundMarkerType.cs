@@ -1,12 +1,16 @@
 namespace PhoenixPoint.Tactical.View
 {
 	/// <summary>
-	/// Values are explicit and sparse, and Invalid = 0 is the default. Numbers such as 1 to 4, 29,
-	/// 31 to 34 and 47 are unassigned, so keep each value when editing.
+	/// Values are explicit and sparse, and Invalid = 0 is the default. Numbers such as 1 to 4, 29
+	/// and 31 to 34 are unassigned, so keep each value when editing.
 	/// </summary>
 	public enum GroundMarkerType
 	{
 		Invalid = 0,
+		/// <summary>
+		/// No marker is drawn; the default, like Invalid.
+		/// </summary>
+		None = Invalid,
 		GroundSelection = 5,
 		FriendlySelection = 6,
 		EnemySelection = 7,
@@ -19,6 +23,7 @@ namespace PhoenixPoint.Tactical.View
 		MoveHighlight = 15,
 		MovePath = 16,
 		MoveAndShootPath = 17,
+		MovePathDisabled = 47,
 		MoveArea = 18,
 		MoveAndShootArea = 19,
 		AttackLine = 20,

@@ -5,7 +5,6 @@ using Base.Entities;
 using Base.Entities.Effects;
 using Base.Entities.Statuses;
 using Base.Levels;
-using Common.Entities.GameTags;
 using PhoenixPoint.Common.Entities.Effects;
 using PhoenixPoint.Common.Entities.GameTags;
 using PhoenixPoint.Tactical;

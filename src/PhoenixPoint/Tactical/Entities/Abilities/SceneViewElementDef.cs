@@ -1,0 +1,21 @@
+using Base.Defs;
+using PhoenixPoint.Tactical.UI;
+using PhoenixPoint.Tactical.View;
+using UnityEngine;
+
+namespace PhoenixPoint.Tactical.Entities.Abilities
+{
+    /// <summary>
+    /// Which ground markers an ability's scene view element draws; None draws no marker of that kind.
+    /// </summary>
+    [CreateAssetMenu(fileName = "SceneViewElementDef", menuName = "Defs/UI/SceneViewElementDef")]
+    [DefTarget(typeof(SceneViewElement))]
+    public class SceneViewElementDef : BaseDef
+    {
+        public GroundMarkerType TargetPositionMarker;
+        public GroundMarkerType HoverMarker;
+        public GroundMarkerType MovementPositionMarker;
+        public GroundMarkerType LineToCursor;
+        public bool DrawCoverAtHoverMarker;
+    }
+}
