@@ -24,7 +24,7 @@ namespace PhoenixPoint.Tactical.Levels
 
 		public List<TacticalFactionEffect> FactionEffects;
 
-		public Dictionary<TacticalActorBase, KnownCounters> KnownActors;
+		public Dictionary<TacticalActorBase, TacticalFactionVision.KnownCounters> KnownActors;
 
 		public AIBlackboardData AIBlackboardData;
 	}

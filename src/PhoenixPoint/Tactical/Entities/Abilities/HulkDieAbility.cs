@@ -7,7 +7,6 @@ using Base.Serialization.General;
 using H.Formats.Pcx.Enums;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Tactical.Entities.Animations;
-using PhoenixPoint.Tactical.Entities.DeathReport;
 using PhoenixPoint.Tactical.Entities.Effects;
 using PhoenixPoint.Tactical.Entities.Equipments;
 using PhoenixPoint.Tactical.Entities.Weapons;

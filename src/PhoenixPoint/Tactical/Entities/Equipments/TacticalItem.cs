@@ -1024,6 +1024,16 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             return this;
         }
 
+        /// <summary>
+        /// A new item of the same def whose charge data is copied, not shared.
+        /// </summary>
+        public ICommonItem Clone()
+        {
+            TacticalItem clone = (TacticalItem)this.Create(this.ItemDef);
+            clone._commonItemData = this.CommonItemData.Clone(clone);
+            return clone;
+        }
+
         public void ReloadForFree()
         {
             int chargesMax = this.TacticalItemDef.ChargesMax;

@@ -2,7 +2,6 @@ using Base.Defs;
 using Base.Entities.Statuses;
 using Base.Serialization.General;
 using Base.Utils.Maths;
-using PUI.Logic;
 using UnityEngine;
 using PhoenixPoint.Common.Core;
 
