@@ -26,6 +26,10 @@ namespace UnityEngine
         {
         }
 
+        public static void BeginArea(Rect screenRect, GUIStyle style)
+        {
+        }
+
         public static void BeginArea(Rect screenRect, string text, GUIStyle style)
         {
         }

@@ -12,6 +12,8 @@ namespace UnityEngine
 
         public static bool GetKeyDown(KeyCode key) => false;
 
+        public static bool GetKeyDown(string name) => false;
+
         public static bool GetKeyUp(KeyCode key) => false;
 
         public static bool GetMouseButton(int button) => false;

@@ -100,7 +100,7 @@ namespace UnityEngine
             (target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
         }
 
-        private static List<FieldInfo> FieldsOf(Type type)
+        internal static List<FieldInfo> FieldsOf(Type type)
         {
             lock (FieldCache)
             {
@@ -120,7 +120,7 @@ namespace UnityEngine
             }
         }
 
-        private static bool IsSerializedField(FieldInfo field)
+        internal static bool IsSerializedField(FieldInfo field)
         {
             if (field.IsInitOnly || field.IsNotSerialized)
             {
@@ -133,7 +133,7 @@ namespace UnityEngine
             return IsSerializableType(field.FieldType);
         }
 
-        private static bool IsSerializableType(Type type)
+        internal static bool IsSerializableType(Type type)
         {
             if (type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Object).IsAssignableFrom(type))
             {
@@ -222,7 +222,7 @@ namespace UnityEngine
             return target;
         }
 
-        private static object NewInstance(Type type)
+        internal static object NewInstance(Type type)
         {
             ConstructorInfo constructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
             return constructor != null ? constructor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(type);
