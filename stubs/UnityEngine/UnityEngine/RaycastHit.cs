@@ -1,6 +1,4 @@
 // Stand-in of the Unity engine's RaycastHit: what a physics query hit (the stand-in's queries hit nothing).
-using System;
-
 namespace UnityEngine
 {
     public struct RaycastHit
@@ -8,8 +6,9 @@ namespace UnityEngine
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public Vector3 barycentricCoordinate { get; set; }
-        public int triangleIndex { get; set; }
         public Vector2 textureCoord { get; set; }
+        public Collider collider { get; set; }
+        public Transform transform => collider != null ? collider.transform : null;
+        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 }
