@@ -7,9 +7,6 @@ using System.Reflection;
 using Base.Serialization.Streams;
 using Base.Utils;
 using Base.Utils.Dbg;
-using Base.Utils.Math;
-using Base.Utils.Unity;
-using Global;
 using JetBrains.Annotations;
 
 namespace Base.Serialization.General
@@ -1024,7 +1021,7 @@ namespace Base.Serialization.General
 						writer.WriteLine($"{indent}{serMember.SerializationType.Type.FullName} {serMember.OwnName} {{");
 
 						indent = Indent(++ind);
-						var serializeMode = serMember.SerializeMemberAttribute?.SerializeMode ?? SerializeMode.Member;
+						var serializeMode = serMember.SerializeMemberAttribute?.SerializeMode ?? SerializeMode.ReadWrite;
 						writer.WriteLine($"{indent}SerializeMode: {serializeMode}");
 						var previousNames = String.Join(", ", serMember.SerializeMemberAttribute?.PreviousNames ?? new string[0]);
 						writer.WriteLine($"{indent}PreviousNames: {previousNames}");
