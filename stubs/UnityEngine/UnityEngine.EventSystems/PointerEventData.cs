@@ -41,5 +41,7 @@ namespace UnityEngine.EventSystems
         public RaycastResult pointerCurrentRaycast { get; set; }
 
         public RaycastResult pointerPressRaycast { get; set; }
+
+        public Camera pressEventCamera { get; set; }
     }
 }
