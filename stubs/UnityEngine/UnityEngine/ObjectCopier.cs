@@ -85,6 +85,7 @@ namespace UnityEngine
 
         private static void CopyFields(object source, object target, Dictionary<Object, Object> map)
         {
+            (source as ISerializationCallbackReceiver)?.OnBeforeSerialize();
             for (Type type = source.GetType(); type != null && !BookkeepingTypes.Contains(type); type = type.BaseType)
             {
                 bool engineType = type.Assembly == EngineAssembly;
@@ -96,9 +97,10 @@ namespace UnityEngine
                     }
                 }
             }
+            (target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
         }
 
-        private static List<FieldInfo> FieldsOf(Type type)
+        internal static List<FieldInfo> FieldsOf(Type type)
         {
             lock (FieldCache)
             {
@@ -118,7 +120,7 @@ namespace UnityEngine
             }
         }
 
-        private static bool IsSerializedField(FieldInfo field)
+        internal static bool IsSerializedField(FieldInfo field)
         {
             if (field.IsInitOnly || field.IsNotSerialized)
             {
@@ -131,7 +133,7 @@ namespace UnityEngine
             return IsSerializableType(field.FieldType);
         }
 
-        private static bool IsSerializableType(Type type)
+        internal static bool IsSerializableType(Type type)
         {
             if (type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Object).IsAssignableFrom(type))
             {
@@ -195,10 +197,15 @@ namespace UnityEngine
                 return copy;
             }
             bool copyAllFields = type.Assembly == EngineAssembly;
+            if (copyAllFields && type.IsValueType)
+            {
+                return value;
+            }
             if (!copyAllFields && !IsSerializableType(type))
             {
                 return engineType ? value : null;
             }
+            (value as ISerializationCallbackReceiver)?.OnBeforeSerialize();
             object target = type.IsValueType ? value : NewInstance(type);
             for (Type declaring = type; declaring != null && declaring != typeof(object) && declaring != typeof(ValueType); declaring = declaring.BaseType)
             {
@@ -211,10 +218,11 @@ namespace UnityEngine
                     }
                 }
             }
+            (target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
             return target;
         }
 
-        private static object NewInstance(Type type)
+        internal static object NewInstance(Type type)
         {
             ConstructorInfo constructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
             return constructor != null ? constructor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(type);

@@ -10,7 +10,6 @@ using Base.Utils.Dbg;
 using Base.Utils.GameConsole;
 using Base.Utils.Maths;
 using UnityEngine;
-using UnityEngine.Profiling;
 using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 using UnityTools.Utils;
