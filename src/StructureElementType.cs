@@ -4,6 +4,8 @@
 /// </summary>
 public enum StructureElementType
 {
+    None = 0,
+    Unknown = None,
     DrainPipe = 1,
     Ladder = 2,
     HiCover = 4,
@@ -23,5 +25,12 @@ public enum StructureElementType
     Ground = 131072,
     Vegetation = 262144,
     GameplayZone = 524288,
-    Alien = 1048576
+    Alien = 1048576,
+    TwoRoundWall = 1 << 21,
+    Breakable = 1 << 22,
+    Translucent = 1 << 23,
+    NoSelfDestruct = 1 << 24,
+    Ignorable = 1 << 25,
+    FakeFloor = 1 << 26,
+    AnyZoneObjective = GameplayZone
 }

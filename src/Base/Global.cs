@@ -15,34 +15,42 @@ namespace Base
             return items ?? Array.Empty<T>();
         }
 
+        /// <summary>
+        /// The items, or none for null.
+        /// </summary>
+        public static IEnumerable<T> Enumerate<T>(this IEnumerable<T> items)
+        {
+            return items ?? Enumerable.Empty<T>();
+        }
+
         public static IEnumerable<T> AsEnumerable<T>(T item)
         {
             yield return item;
         }
 
-        public static void ForEach<T>(IEnumerable<T> items, Action<T> action)
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
         {
             foreach (T item in items) {
                 action(item);
             }
         }
 
-        public static bool IsEmpty<T>(IEnumerable<T> items)
+        public static bool IsEmpty<T>(this IEnumerable<T> items)
         {
             return items == null || !items.Any();
         }
 
-        public static bool IsNullOrEmpty(string s)
+        public static bool IsNullOrEmpty(this string s)
         {
             return string.IsNullOrEmpty(s);
         }
 
-        public static bool IsNullOrEmpty<T>(ICollection<T> items)
+        public static bool IsNullOrEmpty<T>(this ICollection<T> items)
         {
             return items == null || items.Count == 0;
         }
 
-        public static bool IsDefaultValue<T>(T value)
+        public static bool IsDefaultValue<T>(this T value)
         {
             return EqualityComparer<T>.Default.Equals(value, default(T));
         }
@@ -50,7 +58,7 @@ namespace Base
         /// <summary>
         /// Adds the item unless the list holds it already; tells whether it was added.
         /// </summary>
-        public static bool AddNotContained<T>(ICollection<T> list, T item)
+        public static bool AddNotContained<T>(this ICollection<T> list, T item)
         {
             if (list.Contains(item)) {
                 return false;
@@ -59,28 +67,28 @@ namespace Base
             return true;
         }
 
-        public static void AddNotContained<T>(ICollection<T> list, IEnumerable<T> items)
+        public static void AddNotContained<T>(this ICollection<T> list, IEnumerable<T> items)
         {
             foreach (T item in items) {
                 AddNotContained(list, item);
             }
         }
 
-        public static void AddRange<T>(ICollection<T> list, IEnumerable<T> items)
+        public static void AddRange<T>(this ICollection<T> list, IEnumerable<T> items)
         {
             foreach (T item in items) {
                 list.Add(item);
             }
         }
 
-        public static void RemoveRange<T>(ICollection<T> list, IEnumerable<T> items)
+        public static void RemoveRange<T>(this ICollection<T> list, IEnumerable<T> items)
         {
             foreach (T item in items) {
                 list.Remove(item);
             }
         }
 
-        public static int RemoveWhere<T>(IList<T> list, Func<T, bool> predicate)
+        public static int RemoveWhere<T>(this IList<T> list, Func<T, bool> predicate)
         {
             int removed = 0;
             for (int i = list.Count - 1; i >= 0; i--) {
@@ -95,12 +103,12 @@ namespace Base
         /// <summary>
         /// Keeps in the list only the items that match.
         /// </summary>
-        public static void Filter<T>(IList<T> list, Func<T, bool> predicate)
+        public static void Filter<T>(this IList<T> list, Func<T, bool> predicate)
         {
             RemoveWhere(list, item => !predicate(item));
         }
 
-        public static T RemoveLast<T>(IList<T> list)
+        public static T RemoveLast<T>(this IList<T> list)
         {
             T last = list[list.Count - 1];
             list.RemoveAt(list.Count - 1);
@@ -110,7 +118,7 @@ namespace Base
         /// <summary>
         /// Grows or shrinks the list to the size; new places hold the fill value.
         /// </summary>
-        public static void Resize<T>(List<T> list, int size, T fill)
+        public static void Resize<T>(this List<T> list, int size, T fill)
         {
             if (size < list.Count) {
                 list.RemoveRange(size, list.Count - size);
@@ -120,7 +128,7 @@ namespace Base
             }
         }
 
-        public static int IndexOf<T>(IEnumerable<T> items, T item)
+        public static int IndexOf<T>(this IEnumerable<T> items, T item)
         {
             int index = 0;
             foreach (T element in items) {
@@ -132,7 +140,7 @@ namespace Base
             return -1;
         }
 
-        public static int FindIndex<T>(IList<T> list, Predicate<T> match)
+        public static int FindIndex<T>(this IList<T> list, Predicate<T> match)
         {
             for (int i = 0; i < list.Count; i++) {
                 if (match(list[i])) {
@@ -143,13 +151,13 @@ namespace Base
         }
 
         /// <summary>
-        /// Whether the set holds every item of the subset, or with any set, at least one.
+        /// Whether the set holds at least one item of the subset, or with all set, every one.
         /// </summary>
-        public static bool ContainsSubset<T>(IEnumerable<T> set, IEnumerable<T> subset, bool any = false, IEqualityComparer<T> comparer = null)
+        public static bool ContainsSubset<T>(this IEnumerable<T> set, IEnumerable<T> subset, bool all = false, IEqualityComparer<T> comparer = null)
         {
             var items = new HashSet<T>(set ?? Enumerable.Empty<T>(), comparer ?? EqualityComparer<T>.Default);
             subset = subset ?? Enumerable.Empty<T>();
-            return any ? subset.Any(items.Contains) : subset.All(items.Contains);
+            return all ? subset.All(items.Contains) : subset.Any(items.Contains);
         }
 
         public static HashSet<T> ToHashSet<T>(IEnumerable<T> items)
@@ -229,7 +237,7 @@ namespace Base
             return unchecked(((h1 << 5) + h1) ^ h2);
         }
 
-        public static int CountSetBits(uint mask)
+        public static int CountSetBits(this uint mask)
         {
             int count = 0;
             while (mask != 0) {
@@ -239,7 +247,7 @@ namespace Base
             return count;
         }
 
-        public static string StripSuffix(string s, string suffix)
+        public static string StripSuffix(this string s, string suffix)
         {
             return s.EndsWith(suffix) ? s.Substring(0, s.Length - suffix.Length) : s;
         }

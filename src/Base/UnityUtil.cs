@@ -66,11 +66,11 @@ namespace Base
 
         #region Hierarchy
 
-        public static IEnumerable<Transform> GetChildren(Transform parent)
+        public static Transform[] GetChildren(this Transform parent)
         {
-            var children = new List<Transform>();
-            for (int i = 0; i < parent.childCount; i++) {
-                children.Add(parent.GetChild(i));
+            var children = new Transform[parent.childCount];
+            for (int i = 0; i < children.Length; i++) {
+                children[i] = parent.GetChild(i);
             }
             return children;
         }
@@ -93,12 +93,12 @@ namespace Base
             return GetTransformsInChildrenStable(root.transform);
         }
 
-        public static IEnumerable<T> GetComponentsInChildrenStable<T>(Transform root)
+        public static IEnumerable<T> GetComponentsInChildrenStable<T>(this Transform root)
         {
             return GetTransformsInChildrenStable(root).SelectMany(t => t.GetComponents<T>());
         }
 
-        public static Transform FindTransformInChildren(Transform root, string name)
+        public static Transform FindTransformInChildren(this Transform root, string name)
         {
             return root == null ? null : GetTransformsInChildrenStable(root).FirstOrDefault(t => t.name == name);
         }
@@ -135,6 +135,27 @@ namespace Base
                     ? GetChildren(current).FirstOrDefault(c => c.name == name)
                     : Object.FindObjectsOfType<Transform>().FirstOrDefault(t => t.parent == null && t.name == name);
                 if (next == null) {
+                    next = new GameObject(name).transform;
+                    next.SetParent(current, false);
+                }
+                current = next;
+            }
+            return current;
+        }
+
+        /// <summary>
+        /// Follows the path below the transform, creating the missing objects when asked; null
+        /// when one is missing and not created.
+        /// </summary>
+        public static Transform FindOrCreateTransformRelative(this Transform parent, string path, bool create = true)
+        {
+            Transform current = parent;
+            foreach (string name in path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries)) {
+                Transform next = GetChildren(current).FirstOrDefault(c => c.name == name);
+                if (next == null) {
+                    if (!create) {
+                        return null;
+                    }
                     next = new GameObject(name).transform;
                     next.SetParent(current, false);
                 }
@@ -198,7 +219,7 @@ namespace Base
             return default(T);
         }
 
-        public static void DestroyChildren(Transform root, bool immediate)
+        public static void DestroyChildren(this Transform root, bool immediate)
         {
             foreach (Transform child in GetChildren(root)) {
                 if (immediate) {

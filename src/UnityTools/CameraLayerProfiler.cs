@@ -3,6 +3,7 @@ using Base.Cameras;
 using Base.Core;
 using SETUtil;
 using UnityEngine;
+using SETUtil.Common.Extend;
 
 namespace UnityTools
 {

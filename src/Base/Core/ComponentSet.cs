@@ -9,7 +9,7 @@ using UnityEngine;
 namespace Base.Core {
     [SerializeType]
     public sealed class ComponentSet : DefineableBehavior, Levels.SceneObjectIds.ISceneObjectIdTarget {
-        public ComponentSetDef SetDef => this.Def();
+        public ComponentSetDef SetDef => this.Def<ComponentSetDef>();
 
         /// <summary>
         /// Tag and layer are applied before the component defs are instantiated, so those

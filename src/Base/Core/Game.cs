@@ -33,7 +33,7 @@ namespace Base.Core {
         protected abstract void StartGame(LevelSceneBinding levelSceneBinding);
         protected abstract void StopGame();
 
-        public GameDef GameDef => this.Def(); 
+        public GameDef GameDef => this.Def<GameDef>(); 
         public LevelDef DefaultLevelDef => GameDef.DefaultLevelDef;
         public DefRepository Repo { get; private set; }
         public Timing Timing { get; private set; }

@@ -6,6 +6,7 @@ namespace Base.ShaderControls
     public enum ShaderQuality
     {
         Standard=0,
-        Low=1
+        Low=1,
+        High=Standard
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 
 namespace Base.Utils
@@ -7,7 +8,7 @@ namespace Base.Utils
     /// A min-heap: Pop gives the smallest item by CompareTo. Each item keeps its place in the heap
     /// in its Index, so it can be removed without a search; -1 means not in the heap.
     /// </summary>
-    public class BinaryHeap<T> where T : class, IComparable<T>, IIndexed
+    public class BinaryHeap<T> : IEnumerable<T> where T : class, IComparable<T>, IIndexed
     {
         private readonly List<T> _items = new List<T>();
 
@@ -15,7 +16,10 @@ namespace Base.Utils
 
         public bool Empty() => _items.Count == 0;
 
-        public T Peek() => _items[0];
+        /// <summary>
+        /// The item at the place in the heap; place 0 holds the smallest.
+        /// </summary>
+        public T Peek(int index = 0) => _items[index];
 
         public void Push(T item)
         {
@@ -66,6 +70,10 @@ namespace Base.Utils
         {
             _items.ForEach(action);
         }
+
+        public IEnumerator<T> GetEnumerator() => _items.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         private void RemoveAt(int index)
         {

@@ -10,6 +10,8 @@ namespace Base.Utils
         /// </summary>
         NotSet,
         False,
-        True
+        True,
+        None = NotSet,
+        Unset = NotSet
     }
 }

@@ -1,6 +1,7 @@
 using Base.Core;
 using Base.Utils.GameConsole;
 using SETUtil;
+using SETUtil.Common.Extend;
 using System;
 using System.Collections.Generic;
 using System.Linq;

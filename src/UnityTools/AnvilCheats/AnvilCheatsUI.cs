@@ -4,6 +4,7 @@ using Base.UI;
 using Base.UI.FreeCursor;
 using Base.Utils.GameConsole;
 using SETUtil;
+using SETUtil.Common.Extend;
 using PhoenixPoint.Tactical.Tutorial;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using SETUtil;
+using SETUtil.Common.Extend;
 
 namespace UnityTools.LevelDesign
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Base.Core;
 using SETUtil;
+using SETUtil.Common.Extend;
 using UnityEngine;
 using UnityEngine.Events;
 using Object = UnityEngine.Object;

@@ -3,6 +3,7 @@ using Base.Defs;
 using PhoenixPoint.Tactical;
 using PhoenixPoint.Tactical.View.ViewControllers;
 using System;
+using SETUtil.Common.Extend;
 using System.Collections.Generic;
 using UnityEngine;
 

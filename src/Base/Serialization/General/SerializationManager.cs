@@ -51,7 +51,7 @@ namespace Base.Serialization.General
 			WriteStream = stream;
 			// The root section stays open until Dispose closes it, so every Write call must finish
 			// before disposal.
-			WriteStream.OpenSection(creates: true);
+			WriteStream.OpenSection(withIDs: true);
 			WriteStream.WriteKey(SerializationID.VersionKey);
 			WriteStream.Write(1);
 		}
@@ -138,7 +138,7 @@ namespace Base.Serialization.General
 				var serializationType = Serializer.GetSerializationType(entry.Obj.GetType());
 				
 
-				WriteStream.OpenSection(creates: true);
+				WriteStream.OpenSection(withIDs: true);
 				WriteStream.WriteKey(SerializationID.ObjectIDKey);
 				WriteStream.Write(id);
 				WriteStream.WriteKey(SerializationID.TopLevelKey);
@@ -152,7 +152,7 @@ namespace Base.Serialization.General
 				
 				// Writing the value may enqueue newly referenced objects, which lengthens the loop
 				// until every reachable object has been written exactly once.
-				serializationType.Write(entry.Obj, this, writeType: true);
+				serializationType.Write(entry.Obj, this, forceWriteByValue: true);
 
 				WriteStream.CloseSection();
 			}
@@ -167,7 +167,7 @@ namespace Base.Serialization.General
 			var typeSerType = Serializer.GetSerializationType(typeof(TypeData));
 			foreach (var typeData in _typeData.TypeId2Data.Values)
 			{
-				typeSerType.Write(typeData, this, writeType: true);
+				typeSerType.Write(typeData, this, forceWriteByValue: true);
 			}
 			WriteStream.CloseSection();
 		}
@@ -210,7 +210,7 @@ namespace Base.Serialization.General
 			}
 
 			WriteStream.WriteKey(sectionId);
-			WriteStream.OpenSection(creates: true);
+			WriteStream.OpenSection(withIDs: true);
 
 			{
 				WriteStream.WriteKey(SerializationID.ObjectsKey);

@@ -32,6 +32,56 @@ namespace Base.Serialization.Json
 			_writer.Dispose();
 		}
 
+		/// <summary>
+		/// Writes a value tree as the Parser gives it (objects as string-keyed dictionaries,
+		/// arrays as lists, strings, numbers, bools and nulls) to a file.
+		/// </summary>
+		public static void WriteJson(object value, string path)
+		{
+			using (var writer = new Writer(new StreamWriter(path)))
+			{
+				writer.WriteValue(value);
+			}
+		}
+
+		private void WriteValue(object value)
+		{
+			switch (value)
+			{
+				case null:
+					WriteNull();
+					break;
+				case string s:
+					Write(s);
+					break;
+				case bool b:
+					Write(b);
+					break;
+				case double d:
+					Write(d);
+					break;
+				case IDictionary<string, object> obj:
+					OpenObject();
+					foreach (KeyValuePair<string, object> pair in obj)
+					{
+						WriteKey(pair.Key);
+						WriteValue(pair.Value);
+					}
+					CloseObject();
+					break;
+				case IList<object> list:
+					OpenArray();
+					foreach (object item in list)
+					{
+						WriteValue(item);
+					}
+					CloseArray();
+					break;
+				default:
+					throw new ArgumentException("Json writer: cannot write a value of type " + value.GetType());
+			}
+		}
+
 		public void OpenObject()
 		{
 			BeginValue();

@@ -167,6 +167,8 @@ namespace Base.Serialization.Streams
 			this.CloseSection();
 		}
 
+		private BinaryWriter _writer;
+
 		private readonly BinStream.Key2Id _key2Id = new BinStream.Key2Id();
 
 		private readonly List<BinWriteStream.Section> _sections = new List<BinWriteStream.Section>();

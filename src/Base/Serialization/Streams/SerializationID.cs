@@ -43,5 +43,7 @@ namespace Base.Serialization.Streams
 		}
 
 		public string Name { get; private set; }
+
+		public static implicit operator SerializationID(string name) => GetID(name);
 	}
 }

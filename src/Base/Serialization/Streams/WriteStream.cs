@@ -19,7 +19,7 @@ namespace Base.Serialization.Streams
 	{
 		protected WriteStream() { }
 
-		public abstract void OpenSection(bool withIDs);
+		public abstract void OpenSection(bool withIDs = false);
 		public abstract void CloseSection();
 
 		public abstract void WriteKey(SerializationID id);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Base.Utils.Dbg
 {
@@ -41,6 +42,8 @@ namespace Base.Utils.Dbg
     /// </summary>
     public class DbgContext
     {
+        private static readonly List<DbgContext> _contexts = new List<DbgContext>();
+
         private readonly DebugDraw _debugDraw;
         private bool _drawSelf;
 
@@ -69,6 +72,20 @@ namespace Base.Utils.Dbg
             SceneDraw = sceneDraw;
             _debugDraw = debugDraw;
             _drawSelf = (option & DbgContextOption.EnableDraw) != 0;
+            _contexts.Add(this);
+        }
+
+        /// <summary>
+        /// The contexts created and not yet released.
+        /// </summary>
+        public static IReadOnlyList<DbgContext> All => _contexts;
+
+        /// <summary>
+        /// Forgets every context, as when the debug tools shut down.
+        /// </summary>
+        public static void ReleaseAll()
+        {
+            _contexts.Clear();
         }
 
         public bool DrawSelf

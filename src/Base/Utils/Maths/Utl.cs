@@ -17,8 +17,8 @@ namespace Base.Utils.Maths
         public static bool Equals(float a, float b, float epsilon = Epsilon) => Mathf.Abs(a - b) <= epsilon;
         public static bool Equals(Vector2 a, Vector2 b, float epsilon = Epsilon) => Equals(a.x, b.x, epsilon) && Equals(a.y, b.y, epsilon);
         public static bool Equals(Vector3 a, Vector3 b, float epsilon = Epsilon) => Equals(a.x, b.x, epsilon) && Equals(a.y, b.y, epsilon) && Equals(a.z, b.z, epsilon);
-        public static bool IsZero(float a, float epsilon = Epsilon) => Equals(a, 0f, epsilon);
-        public static bool IsZero(Vector3 a, float epsilon = Epsilon) => Equals(a, Vector3.zero, epsilon);
+        public static bool IsZero(this float a, float epsilon = Epsilon) => Equals(a, 0f, epsilon);
+        public static bool IsZero(this Vector3 a, float epsilon = Epsilon) => Equals(a, Vector3.zero, epsilon);
         public static bool GreaterThan(float a, float b, float epsilon = Epsilon) => a > b + epsilon;
         public static bool GreaterThanOrEqualTo(float a, float b, float epsilon = Epsilon) => a >= b - epsilon;
         public static bool LesserThan(float a, float b, float epsilon = Epsilon) => a < b - epsilon;
@@ -29,9 +29,9 @@ namespace Base.Utils.Maths
         /// </summary>
         public static bool LessOrEqual(Vector3 a, Vector3 b) => a.x <= b.x && a.y <= b.y && a.z <= b.z;
 
-        public static bool IsNaN(float a) => float.IsNaN(a);
-        public static bool IsNaN(Vector2 a) => float.IsNaN(a.x) || float.IsNaN(a.y);
-        public static bool IsNaN(Vector3 a) => float.IsNaN(a.x) || float.IsNaN(a.y) || float.IsNaN(a.z);
+        public static bool IsNaN(this float a) => float.IsNaN(a);
+        public static bool IsNaN(this Vector2 a) => float.IsNaN(a.x) || float.IsNaN(a.y);
+        public static bool IsNaN(this Vector3 a) => float.IsNaN(a.x) || float.IsNaN(a.y) || float.IsNaN(a.z);
 
         /// <summary>
         /// -1, 0 or 1; values within the tolerance of zero count as zero.
@@ -43,14 +43,21 @@ namespace Base.Utils.Maths
         /// </summary>
         public static string SignString(float a, float epsilon = Epsilon) => IsZero(a, epsilon) ? "" : (a > 0f ? "+" : "-");
 
-        public static Vector2 SetX(Vector2 v, float x) => new Vector2(x, v.y);
-        public static Vector3 SetX(Vector3 v, float x) => new Vector3(x, v.y, v.z);
-        public static Vector2Int SetX(Vector2Int v, int x) => new Vector2Int(x, v.y);
-        public static Vector3Int SetX(Vector3Int v, int x) => new Vector3Int(x, v.y, v.z);
-        public static Vector2 SetY(Vector2 v, float y) => new Vector2(v.x, y);
-        public static Vector3 SetY(Vector3 v, float y) => new Vector3(v.x, y, v.z);
-        public static Vector2Int SetY(Vector2Int v, int y) => new Vector2Int(v.x, y);
-        public static Vector3Int SetY(Vector3Int v, int y) => new Vector3Int(v.x, y, v.z);
+        public static Vector2 SetX(this Vector2 v, float x) => new Vector2(x, v.y);
+        public static Vector3 SetX(this Vector3 v, float x) => new Vector3(x, v.y, v.z);
+        public static Vector2Int SetX(this Vector2Int v, int x) => new Vector2Int(x, v.y);
+        public static Vector3Int SetX(this Vector3Int v, int x) => new Vector3Int(x, v.y, v.z);
+        public static Vector2 SetY(this Vector2 v, float y) => new Vector2(v.x, y);
+        public static Vector3 SetY(this Vector3 v, float y) => new Vector3(v.x, y, v.z);
+        public static Vector2Int SetY(this Vector2Int v, int y) => new Vector2Int(v.x, y);
+        public static Vector3Int SetY(this Vector3Int v, int y) => new Vector3Int(v.x, y, v.z);
+
+        public static Vector3 SetZ(this Vector3 v, float z) => new Vector3(v.x, v.y, z);
+        public static Vector3Int SetZ(this Vector3Int v, int z) => new Vector3Int(v.x, v.y, z);
+
+        public static Vector3 ToVector3(this Vector3Int v) => new Vector3(v.x, v.y, v.z);
+        public static Vector3Int FloorToInt(this Vector3 v) => new Vector3Int(Mathf.FloorToInt(v.x), Mathf.FloorToInt(v.y), Mathf.FloorToInt(v.z));
+        public static Vector3Int RoundToInt(this Vector3 v) => new Vector3Int(Mathf.RoundToInt(v.x), Mathf.RoundToInt(v.y), Mathf.RoundToInt(v.z));
 
         public static Vector2 Mul(this Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
         public static Vector3 Mul(this Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);

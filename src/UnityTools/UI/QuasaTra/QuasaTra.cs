@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using SETUtil.Common.Extend;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using SETUtil.Common.Extend;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
