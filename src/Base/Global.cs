@@ -140,6 +140,29 @@ namespace Base
             return -1;
         }
 
+        /// <summary>
+        /// Searches a list sorted by the key that compare measures items against. The index of a
+        /// matching item, or the complement of the index where the key would be inserted.
+        /// </summary>
+        public static int BinarySearch<T, TKey>(this IList<T> list, TKey key, Func<T, TKey, int> compare)
+        {
+            int low = 0;
+            int high = list.Count - 1;
+            while (low <= high) {
+                int mid = low + (high - low) / 2;
+                int order = compare(list[mid], key);
+                if (order == 0) {
+                    return mid;
+                }
+                if (order < 0) {
+                    low = mid + 1;
+                } else {
+                    high = mid - 1;
+                }
+            }
+            return ~low;
+        }
+
         public static int FindIndex<T>(this IList<T> list, Predicate<T> match)
         {
             for (int i = 0; i < list.Count; i++) {

@@ -162,7 +162,7 @@ namespace Base.Core
     IEnumerator<NextUpdate> SaveOptionsCrt(Stream stream, ByRef<bool> success)
     {
       TimeSlice timeSlice = new TimeSlice(SerializationComponent.SerializeTimeSlice);
-      return Serializer.Write(Global.Enumerate(Options.Values), Path.GetExtension(OptionsRecordName), stream, success: success, timeSlice: timeSlice);
+      return Serializer.Write(Global.Enumerate(Options.Values), Path.GetExtension(OptionsRecordName), stream, false, success, timeSlice);
     }
 
     public IEnumerator<NextUpdate> SaveOptions(ByRef<bool> success)

@@ -45,8 +45,7 @@ namespace Base.Core
     {
       for(;;)
       {
-        // Driven by unscaled time, so Unity's timeScale does not affect scheduling.
-        Timing.Scheduler.Update(Time.unscaledTime, phase);
+        Timing.Scheduler.Update(phase);
         
         switch(phase)
         {

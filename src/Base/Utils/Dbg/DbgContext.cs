@@ -76,11 +76,6 @@ namespace Base.Utils.Dbg
         }
 
         /// <summary>
-        /// The contexts created and not yet released.
-        /// </summary>
-        public static IReadOnlyList<DbgContext> All => _contexts;
-
-        /// <summary>
         /// Forgets every context, as when the debug tools shut down.
         /// </summary>
         public static void ReleaseAll()
