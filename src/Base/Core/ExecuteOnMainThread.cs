@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Base.Utils.Dbg;
 using Unity.Jobs;
 using UnityEngine;
+using Dbg = Base.Utils.Dbg;
 
 namespace Base.Core {
     /// <summary>

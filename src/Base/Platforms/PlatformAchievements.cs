@@ -11,6 +11,7 @@ using Base.Utils;
 using Base.Utils.Dbg;
 using I2.Loc;
 using UnityEngine;
+using Dbg = Base.Utils.Dbg;
 
 namespace Base.Platforms
 {

@@ -3,6 +3,7 @@ using Base.Core;
 using Base.Defs;
 using Base.Utils;
 using UnityEngine;
+using Dbg = Base.Utils.Dbg;
 
 namespace Base.UI
 {

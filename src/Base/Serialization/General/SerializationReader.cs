@@ -4,6 +4,7 @@ using Base.Serialization.Streams;
 using Base.Utils;
 using System;
 using System.Linq;
+using Dbg = Base.Utils.Dbg;
 
 namespace Base.Serialization.General {
 

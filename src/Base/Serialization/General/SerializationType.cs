@@ -8,6 +8,7 @@ using Base.Serialization.Streams;
 using Base.Utils;
 using Base.Utils.Dbg;
 using JetBrains.Annotations;
+using Dbg = Base.Utils.Dbg;
 
 namespace Base.Serialization.General
 {

@@ -9,6 +9,7 @@ using Base.Core;
 using Base.Serialization.Streams;
 using Base.Utils;
 using Newtonsoft.Json;
+using Dbg = Base.Utils.Dbg;
 
 namespace Base.Serialization.General
 {
