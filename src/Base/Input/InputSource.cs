@@ -8,6 +8,7 @@ namespace Base.Input
         Key, // Keyboard/mouse button
         AxisTriggerPositive, // Axis, extract triggers as positive only
         AxisTriggerNegative, // Axis, extract triggers as negative only
-        Axis // Axis or any key bound to axis
+        Axis, // Axis or any key bound to axis
+        KeyCode = Key
     }
 }
