@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using BaseEventData = UnityEngine.EventSystems.BaseEventData;
 
 namespace Base.Audio
 {

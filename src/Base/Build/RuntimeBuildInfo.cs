@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using Base.Utils.GameConsole;
 using UnityEngine;
 using UnityEngine.Rendering;
+using Debug = UnityEngine.Debug;
 
 namespace Base.Build
 {

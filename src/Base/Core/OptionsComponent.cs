@@ -110,7 +110,7 @@ namespace Base.Core
       success.Value = false;
       ByRef<IEnumerable<object>> res = new ByRef<IEnumerable<object>>();
       var timeSlice = new TimeSlice( SerializationComponent.SerializeTimeSlice);
-      yield return Timing.Current.Call(Serializer.Read(res, timeSlice, Path.GetExtension(OptionsRecordName), stream));
+      yield return Timing.Current.Call(Serializer.Read(res, timeSlice, Path.GetExtension(OptionsRecordName), stream, false));
 
       var loadedOptions = res.Value?.FirstOrDefault() as Dictionary<string, object>;
       if (loadedOptions == null)

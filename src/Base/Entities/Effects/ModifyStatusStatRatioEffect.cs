@@ -29,7 +29,7 @@ namespace Base.Entities.Effects
 				{
 					// If a named stat is missing, the loop stops, so the modifications after it
 					// are skipped.
-					StatusStat statusStat = componentInParent.StatsRepo.GetStat(statusStatRatioModification.StatName, default(BaseDef)) as StatusStat;
+					StatusStat statusStat = componentInParent.StatsRepo.GetStat(statusStatRatioModification.StatName, default(StatHolder)) as StatusStat;
 					if (statusStat == null)
 					{
 						break;

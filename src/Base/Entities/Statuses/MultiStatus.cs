@@ -1,4 +1,5 @@
 using System.Linq;
+using Base.Defs;
 using Base.Serialization.General;
 
 namespace Base.Entities.Statuses

@@ -327,7 +327,7 @@ namespace Base.Serialization.General
 		static void WriteBool(SerializationType serType, object o, SerializationWriter writer, bool insideCreateParam)
 		{
 			var v = (bool)o;
-			var res = writer.WriteStream.Write(v);
+			writer.WriteStream.Write(v);
 		}
 		static bool ReadBool(SerializationType serType, ref object o, SerializationReader reader)
 		{
@@ -339,7 +339,7 @@ namespace Base.Serialization.General
 		static void WriteByte(SerializationType serType, object o, SerializationWriter writer, bool insideCreateParam)
 		{
 			var v = (byte)o;
-			var res = writer.WriteStream.Write(v);
+			writer.WriteStream.Write(v);
 		}
 		static bool ReadByte(SerializationType serType, ref object o, SerializationReader reader)
 		{
@@ -351,7 +351,7 @@ namespace Base.Serialization.General
 		static void WriteSByte(SerializationType serType, object o, SerializationWriter writer, bool insideCreateParam)
 		{
 			var v = (sbyte)o;
-			var res = writer.WriteStream.Write(v);
+			writer.WriteStream.Write(v);
 		}
 		static bool ReadSByte(SerializationType serType, ref object o, SerializationReader reader)
 		{
@@ -363,7 +363,7 @@ namespace Base.Serialization.General
 		static void WriteChar(SerializationType serType, object o, SerializationWriter writer, bool insideCreateParam)
 		{
 			var v = (char)o;
-			var res = writer.WriteStream.Write(v);
+			writer.WriteStream.Write(v);
 		}
 		static bool ReadChar(SerializationType serType, ref object o, SerializationReader reader)
 		{
@@ -375,7 +375,7 @@ namespace Base.Serialization.General
 		static void WriteShort(SerializationType serType, object o, SerializationWriter writer, bool insideCreateParam)
 		{
 			var v = (short)o;
-			var res = writer.WriteStream.Write(v);
+			writer.WriteStream.Write(v);
 		}
 		static bool ReadShort(SerializationType serType, ref object o, SerializationReader reader)
 		{
@@ -387,7 +387,7 @@ namespace Base.Serialization.General
 		static void WriteUShort(SerializationType serType, object o, SerializationWriter writer, bool insideCreateParam)
 		{
 			var v = (ushort)o;
-			var res = writer.WriteStream.Write(v);
+			writer.WriteStream.Write(v);
 		}
 		static bool ReadUShort(SerializationType serType, ref object o, SerializationReader reader)
 		{
@@ -399,7 +399,7 @@ namespace Base.Serialization.General
 		static void WriteInt(SerializationType serType, object o, SerializationWriter writer, bool insideCreateParam)
 		{
 			var v = (int)o;
-			var res = writer.WriteStream.Write(v);
+			writer.WriteStream.Write(v);
 		}
 		static bool ReadInt(SerializationType serType, ref object o, SerializationReader reader)
 		{
@@ -411,7 +411,7 @@ namespace Base.Serialization.General
 		static void WriteUInt(SerializationType serType, object o, SerializationWriter writer, bool insideCreateParam)
 		{
 			var v = (uint)o;
-			var res = writer.WriteStream.Write(v);
+			writer.WriteStream.Write(v);
 		}
 		static bool ReadUInt(SerializationType serType, ref object o, SerializationReader reader)
 		{
@@ -423,7 +423,7 @@ namespace Base.Serialization.General
 		static void WriteLong(SerializationType serType, object o, SerializationWriter writer, bool insideCreateParam)
 		{
 			var v = (long)o;
-			var res = writer.WriteStream.Write(v);
+			writer.WriteStream.Write(v);
 		}
 		static bool ReadLong(SerializationType serType, ref object o, SerializationReader reader)
 		{
@@ -435,7 +435,7 @@ namespace Base.Serialization.General
 		static void WriteULong(SerializationType serType, object o, SerializationWriter writer, bool insideCreateParam)
 		{
 			var v = (ulong)o;
-			var res = writer.WriteStream.Write(v);
+			writer.WriteStream.Write(v);
 		}
 		static bool ReadULong(SerializationType serType, ref object o, SerializationReader reader)
 		{
@@ -447,7 +447,7 @@ namespace Base.Serialization.General
 		static void WriteFloat(SerializationType serType, object o, SerializationWriter writer, bool insideCreateParam)
 		{
 			var v = (float)o;
-			var res = writer.WriteStream.Write(v);
+			writer.WriteStream.Write(v);
 		}
 		static bool ReadFloat(SerializationType serType, ref object o, SerializationReader reader)
 		{
@@ -459,7 +459,7 @@ namespace Base.Serialization.General
 		static void WriteDouble(SerializationType serType, object o, SerializationWriter writer, bool insideCreateParam)
 		{
 			var v = (double)o;
-			var res = writer.WriteStream.Write(v);
+			writer.WriteStream.Write(v);
 		}
 		static bool ReadDouble(SerializationType serType, ref object o, SerializationReader reader)
 		{
@@ -478,7 +478,7 @@ namespace Base.Serialization.General
 			else
 			{
 				var v1 = (string)o;
-				var res = writer.WriteStream.Write(v1);
+				writer.WriteStream.Write(v1);
 			}
 		}
 		static bool ReadString(SerializationType serType, ref object o, SerializationReader reader)

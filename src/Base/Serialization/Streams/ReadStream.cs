@@ -91,7 +91,7 @@ namespace Base.Serialization.Streams
 		private ReadStream _readStream;
 		public bool Success { get; private set; }
 
-		public ReadSection(ReadStream readStream, bool withIDs)
+		public ReadSection(ReadStream readStream, bool withIDs = true)
 		{
 			_readStream = readStream;
 			Success = _readStream.OpenSection(withIDs);

@@ -61,6 +61,7 @@ namespace Base.Utils.Maths
 
         public static Vector2 Mul(this Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
         public static Vector3 Mul(this Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
+        public static Vector2 Mul(this Vector2Int a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
         public static Vector2 Div(this Vector2 a, Vector2 b) => new Vector2(a.x / b.x, a.y / b.y);
         public static Vector3 Div(this Vector3 a, Vector3 b) => new Vector3(a.x / b.x, a.y / b.y, a.z / b.z);
         public static Vector3Int Div(this Vector3Int a, int b) => new Vector3Int(a.x / b, a.y / b, a.z / b);

@@ -64,7 +64,7 @@ namespace Base.Levels.Nav.Tiled
             _srcInd = srcInd;
             _dstInd = dstInd;
             // The step on each axis is -1, 0 or 1, and near-zero components never step.
-            _deltaInd = new Vector3Int((int)_delta.x.Sign(1e-5f), (int)_delta.y.Sign(1e-5f), (int)_delta.z.Sign(1e-5f));
+            _deltaInd = new Vector3Int((int)Utl.Sign(_delta.x, 1e-5f), (int)Utl.Sign(_delta.y, 1e-5f), (int)Utl.Sign(_delta.z, 1e-5f));
             // When moving up, the next border is the cell's upper face; otherwise it is the lower
             // face.
             _borderInd = new Vector3Int(_delta.x > 1e-5f ? 1 : 0, _delta.y > 1e-5f ? 1 : 0, _delta.z > 1e-5f ? 1 : 0);
