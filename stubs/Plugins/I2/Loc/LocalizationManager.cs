@@ -1,0 +1,101 @@
+// Stand-in of I2 Localization's manager: terms are looked up in the language sources that are
+// registered in Sources, in the current language, and parameters written {[NAME]} are filled in.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+
+namespace I2.Loc
+{
+	public static class LocalizationManager
+	{
+		private static readonly Regex ParameterPattern = new Regex(@"\{\[(.*?)\]\}");
+
+		private static string _currentLanguage;
+
+		public static readonly List<LanguageSourceData> Sources = new List<LanguageSourceData>();
+
+		/// <summary>
+		/// Asked for the values of parameters, after those of the text's own game object.
+		/// </summary>
+		public static readonly List<ILocalizationParamsManager> ParamManagers = new List<ILocalizationParamsManager>();
+
+		/// <summary>
+		/// Raised when the current language changes, so that shown texts are translated again.
+		/// </summary>
+		public static event Action OnLocalizeEvent;
+
+		/// <summary>
+		/// Until it is set, the first language of the sources.
+		/// </summary>
+		public static string CurrentLanguage
+		{
+			get => _currentLanguage ?? GetAllLanguages().FirstOrDefault();
+			set
+			{
+				if (_currentLanguage == value)
+					return;
+				_currentLanguage = value;
+				OnLocalizeEvent?.Invoke();
+			}
+		}
+
+		public static List<string> GetAllLanguages()
+		{
+			return Sources.SelectMany(s => s.mLanguages).Select(l => l.Name).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+		}
+
+		public static bool HasLanguage(string language)
+		{
+			return Sources.Any(s => s.GetLanguageIndex(language) >= 0);
+		}
+
+		/// <summary>
+		/// The name of the language with that code, or null when no source has it.
+		/// </summary>
+		public static string GetLanguageFromCode(string code)
+		{
+			return Sources.SelectMany(s => s.mLanguages)
+				.FirstOrDefault(l => string.Equals(l.Code, code, StringComparison.OrdinalIgnoreCase))?.Name;
+		}
+
+		/// <summary>
+		/// The translation of the term in overrideLanguage, or else the current language; null when
+		/// no source translates it. Texts are not reordered for right-to-left languages.
+		/// </summary>
+		public static string GetTranslation(string Term, bool FixForRTL = true, int maxLineLengthForRTL = 0, bool ignoreRTLnumbers = true,
+			bool applyParameters = false, GameObject localParametersRoot = null, string overrideLanguage = null)
+		{
+			string language = overrideLanguage ?? CurrentLanguage;
+			foreach (LanguageSourceData source in Sources)
+			{
+				if (source.TryGetTranslation(Term, language, out string translation))
+					return applyParameters ? ApplyLocalizationParams(translation, localParametersRoot) : translation;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Replaces each {[NAME]} whose value a parameter manager knows, first those on root.
+		/// </summary>
+		public static string ApplyLocalizationParams(string translation, GameObject root)
+		{
+			if (string.IsNullOrEmpty(translation))
+				return translation;
+			IEnumerable<ILocalizationParamsManager> managers = ParamManagers;
+			if (root != null)
+				managers = root.GetComponents<MonoBehaviour>().OfType<ILocalizationParamsManager>().Concat(managers);
+			return ParameterPattern.Replace(translation, match =>
+			{
+				foreach (ILocalizationParamsManager manager in managers)
+				{
+					string value = manager.GetParameterValue(match.Groups[1].Value);
+					if (value != null)
+						return value;
+				}
+				return match.Value;
+			});
+		}
+	}
+}

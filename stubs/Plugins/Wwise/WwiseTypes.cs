@@ -1,0 +1,85 @@
+// Stand-in of the Wwise integration's references to sound-bank content (AK.Wwise): each names an
+// object by its name and id; an id of 0 is a reference that was never set. They act through the
+// AkSoundEngine stand-in, which plays nothing.
+using System;
+using UnityEngine;
+
+namespace AK.Wwise
+{
+	[Serializable]
+	public abstract class BaseType
+	{
+		public string Name;
+		public uint Id;
+
+		public bool IsValid() => Id != 0;
+	}
+
+	/// <summary>
+	/// A value within a group: a switch or a state.
+	/// </summary>
+	[Serializable]
+	public abstract class BaseGroupType : BaseType
+	{
+		public uint GroupId;
+	}
+
+	[Serializable]
+	public class Event : BaseType
+	{
+		/// <summary>
+		/// Returns the playing id, or 0 when the reference is not set.
+		/// </summary>
+		public uint Post(GameObject gameObject)
+		{
+			return IsValid() ? AkSoundEngine.PostEvent(Id, gameObject) : 0;
+		}
+	}
+
+	[Serializable]
+	public class Bank : BaseType
+	{
+		public void Load(bool decodeBank = false, bool saveDecodedBank = false)
+		{
+			AkSoundEngine.LoadBank(Id);
+		}
+
+		/// <summary>
+		/// The stand-in loads at once, so the callback runs before this returns.
+		/// </summary>
+		public void LoadAsync(AkCallbackManager.BankCallback callback = null)
+		{
+			AKRESULT result = AkSoundEngine.LoadBank(Id);
+			callback?.Invoke(Id, IntPtr.Zero, result, 0, null);
+		}
+
+		public void Unload()
+		{
+			AkSoundEngine.UnloadBank(Id);
+		}
+	}
+
+	[Serializable]
+	public class RTPC : BaseType
+	{
+		public void SetValue(GameObject gameObject, float value)
+		{
+			AkSoundEngine.SetRTPCValue(Id, value, gameObject);
+		}
+
+		public void SetGlobalValue(float value)
+		{
+			AkSoundEngine.SetRTPCValue(Id, value);
+		}
+	}
+
+	[Serializable]
+	public class Switch : BaseGroupType
+	{
+	}
+
+	[Serializable]
+	public class State : BaseGroupType
+	{
+	}
+}
