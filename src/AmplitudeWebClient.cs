@@ -11,7 +11,6 @@ using Base.Levels;
 using Base.Utils;
 using Base.Utils.GameConsole;
 using Base.Utils.Web;
-using DG.Tweening;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PhoenixPoint.Common.Core;

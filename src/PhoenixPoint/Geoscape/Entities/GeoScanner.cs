@@ -1,13 +1,10 @@
 using System;
-using Amplitude;
-using Amplitude.Unity.Game;
 using Base.Audio;
 using Base.Core;
 using Base.Defs;
 using Base.Entities;
 using Base.Serialization.General;
 using Base.UI;
-using Com.Amplitude.Phoenix.Attraction;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Geoscape.Levels;
 using PhoenixPoint.Geoscape.Levels.Factions;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Amplitude;
-using Amplitude.Unity.Session;
 using Base;
 using Base.Cameras;
 using Base.Core;

@@ -4,7 +4,6 @@ using Base.Core;
 using Base.Defs;
 using Base.Entities;
 using Base.Serialization.General;
-using H.Formats.Pcx.Enums;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Tactical.Entities.Animations;
 using PhoenixPoint.Tactical.Entities.Effects;
