@@ -6,6 +6,7 @@ using Base.Core;
 using Base.Defs;
 using Base.Entities;
 using Base.Serialization.General;
+using MirzaBeig.ParticleSystems;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Geoscape.Levels;
 using UnityEngine;
