@@ -64,14 +64,14 @@ namespace I2.Loc
 		/// The translation of the term in overrideLanguage, or else the current language; null when
 		/// no source translates it. Texts are not reordered for right-to-left languages.
 		/// </summary>
-		public static string GetTranslation(string Term, bool FixForRTL = true, int maxLineLengthForRTL = 0, bool ignoreRTLnumbers = true,
-			bool applyParameters = false, GameObject localParametersRoot = null, string overrideLanguage = null)
+		public static string GetTranslation(string term, bool fixForRightToLeft = true, int maxLineLength = 0, bool ignoreNumbers = true,
+			bool applyParameters = false, GameObject parametersRoot = null, string overrideLanguage = null)
 		{
 			string language = overrideLanguage ?? CurrentLanguage;
 			foreach (LanguageSourceData source in Sources)
 			{
-				if (source.TryGetTranslation(Term, language, out string translation))
-					return applyParameters ? ApplyLocalizationParams(translation, localParametersRoot) : translation;
+				if (source.TryGetTranslation(term, language, out string translation))
+					return applyParameters ? ApplyLocalizationParams(translation, parametersRoot) : translation;
 			}
 			return null;
 		}

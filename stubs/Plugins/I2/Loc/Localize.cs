@@ -23,9 +23,9 @@ namespace I2.Loc
 			set => SetTerm(value);
 		}
 
-		public void SetTerm(string primary)
+		public void SetTerm(string term)
 		{
-			mTerm = primary;
+			mTerm = term;
 			OnLocalize(true);
 		}
 
@@ -48,9 +48,9 @@ namespace I2.Loc
 		/// <summary>
 		/// A term with no translation leaves the text as it is.
 		/// </summary>
-		public void OnLocalize(bool Force = false)
+		public void OnLocalize(bool force = false)
 		{
-			if (!Force && !isActiveAndEnabled)
+			if (!force && !isActiveAndEnabled)
 				return;
 			if (string.IsNullOrEmpty(mTerm))
 				return;
