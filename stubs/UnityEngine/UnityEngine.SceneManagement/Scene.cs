@@ -1,5 +1,4 @@
 // Stand-in of the Unity engine's Scene: a handle to a loaded scene and its root GameObjects.
-using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine.SceneManagement
@@ -21,22 +20,12 @@ namespace UnityEngine.SceneManagement
 
         public string path => data?.Path;
 
-        public int buildIndex => data?.BuildIndex ?? -1;
-
         public bool isLoaded => data != null && data.IsLoaded;
-
-        public int rootCount => data?.Roots.Count ?? 0;
 
         public bool IsValid() => data != null && data.IsLoaded;
 
         public GameObject[] GetRootGameObjects() =>
             data == null ? new GameObject[0] : data.Roots.Select(t => t.gameObject).ToArray();
-
-        public void GetRootGameObjects(List<GameObject> rootGameObjects)
-        {
-            rootGameObjects.Clear();
-            rootGameObjects.AddRange(GetRootGameObjects());
-        }
 
         public override bool Equals(object other) => other is Scene scene && scene.handle == handle;
 

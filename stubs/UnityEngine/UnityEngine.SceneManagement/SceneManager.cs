@@ -16,7 +16,6 @@ namespace UnityEngine.SceneManagement
             public int Handle;
             public string Name;
             public string Path;
-            public int BuildIndex = -1;
             public bool IsLoaded;
             public readonly List<Transform> Roots = new List<Transform>();
         }

@@ -53,16 +53,8 @@ namespace UnityEngine
         /// <summary>Stand-in only: set once Quit has been called, so that the host stops running frames.</summary>
         public static bool isQuitRequested { get; private set; }
 
-        /// <summary>Sends OnApplicationQuit to the scripts and asks the host to stop.</summary>
-        public static void Quit()
-        {
-            if (isQuitRequested)
-            {
-                return;
-            }
-            isQuitRequested = true;
-            EngineLoop.SendApplicationQuit();
-        }
+        /// <summary>Asks the host to stop running frames.</summary>
+        public static void Quit() => isQuitRequested = true;
 
         /// <summary>There is no browser: the request is logged.</summary>
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);

@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         internal readonly MonoBehaviour owner;
         internal readonly IEnumerator routine;
-        internal string methodName;
         internal bool finished;
         internal object waitingFor;
         internal int yieldFrame;

@@ -25,7 +25,6 @@ namespace UnityEngine
             public MonoBehaviour Owner;
             public string MethodName;
             public float Time;
-            public float RepeatRate;
         }
 
         private static readonly List<MonoBehaviour> Behaviours = new List<MonoBehaviour>();
@@ -52,7 +51,7 @@ namespace UnityEngine
 
             for (int steps = 0; Time.fixedTime + Time.fixedDeltaTime <= Time.time; steps++)
             {
-                if (steps * Time.fixedDeltaTime >= Time.maximumDeltaTime)
+                if (steps * Time.fixedDeltaTime >= Time.MaximumDeltaTime)
                 {
                     Time.fixedTime = Time.time;
                     break;
@@ -124,17 +123,6 @@ namespace UnityEngine
                     }
                 }
                 behaviour.SendLifecycleMessage(message);
-            }
-        }
-
-        internal static void SendApplicationQuit()
-        {
-            foreach (MonoBehaviour behaviour in OrderedBehaviours())
-            {
-                if (!behaviour.destroyed && behaviour.gameObject.activeInHierarchy)
-                {
-                    behaviour.SendLifecycleMessage("OnApplicationQuit");
-                }
             }
         }
 
@@ -230,14 +218,11 @@ namespace UnityEngine
 
         // ---- Invoke ----
 
-        internal static void AddInvoke(MonoBehaviour owner, string methodName, float delay, float repeatRate) =>
-            Invocations.Add(new Invocation { Owner = owner, MethodName = methodName, Time = Time.time + delay, RepeatRate = repeatRate });
+        internal static void AddInvoke(MonoBehaviour owner, string methodName, float delay) =>
+            Invocations.Add(new Invocation { Owner = owner, MethodName = methodName, Time = Time.time + delay });
 
         internal static void CancelInvokes(MonoBehaviour owner, string methodName) =>
             Invocations.RemoveAll(i => i.Owner == (object)owner && (methodName == null || i.MethodName == methodName));
-
-        internal static bool IsInvoking(MonoBehaviour owner, string methodName) =>
-            Invocations.Exists(i => i.Owner == (object)owner && (methodName == null || i.MethodName == methodName));
 
         private static void RunInvocations()
         {
@@ -247,21 +232,14 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                if (invocation.RepeatRate > 0f)
-                {
-                    invocation.Time += invocation.RepeatRate;
-                }
-                else
-                {
-                    Invocations.Remove(invocation);
-                }
+                Invocations.Remove(invocation);
                 MonoBehaviour owner = invocation.Owner;
                 if (owner == null || !owner.gameObject.activeInHierarchy)
                 {
                     continue;
                 }
-                MethodInfo method = MonoBehaviour.FindMethod(owner.GetType(), invocation.MethodName, null);
-                if (method == null || method.GetParameters().Length != 0)
+                MethodInfo method = MonoBehaviour.FindMessage(owner.GetType(), invocation.MethodName);
+                if (method == null)
                 {
                     Debug.LogError($"Trying to Invoke method: {owner.GetType().Name}.{invocation.MethodName} couldn't be called.", owner);
                     continue;

@@ -66,8 +66,6 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
-        public bool isStatic { get; set; }
-
         public string tag
         {
             get => tagName;
@@ -300,7 +298,6 @@ namespace UnityEngine
             activeSelfFlag = original.activeSelfFlag;
             tagName = original.tagName;
             layer = original.layer;
-            isStatic = original.isStatic;
             hideFlags = original.hideFlags;
         }
 
@@ -330,41 +327,7 @@ namespace UnityEngine
             return null;
         }
 
-        public Component GetComponent(string type) =>
-            ComponentList.FirstOrDefault(c => !c.destroyed && (c.GetType().Name == type || c.GetType().FullName == type));
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return component != null;
-        }
-
-        public T[] GetComponents<T>()
-        {
-            var results = new List<T>();
-            GetComponents(results);
-            return results.ToArray();
-        }
-
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            foreach (Component component in ComponentList)
-            {
-                if (Matches<T>(component))
-                {
-                    results.Add((T)(object)component);
-                }
-            }
-        }
-
-        public Component[] GetComponents(Type type) => ComponentList.Where(c => type.IsInstanceOfType(c) && !c.destroyed).ToArray();
+        public T[] GetComponents<T>() => ComponentList.Where(Matches<T>).Cast<T>().ToArray();
 
         private IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
         {
@@ -408,41 +371,13 @@ namespace UnityEngine
             return default;
         }
 
-        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
-
-        public Component GetComponentInChildren(Type type, bool includeInactive) =>
-            SelfAndDescendants(includeInactive).Select(go => go.GetComponent(type)).FirstOrDefault(c => c != null);
-
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
-        public T[] GetComponentsInChildren<T>(bool includeInactive)
-        {
-            var results = new List<T>();
-            GetComponentsInChildren(includeInactive, results);
-            return results.ToArray();
-        }
+        public T[] GetComponentsInChildren<T>(bool includeInactive) =>
+            SelfAndDescendants(includeInactive).SelectMany(go => go.ComponentList.Where(Matches<T>)).Cast<T>().ToArray();
 
-        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            foreach (GameObject go in SelfAndDescendants(includeInactive))
-            {
-                foreach (Component component in go.ComponentList)
-                {
-                    if (Matches<T>(component))
-                    {
-                        results.Add((T)(object)component);
-                    }
-                }
-            }
-        }
-
-        public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive) =>
-            SelfAndDescendants(includeInactive).SelectMany(go => go.GetComponents(type)).ToArray();
+        public Component[] GetComponentsInChildren(Type type) =>
+            SelfAndDescendants(false).SelectMany(go => go.ComponentList.Where(c => type.IsInstanceOfType(c) && !c.destroyed)).ToArray();
 
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
 
@@ -457,102 +392,6 @@ namespace UnityEngine
                 }
             }
             return default;
-        }
-
-        public Component GetComponentInParent(Type type) =>
-            SelfAndAncestors(false).Select(go => go.GetComponent(type)).FirstOrDefault(c => c != null);
-
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var results = new List<T>();
-            GetComponentsInParent(includeInactive, results);
-            return results.ToArray();
-        }
-
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            foreach (GameObject go in SelfAndAncestors(includeInactive))
-            {
-                foreach (Component component in go.ComponentList)
-                {
-                    if (Matches<T>(component))
-                    {
-                        results.Add((T)(object)component);
-                    }
-                }
-            }
-        }
-
-        // ---- messages ----
-
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-
-        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            if (!Deliver(methodName, value) && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError($"SendMessage {methodName} has no receiver!", this);
-            }
-        }
-
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool received = false;
-            foreach (GameObject go in SelfAndAncestors(false).ToArray())
-            {
-                received |= go.Deliver(methodName, value);
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError($"SendMessage {methodName} has no receiver!", this);
-            }
-        }
-
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool received = false;
-            foreach (GameObject go in SelfAndDescendants(false).ToArray())
-            {
-                received |= go.Deliver(methodName, parameter);
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError($"BroadcastMessage {methodName} has no receiver!", this);
-            }
-        }
-
-        private bool Deliver(string methodName, object value)
-        {
-            bool received = false;
-            foreach (Component component in ComponentList.ToArray())
-            {
-                if (!(component is MonoBehaviour behaviour) || behaviour.destroyed)
-                {
-                    continue;
-                }
-                MethodInfo method = MonoBehaviour.FindMethod(component.GetType(), methodName, value);
-                if (method == null)
-                {
-                    continue;
-                }
-                received = true;
-                try
-                {
-                    method.Invoke(component, method.GetParameters().Length == 0 ? null : new[] { value });
-                }
-                catch (TargetInvocationException e)
-                {
-                    Debug.LogException(e.InnerException ?? e, component);
-                }
-            }
-            return received;
         }
 
         // ---- finding ----

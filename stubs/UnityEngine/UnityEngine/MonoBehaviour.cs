@@ -25,8 +25,6 @@ namespace UnityEngine
             }
         }
 
-        public bool useGUILayout { get; set; } = true;
-
         // ---- messages ----
 
         internal static MethodInfo FindMessage(Type type, string name)
@@ -159,67 +157,19 @@ namespace UnityEngine
             return EngineLoop.StartCoroutine(this, routine);
         }
 
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            MethodInfo method = FindMethod(GetType(), methodName, value);
-            if (method == null)
-            {
-                Debug.LogError($"Coroutine '{methodName}' couldn't be started!", this);
-                return null;
-            }
-            var routine = (IEnumerator)method.Invoke(this, method.GetParameters().Length == 0 ? null : new[] { value });
-            Coroutine coroutine = StartCoroutine(routine);
-            if (coroutine != null)
-            {
-                coroutine.methodName = methodName;
-            }
-            return coroutine;
-        }
-
         public void StopCoroutine(Coroutine routine) => EngineLoop.StopCoroutines(this, c => c == routine);
 
         public void StopCoroutine(IEnumerator routine) => EngineLoop.StopCoroutines(this, c => c.routine == routine);
-
-        public void StopCoroutine(string methodName) => EngineLoop.StopCoroutines(this, c => c.methodName == methodName);
 
         public void StopAllCoroutines() => EngineLoop.StopCoroutines(this, c => true);
 
         // ---- Invoke ----
 
-        public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1f);
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.AddInvoke(this, methodName, time, repeatRate);
+        public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time);
 
         public void CancelInvoke() => EngineLoop.CancelInvokes(this, null);
 
         public void CancelInvoke(string methodName) => EngineLoop.CancelInvokes(this, methodName);
-
-        public bool IsInvoking() => EngineLoop.IsInvoking(this, null);
-
-        public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
-
-        internal static MethodInfo FindMethod(Type type, string methodName, object value)
-        {
-            for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
-            {
-                foreach (MethodInfo method in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (method.Name != methodName)
-                    {
-                        continue;
-                    }
-                    ParameterInfo[] parameters = method.GetParameters();
-                    if (parameters.Length == 0 ||
-                        (parameters.Length == 1 && (value == null ? !parameters[0].ParameterType.IsValueType : parameters[0].ParameterType.IsInstanceOfType(value))))
-                    {
-                        return method;
-                    }
-                }
-            }
-            return null;
-        }
 
         public static void print(object message) => Debug.Log(message);
     }

@@ -1,11 +1,11 @@
 // Stand-in of the Unity engine's Time: the clock that EngineLoop.RunFrame advances.
-using System.Diagnostics;
-
 namespace UnityEngine
 {
     public static class Time
     {
-        private static readonly Stopwatch RealTime = Stopwatch.StartNew();
+        /// <summary>The longest frame that Time counts; a longer one is cut to it.</summary>
+        internal const float MaximumDeltaTime = 1f / 3f;
+
         private static float levelLoadTime;
 
         public static float time { get; private set; }
@@ -20,13 +20,9 @@ namespace UnityEngine
 
         public static float fixedDeltaTime { get; set; } = 0.02f;
 
-        public static float maximumDeltaTime { get; set; } = 1f / 3f;
-
         public static float timeScale { get; set; } = 1f;
 
         public static int frameCount { get; private set; }
-
-        public static float realtimeSinceStartup => (float)RealTime.Elapsed.TotalSeconds;
 
         public static float timeSinceLevelLoad => time - levelLoadTime;
 
@@ -34,7 +30,7 @@ namespace UnityEngine
         {
             unscaledDeltaTime = unscaledDelta;
             unscaledTime += unscaledDelta;
-            deltaTime = System.Math.Min(unscaledDelta, maximumDeltaTime) * timeScale;
+            deltaTime = System.Math.Min(unscaledDelta, MaximumDeltaTime) * timeScale;
             time += deltaTime;
             frameCount++;
         }

@@ -14,38 +14,24 @@ namespace UnityEngine
         private Transform parentTransform;
         internal readonly List<Transform> ChildList = new List<Transform>();
 
-        public bool hasChanged { get; set; } = true;
-
         // ---- local pose ----
 
         public Vector3 localPosition
         {
             get => localPositionValue;
-            set
-            {
-                localPositionValue = value;
-                hasChanged = true;
-            }
+            set => localPositionValue = value;
         }
 
         public Quaternion localRotation
         {
             get => localRotationValue;
-            set
-            {
-                localRotationValue = value;
-                hasChanged = true;
-            }
+            set => localRotationValue = value;
         }
 
         public Vector3 localScale
         {
             get => localScaleValue;
-            set
-            {
-                localScaleValue = value;
-                hasChanged = true;
-            }
+            set => localScaleValue = value;
         }
 
         public Vector3 localEulerAngles
@@ -134,8 +120,6 @@ namespace UnityEngine
         public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 
         public Vector3 InverseTransformDirection(float x, float y, float z) => InverseTransformDirection(new Vector3(x, y, z));
-
-        public Vector3 TransformVector(Vector3 vector) => TransformPoint(vector) - TransformPoint(Vector3.zero);
 
         public Vector3 InverseTransformVector(Vector3 vector) => InverseTransformPoint(vector) - InverseTransformPoint(Vector3.zero);
 
@@ -245,10 +229,6 @@ namespace UnityEngine
             bool wasActive = go.activeInHierarchy;
             SetParentWithoutActivation(parent, worldPositionStays);
             go.ActiveStateChanged(wasActive);
-            if (!go.dormant)
-            {
-                go.SendMessage("OnTransformParentChanged", SendMessageOptions.DontRequireReceiver);
-            }
         }
 
         internal void SetParentWithoutActivation(Transform parent, bool worldPositionStays)
@@ -273,7 +253,6 @@ namespace UnityEngine
                 localScale = DivideByScale(worldScale, parentScale);
                 position = worldPosition;
             }
-            hasChanged = true;
         }
 
         internal void AttachTo(Transform parent)
@@ -349,14 +328,6 @@ namespace UnityEngine
         public void SetAsFirstSibling() => SetSiblingIndex(0);
 
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public void DetachChildren()
-        {
-            foreach (Transform child in ChildList.ToArray())
-            {
-                child.SetParent(null, true);
-            }
-        }
 
         /// <summary>Finds a descendant by name or by a path of names separated by '/'.</summary>
         public Transform Find(string n)
