@@ -371,6 +371,9 @@ namespace UnityEngine
             return default;
         }
 
+        public Component GetComponentInChildren(Type type, bool includeInactive) =>
+            SelfAndDescendants(includeInactive).Select(go => go.GetComponent(type)).FirstOrDefault(c => c != null);
+
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) =>
