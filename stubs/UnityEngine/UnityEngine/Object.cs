@@ -152,11 +152,16 @@ namespace UnityEngine
             Transform cloneTransform = clone.transform;
             if (parent != null)
             {
-                cloneTransform.SetParentWithoutActivation(parent, worldPositionStays && position == null);
+                cloneTransform.SetParentWithoutActivation(parent, false);
             }
             if (position != null)
             {
                 cloneTransform.SetPositionAndRotation(position.Value, rotation.Value);
+            }
+            else if (parent == null || worldPositionStays)
+            {
+                Transform source = sourceObject.transform;
+                cloneTransform.SetWorldPose(source.position, source.rotation, source.lossyScale);
             }
             clone.ActivateClone(map);
             return original is Component ? map[original] : clone;

@@ -48,11 +48,6 @@ namespace UnityEngine
                     CopyFields(component, pair.Value, map);
                 }
             }
-            Transform source = original.transform;
-            if (source.parent != null)
-            {
-                clone.transform.SetLocalPose(source.position, source.rotation, source.lossyScale);
-            }
             return clone;
         }
 

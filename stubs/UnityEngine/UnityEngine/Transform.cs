@@ -248,11 +248,16 @@ namespace UnityEngine
             }
             if (worldPositionStays)
             {
-                rotation = worldRotation;
-                Vector3 parentScale = parentTransform == null ? Vector3.one : parentTransform.lossyScale;
-                localScale = DivideByScale(worldScale, parentScale);
-                position = worldPosition;
+                SetWorldPose(worldPosition, worldRotation, worldScale);
             }
+        }
+
+        /// <summary>Sets the local pose that gives this world position, rotation and (as near as a local scale can) scale.</summary>
+        internal void SetWorldPose(Vector3 worldPosition, Quaternion worldRotation, Vector3 worldScale)
+        {
+            rotation = worldRotation;
+            localScale = DivideByScale(worldScale, parentTransform == null ? Vector3.one : parentTransform.lossyScale);
+            position = worldPosition;
         }
 
         internal void AttachTo(Transform parent)
@@ -275,14 +280,12 @@ namespace UnityEngine
             }
         }
 
-        internal void SetLocalPose(Vector3 position, Quaternion rotation, Vector3 scale)
+        internal void CopyLocalPoseFrom(Transform other)
         {
-            localPositionValue = position;
-            localRotationValue = rotation;
-            localScaleValue = scale;
+            localPositionValue = other.localPositionValue;
+            localRotationValue = other.localRotationValue;
+            localScaleValue = other.localScaleValue;
         }
-
-        internal void CopyLocalPoseFrom(Transform other) => SetLocalPose(other.localPositionValue, other.localRotationValue, other.localScaleValue);
 
         /// <summary>Takes the place of another Transform of the same GameObject (a RectTransform replacing a Transform).</summary>
         internal void TakeOverFrom(Transform other)
