@@ -57,8 +57,10 @@ namespace UnityEngine
                     break;
                 }
                 Time.fixedTime += Time.fixedDeltaTime;
+                Time.inFixedTimeStep = true;
                 SendToAll("FixedUpdate");
                 StepCoroutines(Phase.FixedUpdate);
+                Time.inFixedTimeStep = false;
             }
 
             SendToAll("Update");

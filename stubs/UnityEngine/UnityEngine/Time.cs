@@ -7,10 +7,15 @@ namespace UnityEngine
         internal const float MaximumDeltaTime = 1f / 3f;
 
         private static float levelLoadTime;
+        private static float frameTime;
+        private static float frameDeltaTime;
 
-        public static float time { get; private set; }
+        /// <summary>Set by EngineLoop while it runs FixedUpdate: time and deltaTime then give the fixed step's values.</summary>
+        internal static bool inFixedTimeStep;
 
-        public static float deltaTime { get; private set; }
+        public static float time => inFixedTimeStep ? fixedTime : frameTime;
+
+        public static float deltaTime => inFixedTimeStep ? fixedDeltaTime : frameDeltaTime;
 
         public static float unscaledTime { get; private set; }
 
@@ -30,8 +35,8 @@ namespace UnityEngine
         {
             unscaledDeltaTime = unscaledDelta;
             unscaledTime += unscaledDelta;
-            deltaTime = System.Math.Min(unscaledDelta, MaximumDeltaTime) * timeScale;
-            time += deltaTime;
+            frameDeltaTime = System.Math.Min(unscaledDelta, MaximumDeltaTime) * timeScale;
+            frameTime += frameDeltaTime;
             frameCount++;
         }
 
