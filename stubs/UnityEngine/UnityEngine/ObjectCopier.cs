@@ -117,7 +117,7 @@ namespace UnityEngine
 
         internal static bool IsSerializedField(FieldInfo field)
         {
-            if (field.IsInitOnly || field.IsNotSerialized)
+            if (field.IsInitOnly || field.IsDefined(typeof(NonSerializedAttribute), false))
             {
                 return false;
             }
@@ -150,7 +150,7 @@ namespace UnityEngine
             {
                 return false;
             }
-            return type.IsSerializable;
+            return type.IsDefined(typeof(SerializableAttribute), false);
         }
 
         private static object CopyValue(object value, Dictionary<Object, Object> map, bool engineType, int depth)
