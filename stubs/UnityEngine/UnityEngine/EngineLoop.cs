@@ -81,7 +81,7 @@ namespace UnityEngine
 
         internal static void Unregister(MonoBehaviour behaviour) => Behaviours.Remove(behaviour);
 
-        private static int ExecutionOrderOf(Type type)
+        internal static int ExecutionOrderOf(Type type)
         {
             if (!ExecutionOrders.TryGetValue(type, out int order))
             {

@@ -122,27 +122,37 @@ namespace UnityEngine
             }
         }
 
-        private static void Activate(GameObject go)
+        /// <summary>
+        /// Sends Awake and OnEnable to the scripts of a hierarchy that became active, in
+        /// DefaultExecutionOrder order (then in hierarchy and component order).
+        /// </summary>
+        private static void Activate(GameObject root)
+        {
+            var behaviours = new List<MonoBehaviour>();
+            CollectActiveBehaviours(root, behaviours);
+            foreach (MonoBehaviour behaviour in behaviours.OrderBy(b => EngineLoop.ExecutionOrderOf(b.GetType())))
+            {
+                if (!behaviour.destroyed && behaviour.gameObject.activeInHierarchy)
+                {
+                    behaviour.RunAwake();
+                    if (behaviour.gameObject.activeInHierarchy)
+                    {
+                        behaviour.RunEnable();
+                    }
+                }
+            }
+        }
+
+        private static void CollectActiveBehaviours(GameObject go, List<MonoBehaviour> behaviours)
         {
             if (!go.activeSelfFlag || go.destroyed)
             {
                 return;
             }
-            foreach (Component component in go.ComponentList.ToArray())
+            behaviours.AddRange(go.ComponentList.OfType<MonoBehaviour>());
+            foreach (Transform child in go.transformComponent.ChildList)
             {
-                if (component is MonoBehaviour behaviour && !behaviour.destroyed)
-                {
-                    behaviour.RunAwake();
-                    if (!go.activeInHierarchy)
-                    {
-                        return;
-                    }
-                    behaviour.RunEnable();
-                }
-            }
-            foreach (Transform child in go.transformComponent.ChildList.ToArray())
-            {
-                Activate(child.gameObject);
+                CollectActiveBehaviours(child.gameObject, behaviours);
             }
         }
 
