@@ -50,14 +50,6 @@ namespace UnityEngine
 
         public static void LogException(Exception exception, Object context) => unityLogger.LogException(exception, context);
 
-        public static void DrawLine(Vector3 start, Vector3 end)
-        {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color)
-        {
-        }
-
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
         {
         }
