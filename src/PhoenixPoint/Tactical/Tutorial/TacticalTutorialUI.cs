@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Base.Utils.PropertyAttributes;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

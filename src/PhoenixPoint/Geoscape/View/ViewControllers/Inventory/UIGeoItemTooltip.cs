@@ -5,7 +5,6 @@ using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.View.ViewControllers.Inventory;
 using SETUtil.Common;
 using SETUtil.Common.Extensions;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -8,7 +8,6 @@ using PhoenixPoint.Common.View.ViewControllers.Inventory;
 using PhoenixPoint.Geoscape.Entities;
 using PhoenixPoint.Geoscape.View.ViewControllers.Inventory;
 using PhoenixPoint.Tactical.Entities.Weapons;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
