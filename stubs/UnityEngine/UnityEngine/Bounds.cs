@@ -99,7 +99,7 @@ namespace UnityEngine
 
         public bool Equals(Bounds other) => center.Equals(other.center) && extents.Equals(other.extents);
         public override bool Equals(object other) => other is Bounds b && Equals(b);
-        public override int GetHashCode() => center.GetHashCode() ^ (extents.GetHashCode() << 2);
+        public override int GetHashCode() => HashCode.Combine(m_Center, m_Extents);
         public override string ToString() => "Center: " + m_Center + ", Extents: " + m_Extents;
     }
 }

@@ -89,7 +89,7 @@ namespace UnityEngine
 
         public bool Equals(BoundsInt other) => this == other;
         public override bool Equals(object other) => other is BoundsInt b && Equals(b);
-        public override int GetHashCode() => m_Position.GetHashCode() ^ (m_Size.GetHashCode() << 2);
+        public override int GetHashCode() => HashCode.Combine(m_Position, m_Size);
         public override string ToString() => "Position: " + m_Position + ", Size: " + m_Size;
     }
 }

@@ -67,7 +67,7 @@ namespace UnityEngine
 
         public bool Equals(Vector3Int other) => this == other;
         public override bool Equals(object other) => other is Vector3Int v && Equals(v);
-        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 4) ^ (y.GetHashCode() >> 28) ^ (z.GetHashCode() >> 4) ^ (z.GetHashCode() << 28);
+        public override int GetHashCode() => HashCode.Combine(x, y, z);
         public override string ToString() => "(" + x + ", " + y + ", " + z + ")";
     }
 }
