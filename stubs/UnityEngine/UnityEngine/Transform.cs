@@ -14,38 +14,24 @@ namespace UnityEngine
         private Transform parentTransform;
         internal readonly List<Transform> ChildList = new List<Transform>();
 
-        public bool hasChanged { get; set; } = true;
-
         // ---- local pose ----
 
         public Vector3 localPosition
         {
             get => localPositionValue;
-            set
-            {
-                localPositionValue = value;
-                hasChanged = true;
-            }
+            set => localPositionValue = value;
         }
 
         public Quaternion localRotation
         {
             get => localRotationValue;
-            set
-            {
-                localRotationValue = value;
-                hasChanged = true;
-            }
+            set => localRotationValue = value;
         }
 
         public Vector3 localScale
         {
             get => localScaleValue;
-            set
-            {
-                localScaleValue = value;
-                hasChanged = true;
-            }
+            set => localScaleValue = value;
         }
 
         public Vector3 localEulerAngles
@@ -117,69 +103,27 @@ namespace UnityEngine
             return parentTransform == null ? inParent : parentTransform.TransformPoint(inParent);
         }
 
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
-
         public Vector3 InverseTransformPoint(Vector3 point)
         {
             Vector3 inParent = parentTransform == null ? point : parentTransform.InverseTransformPoint(point);
             return DivideByScale(Quaternion.Inverse(localRotationValue) * (inParent - localPositionValue), localScaleValue);
         }
 
-        public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
-
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
 
-        public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
-
         public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-
-        public Vector3 InverseTransformDirection(float x, float y, float z) => InverseTransformDirection(new Vector3(x, y, z));
-
-        public Vector3 TransformVector(Vector3 vector) => TransformPoint(vector) - TransformPoint(Vector3.zero);
 
         public Vector3 InverseTransformVector(Vector3 vector) => InverseTransformPoint(vector) - InverseTransformPoint(Vector3.zero);
 
         private static Vector3 DivideByScale(Vector3 v, Vector3 scale) =>
             new Vector3(scale.x == 0f ? 0f : v.x / scale.x, scale.y == 0f ? 0f : v.y / scale.y, scale.z == 0f ? 0f : v.z / scale.z);
 
-        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
+        public void Translate(Vector3 translation) => position += TransformDirection(translation);
 
-        public void Translate(Vector3 translation, Space relativeTo) =>
-            position += relativeTo == Space.World ? translation : TransformDirection(translation);
+        public void Rotate(Vector3 eulers) => localRotation = localRotationValue * Quaternion.Euler(eulers);
 
-        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z), Space.Self);
-
-        public void Translate(float x, float y, float z, Space relativeTo) => Translate(new Vector3(x, y, z), relativeTo);
-
-        public void Translate(Vector3 translation, Transform relativeTo) =>
-            position += relativeTo != null ? relativeTo.TransformDirection(translation) : translation;
-
-        public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
-
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion delta = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self)
-            {
-                localRotation = localRotationValue * delta;
-            }
-            else
-            {
-                rotation = delta * rotation;
-            }
-        }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
-
-        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo) => Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
-
-        public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
-
-        public void Rotate(Vector3 axis, float angle, Space relativeTo)
-        {
-            Vector3 worldAxis = relativeTo == Space.Self ? TransformDirection(axis) : axis;
-            rotation = Quaternion.AngleAxis(angle, worldAxis) * rotation;
-        }
+        /// <summary>Turns by the angle about the axis given in the Transform's own axes.</summary>
+        public void Rotate(Vector3 axis, float angle) => rotation = Quaternion.AngleAxis(angle, TransformDirection(axis)) * rotation;
 
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {
@@ -189,8 +133,6 @@ namespace UnityEngine
         }
 
         public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-
-        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
 
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
 
@@ -245,10 +187,6 @@ namespace UnityEngine
             bool wasActive = go.activeInHierarchy;
             SetParentWithoutActivation(parent, worldPositionStays);
             go.ActiveStateChanged(wasActive);
-            if (!go.dormant)
-            {
-                go.SendMessage("OnTransformParentChanged", SendMessageOptions.DontRequireReceiver);
-            }
         }
 
         internal void SetParentWithoutActivation(Transform parent, bool worldPositionStays)
@@ -268,12 +206,16 @@ namespace UnityEngine
             }
             if (worldPositionStays)
             {
-                rotation = worldRotation;
-                Vector3 parentScale = parentTransform == null ? Vector3.one : parentTransform.lossyScale;
-                localScale = DivideByScale(worldScale, parentScale);
-                position = worldPosition;
+                SetWorldPose(worldPosition, worldRotation, worldScale);
             }
-            hasChanged = true;
+        }
+
+        /// <summary>Sets the local pose that gives this world position, rotation and (as near as a local scale can) scale.</summary>
+        internal void SetWorldPose(Vector3 worldPosition, Quaternion worldRotation, Vector3 worldScale)
+        {
+            rotation = worldRotation;
+            localScale = DivideByScale(worldScale, parentTransform == null ? Vector3.one : parentTransform.lossyScale);
+            position = worldPosition;
         }
 
         internal void AttachTo(Transform parent)
@@ -296,14 +238,12 @@ namespace UnityEngine
             }
         }
 
-        internal void SetLocalPose(Vector3 position, Quaternion rotation, Vector3 scale)
+        internal void CopyLocalPoseFrom(Transform other)
         {
-            localPositionValue = position;
-            localRotationValue = rotation;
-            localScaleValue = scale;
+            localPositionValue = other.localPositionValue;
+            localRotationValue = other.localRotationValue;
+            localScaleValue = other.localScaleValue;
         }
-
-        internal void CopyLocalPoseFrom(Transform other) => SetLocalPose(other.localPositionValue, other.localRotationValue, other.localScaleValue);
 
         /// <summary>Takes the place of another Transform of the same GameObject (a RectTransform replacing a Transform).</summary>
         internal void TakeOverFrom(Transform other)
@@ -349,14 +289,6 @@ namespace UnityEngine
         public void SetAsFirstSibling() => SetSiblingIndex(0);
 
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public void DetachChildren()
-        {
-            foreach (Transform child in ChildList.ToArray())
-            {
-                child.SetParent(null, true);
-            }
-        }
 
         /// <summary>Finds a descendant by name or by a path of names separated by '/'.</summary>
         public Transform Find(string n)
