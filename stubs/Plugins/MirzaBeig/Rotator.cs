@@ -10,7 +10,7 @@ namespace MirzaBeig.ParticleSystems
 
 		private void Update()
 		{
-			transform.Rotate(localRotationSpeed * Time.deltaTime, Space.Self);
+			transform.Rotate(localRotationSpeed * Time.deltaTime);
 		}
 	}
 }
