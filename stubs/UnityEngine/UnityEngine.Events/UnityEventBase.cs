@@ -1,38 +1,45 @@
 // Stand-in of the Unity engine's UnityEventBase: keeps the listeners added at run time and calls them in order.
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine.Events
 {
     [Serializable]
     public abstract class UnityEventBase
     {
-        private readonly List<Delegate> _listeners = new List<Delegate>();
+        // Listeners added at run time are not serialized, so a copy made by Object.Instantiate starts without
+        // them. They are kept outside the event's fields, where the copy does not reach.
+        private static readonly ConditionalWeakTable<UnityEventBase, List<Delegate>> _listeners =
+            new ConditionalWeakTable<UnityEventBase, List<Delegate>>();
+
+        private List<Delegate> ListenerList => _listeners.GetValue(this, _ => new List<Delegate>());
 
         protected void AddDelegate(Delegate listener)
         {
             if (listener != null)
             {
-                _listeners.Add(listener);
+                ListenerList.Add(listener);
             }
         }
 
         protected void RemoveDelegate(Delegate listener)
         {
             // Delegates compare equal when they call the same method on the same target.
-            int index = _listeners.LastIndexOf(listener);
+            List<Delegate> listeners = ListenerList;
+            int index = listeners.LastIndexOf(listener);
             if (index >= 0)
             {
-                _listeners.RemoveAt(index);
+                listeners.RemoveAt(index);
             }
         }
 
         // A copy, so that a listener may add or remove listeners while the event runs.
-        protected Delegate[] Listeners => _listeners.ToArray();
+        protected Delegate[] Listeners => ListenerList.ToArray();
 
         public void RemoveAllListeners()
         {
-            _listeners.Clear();
+            ListenerList.Clear();
         }
     }
 }
