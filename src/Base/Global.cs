@@ -81,6 +81,11 @@ namespace Base
             }
         }
 
+        public static void AddList<T>(this ICollection<T> list, IEnumerable<T> items)
+        {
+            AddRange(list, items);
+        }
+
         public static void RemoveRange<T>(this ICollection<T> list, IEnumerable<T> items)
         {
             foreach (T item in items) {

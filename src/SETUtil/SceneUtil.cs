@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace SETUtil
@@ -21,6 +22,24 @@ namespace SETUtil
 			{
 				Object.DestroyImmediate(obj);
 			}
+		}
+	
+		/// <summary>
+		/// Every transform below the root, parents before their children, and the root itself
+		/// first when asked.
+		/// </summary>
+		public static List<Transform> CollectAllChildren(Transform root, bool includeSelf)
+		{
+			var result = new List<Transform>();
+			if (includeSelf)
+			{
+				result.Add(root);
+			}
+			for (int i = 0; i < root.childCount; i++)
+			{
+				result.AddRange(CollectAllChildren(root.GetChild(i), true));
+			}
+			return result;
 		}
 	}
 }

@@ -14,6 +14,7 @@ namespace Base.Platforms
         public LocalizedTextBind Name;
         public Sprite Image;
         public bool VisibleOnHomeScreen = true;
+        public bool VisibleOnlyIfOwned;
         public bool Released = true;
         public string EpicGamesStoreEntitlementId;
         public string EpicGamesStoreInfoUrl;
