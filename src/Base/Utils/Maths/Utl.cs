@@ -73,8 +73,8 @@ namespace Base.Utils.Maths
         public static float Min(Vector2 v) => Mathf.Min(v.x, v.y);
         public static float Min(Vector3 v) => Mathf.Min(v.x, Mathf.Min(v.y, v.z));
 
-        public static float FloorToMultiple(float v, float multipleOf) => Mathf.Floor(v / multipleOf) * multipleOf;
-        public static float CeilToMultiple(float v, float multipleOf) => Mathf.Ceil(v / multipleOf) * multipleOf;
+        public static float FloorToMultiple(this float v, float multipleOf) => Mathf.Floor(v / multipleOf) * multipleOf;
+        public static float CeilToMultiple(this float v, float multipleOf) => Mathf.Ceil(v / multipleOf) * multipleOf;
         public static float RoundToMultiple(float v, float multipleOf) => Mathf.Round(v / multipleOf) * multipleOf;
 
         public static Vector3 FloorToMultiple(Vector3 v, Vector3 multipleOf) =>

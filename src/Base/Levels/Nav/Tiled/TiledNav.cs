@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Linq;
 using Base.Core;
 using Base.Defs;
+using Base.Levels.Nav.Unity;
 using Base.Utils;
 using Base.Utils.Dbg;
 using Base.Utils.GameConsole;

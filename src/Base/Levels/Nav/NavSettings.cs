@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using Base.Utils.Maths;
+using UnityEngine;
+
+namespace Base.Levels.Nav
+{
+    /// <summary>
+    /// The size and reach of a kind of agent: its radius and height, the steepest slope it walks
+    /// and the highest step it climbs. Shapes are given relative to the point the agent stands on.
+    /// </summary>
+    public class NavSettings
+    {
+        public string Name;
+        public float AgentRadius;
+        public float AgentHeight;
+        public float AgentMaxSlope;
+        public float AgentClimb;
+
+        /// <summary>
+        /// A capsule fits an agent at least as tall as it is wide; wider agents use the prism.
+        /// </summary>
+        public bool HasValidCapsule()
+        {
+            return AgentRadius > 0f && AgentHeight >= 2f * AgentRadius;
+        }
+
+        public Capsule GetCapsule()
+        {
+            return new Capsule(new Vector3(0f, AgentRadius, 0f), new Vector3(0f, AgentHeight - AgentRadius, 0f), AgentRadius);
+        }
+
+        /// <summary>
+        /// The agent's volume as boxes, from the ground to its height.
+        /// </summary>
+        public List<Box> GetPrism()
+        {
+            return GetPrismFrom(0f);
+        }
+
+        /// <summary>
+        /// The agent's volume above the step it can climb.
+        /// </summary>
+        public List<Box> GetPrismLifted()
+        {
+            return GetPrismFrom(Mathf.Min(AgentClimb, AgentHeight));
+        }
+
+        private List<Box> GetPrismFrom(float bottom)
+        {
+            var aabb = new AABB(new Vector3(-AgentRadius, bottom, -AgentRadius), new Vector3(AgentRadius, AgentHeight, AgentRadius));
+            return new List<Box> { new Box(aabb, Quaternion.identity) };
+        }
+    }
+}
