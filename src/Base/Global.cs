@@ -23,6 +23,14 @@ namespace Base
             return items ?? Enumerable.Empty<T>();
         }
 
+        /// <summary>
+        /// The value as the other type, when it is of that type underneath.
+        /// </summary>
+        public static TTo Cast<TTo, TFrom>(this TFrom value)
+        {
+            return (TTo)(object)value;
+        }
+
         public static IEnumerable<T> AsEnumerable<T>(T item)
         {
             yield return item;

@@ -386,6 +386,11 @@ namespace Base
         /// <summary>
         /// The rect of the element in the canvas' reference resolution.
         /// </summary>
+        public static Rect GetGuiScreenBounds(UI.UIObjectTrackerHolder holder, Vector2 referenceResolution)
+        {
+            return GetGuiScreenBounds(holder.UIObjectTracker, referenceResolution);
+        }
+
         public static Rect GetGuiScreenBounds(Component component, Vector2 referenceResolution)
         {
             Bounds bounds = GetGuiBounds(component);

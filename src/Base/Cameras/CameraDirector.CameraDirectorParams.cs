@@ -30,7 +30,7 @@ namespace Base.Cameras
             if (Origin != null)
             {
                 ret += $"OriginTransform: {Origin.name}";
-                var originActor = Origin.GetActorFromTransform<TacticalActorBase>();
+                var originActor = TacUtil.GetActorFromTransform<TacticalActorBase>(Origin);
                 if (originActor != null)
                     ret += $" of {originActor.name}";
             }
@@ -40,7 +40,7 @@ namespace Base.Cameras
             if (Target != null)
             {
                 ret += $", TargetTransform: {Target.name}";
-                var targetActor = Target.GetActorFromTransform<TacticalActorBase>();
+                var targetActor = TacUtil.GetActorFromTransform<TacticalActorBase>(Target);
                 if (targetActor != null)
                     ret += $" of {targetActor.name}";
             }

@@ -395,6 +395,15 @@ public class DefRepository : MonoBehaviour
     }
 
     /// <summary>
+    /// The defs of the type, and with includeInherited of its subtypes too.
+    /// </summary>
+    public IEnumerable<BaseDef> GetAllDefs(Type type, bool includeInherited)
+    {
+        AssureGuid2Def();
+        return _guid2Def.Values.Where(d => includeInherited ? type.IsInstanceOfType(d) : d.GetType() == type);
+    }
+
+    /// <summary>
     /// A prefab route is used when the def has a prefab and the target is a Unity object. Otherwise
     /// it adds a component, creates a ScriptableObject or calls Activator, in that order. Plain
     /// types need a public parameterless constructor.

@@ -121,7 +121,7 @@ namespace Base.Levels
         /// its level state change with a coroutine callback, so yield return is not an option.
         /// </summary>
         public
-        void WaitFor( IEnumerator<NextUpdate> crtToWaitFor, int priority )
+        void WaitFor( IEnumerator<NextUpdate> crtToWaitFor, int priority = 0 )
         {
             // Adding the same coroutine twice keeps one entry; a coroutine already run is not
             // reset, so pass a fresh one.

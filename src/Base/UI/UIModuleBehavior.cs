@@ -2,6 +2,7 @@ using System.Reflection;
 using Base.Core;
 using Base.Defs;
 using Base.Utils;
+using Binder = Base.Utils.Binder;
 using UnityEngine;
 using Dbg = Base.Utils.Dbg;
 
