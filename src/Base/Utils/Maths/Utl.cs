@@ -75,7 +75,14 @@ namespace Base.Utils.Maths
 
         public static float FloorToMultiple(this float v, float multipleOf) => Mathf.Floor(v / multipleOf) * multipleOf;
         public static float CeilToMultiple(this float v, float multipleOf) => Mathf.Ceil(v / multipleOf) * multipleOf;
-        public static float RoundToMultiple(float v, float multipleOf) => Mathf.Round(v / multipleOf) * multipleOf;
+        public static float RoundToMultiple(this float v, float multipleOf) => Mathf.Round(v / multipleOf) * multipleOf;
+
+        public static Vector3 RoundToMultiple(this Vector3 v, Vector3 multipleOf) =>
+            new Vector3(RoundToMultiple(v.x, multipleOf.x), RoundToMultiple(v.y, multipleOf.y), RoundToMultiple(v.z, multipleOf.z));
+
+        public static float Sqr(this float v) => v * v;
+
+        public static AABB ToAABB(this Bounds bounds) => new AABB(bounds.min, bounds.max);
 
         public static Vector3 FloorToMultiple(Vector3 v, Vector3 multipleOf) =>
             new Vector3(FloorToMultiple(v.x, multipleOf.x), FloorToMultiple(v.y, multipleOf.y), FloorToMultiple(v.z, multipleOf.z));
@@ -95,6 +102,28 @@ namespace Base.Utils.Maths
         }
 
         public static BoundsInt MinMaxBounds(Vector3Int min, Vector3Int max) => new BoundsInt(min, max - min);
+
+        /// <summary>
+        /// Whether the index lies in the bounds, with max counted in.
+        /// </summary>
+        public static bool ContainsClosed(this BoundsInt bounds, Vector3Int ind) =>
+            ind.x >= bounds.min.x && ind.x <= bounds.max.x && ind.y >= bounds.min.y && ind.y <= bounds.max.y && ind.z >= bounds.min.z && ind.z <= bounds.max.z;
+
+        /// <summary>
+        /// Numbers the indices of the bounds, max counted in, x first, then y, then z.
+        /// </summary>
+        public static int Vector2LinearIndex(this BoundsInt bounds, Vector3Int ind)
+        {
+            Vector3Int size = bounds.max - bounds.min + Vector3Int.one;
+            Vector3Int local = ind - bounds.min;
+            return local.x + size.x * (local.y + size.y * local.z);
+        }
+
+        public static Vector3Int Linear2VectorIndex(this BoundsInt bounds, int index)
+        {
+            Vector3Int size = bounds.max - bounds.min + Vector3Int.one;
+            return bounds.min + new Vector3Int(index % size.x, index / size.x % size.y, index / (size.x * size.y));
+        }
 
         public static Vector3 ClampToBounds(Vector3 v, Bounds bounds) => Vector3.Min(Vector3.Max(v, bounds.min), bounds.max);
 
