@@ -16,14 +16,8 @@ namespace Cinemachine
         public ICinemachineCamera ActiveVirtualCamera { get; private set; }
         public CinemachineBlend ActiveBlend => null;
         public bool IsBlending => ActiveBlend != null;
-        public Camera OutputCamera => GetComponent<Camera>();
 
         private void LateUpdate()
-        {
-            ManualUpdate();
-        }
-
-        public void ManualUpdate()
         {
             CinemachineVirtualCameraBase best = null;
             foreach (CinemachineVirtualCameraBase vcam in FindObjectsOfType<CinemachineVirtualCameraBase>())
@@ -41,7 +35,7 @@ namespace Cinemachine
             CameraState state = best.State;
             transform.position = state.FinalPosition;
             transform.rotation = state.FinalOrientation;
-            Camera camera = OutputCamera;
+            Camera camera = GetComponent<Camera>();
             if (camera != null)
             {
                 camera.fieldOfView = state.Lens.FieldOfView;
@@ -65,7 +59,6 @@ namespace Cinemachine
     public class CinemachineBlend
     {
         public ICinemachineCamera CamA { get; set; }
-        public ICinemachineCamera CamB { get; set; }
         public float BlendWeight { get; set; }
     }
 }

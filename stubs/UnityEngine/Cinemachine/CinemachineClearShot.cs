@@ -8,27 +8,14 @@ namespace Cinemachine
         public float m_ActivateAfter;
         public float m_MinDuration;
 
-        public CinemachineVirtualCameraBase[] ChildCameras
-        {
-            get
-            {
-                System.Collections.Generic.List<CinemachineVirtualCameraBase> children = new System.Collections.Generic.List<CinemachineVirtualCameraBase>();
-                foreach (CinemachineVirtualCameraBase vcam in GetComponentsInChildren<CinemachineVirtualCameraBase>())
-                {
-                    if (vcam != this && vcam.transform.parent == transform) children.Add(vcam);
-                }
-                return children.ToArray();
-            }
-        }
-
         public ICinemachineCamera LiveChild
         {
             get
             {
                 CinemachineVirtualCameraBase best = null;
-                foreach (CinemachineVirtualCameraBase child in ChildCameras)
+                foreach (CinemachineVirtualCameraBase child in GetComponentsInChildren<CinemachineVirtualCameraBase>())
                 {
-                    if (child.isActiveAndEnabled && (best == null || child.Priority > best.Priority)) best = child;
+                    if (child != this && child.transform.parent == transform && child.isActiveAndEnabled && (best == null || child.Priority > best.Priority)) best = child;
                 }
                 return best;
             }
@@ -39,7 +26,7 @@ namespace Cinemachine
             get
             {
                 ICinemachineCamera live = LiveChild;
-                return live != null ? live.State : new CameraState { Lens = LensSettings.Default, RawPosition = transform.position, RawOrientation = transform.rotation, OrientationCorrection = Quaternion.identity };
+                return live != null ? live.State : new CameraState { Lens = LensSettings.Default, FinalPosition = transform.position, FinalOrientation = transform.rotation };
             }
         }
     }

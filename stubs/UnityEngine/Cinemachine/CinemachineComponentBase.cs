@@ -11,17 +11,14 @@ namespace Cinemachine
     public class CinemachineTransposer : CinemachineComponentBase
     {
         public Vector3 m_FollowOffset = new Vector3(0f, 0f, -10f);
+
+        public Vector3 EffectiveOffset => m_FollowOffset;
     }
 
     public class CinemachineComposer : CinemachineComponentBase
     {
-        public float m_ScreenX = 0.5f;
-        public float m_ScreenY = 0.5f;
-        public float m_SoftZoneWidth = 0.8f;
-        public float m_SoftZoneHeight = 0.8f;
-
-        /// <summary>The soft zone in normalized screen units, with 0.5 at the screen's centre.</summary>
-        public Rect HardFovGuideRect => new Rect(m_ScreenX - m_SoftZoneWidth / 2f, m_ScreenY - m_SoftZoneHeight / 2f, m_SoftZoneWidth, m_SoftZoneHeight);
+        /// <summary>The hard limits of the frame in normalized screen units, with 0.5 at the screen's centre: 80% of the screen around its centre.</summary>
+        public Rect HardFovGuideRect => new Rect(0.1f, 0.1f, 0.8f, 0.8f);
 
         public float VerticalFOV => VirtualCamera != null ? VirtualCamera.m_Lens.FieldOfView : LensSettings.Default.FieldOfView;
 

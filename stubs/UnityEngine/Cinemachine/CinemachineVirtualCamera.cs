@@ -10,13 +10,7 @@ namespace Cinemachine
 
         private readonly List<CinemachineComponentBase> _components = new List<CinemachineComponentBase>();
 
-        public override CameraState State => new CameraState
-        {
-            Lens = m_Lens,
-            RawPosition = transform.position,
-            RawOrientation = transform.rotation,
-            OrientationCorrection = Quaternion.identity
-        };
+        public override CameraState State => new CameraState { Lens = m_Lens, FinalPosition = transform.position, FinalOrientation = transform.rotation };
 
         public T GetCinemachineComponent<T>() where T : CinemachineComponentBase
         {

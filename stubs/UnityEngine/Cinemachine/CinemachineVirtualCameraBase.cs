@@ -1,4 +1,4 @@
-// Stand-in of the engine maker's Cinemachine CinemachineVirtualCameraBase: a virtual camera with a priority and targets; the brain makes the highest-priority live one drive the camera.
+// Stand-in of the engine maker's Cinemachine CinemachineVirtualCameraBase: a virtual camera with a priority and a look-at target; the brain makes the live one of highest priority drive the camera.
 using UnityEngine;
 
 namespace Cinemachine
@@ -14,14 +14,7 @@ namespace Cinemachine
             set => m_Priority = value;
         }
 
-        public string Name => name;
-        public virtual Transform LookAt { get; set; }
-        public virtual Transform Follow { get; set; }
+        public Transform LookAt { get; set; }
         public abstract CameraState State { get; }
-        public GameObject VirtualCameraGameObject => this != null ? gameObject : null;
-        public bool IsValid => this != null;
-        public bool PreviousStateIsValid { get; set; }
-
-        public virtual void OnTargetObjectWarped(Transform target, Vector3 positionDelta) { }
     }
 }

@@ -3,7 +3,6 @@ namespace Unity.Collections
 {
     public enum Allocator
     {
-        Invalid,
         None,
         Temp,
         TempJob,
@@ -12,7 +11,6 @@ namespace Unity.Collections
 
     public enum NativeArrayOptions
     {
-        UninitializedMemory,
         ClearMemory
     }
 }

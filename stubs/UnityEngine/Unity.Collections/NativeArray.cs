@@ -21,11 +21,6 @@ namespace Unity.Collections
             _items = (T[])array.Clone();
         }
 
-        public NativeArray(NativeArray<T> array, Allocator allocator)
-        {
-            _items = array.ToArray();
-        }
-
         public int Length => _items?.Length ?? 0;
         public bool IsCreated => _items != null;
 
@@ -51,19 +46,7 @@ namespace Unity.Collections
 
         public void CopyFrom(NativeArray<T> array) => CopyFrom(array._items ?? new T[0]);
 
-        public void CopyTo(T[] array) => Array.Copy(_items, array, Length);
-
-        public void CopyTo(NativeArray<T> array) => array.CopyFrom(this);
-
-        public NativeArray<U> Reinterpret<U>(int expectedTypeSize) where U : struct
-        {
-            return NativeArray<U>.FromBytes(MemoryMarshal.AsBytes(new Span<T>(_items)).ToArray());
-        }
-
-        internal static NativeArray<T> FromBytes(byte[] bytes)
-        {
-            return new NativeArray<T> { _items = MemoryMarshal.Cast<byte, T>(bytes).ToArray() };
-        }
+        internal static NativeArray<T> FromBytes(byte[] bytes) => new NativeArray<T> { _items = MemoryMarshal.Cast<byte, T>(bytes).ToArray() };
 
         public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)(_items ?? new T[0])).GetEnumerator();
 

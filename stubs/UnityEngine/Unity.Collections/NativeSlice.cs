@@ -10,10 +10,6 @@ namespace Unity.Collections
         private readonly T[] _items;
         private readonly int _start;
 
-        public NativeSlice(NativeArray<T> array) : this(array, 0, array.Length) { }
-
-        public NativeSlice(NativeArray<T> array, int start) : this(array, start, array.Length - start) { }
-
         public NativeSlice(NativeArray<T> array, int start, int length)
         {
             if (start < 0 || length < 0 || start + length > array.Length) throw new ArgumentOutOfRangeException(nameof(start));
@@ -40,13 +36,6 @@ namespace Unity.Collections
 
         internal void Sort(IComparer<T> comparer) => Array.Sort(_items, _start, Length, comparer);
 
-        public T[] ToArray()
-        {
-            T[] result = new T[Length];
-            Array.Copy(_items, _start, result, 0, Length);
-            return result;
-        }
-
         public IEnumerator<T> GetEnumerator()
         {
             for (int i = 0; i < Length; i++) yield return _items[_start + i];
@@ -60,11 +49,6 @@ namespace Unity.Collections
         public static void Sort<T, U>(this NativeSlice<T> slice, U comparer) where T : struct where U : IComparer<T>
         {
             slice.Sort(comparer);
-        }
-
-        public static void Sort<T, U>(this NativeArray<T> array, U comparer) where T : struct where U : IComparer<T>
-        {
-            new NativeSlice<T>(array).Sort(comparer);
         }
     }
 }

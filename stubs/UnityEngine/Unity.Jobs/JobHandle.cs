@@ -10,7 +10,5 @@ namespace Unity.Jobs
         public static void ScheduleBatchedJobs() { }
 
         public static JobHandle CombineDependencies(JobHandle job0, JobHandle job1) => default;
-
-        public static JobHandle CombineDependencies(JobHandle job0, JobHandle job1, JobHandle job2) => default;
     }
 }

@@ -10,9 +10,6 @@ namespace UnityEngine.AddressableAssets
         [SerializeField]
         private string m_AssetGUID = string.Empty;
 
-        [SerializeField]
-        private string m_SubObjectName;
-
         public AssetReference() { }
 
         public AssetReference(string guid)
@@ -21,14 +18,13 @@ namespace UnityEngine.AddressableAssets
         }
 
         public string AssetGUID => m_AssetGUID;
-        public string SubObjectName { get => m_SubObjectName; set => m_SubObjectName = value; }
-        public virtual object RuntimeKey => string.IsNullOrEmpty(m_SubObjectName) ? m_AssetGUID : $"{m_AssetGUID}[{m_SubObjectName}]";
+        public object RuntimeKey => m_AssetGUID;
 
         /// <summary>The loaded asset: none, as no asset exists.</summary>
         public Object Asset { get; private set; }
 
         /// <summary>A key is valid when the GUID is a well-formed GUID.</summary>
-        public virtual bool RuntimeKeyIsValid() => Guid.TryParse(m_AssetGUID, out _);
+        public bool RuntimeKeyIsValid() => Guid.TryParse(m_AssetGUID, out _);
 
         public AsyncOperationHandle<TObject> LoadAssetAsync<TObject>()
         {

@@ -7,8 +7,6 @@ namespace UnityEngine.Rendering.PostProcessing
 
         public PostProcessProfile sharedProfile { get; set; }
         public float weight { get; set; } = 1f;
-        public bool isGlobal { get; set; }
-        public float priority { get; set; }
 
         public PostProcessProfile profile
         {

@@ -12,11 +12,6 @@ namespace UnityEngine.Rendering
             callback?.Invoke(request);
             return request;
         }
-
-        public static AsyncGPUReadbackRequest Request(Texture src, int mipIndex = 0, Action<AsyncGPUReadbackRequest> callback = null)
-        {
-            return Request(src, mipIndex, TextureFormat.RGBA32, callback);
-        }
     }
 
     public struct AsyncGPUReadbackRequest
@@ -28,14 +23,9 @@ namespace UnityEngine.Rendering
             _data = data;
         }
 
-        public bool done => true;
         public bool hasError => _data == null;
-        public int layerCount => 1;
-        public int layerDataSize => _data?.Length ?? 0;
 
-        public NativeArray<T> GetData<T>(int layer = 0) where T : struct => NativeArray<T>.FromBytes(_data ?? new byte[0]);
-
-        public void Update() { }
+        public NativeArray<T> GetData<T>() where T : struct => NativeArray<T>.FromBytes(_data ?? new byte[0]);
 
         public void WaitForCompletion() { }
     }

@@ -6,8 +6,5 @@ namespace UnityEngine.Video
         public uint width { get; set; }
         public uint height { get; set; }
         public double length { get; set; }
-        public double frameRate { get; set; } = 30d;
-        public ulong frameCount => (ulong)(length * frameRate);
-        public string originalPath { get; set; }
     }
 }

@@ -6,12 +6,7 @@ namespace UnityEngine
         public string functionName { get; set; } = string.Empty;
         public float time { get; set; }
         public string stringParameter { get; set; } = string.Empty;
-        public float floatParameter { get; set; }
-        public int intParameter { get; set; }
         public Object objectReferenceParameter { get; set; }
-        public AnimatorStateInfo animatorStateInfo { get; set; }
         public AnimatorClipInfo animatorClipInfo { get; set; }
-        public bool isFiredByAnimator => false;
-        public bool isFiredByLegacy => false;
     }
 }

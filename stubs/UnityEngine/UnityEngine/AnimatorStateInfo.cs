@@ -3,29 +3,22 @@ namespace UnityEngine
 {
     public struct AnimatorStateInfo
     {
-        private readonly int _hash;
-
-        internal AnimatorStateInfo(int hash, float normalizedTime, float length, float speed, bool loop)
+        internal AnimatorStateInfo(int hash, float normalizedTime, float length, bool loop)
         {
-            _hash = hash;
+            fullPathHash = hash;
             this.normalizedTime = normalizedTime;
             this.length = length;
-            this.speed = speed;
             this.loop = loop;
         }
 
         public float normalizedTime { get; }
         public float length { get; }
-        public float speed { get; }
-        public float speedMultiplier => 1f;
         public bool loop { get; }
-        public int fullPathHash => _hash;
-        public int shortNameHash => _hash;
-        public int nameHash => _hash;
-        public int tagHash => 0;
+        public int fullPathHash { get; }
 
-        public bool IsName(string name) => _hash != 0 && Hash(name) == _hash;
+        public bool IsName(string name) => fullPathHash != 0 && Hash(name) == fullPathHash;
 
+        /// <summary>No controller asset tags its states.</summary>
         public bool IsTag(string tag) => false;
 
         /// <summary>A stable hash of a name (FNV-1a), the same in every run; zero is kept for "no state".</summary>
@@ -42,13 +35,11 @@ namespace UnityEngine
 
     public struct AnimatorClipInfo
     {
-        internal AnimatorClipInfo(AnimationClip clip, float weight)
+        internal AnimatorClipInfo(AnimationClip clip)
         {
             this.clip = clip;
-            this.weight = weight;
         }
 
         public AnimationClip clip { get; }
-        public float weight { get; }
     }
 }

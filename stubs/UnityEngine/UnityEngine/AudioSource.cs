@@ -1,4 +1,4 @@
-// Stand-in of the Unity engine's AudioSource: keeps its settings; nothing is heard. A played clip counts as playing for its length by the clock, or until stopped when looping.
+// Stand-in of the Unity engine's AudioSource: keeps its settings; nothing is heard. A played clip counts as playing for its length by the clock, for ever when looping.
 using System.Collections.Generic;
 using UnityEngine.Audio;
 
@@ -8,7 +8,6 @@ namespace UnityEngine
     {
         private readonly Dictionary<AudioSourceCurveType, AnimationCurve> _curves = new Dictionary<AudioSourceCurveType, AnimationCurve>();
         private bool _playing;
-        private bool _paused;
         private float _startTime;
 
         public AudioClip clip { get; set; }
@@ -36,44 +35,19 @@ namespace UnityEngine
         public bool spatializePostEffects { get; set; }
         public AudioVelocityUpdateMode velocityUpdateMode { get; set; }
 
-        public bool isPlaying => _playing && !_paused && (loop || clip == null || time < clip.length);
-
-        public float time
-        {
-            get => _playing ? (Time.time - _startTime) * System.Math.Abs(pitch) : 0f;
-            set => _startTime = Time.time - value;
-        }
+        public bool isPlaying => _playing && (loop || clip == null || Time.time - _startTime < clip.length / System.Math.Max(System.Math.Abs(pitch), 0.01f));
 
         public void Play()
         {
             _playing = true;
-            _paused = false;
             _startTime = Time.time;
         }
 
-        public void Play(ulong delay) => Play();
-
-        public void PlayDelayed(float delay) => Play();
-
         public void PlayOneShot(AudioClip clip) { }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
-
-        public void Stop()
-        {
-            _playing = false;
-            _paused = false;
-        }
-
-        public void Pause() => _paused = true;
-
-        public void UnPause() => _paused = false;
 
         public AnimationCurve GetCustomCurve(AudioSourceCurveType type) => _curves.TryGetValue(type, out AnimationCurve curve) ? curve : null;
 
         public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve) => _curves[type] = curve;
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1f) { }
     }
 
     public enum AudioSourceCurveType

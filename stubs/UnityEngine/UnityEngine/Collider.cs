@@ -7,7 +7,6 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public float contactOffset { get; set; } = 0.01f;
         public PhysicMaterial sharedMaterial { get; set; }
         public PhysicMaterial material { get => sharedMaterial; set => sharedMaterial = value; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
@@ -19,9 +18,8 @@ namespace UnityEngine
             {
                 if (_bounds.HasValue) return _bounds.Value;
                 Bounds local = LocalShape;
-                if (transform == null) return local;
                 Vector3 scale = transform.lossyScale;
-                Vector3 size = new Vector3(System.Math.Abs(local.size.x * scale.x), System.Math.Abs(local.size.y * scale.y), System.Math.Abs(local.size.z * scale.z));
+                Vector3 size = new Vector3(Mathf.Abs(local.size.x * scale.x), Mathf.Abs(local.size.y * scale.y), Mathf.Abs(local.size.z * scale.z));
                 return new Bounds(transform.TransformPoint(local.center), size);
             }
             set => _bounds = value;
@@ -35,13 +33,5 @@ namespace UnityEngine
             hitInfo = default;
             return false;
         }
-
-        public Vector3 ClosestPoint(Vector3 position)
-        {
-            Bounds b = bounds;
-            return b.ClosestPoint(position);
-        }
-
-        public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
     }
 }

@@ -3,12 +3,5 @@ namespace UnityEngine
 {
     public sealed class Cubemap : Texture
     {
-        public Cubemap(int width, TextureFormat format, bool mipChain)
-        {
-            Resize(width, width);
-            this.format = format;
-        }
-
-        public TextureFormat format { get; }
     }
 }

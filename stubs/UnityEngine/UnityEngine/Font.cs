@@ -3,16 +3,6 @@ namespace UnityEngine
 {
     public class Font : Object
     {
-        public Font() { }
-
-        public Font(string name)
-        {
-            this.name = name;
-        }
-
-        public int fontSize { get; set; } = 14;
-        public bool dynamic => true;
-        public Material material { get; set; }
         public string[] fontNames { get; set; } = new string[0];
     }
 

@@ -3,21 +3,15 @@ namespace UnityEngine
 {
     public static class Graphics
     {
-        public static RenderTexture activeColorBuffer => RenderTexture.active;
-
         public static void Blit(Texture source, RenderTexture dest) => Copy(source, dest);
 
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1) => Copy(source, dest);
-
-        public static void Blit(Texture source, Material mat, int pass = -1) => Copy(source, RenderTexture.active);
 
         public static void CopyTexture(Texture src, Texture dst) => Copy(src, dst);
 
         public static void SetRenderTarget(RenderTexture rt) => RenderTexture.active = rt;
 
-        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera = null, int submeshIndex = 0, MaterialPropertyBlock properties = null, bool castShadows = true, bool receiveShadows = true, bool useLightProbes = true) { }
-
-        public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix, int materialIndex = 0) { }
+        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera, int submeshIndex, MaterialPropertyBlock properties, bool castShadows, bool receiveShadows, bool useLightProbes) { }
 
         private static void Copy(Texture source, Texture dest)
         {

@@ -1,4 +1,4 @@
-// Stand-in of the Unity engine's joints (Joint, CharacterJoint, SpringJoint, FixedJoint, HingeJoint) and their limit structs: they keep their settings; nothing is simulated.
+// Stand-in of the Unity engine's joints (Joint, CharacterJoint, SpringJoint) and their limit structs: they keep their settings; nothing is simulated.
 namespace UnityEngine
 {
     public class Joint : Component
@@ -34,28 +34,13 @@ namespace UnityEngine
     {
         public float spring { get; set; } = 10f;
         public float damper { get; set; } = 0.2f;
-        public float minDistance { get; set; }
         public float maxDistance { get; set; }
-        public float tolerance { get; set; } = 0.025f;
-    }
-
-    public class FixedJoint : Joint
-    {
-    }
-
-    public class HingeJoint : Joint
-    {
-        public bool useLimits { get; set; }
-        public bool useSpring { get; set; }
-        public bool useMotor { get; set; }
-        public float angle => 0f;
     }
 
     public struct SoftJointLimit
     {
         public float limit { get; set; }
         public float bounciness { get; set; }
-        public float contactDistance { get; set; }
     }
 
     public struct SoftJointLimitSpring

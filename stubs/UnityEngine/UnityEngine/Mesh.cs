@@ -1,4 +1,4 @@
-// Stand-in of the Unity engine's Mesh: holds vertices, normals, uvs, colours and submesh triangles in memory, and works out its bounds.
+// Stand-in of the Unity engine's Mesh: holds vertices, normals, uvs and submesh triangles in memory, and works out its bounds.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -19,12 +19,7 @@ namespace UnityEngine
         }
 
         public Vector3[] normals { get; set; } = new Vector3[0];
-        public Vector4[] tangents { get; set; } = new Vector4[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
-        public Vector2[] uv2 { get; set; } = new Vector2[0];
-        public Color[] colors { get; set; } = new Color[0];
-        public BoneWeight[] boneWeights { get; set; } = new BoneWeight[0];
-        public Matrix4x4[] bindposes { get; set; } = new Matrix4x4[0];
         public Bounds bounds { get; set; }
         public bool isReadable => true;
         public int vertexCount => _vertices.Length;
@@ -47,17 +42,18 @@ namespace UnityEngine
                 foreach (int[] s in _submeshes) all.AddRange(s);
                 return all.ToArray();
             }
-            set
-            {
-                _submeshes = new List<int[]> { value != null ? (int[])value.Clone() : new int[0] };
-            }
+            set => _submeshes = new List<int[]> { value != null ? (int[])value.Clone() : new int[0] };
         }
+
+        public uint GetIndexCount(int submesh) => (uint)_submeshes[submesh].Length;
 
         public int[] GetTriangles(int submesh) => (int[])_submeshes[submesh].Clone();
 
-        public int[] GetIndices(int submesh) => GetTriangles(submesh);
-
-        public uint GetIndexCount(int submesh) => (uint)_submeshes[submesh].Length;
+        public void GetTriangles(List<int> triangles, int submesh)
+        {
+            triangles.Clear();
+            triangles.AddRange(_submeshes[submesh]);
+        }
 
         public void SetTriangles(int[] triangles, int submesh)
         {
@@ -67,32 +63,11 @@ namespace UnityEngine
 
         public void SetTriangles(List<int> triangles, int submesh) => SetTriangles(triangles.ToArray(), submesh);
 
-        public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
-
-        public void GetVertices(List<Vector3> result)
-        {
-            result.Clear();
-            result.AddRange(_vertices);
-        }
-
-        public void SetNormals(List<Vector3> inNormals) => normals = inNormals.ToArray();
-
-        public void SetUVs(int channel, List<Vector2> uvs)
-        {
-            if (channel == 0) uv = uvs.ToArray();
-            else uv2 = uvs.ToArray();
-        }
-
-        public void SetColors(List<Color> inColors) => colors = inColors.ToArray();
-
         public void Clear()
         {
             _vertices = new Vector3[0];
             normals = new Vector3[0];
-            tangents = new Vector4[0];
             uv = new Vector2[0];
-            uv2 = new Vector2[0];
-            colors = new Color[0];
             _submeshes = new List<int[]> { new int[0] };
             bounds = default;
         }
@@ -107,37 +82,20 @@ namespace UnityEngine
             Vector3 min = _vertices[0], max = _vertices[0];
             foreach (Vector3 v in _vertices)
             {
-                min = new Vector3(System.Math.Min(min.x, v.x), System.Math.Min(min.y, v.y), System.Math.Min(min.z, v.z));
-                max = new Vector3(System.Math.Max(max.x, v.x), System.Math.Max(max.y, v.y), System.Math.Max(max.z, v.z));
+                min = Vector3.Min(min, v);
+                max = Vector3.Max(max, v);
             }
             bounds = new Bounds((min + max) * 0.5f, max - min);
         }
-
-        public void RecalculateNormals() { }
-
-        public void RecalculateTangents() { }
-
-        public void UploadMeshData(bool markNoLongerReadable) { }
 
         internal void CopyFrom(Mesh source)
         {
             _vertices = (Vector3[])source._vertices.Clone();
             normals = (Vector3[])source.normals.Clone();
-            tangents = (Vector4[])source.tangents.Clone();
             uv = (Vector2[])source.uv.Clone();
-            uv2 = (Vector2[])source.uv2.Clone();
-            colors = (Color[])source.colors.Clone();
-            boneWeights = (BoneWeight[])source.boneWeights.Clone();
-            bindposes = (Matrix4x4[])source.bindposes.Clone();
             _submeshes = new List<int[]>();
             foreach (int[] s in source._submeshes) _submeshes.Add((int[])s.Clone());
             bounds = source.bounds;
         }
-    }
-
-    public struct BoneWeight
-    {
-        public int boneIndex0, boneIndex1, boneIndex2, boneIndex3;
-        public float weight0, weight1, weight2, weight3;
     }
 }

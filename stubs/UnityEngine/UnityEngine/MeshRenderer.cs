@@ -3,19 +3,13 @@ namespace UnityEngine
 {
     public class MeshRenderer : Renderer
     {
-        private Bounds? _localBounds;
-
         public override Bounds localBounds
         {
             get
             {
-                if (_localBounds.HasValue) return _localBounds.Value;
-                MeshFilter filter = gameObject != null ? gameObject.GetComponent<MeshFilter>() : null;
+                MeshFilter filter = GetComponent<MeshFilter>();
                 return filter != null && filter.sharedMesh != null ? filter.sharedMesh.bounds : default;
             }
-            set => _localBounds = value;
         }
-
-        public Mesh additionalVertexStreams { get; set; }
     }
 }

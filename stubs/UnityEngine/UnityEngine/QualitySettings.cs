@@ -12,15 +12,10 @@ namespace UnityEngine
         public static float shadowDistance { get; set; } = 150f;
         public static int vSyncCount { get; set; } = 1;
         public static bool streamingMipmapsActive { get; set; }
-        public static int antiAliasing { get; set; }
-        public static int masterTextureLimit { get; set; }
-        public static float lodBias { get; set; } = 1f;
-        public static int pixelLightCount { get; set; } = 4;
-        public static AnisotropicFiltering anisotropicFiltering { get; set; }
 
         public static int GetQualityLevel() => _level;
 
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true)
+        public static void SetQualityLevel(int index)
         {
             if (index >= 0 && index < names.Length) _level = index;
         }
@@ -31,12 +26,5 @@ namespace UnityEngine
         Disable,
         HardOnly,
         All
-    }
-
-    public enum AnisotropicFiltering
-    {
-        Disable,
-        Enable,
-        ForceEnable
     }
 }

@@ -23,8 +23,6 @@ namespace UnityEngine
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
-        public int overridesCount => OriginalClips.Count;
-
         /// <summary>The base controller's clips, each replaced by its override where one is set.</summary>
         public override AnimationClip[] animationClips
         {

@@ -1,4 +1,4 @@
-// Stand-in of the Unity engine's Shader: a named asset; global properties and keywords are kept in memory and can be read back.
+// Stand-in of the Unity engine's Shader: a named asset; global properties and keywords are kept in memory.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,9 +9,6 @@ namespace UnityEngine
         private static readonly Dictionary<string, int> PropertyIds = new Dictionary<string, int>();
         private static readonly Dictionary<int, object> Globals = new Dictionary<int, object>();
         private static readonly HashSet<string> Keywords = new HashSet<string>();
-
-        public int renderQueue { get; set; } = 2000;
-        public bool isSupported => true;
 
         /// <summary>No shader files exist: each name gives one plain shader of that name.</summary>
         public static Shader Find(string name)
@@ -34,17 +31,10 @@ namespace UnityEngine
         public static void SetGlobalFloat(string name, float value) => Globals[PropertyToID(name)] = value;
         public static void SetGlobalFloat(int nameID, float value) => Globals[nameID] = value;
         public static void SetGlobalInt(string name, int value) => Globals[PropertyToID(name)] = value;
-        public static void SetGlobalInt(int nameID, int value) => Globals[nameID] = value;
         public static void SetGlobalColor(string name, Color value) => Globals[PropertyToID(name)] = value;
-        public static void SetGlobalColor(int nameID, Color value) => Globals[nameID] = value;
         public static void SetGlobalVector(string name, Vector4 value) => Globals[PropertyToID(name)] = value;
         public static void SetGlobalVector(int nameID, Vector4 value) => Globals[nameID] = value;
         public static void SetGlobalTexture(string name, Texture value) => Globals[PropertyToID(name)] = value;
         public static void SetGlobalTexture(int nameID, Texture value) => Globals[nameID] = value;
-        public static void SetGlobalMatrix(string name, Matrix4x4 value) => Globals[PropertyToID(name)] = value;
-
-        public static float GetGlobalFloat(string name) => Globals.TryGetValue(PropertyToID(name), out object v) && v is float f ? f : 0f;
-        public static Vector4 GetGlobalVector(string name) => Globals.TryGetValue(PropertyToID(name), out object v) && v is Vector4 f ? f : default;
-        public static Texture GetGlobalTexture(string name) => Globals.TryGetValue(PropertyToID(name), out object v) ? v as Texture : null;
     }
 }

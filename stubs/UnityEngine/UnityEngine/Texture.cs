@@ -9,14 +9,11 @@ namespace UnityEngine
         private int _height;
         private byte[] _data;
 
-        public virtual int width { get => _width; set => Resize(value, _height); }
-        public virtual int height { get => _height; set => Resize(_width, value); }
+        public virtual int width => _width;
+        public virtual int height => _height;
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get => wrapModeU; set => wrapModeU = wrapModeV = value; }
         public TextureWrapMode wrapModeU { get; set; }
         public TextureWrapMode wrapModeV { get; set; }
-        public int anisoLevel { get; set; } = 1;
-        public int mipmapCount { get; protected set; } = 1;
         public virtual bool isReadable => true;
 
         /// <summary>The pixels, row by row from the bottom, RGBA, one byte a channel.</summary>
@@ -24,7 +21,6 @@ namespace UnityEngine
 
         internal void Resize(int newWidth, int newHeight)
         {
-            if (newWidth == _width && newHeight == _height) return;
             _width = newWidth;
             _height = newHeight;
             _data = null;
@@ -42,11 +38,9 @@ namespace UnityEngine
             if (source.width <= 0 || source.height <= 0) return;
             for (int y = 0; y < height; y++)
             {
-                int sy = y * source.height / height;
                 for (int x = 0; x < width; x++)
                 {
-                    int sx = x * source.width / width;
-                    Array.Copy(src, (sy * source.width + sx) * 4, dst, (y * width + x) * 4, 4);
+                    Array.Copy(src, (y * source.height / height * source.width + x * source.width / width) * 4, dst, (y * width + x) * 4, 4);
                 }
             }
         }
@@ -76,8 +70,6 @@ namespace UnityEngine
     public enum TextureWrapMode
     {
         Repeat,
-        Clamp,
-        Mirror,
-        MirrorOnce
+        Clamp
     }
 }

@@ -1,5 +1,8 @@
 // Stand-in of the Unity engine's Texture2D: holds its pixels in memory, so pixels and raw data that are set can be read back; nothing is uploaded to a GPU.
 using System;
+using System.Buffers.Binary;
+using System.IO;
+using System.IO.Compression;
 using Unity.Collections;
 
 namespace UnityEngine
@@ -18,7 +21,7 @@ namespace UnityEngine
             format = textureFormat;
         }
 
-        public TextureFormat format { get; private set; }
+        public TextureFormat format { get; }
 
         public static Texture2D whiteTexture
         {
@@ -52,63 +55,58 @@ namespace UnityEngine
             d[i + 3] = ToByte(color.a);
         }
 
-        public Color[] GetPixels()
-        {
-            Color[] result = new Color[width * height];
-            for (int i = 0; i < result.Length; i++) result[i] = GetPixel(i % width, i / width);
-            return result;
-        }
-
-        public void SetPixels(Color[] colors)
-        {
-            for (int i = 0; i < colors.Length && i < width * height; i++) SetPixel(i % width, i / width, colors[i]);
-        }
-
-        public bool Reinitialize(int width, int height)
-        {
-            Resize(width, height);
-            return true;
-        }
-
         public void LoadRawTextureData(byte[] data) => Array.Copy(data, Data, Math.Min(data.Length, Data.Length));
 
         public void LoadRawTextureData(NativeArray<byte> data) => LoadRawTextureData(data.ToArray());
 
-        public byte[] GetRawTextureData() => (byte[])Data.Clone();
-
-        /// <summary>No image encoder stands in: gives the raw RGBA bytes.</summary>
-        public byte[] EncodeToPNG() => GetRawTextureData();
-
-        /// <summary>No image decoder stands in: takes raw RGBA bytes of the texture's size.</summary>
-        public bool LoadImage(byte[] data)
+        /// <summary>An 8-bit RGBA PNG of the pixels, top row first.</summary>
+        public byte[] EncodeToPNG()
         {
-            LoadRawTextureData(data);
-            return true;
+            using MemoryStream raw = new MemoryStream();
+            using (ZLibStream z = new ZLibStream(raw, CompressionLevel.Optimal, true))
+            {
+                for (int y = height - 1; y >= 0; y--)
+                {
+                    z.WriteByte(0);
+                    z.Write(Data, y * width * 4, width * 4);
+                }
+            }
+            using MemoryStream png = new MemoryStream();
+            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+            byte[] header = new byte[13];
+            BinaryPrimitives.WriteInt32BigEndian(header, width);
+            BinaryPrimitives.WriteInt32BigEndian(header.AsSpan(4), height);
+            header[8] = 8;
+            header[9] = 6;
+            WriteChunk(png, "IHDR", header);
+            WriteChunk(png, "IDAT", raw.ToArray());
+            WriteChunk(png, "IEND", new byte[0]);
+            return png.ToArray();
         }
 
         public void Apply() { }
 
-        public void Apply(bool updateMipmaps) { }
-
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-
-        /// <summary>Reads from the active render texture; nothing else is ever drawn, so without one the pixels stay as they are.</summary>
-        public void ReadPixels(Rect source, int destX, int destY)
+        private static void WriteChunk(Stream output, string type, byte[] data)
         {
-            if (RenderTexture.active != null) CopyPixelsFrom(RenderTexture.active);
+            byte[] chunk = new byte[data.Length + 12];
+            BinaryPrimitives.WriteInt32BigEndian(chunk, data.Length);
+            for (int i = 0; i < 4; i++) chunk[4 + i] = (byte)type[i];
+            data.CopyTo(chunk, 8);
+            uint crc = 0xFFFFFFFF;
+            for (int i = 4; i < chunk.Length - 4; i++)
+            {
+                crc ^= chunk[i];
+                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
+            }
+            BinaryPrimitives.WriteUInt32BigEndian(chunk.AsSpan(chunk.Length - 4), ~crc);
+            output.Write(chunk);
         }
     }
 
     public enum TextureFormat
     {
-        Alpha8 = 1,
-        RGB24 = 3,
         RGBA32 = 4,
         ARGB32 = 5,
-        DXT1 = 10,
-        DXT5 = 12,
-        RGBAHalf = 17,
-        RGBAFloat = 20,
         BC7 = 25
     }
 }

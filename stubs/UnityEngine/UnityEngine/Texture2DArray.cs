@@ -3,14 +3,5 @@ namespace UnityEngine
 {
     public sealed class Texture2DArray : Texture
     {
-        public Texture2DArray(int width, int height, int depth, TextureFormat format, bool mipChain)
-        {
-            Resize(width, height);
-            this.depth = depth;
-            this.format = format;
-        }
-
-        public int depth { get; }
-        public TextureFormat format { get; }
     }
 }
