@@ -48,11 +48,6 @@ namespace UnityEngine
                     CopyFields(component, pair.Value, map);
                 }
             }
-            Transform source = original.transform;
-            if (source.parent != null)
-            {
-                clone.transform.SetLocalPose(source.position, source.rotation, source.lossyScale);
-            }
             return clone;
         }
 
@@ -100,7 +95,7 @@ namespace UnityEngine
             (target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
         }
 
-        private static List<FieldInfo> FieldsOf(Type type)
+        internal static List<FieldInfo> FieldsOf(Type type)
         {
             lock (FieldCache)
             {
@@ -120,9 +115,9 @@ namespace UnityEngine
             }
         }
 
-        private static bool IsSerializedField(FieldInfo field)
+        internal static bool IsSerializedField(FieldInfo field)
         {
-            if (field.IsInitOnly || field.IsNotSerialized)
+            if (field.IsInitOnly || field.IsDefined(typeof(NonSerializedAttribute), false))
             {
                 return false;
             }
@@ -133,7 +128,7 @@ namespace UnityEngine
             return IsSerializableType(field.FieldType);
         }
 
-        private static bool IsSerializableType(Type type)
+        internal static bool IsSerializableType(Type type)
         {
             if (type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Object).IsAssignableFrom(type))
             {
@@ -155,7 +150,7 @@ namespace UnityEngine
             {
                 return false;
             }
-            return type.IsSerializable;
+            return type.IsDefined(typeof(SerializableAttribute), false);
         }
 
         private static object CopyValue(object value, Dictionary<Object, Object> map, bool engineType, int depth)
@@ -222,7 +217,7 @@ namespace UnityEngine
             return target;
         }
 
-        private static object NewInstance(Type type)
+        internal static object NewInstance(Type type)
         {
             ConstructorInfo constructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
             return constructor != null ? constructor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(type);
