@@ -110,7 +110,7 @@ namespace Base.Core
       success.Value = false;
       ByRef<IEnumerable<object>> res = new ByRef<IEnumerable<object>>();
       var timeSlice = new TimeSlice( SerializationComponent.SerializeTimeSlice);
-      yield return Timing.Current.Call(Serializer.Read(res, timeSlice, Path.GetExtension(OptionsRecordName), stream));
+      yield return Timing.Current.Call(Serializer.Read(res, timeSlice, Path.GetExtension(OptionsRecordName), stream, false));
 
       var loadedOptions = res.Value?.FirstOrDefault() as Dictionary<string, object>;
       if (loadedOptions == null)
@@ -162,7 +162,7 @@ namespace Base.Core
     IEnumerator<NextUpdate> SaveOptionsCrt(Stream stream, ByRef<bool> success)
     {
       TimeSlice timeSlice = new TimeSlice(SerializationComponent.SerializeTimeSlice);
-      return Serializer.Write(Global.Enumerate(Options.Values), Path.GetExtension(OptionsRecordName), stream, success: success, timeSlice: timeSlice);
+      return Serializer.Write(Global.Enumerate(Options.Values), Path.GetExtension(OptionsRecordName), stream, false, success, timeSlice);
     }
 
     public IEnumerator<NextUpdate> SaveOptions(ByRef<bool> success)
