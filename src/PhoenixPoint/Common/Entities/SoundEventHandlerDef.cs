@@ -27,10 +27,11 @@ using UnityEngine;
 using PhoenixPoint.Tactical.Entities.Effects;
 using PhoenixPoint.Tactical.View;
 using PhoenixPoint.Tactical.View.ViewModules;
-using Wwise = AK.Wwise;
 
 namespace PhoenixPoint.Common.Entities
 {
+    using Wwise = AK.Wwise;
+
     /// <summary>
     /// Maps an audio event's context to Wwise switches and events; each settings group can chain to
     /// another def through its Inherit field, and the inherited def is applied first so this def's

@@ -15,7 +15,6 @@ using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Entities.Equipments;
 using System.Collections;
 using Base.Serialization.General;
-using Memex;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.UI;
 using PhoenixPoint.Geoscape;
