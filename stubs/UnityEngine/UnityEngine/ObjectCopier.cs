@@ -48,11 +48,6 @@ namespace UnityEngine
                     CopyFields(component, pair.Value, map);
                 }
             }
-            Transform source = original.transform;
-            if (source.parent != null)
-            {
-                clone.transform.SetLocalPose(source.position, source.rotation, source.lossyScale);
-            }
             return clone;
         }
 
@@ -122,7 +117,7 @@ namespace UnityEngine
 
         internal static bool IsSerializedField(FieldInfo field)
         {
-            if (field.IsInitOnly || field.IsNotSerialized)
+            if (field.IsInitOnly || field.IsDefined(typeof(NonSerializedAttribute), false))
             {
                 return false;
             }
@@ -155,7 +150,7 @@ namespace UnityEngine
             {
                 return false;
             }
-            return type.IsSerializable;
+            return type.IsDefined(typeof(SerializableAttribute), false);
         }
 
         private static object CopyValue(object value, Dictionary<Object, Object> map, bool engineType, int depth)
