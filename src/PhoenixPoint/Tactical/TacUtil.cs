@@ -18,7 +18,6 @@ using PhoenixPoint.Tactical.Entities.Effects;
 using PhoenixPoint.Tactical.Entities.Equipments;
 using PhoenixPoint.Tactical.Entities.Statuses;
 using PhoenixPoint.Tactical.Entities.Weapons;
-using PhoenixPoint.Tactical.GameStates;
 using PhoenixPoint.Tactical.Levels;
 using PhoenixPoint.Tactical.View;
 using PhoenixPoint.Tactical.View.ViewStates;

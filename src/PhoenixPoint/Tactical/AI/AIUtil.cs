@@ -19,7 +19,6 @@ using PhoenixPoint.Tactical.Entities.Weapons;
 using PhoenixPoint.Tactical.Levels;
 using PhoenixPoint.Tactical.Levels.Mist;
 using PhoenixPoint.Tactical.Levels.Missions;
-using PhoenixPoint.Tactical.LevelView;
 using PhoenixPoint.Tactical.View;
 
 namespace PhoenixPoint.Tactical.AI

@@ -9,8 +9,6 @@ using Base.Levels;
 using Base.Utils.Maths;
 using Cinemachine;
 using Cinemachine.Utility;
-using PhoenixPoint.Common.Cameras;
-using PhoenixPoint.Common.Levels.Actors;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Entities.Abilities;
 using PhoenixPoint.Tactical.Entities.Animations;

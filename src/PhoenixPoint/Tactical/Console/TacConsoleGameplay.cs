@@ -14,24 +14,15 @@ using Base.UI;
 using Base.UI.MessageBox;
 using Base.Utils.GameConsole;
 using Base.Utils.Maths;
-using Base.Viewer.Debug;
-using PhoenixPoint.Common.Constants;
 using PhoenixPoint.Common.Core;
-using PhoenixPoint.Common.Core.AssetLink;
-using PhoenixPoint.Common.Defs;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.Entities.Characters;
 using PhoenixPoint.Common.Entities.GameTags;
 using PhoenixPoint.Common.Entities.Items;
-using PhoenixPoint.Common.Entities.Timing;
 using PhoenixPoint.Common.Game;
 using PhoenixPoint.Common.Levels.Missions;
-using PhoenixPoint.Common.LogicTravelRules;
 using PhoenixPoint.Common.Utils;
-using PhoenixPoint.Tactical.Analytics.Event;
 using PhoenixPoint.Tactical.AI;
-using PhoenixPoint.Tactical.AI.BehaviourTrees;
-using PhoenixPoint.Tactical.AI.BehaviourTrees.Nodes;
 using PhoenixPoint.Tactical.AI.Considerations;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Entities.Abilities;
@@ -49,12 +40,8 @@ using PhoenixPoint.Geoscape.Entities;
 using PhoenixPoint.Geoscape.Entities.Research;
 using PhoenixPoint.Geoscape.Levels;
 using PhoenixPoint.Geoscape.Levels.Factions;
-using PhoenixPoint.Tactical.Entities.Addons;
 using Base.Rendering;
 using Base.Rendering.ObjectRendering;
-using Base.Utils.UnityExtensions;
-using PhoenixPoint.Common.Core.Profiling;
-using PhoenixPoint.Common.ExceptionHandling;
 
 namespace PhoenixPoint.Tactical.Console
 {

@@ -3,11 +3,9 @@ using Base.Defs;
 using Base.Entities;
 using Base.Entities.Statuses;
 using Base.Serialization.General;
-using PhoenixPoint.Common.Levels.Parameters;
 using PhoenixPoint.Tactical.Entities.Equipments;
 using PhoenixPoint.Tactical.Entities.Statuses;
 using PhoenixPoint.Tactical.Levels;
-using PhoenixPoint.Tactical.Levels.FoW;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -16,7 +16,6 @@ using PhoenixPoint.Tactical.Entities.Abilities;
 using PhoenixPoint.Tactical.Levels;
 using PhoenixPoint.Tactical.Levels.Destruction;
 using PhoenixPoint.Tactical.Levels.PathProcessors;
-using PhoenixPoint.Tactical.Managers;
 using PhoenixPoint.Tactical.UI;
 using UnityEngine;
 

@@ -7,7 +7,6 @@ using Base.Utils;
 using Base.Utils.Maths;
 using PhoenixPoint.Common.Utils;
 using PhoenixPoint.Tactical.Animations;
-using PhoenixPoint.Tactical.Balance.GameValue;
 using PhoenixPoint.Tactical.Entities.Statuses;
 using PhoenixPoint.Tactical.Levels;
 using PhoenixPoint.Tactical.Levels.Mist;

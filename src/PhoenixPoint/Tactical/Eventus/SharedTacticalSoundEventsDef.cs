@@ -1,10 +1,8 @@
 using Base.Audio;
 using Base.Defs;
 using Base.Eventus;
-using Base.HelpArrows;
 using PhoenixPoint.Common.Entities.GameTags;
 using PhoenixPoint.Common.UI;
-using PhoenixPoint.Modding;
 using PhoenixPoint.Tactical.Eventus.Contexts;
 using UnityEngine;
 

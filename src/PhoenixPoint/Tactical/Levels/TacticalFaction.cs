@@ -15,7 +15,6 @@ using Base.UI.MessageBox;
 using Base.Utils;
 using Base.Utils.Dbg;
 using Base.Utils.GameConsole;
-using Base.Utils.InspectorAttributes;
 using Base.Utils.Maths;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Game;

@@ -18,7 +18,6 @@ using PhoenixPoint.Tactical.Cameras.CameraNodes;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Entities.Abilities;
 using PhoenixPoint.Tactical.Entities.Statuses;
-using PhoenixPoint.Tactical.Levels.LOF;
 using PhoenixPoint.Tactical.Levels.Mist;
 using UnityEngine;
 

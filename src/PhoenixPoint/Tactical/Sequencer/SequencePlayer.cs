@@ -1,6 +1,5 @@
 using Base.Core;
 using Base.Levels;
-using Base.UI.ResolutionDisplay;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Levels;
 using PhoenixPoint.Tactical.Levels.ActorDeployment;

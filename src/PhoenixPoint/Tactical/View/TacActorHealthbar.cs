@@ -1,5 +1,6 @@
 using Base;
 using Base.Core;
+using Base.Entities;
 using Base.Entities.Statuses;
 using Base.UI;
 using PhoenixPoint.Common.Entities.Characters;

@@ -3,7 +3,6 @@ using Base.Audio;
 using Base.Cameras;
 using Base.Core;
 using Base.Defs;
-using Base.Dlc;
 using Base.Entities.Statuses;
 using Base.Eventus;
 using Base.Input;

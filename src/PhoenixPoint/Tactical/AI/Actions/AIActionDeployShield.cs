@@ -8,7 +8,6 @@ using Base.Core;
 using Base.Defs;
 using PhoenixPoint.Tactical;
 using PhoenixPoint.Tactical.Entities.Abilities;
-using PhoenixPoint.Tactical.Levels.FogOfWar;
 
 
 namespace PhoenixPoint.Tactical.AI.Actions

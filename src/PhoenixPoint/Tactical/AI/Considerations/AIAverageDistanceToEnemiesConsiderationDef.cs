@@ -1,11 +1,7 @@
 using Base.AI.Defs;
 using Base.Defs;
 using Base.UI.MessageBox;
-using Base.UI.VideoPlayer;
 using Base.Utils;
-using Base.Utils.GameConsoles;
-using PhoenixPoint.Common.Levels.PathSetup;
-using PhoenixPoint.Common.UI.Special;
 using PhoenixPoint.Tactical.AI;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Entities.Abilities;

@@ -1,7 +1,6 @@
 using Base.AI;
 using Base.Defs;
 using Base.Levels;
-using Base.Utils.GameConsoles;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Levels;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Base.AI;
 using Base.Defs;
-using Base.Utils.GameConsoles;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Entities.Abilities;

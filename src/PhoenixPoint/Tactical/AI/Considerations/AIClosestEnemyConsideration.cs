@@ -1,6 +1,5 @@
 using Base.AI;
 using Base.Defs;
-using Base.Utils.GameConsoles;
 using Base.Utils.Maths;
 using PhoenixPoint.Tactical.Entities;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using Base.AI;
 using Base.Defs;
 using Base.Levels;
-using Base.Utils.GameConsoles;
 using Base.Utils.Maths;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Tactical.Entities;

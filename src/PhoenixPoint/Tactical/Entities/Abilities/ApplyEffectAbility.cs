@@ -9,7 +9,6 @@ using Base.Serialization.General;
 using Base.Utils;
 using PhoenixPoint.Tactical.AI;
 using PhoenixPoint.Tactical.AI.Considerations;
-using PhoenixPoint.Tactical.AI.Considerations.TargetConsiderations;
 using PhoenixPoint.Tactical.Entities.Animations;
 using PhoenixPoint.Tactical.Entities.Effects;
 using PhoenixPoint.Tactical.Entities.Equipments;

@@ -14,7 +14,6 @@ using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.Levels.Missions;
 using PhoenixPoint.Common.Utils;
 using PhoenixPoint.Tactical;
-using PhoenixPoint.Tactical.Core;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Entities.Abilities;
 using PhoenixPoint.Tactical.Entities.DamageKeywords;

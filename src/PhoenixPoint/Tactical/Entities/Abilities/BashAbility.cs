@@ -12,7 +12,6 @@ using Base.Utils;
 using Base.Utils.Maths;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.Entities.GameTags;
-using PhoenixPoint.Common.Entities.GameTags.Defs;
 using PhoenixPoint.Common.Utils;
 using PhoenixPoint.Tactical.Entities.Animations;
 using PhoenixPoint.Tactical.Entities.DamageKeywords;

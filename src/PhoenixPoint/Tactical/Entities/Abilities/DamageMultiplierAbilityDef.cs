@@ -7,9 +7,6 @@ using PhoenixPoint.Common.Entities.GameTags;
 using PhoenixPoint.Tactical.Entities.Equipments;
 using PhoenixPoint.Tactical.Entities.Statuses;
 using PhoenixPoint.Tactical.Eventus;
-using PhoenixPoint.Tactical.Levels.Damage;
-using PhoenixPoint.Tactical.Levels.FoW;
-using PhoenixPoint.Tactical.Entities.DeathReactions;
 using PhoenixPoint.Tactical.Entities.Effects.DamageTypes;
 using UnityEngine;
 

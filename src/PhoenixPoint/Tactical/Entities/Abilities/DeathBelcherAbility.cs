@@ -20,7 +20,6 @@ using PhoenixPoint.Tactical.Eventus;
 using PhoenixPoint.Tactical.Levels;
 using UnityEngine;
 using PhoenixPoint.Common.Core;
-using PhoenixPoint.Common.Entities.Effects;
 using Unity.Mathematics;
 
 namespace PhoenixPoint.Tactical.Entities.Abilities

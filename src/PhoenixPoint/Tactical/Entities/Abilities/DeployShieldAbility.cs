@@ -9,7 +9,6 @@ using Base.Entities.Statuses;
 using Base.UI;
 using Base.Utils.Maths;
 using PhoenixPoint.Common.Core;
-using PhoenixPoint.Common.Entities.Equipments;
 using PhoenixPoint.Tactical.Entities.Animations;
 using PhoenixPoint.Tactical.Entities.Equipments;
 using PhoenixPoint.Tactical.Entities.Statuses;

@@ -2,22 +2,18 @@ using Base.Defs;
 using Base.Serialization.General;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Entities;
-using PhoenixPoint.Common.Entities.Equipments;
 using PhoenixPoint.Common.Entities.GameTags;
 using PhoenixPoint.Common.Entities.Items;
 using PhoenixPoint.Tactical.Entities.Effects;
 using PhoenixPoint.Tactical.Entities.Equipments;
-using PhoenixPoint.Tactical.Entities.Spawning;
 using PhoenixPoint.Tactical.Entities.Statuses;
 using PhoenixPoint.Tactical.Levels;
-using PhoenixPoint.Tactical.View.Equipments;
 using UnityEngine;
 using Base.Entities.Abilities;
 using Base.Entities.Statuses;
 using Base.Entities;
 using PhoenixPoint.Tactical.Entities.Abilities;
 using PhoenixPoint.Tactical.Eventus;
-using PhoenixPoint.Common.Levels.Items;
 using Base.Core;
 
 namespace PhoenixPoint.Tactical.Entities.Abilities

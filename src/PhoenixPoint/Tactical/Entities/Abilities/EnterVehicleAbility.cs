@@ -6,7 +6,6 @@ using Base.Core;
 using Base.Defs;
 using Base.Entities;
 using Base.Entities.Abilities;
-using Base.Levels.Nav.Data;
 using PhoenixPoint.Tactical.Entities.Animations;
 using PhoenixPoint.Tactical.Levels;
 using PhoenixPoint.Tactical.Levels.ActorDeployment;

@@ -6,7 +6,6 @@ using Base.Defs;
 using Base.Entities;
 using Base.Entities.Abilities;
 using Base.Levels.Nav;
-using Base.Levels.Nav.Data;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Tactical.Entities.Animations;
 using PhoenixPoint.Tactical.Entities.Statuses;

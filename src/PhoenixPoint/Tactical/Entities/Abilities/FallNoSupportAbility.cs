@@ -16,12 +16,8 @@ using System.Linq;
 using UnityEngine;
 using Base.UI;
 using PPCore = PhoenixPoint.Common.Core;
-using Base.Core.PoolExt;
-using Base.Core.StaticPools.Explicit;
-using Base.Core.StaticPools.Explicit.Unmanaged;
 using Base.Utils;
 using Base.Utils.Maths;
-using PhoenixPoint.Common.Levels.Persistence;
 using PhoenixPoint.Common.Utils;
 
 namespace PhoenixPoint.Tactical.Entities.Abilities

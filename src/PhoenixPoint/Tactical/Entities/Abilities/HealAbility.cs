@@ -1,4 +1,3 @@
-using PhoenixPoint.Common.View.ViewControllers.Inventory.ItemSelector;
 using Base.Entities.Abilities;
 using Base.Eventus;
 using Base.Core;
@@ -9,12 +8,10 @@ using Base.Serialization.General;
 using Base.Utils;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Entities;
-using PhoenixPoint.Tactical.ChangesQueue;
 using PhoenixPoint.Tactical.Entities.Animations;
 using PhoenixPoint.Tactical.Entities.Equipments;
 using PhoenixPoint.Tactical.Entities.Statuses;
 using PhoenixPoint.Tactical.Levels;
-using PhoenixPoint.Tactical.Levels.NavGen;
 using PhoenixPoint.Tactical.View.ViewStates;
 using PhoenixPoint.Tactical.Eventus;
 using System.Collections.Generic;

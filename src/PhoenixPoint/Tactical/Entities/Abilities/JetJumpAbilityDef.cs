@@ -1,7 +1,6 @@
 using System;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.Entities.Addons;
-using PhoenixPoint.Common.Entities.Equipments;
 using PhoenixPoint.Common.Entities.GameTags;
 using PhoenixPoint.Tactical.Entities.Abilities;
 using PhoenixPoint.Tactical.Eventus;
@@ -24,7 +23,6 @@ using Base.Entities.Statuses;
 using Base.Serialization;
 using Base.UI.MessageBox;
 using Base.Utils.GameConsole;
-using Base.Utils.NativeBindings;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.Utils;
 using PhoenixPoint.Tactical.Entities.Abilities;
@@ -32,8 +30,6 @@ using PhoenixPoint.Tactical.Entities.Animations;
 using PhoenixPoint.Tactical.Entities.Effects;
 using PhoenixPoint.Tactical.Eventus;
 using PhoenixPoint.Tactical.Levels;
-using PhoenixPoint.Tactical.Levels.Requests;
-using PhoenixPoint.Tactical.Levels.FactionLogic;
 using UnityEngine;
 
 namespace PhoenixPoint.Tactical.Entities.Abilities

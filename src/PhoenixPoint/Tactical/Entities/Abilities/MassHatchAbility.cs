@@ -8,7 +8,6 @@ using Base.Entities.Effects.ApplicationConditions;
 using Base.Serialization.General;
 using PhoenixPoint.Common;
 using PhoenixPoint.Common.Entities;
-using PhoenixPoint.Common.Entities.Equipments;
 using PhoenixPoint.Common.Entities.GameTags;
 using PhoenixPoint.Common.View.ViewModules;
 using PhoenixPoint.Tactical.Entities.Abilities;
@@ -18,9 +17,7 @@ using PhoenixPoint.Tactical.Entities.Equipments;
 using PhoenixPoint.Tactical.Entities.Statuses;
 using PhoenixPoint.Tactical.Eventus;
 using PhoenixPoint.Common.Core;
-using PhoenixPoint.Tactical.Eventus.Abilities;
 using PhoenixPoint.Tactical.Levels;
-using PhoenixPoint.Tactical.Levels.FactionLogic;
 using UnityEngine;
 
 namespace PhoenixPoint.Tactical.Entities.Abilities

@@ -1,4 +1,3 @@
-using PhoenixPoint.Common.Entities.Abilities;
 using PhoenixPoint.Tactical.Entities.Abilities;
 using PhoenixPoint.Tactical.Entities.Statuses;
 using Base.Defs;

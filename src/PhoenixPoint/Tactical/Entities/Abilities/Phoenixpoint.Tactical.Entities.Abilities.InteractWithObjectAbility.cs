@@ -7,8 +7,6 @@ using Base.Entities;
 using Base.Entities.Abilities;
 using Base.Entities.Statuses;
 using PhoenixPoint.Common.Entities.Items;
-using PhoenixPoint.Tactical.ConfiguredContent.SpecializationTrees;
-using PhoenixPoint.Tactical.ConfiguredContent.SpecializationTrees.SplitFar;
 using PhoenixPoint.Tactical.Entities.Statuses;
 using PhoenixPoint.Tactical.Entities.StructuralTargets;
 using PhoenixPoint.Tactical.Levels;

@@ -22,7 +22,6 @@ using PhoenixPoint.Tactical.Entities.StructuralTargets;
 using PhoenixPoint.Tactical.Levels;
 using PhoenixPoint.Tactical.Levels.Destruction;
 using PhoenixPoint.Tactical.Levels.PathProcessors;
-using PhoenixPoint.Tactical.Levels.Serialization;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

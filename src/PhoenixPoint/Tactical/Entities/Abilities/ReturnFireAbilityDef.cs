@@ -1,6 +1,5 @@
 using Base.Defs;
 using Base.Serialization.General;
-using PhoenixPoint.Tactical.Entities.Effects.Requirements;
 using PhoenixPoint.Tactical.Levels;
 using UnityEngine;
 

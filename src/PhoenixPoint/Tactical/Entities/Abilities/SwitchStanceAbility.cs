@@ -1,10 +1,8 @@
 using System.Collections.Generic;
-using Base.Consts;
 using Base.Core;
 using Base.Entities;
 using Base.Entities.Statuses;
 using Base.Levels;
-using Base.Sound;
 using Base.UI;
 using Base.Utils.Maths;
 using PhoenixPoint.Tactical.Entities.DamageKeywords;

@@ -22,7 +22,6 @@ using PhoenixPoint.Tactical.Eventus.Contexts;
 using PhoenixPoint.Tactical.Levels;
 using PhoenixPoint.Tactical.Levels.Mist;
 using PhoenixPoint.Tactical.UI;
-using PhoenixPoint.Tactical.Utility;
 using System;
 using System.Collections.Generic;
 using System.Linq;

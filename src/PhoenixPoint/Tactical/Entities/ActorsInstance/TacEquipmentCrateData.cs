@@ -1,7 +1,6 @@
 using Base.Core;
 using Base.Defs;
 using Base.Entities.Statuses;
-using Base.RPC;
 using Base.Serialization.General;
 using Base.UI;
 using Base.Utils;

@@ -1,10 +1,8 @@
 using Base.Core;
 using Base.Entities.Statuses;
-using Base.RPC;
 using Base.Serialization.General;
 using Base.UI;
 using Base.Utils;
-using Base.Utils.Logging;
 using PhoenixPoint.Common.Entities.GameTags;
 using System.Linq;
 using UnityEngine;

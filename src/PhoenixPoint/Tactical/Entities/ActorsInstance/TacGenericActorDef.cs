@@ -1,6 +1,5 @@
 using Base.Core;
 using Base.Entities.Statuses;
-using Base.RPC;
 using Base.Serialization.General;
 using Base.UI;
 using Base.Utils;

@@ -1,7 +1,6 @@
 using Base.Core;
 using Base.Entities.Abilities;
 using Base.Utils;
-using PhoenixPoint.Common.Animations;
 using PhoenixPoint.Common.Entities.Addons;
 using PhoenixPoint.Common.View.ViewModules;
 using PhoenixPoint.Tactical.Animations;
@@ -9,7 +8,6 @@ using PhoenixPoint.Tactical.Entities.Abilities;
 using PhoenixPoint.Tactical.Entities.Animations;
 using PhoenixPoint.Tactical.Entities.Equipments;
 using PhoenixPoint.Tactical.Entities.Statuses;
-using PhoenixPoint.Tactical.View.Animations;
 using UnityEngine;
 
 namespace PhoenixPoint.Tactical.Entities.Animations

@@ -1,6 +1,5 @@
 using Base.Defs;
 using Base.Serialization.General;
-using PhoenixPoint.Common.Animations;
 
 namespace PhoenixPoint.Tactical.Entities.Animations
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using Base.Defs;
 using Base.Serialization.General;
 using PhoenixPoint.Common.Entities.Addons;
-using PhoenixPoint.Tactical.Entities.Animations.Sequences;
 using PhoenixPoint.Tactical.Entities.Equipments;
 using UnityEngine;
 

@@ -5,7 +5,6 @@ using Base.Serialization.General;
 using PhoenixPoint.Common.Entities.Addons;
 using PhoenixPoint.Tactical.Animations;
 using PhoenixPoint.Tactical.Entities.Abilities;
-using PhoenixPoint.Tactical.Entities.Animations.Sequences;
 using PhoenixPoint.Tactical.Entities.Equipments;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using Base.Serialization.General;
-using PhoenixPoint.Tactical.Entities.Animations.Sequences;
 
 namespace PhoenixPoint.Tactical.Entities.Animations
 {

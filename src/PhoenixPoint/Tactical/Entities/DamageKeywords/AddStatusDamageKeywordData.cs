@@ -1,7 +1,6 @@
 using System.Linq;
 using Base.Defs;
 using PhoenixPoint.Common.Entities.GameTags;
-using PhoenixPoint.Common.Levels.Entities;
 using PhoenixPoint.Tactical.Entities.Equipments;
 using PhoenixPoint.Tactical.Entities.Statuses;
 using UnityEngine;

@@ -12,7 +12,6 @@ using Base.Utils.Maths;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.Entities.GameTags;
 using PhoenixPoint.Common.UI;
-using PhoenixPoint.Tactical.Core;
 using PhoenixPoint.Tactical.Entities.Effects.DamageTypes;
 using PhoenixPoint.Tactical.Entities.Equipments;
 using UnityEngine;

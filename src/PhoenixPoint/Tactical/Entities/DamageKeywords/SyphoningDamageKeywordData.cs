@@ -6,7 +6,6 @@ using Base.UI;
 using Base.Utils.Maths;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Tactical.Entities.Abilities;
-using PhoenixPoint.Tactical.View.Animations;
 using UnityEngine;
 using UnityEngine.UI;
 

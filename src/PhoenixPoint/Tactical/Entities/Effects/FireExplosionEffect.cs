@@ -1,11 +1,9 @@
 using Base.Core;
 using Base.Entities.Effects;
-using Base.UI.PoolOptimized;
 using PhoenixPoint.Common.Game;
 using PhoenixPoint.Tactical.Entities.DamageKeywords;
 using PhoenixPoint.Tactical.Entities.Effects;
 using PhoenixPoint.Tactical.Levels.Mist;
-using PhoenixPoint.Tactical.Levels.Scripts;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,6 @@ using Base.Levels;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.Entities.GameTags;
 using PhoenixPoint.Tactical.Entities.Equipments;
-using PhoenixPoint.Tactical.Entities.Equipments.EquipmentDataComponents;
 using System;
 using System.Linq;
 

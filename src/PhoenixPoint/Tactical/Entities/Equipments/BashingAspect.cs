@@ -1,6 +1,5 @@
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.Entities.Addons;
-using PhoenixPoint.Common.Entities.Addons.Sockets;
 using PhoenixPoint.Common.Entities.GameTags;
 using PhoenixPoint.Tactical.Entities.Weapons;
 using System;

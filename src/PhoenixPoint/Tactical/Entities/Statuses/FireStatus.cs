@@ -11,10 +11,7 @@ using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Utils;
 using PhoenixPoint.Tactical.Entities.Abilities;
 using PhoenixPoint.Tactical.Entities.Effects;
-using PhoenixPoint.Tactical.Levels.Iteraction;
 using PhoenixPoint.Tactical.Levels.Mist;
-using PhoenixPoint.Tactical.SinglePlayer.QuestualSystem;
-using PhoenixPoint.Tactical.Utils;
 using UnityEngine;
 
 namespace PhoenixPoint.Tactical.Entities.Statuses

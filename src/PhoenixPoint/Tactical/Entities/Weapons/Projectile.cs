@@ -2,7 +2,6 @@ using Base;
 using Base.Core;
 using Base.Defs;
 using Base.Entities.Abilities;
-using Base.Entities.Effects.ApplicationConditionsDefs;
 using Base.Entities.Statuses;
 using Base.Eventus;
 using Base.Levels;

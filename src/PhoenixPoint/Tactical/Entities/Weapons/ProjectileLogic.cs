@@ -10,7 +10,6 @@ using Base.Eventus;
 using Base.Levels;
 using Base.Utils;
 using Base.Utils.Maths;
-using PhoenixPoint.Common.Entities.Addresses;
 using PhoenixPoint.Common.Entities.GameTags;
 using PhoenixPoint.Common.Utils;
 using PhoenixPoint.Tactical.Entities.Equipments;

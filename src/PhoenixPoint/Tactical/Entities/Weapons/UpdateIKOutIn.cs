@@ -1,5 +1,4 @@
 using Base.Entities.Animations;
-using Base.Utils.GameConsoles;
 using UnityEngine;
 
 namespace PhoenixPoint.Tactical.Entities.Weapons

@@ -10,7 +10,6 @@ using PhoenixPoint.Tactical.Entities;
 using Base.UI;
 using Base.UI.VideoPlayback;
 using Base.Core;
-using PhoenixPoint.Tactical.Levels.FogOfWar;
 using PhoenixPoint.Common.View.ViewControllers;
 using Base.Input;
 

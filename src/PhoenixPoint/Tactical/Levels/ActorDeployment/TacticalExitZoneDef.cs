@@ -1,5 +1,4 @@
 using PhoenixPoint.Common.Entities;
-using PhoenixPoint.Common.Entities.Equipments;
 using PhoenixPoint.Common.Levels.Missions;
 using PhoenixPoint.Common.UI;
 using PhoenixPoint.Common.Utils;

@@ -1,5 +1,4 @@
 using Base.Defs;
-using PhoenixPoint.Tactical.Destruction;
 using UnityEngine;
 using PhoenixPoint.Common.Entities.GameTagsTypes;
 using PhoenixPoint.Tactical.Levels.Destruction;
@@ -8,7 +7,6 @@ using PhoenixPoint.Tactical.Levels.Missions;
 using Base.Serialization.General;
 using PhoenixPoint.Common.Levels.ActorDeployment;
 using PhoenixPoint.Tactical.Entities;
-using Base.UI.MapLocationSelector;
 using Base.Levels;
 using Base.Core;
 using PhoenixPoint.Tactical.View;

@@ -1,7 +1,6 @@
 using Base.Core;
 using Base.Eventus;
 using Base.Levels;
-using Base.UI.MapLocationSelector;
 using Base.Utils.GameConsole;
 using PhoenixPoint.Common.Entities.GameTagsTypes;
 using PhoenixPoint.Tactical.Levels.Destruction;

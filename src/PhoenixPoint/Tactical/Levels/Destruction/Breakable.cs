@@ -20,7 +20,6 @@ using PhoenixPoint.Common.Utils;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Entities.Equipments;
 using PhoenixPoint.Tactical.Entities.Weapons;
-using PhoenixPoint.Tactical.Levels.Cameras;
 using PhoenixPoint.Tactical.Levels.Design;
 using UnityEngine;
 using UnityEngine.AI;

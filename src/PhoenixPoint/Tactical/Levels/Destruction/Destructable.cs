@@ -4,7 +4,6 @@ using Base.Eventus;
 using Base.Levels;
 using Base.Serialization.General;
 using PhoenixPoint.Common.Entities.GameTags;
-using PhoenixPoint.Common.View.ViewControllers.Geoscape;
 using PhoenixPoint.Tactical;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Levels.Design;

@@ -4,7 +4,6 @@ using PhoenixPoint.Common.Levels.Missions;
 using PhoenixPoint.Tactical.Levels.FactionEffects;
 using UnityEngine;
 using PhoenixPoint.Common.Core;
-using PhoenixPoint.Tactical.Components;
 using PhoenixPoint.Tactical.Entities;
 using Base.Serialization.General;
 using PhoenixPoint.Tactical.Levels.FactionEffects;

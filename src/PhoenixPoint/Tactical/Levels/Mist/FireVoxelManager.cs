@@ -6,12 +6,10 @@ using Base.Utils.Maths;
 using PhoenixPoint.Common.Utils;
 using UnityEngine;
 using Nav = Base.Levels.Nav;
-using PhoenixPoint.Common.Levels.Persistence;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Entities.DamageKeywords;
 using PhoenixPoint.Tactical.Entities.Equipments;
 using PhoenixPoint.Tactical.Entities.Statuses;
-using PhoenixPoint.Tactical.Levels.Damage;
 using PhoenixPoint.Tactical.Levels.Destruction;
 
 namespace PhoenixPoint.Tactical.Levels.Mist

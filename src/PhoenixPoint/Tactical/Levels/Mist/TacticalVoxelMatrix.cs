@@ -20,7 +20,6 @@ using Base.Utils.GameConsole;
 using Base.Utils.Maths;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using ConsoleCommand = Base.Utils.GameConsole.ConsoleCommandAttribute;
 
 
 #pragma warning disable CS1591

@@ -3,7 +3,6 @@ using Base.Utils.Maths;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Entities.Abilities;
-using PhoenixPoint.Tactical.Entities.DefenseTypes;
 using UnityEngine;
 
 namespace PhoenixPoint.Tactical.Levels.PathProcessors

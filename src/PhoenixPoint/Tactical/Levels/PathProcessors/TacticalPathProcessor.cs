@@ -4,7 +4,6 @@ using Base.Core;
 using Base.Defs;
 using Base.Levels;
 using Base.Levels.Nav;
-using Base.PLib;
 using Base.Utils.Maths;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Tactical.Entities;

@@ -5,7 +5,6 @@ using Base.UI;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Levels;
 using PhoenixPoint.Common.Levels.ShadersAndOptimization;
-using PhoenixPoint.Tactical.Entities.Synajoints;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 using UnityTools;

@@ -1,6 +1,5 @@
 using Base.Entities.Statuses;
 using Base.UI;
-using PhoenixPoint.Common.ScriptedViewEvents;
 using PhoenixPoint.Common.View.ViewControllers;
 using System;
 using System.Collections.Generic;

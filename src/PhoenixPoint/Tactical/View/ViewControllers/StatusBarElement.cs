@@ -1,5 +1,4 @@
 using Base.Utils;
-using PhoenixPoint.Tactical.View.ViewControllers.AbilityTooltip;
 using UnityEngine;
 using UnityEngine.UI;
 

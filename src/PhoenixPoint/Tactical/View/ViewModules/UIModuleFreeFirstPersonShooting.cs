@@ -17,13 +17,10 @@ using PhoenixPoint.Tactical.Levels.Destruction;
 using PhoenixPoint.Tactical.View.ViewControllers;
 using Base.UI;
 using Base.Utils.GameConsole;
-using Base.XML;
 using Base;
 using Base.Cameras;
-using Base.DebugScreens;
 using Base.Entities.Abilities;
 using I2.Loc;
-using PhoenixPoint.Tactical.Entities.Interfaces;
 
 namespace PhoenixPoint.Tactical.View.ViewModules
 {

@@ -21,7 +21,6 @@ using PhoenixPoint.Tactical.Levels.Destruction;
 using PhoenixPoint.Tactical.Cameras;
 using PhoenixPoint.Tactical.View.ViewModules;
 using PhoenixPoint.Tactical.View.ViewControllers;
-using PhoenixPoint.Tactical.View.ViewControllers.BodyPart;
 using Base;
 using Base.Cameras;
 using Base.Core;

@@ -4,7 +4,6 @@ using Base.Entities;
 using Base.Entities.Effects;
 using Base.Entities.Statuses;
 using Base.Serialization.General;
-using PhoenixPoint.AI.Activities;
 using PhoenixPoint.Common.Levels;
 using PhoenixPoint.Common.Utils;
 using PhoenixPoint.Tactical.Entities.Abilities;

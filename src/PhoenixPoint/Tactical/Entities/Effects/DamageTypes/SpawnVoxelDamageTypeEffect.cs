@@ -1,7 +1,6 @@
 using Base.Defs;
 using Base.Entities.Effects;
 using Base.Serialization.General;
-using PhoenixPoint.AI.Activities;
 using UnityEngine;
 
 namespace PhoenixPoint.Tactical.Entities.Effects.DamageTypes

@@ -2,7 +2,6 @@ using Base.Defs;
 using Base.Entities.Effects;
 using Base.Serialization.General;
 using PhoenixPoint.Tactical.Levels;
-using PhoenixPoint.Tactical.Levels.Damage;
 using UnityEngine;
 
 namespace PhoenixPoint.Tactical.Entities.Effects.DamageTypes

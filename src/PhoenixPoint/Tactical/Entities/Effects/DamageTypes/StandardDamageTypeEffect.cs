@@ -3,9 +3,7 @@ using Base.Core;
 using Base.Defs;
 using Base.Entities.Effects;
 using Base.Serialization.General;
-using PhoenixPoint.AI.Activities;
 using PhoenixPoint.Common.Entities;
-using PhoenixPoint.Common.Levels.MaterialProperties;
 using UnityEngine;
 
 namespace PhoenixPoint.Tactical.Entities.Effects.DamageTypes
