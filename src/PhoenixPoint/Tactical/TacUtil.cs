@@ -107,7 +107,7 @@ namespace PhoenixPoint.Tactical
 			return null;
 		}
 
-		public static TacticalActorBase GetSourceTacticalActorBase(object obj)
+		public static TacticalActorBase GetSourceTacticalActorBase(this object obj)
 		{
 			// Same walk as GetSourceOfType, but it follows the TacticalActorBase links and stops
 			// at the first actor found.
@@ -194,7 +194,7 @@ namespace PhoenixPoint.Tactical
 			return null;
 		}
 
-		public static bool IsSimulation(EffectTarget target)
+		public static bool IsSimulation(this EffectTarget target)
 		{
 			DamageEffect.Params @param = target.GetParam<DamageEffect.Params>();
 			// A damage param with a Predictor marks a prediction run rather than real damage. A
@@ -333,7 +333,7 @@ namespace PhoenixPoint.Tactical
 		}
 
 
-		public static TActor GetActorFromTransform<TActor>(Transform tx) where TActor : TacticalActorBase
+		public static TActor GetActorFromTransform<TActor>(this Transform tx) where TActor : TacticalActorBase
 		{
 			// The lookup tolerates hierarchies that may be disabled. The found receiver is
 			// returned directly when it is the actor type, and otherwise it is resolved through

@@ -21,7 +21,7 @@ namespace PhoenixPoint.Tactical.AI.Considerations
         float distance = 0.0f;
         // Other distance types leave distance at 0, so each enemy then scores as if at
         // MinDistance.
-        if (this.Def.DistanceType == DistanceType.Dist)
+        if (this.Def.DistanceType == DistanceType.Line)
         {
           distance = (tacAitarget.Pos - enemy.Pos).magnitude;
         }

@@ -36,9 +36,10 @@ namespace PhoenixPoint.Tactical.AI.Considerations
         }
 
         /// <summary>
-        /// Maps the distance to [0,1] between MinDistance and MaxDistance, inverted for Away.
-        /// Example: Min 0, Max 20, distance 5 gives 0.25 toward and 0.75 away. MinDistance must
-        /// differ from MaxDistance, otherwise the result is NaN.
+        /// Maps the distance to [0,1] between MinDistance and MaxDistance, inverted for the
+        /// MinDistance travel mode, so that shorter travel scores higher.
+        /// Example: Min 0, Max 20, distance 5 gives 0.25 for MaxDistance and 0.75 for MinDistance.
+        /// MinDistance must differ from MaxDistance, otherwise the result is NaN.
         /// </summary>
         public override float Evaluate(IAIActor actor, IAITarget target, object context)
         {
@@ -46,7 +47,7 @@ namespace PhoenixPoint.Tactical.AI.Considerations
             TacAITarget tacAITarget = (TacAITarget)target;
             // Any other DistanceType keeps infinity, which clamps to MaxDistance.
             float a = float.PositiveInfinity;
-            if (Def.DistanceType == DistanceType.Straight)
+            if (Def.DistanceType == DistanceType.Line)
             {
                 a = (tacticalActor.Pos - tacAITarget.Pos).magnitude;
             }
@@ -55,7 +56,7 @@ namespace PhoenixPoint.Tactical.AI.Considerations
                 a = (float)AIUtil.GetPathLength(tacticalActor, tacticalActor.Pos, tacAITarget.Pos, false, Def.DestinationRadius, null);
             }
             float num = Mathf.Clamp(a, Def.MinDistance, Def.MaxDistance);
-            if (Def.TravelMode == TravelMode.Away)
+            if (Def.TravelMode == TravelMode.MinDistance)
             {
                 return 1f - (num - Def.MinDistance) / (Def.MaxDistance - Def.MinDistance);
             }

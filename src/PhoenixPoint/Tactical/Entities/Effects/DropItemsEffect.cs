@@ -35,13 +35,13 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 
 			// Falls back to the actor's own addons definition when no dedicated one is set.
 			AddonsManager addonsManager2 = defRepo.Instantiate<AddonsManager>(DropItemsEffectDef.DroppedAddonsManagerDef ?? addonsManager.AddonsManagerDef, null);
-			addonsManager2.SetupRig(transform, InstantiateRig: true);
+			addonsManager2.SetupRig(transform, processAnimations: true);
 			addonsManager2.SetRagdollMode(CollidersRagdollActivationMode.Ragdoll);
 			UnityUtil.FilterInComponents(addonsManager2.RigRoot.gameObject, typeof(AddonPhysicsCrashHackFix));
 			AddonSlotDef[] slotsToDrop = DropItemsEffectDef.SlotsToDrop;
 			foreach (AddonSlotDef addonSlotDef in slotsToDrop)
 			{
-				List<Addon> allDirectAddons = addonsManager.RootAddon.FindAddonSlot(addonSlotDef).GetAllDirectAddons();
+				List<Addon> allDirectAddons = addonsManager.RootAddon.FindAddonSlot(addonSlotDef).GetAllDirectAddons().ToList();
 				foreach (Addon addon in allDirectAddons)
 				{
 					// Sub-addons are registered as disconnected on the body state before being cut

@@ -1,3 +1,4 @@
+using Base.Defs;
 using Base.Entities;
 using Base.Entities.Effects;
 using PhoenixPoint.Tactical.Levels;

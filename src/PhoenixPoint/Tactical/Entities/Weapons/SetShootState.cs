@@ -20,7 +20,7 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
             // Cached on enter; exit uses this cached receiver, so a state that is exited without
             // entering would find it null.
             _animEvents = animator.GetComponent<AnimEventReceiver>();
-            if (TimeToFire == TimeToFire.Immediate)
+            if (TimeToFire == TimeToFire.EnterState)
             {
                 _animEvents.OnAnimEvent(new AnimationEvent()
                 {

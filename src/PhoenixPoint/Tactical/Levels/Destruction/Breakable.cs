@@ -102,7 +102,7 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 				{
 					int num4 = 0;
 					int num5 = 0;
-					if (component.Material != MaterialMatch.None)
+					if (component.Material != MaterialMatch.Ignored)
 					{
 						foreach (string text in DestructionTemplateMatching.MaterialTokens[component.Material])
 						{
@@ -138,7 +138,7 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 						}
 					}
 					// Thickness only adds a point when the template asks for a specific thickness.
-					if (component.Thickness != ThicknessMatch.None)
+					if (component.Thickness != ThicknessMatch.Ignored)
 					{
 						num5 += ((thicknessAndMeshName == component.Thickness) ? 1 : 0);
 					}

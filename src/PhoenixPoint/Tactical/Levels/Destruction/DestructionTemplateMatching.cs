@@ -29,7 +29,7 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
         };
 
         public MaterialMatch Material = MaterialMatch.Fallback;
-        public ThicknessMatch Thickness = ThicknessMatch.Fallback;
+        public ThicknessMatch Thickness = ThicknessMatch.Ignored;
 
         /// <summary>
         /// Thickness comes from the smallest world-space edge of the mesh bounds, scaled by
