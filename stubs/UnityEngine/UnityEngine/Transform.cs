@@ -14,38 +14,24 @@ namespace UnityEngine
         private Transform parentTransform;
         internal readonly List<Transform> ChildList = new List<Transform>();
 
-        public bool hasChanged { get; set; } = true;
-
         // ---- local pose ----
 
         public Vector3 localPosition
         {
             get => localPositionValue;
-            set
-            {
-                localPositionValue = value;
-                hasChanged = true;
-            }
+            set => localPositionValue = value;
         }
 
         public Quaternion localRotation
         {
             get => localRotationValue;
-            set
-            {
-                localRotationValue = value;
-                hasChanged = true;
-            }
+            set => localRotationValue = value;
         }
 
         public Vector3 localScale
         {
             get => localScaleValue;
-            set
-            {
-                localScaleValue = value;
-                hasChanged = true;
-            }
+            set => localScaleValue = value;
         }
 
         public Vector3 localEulerAngles
@@ -134,8 +120,6 @@ namespace UnityEngine
         public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 
         public Vector3 InverseTransformDirection(float x, float y, float z) => InverseTransformDirection(new Vector3(x, y, z));
-
-        public Vector3 TransformVector(Vector3 vector) => TransformPoint(vector) - TransformPoint(Vector3.zero);
 
         public Vector3 InverseTransformVector(Vector3 vector) => InverseTransformPoint(vector) - InverseTransformPoint(Vector3.zero);
 
@@ -245,10 +229,6 @@ namespace UnityEngine
             bool wasActive = go.activeInHierarchy;
             SetParentWithoutActivation(parent, worldPositionStays);
             go.ActiveStateChanged(wasActive);
-            if (!go.dormant)
-            {
-                go.SendMessage("OnTransformParentChanged", SendMessageOptions.DontRequireReceiver);
-            }
         }
 
         internal void SetParentWithoutActivation(Transform parent, bool worldPositionStays)
@@ -268,12 +248,16 @@ namespace UnityEngine
             }
             if (worldPositionStays)
             {
-                rotation = worldRotation;
-                Vector3 parentScale = parentTransform == null ? Vector3.one : parentTransform.lossyScale;
-                localScale = DivideByScale(worldScale, parentScale);
-                position = worldPosition;
+                SetWorldPose(worldPosition, worldRotation, worldScale);
             }
-            hasChanged = true;
+        }
+
+        /// <summary>Sets the local pose that gives this world position, rotation and (as near as a local scale can) scale.</summary>
+        internal void SetWorldPose(Vector3 worldPosition, Quaternion worldRotation, Vector3 worldScale)
+        {
+            rotation = worldRotation;
+            localScale = DivideByScale(worldScale, parentTransform == null ? Vector3.one : parentTransform.lossyScale);
+            position = worldPosition;
         }
 
         internal void AttachTo(Transform parent)
@@ -296,14 +280,12 @@ namespace UnityEngine
             }
         }
 
-        internal void SetLocalPose(Vector3 position, Quaternion rotation, Vector3 scale)
+        internal void CopyLocalPoseFrom(Transform other)
         {
-            localPositionValue = position;
-            localRotationValue = rotation;
-            localScaleValue = scale;
+            localPositionValue = other.localPositionValue;
+            localRotationValue = other.localRotationValue;
+            localScaleValue = other.localScaleValue;
         }
-
-        internal void CopyLocalPoseFrom(Transform other) => SetLocalPose(other.localPositionValue, other.localRotationValue, other.localScaleValue);
 
         /// <summary>Takes the place of another Transform of the same GameObject (a RectTransform replacing a Transform).</summary>
         internal void TakeOverFrom(Transform other)
@@ -349,14 +331,6 @@ namespace UnityEngine
         public void SetAsFirstSibling() => SetSiblingIndex(0);
 
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public void DetachChildren()
-        {
-            foreach (Transform child in ChildList.ToArray())
-            {
-                child.SetParent(null, true);
-            }
-        }
 
         /// <summary>Finds a descendant by name or by a path of names separated by '/'.</summary>
         public Transform Find(string n)
