@@ -1,6 +1,7 @@
 using AK.Wwise;
 using Base.Defs;
 using UnityEngine;
+using Event = AK.Wwise.Event;
 
 namespace PhoenixPoint.Tactical.Levels;
 
