@@ -119,7 +119,7 @@ namespace PhoenixPoint.Tactical.AI
 
 			if (damagePayload.DamageDeliveryType == DamageDeliveryType.DirectLine ||
 				damagePayload.DamageDeliveryType == DamageDeliveryType.Parabola ||
-				damagePayload.DamageDeliveryType == DamageDeliveryType.None)
+				damagePayload.DamageDeliveryType == DamageDeliveryType.Melee)
 			{
 				// Friendly and neutral actors in the line of fire come first, then the intended
 				// target; an incidental actor may be yielded besides the target.
@@ -223,7 +223,7 @@ namespace PhoenixPoint.Tactical.AI
 
 			if (damagePayload.DamageDeliveryType == DamageDeliveryType.DirectLine ||
 				damagePayload.DamageDeliveryType == DamageDeliveryType.Parabola ||
-				damagePayload.DamageDeliveryType == DamageDeliveryType.None)
+				damagePayload.DamageDeliveryType == DamageDeliveryType.Melee)
 			{
 				// Thrown when the sequence is enumerated, not when the method is called, because
 				// this is an iterator.

@@ -230,7 +230,7 @@ namespace PhoenixPoint.Tactical.Entities
             IDamageable damageable = null;
 
             var slot = targetAddon.ParentSlot as ItemSlot;
-            if (slot != null && slot.DamageHandler != DamageHandler.None)
+            if (slot != null && slot.DamageHandler != DamageHandler.AttachedItem)
             {
                 // Walk up the chain while damage relays to the parent item and a parent slot
                 // exists; the slot reached must already have a tracker, or the lookup below

@@ -152,7 +152,7 @@ public class DamageReceiverImplementation : IDamageReceiver
     {
         // Only Set changes can cross the zero-health threshold here; other change kinds are
         // ignored.
-        if (change != StatChangeType.Set)
+        if (change != StatChangeType.Value)
         {
             return;
         }
@@ -189,7 +189,7 @@ public class DamageReceiverImplementation : IDamageReceiver
 
         // Delta is signed: armor 20 to 15 shows -5.
         float delta = stat.Value - prevValue;
-        if (change == StatChangeType.Set && !Utl.IsZero(delta, 0.00001f))
+        if (change == StatChangeType.Value && !Utl.IsZero(delta, 0.00001f))
         {
             actor.TacticalActorViewBase.ShowNotification("Armor", delta, this);
         }

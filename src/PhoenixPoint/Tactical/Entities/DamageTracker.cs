@@ -49,7 +49,7 @@ public class StatChangeTracker
 
     private void OnStatChange(BaseStat stat, StatChangeType change, float prevValue, float unclampedValue)
     {
-        if (change != StatChangeType.StatusSet)
+        if (change != StatChangeType.Value)
         {
             return;
         }

@@ -96,7 +96,7 @@ namespace PhoenixPoint.Tactical.Entities {
             Transform eventTransform = null;
             // This base version only resolves transforms on the source actor; other targets are
             // logged but still looked up on the source.
-            if (eventData.TransformTarget!=TacticalTransformTarget.Source) {
+            if (eventData.TransformTarget!=TacticalTransformTarget.SourceActor) {
                 Debug.LogError("Trying to raise TacActorBase event that has inadequate target transform setting for "+eventData.name, this);
             }
             if (eventData.AddPrefixSuffix) {

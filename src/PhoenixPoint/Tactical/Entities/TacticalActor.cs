@@ -799,7 +799,7 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		if (InPlay)
 		{
 			Equipment equipment = (Equipment)stat.Owner;
-			if (change == StatChangeType.Set && equipment != null)
+			if (change == StatChangeType.Value && equipment != null)
 			{
 				// The shown amount is health lost, previous value minus current.
 				TacticalActorView.ShowNotification("EquipmentDamaged", equipment, prevValue - (float)stat, false);
@@ -1121,7 +1121,7 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 			if (flag)
 			{
 				TacticalAbilityTarget target = (TacticalAbilityTarget)parameter;
-				if ((target.Actor is TacticalActor || target.Actor is StructuralTarget) && target.AttackType == AttackType.Projectile)
+				if ((target.Actor is TacticalActor || target.Actor is StructuralTarget) && target.AttackType == AttackType.Regular)
 				{
 					@params.CoverPose = TacticalPerception.GetBestFaceActorPoseAt(Pos, target, shootAbility.Weapon);
 				}
@@ -1543,8 +1543,8 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		}
 		if (ShouldStopMovingOnVisibilityChanged(other, visible))
 		{
-			StopReason stopReason = (flag ? StopReason.ActorSeen : StopReason.Obstacle);
-			// Seen civilians never stop movement.
+			StopReason stopReason = (flag ? StopReason.EnemySeen : StopReason.ActorSeen);
+			// Seen civilians that are not enemies never stop movement.
 			if (stopReason == StopReason.ActorSeen && other.HasGameTag(SharedData.SharedGameTags.CivilianTag))
 			{
 				return;

@@ -725,7 +725,7 @@ namespace PhoenixPoint.Tactical.Entities
 			// Death fires only on a Set change that moves health from alive to below the
 			// threshold, and never before the actor is in play, so health restored from a save
 			// does not kill the unit again.
-			if (change == StatChangeType.Set && prevValue >= 1E-05f && (float)stat.Value < 1E-05f)
+			if (change == StatChangeType.Value && prevValue >= 1E-05f && (float)stat.Value < 1E-05f)
 			{
 				this.Die();
 			}

@@ -458,11 +458,11 @@ namespace PhoenixPoint.Tactical.Entities
             // A single & is used, so both sides are always evaluated; both are plain bools here.
             if (TacActor.Equipments.SelectedWeapon != null & searchForEnemy)
             {
-                // Only touch, direct line and cone weapons look for an enemy to face; other
+                // Only melee, direct line and cone weapons look for an enemy to face; other
                 // delivery types leave enemy null.
                 switch (TacActor.Equipments.SelectedWeapon.GetDamagePayload().DamageDeliveryType)
                 {
-                    case DamageDeliveryType.Touch:
+                    case DamageDeliveryType.Melee:
                     case DamageDeliveryType.DirectLine:
                     case DamageDeliveryType.Cone:
                         enemy = GetBestEnemyTarget(gridPos, TacActor.Equipments.SelectedWeapon);

@@ -634,7 +634,7 @@ namespace PhoenixPoint.Tactical.Levels
 				while (enumerator.MoveNext())
 				{
 					PanicStatus status = enumerator.Current.Status.GetStatus<PanicStatus>();
-					if (status != null && status.State > PanicState.None && status.State < PanicState.Resumed)
+					if (status != null && status.State > PanicStatus.PanicState.None && status.State < PanicStatus.PanicState.Recovered)
 					{
 						return true;
 					}

@@ -264,11 +264,11 @@ namespace PhoenixPoint.Tactical.Tutorial
 			ClearGroundMarkers();
 			ClosePopup();
 
-			// Before the game ends, player factions are put back in control and all other factions
-			// are set to not controlled.
+			// Before the game ends, player factions are set to have won and all other factions to
+			// have lost.
 			foreach (TacticalFaction faction in base._level.Factions)
 			{
-				faction.State = (faction.IsControlledByPlayer ? TacFactionState.InControl : TacFactionState.NotControlled);
+				faction.State = (faction.IsControlledByPlayer ? TacFactionState.Won : TacFactionState.Defeated);
 			}
 
 			GameUtl.GameComponent<PhoenixGame>().SaveManager.IsSaveLoadEnabled = true;

@@ -72,7 +72,7 @@ namespace PhoenixPoint.Tactical.AI.Considerations
                 return EvaluateWithAbility(actor, target, Def.AbilityDef);
             else
             {
-                if (((Weapon)tacTarget.Equipment).GetDamagePayload().DamageDeliveryType == DamageDeliveryType.Bash)
+                if (((Weapon)tacTarget.Equipment).GetDamagePayload().DamageDeliveryType == DamageDeliveryType.Melee)
                     return EvaluateWithBashAbility(actor, target);
                 else
                     return EvaluateWithShootAbility(actor, target);
@@ -377,7 +377,7 @@ namespace PhoenixPoint.Tactical.AI.Considerations
         /// </summary>
         private float GetPayloadMaxDamage(Vector3 sourceActorPos, DamagePayload payload, IEnumerable<TacticalActorBase> targetActors, Weapon sourceWeapon = null)
         {
-            if (payload.DamageDeliveryType == DamageDeliveryType.DirectLine || payload.DamageDeliveryType == DamageDeliveryType.Parabola || payload.DamageDeliveryType == DamageDeliveryType.Bash)
+            if (payload.DamageDeliveryType == DamageDeliveryType.DirectLine || payload.DamageDeliveryType == DamageDeliveryType.Parabola || payload.DamageDeliveryType == DamageDeliveryType.Melee)
             {
                 TacticalActorBase targetActor = targetActors.First();
                 float payloadScore = payload.GetPayloadAiDamageScore(targetActor);

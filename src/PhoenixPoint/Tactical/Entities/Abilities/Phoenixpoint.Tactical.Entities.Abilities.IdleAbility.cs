@@ -404,7 +404,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 				activeCoverPose = this.TacticalActor.TacticalPerception.GetBestIdleCoverPoseAt(this.TacticalActor.Pos, true);
 			}
 			// Standing in overwatch keeps the current stance untouched.
-			if (activeCoverPose.CoverInfo.CoverType == CoverType.Stand && this.TacticalActor.Status.GetStatus<OverwatchStatus>() != null)
+			if (activeCoverPose.CoverInfo.CoverType == CoverType.None && this.TacticalActor.Status.GetStatus<OverwatchStatus>() != null)
 			{
 				yield break;
 			}

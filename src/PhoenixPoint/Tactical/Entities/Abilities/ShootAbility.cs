@@ -49,8 +49,8 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 		{
 			get
 			{
-				// Any tracked state at or past Shot is capped to Located.
-				if (ShootAbilityDef.ShownModeToTrack >= KnownState.Shot)
+				// A tracked state of Revealed is capped to Located.
+				if (ShootAbilityDef.ShownModeToTrack >= KnownState.Revealed)
 				{
 					return KnownState.Located;
 				}

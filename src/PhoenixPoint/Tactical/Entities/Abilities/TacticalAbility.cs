@@ -536,7 +536,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
                 // Distance is measured in 3D from the source to the floor hit point, so the square
                 // grid area is further cut to a sphere between MinRange and range.
                 bool flag = targetData.MinRange <= num2 && num2 <= num;
-                if (targetData.LineOfSight != LineOfSightType.None)
+                if (targetData.LineOfSight != LineOfSightType.Ignore)
                 {
                     // Sight is tested from the actor's current position, not sourcePosition, to a
                     // point 0.05 above the floor so the ray does not start inside the floor.
@@ -768,7 +768,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
             if (!(targetFriendliesValid || targetNeutralsValid || targetEnemiesValid)) { return false; }
 
             bool flag3 = true;
-            if (targetData.FactionVisibility != LineOfSightType.None)
+            if (targetData.FactionVisibility != LineOfSightType.Ignore)
             {
                 bool isInLineOfSight = sourceActor.TacticalFaction.Vision.IsRevealed(targetActor);
                 flag3 = LineOfSightCheck(targetData.FactionVisibility, isInLineOfSight);
@@ -776,7 +776,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
             if (!flag3) { return false; }
 
             bool flag4 = true;
-            if (targetData.LineOfSight != LineOfSightType.None)
+            if (targetData.LineOfSight != LineOfSightType.Ignore)
             {
                 bool isInLineOfSight2 = TacticalFactionVision.CheckVisibleLineBetweenActors(sourceActor, sourcePosition, targetActor, true, null, 1f);
                 // Peeking tries points in a ring from one agent radius to one radius plus 1 around

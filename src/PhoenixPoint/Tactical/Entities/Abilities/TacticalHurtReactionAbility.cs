@@ -52,7 +52,7 @@ public class TacticalHurtReactionAbility : TacticalAbility, IEventfulAbility
 		// Reacts only to a real drop in health: the value must fall by more than 0.01 from
 		// prevValue, and only one reaction may be pending at a time. Status damage counts only
 		// when the def allows it.
-		if (!_activatePending && base.TacticalActor.InPlay && change == StatChangeType.Changed && IsEnabled(IgnoredAbilityDisabledStatesFilter.IgnoreNoValidTargetsFilter) && (TacticalHurtReactionAbilityDef.TriggerOnStatusDamage || !(base.TacticalActorBase.LastDamageSource is TacStatus)) && !Utl.LesserThanOrEqualTo(prevValue, (float)stat.Value, 0.01f))
+		if (!_activatePending && base.TacticalActor.InPlay && change == StatChangeType.Value && IsEnabled(IgnoredAbilityDisabledStatesFilter.IgnoreNoValidTargetsFilter) && (TacticalHurtReactionAbilityDef.TriggerOnStatusDamage || !(base.TacticalActorBase.LastDamageSource is TacStatus)) && !Utl.LesserThanOrEqualTo(prevValue, (float)stat.Value, 0.01f))
 		{
 			// A drop from above 1E-05 to below it means this hit killed the unit, so any pending
 			// reaction is cancelled instead of a new one being queued.

@@ -287,7 +287,7 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             // Health and armor become actor stats only when the item sits in a slot that takes
             // damage itself, and it is either a body part or attached to a main addon. Loose items
             // and items whose slot forwards damage keep their stats private.
-            return this.ParentItemSlot != null && this.ParentItemSlot.DamageHandler == DamageHandler.Default && (this.IsBodyPart || this.MainAddon != null);
+            return this.ParentItemSlot != null && this.ParentItemSlot.DamageHandler == DamageHandler.AttachedItem && (this.IsBodyPart || this.MainAddon != null);
         }
 
         public ViewElementDef GetVisualElement()
@@ -495,7 +495,7 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             {
                 return this;
             }
-            if (this.ParentItemSlot.DamageHandler == DamageHandler.Default)
+            if (this.ParentItemSlot.DamageHandler == DamageHandler.AttachedItem)
             {
                 return this;
             }

@@ -786,8 +786,8 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
             if (characterBodyState != null)
             {
                 var bodyparts = characterBodyState.GetVisibleBodyparts();
-                // Limits the parts to the weapon's body-part group unless it targets all of them.
-                if (WeaponDef.TargetBodyPartGroup != BodyPartGroup.All)
+                // Limits the parts to the weapon's body-part group; a weapon with no group targets all of them.
+                if (WeaponDef.TargetBodyPartGroup != BodyPartGroup.None)
                     bodyparts = bodyparts.Where(p => p.BodyPartAspectDef.Group == WeaponDef.TargetBodyPartGroup);
                 if (WeaponDef.TargetBodyPartsOrder == TargetOrderType.RandomOrder)
                 {

@@ -60,14 +60,14 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
         /// </summary>
         private int _effectiveRange = -1;
         /// <summary>
-        /// Radius of area damage; infinity for SingleTarget and DirectLine deliveries, which have
+        /// Radius of area damage; infinity for Melee and DirectLine deliveries, which have
         /// no area.
         /// </summary>
         public float AreaRadius
         {
             get
             {
-                if (DamagePayload.DamageDeliveryType != DamageDeliveryType.SingleTarget &&
+                if (DamagePayload.DamageDeliveryType != DamageDeliveryType.Melee &&
                     DamagePayload.DamageDeliveryType != DamageDeliveryType.DirectLine)
                 {
                     return DamagePayload.AoeRadius;
@@ -139,9 +139,9 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
                 }
             }
 
-            // Only SingleTarget delivery may have zero speed; every other delivery needs a
+            // Only melee delivery may have zero speed; every other delivery needs a
             // positive projectile speed.
-            if (DamagePayload.Speed <= 0 && DamagePayload.DamageDeliveryType != DamageDeliveryType.SingleTarget)
+            if (DamagePayload.Speed <= 0 && DamagePayload.DamageDeliveryType != DamageDeliveryType.Melee)
             {
                 Debug.LogError($"Non-melee weapon {name} requires speed for its projectile! Change DamagePayload.Speed to a positive number!", this);
             }

@@ -32,7 +32,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
             // Animation is derived from SprintProcessor, for some reason it has an InitialPosition instead of Offset,
             // which moves the model back on export. Which means we can use TryFitCommonAnim
             bool fallback = false;
-            SprintSegmentType animType = _useAlternativeAnimSlot ? SprintSegmentType.JumpLowObstacleClimbUpAlt : SprintSegmentType.JumpLowObstacleClimbUp;
+            SprintSegmentType animType = _useAlternativeAnimSlot ? SprintSegmentType.ClimbUpLowObjectAlt : SprintSegmentType.ClimbUpLowObject;
             if (TryFitCommonAnim(anim, Path[segment].Position, Path[segment + 1].Position, animType, segment))
             {
                 // The slot toggles only when the clip was emitted, so a fallback keeps the same
@@ -86,7 +86,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
             // Animation is derived from SprintProcessor, for some reason it has an InitialPosition instead of Offset,
             // which moves the model back on export. Which means we can use TryFitCommonAnim
             bool fallback = false;
-            SprintSegmentType animType = _useAlternativeAnimSlot ? SprintSegmentType.JumpLowObstacleClimbDownAlt : SprintSegmentType.JumpLowObstacleClimbDown;
+            SprintSegmentType animType = _useAlternativeAnimSlot ? SprintSegmentType.ClimbDownLowObjectAlt : SprintSegmentType.ClimbDownLowObject;
             if (TryFitCommonAnim(anim, Path[segment].Position, Path[segment + 1].Position, animType, segment))
             {
                 // The slot toggles only after a successful emit, as for climbing up.

@@ -221,7 +221,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
                 else
                 {
                     // A positive vertical offset on the stop clip marks an upward climb.
-                    ClimbSegmentType stopSegment = animInfoStop.Offset.y > 0.0f ? ClimbSegmentType.JumpUpFloor : ClimbSegmentType.ClimbDownFloor;
+                    ClimbSegmentType stopSegment = animInfoStop.Offset.y > 0.0f ? ClimbSegmentType.JumpUpFloor : ClimbSegmentType.ClimbDownStop;
                     points.Add(new PathPointInfo
                     {
                         Animation = stopAnim,
@@ -298,7 +298,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
                 // Built-in offset: add it before climb point
                 if (type == ClimbType.Drop || type == ClimbType.JumpOverAndDrop)
                 {
-                    DropSegmentType segmentType = type == ClimbType.Drop ? DropSegmentType.TilesToDropStart : DropSegmentType.LowObstacleTilesToDropStart;
+                    DropSegmentType segmentType = type == ClimbType.Drop ? DropSegmentType.StepThenDrop : DropSegmentType.JumpOverThenDrop;
                     points.Add(new PathPointInfo
                     {
                         Animation = startAnim,
@@ -320,7 +320,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
                             new PathIntParam
                             {
                                 Name = "DropSegmentType",
-                                Value = (int)DropSegmentType.HoldOnWall
+                                Value = (int)DropSegmentType.DropLoop
                             }
                         },
                         ValidInterruptMask = StopReason.None,
@@ -332,7 +332,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
                     // Up or down is taken from the start clip's vertical offset, not from the path
                     // positions.
                     bool isUp = animInfoStart.Offset.y > 0.0f;
-                    ClimbSegmentType climbParam = isUp ? ClimbSegmentType.TilesToJumpFloor : ClimbSegmentType.TilesToClimbFloor;
+                    ClimbSegmentType climbParam = isUp ? ClimbSegmentType.ClimbUpStart : ClimbSegmentType.ClimbDownStart;
                     points.Add(new PathPointInfo
                     {
                         Animation = startAnim,
@@ -352,7 +352,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
                             new PathIntParam
                             {
                                 Name = "ClimbSegmentType",
-                                Value = isUp ? (int)ClimbSegmentType.HoldOnWallUp : (int)ClimbSegmentType.HoldOnWallDown
+                                Value = isUp ? (int)ClimbSegmentType.ClimbUpLoop : (int)ClimbSegmentType.ClimbDownLoop
                             }
                         },
                         ValidInterruptMask = StopReason.None,

@@ -84,7 +84,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
                     (_useAlternativeAnimSlot) ? _clips.JumpOverLowWallAlt : _clips.JumpOverLowWall,
                     1.0f,
                     ref segment,
-                    (_useAlternativeAnimSlot) ? SprintSegmentType.JumpLowObstacleWallAlt : SprintSegmentType.JumpLowObstacleWall
+                    (_useAlternativeAnimSlot) ? SprintSegmentType.JumpOverLowWallAlt : SprintSegmentType.JumpOverLowWall
                 );
             }
             return false;

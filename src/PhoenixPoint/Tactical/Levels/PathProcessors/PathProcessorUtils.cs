@@ -383,7 +383,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 					Position = pos,
 					Normal = surfaceN,
 					VerticalOffset = yAdjustment,
-					IntParams = GetTurnInPlaceParams(yawDirection > 0 ? TurnInPlaceSegmentType.TurnLeft : TurnInPlaceSegmentType.TurnRight),
+					IntParams = GetTurnInPlaceParams(yawDirection > 0 ? TurnInPlaceSegmentType.LeftLoop : TurnInPlaceSegmentType.RightLoop),
 					Facing = oldFacing,
 					ValidInterruptMask = StopReason.None,
 					OriginalSegmentIndex = segment
@@ -667,8 +667,8 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 				transition = PeekRight ? animActionShoot.PeekRight.Start : animActionShoot.PeekLeft.Start;
 				peekloop = PeekRight ? animActionShoot.PeekRight.Loop : animActionShoot.PeekLeft.Loop;
 
-				tType = PeekRight ? AimSegmentType.PeekRightStart : AimSegmentType.PeekLeftStart;
-				tType2 = PeekRight ? AimSegmentType.PeekRightLoop : AimSegmentType.PeekLeftLoop;
+				tType = PeekRight ? AimSegmentType.PeekOutRightStart : AimSegmentType.PeekOutLeftStart;
+				tType2 = PeekRight ? AimSegmentType.PeekOutRightLoop : AimSegmentType.PeekOutLeftLoop;
 
 				if (PeekRightLoop && PeekRight)
 				{
@@ -704,7 +704,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 			if (turnCheck < lt90)
 			{
 				if (GetAimAndPeekTurnPoint(actor, turnRight, segment, aiming ? animActionShoot.AimedTurn180 : animActionShoot.Turn180,
-					turnRight ? TurnInPlaceSegmentType.TurnInPlace_Left180 : TurnInPlaceSegmentType.TurnInPlace_Right180, out var pointInfo180, aiming))
+					turnRight ? TurnInPlaceSegmentType.LeftOneShot180 : TurnInPlaceSegmentType.RightOneShot180, out var pointInfo180, aiming))
 				{
 					// Add another point to it to ensure rootmotion goes towards the direction we want.
 					points.Add(pointInfo180);
@@ -723,7 +723,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 			else if (turnCheck < lt180)
 			{
 				if (GetAimAndPeekTurnPoint(actor, turnRight, segment, aiming ? animActionShoot.AimedTurn90 : animActionShoot.Turn90,
-					turnRight ? TurnInPlaceSegmentType.TurnInPlace_Left90 : TurnInPlaceSegmentType.TurnInPlace_Right90, out var pointInfo90, aiming))
+					turnRight ? TurnInPlaceSegmentType.LeftOneShot90 : TurnInPlaceSegmentType.RightOneShot90, out var pointInfo90, aiming))
 				{
 					points.Add(pointInfo90);
 
@@ -802,7 +802,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 			if (turnCheck < lt90)
 			{
 				if (GetAimAndPeekTurnPoint(actor, turnRight, segment, Turn180, 
-					turnRight ? TurnInPlaceSegmentType.TurnInPlace_Left180 : TurnInPlaceSegmentType.TurnInPlace_Right180, out var pointInfo))
+					turnRight ? TurnInPlaceSegmentType.LeftOneShot180 : TurnInPlaceSegmentType.RightOneShot180, out var pointInfo))
 				{
 					points.Add(pointInfo);
 				}
@@ -814,7 +814,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 			else if (turnCheck < lt180)
 			{
 				if (GetAimAndPeekTurnPoint(actor, turnRight, segment, Turn90,
-					turnRight ? TurnInPlaceSegmentType.TurnInPlace_Left90 : TurnInPlaceSegmentType.TurnInPlace_Right90, out var pointInfo))
+					turnRight ? TurnInPlaceSegmentType.LeftOneShot90 : TurnInPlaceSegmentType.RightOneShot90, out var pointInfo))
 				{
 					points.Add(pointInfo);
 				}

@@ -44,7 +44,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 					Animation = animationClip,
 					Facing = PathProcessorUtils.GetFacingAtShootPoint(Actor, Path[segment].Position, _shootData),
 					Position = Path[segment].Position,
-					IntParams = PathProcessorUtils.GetShootParams(flag ? ShootSegmentType.StepInLeft : ShootSegmentType.StepInRight),
+					IntParams = PathProcessorUtils.GetShootParams(flag ? ShootSegmentType.StepBackLeft : ShootSegmentType.StepBackRight),
 					OriginalSegmentIndex = segment
 				});
 			}

@@ -74,7 +74,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 					Animation = clip ? clip : GetRunForwardAnim(Actor),
 					Facing = dir,
 					Position = Path[segment].Position,
-					IntParams = PathProcessorUtils.GetShootParams(rightStepout ? ShootSegmentType.StepoutRight : ShootSegmentType.StepoutLeft),
+					IntParams = PathProcessorUtils.GetShootParams(rightStepout ? ShootSegmentType.StepOutRight : ShootSegmentType.StepOutLeft),
 					OriginalSegmentIndex = segment
 				});
 			}

@@ -277,7 +277,7 @@ namespace PhoenixPoint.Tactical.View.ViewModules {
 
     private bool ShouldDisplayAmmoForWeapon(Weapon weapon) {
       // Non-direct delivery always shows ammo.
-      if (weapon.GetDamagePayload().DamageDeliveryType != DamageDeliveryType.Direct) {
+      if (weapon.GetDamagePayload().DamageDeliveryType != DamageDeliveryType.DirectLine) {
         return true;
       }
 
