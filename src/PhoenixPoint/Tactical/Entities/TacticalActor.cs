@@ -22,7 +22,6 @@ using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.Entities.Addons;
 using PhoenixPoint.Common.Entities.Characters;
-using PhoenixPoint.Common.Entities.CrewMembers;
 using PhoenixPoint.Common.Entities.GameTags;
 using PhoenixPoint.Common.Entities.GameTagsTypes;
 using PhoenixPoint.Common.Entities.Items;
@@ -31,7 +30,6 @@ using PhoenixPoint.Common.Levels.ActorDeployment;
 using PhoenixPoint.Common.Levels.Missions;
 using PhoenixPoint.Common.Levels.Params;
 using PhoenixPoint.Common.Utils;
-using PhoenixPoint.Tactical.Cutscenes;
 using PhoenixPoint.Tactical.Entities.Abilities;
 using PhoenixPoint.Tactical.Entities.Animations;
 using PhoenixPoint.Tactical.Entities.DamageKeywords;
@@ -45,7 +43,6 @@ using PhoenixPoint.Tactical.Levels.ActorDeployment;
 using PhoenixPoint.Tactical.Levels.Destruction;
 using PhoenixPoint.Tactical.Levels.Mist;
 using PhoenixPoint.Tactical.Levels.PathProcessors;
-using PhoenixPoint.Tactical.Models;
 using RootMotion.FinalIK;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -802,7 +799,7 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		if (InPlay)
 		{
 			Equipment equipment = (Equipment)stat.Owner;
-			if (change == StatChangeType.Set && equipment != null)
+			if (change == StatChangeType.Value && equipment != null)
 			{
 				// The shown amount is health lost, previous value minus current.
 				TacticalActorView.ShowNotification("EquipmentDamaged", equipment, prevValue - (float)stat, false);
@@ -1124,7 +1121,7 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 			if (flag)
 			{
 				TacticalAbilityTarget target = (TacticalAbilityTarget)parameter;
-				if ((target.Actor is TacticalActor || target.Actor is StructuralTarget) && target.AttackType == AttackType.Projectile)
+				if ((target.Actor is TacticalActor || target.Actor is StructuralTarget) && target.AttackType == AttackType.Regular)
 				{
 					@params.CoverPose = TacticalPerception.GetBestFaceActorPoseAt(Pos, target, shootAbility.Weapon);
 				}
@@ -1546,8 +1543,8 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		}
 		if (ShouldStopMovingOnVisibilityChanged(other, visible))
 		{
-			StopReason stopReason = (flag ? StopReason.ActorSeen : StopReason.Obstacle);
-			// Seen civilians never stop movement.
+			StopReason stopReason = (flag ? StopReason.EnemySeen : StopReason.ActorSeen);
+			// Seen civilians that are not enemies never stop movement.
 			if (stopReason == StopReason.ActorSeen && other.HasGameTag(SharedData.SharedGameTags.CivilianTag))
 			{
 				return;

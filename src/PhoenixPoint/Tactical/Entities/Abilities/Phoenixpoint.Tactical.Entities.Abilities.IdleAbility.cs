@@ -16,10 +16,6 @@ using Base.UI;
 using Base.Utils.Maths;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Entities;
-using PhoenixPoint.Tactical.ConfiguredContent;
-using PhoenixPoint.Tactical.ConfiguredContent.SpecializationTrees;
-using PhoenixPoint.Tactical.ConfiguredContent.SpecializationTrees.SplitFar;
-using PhoenixPoint.Tactical.ConfiguredContent.SpecializationTrees.SplitNear;
 using PhoenixPoint.Tactical.Entities.Animations;
 using PhoenixPoint.Tactical.Entities.DamageKeywords;
 using PhoenixPoint.Tactical.Entities.Equipments;
@@ -408,7 +404,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 				activeCoverPose = this.TacticalActor.TacticalPerception.GetBestIdleCoverPoseAt(this.TacticalActor.Pos, true);
 			}
 			// Standing in overwatch keeps the current stance untouched.
-			if (activeCoverPose.CoverInfo.CoverType == CoverType.Stand && this.TacticalActor.Status.GetStatus<OverwatchStatus>() != null)
+			if (activeCoverPose.CoverInfo.CoverType == CoverType.None && this.TacticalActor.Status.GetStatus<OverwatchStatus>() != null)
 			{
 				yield break;
 			}

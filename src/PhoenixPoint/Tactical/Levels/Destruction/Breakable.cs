@@ -20,7 +20,6 @@ using PhoenixPoint.Common.Utils;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Entities.Equipments;
 using PhoenixPoint.Tactical.Entities.Weapons;
-using PhoenixPoint.Tactical.Levels.Cameras;
 using PhoenixPoint.Tactical.Levels.Design;
 using UnityEngine;
 using UnityEngine.AI;
@@ -103,7 +102,7 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 				{
 					int num4 = 0;
 					int num5 = 0;
-					if (component.Material != MaterialMatch.None)
+					if (component.Material != MaterialMatch.Ignored)
 					{
 						foreach (string text in DestructionTemplateMatching.MaterialTokens[component.Material])
 						{
@@ -139,7 +138,7 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 						}
 					}
 					// Thickness only adds a point when the template asks for a specific thickness.
-					if (component.Thickness != ThicknessMatch.None)
+					if (component.Thickness != ThicknessMatch.Ignored)
 					{
 						num5 += ((thicknessAndMeshName == component.Thickness) ? 1 : 0);
 					}
