@@ -28,10 +28,6 @@ using PhoenixPoint.Common.Game;
 using Base.Rendering.ObjectRendering;
 using PhoenixPoint.Common.View.ViewModules;
 using PhoenixPoint.Tactical.Entities.Abilities;
-using PhoenixPoint.Tactical.Entities.Abilities.AI;
-using PhoenixPoint.Tactical.Entities.Characters;
-using PhoenixPoint.Tactical.Entities.Damage;
-using PhoenixPoint.Tactical.Entities.DeploymentAreas;
 using PhoenixPoint.Tactical.Entities.Effects;
 using PhoenixPoint.Tactical.Entities.Equipments;
 using PhoenixPoint.Tactical.Entities.Weapons;
@@ -462,11 +458,11 @@ namespace PhoenixPoint.Tactical.Entities
             // A single & is used, so both sides are always evaluated; both are plain bools here.
             if (TacActor.Equipments.SelectedWeapon != null & searchForEnemy)
             {
-                // Only touch, direct line and cone weapons look for an enemy to face; other
+                // Only melee, direct line and cone weapons look for an enemy to face; other
                 // delivery types leave enemy null.
                 switch (TacActor.Equipments.SelectedWeapon.GetDamagePayload().DamageDeliveryType)
                 {
-                    case DamageDeliveryType.Touch:
+                    case DamageDeliveryType.Melee:
                     case DamageDeliveryType.DirectLine:
                     case DamageDeliveryType.Cone:
                         enemy = GetBestEnemyTarget(gridPos, TacActor.Equipments.SelectedWeapon);

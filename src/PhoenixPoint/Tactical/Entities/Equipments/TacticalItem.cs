@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Base;
 using Base.Core;
-using Base.Core.AssetReferences;
-using Base.Core.DevConsole;
-using Base.Core.Loaders;
-using Base.Core.ObjectPool;
 using Base.Defs;
 using Base.Entities;
 using Base.Entities.Abilities;
@@ -20,7 +16,6 @@ using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.Entities.Addons;
 using PhoenixPoint.Common.Entities.GameTags;
 using PhoenixPoint.Common.Entities.Items;
-using PhoenixPoint.Common.Entities.Items.ComponentProps;
 using PhoenixPoint.Common.Levels.Missions;
 using PhoenixPoint.Common.UI;
 using PhoenixPoint.Common.Utils;
@@ -292,7 +287,7 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             // Health and armor become actor stats only when the item sits in a slot that takes
             // damage itself, and it is either a body part or attached to a main addon. Loose items
             // and items whose slot forwards damage keep their stats private.
-            return this.ParentItemSlot != null && this.ParentItemSlot.DamageHandler == DamageHandler.Default && (this.IsBodyPart || this.MainAddon != null);
+            return this.ParentItemSlot != null && this.ParentItemSlot.DamageHandler == DamageHandler.AttachedItem && (this.IsBodyPart || this.MainAddon != null);
         }
 
         public ViewElementDef GetVisualElement()
@@ -500,7 +495,7 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             {
                 return this;
             }
-            if (this.ParentItemSlot.DamageHandler == DamageHandler.Default)
+            if (this.ParentItemSlot.DamageHandler == DamageHandler.AttachedItem)
             {
                 return this;
             }
