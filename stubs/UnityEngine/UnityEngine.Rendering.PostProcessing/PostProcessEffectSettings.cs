@@ -32,4 +32,16 @@ namespace UnityEngine.Rendering.PostProcessing
     public sealed class DepthOfField : PostProcessEffectSettings
     {
     }
+
+    public sealed class LensDistortion : PostProcessEffectSettings
+    {
+    }
+
+    public sealed class ScreenSpaceReflections : PostProcessEffectSettings
+    {
+    }
+
+    public sealed class ChromaticAberration : PostProcessEffectSettings
+    {
+    }
 }
