@@ -1,12 +1,13 @@
 // Stand-in of the Unity engine's Animator: keeps its parameters, controller and the state last played; no pose is animated. A played state's normalized time runs with the clock, over its clip's length where the controller has a clip of that name, else over one second.
+// State is held in lists, which Instantiate copies, so a copy of an animator does not share it.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public class Animator : Behaviour
     {
-        private readonly Dictionary<string, AnimatorControllerParameter> _parameters = new Dictionary<string, AnimatorControllerParameter>();
-        private readonly Dictionary<int, PlayedState> _states = new Dictionary<int, PlayedState>();
+        private readonly List<AnimatorControllerParameter> _parameters = new List<AnimatorControllerParameter>();
+        private readonly List<PlayedState> _states = new List<PlayedState>();
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public Avatar avatar { get; set; }
@@ -15,13 +16,13 @@ namespace UnityEngine
         public bool keepAnimatorControllerStateOnDisable { get; set; }
 
         /// <summary>The parameters set so far (no controller asset declares any).</summary>
-        public AnimatorControllerParameter[] parameters => new List<AnimatorControllerParameter>(_parameters.Values).ToArray();
+        public AnimatorControllerParameter[] parameters => _parameters.ToArray();
 
         public void SetBool(string name, bool value) => Param(name, AnimatorControllerParameterType.Bool).defaultBool = value;
-        public bool GetBool(string name) => _parameters.TryGetValue(name, out AnimatorControllerParameter p) && p.defaultBool;
+        public bool GetBool(string name) => _parameters.Find(p => p.name == name)?.defaultBool ?? false;
         public void SetFloat(string name, float value) => Param(name, AnimatorControllerParameterType.Float).defaultFloat = value;
         public void SetInteger(string name, int value) => Param(name, AnimatorControllerParameterType.Int).defaultInt = value;
-        public int GetInteger(string name) => _parameters.TryGetValue(name, out AnimatorControllerParameter p) ? p.defaultInt : 0;
+        public int GetInteger(string name) => _parameters.Find(p => p.name == name)?.defaultInt ?? 0;
         public void SetTrigger(string name) => Param(name, AnimatorControllerParameterType.Trigger).defaultBool = true;
         public void ResetTrigger(string name) => Param(name, AnimatorControllerParameterType.Trigger).defaultBool = false;
 
@@ -30,13 +31,14 @@ namespace UnityEngine
         /// <summary>A hash of 0 plays the layer's current state again.</summary>
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
-            if (stateNameHash == 0 && _states.TryGetValue(System.Math.Max(0, layer), out PlayedState current)) stateNameHash = current.Hash;
+            if (stateNameHash == 0 && State(layer) is PlayedState current) stateNameHash = current.Hash;
             Play(stateNameHash, layer, normalizedTime, null);
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            if (!_states.TryGetValue(System.Math.Max(0, layerIndex), out PlayedState state)) return default;
+            PlayedState state = State(layerIndex);
+            if (state == null) return default;
             float length = state.Clip != null && state.Clip.length > 0f ? state.Clip.length : 1f;
             float normalized = state.StartNormalizedTime + (Time.time - state.StartTime) * speed / length;
             return new AnimatorStateInfo(state.Hash, normalized, length, state.Clip != null && state.Clip.isLooping);
@@ -47,7 +49,8 @@ namespace UnityEngine
 
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
-            return _states.TryGetValue(System.Math.Max(0, layerIndex), out PlayedState state) && state.Clip != null
+            PlayedState state = State(layerIndex);
+            return state?.Clip != null
                 ? new[] { new AnimatorClipInfo(state.Clip) }
                 : new AnimatorClipInfo[0];
         }
@@ -75,26 +78,29 @@ namespace UnityEngine
                     if (c != null && (AnimatorStateInfo.Hash(c.name) == hash || c.name == stateName)) clip = c;
                 }
             }
-            _states[System.Math.Max(0, layer)] = new PlayedState
+            _states.Remove(State(layer));
+            _states.Add(new PlayedState
             {
+                Layer = System.Math.Max(0, layer),
                 Hash = hash,
                 Clip = clip,
                 StartTime = Time.time,
                 StartNormalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime
-            };
+            });
         }
+
+        private PlayedState State(int layer) => _states.Find(s => s.Layer == System.Math.Max(0, layer));
 
         private AnimatorControllerParameter Param(string name, AnimatorControllerParameterType type)
         {
-            if (!_parameters.TryGetValue(name, out AnimatorControllerParameter p))
-            {
-                _parameters[name] = p = new AnimatorControllerParameter { name = name, type = type };
-            }
+            AnimatorControllerParameter p = _parameters.Find(x => x.name == name);
+            if (p == null) _parameters.Add(p = new AnimatorControllerParameter { name = name, type = type });
             return p;
         }
 
         private sealed class PlayedState
         {
+            public int Layer;
             public int Hash;
             public AnimationClip Clip;
             public float StartTime;

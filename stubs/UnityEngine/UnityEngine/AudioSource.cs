@@ -1,12 +1,11 @@
 // Stand-in of the Unity engine's AudioSource: keeps its settings; nothing is heard. A played clip counts as playing for its length by the clock, for ever when looping.
-using System.Collections.Generic;
 using UnityEngine.Audio;
 
 namespace UnityEngine
 {
     public class AudioSource : Behaviour
     {
-        private readonly Dictionary<AudioSourceCurveType, AnimationCurve> _curves = new Dictionary<AudioSourceCurveType, AnimationCurve>();
+        private readonly AnimationCurve[] _curves = new AnimationCurve[4];
         private bool _playing;
         private float _startTime;
 
@@ -45,9 +44,9 @@ namespace UnityEngine
 
         public void PlayOneShot(AudioClip clip) { }
 
-        public AnimationCurve GetCustomCurve(AudioSourceCurveType type) => _curves.TryGetValue(type, out AnimationCurve curve) ? curve : null;
+        public AnimationCurve GetCustomCurve(AudioSourceCurveType type) => _curves[(int)type];
 
-        public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve) => _curves[type] = curve;
+        public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve) => _curves[(int)type] = curve;
     }
 
     public enum AudioSourceCurveType

@@ -26,21 +26,6 @@ namespace UnityEngine
 
     public struct SpherecastCommand
     {
-        public SpherecastCommand(Vector3 origin, float radius, Vector3 direction, float distance = float.MaxValue, int layerMask = Physics.DefaultRaycastLayers)
-        {
-            this.origin = origin;
-            this.radius = radius;
-            this.direction = direction;
-            this.distance = distance;
-            this.layerMask = layerMask;
-        }
-
-        public Vector3 origin { get; set; }
-        public float radius { get; set; }
-        public Vector3 direction { get; set; }
-        public float distance { get; set; }
-        public int layerMask { get; set; }
-
         public static JobHandle ScheduleBatch(NativeArray<SpherecastCommand> commands, NativeArray<RaycastHit> results, int minCommandsPerJob, JobHandle dependsOn = default) => CastBatch.Run(results);
     }
 
