@@ -426,5 +426,24 @@ namespace Base
             }
             return -1f;
         }
+
+        public static GameObject FindOrCreate(string path)
+        {
+            return FindOrCreate(path, false);
+        }
+
+        /// <summary>
+        /// Like FindTransformInChildren(root, name); inactive objects are searched only with
+        /// includeInactive.
+        /// </summary>
+        public static Transform FindTransformInChildren(this Transform root, string name, bool includeInactive)
+        {
+            return root == null ? null : GetTransformsInChildrenStable(root).FirstOrDefault(t => t.name == name && (includeInactive || t.gameObject.activeInHierarchy));
+        }
+
+        public static Transform FindTransformInChildren(this Transform root, Predicate<Transform> match)
+        {
+            return root == null ? null : GetTransformsInChildrenStable(root).FirstOrDefault(t => match(t));
+        }
     }
 }

@@ -37,7 +37,7 @@ namespace PhoenixPoint.Common.Core
 
     IEnumerator IEnumerable.GetEnumerator() => (IEnumerator) this.Values.GetEnumerator();
 
-    IEnumerator<ResourceUnit> IEnumerable<ResourceUnit>.GetEnumerator() => (IEnumerator<ResourceUnit>) this.Values.GetEnumerator();
+    public IEnumerator<ResourceUnit> GetEnumerator() => (IEnumerator<ResourceUnit>) this.Values.GetEnumerator();
 
     public void Add(ResourceUnit resource) => this.Values.Add(resource);
 

@@ -57,7 +57,7 @@ public class HighlightControllerComponent : MonoBehaviour
 		{
 			_damagedMaterials = new Dictionary<Renderer, Material[]>();
 		}
-		Renderer[] highlightableRenderers = Highlightable.GetHighlightableRenderers();
+		Renderer[] highlightableRenderers = Highlightable.GetHighlightableRenderers().ToArray();
 		foreach (Renderer val in highlightableRenderers)
 		{
 			// Null and particle renderers are skipped, and a renderer already recorded keeps its
@@ -97,7 +97,7 @@ public class HighlightControllerComponent : MonoBehaviour
 		// Forced so the shaders and blood colour are reapplied before the property blocks are read
 		// back.
 		LazySetShadersAndParams(forceSet: true);
-		Renderer[] highlightableRenderers = Highlightable.GetHighlightableRenderers();
+		Renderer[] highlightableRenderers = Highlightable.GetHighlightableRenderers().ToArray();
 		foreach (Renderer val in highlightableRenderers)
 		{
 			if (!(val is ParticleSystemRenderer))
@@ -139,7 +139,7 @@ public class HighlightControllerComponent : MonoBehaviour
 	/// </summary>
 	public void ApplyCustomization()
 	{
-		Renderer[] highlightableRenderers = Highlightable.GetHighlightableRenderers();
+		Renderer[] highlightableRenderers = Highlightable.GetHighlightableRenderers().ToArray();
 		foreach (Renderer val in highlightableRenderers)
 		{
 			if (!(val is ParticleSystemRenderer))
@@ -181,7 +181,7 @@ public class HighlightControllerComponent : MonoBehaviour
 			// this unit.
 			Shader.SetGlobalColor("BodypartHighlightColor", val);
 		}
-		Renderer[] highlightableRenderers = Highlightable.GetHighlightableRenderers();
+		Renderer[] highlightableRenderers = Highlightable.GetHighlightableRenderers().ToArray();
 		foreach (Renderer val2 in highlightableRenderers)
 		{
 			if (!_originalMaterials.ContainsKey(val2) || val2 is ParticleSystemRenderer)
@@ -249,7 +249,7 @@ public class HighlightControllerComponent : MonoBehaviour
 		}
 		Color bloodColor = GetBloodColor();
 		LightingSettingsCharacters instance = LightingSettingsCharacters.Instance;
-		Renderer[] highlightableRenderers = Highlightable.GetHighlightableRenderers();
+		Renderer[] highlightableRenderers = Highlightable.GetHighlightableRenderers().ToArray();
 		foreach (Renderer val in highlightableRenderers)
 		{
 			if (!_originalMaterials.ContainsKey(val) || val is ParticleSystemRenderer)
@@ -291,7 +291,7 @@ public class HighlightControllerComponent : MonoBehaviour
 	{
 		// Passing null switches the special state off and restores originals or damaged materials.
 		_isSpecialMaterial = shader != null;
-		Renderer[] highlightableRenderers = Highlightable.GetHighlightableRenderers();
+		Renderer[] highlightableRenderers = Highlightable.GetHighlightableRenderers().ToArray();
 		foreach (Renderer val in highlightableRenderers)
 		{
 			if (!_originalMaterials.ContainsKey(val) || val is ParticleSystemRenderer)

@@ -123,11 +123,12 @@ namespace PhoenixPoint.Common.Entities.Addons
 		}
 
 		/// <summary>
-		/// Instantiates the def's rig under the container (a new object when none is given) and
-		/// sets up the components the rig's bones are found by. The rig's animator runs only when
-		/// processAnimations is set.
+		/// Takes the def's rig under the container (a new object when none is given): a rig of that
+		/// name already there that no manager uses, or else, and always with InstantiateRig, a new
+		/// instance of it. Then sets up the components the rig's bones are found by. The rig's
+		/// animator runs only when processAnimations is set.
 		/// </summary>
-		public void SetupRig(Transform container, bool processAnimations)
+		public void SetupRig(Transform container, bool processAnimations = true, bool InstantiateRig = false)
 		{
 			if (container == null)
 			{
@@ -135,11 +136,15 @@ namespace PhoenixPoint.Common.Entities.Addons
 			}
 			RigRootContainer = container;
 
-			GameObject rig = AddonsManagerDef.Rig != null
-				? UnityEngine.Object.Instantiate(AddonsManagerDef.Rig, container)
-				: new GameObject("Rig");
-			rig.transform.SetParent(container, false);
-			rig.name = AddonsManagerDef.Rig != null ? AddonsManagerDef.Rig.name : rig.name;
+			GameObject rig = InstantiateRig ? null : FindFreeRig(container);
+			if (rig == null)
+			{
+				rig = AddonsManagerDef.Rig != null
+					? UnityEngine.Object.Instantiate(AddonsManagerDef.Rig, container)
+					: new GameObject("Rig");
+				rig.transform.SetParent(container, false);
+				rig.name = AddonsManagerDef.Rig != null ? AddonsManagerDef.Rig.name : rig.name;
+			}
 			RigRoot = rig.transform;
 			_rigOnlyBones = RigRoot.GetComponentsInChildren<Transform>(true).ToList();
 
@@ -161,6 +166,26 @@ namespace PhoenixPoint.Common.Entities.Addons
 				AddonPhysicsCrashHackFix crashFix = rig.GetComponent<AddonPhysicsCrashHackFix>() ?? rig.AddComponent<AddonPhysicsCrashHackFix>();
 				crashFix.Init(this);
 			}
+		}
+
+		private GameObject FindFreeRig(Transform container)
+		{
+			if (AddonsManagerDef.Rig == null)
+			{
+				return null;
+			}
+
+			for (int i = 0; i < container.childCount; i++)
+			{
+				Transform child = container.GetChild(i);
+				AddonsProviderMonoBehaviour provider = child.GetComponent<AddonsProviderMonoBehaviour>();
+				if (child.name == AddonsManagerDef.Rig.name && (provider == null || provider.AddonsManager == null))
+				{
+					return child.gameObject;
+				}
+			}
+
+			return null;
 		}
 
 		/// <summary>

@@ -112,6 +112,58 @@ namespace PhoenixPoint.Common.Entities.GameTags
         }
 
         /// <summary>
+        /// A tag already present is not added twice. A tag of a mutually exclusive type that meets
+        /// another tag of its type is refused with an error, or, with ReplaceExistingExclusive,
+        /// takes the other's place.
+        /// </summary>
+        private void AddImpl(TGameTag tag, GameTagAddMode mode)
+        {
+            if (tag == null || _tags.Contains(tag))
+                return;
+
+            var existingExclusive = FindIncompatibleTags(tag).ToList();
+            if (existingExclusive.Count > 0)
+            {
+                if (mode == GameTagAddMode.ErrorOnExistingExclusive)
+                {
+                    Debug.LogError($"Cannot add tag {tag.name}: it excludes {string.Join(", ", existingExclusive.Select(t => t.name))} already in {this}");
+                    return;
+                }
+
+                foreach (var existing in existingExclusive)
+                    _tags.Remove(existing);
+            }
+
+            _tags.Add(tag);
+        }
+
+        /// <summary>
+        /// Removes the tags the new one excludes, then adds it.
+        /// </summary>
+        private void MergeImpl(TGameTag tag, GameTagAddMode mode)
+        {
+            if (tag == null)
+                return;
+
+            foreach (var incompatible in FindIncompatibleTags(tag).ToList())
+                _tags.Remove(incompatible);
+
+            AddImpl(tag, mode);
+        }
+
+        /// <summary>
+        /// Other tags of the same type, when that type is mutually exclusive.
+        /// </summary>
+        private IEnumerable<TGameTag> FindIncompatibleTags(TGameTag tag)
+        {
+            var type = tag.GetType();
+            if (!MutuallyExclusiveGameTagAttribute.IsMutuallyExclusive(type))
+                return Enumerable.Empty<TGameTag>();
+
+            return _tags.Where(t => t != tag && t.GetType() == type);
+        }
+
+        /// <summary>
         /// Only checks for an exact duplicate, not mutual exclusivity with other tags present.
         /// </summary>
         public bool CanAdd(TGameTag tag)

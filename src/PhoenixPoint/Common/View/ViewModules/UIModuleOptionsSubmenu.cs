@@ -87,8 +87,8 @@ namespace PhoenixPoint.Common.View.ViewModules
       // DeInit removes this handler; Init without DeInit in between would make Apply run more than
       // once per click.
       this.ApplyButton.PointerClicked += new PhoenixGeneralButton.GeneralButtonPointerClickedEventHandler(this.Apply);
-      // The graphics tab is shown only when the platform reports no available component options.
-      if (OptionsManager.OptionsComponent.Platform.GetPlatformData().GetAvailableOptions() == ComponentOptionsFlags.None)
+      // The graphics tab is shown only when the platform reports the PC options.
+      if (OptionsManager.OptionsComponent.Platform.GetPlatformData().GetAvailableOptions() == Base.Platforms.PlatformData.AvailableOptions.PC_Options)
         this.GraphicsButton.gameObject.SetActive(true);
       else
         this.GraphicsButton.gameObject.SetActive(false);

@@ -81,8 +81,8 @@ namespace PhoenixPoint.Common.View.ViewModules
             _currentOptions = OptionsManager.CurrentVideoOptions;
 
             // The resolution, screen mode and display pickers are built only when the platform
-            // reports AvailableOptions.None.
-            if (OptionsManager.OptionsComponent.Platform.GetPlatformData().GetAvailableOptions() == AvailableOptions.None)
+            // reports the PC options.
+            if (OptionsManager.OptionsComponent.Platform.GetPlatformData().GetAvailableOptions() == Base.Platforms.PlatformData.AvailableOptions.PC_Options)
             {
                 InitResolutionPicker();
                 InitScreenModePicker();
