@@ -25,7 +25,7 @@ namespace Base.Localization
         /// <param name="locKey">Localization key</param>
         /// <param name="args">Arguments e.g. "{[0]}" will be replaced with args[0]</param>
         /// <returns>The localized string, with each nth parameter replaced with args[n] where it is found.</returns>
-        public static string LocalizeWithParams(string locKey, params string[] args)
+        public static string LocalizeWithParams(this string locKey, params string[] args)
         {
             string locString = LocalizationManager.GetTranslation(locKey);
 

@@ -20,7 +20,7 @@ namespace PhoenixPoint.Tactical.Entities.DamageKeywords
         /// </summary>
         public StatModification GetStatModification(float value, object source)
         {
-            return new StatModification(StatModificationType.Add, TargetStat.ToString(), -value, source, effectiveApplication: -value);
+            return new StatModification(StatModificationType.Add, TargetStat.ToString(), -value, source, applicationValue: -value);
         }
 
         /// <summary>

@@ -31,7 +31,7 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
         /// stat. A null source gives a modification with no source.
         /// </summary>
         public Base.Entities.Statuses.StatModification GetStatModification(object source)
-            => new Base.Entities.Statuses.StatModification(this.Modification, this.TargetStat.ToString(), this.Value, source);
+            => new Base.Entities.Statuses.StatModification(this.Modification, this.TargetStat.ToString(), this.Value, source, 0f);
 
         /// <summary>
         /// Returns the hash code for this instance.

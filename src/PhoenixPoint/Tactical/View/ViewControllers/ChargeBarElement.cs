@@ -17,7 +17,7 @@ namespace PhoenixPoint.Tactical.View.ViewControllers
         {
             // The private image fields are filled by the binder, so this must run before SetFull
             // or SetEmpty is called.
-            Binder.BindFields(this);
+            Binder.BindFields(this, null);
         }
 
         public void SetFull()

@@ -16,7 +16,7 @@ namespace PhoenixPoint.Tactical.View.ViewControllers
         {
             // Fields are bound on every call instead of in Awake, so this works even on an
             // inactive object. The hit chance is shown as "75%".
-            Binder.BindFields(this);
+            Binder.BindFields(this, null);
             _enemyName = GetComponent<Text>();
             _enemyName.text = enemyName;
             _hitPercentage.text = $"{hitChance}%";

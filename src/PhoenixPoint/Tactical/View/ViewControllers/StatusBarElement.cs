@@ -16,7 +16,7 @@ namespace PhoenixPoint.Tactical.View.ViewControllers
 
         private void Awake()
         {
-            Binder.BindFields(this);
+            Binder.BindFields(this, null);
             _animator = GetComponent<Animator>();
         }
 
