@@ -15,7 +15,6 @@ using Base.UI.MessageBox;
 using Base.Utils;
 using Base.Utils.Dbg;
 using Base.Utils.GameConsole;
-using Base.Utils.InspectorAttributes;
 using Base.Utils.Maths;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Game;
@@ -635,7 +634,7 @@ namespace PhoenixPoint.Tactical.Levels
 				while (enumerator.MoveNext())
 				{
 					PanicStatus status = enumerator.Current.Status.GetStatus<PanicStatus>();
-					if (status != null && status.State > PanicState.None && status.State < PanicState.Resumed)
+					if (status != null && status.State > PanicStatus.PanicState.None && status.State < PanicStatus.PanicState.Recovered)
 					{
 						return true;
 					}
