@@ -1,7 +1,6 @@
 using System;
 using Base.Core;
 using Base.Serialization.General;
-using Base.Serialization.General.Surrogates;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Levels.Missions;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System.Linq;
 using Base;
 using Base.Core;
 using Base.Defs;
-using Base.Utils.GameConsoles;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.Entities.Characters;
 using PhoenixPoint.Geoscape.Entities;

@@ -7,8 +7,6 @@ using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.Entities.Addons;
 using PhoenixPoint.Common.Entities.Items;
-using PhoenixPoint.Common.Entities.Items.Equipments;
-using PhoenixPoint.Common.Entities.Items.Weapon;
 using PhoenixPoint.Common.Levels;
 using PhoenixPoint.Common.Levels.Missions;
 using PhoenixPoint.Common.Utils;

@@ -1,7 +1,6 @@
 using System;
 using Base.UI;
 using PhoenixPoint.Common.Core;
-using PhoenixPoint.Geoscape.Entities.Phoenixpedia;
 using UnityEngine;
 
 namespace PhoenixPoint.Geoscape.Levels

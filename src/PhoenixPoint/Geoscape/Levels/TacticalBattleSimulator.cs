@@ -11,7 +11,6 @@ using PhoenixPoint.Common.Entities.GameTags;
 using PhoenixPoint.Common.Entities.Items;
 using PhoenixPoint.Common.Levels;
 using PhoenixPoint.Common.Levels.ActorDeployment;
-using PhoenixPoint.Common.Levels.Factions;
 using PhoenixPoint.Common.Levels.Missions;
 using PhoenixPoint.Common.Levels.Params;
 using PhoenixPoint.Common.UI;

@@ -21,7 +21,6 @@ using PhoenixPoint.Common.Entities.Items;
 using PhoenixPoint.Common.Game;
 using PhoenixPoint.Common.Levels.Params;
 using PhoenixPoint.Common.Utils;
-using PhoenixPoint.Common.View.ViewElements.SceneReferenceData;
 using PhoenixPoint.Geoscape.Cameras;
 using PhoenixPoint.Geoscape.Entities;
 using PhoenixPoint.Geoscape.Entities.Missions;

@@ -1,7 +1,5 @@
 using Base.Cameras;
 using Base.Core;
-using Base.Rendering.PostFX;
-using Base.Utils.GeometryPrimitives;
 using UnityEngine;
 
 namespace PhoenixPoint.Home.Cameras

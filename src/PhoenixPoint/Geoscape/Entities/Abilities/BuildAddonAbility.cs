@@ -16,24 +16,17 @@ using Base.AI;
 using PhoenixPoint.Common;
 using PhoenixPoint.Geoscape.Entities.PhoenixBases;
 using PhoenixPoint.Geoscape.Entities.Research;
-using PhoenixPoint.Geoscape.Views;
 using PhoenixPoint.Geoscape.Entities.Research.Reward;
-using PhoenixPoint.Common.ModsManager;
 using PhoenixPoint.Common.Entities.Items;
 using PhoenixPoint.Common.Core;
 using Base.Entities.Statuses;
 using PhoenixPoint.Tactical;
 using PhoenixPoint.Tactical.UI;
 using PhoenixPoint.Tactical.Entities.Statuses;
-using PhoenixPoint.Geoscape.Entities.Abilities.Units;
-using PhoenixPoint.Geoscape.Entities.Interception;
-using PhoenixPoint.Geoscape.Entities.Interception.States;
-using PhoenixPoint.Common.Utils.View;
 using PhoenixPoint.Common.Entities.GameTags;
 using System.Collections;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.Entities.Characters;
-using Base.Eventing;
 
 namespace PhoenixPoint.Geoscape.Entities.Abilities
 {

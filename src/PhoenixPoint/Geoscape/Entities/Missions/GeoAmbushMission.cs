@@ -18,9 +18,7 @@ using PhoenixPoint.Common.Levels.Params;
 using PhoenixPoint.Geoscape.Core;
 using PhoenixPoint.Geoscape.Levels;
 using PhoenixPoint.Geoscape.Levels.Factions;
-using PhoenixPoint.Geoscape.Levels.Sites;
 using PhoenixPoint.Tactical;
-using PhoenixPoint.Tactical.Core;
 using PhoenixPoint.Tactical.Levels;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using PhoenixPoint.Geoscape.Core;
-using PhoenixPoint.Geoscape.View.DataObjects;
 using Base.Serialization.General;
 using Base.Utils;
 using Base.Levels;
@@ -15,12 +14,8 @@ using PhoenixPoint.Common.Levels.MapGeneration;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Levels.Params;
 using PhoenixPoint.Geoscape.Levels;
-using PhoenixPoint.Geoscape.Levels.Sites;
 using PhoenixPoint.Geoscape.View;
-using PhoenixPoint.Geoscape.View.ViewControllers.HavenPanel;
 using PhoenixPoint.Geoscape.View.ViewModules;
-using PhoenixPoint.Modding;
-using PhoenixPoint.Tactical.Core;
 using PhoenixPoint.Tactical.Levels;
 using PhoenixPoint.Tactical;
 using System;

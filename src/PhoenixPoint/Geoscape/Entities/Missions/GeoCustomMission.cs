@@ -1,7 +1,6 @@
 using PhoenixPoint.Common.Levels.Missions;
 
 using PhoenixPoint.Geoscape.Core;
-using PhoenixPoint.Geoscape.View.DataObjects;
 using Base.Serialization.General;
 using Base.Utils;
 using Base.Levels;
@@ -19,12 +18,8 @@ using PhoenixPoint.Common.Entities.Items;
 using PhoenixPoint.Common.Levels.ActorDeployment;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Levels.Params;
-using PhoenixPoint.Geoscape.Levels.Sites;
 using PhoenixPoint.Geoscape.View;
-using PhoenixPoint.Geoscape.View.ViewControllers.HavenPanel;
 using PhoenixPoint.Geoscape.View.ViewModules;
-using PhoenixPoint.Modding;
-using PhoenixPoint.Tactical.Core;
 using PhoenixPoint.Tactical.Levels;
 using PhoenixPoint.Tactical;
 using Base.Defs;

@@ -2,14 +2,11 @@ using System.Collections.Generic;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.Entities.Items;
-using PhoenixPoint.Common.GameTags;
 using PhoenixPoint.Geoscape.Core;
 using PhoenixPoint.Geoscape.Entities.Abilities;
 using PhoenixPoint.Geoscape.Entities.Sites;
 using PhoenixPoint.Geoscape.Levels;
 using PhoenixPoint.Geoscape.Levels.Factions;
-using PhoenixPoint.Geoscape.Misc;
-using PhoenixPoint.Geoscape.Missions;
 using UnityEngine;
 
 namespace PhoenixPoint.Geoscape.Entities.Missions;

@@ -7,7 +7,6 @@ using Base.Serialization.General;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.Entities.Items;
 using PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents;
-using PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents.ResearchFacilityModules;
 using PhoenixPoint.Geoscape.Levels;
 using UnityEngine;
 

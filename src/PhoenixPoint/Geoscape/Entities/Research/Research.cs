@@ -12,7 +12,6 @@ using PhoenixPoint.Common.Game;
 using PhoenixPoint.Geoscape.Core;
 using PhoenixPoint.Geoscape.Entities.Research.Cost;
 using PhoenixPoint.Geoscape.Entities.Research.Requirement;
-using PhoenixPoint.Geoscape.Entities.Void;
 using PhoenixPoint.Geoscape.Events;
 using PhoenixPoint.Geoscape.Levels;
 using PhoenixPoint.Geoscape.Levels.Factions;

@@ -1,7 +1,6 @@
 using AK.Wwise;
 using Base.Input;
 using Base.UI;
-using Base.UI.MenuBuilders;
 using Base.Utils.GameConsole;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Entities;

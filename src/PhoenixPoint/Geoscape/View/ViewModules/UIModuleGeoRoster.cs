@@ -5,7 +5,6 @@ using Base.UI;
 using PhoenixPoint.Common.Audio;
 using PhoenixPoint.Common.View.ViewControllers;
 using PhoenixPoint.Geoscape.Entities;
-using PhoenixPoint.Geoscape.Entities.Equipments;
 using PhoenixPoint.Geoscape.View.ViewControllers.Roster;
 using UnityEngine;
 using UnityEngine.UI;

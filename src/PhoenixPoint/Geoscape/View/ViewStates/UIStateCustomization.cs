@@ -3,7 +3,6 @@ using Base.Audio;
 using Base.Cameras;
 using Base.Core;
 using Base.Defs;
-using Base.Defs.RuntimeRedirects;
 using Base.Input;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,6 @@ using System.IO;
 using Base;
 using Base.Core;
 using Base.Platforms;
-using Base.Platforms.Steam;
 using Base.UI;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.Game;

@@ -2,7 +2,6 @@ using Base.Core;
 using Base.Serialization.General;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Entities.Items;
-using PhoenixPoint.Common.Entities.Timing;
 using PhoenixPoint.Common.Game;
 using PhoenixPoint.Common.Levels;
 using PhoenixPoint.Common.Levels.Missions;

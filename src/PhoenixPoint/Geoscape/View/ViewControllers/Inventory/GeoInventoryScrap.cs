@@ -1,5 +1,4 @@
 using PhoenixPoint.Common.Core;
-using PhoenixPoint.Common.Entities.Equipments;
 using PhoenixPoint.Common.Entities.Items;
 using PhoenixPoint.Common.View.ViewControllers.Inventory;
 using Base;

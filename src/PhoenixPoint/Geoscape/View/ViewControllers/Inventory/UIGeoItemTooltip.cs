@@ -4,7 +4,6 @@ using I2.Loc;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.View.ViewControllers.Inventory;
 using SETUtil.Common;
-using SETUtil.Common.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 

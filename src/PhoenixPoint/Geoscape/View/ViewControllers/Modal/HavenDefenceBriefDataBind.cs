@@ -6,7 +6,6 @@ using Base.Utils.Maths;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.Entities.GameTagsTypes;
 using PhoenixPoint.Common.Levels.Missions;
-using PhoenixPoint.Common.Levels.Missions.AdditionalMissions.Haven;
 using PhoenixPoint.Common.UI;
 using PhoenixPoint.Common.View.ViewControllers;
 using PhoenixPoint.Geoscape.Entities;

@@ -1,7 +1,6 @@
 using System;
 using Base.UI;
 using PhoenixPoint.Geoscape.Entities;
-using PhoenixPoint.Geoscape.Entities.AircraftEntity;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

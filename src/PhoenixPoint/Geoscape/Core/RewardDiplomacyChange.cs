@@ -1,0 +1,6 @@
+namespace PhoenixPoint.Geoscape.Core
+{
+    public class RewardDiplomacyChange
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace PhoenixPoint.Geoscape.Entities
+{
+    public class GeoSiteInstaceData
+    {
+    }
+}
