@@ -11,7 +11,6 @@ namespace UnityEngine.Rendering.PostProcessing
     [Serializable]
     public class ParameterOverride<T>
     {
-        public bool overrideState;
         public T value;
 
         public static implicit operator T(ParameterOverride<T> prop) => prop.value;
@@ -31,6 +30,18 @@ namespace UnityEngine.Rendering.PostProcessing
     }
 
     public sealed class DepthOfField : PostProcessEffectSettings
+    {
+    }
+
+    public sealed class LensDistortion : PostProcessEffectSettings
+    {
+    }
+
+    public sealed class ScreenSpaceReflections : PostProcessEffectSettings
+    {
+    }
+
+    public sealed class ChromaticAberration : PostProcessEffectSettings
     {
     }
 }
