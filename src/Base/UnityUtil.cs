@@ -269,7 +269,7 @@ namespace Base
         /// Gives each transform below the destination the local pose of the source transform of
         /// the same name, as far as both hierarchies match.
         /// </summary>
-        public static void CopyPoseFrom(Transform destination, Transform source, Func<Transform, bool> filter = null)
+        public static void CopyPoseFrom(this Transform destination, Transform source, Func<Transform, bool> filter = null)
         {
             if (filter == null || filter(destination)) {
                 CopyTransform(destination, source);
@@ -414,7 +414,7 @@ namespace Base
         /// The time of the clip's event with that function and a string parameter that starts
         /// with the given text; -1 when the clip has none.
         /// </summary>
-        public static float GetEventTime(AnimationClip clip, string eventName, string stringParameterStart)
+        public static float GetEventTime(this AnimationClip clip, string eventName, string stringParameterStart)
         {
             if (clip == null) {
                 return -1f;
