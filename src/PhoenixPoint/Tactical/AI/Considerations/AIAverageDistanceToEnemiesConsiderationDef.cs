@@ -15,7 +15,7 @@ namespace PhoenixPoint.Tactical.AI.Considerations
   [DefTarget(typeof (AIAverageDistanceToEnemiesConsideration))]
   public class AIAverageDistanceToEnemiesConsiderationDef : AIConsiderationDef
   {
-    [PropertyAttributes.EnumMask]
+    [Base.Utils.PropertyAttributes.EnumMask]
     public ActorType EnemyMask = ActorType.Combatant;
     /// <summary>
     /// Target distance to each enemy, in world units, at which that enemy scores full marks.

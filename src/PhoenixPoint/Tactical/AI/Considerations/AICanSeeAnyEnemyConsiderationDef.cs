@@ -9,7 +9,7 @@ namespace PhoenixPoint.Tactical.AI.Considerations
   [DefTarget(typeof (AICanSeeAnyEnemyConsideration))]
   public class AICanSeeAnyEnemyConsiderationDef : AIConsiderationDef
   {
-    [PropertyAttributes.EnumMask]
+    [Base.Utils.PropertyAttributes.EnumMask]
     public ActorType EnemyMask = ActorType.All;
     /// <summary>
     /// These need not be 0 and 1; the defaults make no sight a half penalty rather than a veto.

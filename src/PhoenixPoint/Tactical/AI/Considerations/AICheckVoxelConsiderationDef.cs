@@ -10,7 +10,7 @@ namespace PhoenixPoint.Tactical.AI.Considerations
   [DefTarget(typeof (AICheckVoxelConsideration))]
   public class AICheckVoxelConsiderationDef : AIConsiderationDef
   {
-    [PropertyAttributes.EnumMask]
+    [Base.Utils.PropertyAttributes.EnumMask]
     public TacticalVoxelType VoxelMask = TacticalVoxelType.All;
     /// <summary>
     /// Mist voxel count at which the score reaches 0.

@@ -9,7 +9,7 @@ namespace PhoenixPoint.Tactical.AI.Considerations
   [DefTarget(typeof (AIClosestEnemyConsideration))]
   public class AIClosestEnemyConsiderationDef : AIConsiderationDef
   {
-    [PropertyAttributes.EnumMask]
+    [Base.Utils.PropertyAttributes.EnumMask]
     public ActorType EnemyMask = ActorType.All;
     public DistanceType DistanceType;
     public float DestinationRadius;

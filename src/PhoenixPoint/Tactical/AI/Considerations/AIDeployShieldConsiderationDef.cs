@@ -14,7 +14,7 @@ namespace PhoenixPoint.Tactical.AI.Considerations
     /// arc.
     /// </summary>
     public bool DeployAlways;
-    [PropertyAttributes.EnumMask]
+    [Base.Utils.PropertyAttributes.EnumMask]
     public ActorType EnemyMask = ActorType.Combatant;
     /// <summary>
     /// Full width of the arc, in degrees; 85 means 42.5 degrees either side.

@@ -10,7 +10,7 @@ namespace PhoenixPoint.Tactical.AI.Considerations
   [DontCreateDefaultDefInstance]
   public class AIHasEnemiesInRangeConsiderationDef : AIConsiderationDef
   {
-    [PropertyAttributes.EnumMask]
+    [Base.Utils.PropertyAttributes.EnumMask]
     public ActorType EnemyMask = ActorType.All;
     /// <summary>
     /// Range is in world units and counts enemies exactly at MaxRange.
