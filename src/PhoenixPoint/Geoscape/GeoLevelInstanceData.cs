@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Base.Core;
 using Base.Serialization.General;
-using MistRendererSystem;
+using static PhoenixPoint.Geoscape.MistRendererSystem;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Geoscape.Entities;
 using PhoenixPoint.Geoscape.Entities.DifficultySystem;

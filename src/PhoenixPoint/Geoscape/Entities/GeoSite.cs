@@ -9,7 +9,6 @@ using Base.UI;
 using Base.Utils;
 using Base.Utils.GameConsole;
 using Base.Utils.Maths;
-using Data.Umbra;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Entities.GameTags;
 using PhoenixPoint.Common.Game;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Assets.Script.GameLogic.Tacticaly;
 using Base;
 using Base.Core;
 using Base.Defs;
