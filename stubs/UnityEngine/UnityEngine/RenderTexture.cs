@@ -6,6 +6,7 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         private static readonly List<RenderTexture> Pool = new List<RenderTexture>();
+        private static RenderTexture _active;
         private bool _created;
 
         public RenderTexture(int width, int height, int depth) : this(new RenderTextureDescriptor(width, height, RenderTextureFormat.Default, depth)) { }
@@ -16,13 +17,22 @@ namespace UnityEngine
             Resize(desc.width, desc.height);
         }
 
-        public static RenderTexture active { get; set; }
+        /// <summary>The render target; a texture made the target is created, as the engine creates it on first use.</summary>
+        public static RenderTexture active
+        {
+            get => _active;
+            set
+            {
+                _active = value;
+                value?.Create();
+            }
+        }
 
         public RenderTextureDescriptor descriptor { get; }
 
         public bool Create() => _created = true;
 
-        /// <summary>Created once written, until released.</summary>
+        /// <summary>Created once written or made the target, until released.</summary>
         public bool IsCreated() => _created;
 
         public void Release() => _created = false;
