@@ -21,7 +21,7 @@ namespace UnityEngine.AddressableAssets
         public object RuntimeKey => m_AssetGUID;
 
         /// <summary>The loaded asset: none, as no asset exists.</summary>
-        public Object Asset { get; private set; }
+        public Object Asset => null;
 
         /// <summary>A key is valid when the GUID is a well-formed GUID.</summary>
         public bool RuntimeKeyIsValid() => Guid.TryParse(m_AssetGUID, out _);
@@ -31,11 +31,7 @@ namespace UnityEngine.AddressableAssets
             return new AsyncOperationHandle<TObject>(default, AsyncOperationStatus.Failed, new InvalidOperationException($"No asset exists under key {RuntimeKey}."));
         }
 
-        public void ReleaseAsset()
-        {
-            Asset = null;
-        }
-
+        public void ReleaseAsset() { }
     }
 
     [Serializable]

@@ -12,7 +12,7 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
 
-        /// <summary>The world bounds: the local bounds placed by the transform (the local bounds are those of the mesh, if any).</summary>
+        /// <summary>The world bounds: the local bounds moved and scaled by the transform, not turned (the local bounds are those of the mesh, if any).</summary>
         public Bounds bounds
         {
             get
