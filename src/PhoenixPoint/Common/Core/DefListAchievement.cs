@@ -43,6 +43,14 @@ namespace PhoenixPoint.Common.Core
 			return true;
 		}
 
+		/// <summary>
+		/// A copy, so the stored value differs from the one read and the store sees the change.
+		/// </summary>
+		public override object GetProgressToStore()
+		{
+			return new List<BaseDef>(Values);
+		}
+
 		public override bool Completed => AllowedValues.Count > 0 && AllowedValues.All(Values.Contains);
 
 		public override int NormalizedProgress

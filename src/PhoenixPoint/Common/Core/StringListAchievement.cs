@@ -43,6 +43,14 @@ namespace PhoenixPoint.Common.Core
 			return true;
 		}
 
+		/// <summary>
+		/// A copy, so the stored value differs from the one read and the store sees the change.
+		/// </summary>
+		public override object GetProgressToStore()
+		{
+			return new List<string>(Values);
+		}
+
 		public override bool Completed => Max > 0 && Values.Count >= Max;
 
 		public override int NormalizedProgress
