@@ -260,7 +260,7 @@ namespace PhoenixPoint.Tactical.Levels
 			this.Objectives.Evaluate();
 			int num = 0;
 			int num2 = 0;
-			using (List<FactionObjective>.Enumerator enumerator = this.Objectives.GetEnumerator())
+			using (IEnumerator<FactionObjective> enumerator = this.Objectives.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{

@@ -248,7 +248,7 @@ namespace PhoenixPoint.Tactical.View
 
 		public bool AreViewerObjectivesInterestedInActor(TacticalActorBase actor)
 		{
-			using (List<FactionObjective>.Enumerator enumerator = this.ViewerFaction.Objectives.GetEnumerator())
+			using (IEnumerator<FactionObjective> enumerator = this.ViewerFaction.Objectives.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
