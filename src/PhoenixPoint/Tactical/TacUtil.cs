@@ -92,7 +92,7 @@ namespace PhoenixPoint.Tactical
 			return null;
 		}
 
-		public static BaseDef GetSourceBaseDef(object obj)
+		public static BaseDef GetSourceBaseDef(this object obj)
 		{
 			if (obj is Defineable)
 			{
