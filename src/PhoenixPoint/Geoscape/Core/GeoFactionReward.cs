@@ -191,7 +191,7 @@ namespace PhoenixPoint.Geoscape.Core
             {
                 GeoFaction withFaction = level.GetFaction(objective.WithFaction);
                 withFaction.Diplomacy.SetDiplomacyObjective(faction, objective.Title, objective.Description, objective.PointOfInterest);
-                if (objective.PointOfInterest != null)
+                if (!result.FactionDiplomacyObjectiveChanged.Contains(withFaction))
                 {
                     result.FactionDiplomacyObjectiveChanged.Add(withFaction);
                 }

@@ -141,8 +141,8 @@ namespace PhoenixPoint.Geoscape.Entities {
 				}
 				if (site.Owner != this.Vehicle.Owner)
 				{
-					PartyRelationState diplomacyState = this.Vehicle.Owner.Diplomacy.GetDiplomacyState(site.Owner);
-					if (diplomacyState == PartyRelationState.War)
+					PartyDiplomacyState diplomacyState = this.Vehicle.Owner.Diplomacy.GetDiplomacyState(site.Owner);
+					if (diplomacyState == PartyDiplomacyState.War)
 					{
 						num = (int)((float)num * this.ControllerDef.FactionInWarWeightMultiplier);
 					}

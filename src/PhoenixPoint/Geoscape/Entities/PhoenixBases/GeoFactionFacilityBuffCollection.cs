@@ -123,7 +123,7 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
 			{
 				// The first def whose name contains buffType, ignoring case, is used. First throws
 				// when none match.
-				facilityDef = Core.GameUtl.GameComponent<DefRepository>().GetAllDefs<PhoenixFacilityDef>().First((PhoenixFacilityDef t) => t.name.IndexOf(buffType, StringComparison.OrdinalIgnoreCase) >= 0);
+				facilityDef = GameUtl.GameComponent<DefRepository>().GetAllDefs<PhoenixFacilityDef>().First((PhoenixFacilityDef t) => t.name.IndexOf(buffType, StringComparison.OrdinalIgnoreCase) >= 0);
 			}
 			// float.Parse follows the current culture's decimal separator.
 			globalController.PhoenixFaction.FacilityBuffs.AddFacilityBuff(new GeoFactionFacilityBuff(facilityDef, modificationType, float.Parse(amount)));

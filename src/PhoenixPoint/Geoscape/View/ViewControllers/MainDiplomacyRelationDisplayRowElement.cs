@@ -1,5 +1,5 @@
 using Base.Serialization;
-using PhoenixPoint.Common.Core.PartyDiplomacy;
+using static PhoenixPoint.Common.Core.PartyDiplomacy;
 using PhoenixPoint.Geoscape.Levels;
 using UnityEngine;
 using UnityEngine.UI;

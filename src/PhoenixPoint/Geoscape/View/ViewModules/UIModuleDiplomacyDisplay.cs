@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Base.UI;
-using PhoenixPoint.Common.Core.PartyDiplomacy;
+using static PhoenixPoint.Common.Core.PartyDiplomacy;
 using PhoenixPoint.Geoscape.View.ViewControllers;
 using UnityEngine;
 

@@ -5,7 +5,7 @@ using Base.Core;
 using Base.UI;
 using I2.Loc;
 using PhoenixPoint.Common.Core;
-using PhoenixPoint.Common.Core.PartyDiplomacy;
+using static PhoenixPoint.Common.Core.PartyDiplomacy;
 using PhoenixPoint.Common.View.ViewControllers;
 using PhoenixPoint.Geoscape.Entities;
 using PhoenixPoint.Geoscape.Levels;

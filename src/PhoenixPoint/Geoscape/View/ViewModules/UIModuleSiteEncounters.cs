@@ -17,6 +17,7 @@ using PhoenixPoint.Geoscape.UI;
 using PhoenixPoint.Geoscape.View;
 using PhoenixPoint.Geoscape.View.ViewControllers.SiteEncounters;
 using PhoenixPoint.Geoscape.Levels;
+using PhoenixPoint.Geoscape.Levels.Factions;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -601,7 +602,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
             {
                 foreach (var geoFaction in choiceReward.FactionDiplomacyObjectiveChanged)
                 {
-                    DiplomacyState diplomacyState = geoFaction.Diplomacy.GetFactionDiplomacyState(Context.ViewerFaction);
+                    FactionDiplomacyState diplomacyState = geoFaction.Diplomacy.GetFactionDiplomacyState(Context.ViewerFaction);
                     // A faction is only listed when the viewer now has an objective with it,
                     // meaning PointOfInterest is set.
                     if (diplomacyState.PointOfInterest != null)

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.View.ViewControllers;
-using PhoenixPoint.Geoscape.Entities.PostmissionReplenishManager;
+using static PhoenixPoint.Geoscape.Entities.PostmissionReplenishManager;
 using PhoenixPoint.Geoscape.Levels;
 using PhoenixPoint.Geoscape.Levels.Factions;
 using PhoenixPoint.Geoscape.View.ViewControllers.Manufacturing;

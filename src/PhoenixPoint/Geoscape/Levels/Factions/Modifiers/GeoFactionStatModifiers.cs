@@ -4,7 +4,7 @@ using System.Linq;
 using Base.Core;
 using PhoenixPoint.Geoscape.Entities;
 using PhoenixPoint.Geoscape.Entities.Research;
-using PhoenixPoint.Geoscape.Entities.Sites.HavenZonesStats;
+using static PhoenixPoint.Geoscape.Entities.Sites.HavenZonesStats;
 using PhoenixPoint.Tactical.Entities.Abilities;
 using UnityEngine;
 

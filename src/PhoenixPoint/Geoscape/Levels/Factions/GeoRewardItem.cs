@@ -1,0 +1,6 @@
+namespace PhoenixPoint.Geoscape.Levels.Factions
+{
+    public class GeoRewardItem
+    {
+    }
+}
