@@ -3,7 +3,6 @@ using Base.Audio;
 using Base.Cameras;
 using Base.Core;
 using Base.Defs;
-using Base.Dlc;
 using Base.Entities.Statuses;
 using Base.Eventus;
 using Base.Input;
@@ -249,7 +248,7 @@ namespace PhoenixPoint.Tactical.View
 
 		public bool AreViewerObjectivesInterestedInActor(TacticalActorBase actor)
 		{
-			using (List<FactionObjective>.Enumerator enumerator = this.ViewerFaction.Objectives.GetEnumerator())
+			using (IEnumerator<FactionObjective> enumerator = this.ViewerFaction.Objectives.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{

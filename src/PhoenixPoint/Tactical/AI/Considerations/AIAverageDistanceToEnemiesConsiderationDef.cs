@@ -1,11 +1,7 @@
 using Base.AI.Defs;
 using Base.Defs;
 using Base.UI.MessageBox;
-using Base.UI.VideoPlayer;
 using Base.Utils;
-using Base.Utils.GameConsoles;
-using PhoenixPoint.Common.Levels.PathSetup;
-using PhoenixPoint.Common.UI.Special;
 using PhoenixPoint.Tactical.AI;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Entities.Abilities;
@@ -19,7 +15,7 @@ namespace PhoenixPoint.Tactical.AI.Considerations
   [DefTarget(typeof (AIAverageDistanceToEnemiesConsideration))]
   public class AIAverageDistanceToEnemiesConsiderationDef : AIConsiderationDef
   {
-    [PropertyAttributes.EnumMask]
+    [Base.Utils.PropertyAttributes.EnumMask]
     public ActorType EnemyMask = ActorType.Combatant;
     /// <summary>
     /// Target distance to each enemy, in world units, at which that enemy scores full marks.

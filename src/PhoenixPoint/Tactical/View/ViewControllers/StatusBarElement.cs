@@ -1,5 +1,4 @@
 using Base.Utils;
-using PhoenixPoint.Tactical.View.ViewControllers.AbilityTooltip;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -17,7 +16,7 @@ namespace PhoenixPoint.Tactical.View.ViewControllers
 
         private void Awake()
         {
-            Binder.BindFields(this);
+            Binder.BindFields(this, null);
             _animator = GetComponent<Animator>();
         }
 
