@@ -271,7 +271,7 @@ namespace UnityTools.AnvilCheats
 					// defType is null.
 					Type defType = Assembly.GetExecutingAssembly().GetType(argument.Value);
 
-					Game game = GameUtl.Game();
+					Game game = GameUtl.Game()?.GetComponent<Game>();
 
 					var defs = game?.GetComponent<Base.Defs.DefRepository>()?.GetAllDefs(defType, true);
 					// With no game or repository, the collection adds no choices at all.
