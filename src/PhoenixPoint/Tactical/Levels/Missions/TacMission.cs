@@ -6,7 +6,6 @@ using Base;
 using Base.Core;
 using Base.Defs;
 using Base.Levels;
-using Base.Levels.Entities;
 using Base.Levels.Layers;
 using Base.Levels.SceneObjectIds;
 using Base.Serialization.General;
