@@ -1,6 +1,7 @@
 using System;
 using Base.Core;
 using Base.Defs;
+using Base.Utils.PropertyAttributes;
 using PhoenixPoint.Common.Entities.GameTagsTypes;
 using PhoenixPoint.Tactical.AI;
 using PhoenixPoint.Tactical.Entities.Statuses;
