@@ -3,6 +3,7 @@ using Base.Levels;
 using Base.Utils.Maths;
 using Cinemachine;
 using PhoenixPoint.Common.Utils;
+using PhoenixPoint.Tactical.Cameras.Modifiers;
 using UnityEngine;
 
 namespace Base.Cameras.Modifiers
