@@ -611,7 +611,7 @@ namespace PhoenixPoint.Tactical.Entities
 
             List<TacStatus> statuses = _statusComponent.Statuses
                 .OfType<TacStatus>()
-                .Where(st => st.TacStatusDef.VisibleOnHealthbar != StatusVisibleOnHealthbar.NotVisible)
+                .Where(st => st.TacStatusDef.VisibleOnHealthbar != TacStatusDef.HealthBarVisibility.Hidden)
                 .OrderBy(st => st.TacStatusDef.HealthbarPriority)
                 .ToList();
 

@@ -39,7 +39,7 @@ namespace PhoenixPoint.Tactical.AI.Considerations
       foreach (Vector3 gridDirection in TacticalMap.AllGridDirections)
       {
         Vector3 coverDirection = tacActor.TacticalPerception.GetCoverDirection(tacActor.Pos, gridDirection);
-        if (tacActor.Map.GetCoverInfoInDirection(tacActor.Pos, coverDirection, tacActor.TacticalPerception.Height).CoverType == TacticalActorBaseCoverType.None)
+        if (tacActor.Map.GetCoverInfoInDirection(tacActor.Pos, coverDirection, tacActor.TacticalPerception.Height).CoverType == CoverType.None)
         {
           // Open directions are kept for the fallbacks below, even those that cover no enemy.
           openDirections.Add(coverDirection);

@@ -118,7 +118,7 @@ namespace PhoenixPoint.Tactical.AI.TargetGenerators
           if (this.Def.CheckMoveAbilityEnabled)
           {
             // When GetTargetDataFor returns null, the position is unreachable and is skipped.
-            MoveAbilityTargetData targetDataFor = moveAbility.GetTargetDataFor(positionsInRange, false, (IPathRequest) pathRequest);
+            MoveAbilityTargetData targetDataFor = moveAbility.GetTargetDataFor(positionsInRange, false, pathRequest);
             if (targetDataFor != null)
               yield return targetDataFor;
           }

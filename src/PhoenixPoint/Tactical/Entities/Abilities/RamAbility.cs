@@ -231,7 +231,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 				{
 					this._currentForce -= damagableObject.GetToughness();
 				}
-				if (damageable.GetDamageableType() == DamageableType.Object)
+				if (damageable.GetDamageableType() == DamagebleType.Object)
 				{
 					StructuralTargetRootObjectDamageReceiver structuralTargetRootObjectDamageReceiver = damageable.GetDamageReceiverForHit(this.TacticalActor.Pos, this.TacticalActor.transform.forward) as StructuralTargetRootObjectDamageReceiver;
 					if (structuralTargetRootObjectDamageReceiver != null)

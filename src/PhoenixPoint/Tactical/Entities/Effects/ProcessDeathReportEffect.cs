@@ -63,7 +63,7 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 			var applicableHp = Mathf.Min(hpFromEnduranceScaling * ProcessDeathReportEffectDef.DevourPortionOfVictimMaxHP, targetActor.Health.Max - targetActor.Health.Value);
 			targetActor.Health.Add(applicableHp);
 
-			targetActor.TacticalActorViewBase.ShowNotification(NotificationType.Heal, applicableHp, Source);
+			targetActor.TacticalActorViewBase.ShowNotification("Heal", applicableHp, Source);
 		}
 
 		private void RestoreActionPoints(TacticalActorBase targetActor)

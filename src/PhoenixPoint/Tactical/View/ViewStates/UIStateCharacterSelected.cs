@@ -1085,7 +1085,7 @@ namespace PhoenixPoint.Tactical.View.ViewStates
             // following update, once VisualObject is found missing.
             if (_selectedCharacterMarker == null)
             {
-                if (SelectedCharacter.TacticalActorView.TacticalActorViewBaseDef.FriendlySelectionUICursor != ActorSelectionUICursorDef.Default)
+                if (SelectedCharacter.TacticalActorView.TacticalActorViewBaseDef.FriendlySelectionUICursor != GroundMarkerType.None)
                 {
                     _selectedCharacterMarker = new GroundMarker(
                         SelectedCharacter.TacticalActorView.TacticalActorViewBaseDef.FriendlySelectionUICursor,
@@ -1128,7 +1128,7 @@ namespace PhoenixPoint.Tactical.View.ViewStates
                     }
                     if (this._characterSelectionHover == null || this._characterSelectionHover.VisualObject == null)
                     {
-                        if (hoveredActor.TacticalActorViewBase.TacticalActorViewBaseDef.HoverUICursor != ActorSelectionUICursorDef.Default)
+                        if (hoveredActor.TacticalActorViewBase.TacticalActorViewBaseDef.HoverUICursor != GroundMarkerType.None)
                         {
                             this._characterSelectionHover = new GroundMarker(hoveredActor.TacticalActorViewBase.TacticalActorViewBaseDef.HoverUICursor, hoveredActor.Pos);
                         }
