@@ -51,7 +51,7 @@ namespace PhoenixPoint.Geoscape.Entities
         }
 
 
-        public GeoAlienBaseDef AlienBaseDef => Def<GeoAlienBaseDef>();
+        public GeoAlienBaseDef AlienBaseDef => this.Def<GeoAlienBaseDef>();
 
         /// <summary>
         /// Base type

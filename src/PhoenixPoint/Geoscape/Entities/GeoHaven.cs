@@ -102,7 +102,7 @@ namespace PhoenixPoint.Geoscape.Entities
         /// </summary>
         public IEnumerable<HavenRangeEntry> CoveredByHavens => HavensRange.Where((HavenRangeEntry h) => h.Distance < h.Haven.Range.Range);
 
-        public GeoHavenDef HavenDef => Def<GeoHavenDef>();
+        public GeoHavenDef HavenDef => this.Def<GeoHavenDef>();
 
         public GeoSite Site { get; private set; }
 

@@ -1313,7 +1313,7 @@ namespace PhoenixPoint.Geoscape.Levels
             // A zone still in progress at a live haven blocks any new build. The one exception is
             // a unique zone that no haven has yet, and the current build is not that zone: the
             // current build is then completed at once to make way for it.
-            if(BuildingZone != null && BuildingZone.State == HavenZoneState.InProgress && BuildingZone.Haven != null)
+            if(BuildingZone != null && BuildingZone.State == GeoHavenZoneState.Building && BuildingZone.Haven != null)
             {
                 var unique = AvailableBuildZones.FirstOrDefault(u => u.IsUnique);
                 if (unique != null && BuildingZone.Def != unique && !Havens.Any(h => h.Zones.Any(z => z.Def == unique)))

@@ -5,6 +5,7 @@ using Base.Serialization.General;
 using Base.Utils;
 using Base.Levels;
 using PhoenixPoint.Geoscape.Levels;
+using PhoenixPoint.Geoscape.Levels.Factions;
 using Base.Core;
 using UnityEngine;
 using System.Collections.Generic;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Base.Defs;
 using Base.Eventus;
 using Base.UI;
 using PhoenixPoint.Geoscape.Entities;
