@@ -1,13 +1,15 @@
 using System;
 using Base.Serialization.General;
+using PhoenixPoint.Common.Core;
 
 namespace PhoenixPoint.Geoscape.Core
 {
     /// <summary>
-    /// Identifies a geoscape unit, such as a haven leader. The level hands them out in order from 1.
+    /// Identifies a geoscape unit, such as a haven leader, also as its key in diplomacy. The level
+    /// hands them out in order from 1.
     /// </summary>
     [SerializeType(Embedded = true)]
-    public struct GeoUnitId : IEquatable<GeoUnitId>
+    public struct GeoUnitId : IEquatable<GeoUnitId>, IDiplomaticPartyKey
     {
         [SerializeMember]
         private int _id;

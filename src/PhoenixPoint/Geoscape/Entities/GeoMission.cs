@@ -853,7 +853,7 @@ namespace PhoenixPoint.Geoscape.Entities
         protected void KillDeadCharacters(TacMissionResult result, GeoSquad squad)
         {
             GeoLevelController geoLevel = this.Site.GeoLevel;
-            using (List<GeoCharacter>.Enumerator enumerator = squad.Characters.GetEnumerator())
+            using (IEnumerator<GeoCharacter> enumerator = squad.Characters.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {

@@ -870,7 +870,7 @@ namespace PhoenixPoint.Geoscape.View
             GameUtl.GameComponent<LevelSwitchCurtainController>().OnCurtainLifted -= new Action(this.OnCurtainLifted);
         }
 
-        public void ChaseTarget(GeoActor target, bool instant)
+        public void ChaseTarget(GeoActor target, bool instant = false)
         {
             _context.CameraDirector.Hint(CameraDirectorHint.GeoscapeFocus, new GeoCamDirectorParams
             {
@@ -1185,12 +1185,12 @@ namespace PhoenixPoint.Geoscape.View
             {
                 if ((UnityEngine.Object)_lastHighlightedSite != (UnityEngine.Object)null)
                 {
-                    _lastHighlightedSite.RefreshSiteAnimations(on: false);
+                    _lastHighlightedSite.RefreshSiteAnimations(isHighlighted: false);
                 }
                 if (!((UnityEngine.Object)site == (UnityEngine.Object)null))
                 {
                     _context.Sound.OnSiteHover();
-                    site.RefreshSiteAnimations(on: true);
+                    site.RefreshSiteAnimations(isHighlighted: true);
                 }
                 _lastHighlightedSite = site;
                 // This is null when no site is hovered, which clears the gamepad cursor's world

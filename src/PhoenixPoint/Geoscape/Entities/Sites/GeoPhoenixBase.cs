@@ -245,7 +245,7 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 			if (!facility.Def.ResourceCost.IsEmpty)
 			{
 				float num = facility.HealthPercentage * PhoenixBaseDef.ScrapRefundResourcesPercentage;
-				if (facility.State == GeoPhoenixFacility.FacilityState.Building)
+				if (facility.State == GeoPhoenixFacility.FacilityState.UnderContstruction)
 				{
 					num = facility.ConstructionPercentage * PhoenixBaseDef.ScrapRefundResourcesPercentage;
 					num += 1f - facility.ConstructionPercentage;
@@ -723,7 +723,7 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 			}
 			// A manual player change turns auto-assign off, so the player's choice is not
 			// overwritten.
-			if (context.Source == UseSoldiersFacilityComponent.SlotChangeSource.Player && AutoAssignEnabled)
+			if (context.Source == UseSoldiersFacilityComponent.SlotChangeSource.User && AutoAssignEnabled)
 			{
 				SetAutoAssign(autoAssign: false);
 			}
@@ -751,7 +751,7 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 			// When construction completes, power given at placement is withdrawn if the base is
 			// now in deficit. An unpowered facility is powered only if its full cost fits the
 			// remaining power.
-			if (prevState == GeoPhoenixFacility.FacilityState.Building && facility.State == GeoPhoenixFacility.FacilityState.Functioning && facility.Def.PowerCost > 0)
+			if (prevState == GeoPhoenixFacility.FacilityState.UnderContstruction && facility.State == GeoPhoenixFacility.FacilityState.Functioning && facility.Def.PowerCost > 0)
 			{
 				if (facility.IsPowered && Stats.RemainingPower < 0)
 				{
@@ -803,7 +803,7 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 			AmplitudeWebClient instance = AmplitudeWebClient.Instance;
 			if (instance.Enabled)
 			{
-				if (prevState == GeoPhoenixFacility.FacilityState.Building && facility.State == GeoPhoenixFacility.FacilityState.Functioning)
+				if (prevState == GeoPhoenixFacility.FacilityState.UnderContstruction && facility.State == GeoPhoenixFacility.FacilityState.Functioning)
 				{
 					instance.OnFacilityComplete(facility.Def.name);
 				}
@@ -823,7 +823,7 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 		{
 			if (AssignmentCache.ContainsKey(character))
 			{
-				AssignmentCache[character].UnassignSoldier(character);
+				AssignmentCache[character].UnassignSoldier(character, UseSoldiersFacilityComponent.SlotChangeSource.External);
 			}
 			if (AutoAssignEnabled)
 			{
@@ -869,7 +869,7 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 			{
 				if (AssignmentCache.ContainsKey(soldier))
 				{
-					AssignmentCache[soldier].UnassignSoldier(soldier);
+					AssignmentCache[soldier].UnassignSoldier(soldier, UseSoldiersFacilityComponent.SlotChangeSource.External);
 				}
 			}
 			foreach (GeoCharacter groundVehicle in vehicle.GroundVehicles)

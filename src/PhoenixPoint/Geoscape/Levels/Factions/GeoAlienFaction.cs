@@ -817,7 +817,7 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
         /// </summary>
         private void PhoenixBaseAttackCheck()
         {
-            using (List<SiteAttackSchedule>.Enumerator enumerator = this.PhoenixBaseAttackSchedule.GetEnumerator())
+            using (IEnumerator<SiteAttackSchedule> enumerator = this.PhoenixBaseAttackSchedule.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
@@ -974,7 +974,7 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
                 return;
             }
             List<GeoAlienBase> list = new List<GeoAlienBase>();
-            using (List<GeoSite>.Enumerator enumerator = alienBase.SitesInRange.GetEnumerator())
+            using (IEnumerator<GeoSite> enumerator = alienBase.SitesInRange.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {

@@ -748,7 +748,7 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 			{
 				this.FinishHarvestingUnit(this._currentHarvestingResource);
 			}
-			ResearchElement research = this.Research;
+			PhoenixPoint.Geoscape.Entities.Research.Research research = this.Research;
 			if (research != null)
 			{
 				research.Update();
@@ -1160,7 +1160,7 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 				geoVehicle.AddCharacter(actor);
 				this._replenisher.RecordPreferredLoadout(actor);
 			}
-			using (IEnumerator<ItemUnit> enumerator = this._level.CurrentDifficultyLevel.StartingStorage.GetEnumerator())
+			using (IEnumerator<ItemUnit> enumerator = this._level.CurrentDifficultyLevel.StartingStorage.AsEnumerable().GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{

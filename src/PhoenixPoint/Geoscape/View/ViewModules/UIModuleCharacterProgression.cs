@@ -72,7 +72,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 		/// </summary>
 		private void AddSkillElement(GameObject abilityTrackContainer, List<AbilityTrackSkillEntryElement> entryCollection)
 		{
-			using (IEnumerator enumerator = abilityTrackContainer.transform.GetEnumerator())
+			IEnumerator enumerator = abilityTrackContainer.transform.GetEnumerator();
 			{
 				while (enumerator.MoveNext())
 				{
@@ -87,7 +87,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 
 		private void CleanAbilityTrack(GameObject abilityTrack)
 		{
-			using (IEnumerator enumerator = abilityTrack.transform.GetEnumerator())
+			IEnumerator enumerator = abilityTrack.transform.GetEnumerator();
 			{
 				while (enumerator.MoveNext())
 				{
@@ -318,7 +318,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			this.SecondaryClassContainer.gameObject.SetActive(false);
 			this.PersonalTrackContainer.gameObject.SetActive(false);
 			this.RefreshAbilityTracks();
-			using (IEnumerator enumerator = this.CharacterLevelRoot.transform.GetEnumerator())
+			IEnumerator enumerator = this.CharacterLevelRoot.transform.GetEnumerator();
 			{
 				while (enumerator.MoveNext())
 				{

@@ -254,7 +254,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
             // Each inventory component of the class template sets the filter of one list.
             // Equipment components filter the ready list; any other inventory component filters
             // the backpack list. If the template has more than one of a kind, the last one wins.
-            using (IEnumerator<ObjectDef> enumerator = this._actorCycleModule.CurrentCharacter.ClassDef.TemplateComponentSetDef.Components.GetEnumerator())
+            using (IEnumerator<ObjectDef> enumerator = this._actorCycleModule.CurrentCharacter.ClassDef.TemplateComponentSetDef.Components.AsEnumerable().GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
