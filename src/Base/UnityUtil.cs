@@ -37,7 +37,7 @@ namespace Base
             return array != null && Array.IndexOf(array, item) >= 0;
         }
 
-        public static T GetRandomElement<T>(IList<T> list, Random random = null)
+        public static T GetRandomElement<T>(this IList<T> list, Random random = null)
         {
             if (list == null || list.Count == 0) {
                 return default(T);
@@ -59,7 +59,7 @@ namespace Base
             return list;
         }
 
-        public static T WeightedRandomElement<T>(IList<T> list, Func<T, float> weight, Random random = null)
+        public static T WeightedRandomElement<T>(this IList<T> list, Func<T, float> weight, Random random = null)
         {
             return Global.WeightedRandomElement(list, weight, random ?? _random);
         }

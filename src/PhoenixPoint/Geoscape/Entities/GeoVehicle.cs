@@ -526,7 +526,7 @@ namespace PhoenixPoint.Geoscape.Entities
             if (aICoreType != AICoreType.None)
             {
                 ResourceUnit gain = new ResourceUnit(ResourceType.AICore1, 1f);
-                Owner.Wallet.Take(gain);
+                Owner.Wallet.Take(gain, OperationReason.None);
                 AssignedAI = aICoreType;
             }
         }

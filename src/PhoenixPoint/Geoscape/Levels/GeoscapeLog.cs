@@ -540,7 +540,7 @@ namespace PhoenixPoint.Geoscape.Levels
             // not logged.
             switch (reason)
             {
-                case CharacterDeathReason.WoundsAfterMission:
+                case CharacterDeathReason.DiedOnMission:
                     msg = _messagesDef.SoldierKilledMessage;
                     break;
                 case CharacterDeathReason.Starvation:

@@ -576,7 +576,7 @@ namespace PhoenixPoint.Geoscape.Levels
                         .Sum(b => b.Layout.Facilities.Count(c => c.Def == buildFacility));
                 // The target count grows with the number of bases, so building a new base raises
                 // the demand for research and manufacturing facilities.
-                var missingFacilities = _faction.Bases.Length * MultipleFacilityBuildPerBase - facilitiesCount;
+                var missingFacilities = _faction.Bases.Count() * MultipleFacilityBuildPerBase - facilitiesCount;
 
                 if (missingFacilities > 0)
                 {

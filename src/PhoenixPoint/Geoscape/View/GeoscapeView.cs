@@ -915,7 +915,7 @@ namespace PhoenixPoint.Geoscape.View
 
         public void QuickSaveGame()
         {
-            _statesStack.SwitchToState(new UIStateSaveLoad(isSave: true, SaveGameCrt()));
+            _statesStack.SwitchToState(new UIStateSaveLoad(saving: true, SaveGameCrt()));
         }
 
         private IEnumerator<NextUpdate> SaveGameCrt()
@@ -933,7 +933,7 @@ namespace PhoenixPoint.Geoscape.View
         {
             if (GameUtl.GameComponent<PhoenixGame>().SaveManager.CanQuickLoad())
             {
-                _statesStack.SwitchToState(new UIStateSaveLoad(isSave: false, LoadGameCrt()));
+                _statesStack.SwitchToState(new UIStateSaveLoad(saving: false, LoadGameCrt()));
             }
         }
 

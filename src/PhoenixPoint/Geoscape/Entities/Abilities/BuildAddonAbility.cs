@@ -143,11 +143,11 @@ namespace PhoenixPoint.Geoscape.Entities.Abilities
             // already run.
             if(defaultTarget.Actor is GeoVehicle)
             {
-                ((GeoVehicle)defaultTarget.Actor).Owner.CreateAddon(defaultTarget.Actor, BuildAddonAbilityDef.AddonDef, GetResourceCost(null));
+                ((GeoVehicle)defaultTarget.Actor).Owner.CreateAddon(defaultTarget.Actor, BuildAddonAbilityDef.AddonDef, GetResourceCost());
             }
             else if(defaultTarget.Actor is GeoSite)
             {
-                ((GeoSite)defaultTarget.Actor).Owner.CreateAddon(defaultTarget.Actor, BuildAddonAbilityDef.AddonDef, GetResourceCost(null));
+                ((GeoSite)defaultTarget.Actor).Owner.CreateAddon(defaultTarget.Actor, BuildAddonAbilityDef.AddonDef, GetResourceCost());
             }
         }
     }

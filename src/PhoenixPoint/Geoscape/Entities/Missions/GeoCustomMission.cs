@@ -146,7 +146,7 @@ namespace PhoenixPoint.Geoscape.Entities.Missions
 			// and zero turns.
 			int reinforcementsDeployment = 0;
 			int reinforcementsTurns = 0;
-			CustomMissionParticipantData[] presetParticipants = MissionTypeDef.PresetParticipants;
+			List<CustomMissionParticipantData> presetParticipants = MissionTypeDef.PresetParticipants;
 			foreach (CustomMissionParticipantData customMissionParticipantData2 in presetParticipants)
 			{
 				if (customMissionParticipantData2.ParticipantKind == TacMissionParticipant.Player)

@@ -528,7 +528,7 @@ public class ResearchElement
 			if (noncompleted.State > ResearchState.Hidden)
 			{
 				IEnumerable<ResearchRequirement> revealRequirements = noncompleted.GetRevealRequirements();
-				IEnumerable<ExistingResearchRequirement> enumerable = revealRequirements.OfType<ExistingResearchRequirement>().Where((ExistingResearchRequirement p) => p.RequirementDef.Research == ResearchDef);
+				IEnumerable<ExistingResearchRequirement> enumerable = revealRequirements.OfType<ExistingResearchRequirement>().Where((ExistingResearchRequirement p) => ((ExistingResearchRequirementDef)p.RequirementDef).Research == ResearchDef);
 				if (enumerable.Any())
 				{
 					if (noncompleted.CheckRequirementsIfCondition(noncompleted._revealRequirements, enumerable))
@@ -551,7 +551,7 @@ public class ResearchElement
 			{
 				continue;
 			}
-			IEnumerable<ExistingResearchRequirement> enumerable2 = noncompleted.GetUnlockRequirements().OfType<ExistingResearchRequirement>().Where((ExistingResearchRequirement p) => p.RequirementDef.Research == ResearchDef);
+			IEnumerable<ExistingResearchRequirement> enumerable2 = noncompleted.GetUnlockRequirements().OfType<ExistingResearchRequirement>().Where((ExistingResearchRequirement p) => ((ExistingResearchRequirementDef)p.RequirementDef).Research == ResearchDef);
 			if (enumerable2.Any())
 			{
 				if (noncompleted.CheckRequirementsIfCondition(noncompleted._unlockRequirements, enumerable2))

@@ -764,7 +764,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 		public static void DamageFacility(IConsole console, int x, int y, int dmg)
 		{
 			GeoLevelController geolevel = GeoLevelController._ConsoleGetLevelController();
-			GeoscapeViewContext view = geolevel.View;
+			GeoscapeView view = geolevel.View;
 			int slotIndex = geolevel.View.GeoscapeModules.BaseLayoutModule.GetTileIndexByCoord(new Vector2Int(x, y));
 			PhoenixFacilityController controller = geolevel.View.GeoscapeModules.BaseLayoutModule._slots[slotIndex];
 			if (controller.ContainedFacility == null)
@@ -778,7 +778,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 		public static void DamageFacility(IConsole console, bool toggle)
 		{
 			GeoLevelController geolevel = GeoLevelController._ConsoleGetLevelController();
-			GeoscapeViewContext view = geolevel.View;
+			GeoscapeView view = geolevel.View;
 			view.GeoscapeModules.BaseLayoutModule.CanTogglePower = toggle;
 		}
 

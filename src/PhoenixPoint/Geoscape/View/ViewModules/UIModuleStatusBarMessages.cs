@@ -77,7 +77,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
         /// The soundEvent argument is not used. The sound comes from the log entry itself when the
         /// message is displayed.
         /// </summary>
-        public void ShowEventMessage(GeoscapeLogEntry eventMessage, GeoActor actor, AK.Wwise.Event soundEvent = null)
+        public void ShowEventMessage(GeoscapeLogEntry eventMessage, GeoActor actor = null, AK.Wwise.Event soundEvent = null)
         {
             // A null parameter array is replaced with an empty one so that GenerateMessage can run
             // later. This changes the caller's entry in place.

@@ -107,7 +107,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
             }
             else
             {
-                this._geoRosterModule.SetSelectSlot(null);
+                this._geoRosterModule.SetSelectSlot((GeoRosterItem)null);
             }
             
             // Each handler added here is removed in ExitState over the same slots. If slots are

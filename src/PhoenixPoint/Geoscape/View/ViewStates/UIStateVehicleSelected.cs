@@ -626,7 +626,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
             // it when chasing was asked for.
             if (Context.View.SelectedActor != vehicle)
             {
-                Context.View.SetSelectedActor(vehicle, chaseTarget ? SelectActorCameraChaseMode.ChaseVehichleSelection : SelectActorCameraChaseMode.DoNotChaseVehichleSelection);
+                Context.View.SetSelectedActor(vehicle, chaseTarget ? SelectActorCameraChaseMode.DoCameraChase : SelectActorCameraChaseMode.DontDoCameraChase);
             }
             else if (chaseTarget)
             {

@@ -1,6 +1,7 @@
 using System.Linq;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Entities;
+using GameTagsTypes = PhoenixPoint.Common.Entities.GameTagsTypes;
 using PhoenixPoint.Common.View.ViewControllers;
 using PhoenixPoint.Common.View.ViewControllers.Inventory;
 using PhoenixPoint.Geoscape.Levels;

@@ -96,7 +96,7 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Manufacturing
 				component.SetTerm(this.ItemDef.GetDisplayName().LocalizationKey);
 			}
 			this.SetResourceData(mode);
-			if (mode == UIModuleManufacturing.UIMode.Manufacturing)
+			if (mode == UIModuleManufacturing.UIMode.Manufacture)
 			{
 				this.ActionIcon.sprite = this.AddToQueueIcon;
 				TimeUnit totalTime = this._faction.Manufacture.GetTotalTime(item);
@@ -147,7 +147,7 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Manufacturing
 
 		private void SetResourceData(UIModuleManufacturing.UIMode mode)
 		{
-			if (mode == UIModuleManufacturing.UIMode.Manufacturing)
+			if (mode == UIModuleManufacturing.UIMode.Manufacture)
 			{
 				this.TechCost.SetResource(ResourceType.Tech, this.ItemDef.ManufactureTech, true);
 				this.MaterialCost.SetResource(ResourceType.Materials, this.ItemDef.ManufactureMaterials, true);
