@@ -5,6 +5,7 @@ using Base.Serialization.General;
 using Base.Utils;
 using Base.Levels;
 using PhoenixPoint.Geoscape.Levels;
+using PhoenixPoint.Geoscape.Levels.Factions;
 using Base.Core;
 using UnityEngine;
 using System.Collections.Generic;
@@ -145,7 +146,7 @@ namespace PhoenixPoint.Geoscape.Entities.Missions
 			// and zero turns.
 			int reinforcementsDeployment = 0;
 			int reinforcementsTurns = 0;
-			CustomMissionParticipantData[] presetParticipants = MissionTypeDef.PresetParticipants;
+			List<CustomMissionParticipantData> presetParticipants = MissionTypeDef.PresetParticipants;
 			foreach (CustomMissionParticipantData customMissionParticipantData2 in presetParticipants)
 			{
 				if (customMissionParticipantData2.ParticipantKind == TacMissionParticipant.Player)
