@@ -58,6 +58,43 @@ namespace PhoenixPoint.Geoscape.Entities
         private List<BodyPartAspectDef> _statsBodyparts;
         private StatsRepo _statsRepo;
 
+        /// <summary>
+        /// A new character of the class for the faction, with empty item lists; CreateCharacter
+        /// fills them and runs the setup.
+        /// </summary>
+        public GeoCharacter(GeoTacUnitId id, CharacterClassDef classDef, GeoFaction faction)
+            : base(id, classDef, faction)
+        {
+            OtherStats = new List<BaseStat>();
+            _armourItems = new List<GeoItem>();
+            _equipmentItems = new List<GeoItem>();
+            _inventoryItems = new List<GeoItem>();
+            AdditionalDeploymentTags = new List<ActorDeploymentTagDef>();
+            _health = new StatusStat { Name = StatModificationTarget.Health.ToString() };
+            _bodyParts = new List<BodyPartAspectDef>();
+            _statsBodyparts = new List<BodyPartAspectDef>();
+            _statsRepo = new StatsRepo();
+            GameTags = new GameTagsList();
+        }
+
+        /// <summary>
+        /// The deserializer's character: the saved members are read in afterwards.
+        /// </summary>
+        private GeoCharacter(GeoTacUnitId id)
+            : base(id)
+        {
+            OtherStats = new List<BaseStat>();
+            _armourItems = new List<GeoItem>();
+            _equipmentItems = new List<GeoItem>();
+            _inventoryItems = new List<GeoItem>();
+            AdditionalDeploymentTags = new List<ActorDeploymentTagDef>();
+            _health = new StatusStat { Name = StatModificationTarget.Health.ToString() };
+            _bodyParts = new List<BodyPartAspectDef>();
+            _statsBodyparts = new List<BodyPartAspectDef>();
+            _statsRepo = new StatsRepo();
+            GameTags = new GameTagsList();
+        }
+
         public IReadOnlyList<GeoItem> ArmourItems => _armourItems;
 
         public IReadOnlyList<GeoItem> EquipmentItems => _equipmentItems;
