@@ -62,7 +62,7 @@ namespace PhoenixPoint.Geoscape.Entities
         /// A new character of the class for the faction, with empty item lists; CreateCharacter
         /// fills them and runs the setup.
         /// </summary>
-        public GeoCharacter(GeoTacUnitId id, CharacterClassDef classDef, GeoFaction faction)
+        public GeoCharacter(GeoTacUnitId id, TacUnitClassDef classDef, GeoFaction faction)
             : base(id, classDef, faction)
         {
             OtherStats = new List<BaseStat>();
