@@ -77,9 +77,9 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.PhoenixBase
 			this.SetAssignmentSlots();
 			this.DemolishFacilityBtn.SetInteractable(this.CanDemolish && !this._facility.CannotDemolish);
 			this.RepairFacilityBtn.SetInteractable(this._facility.IsAvailableForRepair);
-			// Toggling power needs a powerable facility that is not Damaged, Repairing, New or
+			// Toggling power needs a powerable facility that is not Damaged, Repairing, under construction or
 			// Destroyed.
-			this.TogglePowerBtn.SetInteractable(this._facility.CanBePowered && this._facility.State != GeoPhoenixFacility.FacilityState.Damaged && this._facility.State != GeoPhoenixFacility.FacilityState.Repairing && this._facility.State != GeoPhoenixFacility.FacilityState.New && this._facility.State != GeoPhoenixFacility.FacilityState.Destroyed);
+			this.TogglePowerBtn.SetInteractable(this._facility.CanBePowered && this._facility.State != GeoPhoenixFacility.FacilityState.Damaged && this._facility.State != GeoPhoenixFacility.FacilityState.Repairing && this._facility.State != GeoPhoenixFacility.FacilityState.UnderContstruction && this._facility.State != GeoPhoenixFacility.FacilityState.Destroyed);
 			this.Title.GetComponent<Localize>().SetTerm(this._facility.ViewElementDef.DisplayName1?.LocalizationKey);
 			this.Description.GetComponent<Localize>().SetTerm(this._facility.ViewElementDef.Description?.LocalizationKey);
 			this.Icon.sprite = facility.Def.ViewElementDef.LargeIcon;
