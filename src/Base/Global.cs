@@ -283,6 +283,16 @@ namespace Base
             return count;
         }
 
+        public static int CountSetBits(this ulong mask)
+        {
+            int count = 0;
+            while (mask != 0) {
+                mask &= mask - 1;
+                count++;
+            }
+            return count;
+        }
+
         public static string StripSuffix(this string s, string suffix)
         {
             return s.EndsWith(suffix) ? s.Substring(0, s.Length - suffix.Length) : s;
