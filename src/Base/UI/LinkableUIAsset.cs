@@ -4,11 +4,21 @@ using UnityEngine;
 namespace Base.UI
 {
     /// <summary>
-    /// Marker attribute with no data; one per field or property.
+    /// Marks a field or property that the UI prefab links; one per field or property. A field
+    /// that is not Required may stay unlinked.
     /// </summary>
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, AllowMultiple = false)]
     public class LinkableUIAsset : Attribute
     {
-		
+        public readonly bool Required = true;
+
+        public LinkableUIAsset()
+        {
+        }
+
+        public LinkableUIAsset(bool required)
+        {
+            Required = required;
+        }
     }
 }

@@ -80,9 +80,9 @@ namespace Base.UI
             // iterate through all serialized fields
             foreach (var field in fields)
             {
-                // Each field marked LinkableUIAsset and left unassigned is reported as a
+                // Each required field marked LinkableUIAsset and left unassigned is reported as a
                 // validation error.
-                if (field.GetCustomAttribute(typeof(LinkableUIAsset)) != null)
+                if ((field.GetCustomAttribute(typeof(LinkableUIAsset)) as LinkableUIAsset)?.Required == true)
                 {
                     if (field.GetValue(this) == null)
                         Dbg.Diag.ValidationError($"Unlinked asset detected! Module: {t.Name} in {this.gameObject} has unlinked asset field: {field.Name}!");
