@@ -53,7 +53,7 @@ namespace PhoenixPoint.Geoscape.MapEditor
 				// The site is filtered out if any active criterion fails: the type differs, it has
 				// none of the factions, or it has none of the tags. Undefined or empty criteria
 				// match everything.
-				bool flag = Filter.SiteTypeFilter != GeoSiteType.Undefined && Filter.SiteTypeFilter != this.Definition.Type || Filter.FactionsFilter.Count != 0 && !Definition.HasAnyFaction(this.Filter.FactionsFilter) || Filter.TagFilter.Count > 0 && Filter.TagFilter.FirstOrDefault(tag => this.Definition.ContainsSiteTag(tag)) == null;
+				bool flag = Filter.SiteTypeFilter != GeoSiteType.None && Filter.SiteTypeFilter != this.Definition.Type || Filter.FactionsFilter.Count != 0 && !Definition.HasAnyFaction(this.Filter.FactionsFilter) || Filter.TagFilter.Count > 0 && Filter.TagFilter.FirstOrDefault(tag => this.Definition.ContainsSiteTag(tag)) == null;
 				RefreshVisuals(flag);
 			}
 			if (this.transform.parent != null && !transform.parent.name.StartsWith("Sites"))
@@ -68,7 +68,7 @@ namespace PhoenixPoint.Geoscape.MapEditor
 		{
 			if (Filter.FactionsFilter.Count != 0)
 				Definition.SetAllFactionsFrom(this.Filter.FactionsFilter);
-			if (Filter.SiteTypeFilter != GeoSiteType.Undefined)
+			if (Filter.SiteTypeFilter != GeoSiteType.None)
 				Definition.Type = Filter.SiteTypeFilter;
 			if (Filter.TagFilter.Count > 0)
 				Definition.SiteTags = new List<string>(this.Filter.TagFilter);

@@ -1613,7 +1613,7 @@ namespace PhoenixPoint.Geoscape.View
 
         private void PhoenixBaseDefenseModalHandler(GeoPhoenixBaseDefenseMission phoenixBaseDefense, ModalResult result)
         {
-            if (result == ModalResult.OK)
+            if (result == ModalResult.Confirm)
             {
                 GeoSquad squad = new GeoSquad(phoenixBaseDefense.GetDefaultDeploymentSetup(phoenixBaseDefense.Site.Owner));
                 phoenixBaseDefense.Launch(squad);
@@ -1626,7 +1626,7 @@ namespace PhoenixPoint.Geoscape.View
 
         private void AmbushModalHandler(GeoAmbushMission ambushMission, GeoVehicle vehicle, ModalResult result)
         {
-            if (result == ModalResult.OK)
+            if (result == ModalResult.Confirm)
             {
                 GeoSquad squad = new GeoSquad(ambushMission.GetDefaultDeploymentSetup(vehicle.Owner, vehicle));
                 ambushMission.Launch(squad);

@@ -186,7 +186,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
 
         void OnDualClassPickerClosed(Common.Utils.ModalResult res, SelectSpecializationDataBind.Data modalData)
         {
-            if (res == Common.Utils.ModalResult.Ok)
+            if (res == Common.Utils.ModalResult.Confirm)
             {
                 // The modal data is read after closing, so the choice comes from the same object
                 // passed to OpenModal.
@@ -216,7 +216,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
 
         private void ConfirmationHandler(Common.Utils.ModalResult res)
         {
-            if (res == Common.Utils.ModalResult.Ok)
+            if (res == Common.Utils.ModalResult.Confirm)
             {
                 _characterProgressionModule.BuyAbility();
                 // Buying commits at once, then both stat views are refreshed from the committed

@@ -42,7 +42,7 @@ namespace PhoenixPoint.Geoscape.Entities.Research.Requirement
                 // add several points.
                 if ((destroySiteRequirementDef.FactionDef == null || 
                      site.Owner.Def == destroySiteRequirementDef.FactionDef) &&
-                    (destroySiteRequirementDef.Type == GeoSiteType.Null ||
+                    (destroySiteRequirementDef.Type == GeoSiteType.None ||
                      destroySiteRequirementDef.Type == result.RelatedSite?.Type) && validByType)
                 {
                     UpdateProgress(1);

@@ -13,7 +13,7 @@ namespace PhoenixPoint.Geoscape.Entities.Research.Requirement
         /// </summary>
         public GeoFactionDef FactionDef;
         /// <summary>
-        /// GeoSiteType.Null matches any related site type.
+        /// GeoSiteType.None matches any related site type.
         /// </summary>
         public GeoSiteType Type;
         /// <summary>

@@ -42,10 +42,10 @@ namespace PhoenixPoint.Geoscape.Entities.Research.Requirement
 				alienTypeMatches = geoAlienBase?.AlienBaseTypeDef == _revealSiteDef.AlienBaseDef;
 			}
 			
-			// A null FactionDef or GeoSiteType.Any turns that filter off. Each matching inspection
+			// A null FactionDef or GeoSiteType.None turns that filter off. Each matching inspection
 			// adds 1 to progress.
 			if ((_revealSiteDef.FactionDef == null || site.Owner.Def == _revealSiteDef.FactionDef) &&
-				(_revealSiteDef.Type == GeoSiteType.Any || _revealSiteDef.Type == site.Type) && alienTypeMatches)
+				(_revealSiteDef.Type == GeoSiteType.None || _revealSiteDef.Type == site.Type) && alienTypeMatches)
 			{
 				UpdateProgress();
 			}

@@ -40,10 +40,10 @@ namespace PhoenixPoint.Geoscape.Entities.Research.Requirement
 				alienTypeMatches = geoAlienBase?.AlienBaseTypeDef == _visitSiteDef.AlienBaseDef;
 			}
 
-			// A null FactionDef or GeoSiteType.Any turns that filter off. Each matching visit adds
+			// A null FactionDef or GeoSiteType.None turns that filter off. Each matching visit adds
 			// 1 to progress.
 			if ((_visitSiteDef.FactionDef == null || site.Owner.Def == _visitSiteDef.FactionDef) &&
-				(_visitSiteDef.Type == GeoSiteType.Any || _visitSiteDef.Type == site.Type) && alienTypeMatches)
+				(_visitSiteDef.Type == GeoSiteType.None || _visitSiteDef.Type == site.Type) && alienTypeMatches)
 			{
 				UpdateProgress();
 			}

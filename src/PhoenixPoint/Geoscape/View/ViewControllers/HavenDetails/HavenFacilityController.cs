@@ -131,7 +131,7 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.HavenDetails
 
 		private void OnInfiltrateBriefResult(ModalResult result)
 		{
-			if (result == ModalResult.Ok)
+			if (result == ModalResult.Confirm)
 			{
 				// Ok with no mission picked does nothing and leaves the screen hidden.
 				if (_missionData.Result != null)
@@ -181,7 +181,7 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.HavenDetails
 
 		private void OnDefendZoneResult(ModalResult result)
 		{
-			if (result != ModalResult.Ok)
+			if (result != ModalResult.Confirm)
 			{
 				return;
 			}
