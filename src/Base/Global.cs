@@ -114,6 +114,18 @@ namespace Base
         }
 
         /// <summary>
+        /// Removes every entry that matches and returns how many were removed.
+        /// </summary>
+        public static int RemoveWhere<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, Func<KeyValuePair<TKey, TValue>, bool> predicate)
+        {
+            List<TKey> keys = dictionary.Where(predicate).Select(p => p.Key).ToList();
+            foreach (TKey key in keys) {
+                dictionary.Remove(key);
+            }
+            return keys.Count;
+        }
+
+        /// <summary>
         /// Keeps in the list only the items that match.
         /// </summary>
         public static void Filter<T>(this IList<T> list, Func<T, bool> predicate)

@@ -64,6 +64,11 @@ namespace Base
             return Global.WeightedRandomElement(list, weight, random ?? _random);
         }
 
+        public static T WeightedRandomElement<T>(this IEnumerable<T> items, Func<T, float> weight, Random random = null)
+        {
+            return Global.WeightedRandomElement(items.ToList(), weight, random ?? _random);
+        }
+
         #region Hierarchy
 
         public static Transform[] GetChildren(this Transform parent)

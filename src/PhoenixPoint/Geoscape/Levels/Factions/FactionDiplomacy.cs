@@ -52,7 +52,7 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
       PartyDiplomacyState state,
       bool limitMax = true)
     {
-      PartyDiplomacy.Relation relation = this.GetRelation((IDiplomaticPartyKey) otherFaction);
+      PartyDiplomacy.Relation relation = this.GetRelation((IDiplomaticParty) otherFaction);
       PartyDiplomacyStateEntry stateEntry = this.Def.GetStateEntry(state);
       // Read before MaxValue changes so the event can report the previous capped state.
       PartyDiplomacyState state1 = this.GetDiplomationStateEntry(relation.MaxValue).State;
@@ -94,7 +94,7 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
           GeoFaction faction = component.GetFaction(ppFactionDef);
           if (faction.Def.UpdateDiplomacyWithFactions)
           {
-            int num = this.GetDiplomacy((IDiplomaticPartyKey) faction) - faction.Diplomacy.GetDiplomacy((IDiplomaticPartyKey) factionForObjectives);
+            int num = this.GetDiplomacy((IDiplomaticParty) faction) - faction.Diplomacy.GetDiplomacy((IDiplomaticParty) factionForObjectives);
             if (num > 0)
             {
               int absoluteValue = Math.Abs(num);
