@@ -26,7 +26,12 @@ namespace PhoenixPoint.Tactical.Entities
             /// <summary>
             /// The portrait is not available. In this case, use the Avatars as portraits.
             /// </summary>
-            NoPortrait
+            NoPortrait,
+
+            /// <summary>
+            /// The portrait is a fixed image that is never replaced.
+            /// </summary>
+            Static
         }
 
         /// <summary>

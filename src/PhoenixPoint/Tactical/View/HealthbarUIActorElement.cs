@@ -237,7 +237,7 @@ namespace PhoenixPoint.Tactical.View
             _bodyState = base.Actor.GetComponent<CharacterBodyState>();
             if (_bodyState != null)
             {
-                ItemSlot[] healthSlots = _bodyState.GetHealthSlots();
+                ItemSlot[] healthSlots = _bodyState.GetHealthSlots().ToArray();
                 foreach (ItemSlot itemSlot in healthSlots)
                 {
                     // Every health slot is assumed to have both an armor and a health stat. Done
@@ -292,7 +292,7 @@ namespace PhoenixPoint.Tactical.View
             }
             if (_bodyState != null)
             {
-                ItemSlot[] healthSlots = _bodyState.GetHealthSlots();
+                ItemSlot[] healthSlots = _bodyState.GetHealthSlots().ToArray();
                 foreach (ItemSlot itemSlot in healthSlots)
                 {
                     itemSlot.GetArmor().StatChangeEvent -= OnBodyPartArmorChanged;
@@ -593,7 +593,7 @@ namespace PhoenixPoint.Tactical.View
             if (_bodyState != null)
             {
                 int num = 0;
-                ItemSlot[] healthSlots = _bodyState.GetHealthSlots();
+                ItemSlot[] healthSlots = _bodyState.GetHealthSlots().ToArray();
                 foreach (ItemSlot itemSlot in healthSlots)
                 {
                     StatusStat armor = itemSlot.GetArmor();

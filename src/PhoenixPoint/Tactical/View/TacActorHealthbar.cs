@@ -175,17 +175,17 @@ namespace PhoenixPoint.Tactical.View
 			this._status = actor.GetComponent<StatusComponent>();
 			if (this._status != null)
 			{
-				this.Health = this._status.GetStat("Health", null);
+				this.Health = this._status.GetStat("Health", null) as StatusStat;
 				if (this.Health != null)
 				{
 					this.Health.StatChangeEvent += this.OnHealthChanged;
 				}
-				this.WillPoints = this._status.GetStat("WillPoints", null);
+				this.WillPoints = this._status.GetStat("WillPoints", null) as StatusStat;
 				if (this.WillPoints != null)
 				{
 					this.WillPoints.StatChangeEvent += this.OnWillPointsChanged;
 				}
-				this.Armor = this._status.GetStat("Armor", null);
+				this.Armor = this._status.GetStat("Armor", null) as StatusStat;
 				this._status.OnStatusesChanged += this.OnStatusesChanged;
 			}
 			this._bodyState = actor.GetComponent<CharacterBodyState>();

@@ -16,6 +16,7 @@ using Base.Utils.Maths;
 using Base.View;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Entities;
+using PhoenixPoint.Common.Entities.Characters;
 using PhoenixPoint.Common.Game;
 using PhoenixPoint.Common.Levels.Params;
 using PhoenixPoint.Common.Utils;
@@ -447,7 +448,7 @@ namespace PhoenixPoint.Tactical.View
 			{
 				return true;
 			}
-			using (List<TacticalActor>.Enumerator enumerator = this.ViewerFaction.TacticalActors.GetEnumerator())
+			using (IEnumerator<TacticalActor> enumerator = this.ViewerFaction.TacticalActors.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using Base;
 using Base.Utils.Maths;
 
 namespace PhoenixPoint.Tactical.View

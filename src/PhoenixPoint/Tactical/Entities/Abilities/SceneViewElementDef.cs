@@ -16,6 +16,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
         public GroundMarkerType HoverMarker;
         public GroundMarkerType MovementPositionMarker;
         public GroundMarkerType LineToCursor;
+        public GroundMarkerType SelectedTargetMarker;
         public bool DrawCoverAtHoverMarker;
     }
 }

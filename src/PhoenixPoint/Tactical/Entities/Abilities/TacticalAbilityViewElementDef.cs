@@ -10,5 +10,22 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
     public class TacticalAbilityViewElementDef : ViewElementDef
     {
         public bool HideFromPassives;
+        /// <summary>
+        /// The ability is used without the confirmation button being shown.
+        /// </summary>
+        public bool HideConfirmationButton;
+        /// <summary>
+        /// The ability's button flashes in the abilities bar.
+        /// </summary>
+        public bool ShouldFlash;
+        /// <summary>
+        /// The ability is listed on the character status screen.
+        /// </summary>
+        public bool ShowInStatusScreen;
+        /// <summary>
+        /// The confirmation button texts of first-person multi-target selection, one for each point
+        /// to pick.
+        /// </summary>
+        public string[] MultiTargetSelectionButtonTexts;
     }
 }

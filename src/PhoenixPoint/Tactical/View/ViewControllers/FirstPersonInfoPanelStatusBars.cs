@@ -44,7 +44,7 @@ namespace PhoenixPoint.Tactical.View.ViewControllers
             // The displayed amount is rounded up, so 0.2 remaining health reads as 1 rather than
             // 0.
             HealthAmountText.text = Mathf.CeilToInt(HealthPrediction.CurrentValue).ToString();
-            HealthPrediction.UpdateValue(instant: false);
+            HealthPrediction.UpdateValue(showChange: true);
             StatusStat armor = _pointedBodyPart.GetArmor();
             ArmorPrediction.MaxValue = armor.Max.EndValue;
             ArmorPrediction.CurrentValue = armor.Value.EndValue;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Base.Utils.GameConsole;
 using PhoenixPoint.Common.View.ViewControllers;
 using PhoenixPoint.Tactical.Entities;
@@ -21,8 +22,8 @@ namespace PhoenixPoint.Tactical.View.ViewControllers
         public ActorClassIconElement[] ActorClassIconElements;
         public Text[] SoldierLevels;
         public GameObject[] MountedStates;
-        public UIActionPoints[] UIActionPoints;
-        public ValueBarElement[] WillPointsBar;
+        public List<UIActionPoints> UIActionPoints;
+        public List<ValueBarElement> WillPointsBar;
         public OffMapStatusDef OffMapStatusDef;
 
         public TacticalActor Actor => SoldierPortrait.Actor;

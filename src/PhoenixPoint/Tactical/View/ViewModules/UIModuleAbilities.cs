@@ -368,7 +368,7 @@ namespace PhoenixPoint.Tactical.View.ViewModules
     /// The RT hint and the d-pad hints are mutually exclusive with a gamepad. Without a gamepad,
     /// keyboard arrow hints show only when the RT mode is off.
     /// </summary>
-    public void ShowGamepadHints(bool enabled, bool showRtButton)
+    public void ShowGamepadHints(bool enabled, bool showRtButton = true)
     {
       if (enabled)
       {

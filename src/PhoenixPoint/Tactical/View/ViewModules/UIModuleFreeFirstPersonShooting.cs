@@ -643,7 +643,7 @@ namespace PhoenixPoint.Tactical.View.ViewModules
             else if (damageReceiver is IHighlightable)
             {
                 var item = damageReceiver as IHighlightable;
-                item.Highlight(highlight, friendly);
+                item.Highlight(highlight, friendly, false);
             }
             else
             {

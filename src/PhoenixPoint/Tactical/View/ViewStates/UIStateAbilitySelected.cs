@@ -138,16 +138,16 @@ public class UIStateAbilitySelected : TacticalViewState
 			}
 		}
 		GroundMarker selectionMarker = new GroundMarker(GroundMarkerType.FriendlySelection, _selectedAbility.TacticalActor.Pos + Vector3.up * Context.View.GroundMarkerVerticalOffset);
-		Context.View.Markers.AddGroundMarker(GroundMarkerGroup.Selection, selectionMarker, setActiveObject: false);
+		Context.View.Markers.AddGroundMarker(GroundMarkerGroup.Selection, selectionMarker, setPosition: false);
 		// The position is set again on the visual object because the marker was added with
-		// setActiveObject false.
+		// setPosition false.
 		selectionMarker.VisualObject.transform.position = _selectedAbility.TacticalActor.Pos + Vector3.up * Context.View.GroundMarkerVerticalOffset;
 		PlanarScrollCamera cameraOfType = Context.CameraDirector.Manager.GetCameraOfType<PlanarScrollCamera>();
 		if (cameraOfType != null)
 		{
 			cameraOfType.OnCameraChangeLevel += OnCameraLevelChanged;
 		}
-		_abilityConfirmationButtonModule.SetAbility(_selectedAbility, showAbilityInfo: true, !_selectedAbility.TacticalAbilityDef.ViewElementDef.HideConfirmationButton);
+		_abilityConfirmationButtonModule.SetAbility(_selectedAbility, true, !_selectedAbility.TacticalAbilityDef.ViewElementDef.HideConfirmationButton);
 		_abilityConfirmationButtonModule.OnAbilityConfirmed += AbilityConfirmed;
 		_navigationModule.SetVisibleButtons(UIModuleNavigation.CharacterSelectedButtons);
 		_navigationModule.OnButtonPress += OnNavigationButtonPress;
@@ -169,7 +169,7 @@ public class UIStateAbilitySelected : TacticalViewState
 		TacticalActorBase selectedTarget = _spottedEnemiesModule.SelectedTarget;
 		SetSelectedAbilityTargetIndex(0);
 		_spottedEnemiesModule.ResetTargetButtons();
-		_spottedEnemiesModule.ShowGamepadEnemyCycleButtons(show: false);
+		_spottedEnemiesModule.ShowGamepadEnemyCycleButtons(isShown: false);
 		if (_targetActors.Any())
 		{
 			if (_selectedAbility.TraitsToApply.Contains("heal"))
@@ -256,16 +256,16 @@ public class UIStateAbilitySelected : TacticalViewState
 		{
 			// The marker object is reused between selections and just hidden, so only one
 			// selected-target marker ever exists per state.
-			_selectedTargetMarker?.SetVisualObjectActive(show: false);
+			_selectedTargetMarker?.SetVisualObjectActive(active: false);
 		}
 		else if (SelectedAbilityTarget.Actor != null && _selectedAbility.SceneViewElement != null && _selectedAbility.SceneViewElement.Def != null && _selectedAbility.SceneViewElement.Def.SelectedTargetMarker != GroundMarkerType.None)
 		{
 			if (_selectedTargetMarker == null)
 			{
 				_selectedTargetMarker = new GroundMarker(_selectedAbility.SceneViewElement.Def.SelectedTargetMarker);
-				Context.View.Markers.AddGroundMarker(GroundMarkerGroup.Selection, _selectedTargetMarker, setActiveObject: false);
+				Context.View.Markers.AddGroundMarker(GroundMarkerGroup.Selection, _selectedTargetMarker, setPosition: false);
 			}
-			_selectedTargetMarker.SetVisualObjectActive(show: true);
+			_selectedTargetMarker.SetVisualObjectActive(active: true);
 			_selectedTargetMarker.VisualObject.transform.position = SelectedAbilityTarget.Actor.Pos;
 		}
 	}
@@ -289,7 +289,7 @@ public class UIStateAbilitySelected : TacticalViewState
 	{
 		foreach (IHighlightable item in _targetActors.OfType<IHighlightable>())
 		{
-			item.Highlight(highlight, withLabel: false, lockHighlight: highlight);
+			item.Highlight(highlight, false, highlight);
 		}
 	}
 
@@ -383,7 +383,7 @@ public class UIStateAbilitySelected : TacticalViewState
 			UIStateShoot state2 = null;
 			if (IsTargetingGround(shootAbility))
 			{
-				state2 = new UIStateShoot(ability, Context.View.SelectedActor);
+				state2 = new UIStateShoot(ability, Context.View.SelectedActor, null);
 			}
 			else
 			{
@@ -457,7 +457,7 @@ public class UIStateAbilitySelected : TacticalViewState
 		// The index is looked up in _targetActors but used on _abilityTargets, so the two only
 		// line up when every ability target has an actor, in the same order.
 		SetSelectedAbilityTargetIndex(_targetActors.IndexOf(actor));
-		actor.TacticalActorViewBase.DoCameraChase(force: false);
+		actor.TacticalActorViewBase.DoCameraChase(false);
 		ResetDamagePredictions();
 		if (SelectedAbilityTarget != null)
 		{
@@ -469,7 +469,7 @@ public class UIStateAbilitySelected : TacticalViewState
 	{
 		if (_selectedAbility.SimulatesDamage)
 		{
-			DamagePrediction predictionForTargetActor = Context.LevelController.SituationCache.GetPredictionForTargetActor(null, 0f, _selectedAbility.TacticalActorBase.Pos, target, ignoreVision: false, -1, _selectedAbility);
+			DamagePrediction predictionForTargetActor = Context.LevelController.SituationCache.GetPredictionForTargetActor(null, 0f, _selectedAbility.TacticalActorBase.Pos, target, false, -1, _selectedAbility);
 			// Predictions whose simulation count reaches DamageSimulationsLimit are not shown on
 			// the health bar.
 			if (predictionForTargetActor != null && predictionForTargetActor.Simulations < Context.View.DamageSimulationsLimit)
@@ -628,7 +628,7 @@ public class UIStateAbilitySelected : TacticalViewState
 	{
 		if (actor.IsDead)
 		{
-			actor.TacticalActorView.DoCameraChase(force: false);
+			actor.TacticalActorView.DoCameraChase(false);
 			return;
 		}
 		Context.View.SelectedActor = actor;
@@ -771,7 +771,7 @@ public class UIStateAbilitySelected : TacticalViewState
 
 	private void SwitchToCharacterSelectedState()
 	{
-		UIStateCharacterSelected state = new UIStateCharacterSelected(hideForceGround: false, showSelectedAbility: true);
+		UIStateCharacterSelected state = new UIStateCharacterSelected(false, true);
 		SwitchToState(state, StateStackAction.ClearStackAndPush);
 	}
 

@@ -1229,7 +1229,7 @@ namespace PhoenixPoint.Tactical.View.ViewStates
                     }
                     else
                     {
-                        ApplyStatusAbilityDef standByAbility = SharedData.GetSharedDataFromGame().GetSharedGameTags().StandByAbility;
+                        ApplyStatusAbilityDef standByAbility = SharedData.GetSharedDataFromGame().SharedGameTags.StandByAbility;
                         ApplyStatusAbility ability = SelectedCharacter.GetAbilityWithDef<ApplyStatusAbility>(standByAbility);
                         if (ability != null && ability.IsEnabled())
                         {
@@ -1270,7 +1270,7 @@ namespace PhoenixPoint.Tactical.View.ViewStates
                 }
                 else if (ev.Name == "SetEndTurnAbility")
                 {
-                    ApplyStatusAbilityDef standByAbilityDef = SharedData.GetSharedDataFromGame().GetSharedGameTags().StandByAbility;
+                    ApplyStatusAbilityDef standByAbilityDef = SharedData.GetSharedDataFromGame().SharedGameTags.StandByAbility;
                     ApplyStatusAbility apa = SelectedCharacter.GetAbilityWithDef<ApplyStatusAbility>(standByAbilityDef);
                     if (apa != null)
                     {
@@ -1505,7 +1505,7 @@ namespace PhoenixPoint.Tactical.View.ViewStates
             // The vertical offset is added before matching with a 0.2 tolerance, a wider tolerance
             // than the 0.1 used for clicks.
             Vector3 hoverPos = this._hoverSelection.ActionGridPos + Vector3.up * this.Context.View.GroundMarkerVerticalOffset;
-            ActorMoveAbility?.SceneViewElement.DrawHoverMarker(this.Context, hoverPos, SelectedCharacter.Pos);
+            ActorMoveAbility?.SceneViewElement.DrawHoverMarker(this.Context, hoverPos, SelectedCharacter.Pos, null);
             if (this.ValidMoves != null)
             {
 

@@ -137,11 +137,11 @@ namespace PhoenixPoint.Tactical.View.ViewStates
       // nothing is applied on exit.
       bool actionPointRequirementSatisfied = this.PrimaryActor.GetAbility<InventoryAbility>().ActionPointRequirementSatisfied;
       ((Component) this._soldierEquipModule.WarningMessage).gameObject.SetActive(!actionPointRequirementSatisfied);
-      this._soldierEquipModule.CloseButton.onClick.AddListener(new UnityAction(((TacticalViewState) this).SwitchToPreviousState));
+      this._soldierEquipModule.CloseButton.onClick.AddListener(new UnityAction(this.SwitchToPreviousState));
       ((Component) this._soldierEquipModule.ActionCostMessage).gameObject.SetActive(true);
       this.RefreshCostMessage();
       UIEventDef openInventory = this.Context.LevelController.SharedData.SharedSoundEvents.OpenInventory;
-      this.Context.Eventus.PlayEventDirect((BaseEventDef) openInventory, (object) ((Component) this._soldierEquipModule).gameObject);
+      this.Context.Eventus.PlayEventDirect((BaseEventDef) openInventory, ((Component) this._soldierEquipModule).gameObject);
     }
 
     private void InitInventory(bool initMenu)
@@ -170,7 +170,7 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 
     protected override void ExitState()
     {
-      this.Context.Eventus.PlayEventDirect((BaseEventDef) this.Context.LevelController.SharedData.SharedSoundEvents.CloseInventory, (object) ((Component) this._soldierEquipModule).gameObject);
+      this.Context.Eventus.PlayEventDirect((BaseEventDef) this.Context.LevelController.SharedData.SharedSoundEvents.CloseInventory, ((Component) this._soldierEquipModule).gameObject);
       this._soldierEquipModule.OnItemsSwapped -= new Action(this.ItemsSwappedHandler);
       this.EnableOverwatchEquipment(true);
       this._soldierEquipModule.Uninit();
@@ -204,7 +204,7 @@ namespace PhoenixPoint.Tactical.View.ViewStates
       ((Component) this._soldierEquipModule.StorageLabelTextComp).GetComponent<Localize>().enabled = true;
       ((Component) this._soldierEquipModule.WarningMessage).gameObject.SetActive(false);
       ((Component) this._soldierEquipModule.ActionCostMessage).gameObject.SetActive(false);
-      this._soldierEquipModule.CloseButton.onClick.RemoveListener(new UnityAction(((TacticalViewState) this).SwitchToPreviousState));
+      this._soldierEquipModule.CloseButton.onClick.RemoveListener(new UnityAction(this.SwitchToPreviousState));
     }
 
     private void EnableOverwatchEquipment(bool enable)

@@ -83,8 +83,8 @@ namespace PhoenixPoint.Tactical.View.ViewStates
             Context.View.MainUILayer.SetActiveState("AbilitySelected");
             Context.View.SetInputState("OverwatchAbilitySelected");
             Context.View.SetOverwatchVisuals(true, true, false);
-            _abilityConfirmationButtonModule.SetAbility(_overwatchAbility, autoConfirm: true,
-                setVisibility: !_overwatchAbility.TacticalAbilityDef.ViewElementDef.HideConfirmationButton);
+            _abilityConfirmationButtonModule.SetAbility(_overwatchAbility, true,
+                !_overwatchAbility.TacticalAbilityDef.ViewElementDef.HideConfirmationButton);
             // Every handler added here is removed in ExitState; keep the two lists paired or the
             // state keeps reacting after it is left.
             _abilityConfirmationButtonModule.OnAbilityConfirmed += AbilityConfirmed;
@@ -117,7 +117,7 @@ namespace PhoenixPoint.Tactical.View.ViewStates
         protected override void OnCancel()
         {
             base.OnCancel();
-            UIStateCharacterSelected state = new UIStateCharacterSelected(enteringByUser: false, enteringByBackCommand: true);
+            UIStateCharacterSelected state = new UIStateCharacterSelected(false, true);
             SwitchToState(state, StateStackAction.ClearStackAndPush);
         }
 

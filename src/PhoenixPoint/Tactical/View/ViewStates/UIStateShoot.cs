@@ -1321,6 +1321,11 @@ namespace PhoenixPoint.Tactical.View.ViewStates
             Context.View.ViewerFaction.RequestEndTurn();
         }
 
+        private void ShowOptions()
+        {
+            SwitchToState(new UIStateTacticalOptions(), StateStackAction.PushOnTop);
+        }
+
         private void SwitchToCharacterSelectedState()
         {
             UIStateCharacterSelected nextState = new UIStateCharacterSelected(false, true);
