@@ -128,6 +128,29 @@ namespace Base
             return last;
         }
 
+        public static T PopLast<T>(this IList<T> list)
+        {
+            return RemoveLast(list);
+        }
+
+        public static int RemoveWhere<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, Func<KeyValuePair<TKey, TValue>, bool> predicate)
+        {
+            List<TKey> keys = dictionary.Where(predicate).Select(pair => pair.Key).ToList();
+            foreach (TKey key in keys) {
+                dictionary.Remove(key);
+            }
+            return keys.Count;
+        }
+
+        /// <summary>
+        /// The items turned so that the one at index count comes first and the ones before it
+        /// follow the last.
+        /// </summary>
+        public static IEnumerable<T> RotateRight<T>(this IEnumerable<T> items, int count)
+        {
+            return items.Skip(count).Concat(items.Take(count));
+        }
+
         /// <summary>
         /// Grows or shrinks the list to the size; new places hold the fill value.
         /// </summary>
@@ -146,6 +169,21 @@ namespace Base
             int index = 0;
             foreach (T element in items) {
                 if (EqualityComparer<T>.Default.Equals(element, item)) {
+                    return index;
+                }
+                index++;
+            }
+            return -1;
+        }
+
+        /// <summary>
+        /// The index of the first item that matches, or -1.
+        /// </summary>
+        public static int IndexOf<T>(this IEnumerable<T> items, Func<T, bool> predicate)
+        {
+            int index = 0;
+            foreach (T element in items) {
+                if (predicate(element)) {
                     return index;
                 }
                 index++;
@@ -236,6 +274,14 @@ namespace Base
             return min + (float)random.NextDouble() * (max - min);
         }
 
+        /// <summary>
+        /// A whole number from min up to, but not including, max.
+        /// </summary>
+        public static int Range(Random random, int min, int max)
+        {
+            return random.Next(min, max);
+        }
+
         public static T Clamp<T>(T value, T min, T max) where T : IComparable<T>
         {
             return ClampHigh(ClampLow(value, min), max);
@@ -246,17 +292,17 @@ namespace Base
             return value.CompareTo(min) < 0 ? min : value;
         }
 
-        public static T ClampHigh<T>(T value, T max) where T : IComparable<T>
+        public static T ClampHigh<T>(this T value, T max) where T : IComparable<T>
         {
             return value.CompareTo(max) > 0 ? max : value;
         }
 
-        public static int IncRotate(int index, int count)
+        public static int IncRotate(this int index, int count)
         {
             return (index + 1) % count;
         }
 
-        public static int DecRotate(int index, int count)
+        public static int DecRotate(this int index, int count)
         {
             return (index - 1 + count) % count;
         }

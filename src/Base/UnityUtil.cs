@@ -22,7 +22,7 @@ namespace Base
         /// <summary>
         /// The object, or a real null for a destroyed one, so that ?. can be used on it.
         /// </summary>
-        public static T Ref<T>(T obj) where T : Object
+        public static T Ref<T>(this T obj) where T : Object
         {
             return obj != null ? obj : null;
         }

@@ -14,7 +14,7 @@ namespace Base.Input
         private static readonly List<CursorHandle> _active = new List<CursorHandle>();
 
         private readonly CursorLockMode? _lockMode;
-        private readonly bool? _visible;
+        private bool? _visible;
         private readonly int _priority;
 
         public CursorHandle(CursorLockMode? lockMode, bool? visible, int priority, bool active = false)
@@ -23,6 +23,23 @@ namespace Base.Input
             _visible = visible;
             _priority = priority;
             SetActive(active);
+        }
+
+        /// <summary>
+        /// Whether the cursor is shown while this handle decides it; null leaves it to the others.
+        /// </summary>
+        public bool? CursorVisible
+        {
+            get { return _visible; }
+            set { _visible = value; }
+        }
+
+        /// <summary>
+        /// Gives up this handle's say over the cursor until it is set active again.
+        /// </summary>
+        public void Release()
+        {
+            SetActive(false);
         }
 
         public void SetActive(bool active)

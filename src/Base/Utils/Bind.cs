@@ -12,5 +12,9 @@ namespace Base.Utils
     {
         public string Name;
         public bool BindByType;
+        /// <summary>
+        /// The object may be inactive when the fields are bound; Binder finds inactive objects too.
+        /// </summary>
+        public bool Disabled;
     }
 }

@@ -13,7 +13,7 @@ namespace Base.Utils
         /// The root defaults to the target's own game object when the target is a component.
         /// Fields whose object or component is not found are left as they are.
         /// </summary>
-        public static void BindFields(object target, GameObject root)
+        public static void BindFields(object target, GameObject root = null)
         {
             if (root == null && target is Component component) {
                 root = component.gameObject;

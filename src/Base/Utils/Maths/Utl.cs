@@ -14,15 +14,15 @@ namespace Base.Utils.Maths
         public static readonly Vector3 Vector3NaN = new Vector3(float.NaN, float.NaN, float.NaN);
         public static readonly Vector3 Vector3Epsilon = new Vector3(Epsilon, Epsilon, Epsilon);
 
-        public static bool Equals(float a, float b, float epsilon = Epsilon) => Mathf.Abs(a - b) <= epsilon;
-        public static bool Equals(Vector2 a, Vector2 b, float epsilon = Epsilon) => Equals(a.x, b.x, epsilon) && Equals(a.y, b.y, epsilon);
-        public static bool Equals(Vector3 a, Vector3 b, float epsilon = Epsilon) => Equals(a.x, b.x, epsilon) && Equals(a.y, b.y, epsilon) && Equals(a.z, b.z, epsilon);
+        public static bool Equals(this float a, float b, float epsilon = Epsilon) => Mathf.Abs(a - b) <= epsilon;
+        public static bool Equals(this Vector2 a, Vector2 b, float epsilon = Epsilon) => Equals(a.x, b.x, epsilon) && Equals(a.y, b.y, epsilon);
+        public static bool Equals(this Vector3 a, Vector3 b, float epsilon = Epsilon) => Equals(a.x, b.x, epsilon) && Equals(a.y, b.y, epsilon) && Equals(a.z, b.z, epsilon);
         public static bool IsZero(this float a, float epsilon = Epsilon) => Equals(a, 0f, epsilon);
         public static bool IsZero(this Vector3 a, float epsilon = Epsilon) => Equals(a, Vector3.zero, epsilon);
         public static bool GreaterThan(float a, float b, float epsilon = Epsilon) => a > b + epsilon;
         public static bool GreaterThanOrEqualTo(float a, float b, float epsilon = Epsilon) => a >= b - epsilon;
         public static bool LesserThan(float a, float b, float epsilon = Epsilon) => a < b - epsilon;
-        public static bool LesserThanOrEqualTo(float a, float b, float epsilon = Epsilon) => a <= b + epsilon;
+        public static bool LesserThanOrEqualTo(this float a, float b, float epsilon = Epsilon) => a <= b + epsilon;
 
         /// <summary>
         /// Every component of a is at most the same component of b.
@@ -72,6 +72,18 @@ namespace Base.Utils.Maths
         /// </summary>
         public static float Min(Vector2 v) => Mathf.Min(v.x, v.y);
         public static float Min(Vector3 v) => Mathf.Min(v.x, Mathf.Min(v.y, v.z));
+
+        /// <summary>
+        /// The mean of the points.
+        /// </summary>
+        public static Vector3 GetAverage(this Vector3[] points)
+        {
+            Vector3 sum = Vector3.zero;
+            foreach (Vector3 point in points) {
+                sum += point;
+            }
+            return sum / points.Length;
+        }
 
         public static float FloorToMultiple(this float v, float multipleOf) => Mathf.Floor(v / multipleOf) * multipleOf;
         public static float CeilToMultiple(this float v, float multipleOf) => Mathf.Ceil(v / multipleOf) * multipleOf;

@@ -26,7 +26,7 @@ namespace PhoenixPoint.Tactical.View
                 chargeIndexDelta = -1;
             }
 
-            EnsureActiveComponentsInContainer(transform, WeaponChargePrefab, burstSize, charge =>
+            UIUtil.EnsureActiveComponentsInContainer(transform, WeaponChargePrefab, burstSize, charge =>
             {
                 charge.SetFull(false);
                 if (chargeIndex <= chargesToDisplay - 1)

@@ -57,7 +57,7 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 				_apLeft = Mathf.RoundToInt(_dashAP);
 				// Shows "no AP" when both zones have zero width or both round to zero, which also
 				// covers a zero max AP producing NaN widths.
-				if ((Maths.Utl.Equals(MoveAndShootSpendable.sizeDelta.x, Vector2.zero.x) && Maths.Utl.Equals(DashSpendable.sizeDelta.x, Vector2.zero.x)) || (Mathf.Round(_dashAP) == 0f && Mathf.Round(_maxMoveAndActAP) == 0f))
+				if ((Base.Utils.Maths.Utl.Equals(MoveAndShootSpendable.sizeDelta.x, Vector2.zero.x) && Base.Utils.Maths.Utl.Equals(DashSpendable.sizeDelta.x, Vector2.zero.x)) || (Mathf.Round(_dashAP) == 0f && Mathf.Round(_maxMoveAndActAP) == 0f))
 				{
 					NoApLeft.gameObject.SetActive(value: true);
 				}
@@ -197,7 +197,7 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 				{
 					return;
 				}
-				if (Maths.Utl.IsNaN(selectionInfo.ActionGridPos))
+				if (Base.Utils.Maths.Utl.IsNaN(selectionInfo.ActionGridPos))
 				{
 					ActionPointsOfTracker.ClearVisuals();
 					return;

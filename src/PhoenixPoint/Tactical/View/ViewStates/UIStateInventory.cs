@@ -464,7 +464,7 @@ namespace PhoenixPoint.Tactical.View.ViewStates
       // "No cost" is shown when the ability would not charge or its fractional action point cost
       // is zero within 1e-5. Otherwise the label depends on whether the pending moves would be
       // charged.
-      if (!ability.ShouldApplyCosts((object) true) || Maths.Utl.IsZero(ability.FractActionPointCost, 1E-05f))
+      if (!ability.ShouldApplyCosts((object) true) || Base.Utils.Maths.Utl.IsZero(ability.FractActionPointCost, 1E-05f))
         component.SetTerm(this._soldierEquipModule.NoActioncostString.LocalizationKey);
       else if (this.ShouldApplyCosts())
         component.SetTerm(this._soldierEquipModule.StandardActioncostString.LocalizationKey);
