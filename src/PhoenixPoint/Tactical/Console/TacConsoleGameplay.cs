@@ -212,7 +212,7 @@ namespace PhoenixPoint.Tactical.Console
                 console.WriteLine(builder);
             }
         }
-        public static void WriteActorDetails(IConsole console, TacticalActorBase actor, string preffix)
+        public static void WriteActorDetails(IConsole console, TacticalActorBase actor, string preffix = "")
         {
             var writer = new StringWriter();
             actor.WriteDebugInfo(writer, preffix);

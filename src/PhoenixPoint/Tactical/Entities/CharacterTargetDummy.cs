@@ -463,7 +463,7 @@ namespace PhoenixPoint.Tactical.Entities
             }
         }
 
-        public void PlaceForIdle(Vector3 gridPos, bool calculateIdle, bool activateColliders)
+        public void PlaceForIdle(Vector3 gridPos, bool calculateIdle = true, bool activateColliders = true)
         {
             CoverPose coverPose;
 
@@ -594,7 +594,7 @@ namespace PhoenixPoint.Tactical.Entities
             }
         }
 
-        public void PlaceForCurrentPose(bool  activateColliders)
+        public void PlaceForCurrentPose(bool  activateColliders = true)
         {
             if (_replicationNeeded)
             {

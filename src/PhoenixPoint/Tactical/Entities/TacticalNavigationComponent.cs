@@ -633,7 +633,7 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 		{
 			// Breaking a window reveals the actor's location to every faction, but only once no
 			// matter how many panes broke.
-			TacticalFactionVision.IncrementKnownCounterToAll(TacticalActor, KnownState.Located, 1, forceIncrease: true);
+			TacticalFactionVision.IncrementKnownCounterToAll(TacticalActor, KnownState.Located, 1, true);
 		}
 	}
 
@@ -669,7 +669,7 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 			{
 				slidingDoor.Open(this, false);
 				// Each door opened reveals the actor's location once more.
-				TacticalFactionVision.IncrementKnownCounterToAll(TacticalActor, KnownState.Located, 1, forceIncrease: true);
+				TacticalFactionVision.IncrementKnownCounterToAll(TacticalActor, KnownState.Located, 1, true);
 			}
 		}
 	}

@@ -166,7 +166,7 @@ namespace PhoenixPoint.Tactical.Entities
             return tacticalAbilityTarget;
         }
 
-        public bool GetBestShootPositionFor(Vector3 actorPos, Weapon weapon, TacticalAbilityTarget target, out Vector3 shootPos, bool horizontalRangeOnly, bool simulation)
+        public bool GetBestShootPositionFor(Vector3 actorPos, Weapon weapon, TacticalAbilityTarget target, out Vector3 shootPos, bool horizontalRangeOnly, bool simulation = false)
         {
             shootPos = Utl.Vector3NaN;
 

@@ -545,7 +545,7 @@ public class TacticalFactionVision : IDebugInfoWriter
 	/// <summary>
 	/// Factions with no living TacticalActor are skipped.
 	/// </summary>
-	public static void IncrementKnownCounterToAll(TacticalActorBase actor, KnownState type, int counterValue, bool notifyChange)
+	public static void IncrementKnownCounterToAll(TacticalActorBase actor, KnownState type = KnownState.Located, int counterValue = 1, bool notifyChange = true)
 	{
 		TacticalLevelController level = GameUtl.LevelComponentOf<TacticalLevelController>(actor.gameObject);
 		foreach (TacticalFaction faction in level.Factions)
@@ -557,7 +557,7 @@ public class TacticalFactionVision : IDebugInfoWriter
 		}
 	}
 
-	public static void ForgetForAll(TacticalActorBase actor, bool skipOwnFaction)
+	public static void ForgetForAll(TacticalActorBase actor, bool skipOwnFaction = false)
 	{
 		TacticalLevelController level = GameUtl.LevelComponentOf<TacticalLevelController>(actor.gameObject);
 		foreach (TacticalFaction faction in level.Factions)

@@ -887,7 +887,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
             return (action) => WaitingForCameraBlendingAction(actionFunc, action);
         }
 
-        public void PlayAction(Func<PlayingAction, IEnumerator<NextUpdate>> action, object parameter)
+        public void PlayAction(Func<PlayingAction, IEnumerator<NextUpdate>> action, object parameter = null)
         {
             if (FumbledAction)
             {
@@ -1083,7 +1083,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
             }
         }
 
-        public IEnumerator<NextUpdate> Execute(object parameter)
+        public IEnumerator<NextUpdate> Execute(object parameter = null)
         {
             Activate(parameter);
             // If activation finished or never started playing, nothing is awaited.
@@ -1094,7 +1094,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
             yield break;
         }
 
-        public NextUpdate ExecuteAndWait(object parameter)
+        public NextUpdate ExecuteAndWait(object parameter = null)
         {
             Activate(parameter);
             if (IsExecuting)

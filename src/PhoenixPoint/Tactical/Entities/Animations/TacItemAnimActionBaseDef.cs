@@ -26,7 +26,7 @@ namespace PhoenixPoint.Tactical.Entities.Animations
 		/// <summary>
 		/// Same as TryGetAnimAction but logs an error when nothing matches; it still returns null.
 		/// </summary>
-		public T GetAnimAction<T>(TacticalItem source, object context) where T : TacItemAnimActionBaseDef
+		public T GetAnimAction<T>(TacticalItem source, object context = null) where T : TacItemAnimActionBaseDef
 		{
 			T val = TryGetAnimAction<T>(source, context);
 			if (val == null)
@@ -36,7 +36,7 @@ namespace PhoenixPoint.Tactical.Entities.Animations
 			return val;
 		}
 
-		public T TryGetAnimAction<T>(TacticalItem source, object context) where T : TacItemAnimActionBaseDef
+		public T TryGetAnimAction<T>(TacticalItem source, object context = null) where T : TacItemAnimActionBaseDef
 		{
 			// The array order sets priority: the first action of type T whose Match accepts wins,
 			// so catch-all entries belong last.

@@ -294,7 +294,7 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
             return num;
         }
 
-        public Vector3 TargetPosition(TacticalAbilityTarget target, Vector3 projectileOrigin, bool simulation)
+        public Vector3 TargetPosition(TacticalAbilityTarget target, Vector3 projectileOrigin, bool simulation = false)
         {
             // Ground-targeting weapons and targets with no actor aim straight at the chosen
             // position.
@@ -931,7 +931,7 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
 
         protected bool CheckShootTarget(TacticalAbilityTarget testedTarget, Vector3 shooterPos, bool horizontalRangeOnly)
         {
-            return TacticalActor.TacticalPerception.GetBestShootPositionFor(shooterPos, this, testedTarget, out testedTarget.ShootFromPos, horizontalRangeOnly, exactTarget: true);
+            return TacticalActor.TacticalPerception.GetBestShootPositionFor(shooterPos, this, testedTarget, out testedTarget.ShootFromPos, horizontalRangeOnly, simulation: true);
         }
 
         public void PrepareToShootCameraAndObstructs(TacticalAbilityTarget targetData)

@@ -36,7 +36,7 @@ namespace PhoenixPoint.Tactical.Eventus.Contexts
       TacticalActor senderActor,
       TacticalActor targetActor,
       Transform targetTransform,
-      TacticalAbilityTarget abilityTarget)
+      TacticalAbilityTarget abilityTarget = null)
     {
       this.Sender = (object) senderActor;
       this.Actor = targetActor;
