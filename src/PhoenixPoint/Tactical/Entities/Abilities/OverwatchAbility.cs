@@ -3,6 +3,7 @@ using Base.Core;
 using Base.Entities;
 using Base.Entities.Statuses;
 using Base.Utils.Maths;
+using Base.Defs;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Tactical.Entities.Statuses;
 using PhoenixPoint.Tactical.Entities.Weapons;

@@ -11,6 +11,7 @@ using Base.UI;
 using Base.UI.MessageBox;
 using Base.Utils;
 using Base.Utils.Maths;
+using Base.Defs;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.UI;
 using PhoenixPoint.Common.Utils;

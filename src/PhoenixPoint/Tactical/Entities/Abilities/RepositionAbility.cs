@@ -26,7 +26,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 		{
 			get
 			{
-				return base.Def<RepositionAbilityDef>();
+				return this.Def<RepositionAbilityDef>();
 			}
 		}
 

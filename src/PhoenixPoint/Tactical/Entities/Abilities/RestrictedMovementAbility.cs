@@ -14,7 +14,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 		{
 			get
 			{
-				return base.Def<RestrictedMovementAbilityDef>();
+				return this.Def<RestrictedMovementAbilityDef>();
 			}
 		}
 

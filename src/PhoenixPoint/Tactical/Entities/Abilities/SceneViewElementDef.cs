@@ -7,6 +7,8 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 {
     /// <summary>
     /// Which ground markers an ability's scene view element draws; None draws no marker of that kind.
+    /// Markers of an ability marked DisplayOnlyOnHoverAndSelection show only while it is hovered or
+    /// selected.
     /// </summary>
     [CreateAssetMenu(fileName = "SceneViewElementDef", menuName = "Defs/UI/SceneViewElementDef")]
     [DefTarget(typeof(SceneViewElement))]
@@ -18,5 +20,6 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
         public GroundMarkerType LineToCursor;
         public GroundMarkerType SelectedTargetMarker;
         public bool DrawCoverAtHoverMarker;
+        public bool DisplayOnlyOnHoverAndSelection;
     }
 }

@@ -4,12 +4,16 @@ using UnityEngine;
 namespace PhoenixPoint.Tactical.Entities.Abilities
 {
     /// <summary>
-    /// How an ability is shown; a passive ability can be left out of the passives list.
+    /// How an ability is shown: a passive ability can be left out of the passives list, and an
+    /// ability can still be shown when the actor lacks its equipment, traits or required abilities.
     /// </summary>
     [CreateAssetMenu(fileName = "TacticalAbilityViewElementDef", menuName = "Defs/UI/TacticalAbilityViewElementDef")]
     public class TacticalAbilityViewElementDef : ViewElementDef
     {
         public bool HideFromPassives;
+        public bool DisplayWithEquipmentMismatch;
+        public bool DisplayWithTraitMismatch;
+        public bool DisplayWithRequiredAbilitiesMissing;
         /// <summary>
         /// The ability is used without the confirmation button being shown.
         /// </summary>

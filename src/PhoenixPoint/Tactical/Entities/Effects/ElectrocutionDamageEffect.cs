@@ -1,4 +1,5 @@
 using Base.Entities.Effects;
+using Base.Defs;
 using PhoenixPoint.Tactical.Entities.Equipments;
 using System.Collections;
 using System.Collections.Generic;

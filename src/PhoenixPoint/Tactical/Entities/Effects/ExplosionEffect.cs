@@ -5,6 +5,7 @@ using Base.Entities;
 using Base.Entities.Effects;
 using Base.Levels;
 using Base.UI;
+using Base.Defs;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.Entities.Addons;
 using PhoenixPoint.Tactical.Entities.Weapons;

@@ -2,6 +2,7 @@ using System.Linq;
 using Base.Entities.Abilities;
 using Base.Entities.Statuses;
 using Base.Serialization.General;
+using Base.Defs;
 using PhoenixPoint.Tactical.Entities.Abilities;
 using UnityEngine;
 

@@ -27,7 +27,7 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 	[SerializeType(InheritCustomCreateFrom = typeof(TacStatus))]
 	public class MountedStatus : TacStatus
 	{
-		public MountedStatusDef MountedStatusDef => Def<MountedStatusDef>();
+		public MountedStatusDef MountedStatusDef => this.Def<MountedStatusDef>();
 
 		public VehicleComponent Vehicle => VehicleActorBase.Vehicle;
 
@@ -176,7 +176,7 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 	[SerializeType(InheritCustomCreateFrom = typeof(MountedStatus))]
 	public class OffMapStatus : MountedStatus
 	{
-		public OffMapStatusDef OffMapStatusDef => Def<OffMapStatusDef>();
+		public OffMapStatusDef OffMapStatusDef => this.Def<OffMapStatusDef>();
 
 		/// <summary>
 		/// Selection colliders are turned off after the mounted setup, so an off-map unit cannot be
@@ -212,7 +212,7 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 	[SerializeType(InheritCustomCreateFrom = typeof(TacStatus))]
 	public class OnActorDeathEffectStatus : TacStatus
 	{
-		public OnActorDeathEffectStatusDef OnActorDeathEffectStatusDef => Def<OnActorDeathEffectStatusDef>();
+		public OnActorDeathEffectStatusDef OnActorDeathEffectStatusDef => this.Def<OnActorDeathEffectStatusDef>();
 
 		public Effect Effect { get; private set; }
 
@@ -323,7 +323,7 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 
 		public static bool DebugOverwatch = false;
 
-		public OverwatchStatusDef OverwatchStatusDef => Def<OverwatchStatusDef>();
+		public OverwatchStatusDef OverwatchStatusDef => this.Def<OverwatchStatusDef>();
 
 		public void OnDetach(Addon addon)
 		{
@@ -507,7 +507,7 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 
 		private bool _doNotRecoverThisTurn;
 
-		public PanicStatusDef PanicStatusDef => Def<PanicStatusDef>();
+		public PanicStatusDef PanicStatusDef => this.Def<PanicStatusDef>();
 
 		[SerializeMember]
 		public PanicState State { get; private set; }

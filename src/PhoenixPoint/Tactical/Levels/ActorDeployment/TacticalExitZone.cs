@@ -39,7 +39,7 @@ namespace PhoenixPoint.Tactical.Levels.ActorDeployment
 		{
 			get
 			{
-				return base.Def<TacticalExitZoneDef>();
+				return this.Def<TacticalExitZoneDef>();
 			}
 		}
 
