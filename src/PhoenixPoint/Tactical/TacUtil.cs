@@ -202,7 +202,7 @@ namespace PhoenixPoint.Tactical
 			return @param?.Predictor != null;
 		}
 
-		public static EffectTarget GetActorEffectTarget(TacticalActorBase actor, object param = null)
+		public static EffectTarget GetActorEffectTarget(this TacticalActorBase actor, object param = null)
 		{
 			EffectTarget target = new EffectTarget();
 

@@ -737,7 +737,7 @@ namespace PhoenixPoint.Tactical.Entities
 			MultiEffectDef multiEffectDef = extractFromEffect as MultiEffectDef;
 			if (multiEffectDef != null)
 			{
-				using (IEnumerator<EffectDef> enumerator = multiEffectDef.EffectDefs.GetEnumerator())
+				using (IEnumerator<EffectDef> enumerator = multiEffectDef.EffectDefs.AsEnumerable().GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{

@@ -10,13 +10,13 @@ namespace PhoenixPoint.Tactical.Entities
 {
     using Path = System.Collections.Generic.List<PathPointInfo>;
 
-    public class PathExecUtil
+    public static class PathExecUtil
     {
         /// <summary>
         /// A negative toPoint measures the whole path. With points at 0, 3 and 7 along a line,
         /// GetLength(points, 1) gives 3 and the default gives 7.
         /// </summary>
-        public static float GetLength(Path points, int toPoint = -1)
+        public static float GetLength(this Path points, int toPoint = -1)
         {
             toPoint = toPoint < 0 ? points.Count - 1 : toPoint;
             float length = 0f;
@@ -29,7 +29,7 @@ namespace PhoenixPoint.Tactical.Entities
         /// Maps a distance along the nodes' cumulative distances onto a geometric length along the
         /// points. It assumes points and nodes are indexed alike.
         /// </summary>
-        public static float DistanceToLength(List<PathNode> pathNodes, Path points, float distance)
+        public static float DistanceToLength(this List<PathNode> pathNodes, Path points, float distance)
         {
             if (pathNodes.Count <= 1)
             {
@@ -43,7 +43,7 @@ namespace PhoenixPoint.Tactical.Entities
             return GetLengthToPoint(points, segmentIndex) + timeAlpha * (points[segmentIndex + 1].Position - points[segmentIndex].Position).magnitude;
         }
 
-        public static float LengthToDistance(List<PathNode> pathNodes, Path points, float length)
+        public static float LengthToDistance(this List<PathNode> pathNodes, Path points, float length)
         {
             if (pathNodes.Count <= 1)
             {
@@ -61,9 +61,9 @@ namespace PhoenixPoint.Tactical.Entities
             return Mathf.LerpUnclamped(pathNodes[seg].CumulativeDistance, pathNodes[seg + 1].CumulativeDistance, ratio);
         }
 
-        public static float GetLengthToPoint(Path points, int index) => GetLength(points, index);
+        public static float GetLengthToPoint(this Path points, int index) => GetLength(points, index);
 
-        public static float GetDistanceToPoint(List<PathNode> nodes, int index) => nodes[index].CumulativeDistance;
+        public static float GetDistanceToPoint(this List<PathNode> nodes, int index) => nodes[index].CumulativeDistance;
 
         public static float GetSegDuration(Path points, int segment, Animator animator, AnimationInfos animInfos)
         {
@@ -89,7 +89,7 @@ namespace PhoenixPoint.Tactical.Entities
         /// Out of range, this clamps to the first or last point. Beyond the end, seg is set to the
         /// last point index rather than to a segment index.
         /// </summary>
-        public static Vector3 LerpInPoints(Path points, float distOnPath, out int seg, out float ratioInSegment)
+        public static Vector3 LerpInPoints(this Path points, float distOnPath, out int seg, out float ratioInSegment)
         {
             Vector3 pos = Vector3.zero;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using Base;
 using Base.Cameras;
@@ -27,6 +28,7 @@ using PhoenixPoint.Tactical.Entities.Weapons;
 using PhoenixPoint.Tactical.Levels;
 using PhoenixPoint.Tactical.Levels.Mist;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace PhoenixPoint.Tactical.Entities
 {
@@ -215,7 +217,7 @@ namespace PhoenixPoint.Tactical.Entities
 		public bool IsTouchingVoxel(TacticalVoxelType voxelType, Vector3? pos = null, List<TacticalVoxel> outTouchedVoxels = null)
 		{
 			Bounds size = GetBounds(pos);
-			TacticalVoxel[] voxels = TacActorBase.TacticalLevel.VoxelMatrix.GetVoxels(size);
+			TacticalVoxel[] voxels = TacActorBase.TacticalLevel.VoxelMatrix.GetVoxels(size).ToArray();
 
 			for (int i = 0; i < voxels.Length; ++i)
 			{
@@ -261,7 +263,7 @@ namespace PhoenixPoint.Tactical.Entities
 				var zNormal = new Vector3(0, 0, Mathf.Sign(targetDir.z));
 				CoverInfo zCoverInfo = TacMap.GetCoverInfoInDirection(actorPos, zNormal, Height);
 
-				// Relies on CoverInfo.Type being ordered so that a higher value means more cover.
+				// Relies on CoverType being ordered so that a higher value means more cover.
 				if (xCoverInfo.CoverType > zCoverInfo.CoverType)
 				{
 					return xNormal;
@@ -270,7 +272,7 @@ namespace PhoenixPoint.Tactical.Entities
 				{
 					return zNormal;
 				}
-				else if (xCoverInfo.CoverType != CoverInfo.Type.None)
+				else if (xCoverInfo.CoverType != CoverType.None)
 				{
 					return xNormal;
 				}

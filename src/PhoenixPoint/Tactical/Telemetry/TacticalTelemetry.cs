@@ -38,7 +38,7 @@ namespace PhoenixPoint.Tactical.Telemetry
             Dictionary<TacticalActor, float> damageDealtByActor = new Dictionary<TacticalActor, float>();
             Dictionary<TacticalActor, float> damageReceivedByActor = new Dictionary<TacticalActor, float>();
             Dictionary<TacticalActor, float> healingByActor = new Dictionary<TacticalActor, float>();
-            using (List<TacticalActor>.Enumerator enumerator = playerFaction.TacticalActors.GetEnumerator())
+            using (IEnumerator<TacticalActor> enumerator = playerFaction.TacticalActors.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {

@@ -38,7 +38,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
         /// Passive and ActorEnterPlay statuses go on the owner once, when the ability is added, not
         /// on any later event.
         /// </summary>
-        public bool ShouldApplyOnAdding => ApplyStatusAbilityDef.StatusApplicationTrigger == StatusApplicationTrigger.Passive
+        public bool ShouldApplyOnAdding => ApplyStatusAbilityDef.StatusApplicationTrigger == StatusApplicationTrigger.AbilityAdded
                                            || ApplyStatusAbilityDef.StatusApplicationTrigger == StatusApplicationTrigger.ActorEnterPlay;
 
 

@@ -254,7 +254,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 				if (bodyPart.OwnerItem.IsVisible
 					&& bodyPart.BodyPartAspectDef.Group == BodyPartGroup.Upper)
 				{
-					Rigidbody[] partRigidbodies = bodyPart.OwnerItem.GetAllComponents<Rigidbody>();
+					Rigidbody[] partRigidbodies = bodyPart.OwnerItem.GetAllComponents<Rigidbody>().ToArray();
 					foreach (Rigidbody rigidbody in partRigidbodies)
 					{
 						rigidbody.AddForce(impactForce);

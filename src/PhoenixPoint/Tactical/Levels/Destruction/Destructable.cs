@@ -301,7 +301,7 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 			DestructableMaterialDef materialDef = this.MaterialDef;
 			if (spawnFx && materialDef)
 			{
-				IList<Vector2Int> list = this._doomedTiles.ToList<Vector2Int>().Shuffle<Vector2Int>();
+				IList<Vector2Int> list = this._doomedTiles.ToList<Vector2Int>().Shuffle<Vector2Int>().ToList();
 				// The number of debris effects is one per 16 tiles, but at least 2 and never more
 				// than the tile count. For example, 40 tiles give 2, 64 give 4, and 1 gives 1.
 				int num2 = Mathf.Min(Mathf.Max(list.Count / 16, 2), list.Count);

@@ -124,7 +124,7 @@ namespace PhoenixPoint.Tactical.Levels.Missions
 						{
 							if (!tacticalFaction2.HasFactionEffect((TacticalFactionEffect e) => e.TacticalFactionEffectDef == factionEffectDef))
 							{
-								TacticalFactionEffect.ApplyToFaction(tacticalFaction2.Repo, factionEffectDef, tacticalFaction2, null, false);
+								TacticalFactionEffect.ApplyToFaction(tacticalFaction2.Repo, factionEffectDef, tacticalFaction2);
 							}
 						}
 					}

@@ -325,7 +325,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 			return actor.ActorAnimActions.ActiveNavigationClips.TurnSequence.HasAllAnimations;
 		}
 
-		public static bool UsesTurnAnimations(TacticalActor actor)
+		public static bool UsesTurnAnimations(this TacticalActor actor)
 		{
 			return UsesPartialTurnSequenceAnims(actor) || UsesFullTurnSequenceAnims(actor);
 		}

@@ -85,7 +85,7 @@ namespace PhoenixPoint.Tactical.Levels.TacticalLevelLights
 			{
 				_tacLevel.ActorMovedInNewTileEvent += PlayerControlledActorMoved;
 				_tacLevel.ActorEnteredPlayEvent += OnActorEnteredPlay;
-				TacticalActorBase[] actors = _tacLevel.Map.GetActors<TacticalActorBase>();
+				TacticalActorBase[] actors = _tacLevel.Map.GetActors<TacticalActorBase>().ToArray();
 				foreach (TacticalActorBase tacticalActorBase in actors)
 				{
 					OnActorEnteredPlay(tacticalActorBase);
