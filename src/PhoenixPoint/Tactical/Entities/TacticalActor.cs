@@ -260,7 +260,7 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		// becomes 8 of 16.
 		float ratio = CharacterStats.ActionPoints.Ratio;
 		UpdateStats();
-		CharacterStats.ActionPoints.Set(ratio * (float)CharacterStats.ActionPoints.Max, invokeCallback: true);
+		CharacterStats.ActionPoints.Set(ratio * (float)CharacterStats.ActionPoints.Max, triggerStatChangeEvent: true);
 	}
 
 	/// <summary>
@@ -1240,7 +1240,7 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		// handler, and the below-zero status is applied.
 		if (unclampedValue < -1E-05f)
 		{
-			CharacterStats.WillPoints.Set(0f, invokeCallback: false);
+			CharacterStats.WillPoints.Set(0f, triggerStatChangeEvent: false);
 			if ((Object)TacticalActorDef.BelowZeroWillPointsStatus != (Object)null)
 			{
 				Status.ApplyStatus(TacticalActorDef.BelowZeroWillPointsStatus, this);
@@ -1734,7 +1734,7 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 					Vector3 position = new Vector3(-999f, -199f, -999f);
 					SetPosition(position);
 					TacticalActorView.RequestForceHidden();
-					TacticalPerception.SetInteractable(isInteractable: false);
+					TacticalPerception.SetInteractable(interactable: false);
 					Debug.Log("Teleporting dead body far far away: " + this, this);
 				}
 			}

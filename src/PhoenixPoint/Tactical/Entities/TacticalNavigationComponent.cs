@@ -856,7 +856,7 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 	{
 		if (!NavigationSettings.SkipUncarveOnStart)
 		{
-			yield return Timing.Call(NavObstacleEnable(value: false));
+			yield return Timing.Call(NavObstacleEnable(enable: false));
 		}
 		TacticalPathRequest pr = (TacticalPathRequest)CurrentPath;
 		while (Animator.IsInTransition(0))
@@ -885,7 +885,7 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 				}
 				else if (Mathf.Abs(Vector3.Dot(point.Position - nextPoint.Position, Vector3.up)) > 1f)
 				{
-					demolitionComponent.SetEnabled(value: false);
+					demolitionComponent.SetEnabled(enabled: false);
 				}
 				else
 				{

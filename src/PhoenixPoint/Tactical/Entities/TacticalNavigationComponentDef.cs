@@ -140,7 +140,7 @@ namespace PhoenixPoint.Tactical.Entities
             // worked out.
             using (new MultiForceDummyTargetableLock(TacActor.Map.GetActors<TacticalActor>()))
             {
-                IEnumerable<TacticalActorBase> enemyActors = TacActor.TacticalFaction.Vision.GetKnownActors(KnownState.Revealed, FactionRelation.Enemy, aggregatedVision: false);
+                IEnumerable<TacticalActorBase> enemyActors = TacActor.TacticalFaction.Vision.GetKnownActors(KnownState.Revealed, FactionRelation.Enemy);
                 foreach (TacticalActorBase enemyActor in enemyActors)
                 {
                     if (!(enemyActor is TacticalActor) && !(enemyActor is StructuralTarget))
@@ -484,7 +484,7 @@ namespace PhoenixPoint.Tactical.Entities
 
             coverPose = new CoverPose { GridPos = gridPos };
             Vector3 targetDir = Vector3.zero;
-            List<CoverInfo> coversAround = TacMap.GetCoversAround(gridPos, Height, horCheck: true);
+            List<CoverInfo> coversAround = TacMap.GetCoversAround(gridPos, Height, true);
             if (enemy != null)
             {
                 targetDir = (enemy.GetActorPosition() - gridPos).GetYFlatDirection();

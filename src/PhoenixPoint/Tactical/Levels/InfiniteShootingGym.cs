@@ -71,7 +71,7 @@ public class InfiniteShootingGym : MonoBehaviour, ILevelStateListener
 					{
 						// Tops up only the missing charges, e.g. max 8 with 3 left gives 5.
 						int amount = ammo.ParentItem.ItemDef.ChargesMax - ammo.CurrentCharges;
-						item.Equipments.SelectedWeapon.CommonItemData.Ammo.ReloadCharges(amount, reloadRegeneration: false);
+						item.Equipments.SelectedWeapon.CommonItemData.Ammo.ReloadCharges(amount);
 					}
 				}
 			}

@@ -243,7 +243,7 @@ public class TacticalNavLinkCreator : MonoBehaviour, ILevelStateListener
 					Vector3 point = tileHit.Point;
 					// Search radius is twice the agent radius, but at least 1.
 					float radius = 2f * Mathf.Max(0.5f, INavMesh.GetNavSettings(navLinksOfAgent.NavAgentName).AgentRadius);
-					foreach (Vector3 tilePosition in TacticalMap.GetAdjacentUnitPositions(tileHit.Point, excludeDiagonals: false, radius))
+					foreach (Vector3 tilePosition in TacticalMap.GetAdjacentUnitPositions(tileHit.Point, true, radius))
 					{
 						_adjacentTileCast.Ray.origin = tilePosition + _tileCastVerticalOffset;
 						_adjacentTileCast.Ray.direction = Vector3.down;
@@ -323,7 +323,7 @@ public class TacticalNavLinkCreator : MonoBehaviour, ILevelStateListener
 		_tileCast.FilterPredicate = (CastResult result) => _map.ValidPosition(result.Point, areas, validPositionMaxDistance);
 		_adjacentTileCast.MaxDistance = bounds.max.y - bounds.min.y;
 		// Neighbour tiles skip the tile positioning check.
-		_adjacentTileCast.FilterPredicate = (CastResult result) => _map.ValidPosition(result.Point, areas, validPositionMaxDistance, checkTilePositioning: false);
+		_adjacentTileCast.FilterPredicate = (CastResult result) => _map.ValidPosition(result.Point, areas, validPositionMaxDistance);
 		// Nearest hit first, so Results[0] is the highest floor under the neighbour.
 		_adjacentTileCast.SetOrderByDistance();
 		_capsuleCast.LayerMask = (int)UnityLayers.FloorWallsAll;

@@ -153,7 +153,7 @@ namespace PhoenixPoint.Tactical.Tutorial
 			yield return _timing.Call(WaitForActorSelected(_pxAssault0));
 
 			OpenPopup(PopupData.MovementAndActionPoints);
-			yield return _timing.Call(WaitForMoveAbility(_pxAssault0, PxPosition1.position, ignoreFPS: true, remaining0Actions: true));
+			yield return _timing.Call(WaitForMoveAbility(_pxAssault0, PxPosition1.position));
 
 			OpenPopup(PopupData.NormalShooting);
 
@@ -170,7 +170,7 @@ namespace PhoenixPoint.Tactical.Tutorial
 			alienFaction.EnqueueForcedAIAction(CreateAttackForcedAIAction(_alnGunner0.Pos, _alnGunner0, _pxAssault1, GunWeaponTagDef));
 			OpenPopup(PopupData.EndTurn);
 
-			yield return _timing.Call(WaitForEndTurn(getToEnemyAfter: true));
+			yield return _timing.Call(WaitForEndTurn());
 			ClosePopup();
 
 			yield return _timing.Call(WaitForFactionTurn(alienFaction));
@@ -183,16 +183,16 @@ namespace PhoenixPoint.Tactical.Tutorial
 			yield return _timing.Call(WaitForPopupManualClose());
 
 			OpenPopup(PopupData.Cover);
-			yield return _timing.Call(WaitForMoveAbility(_pxAssault1, PxPosition2.position, ignoreFPS: true, remaining0Actions: true));
+			yield return _timing.Call(WaitForMoveAbility(_pxAssault1, PxPosition2.position));
 
 			OpenPopup(PopupData.FreeAimShooting);
-			yield return _timing.Call(WaitForShootAbilityFPS(_pxAssault1, _alnGunner0, PxPosition0.position, enemyHasToDie: true));
+			yield return _timing.Call(WaitForShootAbilityFPS(_pxAssault1, _alnGunner0, PxPosition0.position, targetDies: true));
 
 			ClosePopup();
 
-			yield return _timing.Call(WaitForMoveAbility(_pxAssault1, PxPosition3.position, ignoreFPS: true, remaining0Actions: true));
+			yield return _timing.Call(WaitForMoveAbility(_pxAssault1, PxPosition3.position));
 			yield return _timing.Call(WaitForActorSelected(_pxAssault0));
-			yield return _timing.Call(WaitForMoveAbility(_pxAssault0, PxPosition4.position, ignoreFPS: true, remaining0Actions: true));
+			yield return _timing.Call(WaitForMoveAbility(_pxAssault0, PxPosition4.position));
 
 			// The three brawler moves are queued before the turn ends, so they run on the next
 			// alien turn.

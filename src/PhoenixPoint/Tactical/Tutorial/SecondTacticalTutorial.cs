@@ -308,18 +308,18 @@ public class SecondTacticalTutorial : TacticalTutorial
         inventoryModule.CloseButton.GetComponent<PhoenixGeneralButton>().SetInteractable(false);
 
         OpenPopup(PopupData.TakeMedkit);
-        SetAllInventorySlotsEnabledAndCompatible(enabled: false, compatibleOnly: false);
+        SetAllInventorySlotsEnabledAndCompatible(false, false);
         // First() throws if storage holds no medkit. The chest contents must include one.
         UIInventorySlot medkitSlot = inventoryModule.StorageList.Slots.First(s => s.Item?.ItemDef == MedkitDef);
         medkitSlot.ShowCompatibilityIndicator(true);
-        SetInventorySlotEnabled(medkitSlot, enabled: true);
+        SetInventorySlotEnabled(medkitSlot, true);
         // The empty ready slots are captured before the medkit is moved, so its indicators can be
         // cleared below.
         List<UIInventorySlot> emptyReadySlots = inventoryModule.ReadyList.Slots.Where(s => s.Empty).ToList();
         foreach (UIInventorySlot readySlot in emptyReadySlots)
         {
             readySlot.ShowCompatibilityIndicator(true);
-            SetInventorySlotEnabled(readySlot, enabled: true);
+            SetInventorySlotEnabled(readySlot, true);
         }
 
         ICommonItem medkitItem = medkitSlot.Item;
@@ -331,7 +331,7 @@ public class SecondTacticalTutorial : TacticalTutorial
         }
 
         OpenPopup(PopupData.TakeGrenade);
-        SetAllInventorySlotsEnabledAndCompatible(enabled: false, compatibleOnly: false);
+        SetAllInventorySlotsEnabledAndCompatible(false, false);
         medkitSlot.ShowCompatibilityIndicator(false);
         foreach (UIInventorySlot readySlot in emptyReadySlots)
         {
@@ -340,13 +340,13 @@ public class SecondTacticalTutorial : TacticalTutorial
 
         UIInventorySlot grenadeSlot = inventoryModule.StorageList.Slots.First(s => s.Item?.ItemDef == GrenadeDef);
         grenadeSlot.ShowCompatibilityIndicator(true);
-        SetInventorySlotEnabled(grenadeSlot, enabled: true);
+        SetInventorySlotEnabled(grenadeSlot, true);
         // The empty slots are queried again, since the medkit now fills one of them.
         emptyReadySlots = inventoryModule.ReadyList.Slots.Where(s => s.Empty).ToList();
         foreach (UIInventorySlot readySlot in emptyReadySlots)
         {
             readySlot.ShowCompatibilityIndicator(true);
-            SetInventorySlotEnabled(readySlot, enabled: true);
+            SetInventorySlotEnabled(readySlot, true);
         }
 
         ICommonItem grenadeItem = grenadeSlot.Item;
@@ -355,7 +355,7 @@ public class SecondTacticalTutorial : TacticalTutorial
             yield return NextUpdate.NextFrame;
         }
 
-        SetAllInventorySlotsEnabledAndCompatible(enabled: false, compatibleOnly: true);
+        SetAllInventorySlotsEnabledAndCompatible(false, true);
         grenadeSlot.ShowCompatibilityIndicator(false);
         foreach (UIInventorySlot readySlot in emptyReadySlots)
         {

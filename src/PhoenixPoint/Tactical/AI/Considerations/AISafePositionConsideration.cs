@@ -77,7 +77,7 @@ namespace PhoenixPoint.Tactical.AI.Considerations
             foreach (var enemy in targetActor.TacticalFaction.AIBlackboard.GetEnemies(targetActor.AIActor.GetEnemyMask(Def.EnemyMask)))
             {
                 enemies++;
-                if ((tacticalTarget.Pos - enemy.Pos).sqrMagnitude < visionRangeSqr && TacticalFactionVision.CheckVisibleLineBetweenActors(enemy, enemy.Pos, targetActor, calculateCover: true, mapCenteredInPosition))
+                if ((tacticalTarget.Pos - enemy.Pos).sqrMagnitude < visionRangeSqr && TacticalFactionVision.CheckVisibleLineBetweenActors(enemy, enemy.Pos, targetActor, checkAllPoints: true, mapCenteredInPosition))
                 {
                     notMyCells++;
                     var direction = enemy.Pos - tacticalTarget.Pos;

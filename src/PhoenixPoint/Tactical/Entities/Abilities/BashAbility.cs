@@ -426,7 +426,7 @@ public class BashAbility : TacticalAbility, IDamageDealer, IAttackAbility
 			ActivateEquipmentClips(BashEquipment);
 			actorAnimAction.SubAnimParam.SetAnimatorParam(BashEquipment.SideAnimator);
 		}
-		yield return Timing.Call(DoActionAnimation(mirror: false));
+		yield return Timing.Call(DoActionAnimation(false));
 		Transform weaponTrail = Equipment?.FindTransform(BashAbilityDef.WeaponTrailExtPoint);
 		if ((bool)weaponTrail)
 		{

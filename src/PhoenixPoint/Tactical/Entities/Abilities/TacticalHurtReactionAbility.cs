@@ -114,7 +114,7 @@ public class TacticalHurtReactionAbility : TacticalAbility, IEventfulAbility
 			{
 				yield return NextUpdate.NextFrame;
 			}
-			yield return Timing.Call(base.TacticalActor.TacticalLevel.WaitWhileExecutingAbilitiesCrt(this, waitForPatrol: true));
+			yield return Timing.Call(base.TacticalActor.TacticalLevel.WaitWhileExecutingAbilitiesCrt(this, true));
 		}
 		// Waiting on other abilities can take many frames, so the actor's state is checked a
 		// second time.

@@ -52,7 +52,7 @@ public class ThrowTurretAbility : DeployTurretAbility
 		{
 			// Poses the target dummy at the throw event of the clip, facing the target, so the gun
 			// point gives the real release position for that direction.
-			base.TacticalActor.TargetDummy.PlaceForClip(animAction.Clip, ThrowActorAbilityDef.ThrowEventName, hideActor: false, base.TacticalActor.Pos, Quaternion.LookRotation(target.PositionToApply - base.TacticalActor.Pos));
+			base.TacticalActor.TargetDummy.PlaceForClip(animAction.Clip, ThrowActorAbilityDef.ThrowEventName, false, base.TacticalActor.Pos, Quaternion.LookRotation(target.PositionToApply - base.TacticalActor.Pos));
 			Vector3 position = gunPointTransform.position;
 			Trajectory trajectory = CreateTrajectory(position, target.PositionToApply);
 			bool obstructed = false;

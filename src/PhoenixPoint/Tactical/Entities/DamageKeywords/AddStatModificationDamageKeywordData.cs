@@ -65,7 +65,7 @@ namespace PhoenixPoint.Tactical.Entities.DamageKeywords
 
         protected DamageAccumulation.TargetData GenerateTargetData(IDamageReceiver recv)
         {
-            return new DamageAccumulation.TargetData(recv, this._accum.Source, new List<StatModification>(), statusApply: null);
+            return new DamageAccumulation.TargetData(recv, this._accum.Source, new List<StatModification>(), statuses: null);
         }
 
         protected virtual bool ConditionsMet(DamageAccumulation.TargetData data)

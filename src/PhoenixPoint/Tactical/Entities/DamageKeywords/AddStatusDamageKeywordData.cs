@@ -84,7 +84,7 @@ namespace PhoenixPoint.Tactical.Entities.DamageKeywords
 
         protected DamageAccumulation.TargetData GenerateTargetData(IDamageReceiver recv)
         {
-            return new DamageAccumulation.TargetData(recv, this._accum.Source, statusApply: new System.Collections.Generic.List<StatusApplication>());
+            return new DamageAccumulation.TargetData(recv, this._accum.Source, statuses: new System.Collections.Generic.List<StatusApplication>());
         }
 
         protected virtual bool ConditionsMet(DamageAccumulation.TargetData data)

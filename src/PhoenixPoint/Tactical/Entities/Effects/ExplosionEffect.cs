@@ -202,7 +202,7 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 		/// </summary>
 		public override void ApplyToSingleTarget(EffectTarget multiTarget, EffectTarget singleTarget)
 		{
-			DamageAccumulation damageAccumulation = ((this._payload != null) ? new DamageAccumulation(this._payload, (Source ?? this), this._payloadDamage, useMaxDamage: true) : new DamageAccumulation(this.DamageEffectDef, (object)this));
+			DamageAccumulation damageAccumulation = ((this._payload != null) ? new DamageAccumulation(this._payload, (Source ?? this), this._payloadDamage) : new DamageAccumulation(this.DamageEffectDef, (object)this));
 			foreach (DamageAccumulation.TargetData allActorStatusAccumulation in this._damageAccum.GetAllActorStatusAccumulations())
 			{
 				damageAccumulation.AddGeneratedTarget(allActorStatusAccumulation, DamageAccumulation.AdditionMode.AlwaysAdd);

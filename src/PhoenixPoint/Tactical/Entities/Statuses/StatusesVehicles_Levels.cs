@@ -105,7 +105,7 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 			if (TacticalActor.IsAlive)
 			{
 				TacticalActor.TacticalNav.SetShouldCarveNavMesh(shouldCarve: true);
-				TacticalActor.TacticalPerception.SetInteractable(isInteractable: true);
+				TacticalActor.TacticalPerception.SetInteractable(interactable: true);
 			}
 			Vehicle.RemovePassenger(TacticalActor);
 			base.OnUnapply();

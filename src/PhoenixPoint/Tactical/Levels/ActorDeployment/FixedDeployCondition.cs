@@ -69,8 +69,8 @@ namespace PhoenixPoint.Tactical.Levels.ActorDeployment
                 data.InstanceData,
                 data.DeploymentTags,
                 FixedData.ForceSpawnAt,
-                canFailToSpawn: FixedData.CanFailToSpawn,
-                argParams: "fixed deploy condition for faction " + this.DeployZone.TacticalFaction.TacticalFactionDef.name) != null;
+                canFail: FixedData.CanFailToSpawn,
+                requester: "fixed deploy condition for faction " + this.DeployZone.TacticalFaction.TacticalFactionDef.name) != null;
         }
 
         public override bool HasFinishedDeploying()

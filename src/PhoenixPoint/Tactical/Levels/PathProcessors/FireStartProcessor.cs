@@ -51,7 +51,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 				bool flag = false;
 				// Preferred: full turn-in-place clips, only when the angle passes the 10 degree
 				// check and points could be built.
-				if (PathProcessorUtils.UsesFullTurnSequenceAnims(Actor) && PathProcessorUtils.AngleAllowsTurnInPlace(Actor.transform.forward, targetDir, 10f) && PathProcessorUtils.GetTurnInPlacePoints(Actor, position, Actor.transform.forward, targetDir, segment, out var points, isSnap: false))
+				if (PathProcessorUtils.UsesFullTurnSequenceAnims(Actor) && PathProcessorUtils.AngleAllowsTurnInPlace(Actor.transform.forward, targetDir, 10f) && PathProcessorUtils.GetTurnInPlacePoints(Actor, position, Actor.transform.forward, targetDir, segment, out var points))
 				{
 					PathRequest.AddPathPointInfos(points);
 					flag = true;

@@ -240,7 +240,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 			if (PathProcessorUtils.UsesTurnAnimations(Actor))
 			{
 				GetFacingVectorsFromPath(segment, out var init, out newFacing);
-				if (PathProcessorUtils.AngleAllowsTurnInPlace(init, newFacing, 10f) && PathProcessorUtils.GetTurnInPlacePoints(Actor, Path[segment].Position, init, newFacing, segment, out points, isSnap: false))
+				if (PathProcessorUtils.AngleAllowsTurnInPlace(init, newFacing, 10f) && PathProcessorUtils.GetTurnInPlacePoints(Actor, Path[segment].Position, init, newFacing, segment, out points))
 				{
 					return true;
 				}
@@ -334,7 +334,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 				}
 				else if (IsSprintStopOrSkid(segment, flag, out var skid2))
 				{
-					PathPointInfo sprintLoopPoint4 = PathProcessorUtils.GetSprintLoopPoint(Path[segment].Position, segment, Actor, runAnims.Loop, stopReason, segLoop, addFirstPoint: false);
+					PathPointInfo sprintLoopPoint4 = PathProcessorUtils.GetSprintLoopPoint(Path[segment].Position, segment, Actor, runAnims.Loop, stopReason, segLoop);
 					list.Add(sprintLoopPoint4);
 					PathPointInfo pathPointInfo4 = FitRunStopOrSkid(stop, animInfo, info, skid2, Path[segment].Position, Path[segment + 1].Position, segment, runAnims.Stop, stopReason, segStop);
 					list.Add(pathPointInfo4);

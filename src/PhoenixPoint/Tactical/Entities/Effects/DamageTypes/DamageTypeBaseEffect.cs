@@ -118,7 +118,7 @@ namespace PhoenixPoint.Tactical.Entities.Effects.DamageTypes
         protected DamageAccumulation CreateDamageAccumulation(DamagePayload payload, object source, float damage)
         {
             // Accumulations made here are always in keyword flow.
-            return new DamageAccumulation(payload, source, damage, keywordFlow: true);
+            return new DamageAccumulation(payload, source, damage, useKeywords: true);
         }
 
         protected void AssignDamageAccumulationToTarget(EffectTarget target)
