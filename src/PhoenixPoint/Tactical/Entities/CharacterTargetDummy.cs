@@ -204,7 +204,7 @@ namespace PhoenixPoint.Tactical.Entities
 
                     // The prototype is the source slot at the same index; the key is the dummy
                     // slot, which matches the lookup in OnVisualsCreated.
-                    damageTracker.SetPrototype(sourceAddon.ProvidedSlots.ElementAt(i), _actorTracker.Tracker);
+                    damageTracker.SetPrototype((IDamageReceiver)sourceAddon.ProvidedSlots.ElementAt(i), _actorTracker.Tracker);
                     damageTracker.OverrideTarget(sourceSlot);
 
                     _trackers.Add(sourceSlot, damageTracker);
@@ -244,7 +244,7 @@ namespace PhoenixPoint.Tactical.Entities
             {
                 var tracker = new DamageTracker();
 
-                tracker.SetPrototype(sourceAddon, null);
+                tracker.SetPrototype((IDamageReceiver)sourceAddon, null);
                 tracker.OverrideTarget(targetAddon);
 
                 // Add throws if the same addon gets visuals twice without OnVisualsDestroying

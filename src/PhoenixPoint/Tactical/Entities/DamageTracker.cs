@@ -129,7 +129,7 @@ public class DamageTracker : IDamageReceiver
     public StatChangeTracker ArmorTracker { get; private set; }
 
 
-    public void SetPrototype(IDamageReceiver prototype, DamageTracker parent)
+    public void SetPrototype(IDamageReceiver prototype, DamageTracker parent = null)
     {
         this.Prototype = prototype;
         Parent = parent;

@@ -689,7 +689,7 @@ namespace PhoenixPoint.Tactical.Entities
 			this.Animator = base.GetComponentInChildren<Animator>();
 			if (this.Animator != null)
 			{
-				this.Animator.gameObject.AddComponent<RootMotion>();
+				this.Animator.gameObject.AddComponent<Base.Utils.Animations.RootMotion>();
 				this.Animator.cullingMode = AnimatorCullingMode.CullUpdateTransforms;
 				this.AnimEvents = this.Animator.gameObject.AddComponent<AnimEventReceiver>();
 			}

@@ -285,7 +285,7 @@ namespace PhoenixPoint.Tactical.Entities
                         // The target is copied before the damage receiver is swapped for the
                         // dummy's addon, so the caller's target keeps its real receiver.
                         targetVariant = new TacticalAbilityTarget(target);
-                        targetVariant.DamageReceiver = targetDummy.GetDummyAddonRepresentation(targetAddon);
+                        targetVariant.DamageReceiver = (IDamageReceiver)targetDummy.GetDummyAddonRepresentation(targetAddon);
                     }
                 }
             }

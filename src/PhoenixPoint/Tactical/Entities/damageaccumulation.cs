@@ -522,7 +522,7 @@ namespace PhoenixPoint.Tactical.Entities
 			}
 		}
 
-		public bool AddTargetStatus(IDamageReceiver target, StatusDef statusDef, int tacStatusValue, TargetData data = null, object customSource = null, object customStatusTarget = null)
+		public bool AddTargetStatus(IDamageReceiver target, StatusDef statusDef, int tacStatusValue = 1, TargetData data = null, object customSource = null, object customStatusTarget = null)
         {
 			var targetActor = target.GetActor();
 			if (targetActor == null)

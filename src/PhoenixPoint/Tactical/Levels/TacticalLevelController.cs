@@ -1228,7 +1228,7 @@ namespace PhoenixPoint.Tactical.Levels
             // shoot pose, so their transforms can be looked up once before firing.
             IEnumerable<string> shotOrigins = (from x in tacticalActor.ActorAnimActions.GetAnimAction<TacActorShootAnimActionDef>(shootContext).ShootPose.events
                                                where x.functionName == "OnAnimEvent" && x.stringParameter.StartsWith("ShootShot", StringComparison.OrdinalIgnoreCase)
-                                               select x.GetEventStringParams().FirstOrDefault<string>() into x
+                                               select AnimEventReceiver.GetEventStringParams(x).FirstOrDefault<string>() into x
                                                where x != null
                                                select x).Distinct<string>();
             foreach (string origin in shotOrigins)
@@ -1530,7 +1530,7 @@ namespace PhoenixPoint.Tactical.Levels
                     }
                     // Waits for the next shot event, for up to 10 seconds.
                     yield return timing.Call(shotQueue.WaitEventPresent(10f), null);
-                    string[] array = shotQueue.Events.Last<AnimationEvent>().GetEventStringParams();
+                    string[] array = AnimEventReceiver.GetEventStringParams(shotQueue.Events.Last<AnimationEvent>());
                     string projectileOrigin = weaponPayload.ProjectileOrigin;
                     // A shot event with exactly one parameter overrides the payload's projectile
                     // origin.

@@ -249,7 +249,7 @@ namespace PhoenixPoint.Tactical.UI
 			return (currentAnimatorStateInfo.loop || normalizedTime > 1f) && animator.IsInTransition(0);
 		}
 
-		public static float GetCurrentAnimTime(Animator animator)
+		public static float GetCurrentAnimTime(this Animator animator)
 		{
 			if (!animator.enabled)
 			{

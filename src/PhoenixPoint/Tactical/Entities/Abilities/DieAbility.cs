@@ -251,7 +251,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			{
 				return false;
 			}
-			int roll = base.TacticalActorBase.SharedData.Random.Range(0, 100);
+			int roll = base.TacticalActorBase.SharedData.Random.Next(0, 100);
 			bool shouldDestroy = roll < item.TacticalItemDef.DestroyOnActorDeathPerc;
 			if (shouldDestroy)
 			{

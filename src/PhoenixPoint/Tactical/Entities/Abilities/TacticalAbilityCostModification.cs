@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using PhoenixPoint.Common.Entities.GameTags;
 using PhoenixPoint.Common.Entities.GameTagsTypes;
 using UnityEngine;
