@@ -27,7 +27,7 @@ namespace Base.Core {
             return gameGo != null ? gameGo.GetComponent<T>() : null;
         }
 
-        public static Level LevelComponentOf(GameObject obj) {
+        public static Level LevelComponentOf(this GameObject obj) {
             return Game()?.GetComponent<Game>().GetContainingLevel(obj);
         }
 

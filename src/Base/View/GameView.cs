@@ -127,9 +127,9 @@ namespace Base.View
 		public void OnLevelStateChanged(Level level, Level.State prevState, Level.State newState)
 		{
 			if (newState == Level.State.Loading)
-				level.WaitFor(LoadLayersCrt(), loadingPriority: -500);
+				level.WaitFor(LoadLayersCrt(), priority: -500);
 			else if (newState == Level.State.Unloading)
-				level.WaitFor(UnloadLayersCrt(), loadingPriority: 0);
+				level.WaitFor(UnloadLayersCrt(), priority: 0);
 
 			// Leaving Playing disables the state machine and clears input sets before cleanup
 			// runs.

@@ -78,6 +78,14 @@ namespace Base.Utils.Dbg
         /// <summary>
         /// Forgets every context, as when the debug tools shut down.
         /// </summary>
+        /// <summary>
+        /// Forgets this context.
+        /// </summary>
+        public void Release()
+        {
+            _contexts.Remove(this);
+        }
+
         public static void ReleaseAll()
         {
             _contexts.Clear();

@@ -70,8 +70,14 @@ namespace Base.Utils.Maths
         /// <summary>
         /// The smallest component.
         /// </summary>
-        public static float Min(Vector2 v) => Mathf.Min(v.x, v.y);
-        public static float Min(Vector3 v) => Mathf.Min(v.x, Mathf.Min(v.y, v.z));
+        public static float Min(this Vector2 v) => Mathf.Min(v.x, v.y);
+        public static float Min(this Vector3 v) => Mathf.Min(v.x, Mathf.Min(v.y, v.z));
+
+        /// <summary>
+        /// The largest component.
+        /// </summary>
+        public static int Max(this Vector3Int v) => Mathf.Max(v.x, Mathf.Max(v.y, v.z));
+        public static float Max(this Vector3 v) => Mathf.Max(v.x, Mathf.Max(v.y, v.z));
 
         public static float FloorToMultiple(this float v, float multipleOf) => Mathf.Floor(v / multipleOf) * multipleOf;
         public static float CeilToMultiple(this float v, float multipleOf) => Mathf.Ceil(v / multipleOf) * multipleOf;
@@ -82,12 +88,10 @@ namespace Base.Utils.Maths
 
         public static float Sqr(this float v) => v * v;
 
-        public static AABB ToAABB(this Bounds bounds) => new AABB(bounds.min, bounds.max);
-
-        public static Vector3 FloorToMultiple(Vector3 v, Vector3 multipleOf) =>
+        public static Vector3 FloorToMultiple(this Vector3 v, Vector3 multipleOf) =>
             new Vector3(FloorToMultiple(v.x, multipleOf.x), FloorToMultiple(v.y, multipleOf.y), FloorToMultiple(v.z, multipleOf.z));
 
-        public static Vector3 CeilToMultiple(Vector3 v, Vector3 multipleOf) =>
+        public static Vector3 CeilToMultiple(this Vector3 v, Vector3 multipleOf) =>
             new Vector3(CeilToMultiple(v.x, multipleOf.x), CeilToMultiple(v.y, multipleOf.y), CeilToMultiple(v.z, multipleOf.z));
 
         public static Rect MinMaxRect(Vector2 min, Vector2 max) => Rect.MinMaxRect(min.x, min.y, max.x, max.y);
@@ -112,6 +116,17 @@ namespace Base.Utils.Maths
         /// <summary>
         /// Numbers the indices of the bounds, max counted in, x first, then y, then z.
         /// </summary>
+        /// <summary>
+        /// Whether the index lies on an outer face of the bounds, max counted in.
+        /// </summary>
+        public static bool OnBorder(this BoundsInt bounds, Vector3Int ind) =>
+            ind.x == bounds.min.x || ind.x == bounds.max.x || ind.y == bounds.min.y || ind.y == bounds.max.y || ind.z == bounds.min.z || ind.z == bounds.max.z;
+
+        /// <summary>
+        /// Whether the inner bounds lie wholly in the outer ones, max counted in.
+        /// </summary>
+        public static bool Contains(this BoundsInt outer, BoundsInt inner) => outer.ContainsClosed(inner.min) && outer.ContainsClosed(inner.max);
+
         public static int Vector2LinearIndex(this BoundsInt bounds, Vector3Int ind)
         {
             Vector3Int size = bounds.max - bounds.min + Vector3Int.one;

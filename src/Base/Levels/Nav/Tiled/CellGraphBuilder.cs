@@ -274,7 +274,7 @@ namespace Base.Levels.Nav.Tiled {
                 // Directions are scaled to world units, so (1, 0, 0) becomes (NodeSize.x, 0, 0).
                 // GetPrimaryDirectionInt reverses this by dividing by the cell size and rounding.
                 var dir = v.ToVector3().Mul(CellGraph.NodeSize);
-                if (vectors.Any(v => (-v).Equals(dir, 1e-05f))) continue;
+                if (vectors.Any(v => Utl.Equals(-v, dir, 1e-05f))) continue;
                 vectors.Add(dir);
             }
 

@@ -9,6 +9,8 @@ namespace Base.Levels.Nav.Tiled
     {
         [DbgContextField]
         public bool GenerationRays;
+        [DbgContextField]
+        public bool DrawCellDirections;
 
         public DbgContextCellGraph(DbgContext parent, string name, bool enableDraw = false) : base(parent, name, enableDraw)
         {

@@ -63,7 +63,7 @@ namespace Base.Levels.Nav.Tiled
             _surfaceAreas = areas;
         }
 
-        public NodeAreas GetAreas(AreasType type, NodeObstacle obstacleToIgnore)
+        public NodeAreas GetAreas(AreasType type, NodeObstacle obstacleToIgnore = null)
         {
             switch (type)
             {

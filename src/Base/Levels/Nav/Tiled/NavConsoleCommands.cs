@@ -81,7 +81,7 @@ namespace Base.Levels.Nav.Tiled
             var objects = new ByRef<System.Collections.Generic.IEnumerable<object>>();
             var res = new ByRef<bool>();
             yield return Timing.Current.Call(pdata.WithRecord(SaveName, PlatformData.OpenMode.Read,
-                (stream) => serializationCmp.Serializer.Read(objects, new TimeSlice(100000), Path.GetExtension(SaveName), stream), res));
+                (stream) => serializationCmp.Serializer.Read(objects, new TimeSlice(100000), Path.GetExtension(SaveName), stream, false), res));
             var loaded = objects.Value.ToList();
             // Loaded objects are split by type, and anything else in the record is ignored.
             var nodes = loaded.OfType<GraphNode>().ToList();
