@@ -20,7 +20,8 @@ namespace Base.UI
         None,
         Vertical,
         Horizontal,
-        Grid
+        Grid,
+        Dynamic
     }
 
     /// <summary>
