@@ -86,7 +86,7 @@ namespace Base.UI
         /// Exit and enter events are queued and raised only after the stack and state callbacks are
         /// done, so handlers see the final stack.
         /// </summary>
-        public void SwitchToState(IState<TContext> state, StateStackAction stackAction)
+        public void SwitchToState(IState<TContext> state, StateStackAction stackAction = StateStackAction.PushOnTop)
         {
             if (state == null)
             {

@@ -140,7 +140,7 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 
 		private GeoPhoenixFacility PlaceFacility(PhoenixFacilityDef facilityDef, Vector2Int position, PhoenixBaseLayoutRotation rotation = PhoenixBaseLayoutRotation.Rot0)
 		{
-			GeoPhoenixFacility geoPhoenixFacility = Layout.PlaceFacility(facilityDef, position, addFacility: false, rotation);
+			GeoPhoenixFacility geoPhoenixFacility = Layout.PlaceFacility(facilityDef, position, false, rotation);
 			InitFacility(geoPhoenixFacility);
 			return geoPhoenixFacility;
 		}
@@ -163,7 +163,7 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 			{
 				instance.OnResourcesTaken(facilityDef.ResourceCost, "Build");
 			}
-			GeoPhoenixFacility geoPhoenixFacility = Layout.PlaceFacility(facilityDef, position, addFacility: true, rotation);
+			GeoPhoenixFacility geoPhoenixFacility = Layout.PlaceFacility(facilityDef, position, true, rotation);
 			InitFacility(geoPhoenixFacility);
 			geoPhoenixFacility.FacilityUnderConstruction();
 			if (geoPhoenixFacility.CanBePowered && geoPhoenixFacility.Def.PowerCost <= Stats.RemainingPower)
