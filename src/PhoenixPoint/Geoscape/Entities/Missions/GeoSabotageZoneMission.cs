@@ -16,7 +16,6 @@ using PhoenixPoint.Geoscape.Levels.Factions;
 using PhoenixPoint.Tactical.Entities.Effects;
 using PhoenixPoint.Tactical.Entities.Statuses;
 using PhoenixPoint.Tactical.Levels;
-using MissionUtil = PhoenixPoint.Common.Levels.Missions.MissionUtil;
 
 namespace PhoenixPoint.Geoscape.Entities.Missions
 {

@@ -10,7 +10,6 @@ using PhoenixPoint.Geoscape.Entities.DifficultySystem;
 using PhoenixPoint.Geoscape.Entities.Sites;
 using PhoenixPoint.Geoscape.Levels;
 using PhoenixPoint.Tactical.Levels;
-using MissionUtil = PhoenixPoint.Common.Levels.Missions.MissionUtil;
 using System.Collections.Generic;
 using PhoenixPoint.Geoscape.Entities.Research;
 using PhoenixPoint.Common.Levels.Params;

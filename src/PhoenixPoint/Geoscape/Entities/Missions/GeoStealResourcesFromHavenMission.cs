@@ -15,7 +15,6 @@ using PhoenixPoint.Geoscape.Levels;
 using PhoenixPoint.Tactical.Entities.Equipments;
 using PhoenixPoint.Tactical.Entities.Statuses;
 using PhoenixPoint.Tactical.Levels;
-using MissionUtil = PhoenixPoint.Common.Levels.Missions.MissionUtil;
 
 namespace PhoenixPoint.Geoscape.Entities.Missions
 {
