@@ -140,6 +140,20 @@ namespace Base
             return last;
         }
 
+        public static T PopLast<T>(this IList<T> list)
+        {
+            return RemoveLast(list);
+        }
+
+        /// <summary>
+        /// The items turned so that the one at index count comes first and the ones before it
+        /// follow the last.
+        /// </summary>
+        public static IEnumerable<T> RotateRight<T>(this IEnumerable<T> items, int count)
+        {
+            return items.Skip(count).Concat(items.Take(count));
+        }
+
         /// <summary>
         /// Grows or shrinks the list to the size; new places hold the fill value.
         /// </summary>
@@ -158,6 +172,21 @@ namespace Base
             int index = 0;
             foreach (T element in items) {
                 if (EqualityComparer<T>.Default.Equals(element, item)) {
+                    return index;
+                }
+                index++;
+            }
+            return -1;
+        }
+
+        /// <summary>
+        /// The index of the first item that matches, or -1.
+        /// </summary>
+        public static int IndexOf<T>(this IEnumerable<T> items, Func<T, bool> predicate)
+        {
+            int index = 0;
+            foreach (T element in items) {
+                if (predicate(element)) {
                     return index;
                 }
                 index++;
@@ -248,6 +277,14 @@ namespace Base
             return min + (float)random.NextDouble() * (max - min);
         }
 
+        /// <summary>
+        /// A whole number from min up to, but not including, max.
+        /// </summary>
+        public static int Range(Random random, int min, int max)
+        {
+            return random.Next(min, max);
+        }
+
         public static T Clamp<T>(T value, T min, T max) where T : IComparable<T>
         {
             return ClampHigh(ClampLow(value, min), max);
@@ -258,17 +295,17 @@ namespace Base
             return value.CompareTo(min) < 0 ? min : value;
         }
 
-        public static T ClampHigh<T>(T value, T max) where T : IComparable<T>
+        public static T ClampHigh<T>(this T value, T max) where T : IComparable<T>
         {
             return value.CompareTo(max) > 0 ? max : value;
         }
 
-        public static int IncRotate(int index, int count)
+        public static int IncRotate(this int index, int count)
         {
             return (index + 1) % count;
         }
 
-        public static int DecRotate(int index, int count)
+        public static int DecRotate(this int index, int count)
         {
             return (index - 1 + count) % count;
         }
@@ -286,6 +323,16 @@ namespace Base
         }
 
         public static int CountSetBits(this uint mask)
+        {
+            int count = 0;
+            while (mask != 0) {
+                mask &= mask - 1;
+                count++;
+            }
+            return count;
+        }
+
+        public static int CountSetBits(this ulong mask)
         {
             int count = 0;
             while (mask != 0) {

@@ -14,15 +14,15 @@ namespace Base.Utils.Maths
         public static readonly Vector3 Vector3NaN = new Vector3(float.NaN, float.NaN, float.NaN);
         public static readonly Vector3 Vector3Epsilon = new Vector3(Epsilon, Epsilon, Epsilon);
 
-        public static bool Equals(float a, float b, float epsilon = Epsilon) => Mathf.Abs(a - b) <= epsilon;
-        public static bool Equals(Vector2 a, Vector2 b, float epsilon = Epsilon) => Equals(a.x, b.x, epsilon) && Equals(a.y, b.y, epsilon);
-        public static bool Equals(Vector3 a, Vector3 b, float epsilon = Epsilon) => Equals(a.x, b.x, epsilon) && Equals(a.y, b.y, epsilon) && Equals(a.z, b.z, epsilon);
+        public static bool Equals(this float a, float b, float epsilon = Epsilon) => Mathf.Abs(a - b) <= epsilon;
+        public static bool Equals(this Vector2 a, Vector2 b, float epsilon = Epsilon) => Equals(a.x, b.x, epsilon) && Equals(a.y, b.y, epsilon);
+        public static bool Equals(this Vector3 a, Vector3 b, float epsilon = Epsilon) => Equals(a.x, b.x, epsilon) && Equals(a.y, b.y, epsilon) && Equals(a.z, b.z, epsilon);
         public static bool IsZero(this float a, float epsilon = Epsilon) => Equals(a, 0f, epsilon);
         public static bool IsZero(this Vector3 a, float epsilon = Epsilon) => Equals(a, Vector3.zero, epsilon);
         public static bool GreaterThan(float a, float b, float epsilon = Epsilon) => a > b + epsilon;
         public static bool GreaterThanOrEqualTo(float a, float b, float epsilon = Epsilon) => a >= b - epsilon;
         public static bool LesserThan(float a, float b, float epsilon = Epsilon) => a < b - epsilon;
-        public static bool LesserThanOrEqualTo(float a, float b, float epsilon = Epsilon) => a <= b + epsilon;
+        public static bool LesserThanOrEqualTo(this float a, float b, float epsilon = Epsilon) => a <= b + epsilon;
 
         /// <summary>
         /// Every component of a is at most the same component of b.
@@ -70,8 +70,26 @@ namespace Base.Utils.Maths
         /// <summary>
         /// The smallest component.
         /// </summary>
-        public static float Min(Vector2 v) => Mathf.Min(v.x, v.y);
-        public static float Min(Vector3 v) => Mathf.Min(v.x, Mathf.Min(v.y, v.z));
+        public static float Min(this Vector2 v) => Mathf.Min(v.x, v.y);
+        public static float Min(this Vector3 v) => Mathf.Min(v.x, Mathf.Min(v.y, v.z));
+
+        /// <summary>
+        /// The largest component.
+        /// </summary>
+        public static int Max(this Vector3Int v) => Mathf.Max(v.x, Mathf.Max(v.y, v.z));
+        public static float Max(this Vector3 v) => Mathf.Max(v.x, Mathf.Max(v.y, v.z));
+
+        /// <summary>
+        /// The mean of the points.
+        /// </summary>
+        public static Vector3 GetAverage(this Vector3[] points)
+        {
+            Vector3 sum = Vector3.zero;
+            foreach (Vector3 point in points) {
+                sum += point;
+            }
+            return sum / points.Length;
+        }
 
         public static float FloorToMultiple(this float v, float multipleOf) => Mathf.Floor(v / multipleOf) * multipleOf;
         public static float CeilToMultiple(this float v, float multipleOf) => Mathf.Ceil(v / multipleOf) * multipleOf;
@@ -82,12 +100,10 @@ namespace Base.Utils.Maths
 
         public static float Sqr(this float v) => v * v;
 
-        public static AABB ToAABB(this Bounds bounds) => new AABB(bounds.min, bounds.max);
-
-        public static Vector3 FloorToMultiple(Vector3 v, Vector3 multipleOf) =>
+        public static Vector3 FloorToMultiple(this Vector3 v, Vector3 multipleOf) =>
             new Vector3(FloorToMultiple(v.x, multipleOf.x), FloorToMultiple(v.y, multipleOf.y), FloorToMultiple(v.z, multipleOf.z));
 
-        public static Vector3 CeilToMultiple(Vector3 v, Vector3 multipleOf) =>
+        public static Vector3 CeilToMultiple(this Vector3 v, Vector3 multipleOf) =>
             new Vector3(CeilToMultiple(v.x, multipleOf.x), CeilToMultiple(v.y, multipleOf.y), CeilToMultiple(v.z, multipleOf.z));
 
         public static Rect MinMaxRect(Vector2 min, Vector2 max) => Rect.MinMaxRect(min.x, min.y, max.x, max.y);
@@ -112,6 +128,17 @@ namespace Base.Utils.Maths
         /// <summary>
         /// Numbers the indices of the bounds, max counted in, x first, then y, then z.
         /// </summary>
+        /// <summary>
+        /// Whether the index lies on an outer face of the bounds, max counted in.
+        /// </summary>
+        public static bool OnBorder(this BoundsInt bounds, Vector3Int ind) =>
+            ind.x == bounds.min.x || ind.x == bounds.max.x || ind.y == bounds.min.y || ind.y == bounds.max.y || ind.z == bounds.min.z || ind.z == bounds.max.z;
+
+        /// <summary>
+        /// Whether the inner bounds lie wholly in the outer ones, max counted in.
+        /// </summary>
+        public static bool Contains(this BoundsInt outer, BoundsInt inner) => outer.ContainsClosed(inner.min) && outer.ContainsClosed(inner.max);
+
         public static int Vector2LinearIndex(this BoundsInt bounds, Vector3Int ind)
         {
             Vector3Int size = bounds.max - bounds.min + Vector3Int.one;
