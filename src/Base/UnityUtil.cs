@@ -45,6 +45,11 @@ namespace Base
             return list[(random ?? _random).Next(list.Count)];
         }
 
+        public static T GetRandomElement<T>(this IEnumerable<T> items, Random random = null)
+        {
+            return GetRandomElement(items as IList<T> ?? items.ToList(), random);
+        }
+
         public static T GetRandomElementReadOnly<T>(IReadOnlyList<T> list, Random random = null)
         {
             if (list == null || list.Count == 0) {
@@ -53,7 +58,7 @@ namespace Base
             return list[(random ?? _random).Next(list.Count)];
         }
 
-        public static IList<T> Shuffle<T>(IList<T> list, Random random = null)
+        public static IList<T> Shuffle<T>(this IList<T> list, Random random = null)
         {
             Global.Shuffle(list, random ?? _random);
             return list;

@@ -370,7 +370,7 @@ namespace PhoenixPoint.Geoscape.Levels
         {
             var targetSite = GetTargetSite(vehicle);
 
-            var reachableSites = vehicle.GetReachableSites().ToList();
+            var reachableSites = vehicle.GetReachableSites(new List<GeoSite>()).ToList();
             // The current site is removed so the vehicle always moves to a different site.
             reachableSites.Remove(vehicle.CurrentSite);
 

@@ -62,7 +62,7 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 		/// </summary>
 		private Dictionary<PPFactionDef, int> CreateAttiteChangeTable()
 		{
-			IReadOnlyList<GeoFactionDef> allDefs = GameUtl.GameComponent<DefRepository>().GetAllDefs<GeoFactionDef>();
+			IReadOnlyList<GeoFactionDef> allDefs = GameUtl.GameComponent<DefRepository>().GetAllDefs<GeoFactionDef>().ToList();
 			SharedData component = GameUtl.GameComponent<SharedData>();
 			GeoLevelController component2 = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
 			Dictionary<PPFactionDef, int> dictionary = new Dictionary<PPFactionDef, int>();
