@@ -478,7 +478,7 @@ namespace PhoenixPoint.Geoscape.Levels
         {
             // Root transforms are loaded during loading; _level is only set on Loaded, so mist and
             // picking calls fail before that.
-            if (newState == Level.State.Loading && prevState == Level.State.None)
+            if (newState == Level.State.Loading && prevState == Level.State.NotLoaded)
             {
                 level.WaitFor(BeforePlaying(), -1401);
             }
