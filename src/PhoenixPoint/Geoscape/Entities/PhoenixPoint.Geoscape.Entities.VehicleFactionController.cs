@@ -142,7 +142,7 @@ namespace PhoenixPoint.Geoscape.Entities {
 				if (site.Owner != this.Vehicle.Owner)
 				{
 					PartyDiplomacyState diplomacyState = this.Vehicle.Owner.Diplomacy.GetDiplomacyState(site.Owner);
-					if (diplomacyState == PartyDiplomacyState.War)
+					if (diplomacyState == PartyDiplomacyState.Conflict)
 					{
 						num = (int)((float)num * this.ControllerDef.FactionInWarWeightMultiplier);
 					}

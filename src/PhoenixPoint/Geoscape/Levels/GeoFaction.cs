@@ -921,7 +921,7 @@ namespace PhoenixPoint.Geoscape.Levels
 
             PartyDiplomacyState state = Diplomacy.GetDiplomacyState(relation.Diplomacy);
             // On entering war, every site the other faction owns is revealed to this one.
-            if (!diplomacyState.AtWar && state == PartyDiplomacyState.AtWar)
+            if (!diplomacyState.AtWar && state == PartyDiplomacyState.Conflict)
             {
                 diplomacyState.AtWar = true;
 
@@ -1752,7 +1752,7 @@ namespace PhoenixPoint.Geoscape.Levels
                     if (site.Type == GeoSiteType.Haven &&
                         !site.HasActiveMission &&
                         (Diplomacy.GetDiplomacyState(site.Owner)
-                         == PartyDiplomacyState.AtWar))
+                         == PartyDiplomacyState.Conflict))
                     {
                         AttackHavenFromVehicle(vehicle, site);
                     }

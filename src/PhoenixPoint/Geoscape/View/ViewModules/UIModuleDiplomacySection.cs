@@ -154,9 +154,9 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			// neutral the base colour; any other state keeps the base colour.
 			switch (diplomacyStateEntry.State)
 			{
-			case PartyDiplomacyState.War:
-			case PartyDiplomacyState.Tense:
-			case PartyDiplomacyState.Cold:
+			case PartyDiplomacyState.Conflict:
+			case PartyDiplomacyState.Hostile:
+			case PartyDiplomacyState.Unfriendly:
 				component2.SetWarningActive(true, false);
 				component.SetWarningActive(true, false);
 				break;
@@ -166,7 +166,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 				switch (diplomacyStateEntry.State)
 				{
 				case PartyDiplomacyState.Friendly:
-				case PartyDiplomacyState.Warm:
+				case PartyDiplomacyState.Pact:
 				case PartyDiplomacyState.Allied:
 					component2.UseSecondaryColor = true;
 					component.UseSecondaryColor = true;
