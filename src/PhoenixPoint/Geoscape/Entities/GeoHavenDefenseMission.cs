@@ -509,7 +509,7 @@ namespace PhoenixPoint.Geoscape.Entities
             GeoSquad squad)
         {
             base.ApplyMissionResults(result, squad);
-            TacMissionFactionResult res1 = result.GetResultByFacionDef(AttackerFaction);
+            FactionResult res1 = result.GetResultByFacionDef(AttackerFaction);
             // Defeating the attackers in tactical combat clears their deployment, so the round
             // below settles as a defenders' win unless the defenders are also gone.
             if (res1.State == TacFactionState.Defeated)
@@ -670,7 +670,7 @@ namespace PhoenixPoint.Geoscape.Entities
                         break;
                     }
             }
-            TacMissionFactionResult tacMissionFactionResult = result.GetResultByFacionDef(Site.GeoLevel.ViewerFaction.Def.PPFactionDef);
+            FactionResult tacMissionFactionResult = result.GetResultByFacionDef(Site.GeoLevel.ViewerFaction.Def.PPFactionDef);
             if (reward.Diplomacy != null)
             {
                 // Only the owner faction's diplomacy change is reported. Leader changes are not.

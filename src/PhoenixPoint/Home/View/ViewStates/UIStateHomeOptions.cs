@@ -19,7 +19,7 @@ public class UIStateHomeOptions : HomeScreenViewState
         _pauseScreenModule.OptionsSubmenuModule.Init(delegate
         {
             SwitchToPreviousState();
-        }, isInMainMenu: true);
+        }, true);
         _pauseScreenModule.OptionsSubmenuModule.gameObject.SetActive(true);
         _pauseScreenModule.PausePanel.SetActive(false);
         // Inactive scrollers are included because some options tabs may be hidden when this runs.

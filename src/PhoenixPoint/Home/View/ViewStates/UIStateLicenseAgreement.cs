@@ -23,7 +23,7 @@ public class UIStateLicenseAgreement : HomeScreenViewState
         Context.View.MainUILayer.SetActiveState("LicenseAgreement");
         Context.View.SetInputState("Menu");
         Debug.Log("HomeScreen UI State: LicenseAgreement");
-        _licenseAgreementModule.ShowLicenseAgreement(isInMainMenu: true, Context.Input);
+        _licenseAgreementModule.ShowLicenseAgreement(true, Context.Input);
         // Subscribed after Show; ExitState unsubscribes so a state entered again does not handle
         // the event twice.
         _licenseAgreementModule.LicenseAccepted += OnLicenseAccepted;
