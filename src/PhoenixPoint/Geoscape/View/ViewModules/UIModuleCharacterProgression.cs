@@ -344,7 +344,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 		{
 			foreach (AbilityTrack abilityTrack in this._character.Progression.AbilityTracks)
 			{
-				if (abilityTrack.Source == AbilityTrackSource.Main)
+				if (abilityTrack.Source == AbilityTrackSource.PrimaryClass)
 				{
 					this.PrimaryClassContainer.gameObject.SetActive(true);
 					this.SetAbilityTrack(abilityTrack, abilityTrack.Source, this._primaryClassSkillElements);

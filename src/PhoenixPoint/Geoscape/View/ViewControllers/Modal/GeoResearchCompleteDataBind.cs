@@ -170,7 +170,7 @@ public class GeoReseatchCompleteDataBind : MonoBehaviour, IModalHandler
 			ManufactureRewardsGroup.SetActive(value: true);
 			// Clears the shown elements but keeps stored data, then fills the list with this
 			// research's items.
-			ResearchRewards.Clean(clearStoredData: false);
+			ResearchRewards.Clean(cleanAll: false);
 			ResearchRewards.SetItems(itemStorage);
 			ResearchRewards.FixAddedUIElements();
 		}
