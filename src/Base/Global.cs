@@ -145,15 +145,6 @@ namespace Base
             return RemoveLast(list);
         }
 
-        public static int RemoveWhere<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, Func<KeyValuePair<TKey, TValue>, bool> predicate)
-        {
-            List<TKey> keys = dictionary.Where(predicate).Select(pair => pair.Key).ToList();
-            foreach (TKey key in keys) {
-                dictionary.Remove(key);
-            }
-            return keys.Count;
-        }
-
         /// <summary>
         /// The items turned so that the one at index count comes first and the ones before it
         /// follow the last.
