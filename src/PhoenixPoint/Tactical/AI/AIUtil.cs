@@ -513,7 +513,7 @@ namespace PhoenixPoint.Tactical.AI
 				// Cleared for each action so that markers are created only for that action's
 				// targets.
 				targetsList.Clear();
-				yield return Timing.Current.Call(aiFaction.EvaluateTargets(action, actor, actor.TacticalFaction, targetsList));
+				yield return Timing.Current.Call(aiFaction.EvaluateTargets(action, actor, actor.TacticalFaction, targetsList, null));
 				foreach (var target in targetsList)
 				{
 					var go = new GameObject(actionDef.name);

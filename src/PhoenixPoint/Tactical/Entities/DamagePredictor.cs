@@ -42,7 +42,7 @@ public sealed class DamagePredictor
     /// Keyed by reference so that two receivers comparing equal still get separate trackers.
     /// </summary>
     public readonly Dictionary<IDamageReceiver, DamageTracker> PredictedObjects =
-        new Dictionary<IDamageReceiver, DamageTracker>(ReferenceEqualityComparer<IDamageReceiver>.Default);
+        new Dictionary<IDamageReceiver, DamageTracker>(ReferenceEqualityComparer.Instance);
 
     public bool IgnoreDamageToObjects { get; private set; }
 

@@ -110,7 +110,7 @@ namespace PhoenixPoint.Tactical.Tutorial
 		{
 			// The scarab's assets start loading early because it is only spawned at the end of the
 			// sequence.
-			base._level.AssetsLoader.StartLoadingRoots(ScarabActorDef.AsEnumerable(), this);
+			base._level.AssetsLoader.StartLoadingRoots(Global.Enumerate(ScarabActorDef), this);
 			base._level.IsReturnFireEnabled = false;
 
 			// Both player soldiers are made immortal so the scripted mission cannot be lost

@@ -449,7 +449,7 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
             SpawnSmoke(projectileOrigins[projectileOriginIndex].Transform);
             SpawnShell();
 
-            Projectile projectile = Repo.Instantiate<Projectile>(GetDamagePayload().ProjectileVisuals, origin: origin, rotation: Quaternion.LookRotation(direction));
+            Projectile projectile = Repo.Instantiate<Projectile>(GetDamagePayload().ProjectileVisuals, position: origin, rotation: Quaternion.LookRotation(direction));
             projectile.Activate(sourceActor, this, trajectory, shootAbility);
 
             // Synced attacks send no camera hint for each projectile.
