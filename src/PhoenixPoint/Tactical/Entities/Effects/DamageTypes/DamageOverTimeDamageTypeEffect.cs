@@ -139,7 +139,7 @@ namespace PhoenixPoint.Tactical.Entities.Effects.DamageTypes
                         IDamageReceiver damageReceiver3 = null;
                         // The parent hierarchy may be disabled, so the lookup must tolerate
                         // inactive objects.
-                        IDamageable componentInParent = UnityUtil.GetComponentInParent<IDamageable>(current.Collider.gameObject, AddonPhysicsCrashHackFix.HierarchyCouldBeDisabled);
+                        IDamageable componentInParent = UnityUtil.GetComponentInParent<IDamageable>(current.Collider, AddonPhysicsCrashHackFix.HierarchyCouldBeDisabled);
                         if (current.Collider.gameObject != null && componentInParent != null)
                         {
                             damageReceiver3 = componentInParent.GetDamageReceiverForHit(_cast.Ray.origin, vector);

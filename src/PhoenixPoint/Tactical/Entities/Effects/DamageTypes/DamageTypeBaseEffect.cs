@@ -71,7 +71,7 @@ namespace PhoenixPoint.Tactical.Entities.Effects.DamageTypes
             GameObject targetObject = target.GameObject;
             // The reference check skips only a null reference; a destroyed object still goes to
             // the lookup.
-            IDamageable componentInParent = ReferenceEquals(targetObject, null) ? null : UnityUtil.GetComponentInParent<IDamageable>(targetObject, AddonPhysicsCrashHackFix.HierarchyCouldBeDisabled);
+            IDamageable componentInParent = ReferenceEquals(targetObject, null) ? null : UnityUtil.GetComponentInParent<IDamageable>(targetObject.transform, AddonPhysicsCrashHackFix.HierarchyCouldBeDisabled);
             if (componentInParent != null)
             {
                 damageReceiver = componentInParent.GetDamageReceiverForHit(target.Position, target.Rotation * Vector3.forward);
@@ -158,7 +158,7 @@ namespace PhoenixPoint.Tactical.Entities.Effects.DamageTypes
             List<CastResult> b = ((deliveryType == DamageDeliveryType.Sphere) ? _sphereCast.Results : _boxCast.Results);
             foreach (CastResult castResult in b)
             {
-                IDamageable componentInParent = UnityUtil.GetComponentInParent<IDamageable>(castResult.Collider.gameObject, AddonPhysicsCrashHackFix.HierarchyCouldBeDisabled);
+                IDamageable componentInParent = UnityUtil.GetComponentInParent<IDamageable>(castResult.Collider, AddonPhysicsCrashHackFix.HierarchyCouldBeDisabled);
                 if (componentInParent == null || (ignoreObjects && componentInParent.GetDamageableType() == DamagebleType.Object))
                 {
                     continue;
