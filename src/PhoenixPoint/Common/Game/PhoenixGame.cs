@@ -106,7 +106,7 @@ namespace PhoenixPoint.Common.Game
 		{
 			// Throws if the save manager has not been created yet, which happens in
 			// UserChangedCallback during the first run.
-			return _saveManager.EnabledDlc.GetEnumerator().Contains(dlc);
+			return _saveManager.EnabledDlc.Contains(dlc);
 		}
 
 		protected override void StartGame(LevelSceneBinding levelSceneBinding)
@@ -483,8 +483,8 @@ namespace PhoenixPoint.Common.Game
 				var tacticalResult = (TacticalGameResult)levelParams;
 				var localPlayerOutcome =
 					tacticalResult.LocalPlayerFactionState == TacFactionState.Won
-						? TacticalGameOutcome.LocalPlayerWon
-						: TacticalGameOutcome.LocalPlayerLost;
+						? TacticalGameOutcome.Victory
+						: TacticalGameOutcome.Defeat;
 				// If no mapping matches, FirstOrDefault returns null and reading .Level throws.
 				var tacticalLevel =
 					Def.TacticalGameOutcomeToLevelMappings.FirstOrDefault(mapping =>

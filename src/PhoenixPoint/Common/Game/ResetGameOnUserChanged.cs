@@ -74,7 +74,7 @@ namespace PhoenixPoint.Common.Game
       _runningJoystickReconnect.OnStop += (u =>
       {
         Platform.RemoveJoystickConnectionChanged(joystickConnCallback);
-        messageBox.CloseModal();
+        messageBox.CloseModal(default);
         _runningJoystickReconnect = null;
       });
       string str = string.Format(GameUtl.GameComponent<SharedData>().GlobalUIStrings.ReconnectController.Localize(), Platform.Name);

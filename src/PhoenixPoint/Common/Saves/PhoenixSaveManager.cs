@@ -278,7 +278,7 @@ namespace PhoenixPoint.Common.Saves
         /// quicksave and autosave, records which saves depend on which hidden battle saves, and
         /// removes stale or broken entries.
         /// </summary>
-        public IEnumerator<NextUpdate> OnNewUser(SerializationComponent.MigrateSavegameHandler handler)
+        public IEnumerator<NextUpdate> OnNewUser(SerializationComponent.MigrateSavegameHandler handler = null)
         {
             if (handler != null)
             {

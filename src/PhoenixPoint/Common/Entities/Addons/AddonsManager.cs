@@ -246,11 +246,11 @@ namespace PhoenixPoint.Common.Entities.Addons
 		/// <summary>
 		/// Attaches the addons into the tree; false when any could not be attached.
 		/// </summary>
-		public bool SetupAddons(List<Addon> addons, bool reportErrors)
+		public bool SetupAddons(IEnumerable<Addon> addons, bool reportErrors)
 		{
 			if (RootAddon == null)
 			{
-				return addons.Count == 0;
+				return !addons.Any();
 			}
 
 			return RootAddon.BulkAttachAddons(addons, reportErrors);

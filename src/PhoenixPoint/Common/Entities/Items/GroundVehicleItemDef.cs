@@ -44,7 +44,7 @@ namespace PhoenixPoint.Common.Entities.Items
         public override void OnManufacture(GeoFaction faction)
         {
             GeoSite geoSite = faction.Sites.First();
-            GeoCharacter character = geoSite.GeoLevel.CreateCharacter(((GroundVehicleItemDef)this.RelatedItemDef).VehicleClassDef, faction);
+            GeoCharacter character = geoSite.GeoLevel.CreateCharacter(((GroundVehicleItemDef)this.RelatedItemDef).VehicleClassDef, faction, (Characters.CharacterIdentity)null);
             geoSite.GeoLevel.View.PrepareDeployAsset(faction, character, null, this.RelatedItemDef);
         }
 

@@ -90,9 +90,9 @@ namespace PhoenixPoint.Common.Levels.MapGeneration
 
         public void OnLevelStateChanged(Level level, Level.State prevState, Level.State newState)
         {
-            // Parcel loading is queued only on the BasicLoad to Loading step; Initialize covers a
+            // Parcel loading is queued only on the NotLoaded to Loading step; Initialize covers a
             // level that is already Loading.
-            if (newState != Level.State.Loading || prevState != Level.State.BasicLoad) return;
+            if (newState != Level.State.Loading || prevState != Level.State.NotLoaded) return;
             AddLoadParcelsWaitToLevel(level);
         }
 

@@ -6,6 +6,7 @@ using Base.Serialization.General;
 using Base.UI;
 using Base.UI.VideoPlayback;
 using Base.Utils;
+using Dbg = Base.Utils.Dbg;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.Entities.GameTagsTypes;
