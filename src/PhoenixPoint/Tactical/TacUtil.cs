@@ -37,7 +37,7 @@ namespace PhoenixPoint.Tactical
 		/// step, so the starting object itself can match. An unrecognised link ends the walk and
 		/// returns null.
 		/// </summary>
-		public static T GetSourceOfType<T>(object obj) where T : class
+		public static T GetSourceOfType<T>(this object obj) where T : class
 		{
 
 			while (obj != null)

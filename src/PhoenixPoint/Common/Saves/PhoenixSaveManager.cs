@@ -151,7 +151,7 @@ namespace PhoenixPoint.Common.Saves
         public IEnumerator<NextUpdate> GetSaveGame(string gameName, ByRef<SavegameMetaData> metaData)
         {
             ByRef<List<SavegameMetaData>> saveGames = new ByRef<List<SavegameMetaData>>(null);
-            yield return Timing.Current.Call(Serializer.GetSavegames(saveGames, false), callback: null);
+            yield return Timing.Current.Call(Serializer.GetSavegames(saveGames, false));
 
             // Names are matched case-insensitively, and the first match wins.
             metaData.Value = saveGames.Value.FirstOrDefault(sg => string.Equals(sg.Name, gameName, StringComparison.InvariantCultureIgnoreCase));
@@ -180,7 +180,7 @@ namespace PhoenixPoint.Common.Saves
 
         public IEnumerator<NextUpdate> GetSavegames(ByRef<List<SavegameMetaData>> saveGames)
         {
-            yield return Timing.Current.Call(Serializer.GetSavegames(saveGames, false), callback: null);
+            yield return Timing.Current.Call(Serializer.GetSavegames(saveGames, false));
         }
 
         /// <summary>
@@ -480,7 +480,7 @@ namespace PhoenixPoint.Common.Saves
             };
 
             GeoLevelController geoLevelController = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
-            UnityDateTime gameTime = new UnityDateTime(geoLevelController.Timing.Now.DateTime);
+            UnityDateTime gameTime = (UnityDateTime)geoLevelController.Timing.Now.DateTime;
             string saveName = "CurrentGeoscape_" + gameTime.StringDateTime;
             // The in-game time makes names mostly unique. EnsureUnique covers two snapshots taken
             // at the same in-game time.
@@ -679,7 +679,7 @@ namespace PhoenixPoint.Common.Saves
             }
 
             GeoLevelController geoscape = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
-            UnityDateTime gameTime = new UnityDateTime(geoscape.Timing.Now.DateTime);
+            UnityDateTime gameTime = (UnityDateTime)geoscape.Timing.Now.DateTime;
 
             Timing.CurrentUpdateable.CatchException = (upd, ex) => {
                 PhoenixSaveManager saveManager = GameUtl.GameComponent<PhoenixGame>().SaveManager;
@@ -849,7 +849,7 @@ namespace PhoenixPoint.Common.Saves
                 }
                 else
                 {
-                    gameTime = new UnityDateTime(geoscape.Timing.Now.DateTime);
+                    gameTime = (UnityDateTime)geoscape.Timing.Now.DateTime;
                 }
             }
 
@@ -921,7 +921,7 @@ namespace PhoenixPoint.Common.Saves
                 }
                 else
                 {
-                    gameTime = new UnityDateTime(geoscape.Timing.Now.DateTime);
+                    gameTime = (UnityDateTime)geoscape.Timing.Now.DateTime;
                 }
             }
 
@@ -991,7 +991,7 @@ namespace PhoenixPoint.Common.Saves
                 }
                 else
                 {
-                    gameTime = new UnityDateTime(geoscape.Timing.Now.DateTime);
+                    gameTime = (UnityDateTime)geoscape.Timing.Now.DateTime;
                 }
             }
 

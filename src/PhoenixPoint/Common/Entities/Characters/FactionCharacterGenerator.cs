@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Base.Core;
 using Base.Defs;
+using PhoenixPoint.Common.Entities.GameTags;
 using PhoenixPoint.Common.Entities.GameTagsTypes;
 using PhoenixPoint.Common.Entities.Items;
 using PhoenixPoint.Geoscape.Core;

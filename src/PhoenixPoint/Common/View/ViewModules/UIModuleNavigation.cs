@@ -57,7 +57,7 @@ public class UIModuleNavigation : UIModuleBehavior
   /// <summary>
   /// Does nothing when there is no game object to play through.
   /// </summary>
-  public void PlayEndTurnSound() => GameUtl.Game()?.GetComponent<EventusManager>().PlayEventDirect(this.EndTurnHotkeySound, (object) this);
+  public void PlayEndTurnSound() => GameUtl.Game()?.GetComponent<EventusManager>().PlayEventDirect(this.EndTurnHotkeySound, this);
 
   public void SwitchButtonInterfaces(bool showGamepadInterface)
   {

@@ -250,19 +250,19 @@ namespace PhoenixPoint.Common.View.ViewModules
 			// The unique id may differ from the name the player typed, and the typed name is kept
 			// as the display name.
 			PPSavegameMetaData newMetaData = new PPSavegameMetaData(
-				uniqueId: saveManager.EnsureUnique(saveGameName),
-				version: _serializationComp.SavegameVersion,
-				gameID: saveManager.CurrentGameId,
-				userSetName: saveGameName,
-				saveTime: _levelTime,
-				locationName: _locationName,
-				screenshotData: _screenshotData,
-				_saveType: SaveType.ManualSave,
-				geoscapeParent: saveManager.CurrentGameDependency,
-				difficulty: saveManager.CurrentDifficulty,
-				enabledDlc: saveManager.EnabledDlc);
+				saveManager.EnsureUnique(saveGameName),
+				_serializationComp.SavegameVersion,
+				saveManager.CurrentGameId,
+				saveGameName,
+				_levelTime,
+				_locationName,
+				_screenshotData,
+				SaveType.ManualSave,
+				saveManager.CurrentGameDependency,
+				saveManager.CurrentDifficulty,
+				saveManager.EnabledDlc);
 
-			yield return Timing.Current.Call(saveManager.SaveGame(newMetaData, SerializationComponent.DefaultExtension, new ByRef<bool>(false), createVanilaImage: true));
+			yield return Timing.Current.Call(saveManager.SaveGame(newMetaData, SerializationComponent.DefaultExtension, new ByRef<bool>(false), true));
 
 			RefreshSaves();
 		}
@@ -283,22 +283,22 @@ namespace PhoenixPoint.Common.View.ViewModules
 			};
 
 			PPSavegameMetaData newMetaData = new PPSavegameMetaData(
-				uniqueId: newName,
-				version: _serializationComp.SavegameVersion,
-				gameID: saveManager.CurrentGameId,
-				userSetName: ppSaveGameChosen.UserSetName,
-				saveTime: _levelTime,
-				locationName: _locationName,
-				screenshotData: _screenshotData,
-				_saveType: SaveType.ManualSave,
-				geoscapeParent: saveManager.CurrentGameDependency,
-				difficulty: saveManager.CurrentDifficulty,
-				enabledDlc: saveManager.EnabledDlc);
+				newName,
+				_serializationComp.SavegameVersion,
+				saveManager.CurrentGameId,
+				ppSaveGameChosen.UserSetName,
+				_levelTime,
+				_locationName,
+				_screenshotData,
+				SaveType.ManualSave,
+				saveManager.CurrentGameDependency,
+				saveManager.CurrentDifficulty,
+				saveManager.EnabledDlc);
 
 			ByRef<bool> saveCreated = new ByRef<bool>(false);
 			// The old save is deleted and the list refreshed only when the new save was really
 			// written, so a failed overwrite leaves the old save in place.
-			yield return Timing.Current.Call(saveManager.SaveGame(newMetaData, SerializationComponent.DefaultExtension, saveCreated, createVanilaImage: true));
+			yield return Timing.Current.Call(saveManager.SaveGame(newMetaData, SerializationComponent.DefaultExtension, saveCreated, true));
 			//delete the old one only if was created
 			if (saveCreated.Value)
 			{
@@ -320,9 +320,8 @@ namespace PhoenixPoint.Common.View.ViewModules
 			Dictionary<string, UIModuleSaveGameSlot> savesMetaDataToModule = new Dictionary<string, UIModuleSaveGameSlot>();
 
 			PhoenixGame game = GameUtl.GameComponent<PhoenixGame>();
-			// Fills savesMetaData through the ByRef; the list below is read from that, not from
-			// the return value.
-			List<SavegameMetaData> savesWithoutScreenshot = game.SaveManager.GetSavesNoScreenshots(savesMetaData);
+			// Fills savesMetaData through the ByRef; the list below is read from that.
+			game.SaveManager.GetSavesNoScreenshots(savesMetaData);
 
 			int i = 0;
 

@@ -274,7 +274,7 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 			{
 				return;
 			}
-			using (IEnumerator<TacticalItemDef> enumerator = (item.ItemDef as EquipmentDef).CompatibleAmmunition.GetEnumerator())
+			using (IEnumerator<TacticalItemDef> enumerator = (item.ItemDef as EquipmentDef).CompatibleAmmunition.AsEnumerable().GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{

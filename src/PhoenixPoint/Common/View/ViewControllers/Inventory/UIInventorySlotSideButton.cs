@@ -106,7 +106,7 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 			string tooltipText = null;
 			if (this.GetAmmoSlot(newItem) != null)
 			{
-				this._button.SetEnabled(true, false);
+				this._button.SetEnabled(true);
 				tooltipText = this.MoveFromStorageTooltip.Localize(null);
 				tooltipText = tooltipText.Replace("{item}", this._itemToProduce.ViewElementDef.DisplayName2.Localize(null));
 				this.SetTooltipText(tooltipText);
@@ -114,7 +114,7 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 			}
 			if (!this._parentModule.CanManufacture(this._itemToProduce))
 			{
-				this._button.SetEnabled(false, false);
+				this._button.SetEnabled(false);
 				tooltipText = this.CantMactureTooltip.Localize(null);
 				this.SetTooltipText(tooltipText);
 				return;
@@ -123,7 +123,7 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 			// are disabled even when affordable.
 			if (this._itemToProduce.ManufacturePointsCost > 0f)
 			{
-				this._button.SetEnabled(false, false);
+				this._button.SetEnabled(false);
 				tooltipText = this.MactureTakesTimeTooltip.Localize(null);
 				tooltipText = tooltipText.Replace("{item}", this._itemToProduce.ViewElementDef.DisplayName2.Localize(null));
 				this.SetTooltipText(tooltipText);
@@ -131,13 +131,13 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 			}
 			if (!this._wallet.HasResources(this._itemToProduce.ManufacturePrice))
 			{
-				this._button.SetEnabled(false, false);
+				this._button.SetEnabled(false);
 				tooltipText = this.UnaffordableTooltip.Localize(null);
 				tooltipText = tooltipText.Replace("{item}", this._itemToProduce.ViewElementDef.DisplayName2.Localize(null));
 				this.SetTooltipText(tooltipText);
 				return;
 			}
-			this._button.SetEnabled(true, false);
+			this._button.SetEnabled(true);
 			tooltipText = this.ManufactureCostMaterialsTooltip.Localize(null);
 			// Items with a tech cost switch to the template holding both costs, so "{1}" is only
 			// filled there; "{0}" and "{item}" are filled in either template.
