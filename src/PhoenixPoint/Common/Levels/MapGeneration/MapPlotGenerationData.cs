@@ -16,5 +16,13 @@ namespace PhoenixPoint.Common.Levels.MapGeneration
 		public int RandomSeed;
 		public UnityDateTime LocalTime;
 		public List<string> Tags = new List<string>();
+
+		/// <summary>
+		/// One line for the level's debug dump.
+		/// </summary>
+		public string Dump()
+		{
+			return "Seed " + RandomSeed + ", local time " + LocalTime + ", tags [" + string.Join(", ", Tags) + "]";
+		}
 	}
 }
