@@ -120,7 +120,7 @@ namespace PhoenixPoint.Common.View.ViewModules
             // hide the display change.
             if (OptionsManager.CurrentVideoOptions.SelectedDisplay != _currentOptions.SelectedDisplay)
             {
-                Base.UI.MessageBox.MessageBoxDefinition restartNeeded = OptionsManager.OptionsManagerDef.RestartNeeded;
+                Base.UI.LocalizedTextBind restartNeeded = OptionsManager.OptionsManagerDef.RestartNeeded;
                 // The notice is informational only. The empty callback means the options are
                 // applied at once, whatever the player clicks.
                 Base.Core.GameUtl.GetMessageBox().ShowModal(restartNeeded.Localize(), Base.UI.MessageBox.MessageBoxIcon.Information, Base.UI.MessageBox.MessageBoxButtons.OK, (res) =>
