@@ -1,4 +1,5 @@
 using Base;
+using Base.Core;
 using Base.Levels;
 using I2.Loc;
 using PhoenixPoint.Common.Core;
