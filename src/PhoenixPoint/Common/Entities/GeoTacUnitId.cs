@@ -31,6 +31,13 @@ namespace PhoenixPoint.Common.Entities
 
 		public static bool operator !=(GeoTacUnitId a, GeoTacUnitId b) => !a.Equals(b);
 
+		/// <summary>
+		/// Ids are handed out counting up from 1, so an id above 0 is a real one.
+		/// </summary>
+		public static bool operator >(GeoTacUnitId id, int value) => id._id > value;
+
+		public static bool operator <(GeoTacUnitId id, int value) => id._id < value;
+
 		public override string ToString() => _id.ToString();
 	}
 }

@@ -68,7 +68,12 @@ namespace PhoenixPoint.Common.Entities.Addons
 		/// </summary>
 		public bool ProcessRigAndVisuals { get; set; } = true;
 		public bool ProcessRigidbodiesAndJoints { get; set; } = true;
-		public bool RagdollUsesGravity { get; set; } = true;
+		public bool RagdollUsesGravity { get; private set; } = true;
+
+		/// <summary>
+		/// Off leaves joints that lost their body as they are until ReinitializeJoints is called.
+		/// </summary>
+		public bool AutoReinitializeJoints { get; set; } = true;
 		public CollidersRagdollActivationMode CollidersRagdollMode { get; private set; }
 
 		public Addon.AddonEventHandler AddonAttaching;
@@ -271,6 +276,23 @@ namespace PhoenixPoint.Common.Entities.Addons
 		}
 
 		/// <summary>
+		/// Rigidbodies of the addons shown take the setting when their ragdoll state is applied.
+		/// </summary>
+		public void SetRagdollUsesGravity(bool useGravity)
+		{
+			RagdollUsesGravity = useGravity;
+			if (RootAddon == null)
+			{
+				return;
+			}
+
+			foreach (Addon addon in RootAddon)
+			{
+				addon.RefreshCollidersRagdoll(this);
+			}
+		}
+
+		/// <summary>
 		/// Destroys the addon tree and the rig.
 		/// </summary>
 		public void Destroy()
@@ -370,7 +392,7 @@ namespace PhoenixPoint.Common.Entities.Addons
 
 		public void __RefreshJointsIfNeeded()
 		{
-			if (_jointsDirty)
+			if (_jointsDirty && AutoReinitializeJoints)
 			{
 				ReinitializeJoints();
 			}

@@ -93,7 +93,7 @@ namespace PhoenixPoint.Common.Entities.Characters
 				.Any(u => u.IsEliteUnit && u.ClassTag != null && character.GameTags.Contains(u.ClassTag));
 		}
 
-		public GroundVehicleItemDef GetVehicleItemDefFromClassDef(CharacterClassDef classDef)
+		public GroundVehicleItemDef GetVehicleItemDefFromClassDef(TacUnitClassDef classDef)
 		{
 			return GameUtl.GameComponent<DefRepository>().GetAllDefs<GroundVehicleItemDef>()
 				.FirstOrDefault(v => v.VehicleClassDef == classDef);

@@ -8,7 +8,7 @@ using PhoenixPoint.Tactical.Entities.Abilities;
 using PhoenixPoint.Tactical.Entities.Equipments;
 using UnityEngine;
 
-namespace PhoenixPoint.Common.Entities.Characters
+namespace PhoenixPoint.Common.Entities
 {
 	/// <summary>
 	/// A character's stats, registered in its owner's stats repository under the names of
