@@ -16,5 +16,13 @@ namespace PhoenixPoint.Common.Levels.MapGeneration
 		public int RandomSeed;
 		public UnityDateTime LocalTime;
 		public List<string> Tags = new List<string>();
+
+		/// <summary>
+		/// One line for debug output, e.g. "Seed 42, Time 01/06/2008 - 14:00, Tags [Desert, Day]".
+		/// </summary>
+		public string Dump()
+		{
+			return $"Seed {RandomSeed}, Time {LocalTime?.DisplayDateTime}, Tags [{string.Join(", ", Tags)}]";
+		}
 	}
 }
