@@ -18,11 +18,11 @@ namespace PhoenixPoint.Common.Levels.MapGeneration
 		public List<string> Tags = new List<string>();
 
 		/// <summary>
-		/// One line for the level's debug dump.
+		/// One line for debug output, e.g. "Seed 42, Time 01/06/2008 - 14:00, Tags [Desert, Day]".
 		/// </summary>
 		public string Dump()
 		{
-			return "Seed " + RandomSeed + ", local time " + LocalTime + ", tags [" + string.Join(", ", Tags) + "]";
+			return $"Seed {RandomSeed}, Time {LocalTime?.DisplayDateTime}, Tags [{string.Join(", ", Tags)}]";
 		}
 	}
 }
