@@ -157,13 +157,13 @@ namespace PhoenixPoint.Geoscape.Events {
             foreach(var revealSite in RevealSites)
             {
                 IEnumerable<GeoSite> sites = null;
-                if (revealSite.Type == OutcomeSiteTag.SiteType.ActiveSites)
+                if (revealSite.Type == GeoSiteType.None)
                 {
 					sites = level.Map.ActiveSites;
                 }
                 else
                 {
-                    // Site types other than ActiveSites only consider sites that are still
+                    // Site types other than None, which stands for all active sites, only consider sites that are still
                     // functioning. Later filters narrow that set, and the nearest sites to the
                     // encounter are taken first.
                     sites = level.Map.SitesByType[revealSite.Type].Where(p => p.State == GeoSiteState.Functioning);
