@@ -163,9 +163,9 @@ namespace PhoenixPoint.Geoscape.Events {
                 }
                 else
                 {
-                    // Site types other than None, which stands for all active sites, only consider sites that are still
-                    // functioning. Later filters narrow that set, and the nearest sites to the
-                    // encounter are taken first.
+                    // Site types other than None, which stands for all active sites, only consider
+                    // sites that are still functioning. Later filters narrow that set, and the
+                    // nearest sites to the encounter are taken first.
                     sites = level.Map.SitesByType[revealSite.Type].Where(p => p.State == GeoSiteState.Functioning);
                 }
 
