@@ -157,6 +157,20 @@ namespace UnityEngine
             return EngineLoop.StartCoroutine(this, routine);
         }
 
+        /// <summary>Starts the IEnumerator method of this behaviour that has the given name and no parameters.</summary>
+        public Coroutine StartCoroutine(string methodName)
+        {
+            System.Reflection.MethodInfo method = GetType().GetMethod(methodName,
+                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic,
+                null, Type.EmptyTypes, null);
+            if (method == null || !typeof(IEnumerator).IsAssignableFrom(method.ReturnType))
+            {
+                Debug.LogError($"Coroutine '{methodName}' couldn't be started!", this);
+                return null;
+            }
+            return StartCoroutine((IEnumerator)method.Invoke(this, null));
+        }
+
         public void StopCoroutine(Coroutine routine) => EngineLoop.StopCoroutines(this, c => c == routine);
 
         public void StopCoroutine(IEnumerator routine) => EngineLoop.StopCoroutines(this, c => c.routine == routine);

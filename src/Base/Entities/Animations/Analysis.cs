@@ -2,7 +2,6 @@ using Base.Core;
 using Base.Defs;
 using Base.UI.MessageBox;
 using UnityEngine;
-using AnimationState = UnityEngine.AnimationState;
 using Object = UnityEngine.Object;
 
 namespace Base.Entities.Animations;
