@@ -37,7 +37,7 @@ namespace PhoenixPoint.Tactical
 		/// step, so the starting object itself can match. An unrecognised link ends the walk and
 		/// returns null.
 		/// </summary>
-		public static T GetSourceOfType<T>(object obj) where T : class
+		public static T GetSourceOfType<T>(this object obj) where T : class
 		{
 
 			while (obj != null)
@@ -202,7 +202,7 @@ namespace PhoenixPoint.Tactical
 			return @param?.Predictor != null;
 		}
 
-		public static EffectTarget GetActorEffectTarget(TacticalActorBase actor, object param = null)
+		public static EffectTarget GetActorEffectTarget(this TacticalActorBase actor, object param = null)
 		{
 			EffectTarget target = new EffectTarget();
 

@@ -140,7 +140,7 @@ namespace PhoenixPoint.Tactical.Entities
             // worked out.
             using (new MultiForceDummyTargetableLock(TacActor.Map.GetActors<TacticalActor>()))
             {
-                IEnumerable<TacticalActorBase> enemyActors = TacActor.TacticalFaction.Vision.GetKnownActors(KnownState.Revealed, FactionRelation.Enemy, aggregatedVision: false);
+                IEnumerable<TacticalActorBase> enemyActors = TacActor.TacticalFaction.Vision.GetKnownActors(KnownState.Revealed, FactionRelation.Enemy);
                 foreach (TacticalActorBase enemyActor in enemyActors)
                 {
                     if (!(enemyActor is TacticalActor) && !(enemyActor is StructuralTarget))
@@ -166,7 +166,7 @@ namespace PhoenixPoint.Tactical.Entities
             return tacticalAbilityTarget;
         }
 
-        public bool GetBestShootPositionFor(Vector3 actorPos, Weapon weapon, TacticalAbilityTarget target, out Vector3 shootPos, bool horizontalRangeOnly, bool simulation)
+        public bool GetBestShootPositionFor(Vector3 actorPos, Weapon weapon, TacticalAbilityTarget target, out Vector3 shootPos, bool horizontalRangeOnly, bool simulation = false)
         {
             shootPos = Utl.Vector3NaN;
 
@@ -285,7 +285,7 @@ namespace PhoenixPoint.Tactical.Entities
                         // The target is copied before the damage receiver is swapped for the
                         // dummy's addon, so the caller's target keeps its real receiver.
                         targetVariant = new TacticalAbilityTarget(target);
-                        targetVariant.DamageReceiver = targetDummy.GetDummyAddonRepresentation(targetAddon);
+                        targetVariant.DamageReceiver = (IDamageReceiver)targetDummy.GetDummyAddonRepresentation(targetAddon);
                     }
                 }
             }
@@ -484,7 +484,7 @@ namespace PhoenixPoint.Tactical.Entities
 
             coverPose = new CoverPose { GridPos = gridPos };
             Vector3 targetDir = Vector3.zero;
-            List<CoverInfo> coversAround = TacMap.GetCoversAround(gridPos, Height, horCheck: true);
+            List<CoverInfo> coversAround = TacMap.GetCoversAround(gridPos, Height, true);
             if (enemy != null)
             {
                 targetDir = (enemy.GetActorPosition() - gridPos).GetYFlatDirection();

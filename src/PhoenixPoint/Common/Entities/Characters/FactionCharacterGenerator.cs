@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Base.Core;
 using Base.Defs;
+using PhoenixPoint.Common.Entities.GameTags;
 using PhoenixPoint.Common.Entities.GameTagsTypes;
 using PhoenixPoint.Common.Entities.Items;
 using PhoenixPoint.Geoscape.Core;
@@ -92,7 +93,7 @@ namespace PhoenixPoint.Common.Entities.Characters
 				.Any(u => u.IsEliteUnit && u.ClassTag != null && character.GameTags.Contains(u.ClassTag));
 		}
 
-		public GroundVehicleItemDef GetVehicleItemDefFromClassDef(CharacterClassDef classDef)
+		public GroundVehicleItemDef GetVehicleItemDefFromClassDef(TacUnitClassDef classDef)
 		{
 			return GameUtl.GameComponent<DefRepository>().GetAllDefs<GroundVehicleItemDef>()
 				.FirstOrDefault(v => v.VehicleClassDef == classDef);
