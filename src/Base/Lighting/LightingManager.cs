@@ -111,7 +111,7 @@ namespace Base.Lighting
 
         }
 
-        public void SetLighting(LightingSettingsDef lightingSettingsDef, Transform lightsRoot, bool forceSet = false)
+        public void SetLighting(LightingSettingsDef lightingSettingsDef, Transform lightsRoot = null, bool forceSet = false)
         {
             // Cleanup engine created lights root
             if (Application.isPlaying)
