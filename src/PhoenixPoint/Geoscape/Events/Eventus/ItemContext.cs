@@ -20,7 +20,7 @@ namespace PhoenixPoint.Geoscape.Events.Eventus
 		/// </summary>
 		public GameTagsList GameTags => SenderItem.Tags;
 
-		public ItemContext(ICommonActor selectedActor, GeoFaction viewerFaction, ItemDef senderItem)
+		public ItemContext(ICommonActor selectedActor, GeoFaction viewerFaction, ItemDef senderItem = null)
 		{
 			_selectedActor = selectedActor;
 			_viewerFaction = viewerFaction;
