@@ -45,6 +45,11 @@ namespace Base
             return list[(random ?? _random).Next(list.Count)];
         }
 
+        public static T GetRandomElement<T>(this IEnumerable<T> items, Random random = null)
+        {
+            return GetRandomElement(items as IList<T> ?? items.ToList(), random);
+        }
+
         public static T GetRandomElementReadOnly<T>(IReadOnlyList<T> list, Random random = null)
         {
             if (list == null || list.Count == 0) {
@@ -53,7 +58,7 @@ namespace Base
             return list[(random ?? _random).Next(list.Count)];
         }
 
-        public static IList<T> Shuffle<T>(IList<T> list, Random random = null)
+        public static IList<T> Shuffle<T>(this IList<T> list, Random random = null)
         {
             Global.Shuffle(list, random ?? _random);
             return list;
@@ -62,6 +67,11 @@ namespace Base
         public static T WeightedRandomElement<T>(this IList<T> list, Func<T, float> weight, Random random = null)
         {
             return Global.WeightedRandomElement(list, weight, random ?? _random);
+        }
+
+        public static T WeightedRandomElement<T>(this IEnumerable<T> items, Func<T, float> weight, Random random = null)
+        {
+            return Global.WeightedRandomElement(items.ToList(), weight, random ?? _random);
         }
 
         #region Hierarchy
