@@ -228,9 +228,9 @@ namespace PhoenixPoint.Geoscape.View
             DefaultLightingSettings = lightingSettings.LightingSettingsDef;
             this.CameraDirector.Hint(CameraHint.SwitchCamera, InitialCamera);
             this.CameraDirector.Hint(CameraHint.Orbit, levelController.SceneReferences.GlobeCollider.transform);
-            GameObject geoscapeModulesInstance = MainUILayerDef.GeoscapeModulesUsed.GetIngameInstance(isTut: false);
+            GameObject geoscapeModulesInstance = MainUILayerDef.GeoscapeModulesUsed.GetIngameInstance(false);
             GeoscapeModules = geoscapeModulesInstance.GetComponent<GeoscapeModulesData>();
-            GameObject commonModulesInstance = MainUILayerDef.CommonModulesUsed.GetIngameInstance();
+            GameObject commonModulesInstance = MainUILayerDef.CommonModulesUsed.GetIngameInstance(false);
             CommonModules = commonModulesInstance.GetComponent<CommonModulesData>();
             SetViewerFactionWiring(_context.Level.ViewerFaction);
             _context.Level.Map.SiteOwnerChanged += OnFactionSiteOwnerChanged;
@@ -255,7 +255,7 @@ namespace PhoenixPoint.Geoscape.View
             // this, OnGamePaused keeps them in step.
             PauseVehicleAnimations(_context.Level.Timing.Paused);
             OptionsComponent optionsComponent = GameUtl.GameComponent<OptionsComponent>();
-            _showGeoscapeHelpScreen = optionsComponent.Options.Get("ShowGeoscapeHelpScreenOnBoot", defaultValue: true);
+            _showGeoscapeHelpScreen = optionsComponent.Options.Get("ShowGeoscapeHelpScreenOnBoot", defaultVal: true);
             _topLevelCanvasesCache = new List<Canvas>();
             Canvas[] canvases = FindObjectsOfType<Canvas>();
             foreach (Canvas canvas in canvases)
@@ -942,7 +942,7 @@ namespace PhoenixPoint.Geoscape.View
             // Loading leaves the game paused; the loaded level sets its own state.
             _context.Level.Timing.Paused = true;
             PhoenixGame game = GameUtl.GameComponent<PhoenixGame>();
-            yield return game.Timing.Call(game.SaveManager.QuickLoad(debugLoad: true));
+            yield return game.Timing.Call(game.SaveManager.QuickLoad(true));
         }
 
         public void ClearPathLinksFor(GeoVehicle vehicle)
@@ -1242,7 +1242,7 @@ namespace PhoenixPoint.Geoscape.View
                 // A leg is safe only if, from the target, some inspected site with a refill addon
                 // lies within the range that is still left. Otherwise the aircraft could get there
                 // but not refuel afterwards.
-                int count = GeoMap.GetSitesInRange(site, maxSpeed, considerTravellingVehicles: true, considerGeoscapeFactions: false).Where(delegate (GeoSite s)
+                int count = GeoMap.GetSitesInRange(site, maxSpeed, true, false).Where(delegate (GeoSite s)
                 {
                     bool inspected = s.GetInspected(_context.ViewerFaction);
                     IEnumerable<GeoSiteAddonDef> addons = s.Addons;

@@ -99,7 +99,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 
             InitCharacterInfo();
 
-            ItemContext currentContext = new ItemContext(newCharacter, _context.ViewerFaction);
+            ItemContext currentContext = new ItemContext(newCharacter, _context.ViewerFaction, null);
             foreach (var mutationSection in _mutationSections)
             {
                 mutationSection.Value.UnselectAllMutations();
@@ -168,7 +168,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 
             _currentCharacter.SetItems(CharacterCurrentItems);
 
-            _actorCycleModule.DisplaySoldier(_currentCharacter);
+            _actorCycleModule.DisplaySoldier(_currentCharacter, false);
         }
 
         public void ClearMutation()
@@ -182,7 +182,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 
             _currentCharacter.SetItems(CharacterOriginalItems);
 
-            _actorCycleModule.DisplaySoldier(_currentCharacter);
+            _actorCycleModule.DisplaySoldier(_currentCharacter, false);
         }
 
         public void OnMutationApplied(ItemDef mutationApplied, UIModuleMutationSection owningSection)

@@ -140,7 +140,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
       if ((UnityEngine.Object) this._site != (UnityEngine.Object) null)
       {
         GeoRangeComponent component = this._site.GetComponent<GeoRangeComponent>();
-        if ((UnityEngine.Object) component != (UnityEngine.Object) null && component.Type == GeoRangeVisualizationType.OwnerSite)
+        if ((UnityEngine.Object) component != (UnityEngine.Object) null && component.Type == GeoRangeComponentDef.RangeType.ActorRange)
           component.RangeIndicatorVisible = false;
       }
       this.SelectionInfoParentObject.SetActive(false);

@@ -51,7 +51,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
             // Selection happens here, before EnterState, so the module already holds the character
             // when the actor cycle is initialised.
             SelectCharacterProgression(_selectedCharacter);
-            Context.LightingManager.SetLighting(Context.Level.View.EditSolderLightingSettings);
+            Context.LightingManager.SetLighting(Context.Level.View.EditSolderLightingSettings, null);
             Context.CameraDirector.Hint(CameraDirectorHint.GeoscapeSoldierEdit, new CameraDirectorParams
             {
                 Origin = Context.Level.SceneReferences.SquadBay
@@ -109,7 +109,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
         protected override void PopState()
         {
             Context.CameraDirector.RemoveHint(CameraDirectorHint.GeoscapeSoldierEdit);
-            Context.LightingManager.SetLighting(Context.Level.View.DefaultLightingSettings);
+            Context.LightingManager.SetLighting(Context.Level.View.DefaultLightingSettings, null);
 
             // [PP-594] Force aircraft recamera after returning from edit soldier mode.
             var camera = GameUtl.GameComponent<Base.Cameras.CameraManager>().Camera;

@@ -52,7 +52,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
         {
             Debug.Log("Geoscape UI State: Customization");
             var lightSettings = Context.Level.View.EditSolderLightingSettings;
-            Context.LightingManager.SetLighting(lightSettings);
+            Context.LightingManager.SetLighting(lightSettings, null);
             Context.CameraDirector.Hint(CameraDirectorHint.GeoscapeSoldierEdit, new CameraDirectorParams
             {
                 Origin = Context.Level.SceneReferences.SquadBay
@@ -106,7 +106,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
         {
             Context.CameraDirector.RemoveHint(CameraDirectorHint.GeoscapeSoldierEdit);
             var lightSettings = Context.Level.View.DefaultLightingSettings;
-            Context.LightingManager.SetLighting(lightSettings);
+            Context.LightingManager.SetLighting(lightSettings, null);
 
             // [PP-594] Force aircraft recamera after returning from edit soldier mode.
             var camera = GameUtl.GameComponent<Base.Cameras.CameraManager>().Camera;

@@ -55,7 +55,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
         {
             // Camera, lighting and scene are set in PushState and undone in PopState, so they span
             // the whole time this state is on the stack, not each Enter and Exit.
-            Context.LightingManager.SetLighting(Context.Level.View.EditSolderLightingSettings);
+            Context.LightingManager.SetLighting(Context.Level.View.EditSolderLightingSettings, null);
             Context.CameraDirector.Hint(CameraDirectorHint.GeoscapeSoldierEdit, new CameraDirectorParams
             {
                 Origin = Context.Level.SceneReferences.SquadBay
@@ -169,7 +169,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
         protected override void PopState()
         {
             Context.CameraDirector.RemoveHint(CameraDirectorHint.GeoscapeSoldierEdit);
-            Context.LightingManager.SetLighting(Context.Level.View.DefaultLightingSettings);
+            Context.LightingManager.SetLighting(Context.Level.View.DefaultLightingSettings, null);
             // The camera is switched off and on again right away, which toggles the camera
             // component once after the lighting is restored.
             var camera = GameUtl.GameComponent<CameraManager>().Camera;

@@ -1012,7 +1012,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
                 return new GeoSite[0];
             }
 
-            var sitesInRange = GeoMap.GetSitesInRange(from, distanceLeft, true).Where(site => site.GetVisible(Context.ViewerFaction)).Where(site => site.State != GeoSiteState.Undiscovered);
+            var sitesInRange = GeoMap.GetSitesInRange(from, distanceLeft, true).Where(site => site.GetVisible(Context.ViewerFaction)).Where(site => site.State != GeoSiteState.None);
             var result = new List<GeoSite>();
             foreach (var candidate in sitesInRange)
             {
@@ -1275,7 +1275,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
         {
             // Markers are recomputed only when the changed site is visible, discovered and closer
             // than the aircraft's remaining range in a straight line.
-            if (site.GetVisible(Context.ViewerFaction) && site.State != GeoSiteState.Undiscovered
+            if (site.GetVisible(Context.ViewerFaction) && site.State != GeoSiteState.None
                 && this.SelectedVehicle.RangeRemaining > GeoMap.Distance(this.SelectedVehicle.WorldPosition, site.WorldPosition))
             {
                 this.UpdateReachableSitesMarkers();
@@ -1284,7 +1284,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
 
         private void OnSiteStateChanged(GeoSite site)
         {
-            if (site.GetVisible(Context.ViewerFaction) && site.State != GeoSiteState.Undiscovered
+            if (site.GetVisible(Context.ViewerFaction) && site.State != GeoSiteState.None
                 && this.SelectedVehicle.RangeRemaining > GeoMap.Distance(this.SelectedVehicle.WorldPosition, site.WorldPosition))
             {
                 this.UpdateReachableSitesMarkers();

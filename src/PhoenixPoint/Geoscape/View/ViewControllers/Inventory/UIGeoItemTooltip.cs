@@ -55,7 +55,7 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Inventory
 			_canvasGroup.alpha = 0f;
 			this.transform.position = _attachedTransform.position;
 			(RootLayoutGroup.transform.parent as RectTransform).anchoredPosition = Vector2.zero;
-			var canvasGO = RootLayoutGroup.gameObject.GetRootCanvas();
+			var canvasGO = TTUtil.GetRootCanvas(RootLayoutGroup.gameObject);
 			// Rebuild layouts right away so the tooltip has its final size for this item before
 			// the off-screen check reads its bounds.
 			LayoutRebuilder.ForceRebuildLayoutImmediate(canvasGO.transform as RectTransform);
@@ -63,7 +63,7 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Inventory
 			var rootLayoutGroupParent = RootLayoutGroup.transform.parent;
 			// Move the panel opposite to how far OffscreenCheckObject sticks out of the canvas,
 			// keeping it fully on screen.
-			rootLayoutGroupParent.localPosition = -((OffscreenCheckObject.transform as RectTransform).ClipToBoundsExperimental(canvasGO.transform as RectTransform));
+			rootLayoutGroupParent.localPosition = -TTUtil.ClipToBoundsExperimental(OffscreenCheckObject.transform as RectTransform, canvasGO.transform as RectTransform, 100f);
 
 			yield return new WaitForSeconds(FadeInDelay);
 
@@ -92,7 +92,7 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Inventory
 			{
 			}
 			SetupPanel(_displayedItem.ItemDef, InfoPanel);
-			InfoPanel.LinkToData(info);
+			InfoPanel.LinkToData(info, false);
 
 
 			//Visuals

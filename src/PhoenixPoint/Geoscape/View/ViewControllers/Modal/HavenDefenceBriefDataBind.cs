@@ -135,7 +135,7 @@ public class HavenDefenceBriefDataBind : MonoBehaviour, IModalHandler
 			int diplomacy = geoHavenDefenseMission.Haven.Leader.Diplomacy.GetDiplomacy(site.GeoLevel.ViewerFaction);
 			// Prefixes the sign, so for example 15 is shown as "+15" when SignString gives "+" for
 			// positives.
-			LeaderInfo.Attitude.text = $"{diplomacy.SignString()}{diplomacy}";
+			LeaderInfo.Attitude.text = $"{Base.Utils.Maths.Utl.SignString(diplomacy)}{Mathf.Abs(diplomacy)}";
 			GeoFaction faction = site.GeoLevel.GetFaction(geoHavenDefenseMission.AttackerFaction);
 			Sprite icon2 = CommonResources.GetFactionInfo(faction).Icon;
 			StrengthInfo.AttackerIcon.sprite = icon2;

@@ -179,7 +179,7 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Research
                 RequirementsTitle.gameObject.SetActive(value: true);
                 // The title turns to its warning look when the faction cannot currently start the
                 // research.
-                RequirementsTitle.SetWarningActive(!meetsRequirements, updateChildren: true);
+                RequirementsTitle.SetWarningActive(!meetsRequirements, true);
                 ResearchCost researchCost = _research.Costs[0];
                 RequirementsContainer.SetActive(value: true);
                 Requirements.text = researchCost.GetText(_research.Faction);

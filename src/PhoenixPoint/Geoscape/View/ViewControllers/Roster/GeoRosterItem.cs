@@ -528,11 +528,11 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Roster
 				this.PhoenixBaseIcon.color = stateColor.NameColor;
 			}
 			// The vehicle icon is recoloured in every case except a selected row in Roster mode.
-			if ((this._selected && this.RowMode != GeoRosterFilterMode.Roster) || (!this._selected && this.RowMode == GeoRosterFilterMode.Deployment))
+			if ((this._selected && this.RowMode != GeoRosterFilterMode.Soldiers) || (!this._selected && this.RowMode == GeoRosterFilterMode.Deployment))
 			{
 				this.VehicleIcon.color = stateColor.NameColor;
 			}
-			else if (!this._selected && this.RowMode == GeoRosterFilterMode.Roster)
+			else if (!this._selected && this.RowMode == GeoRosterFilterMode.Soldiers)
 			{
 				this.VehicleIcon.color = stateColor.NameColor;
 			}
