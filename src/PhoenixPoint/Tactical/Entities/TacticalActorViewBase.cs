@@ -190,20 +190,20 @@ namespace PhoenixPoint.Tactical.Entities
 
             // A non-zero override wins over the base offset; if both are zero the tracker keeps
             // its own default.
-            if(!Maths.Utl.IsZero(TacticalActorViewBaseDef.UIElementWorldOffsetOverride) )
+            if(!Base.Utils.Maths.Utl.IsZero(TacticalActorViewBaseDef.UIElementWorldOffsetOverride) )
             {
                 element.UIObjectTracker.WorldOffset = TacticalActorViewBaseDef.UIElementWorldOffsetOverride;
             }
             else
-            if (!Maths.Utl.IsZero(TacticalActorViewBaseDef.UIElementWorldOffset))
+            if (!Base.Utils.Maths.Utl.IsZero(TacticalActorViewBaseDef.UIElementWorldOffset))
             {
                 element.UIObjectTracker.WorldOffset = TacticalActorViewBaseDef.UIElementWorldOffset;
             }
 
-            if (!Maths.Utl.IsZero(TacticalActorViewBaseDef.UIElementScreenOffsetOverride))
+            if (!Base.Utils.Maths.Utl.IsZero(TacticalActorViewBaseDef.UIElementScreenOffsetOverride))
             {
                 element.UIObjectTracker.ScreenOffset = TacticalActorViewBaseDef.UIElementScreenOffsetOverride;
-            } else if (!Maths.Utl.IsZero(TacticalActorViewBaseDef.UIElementScreenOffset))
+            } else if (!Base.Utils.Maths.Utl.IsZero(TacticalActorViewBaseDef.UIElementScreenOffset))
             {
                 element.UIObjectTracker.ScreenOffset = TacticalActorViewBaseDef.UIElementScreenOffset;
             }

@@ -23,7 +23,7 @@ namespace PhoenixPoint.Tactical.Entities
     {
         private static readonly Color WidgetColor = new Color(0f, 0.5f, 0.2f);
 
-        public TacticalDemolitionComponentDef TacticalDemolitionComponentDef => Def<TacticalDemolitionComponentDef>();
+        public TacticalDemolitionComponentDef TacticalDemolitionComponentDef => this.Def<TacticalDemolitionComponentDef>();
 
         public TacticalActor TacticalActor { get; private set; }
         public TacticalNavigationComponent ActorNav => TacticalActor.TacticalNav;

@@ -78,7 +78,7 @@ namespace PhoenixPoint.Tactical.Entities
 
     public class TacticalPerception : TacticalPerceptionBase
     {
-        public TacticalPerceptionDef TacticalPerceptionDef => Def<TacticalPerceptionDef>();
+        public TacticalPerceptionDef TacticalPerceptionDef => this.Def<TacticalPerceptionDef>();
 
         public TacticalActor TacActor => (TacticalActor)TacActorBase;
 

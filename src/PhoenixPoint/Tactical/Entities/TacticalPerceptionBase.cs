@@ -38,7 +38,7 @@ namespace PhoenixPoint.Tactical.Entities
 	/// </summary>
 	public class TacticalPerceptionBase : PerceptionComponent
 	{
-		public TacticalPerceptionBaseDef TacticalPerceptionBaseDef { get => Def<TacticalPerceptionBaseDef>(); }
+		public TacticalPerceptionBaseDef TacticalPerceptionBaseDef { get => this.Def<TacticalPerceptionBaseDef>(); }
 
 		public float MistBlobPerceptionRangeCost { get => TacticalPerceptionBaseDef.MistBlobPerceptionRangeCost; }
 

@@ -27,7 +27,7 @@ namespace PhoenixPoint.Tactical.Entities
 		/// </summary>
 		private const float MaxElevationAtEntryPoint = 0.4f;
 
-		public VehicleComponentDef VehicleComponentDef { get => Def<VehicleComponentDef>(); }
+		public VehicleComponentDef VehicleComponentDef { get => this.Def<VehicleComponentDef>(); }
 
 		public ActorComponent Actor { get; private set; }
 		public TacticalActorBase TacticalActorBase { get => Actor as TacticalActorBase; }

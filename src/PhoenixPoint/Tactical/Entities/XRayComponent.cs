@@ -14,7 +14,7 @@ namespace PhoenixPoint.Tactical.Entities
 	/// </summary>
 	public class XRayComponent : DefineableBehavior, IActorLifecycleListener
 	{
-		public XRayComponentDef XRayDef { get => Def<XRayComponentDef>(); }
+		public XRayComponentDef XRayDef { get => this.Def<XRayComponentDef>(); }
 
 		public TacticalActor Actor;
 		

@@ -9,6 +9,7 @@ using Base.Utils.Maths;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Levels.PathProcessors;
 using UnityEngine;
+using Dbg = Base.Utils.Dbg;
 
 namespace PhoenixPoint.Tactical.Levels
 {

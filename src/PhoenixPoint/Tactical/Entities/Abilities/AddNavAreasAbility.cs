@@ -16,7 +16,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
     /// </summary>
     public class AddNavAreasAbility : TacticalAbility
     {
-        public AddNavAreasAbilityDef AddNavAreasAbilityDef => Def<AddNavAreasAbilityDef>();
+        public AddNavAreasAbilityDef AddNavAreasAbilityDef => this.Def<AddNavAreasAbilityDef>();
 
         /// <summary>
         /// Always targetable, since it does nothing on activation.

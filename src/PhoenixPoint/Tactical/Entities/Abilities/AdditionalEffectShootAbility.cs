@@ -28,7 +28,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
     /// </summary>
     public class AdditionalEffectShootAbility : ShootAbility
     {
-        public AdditionalEffectShootAbilityDef AdditionalEffectShootAbilityDef => Def<AdditionalEffectShootAbilityDef>();
+        public AdditionalEffectShootAbilityDef AdditionalEffectShootAbilityDef => this.Def<AdditionalEffectShootAbilityDef>();
 
         protected override IEnumerator<NextUpdate> Shoot(PlayingAction action)
         {

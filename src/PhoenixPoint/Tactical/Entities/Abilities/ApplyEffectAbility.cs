@@ -25,7 +25,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
     /// </summary>
     public class ApplyEffectAbility : TacticalAbility, IEventfulAbility
     {
-        public ApplyEffectAbilityDef ApplyEffectAbilityDef => Def<ApplyEffectAbilityDef>();
+        public ApplyEffectAbilityDef ApplyEffectAbilityDef => this.Def<ApplyEffectAbilityDef>();
         public override bool HasValidTargets => GetTargets().Any();
         public override bool SimulatesDamage => ApplyEffectAbilityDef.SimulatesDamage;
         public override bool MultipleTargetSimulation => ApplyEffectAbilityDef.MultipleTargetSimulation;

@@ -30,7 +30,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
     /// </summary>
     public class ApplyStatusAbility : TacticalAbility, IEventfulAbility
     {
-        public ApplyStatusAbilityDef ApplyStatusAbilityDef => Def<ApplyStatusAbilityDef>();
+        public ApplyStatusAbilityDef ApplyStatusAbilityDef => this.Def<ApplyStatusAbilityDef>();
 
         public override bool HasValidTargets => GetTargets().Any<TacticalAbilityTarget>();
 

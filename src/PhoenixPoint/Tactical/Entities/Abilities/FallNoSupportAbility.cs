@@ -132,7 +132,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
         // land on the same spot.
         if (occupiedPositions != null &&
             occupiedPositions.Any(p =>
-              Maths.Utl.Equals(p, res.Point, 0.1F)))
+              Base.Utils.Maths.Utl.Equals(p, res.Point, 0.1F)))
           return false;
         var dot = Vector3.Dot((res.Point - TacticalActor.Pos).normalized, Vector3.down);
         // Keeps only hits inside the cone around straight down; at 30 degrees the dot product must
@@ -140,7 +140,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
         return dot >= minCos;
       };
 
-      fallPosition = Maths.Utl.Vector3NaN;
+      fallPosition = Base.Utils.Maths.Utl.Vector3NaN;
       positionIsFree = false;
       foreach (var pos in fallRadius)
       {
@@ -149,7 +149,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
           continue;
 
         // The first valid floor hit is kept as a fallback even when the unit cannot stand there.
-        if (Maths.Utl.IsNaN(fallPosition))
+        if (Base.Utils.Maths.Utl.IsNaN(fallPosition))
           fallPosition = hitResult.Point;
 
         if (TacticalPerception.CanStandAt(hitResult.Point))
@@ -159,7 +159,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
           {
             // A wall or floor in between is tolerated only if the first thing hit is the target
             // point itself, within 0.05.
-            if (!Maths.Utl.Equals(_wallAndFloorCast.Results[0].Point, hitResult.Point, 0.05F))
+            if (!Base.Utils.Maths.Utl.Equals(_wallAndFloorCast.Results[0].Point, hitResult.Point, 0.05F))
             {
               continue;
             }
@@ -171,7 +171,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
       }
 
       // With no floor hit at all, the unit drops straight down to the map's bottom level.
-      if (Maths.Utl.IsNaN(fallPosition))
+      if (Base.Utils.Maths.Utl.IsNaN(fallPosition))
         fallPosition = new Vector3(TacticalActor.Pos.x, bottomLevelY, TacticalActor.Pos.z);
     }
 
@@ -190,7 +190,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
       var occupiedPositions = (action.Param as List<Vector3>) ?? new List<Vector3>();
       var falling = Map.GetActors<TacticalActor>()
         .Select(actor => new {actor, fallAbility = actor.GetAbility<FallNoSupportAbility>()})
-        .Where(a => (a.fallAbility?.IsExecuting ?? false) && !Maths.Utl.IsNaN(a.fallAbility.FallDestination))
+        .Where(a => (a.fallAbility?.IsExecuting ?? false) && !Base.Utils.Maths.Utl.IsNaN(a.fallAbility.FallDestination))
         .Select(a => a.fallAbility.FallDestination);
 
       occupiedPositions.AddRange(falling);
@@ -250,7 +250,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
       var damageResult = new DamageResult {HealthDamage = fallDamage, Source = this};
       TacticalActor.ApplyDamage(damageResult);
       // Reset to NaN so other fallers no longer treat this spot as reserved.
-      FallDestination = Maths.Utl.Vector3NaN;
+      FallDestination = Base.Utils.Maths.Utl.Vector3NaN;
 
       // Unhooked only after a normal finish; the handler is meant for interrupted runs.
       TimingScheduler.CurrentScheduler.CurrentUpdateable.OnStop -= teleportToFallDestination;

@@ -125,7 +125,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
         }
       }
 
-      if (!Maths.Utl.IsZero(GeneralHealAmount))
+      if (!Base.Utils.Maths.Utl.IsZero(GeneralHealAmount))
       {
         // Only health actually restored counts toward contribution. Example: 3 missing with 10
         // healed credits 3.

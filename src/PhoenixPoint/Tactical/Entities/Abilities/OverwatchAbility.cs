@@ -6,6 +6,7 @@ using Base.Utils.Maths;
 using Base.Defs;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Tactical.Entities.Statuses;
+using PhoenixPoint.Tactical.Levels;
 using PhoenixPoint.Tactical.Entities.Weapons;
 using System;
 using System.Collections.Generic;

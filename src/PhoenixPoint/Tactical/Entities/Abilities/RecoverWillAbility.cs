@@ -13,7 +13,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 	{
 		public RecoverWillAbilityDef RecoverWillAbilityDef
 		{
-			get { return Def<RecoverWillAbilityDef>(); }
+			get { return this.Def<RecoverWillAbilityDef>(); }
 		}
 
 		public override bool HasValidTargets

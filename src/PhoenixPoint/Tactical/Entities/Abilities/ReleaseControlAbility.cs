@@ -17,7 +17,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 	{
 		public ReleaseControlAbilityDef ReleaseControlAbilityDef
 		{
-			get { return Def<ReleaseControlAbilityDef>(); }
+			get { return this.Def<ReleaseControlAbilityDef>(); }
 		}
 
 		/// <summary>

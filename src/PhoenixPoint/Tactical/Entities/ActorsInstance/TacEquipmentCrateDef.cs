@@ -6,6 +6,7 @@ using Base.Utils;
 using PhoenixPoint.Common.Entities.GameTags;
 using System.Linq;
 using UnityEngine;
+using Dbg = Base.Utils.Dbg;
 
 namespace PhoenixPoint.Tactical.Entities.ActorsInstance
 {

@@ -66,7 +66,7 @@ namespace PhoenixPoint.Tactical.Entities.DamageKeywords
 			{
 				return;
 			}
-			_value = Maths.Utl.GreaterThanOrEqualTo(_value, 1f, 1e-05f) ? Mathf.Floor(_value) : Mathf.Ceil(_value);
+			_value = Base.Utils.Maths.Utl.GreaterThanOrEqualTo(_value, 1f, 1e-05f) ? Mathf.Floor(_value) : Mathf.Ceil(_value);
 		}
 
 		protected void SetResult(string message)
@@ -154,16 +154,16 @@ namespace PhoenixPoint.Tactical.Entities.DamageKeywords
 			_accum.Amount = _preApplicationAmount;
 			// This applies only when both the existing hit and the new hit were partly stopped by
 			// armour.
-			if (Maths.Utl.GreaterThan(data.DamageResult.ArmorMitigatedDamage, 0f, 1e-05f) && Maths.Utl.GreaterThan(other.DamageResult.ArmorMitigatedDamage, 0f, 1e-05f))
+			if (Base.Utils.Maths.Utl.GreaterThan(data.DamageResult.ArmorMitigatedDamage, 0f, 1e-05f) && Base.Utils.Maths.Utl.GreaterThan(other.DamageResult.ArmorMitigatedDamage, 0f, 1e-05f))
 			{
 				// Once the earlier hit already reached health, armour is treated as broken, so the
 				// new hit's armour-mitigated part goes to health instead.
-				if (Maths.Utl.GreaterThan(data.DamageResult.HealthDamage, 0f, 1e-05f))
+				if (Base.Utils.Maths.Utl.GreaterThan(data.DamageResult.HealthDamage, 0f, 1e-05f))
 				{
 					other.DamageResult.HealthDamage += other.DamageResult.ArmorMitigatedDamage;
 					other.DamageResult.ArmorMitigatedDamage = 0;
 				}
-				else if (Maths.Utl.LesserThanOrEqualTo(_accum.GetUnscaledArmor(data.Target) - data.DamageResult.ArmorMitigatedDamage, other.DamageResult.ArmorMitigatedDamage, 1e-05f))
+				else if (Base.Utils.Maths.Utl.LesserThanOrEqualTo(_accum.GetUnscaledArmor(data.Target) - data.DamageResult.ArmorMitigatedDamage, other.DamageResult.ArmorMitigatedDamage, 1e-05f))
 				{
 					float dmg = other.DamageResult.ArmorMitigatedDamage - (_accum.GetUnscaledArmor(data.Target) - data.DamageResult.ArmorMitigatedDamage);
 					other.DamageResult.ArmorMitigatedDamage = dmg;
@@ -239,7 +239,7 @@ namespace PhoenixPoint.Tactical.Entities.DamageKeywords
 		/// </summary>
 		public virtual void ApplyAiEvaluationEffect(float keywordValue, float targetEffectiveArmor, ref DamageResult res)
 		{
-			if (Maths.Utl.LesserThanOrEqualTo(keywordValue, targetEffectiveArmor, 1e-05f))
+			if (Base.Utils.Maths.Utl.LesserThanOrEqualTo(keywordValue, targetEffectiveArmor, 1e-05f))
 			{
 				return;
 			}

@@ -36,7 +36,7 @@ namespace PhoenixPoint.Tactical.Entities.DamageKeywords
 				// direction to the source is at most 0 within 0.01. Side hits therefore pass and
 				// front hits fail.
 				Vector3 directionBetweenSourceAndReceiver = (actorSource.Pos - actor.Pos).normalized;
-				if (Maths.Utl.GreaterThan(Vector3.Dot(forwardVector, directionBetweenSourceAndReceiver), 0f, 0.01f))
+				if (Base.Utils.Maths.Utl.GreaterThan(Vector3.Dot(forwardVector, directionBetweenSourceAndReceiver), 0f, 0.01f))
 				{
 					this.SetResult($"{actorSource} is not behind {actor}");
 					this.StatusResult = DamageKeywordResultCodes.StatusResisted;
@@ -72,7 +72,7 @@ namespace PhoenixPoint.Tactical.Entities.DamageKeywords
 			}
 			// The stun applies only if the value reaches threshold times the stat. For example,
 			// threshold 0.5 against stat 40 needs 20.
-			if (Maths.Utl.LesserThan(this._value, stat * this.StunDamageKeywordDataDef.StatValueThreshold, 1e-05f))
+			if (Base.Utils.Maths.Utl.LesserThan(this._value, stat * this.StunDamageKeywordDataDef.StatValueThreshold, 1e-05f))
 			{
 				this.SetResult($"{targetStat.Name} of {targetStat.Owner} is over the application threshold. " + 
 					$"Stun Value: {this._value}, Stat Threshold: {(float)targetStat.Value * this.StunDamageKeywordDataDef.StatValueThreshold}");

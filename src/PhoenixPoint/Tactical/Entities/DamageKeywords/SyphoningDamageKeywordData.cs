@@ -28,8 +28,8 @@ namespace PhoenixPoint.Tactical.Entities.DamageKeywords
 			}
 			// When the target's health is now zero, the amount applied is used instead of the
 			// health damage.
-			float healthDamage = Maths.Utl.IsZero((float)data.Target.GetHealth(), 1e-05f) ? data.AmountApplied : data.DamageResult.HealthDamage;
-			if (Maths.Utl.IsZero(healthDamage, 1e-05f))
+			float healthDamage = Base.Utils.Maths.Utl.IsZero((float)data.Target.GetHealth(), 1e-05f) ? data.AmountApplied : data.DamageResult.HealthDamage;
+			if (Base.Utils.Maths.Utl.IsZero(healthDamage, 1e-05f))
 			{
 				this.SetResult(DamageKeywordResultCodes.NoHealthDamage);
 				return false;

@@ -1,3 +1,4 @@
+using Base.Defs;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.Entities.Addons;
 using PhoenixPoint.Common.Entities.GameTags;
@@ -18,7 +19,7 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
         {
             get
             {
-                return Def<BashingAspectDef>();
+                return this.Def<BashingAspectDef>();
             }
         }
 

@@ -1,5 +1,6 @@
 using Base.Entities.Statuses;
 using Base.Utils.Maths;
+using Base.Defs;
 using PhoenixPoint.Common.Entities;
 using System;
 
@@ -14,7 +15,7 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
         {
             get
             {
-                return Def<BodyPartAspectDef>();
+                return this.Def<BodyPartAspectDef>();
             }
         }
 

@@ -1,3 +1,4 @@
+using Base.Defs;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Common.Entities.Addons;
 using PhoenixPoint.Common.Entities.GameTags;
@@ -19,7 +20,7 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
         {
             get
             {
-                return Def<EquipmentDef>();
+                return this.Def<EquipmentDef>();
             }
         }
 

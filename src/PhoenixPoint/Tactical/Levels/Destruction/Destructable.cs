@@ -321,7 +321,7 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 				if (materialDef.DestructionEvent != null)
 				{
 					TacImpactEventContext tacImpactEventContext = new TacImpactEventContext(base.gameObject, base.transform, base.transform.position);
-					Core.GameUtl.Game().GetComponent<EventusManager>().PlayEventDirect(materialDef.DestructionEvent, tacImpactEventContext);
+					Base.Core.GameUtl.Game().GetComponent<EventusManager>().PlayEventDirect(materialDef.DestructionEvent, tacImpactEventContext);
 				}
 			}
 			this.OnStructureChange(this.GetBounds());
@@ -373,7 +373,7 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 			{
 				// The whole mesh bounds are requested for a nav update, not just the removed
 				// tiles.
-				Core.GameUtl.LevelComponentOf<TacticalMap>(base.gameObject).GetComponent<TacticalMap>().RequestMapUpdate(new TacticalMap.MapUpdateRequest(new Bounds?(this._gridRendBounds), "Destructable " + base.name + " updating."));
+				Base.Core.GameUtl.LevelComponentOf<TacticalMap>(base.gameObject).GetComponent<TacticalMap>().RequestMapUpdate(new TacticalMap.MapUpdateRequest(new Bounds?(this._gridRendBounds), "Destructable " + base.name + " updating."));
 			}
 		}
 
@@ -381,7 +381,7 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 		{
 			// Waiting one frame batches every hit from the same frame into one mesh rebuild, one
 			// effects burst and one nav update.
-			yield return Core.NextUpdate.NextFrame;
+			yield return Base.Core.NextUpdate.NextFrame;
 			this.RemoveDoomedTiles(true, true);
 			// Cleared only after the removal, so hits that arrive during the wait join the batch
 			// instead of starting a second coroutine.

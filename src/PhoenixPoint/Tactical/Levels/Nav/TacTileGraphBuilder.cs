@@ -15,6 +15,7 @@ using PhoenixPoint.Common.Utils;
 using PhoenixPoint.Tactical.Levels;
 using UnityEngine;
 using UnityEngine.AI;
+using Dbg = Base.Utils.Dbg;
 
 namespace PhoenixPoint.Tactical.Levels.Nav
 {
