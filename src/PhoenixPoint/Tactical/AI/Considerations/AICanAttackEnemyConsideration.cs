@@ -5,6 +5,7 @@ using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Entities.Equipments;
 using PhoenixPoint.Tactical.Entities.Weapons;
 using UnityEngine;
+using PhoenixPoint.Tactical.Entities.Abilities;
 
 namespace PhoenixPoint.Tactical.AI.Considerations
 {

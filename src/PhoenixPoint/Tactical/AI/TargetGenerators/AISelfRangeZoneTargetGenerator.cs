@@ -10,6 +10,7 @@ using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Entities.Abilities;
 using PhoenixPoint.Tactical.Levels;
 using UnityEngine;
+using Base.Entities.Abilities;
 
 namespace PhoenixPoint.Tactical.AI.TargetGenerators
 {

@@ -22,6 +22,7 @@ using PhoenixPoint.Tactical.Entities.Weapons;
 using PhoenixPoint.Tactical.Levels;
 using PhoenixPoint.Tactical.View.ViewModules;
 using UnityEngine;
+using Base.Entities.Effects;
 
 
 

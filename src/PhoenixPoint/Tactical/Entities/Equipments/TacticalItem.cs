@@ -672,7 +672,7 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
                 tacticalActor.BodyState?.RegisterDisconnectedSubaddon(this);
                 this.ForceDisconnectFromMainAddon();
             }
-            HighlightController highlightController = this.HighlightController;
+            HighlightControllerComponent highlightController = this.HighlightController;
             if (highlightController != null)
             {
                 highlightController.EnableXRay(false);

@@ -9,6 +9,7 @@ using PhoenixPoint.Common.Utils;
 using PhoenixPoint.Tactical.Entities.Abilities;
 using PhoenixPoint.Tactical.Levels;
 using UnityEngine;
+using ActorDeployment = PhoenixPoint.Common.Levels.ActorDeployment;
 
 namespace PhoenixPoint.Tactical.Entities.Effects.DamageTypes
 {
