@@ -290,7 +290,7 @@ namespace Base
             return ClampHigh(ClampLow(value, min), max);
         }
 
-        public static T ClampLow<T>(T value, T min) where T : IComparable<T>
+        public static T ClampLow<T>(this T value, T min) where T : IComparable<T>
         {
             return value.CompareTo(min) < 0 ? min : value;
         }

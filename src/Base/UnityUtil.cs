@@ -261,7 +261,7 @@ namespace Base
             }
         }
 
-        public static void ResetTransform(Transform transform)
+        public static void ResetTransform(this Transform transform)
         {
             transform.localPosition = Vector3.zero;
             transform.localRotation = Quaternion.identity;
@@ -306,7 +306,7 @@ namespace Base
         /// <summary>
         /// Keeps on the object only its Transform and the components of the given types.
         /// </summary>
-        public static void FilterInComponents(GameObject go, params Type[] keep)
+        public static void FilterInComponents(this GameObject go, params Type[] keep)
         {
             FilterInComponents(go, false, keep);
         }
@@ -315,7 +315,7 @@ namespace Base
         /// Keeps on the object, and with recursive on the objects below it, only the Transforms and
         /// the components of the given types.
         /// </summary>
-        public static void FilterInComponents(GameObject go, bool recursive, params Type[] keep)
+        public static void FilterInComponents(this GameObject go, bool recursive, params Type[] keep)
         {
             IEnumerable<Component> components = recursive ? go.GetComponentsInChildren<Component>(true) : go.GetComponents<Component>();
             foreach (Component component in components.ToList()) {

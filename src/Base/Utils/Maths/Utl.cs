@@ -19,9 +19,9 @@ namespace Base.Utils.Maths
         public static bool Equals(this Vector3 a, Vector3 b, float epsilon = Epsilon) => Equals(a.x, b.x, epsilon) && Equals(a.y, b.y, epsilon) && Equals(a.z, b.z, epsilon);
         public static bool IsZero(this float a, float epsilon = Epsilon) => Equals(a, 0f, epsilon);
         public static bool IsZero(this Vector3 a, float epsilon = Epsilon) => Equals(a, Vector3.zero, epsilon);
-        public static bool GreaterThan(float a, float b, float epsilon = Epsilon) => a > b + epsilon;
-        public static bool GreaterThanOrEqualTo(float a, float b, float epsilon = Epsilon) => a >= b - epsilon;
-        public static bool LesserThan(float a, float b, float epsilon = Epsilon) => a < b - epsilon;
+        public static bool GreaterThan(this float a, float b, float epsilon = Epsilon) => a > b + epsilon;
+        public static bool GreaterThanOrEqualTo(this float a, float b, float epsilon = Epsilon) => a >= b - epsilon;
+        public static bool LesserThan(this float a, float b, float epsilon = Epsilon) => a < b - epsilon;
         public static bool LesserThanOrEqualTo(this float a, float b, float epsilon = Epsilon) => a <= b + epsilon;
 
         /// <summary>
@@ -157,12 +157,12 @@ namespace Base.Utils.Maths
         /// <summary>
         /// The direction on the ground plane: y dropped and the rest normalized.
         /// </summary>
-        public static Vector3 GetYFlatDirection(Vector3 v) => new Vector3(v.x, 0f, v.z).normalized;
+        public static Vector3 GetYFlatDirection(this Vector3 v) => new Vector3(v.x, 0f, v.z).normalized;
 
         /// <summary>
         /// The flat direction tilted to run along the surface with the given normal.
         /// </summary>
-        public static Vector3 Get3dDirectionForSurface(Vector3 flatDirection, Vector3 normal) => Vector3.ProjectOnPlane(flatDirection, normal).normalized;
+        public static Vector3 Get3dDirectionForSurface(this Vector3 flatDirection, Vector3 normal) => Vector3.ProjectOnPlane(flatDirection, normal).normalized;
 
         /// <summary>
         /// A vector at right angles to v on the ground plane, or to the side when v is vertical.
