@@ -249,7 +249,7 @@ namespace PhoenixPoint.Tactical.Entities
 
                 // Add throws if the same addon gets visuals twice without OnVisualsDestroying
                 // removing its tracker in between.
-                _trackers.Add(targetAddon, tracker);
+                _trackers.Add((IDamageReceiver)targetAddon, tracker);
 
                 damageable = new DamageReceiverProxy(tracker);
             }
@@ -324,7 +324,7 @@ namespace PhoenixPoint.Tactical.Entities
             {
                 // Trackers keyed by slot are removed with the providing addon in
                 // OnDestroyingTargetAdddon.
-                _trackers.Remove(targetAddon);
+                _trackers.Remove((IDamageReceiver)targetAddon);
             }
         }
 

@@ -769,7 +769,7 @@ namespace PhoenixPoint.Tactical.Levels
 			{
 				AreaMask = areas.AreaMask
 			};
-			return tiledNav.GetNodeBuilder(areas).NodeGraph.GetSurfaceNormal(pos, filter);
+			return tiledNav.GetNodeBuilder(areas).NodeGraph.GetSurfaceNormal(pos, filter, null);
 		}
 
 		public float GetNavHeightAtFromNav(Vector3 pos, NavAreas areas)
@@ -783,7 +783,7 @@ namespace PhoenixPoint.Tactical.Levels
 			{
 				AreaMask = areas.AreaMask
 			};
-			return tiledNav.GetNodeBuilder(areas).NodeGraph.GetSurfaceY(pos, filter);
+			return tiledNav.GetNodeBuilder(areas).NodeGraph.GetSurfaceY(pos, filter, null);
 		}
 
 		public override Vector3 GetNavNormalAt(Vector3 pos, NavAreas areas)

@@ -74,7 +74,7 @@ namespace PhoenixPoint.Tactical.Levels.Mist
 			NavAreas navAreas = _navMesh.GetNavAreas(_gooStatus.DisabledNavAreas);
 			// The obstacle disables the configured nav areas at this cell, sized from the given
 			// agent's settings.
-			CreatedObstacle = new TiledNavObstacle(_voxel.GameObject, settingsForObstacles, _navMesh, new NodeAreas(navAreas.AreaMask));
+			CreatedObstacle = new TiledNavObstacle(_voxel.GameObject, settingsForObstacles, (TiledNav)_navMesh, new NodeAreas(navAreas.AreaMask));
 			CreatedObstacle.SetEnabled(true);
 
 			// Cached tactical analysis is now stale because pathing changed.
