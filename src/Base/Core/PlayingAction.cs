@@ -33,8 +33,14 @@ namespace Base.Core
 
         public bool Ended => State == PlayState.Cancelled || State == PlayState.Completed;
 
+        /// <summary>
+        /// The timing the action runs on, set when it starts.
+        /// </summary>
+        public Timing Timing { get; private set; }
+
         internal void Start(Timing timing)
         {
+            Timing = timing;
             State = PlayState.Playing;
             _onStart?.Invoke(this);
             // The start callback may have cancelled the action.

@@ -57,6 +57,19 @@ namespace Base.Utils
             Controller.ApplyOverrides(_overrides);
         }
 
+        /// <summary>
+        /// Overrides each original clip with the replacement at the same place in the second list,
+        /// then applies all overrides.
+        /// </summary>
+        public void ApplyOverrides(IEnumerable<AnimationClip> originals, IEnumerable<AnimationClip> replacements)
+        {
+            foreach ((AnimationClip original, AnimationClip replacement) in originals.Zip(replacements, (o, r) => (o, r)))
+            {
+                this[original] = replacement;
+            }
+            ApplyOverrides();
+        }
+
         public IEnumerator<KeyValuePair<AnimationClip, AnimationClip>> GetEnumerator() => _overrides.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
