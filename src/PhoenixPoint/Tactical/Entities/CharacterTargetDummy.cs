@@ -245,7 +245,7 @@ namespace PhoenixPoint.Tactical.Entities
                 var tracker = new DamageTracker();
 
                 tracker.SetPrototype((IDamageReceiver)sourceAddon, null);
-                tracker.OverrideTarget(targetAddon);
+                tracker.OverrideTarget((IDamageReceiver)targetAddon);
 
                 // Add throws if the same addon gets visuals twice without OnVisualsDestroying
                 // removing its tracker in between.
