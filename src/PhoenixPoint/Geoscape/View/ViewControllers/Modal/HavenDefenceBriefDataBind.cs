@@ -133,8 +133,7 @@ public class HavenDefenceBriefDataBind : MonoBehaviour, IModalHandler
 			TopBar.Subtitle.text = site.LocalizedSiteName;
 			LeaderInfo.LeaderName.text = geoHavenDefenseMission.Haven.LeaderName;
 			int diplomacy = geoHavenDefenseMission.Haven.Leader.Diplomacy.GetDiplomacy(site.GeoLevel.ViewerFaction);
-			// Prefixes the sign, so for example 15 is shown as "+15" when SignString gives "+" for
-			// positives.
+			// The sign, then the size: 15 is shown as "+15", -15 as "-15" and 0 as "0".
 			LeaderInfo.Attitude.text = $"{Base.Utils.Maths.Utl.SignString(diplomacy)}{Mathf.Abs(diplomacy)}";
 			GeoFaction faction = site.GeoLevel.GetFaction(geoHavenDefenseMission.AttackerFaction);
 			Sprite icon2 = CommonResources.GetFactionInfo(faction).Icon;

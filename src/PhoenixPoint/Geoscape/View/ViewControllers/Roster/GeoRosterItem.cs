@@ -527,7 +527,7 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Roster
 			{
 				this.PhoenixBaseIcon.color = stateColor.NameColor;
 			}
-			// The vehicle icon is recoloured in every case except a selected row in Roster mode.
+			// The vehicle icon is recoloured in every case except a selected row of the soldiers roster.
 			if ((this._selected && this.RowMode != GeoRosterFilterMode.Soldiers) || (!this._selected && this.RowMode == GeoRosterFilterMode.Deployment))
 			{
 				this.VehicleIcon.color = stateColor.NameColor;
