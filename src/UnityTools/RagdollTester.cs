@@ -98,7 +98,7 @@ namespace UnityTools
 				CharacterAnimator.enabled = !activate;
 			}
 			
-			AddonsManager.SetRagdollMode(activate ? CollidersRagdollActivationMode.Ragdoll : CollidersRagdollActivationMode.Animated);
+			AddonsManager.SetRagdollMode(activate ? CollidersRagdollActivationMode.Ragdoll : CollidersRagdollActivationMode.InactiveAll);
 		}
 
 		public bool IsRagdollActive()

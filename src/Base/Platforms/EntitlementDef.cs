@@ -18,5 +18,9 @@ namespace Base.Platforms
         public bool Released = true;
         public string EpicGamesStoreEntitlementId;
         public string EpicGamesStoreInfoUrl;
+        /// <summary>
+        /// Place among the entitlements listed in the game settings, lowest first.
+        /// </summary>
+        public int SortOrder;
     }
 }

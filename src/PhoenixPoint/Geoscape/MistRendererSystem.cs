@@ -151,12 +151,12 @@ namespace PhoenixPoint.Geoscape
 		{
 			if (_hourlyUpdateable == null)
 			{
-				_hourlyUpdateable = _level.Timing.Start(UpdateMist);
+				_hourlyUpdateable = _level.Timing.Start(UpdateMist, NextUpdate.After(TimeUnit.FromHours(1)));
 			}
 
 			if (_frameUpdateable == null)
 			{
-				_frameUpdateable = _level.GameTiming.Start(FrameUpdate);
+				_frameUpdateable = _level.GameTiming.Start(FrameUpdate, NextUpdate.NextFrame);
 			}
 		}
 

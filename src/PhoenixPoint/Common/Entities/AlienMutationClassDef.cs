@@ -102,7 +102,7 @@ namespace PhoenixPoint.Common.Entities
 				{
 					// Loadouts already in use by a skipped mutation are dropped so the same
 					// combination is not picked again.
-					list.RemoveAll((MutationItemVariation var) => geoAlienMutationClasses.Any((GeoAlienMutationClass skipMutation) => skipMutation.MutationBodyPartVariation.Equals(var)));
+					list.RemoveAll((MutationItemVariation var) => geoAlienMutationClasses.Any((GeoAlienMutationClass skipMutation) => skipMutation.BodyParts.SequenceEqual(var.Items)));
 				}
 				num = geoAlienMutationClasses.Count();
 			}

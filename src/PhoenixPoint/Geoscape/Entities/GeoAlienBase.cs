@@ -356,8 +356,8 @@ namespace PhoenixPoint.Geoscape.Entities
         /// </summary>
         public void SetInitialBaseType(GeoAlienBaseTypeDef baseTypeDef, bool genrateMutations = true)
         {
-            // Only allowed while the site is still in the Generated state; any later state throws.
-            if (Site.State != GeoSiteState.Generated)
+            // Only allowed while the site is still inactive (state None); any later state throws.
+            if (Site.State != GeoSiteState.None)
             {
                 throw new ArgumentNullException("Changing alien base's initial type can only happen before the base is activated!");
             }

@@ -42,7 +42,7 @@ namespace PhoenixPoint.Geoscape.Entities
 			var geoLevelSavegameData = deserialized.OfType<Data>().Single<Data>();
 			// Only the level instance data is applied here; the Actors list is not used in this
 			// method.
-			gameObject.SetInstanceData<GeoLevelInstanceData>(geoLevelSavegameData.LevelInstanceData);
+			InstanceDataComponent.SetInstanceData<GeoLevelInstanceData>(gameObject, geoLevelSavegameData.LevelInstanceData);
 		}
 		#endregion
 	}

@@ -85,7 +85,7 @@ namespace PhoenixPoint.Geoscape.Entities
             {
                 return;
             }
-            if (site.State != GeoSiteState.Undiscovered && SitesToFind.Contains(site.Type) && Range.SitesInRange.Contains(site))
+            if (site.State != GeoSiteState.None && SitesToFind.Contains(site.Type) && Range.SitesInRange.Contains(site))
             {
                 DetectSite(site, Owner);
             }
@@ -115,7 +115,7 @@ namespace PhoenixPoint.Geoscape.Entities
             {
                 // Only sites that can be revealed are handled here. The state-change path above
                 // does not check this.
-                if (site.State != GeoSiteState.Undiscovered && site.CanBeRevealed && SitesToFind.Contains(site.Type))
+                if (site.State != GeoSiteState.None && site.CanBeRevealed && SitesToFind.Contains(site.Type))
                 {
                     DetectSite(site, owner);
                 }

@@ -426,7 +426,7 @@ namespace PhoenixPoint.Geoscape.Entities
 
             Vector3 worldPosition = this.WorldPosition;
             List<GeoSite> result =
-                (from site in GeoMap.GetSitesInRange(worldPosition, remainingPossibleRange, true).Where((GeoSite site) => site.GetVisible(this.Owner)).Where((GeoSite site) => site.State != SiteState.New)
+                (from site in GeoMap.GetSitesInRange(worldPosition, remainingPossibleRange, true).Where((GeoSite site) => site.GetVisible(this.Owner)).Where((GeoSite site) => site.State != GeoSiteState.None)
                  where !(remainingPossibleRange - GeoMap.Distance(worldPosition, site.WorldPosition) < 5f * EarthUnits.One)
                  select site).ToList<GeoSite>();
 

@@ -253,7 +253,7 @@ namespace PhoenixPoint.Geoscape.Entities
                     // Drops the entry from the preferred loadout when the faction can manufacture
                     // the item, so it is not listed as missing later; the item stays preferred
                     // only if it cannot be made.
-                    if (item.ItemDef.CanManufacture(faction) != global::PhoenixPoint.Common.Entities.Items.ManufactureOption.Cannot)
+                    if (item.ItemDef.CanManufacture(faction) == global::PhoenixPoint.Common.Entities.Items.ItemManufacturing.ManufactureFailureReason.None)
                     {
                         preferredItems.RemoveAt(i);
                         // Steps back so the element shifted into slot i is not skipped.

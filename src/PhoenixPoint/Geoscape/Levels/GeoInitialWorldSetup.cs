@@ -266,7 +266,7 @@ namespace PhoenixPoint.Geoscape.Levels
 					throw new Exception(string.Format("Unknown site type to simulate {0}!", spawnedSite.Type));
 				}
 				// Every site that is not hidden is revealed to its own owner.
-				if (spawnedSite.State != GeoSiteState.Hidden)
+				if (spawnedSite.State != GeoSiteState.None)
 				{
 					spawnedSite.RevealSite(spawnedSite.Owner);
 				}

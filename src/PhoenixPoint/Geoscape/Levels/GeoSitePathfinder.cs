@@ -43,7 +43,7 @@ namespace PhoenixPoint.Geoscape.Levels
         .GetSitesInRange(node.Pos.WorldPosition, range, true)
         .Where<GeoSite>((System.Func<GeoSite, bool>) (site =>
         {
-          if (site.State == GeoSiteState.Hostile)
+          if (site.State == GeoSiteState.None)
             return false;
           return site.GetVisible(this._vehicle.Owner);
         }))

@@ -337,7 +337,7 @@ namespace PhoenixPoint.Geoscape.Levels
             EarthUnits scanRange = ability.ScanAbilityDef.ScanActorDef.GetComponentDef<GeoScannerDef>().MaximumRange;
 
             var sitesInScanRange = GeoMap.GetSitesInRange(vehicle.GlobePosition.WorldPosition, scanRange)
-                .Where(s => s.State != GeoSiteState.Uninitialized && s.CanBeRevealed && validScanSites.Contains(s.Type) && !s.GetVisible(vehicle.Owner))
+                .Where(s => s.State != GeoSiteState.None && s.CanBeRevealed && validScanSites.Contains(s.Type) && !s.GetVisible(vehicle.Owner))
                 .ToArray();
             bool foundSiteToScan = false;
             int existingScansCount = 0;

@@ -213,7 +213,7 @@ public class HomeScreenView : GameView
     private IEnumerator<NextUpdate> LoadGameCrt()
     {
         PhoenixGame phoenixGame = GameUtl.GameComponent<PhoenixGame>();
-        yield return phoenixGame.Timing.Call(phoenixGame.SaveManager.QuickLoad(forceHomeScreen: false));
+        yield return phoenixGame.Timing.Call(phoenixGame.SaveManager.QuickLoad(false));
     }
 
     private void Update()

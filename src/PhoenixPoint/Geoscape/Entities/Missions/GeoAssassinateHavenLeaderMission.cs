@@ -56,7 +56,7 @@ namespace PhoenixPoint.Geoscape.Entities.Missions
 
 		public override MissionRewardDescription GetPotentialReward()
 		{
-			return HavenMissionUtil.GetInfiltrationMissionReward(this, considerVengeance: true);
+			return HavenMissionUtil.GetInfiltrationMissionReward(this, true);
 		}
 
 		protected override void GenerateTacticalReward(TacMissionResult result, GeoFactionReward reward)
@@ -67,7 +67,7 @@ namespace PhoenixPoint.Geoscape.Entities.Missions
 				// every outcome.
 				Haven.KillLeader();
 			}
-			HavenMissionUtil.ProcessHavenAttackCommonRewards(this, null, result, reward, considerChasis: true);
+			HavenMissionUtil.ProcessHavenAttackCommonRewards(this, null, result, reward, true);
 		}
 
 		protected override PlayTacticalGameLevelResult PrepareTacticalGame(GeoSite site, GeoSquad squad)

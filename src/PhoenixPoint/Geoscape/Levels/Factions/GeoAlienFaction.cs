@@ -593,7 +593,7 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
         public GeoSite SpawnNewAlienBase(bool simulatingWorld = false)
         {
             List<GeoSite> list = (from site in this._map.ActiveSites
-                                  where site.State == GeoSiteState.Hidden && site.Type == GeoSiteType.AlienBase && this._map.IsInMist(site)
+                                  where site.State == GeoSiteState.None && site.Type == GeoSiteType.AlienBase && this._map.IsInMist(site)
                                   select site).ToList<GeoSite>();
             if (list.Count > 0)
             {
@@ -611,7 +611,7 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
         public GeoSite SpawnNewAlienBaseNearPosition(Vector3 position)
         {
             GeoSite geoSite = (from site in this._map.ActiveSites
-                               where site.State == GeoSiteState.Hidden && site.Type == GeoSiteType.AlienBase && this._map.IsInMist(site)
+                               where site.State == GeoSiteState.None && site.Type == GeoSiteType.AlienBase && this._map.IsInMist(site)
                                orderby GeoMap.Distance(site.WorldPosition, position)
                                select site).FirstOrDefault<GeoSite>();
             if (geoSite != null)
@@ -630,7 +630,7 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
             {
                 throw new Exception(string.Format("Tried to spawn alien base on site type {0}!", site.Type));
             }
-            if (site.State != GeoSiteState.Hidden)
+            if (site.State != GeoSiteState.None)
             {
                 throw new Exception(string.Format("Tried to spawn alien base on base with state {0}!", site.State));
             }

@@ -591,9 +591,9 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 			faction.Diplomacy.GetFactionDiplomacyState(this);
 			PartyDiplomacyState diplomacyState = faction.Diplomacy.GetDiplomacyState(newValue);
 			PhoenixDiplomacySettings settings = Enumerable.First<PhoenixDiplomacySettings>(this.FactionDef.FactionsDiplomacySettings, (PhoenixDiplomacySettings f) => f.FactionDef == faction.Def);
-			// Reaching Contacted or higher reveals all of that faction's sites once; the tag stops
+			// Reaching Neutral or higher reveals all of that faction's sites once; the tag stops
 			// later changes from revealing them again.
-			if (diplomacyState >= PartyDiplomacyState.Contacted && !this.GameTags.Contains(settings.HavensRevealedTag))
+			if (diplomacyState >= PartyDiplomacyState.Neutral && !this.GameTags.Contains(settings.HavensRevealedTag))
 			{
 				this.GameTags.Add(settings.HavensRevealedTag);
 				foreach (GeoSite geoSite in faction.Sites)

@@ -35,8 +35,8 @@ namespace PhoenixPoint.Geoscape.Levels.Objectives
         public override bool IsCompleted()
         {
             // The objective counts as complete when there is no haven or when the zone is not in
-            // the Destroyed state.
-            return _zone.Haven == null || _zone.State != GeoSiteState.Destroyed;
+            // the Building state.
+            return _zone.Haven == null || _zone.State != GeoHavenZoneState.Building;
         }
 
         public override void OnAssignedToFaction(GeoFaction faction)
@@ -54,7 +54,7 @@ namespace PhoenixPoint.Geoscape.Levels.Objectives
 
         private void OnZoneConstructed(GeoHavenZone zone)
         {
-            // Construction can take the zone out of the Destroyed state, so completion is checked
+            // Construction takes the zone out of the Building state, so completion is checked
             // again.
             CheckObjectiveCompletion();
         }

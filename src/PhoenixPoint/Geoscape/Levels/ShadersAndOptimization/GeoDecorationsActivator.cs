@@ -20,7 +20,7 @@ namespace PhoenixPoint.Geoscape.Levels.ShadersAndOptimization
         {
             // Decorations are created only at the highest shader quality. Any lower quality
             // removes an instance that already exists.
-            if (newSettings.ShaderQuality == OptionsManager.GraphicsQualityPreset.QualityPreset.VeryHigh)
+            if (newSettings.ShaderQuality == Base.ShaderControls.ShaderQuality.High)
             {
                 var root = GeoSceneReferences.GetFromCurrentScene().Geoscape;
                 // The nebula is parented under the Geoscape root so that it moves with that

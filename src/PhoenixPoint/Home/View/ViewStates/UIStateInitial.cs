@@ -40,7 +40,7 @@ public class UIStateInitial : HomeScreenViewState
             // Cleared first so that a later reset does not show the sign-out message again.
             Context.View.MenuEnterReason = MenuEnterReason.None;
             string messageText = Context.View.GlobalUIStrings.ReturnedToTitleScreen.Localize();
-            yield return Timing.Current.Call(GameUtl.GetMessageBox().ShowModalCrt(messageText));
+            yield return Timing.Current.Call(GameUtl.GetMessageBox().ShowModalCrt(messageText, MessageBoxIcon.Information, MessageBoxButtons.OK, null));
         }
         PhoenixGame game = GameUtl.GameComponent<PhoenixGame>();
         Platform platform = GameUtl.GameComponent<PlatformComponent>().Platform;

@@ -12,6 +12,7 @@ using PhoenixPoint.Home.View.ViewModules;
 using System;
 using System.Collections.Generic;
 using static Base.Platforms.PlatformInput;
+using Dbg = Base.Utils.Dbg;
 
 namespace PhoenixPoint.Home.View.ViewStates
 {
@@ -110,7 +111,7 @@ namespace PhoenixPoint.Home.View.ViewStates
                     signInFailed = false;
                     var errorMessageBody = Context.View.GlobalUIStrings.MustBeSignedToProfile.Localize();
                     var messageBox = GameUtl.GetMessageBox();
-                    yield return Timing.Current.Call(messageBox.ShowModalCrt(errorMessageBody, MessageBoxIcon.Information, MessageBoxButtons.OK), null);
+                    yield return Timing.Current.Call(messageBox.ShowModalCrt(errorMessageBody, MessageBoxIcon.Information, MessageBoxButtons.OK, null), null);
                 }
 
                 PlatformInput.Joystick joystick = _platform.GetPlatformInput().GetJoystickInteracted();
