@@ -84,6 +84,22 @@ namespace UnityEngine
             return png.ToArray();
         }
 
+        /// <summary>Copies the pixels of the source rectangle of the active render target to destX, destY; nothing is read without a target.</summary>
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            RenderTexture target = RenderTexture.active;
+            if (target == null) return;
+            for (int y = 0; y < (int)source.height; y++)
+            {
+                for (int x = 0; x < (int)source.width; x++)
+                {
+                    int sx = (int)source.x + x, sy = (int)source.y + y, dx = destX + x, dy = destY + y;
+                    if (sx < 0 || sy < 0 || sx >= target.width || sy >= target.height || dx < 0 || dy < 0 || dx >= width || dy >= height) continue;
+                    Array.Copy(target.Data, (sy * target.width + sx) * 4, Data, (dy * width + dx) * 4, 4);
+                }
+            }
+        }
+
         public void Apply() { }
 
         private static void WriteChunk(Stream output, string type, byte[] data)

@@ -52,12 +52,46 @@ namespace I2.Loc
 		}
 
 		/// <summary>
+		/// With ignoreRegion, a name's region in brackets is left out on both sides, so "English"
+		/// matches "English (Canada)"; ignoreCase compares letters regardless of case; without
+		/// allSources only the first source is searched.
+		/// </summary>
+		public static bool HasLanguage(string language, bool ignoreRegion, bool ignoreCase, bool allSources)
+		{
+			StringComparison comparison = ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
+			string wanted = ignoreRegion ? WithoutRegion(language) : language;
+			return Sources.Take(allSources ? Sources.Count : 1).SelectMany(s => s.mLanguages)
+				.Any(l => string.Equals(ignoreRegion ? WithoutRegion(l.Name) : l.Name, wanted, comparison));
+		}
+
+		private static string WithoutRegion(string name)
+		{
+			int bracket = name?.IndexOf('(') ?? -1;
+			return bracket < 0 ? name : name.Substring(0, bracket).TrimEnd();
+		}
+
+		/// <summary>
 		/// The name of the language with that code, or null when no source has it.
 		/// </summary>
 		public static string GetLanguageFromCode(string code)
 		{
-			return Sources.SelectMany(s => s.mLanguages)
-				.FirstOrDefault(l => string.Equals(l.Code, code, StringComparison.OrdinalIgnoreCase))?.Name;
+			return GetLanguageFromCode(code, true);
+		}
+
+		/// <summary>
+		/// Without exactMatch, a code also matches by its language part alone: "en" finds the
+		/// language coded "en-US", when no language has the code itself.
+		/// </summary>
+		public static string GetLanguageFromCode(string code, bool exactMatch)
+		{
+			List<LanguageData> languages = Sources.SelectMany(s => s.mLanguages).ToList();
+			LanguageData found = languages.FirstOrDefault(l => string.Equals(l.Code, code, StringComparison.OrdinalIgnoreCase));
+			if (found == null && !exactMatch && code != null)
+			{
+				string part = code.Split('-')[0];
+				found = languages.FirstOrDefault(l => l.Code != null && string.Equals(l.Code.Split('-')[0], part, StringComparison.OrdinalIgnoreCase));
+			}
+			return found?.Name;
 		}
 
 		/// <summary>

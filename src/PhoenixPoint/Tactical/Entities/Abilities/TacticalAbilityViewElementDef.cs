@@ -27,6 +27,10 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
         /// </summary>
         public bool ShowInStatusScreen;
         /// <summary>
+        /// The ability is listed in the tooltip of an item that grants it; on unless a def hides it.
+        /// </summary>
+        public bool ShowInInventoryItemTooltip = true;
+        /// <summary>
         /// The confirmation button texts of first-person multi-target selection, one for each point
         /// to pick.
         /// </summary>
