@@ -162,7 +162,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
             if (vehicleActor.Vehicle.VehicleComponentDef.HasDoor)
             {
                 vehicleActor.Animator.SetTrigger("OpenDoor");
-                yield return vehicleActor.Timing.Call(vehicleActor.AnimEvents.WaitForEvent("OpenedDoor", 10f, null), null);
+                yield return vehicleActor.Timing.Call(vehicleActor.AnimEvents.WaitForEvent("OpenedDoor", 10f), null);
             }
             TacticalNavigationComponent tacticalNav = TacticalActor.TacticalNav;
             // The actor's nav obstacle is turned off first so that it does not block its own path

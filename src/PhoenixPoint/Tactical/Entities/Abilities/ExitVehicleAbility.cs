@@ -115,7 +115,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			if (vehicle.VehicleComponentDef.HasDoor)
 			{
 				vehicleActor.Animator.SetTrigger("OpenDoor");
-				yield return vehicleActor.Timing.Call(vehicleActor.AnimEvents.WaitForEvent("OpenedDoor", 10f, null), null);
+				yield return vehicleActor.Timing.Call(vehicleActor.AnimEvents.WaitForEvent("OpenedDoor", 10f), null);
 			}
 			// Following the vehicle stops before the actor moves, or it would be pulled back to
 			// the vehicle.
