@@ -81,8 +81,8 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			Vector3 end = targetPos;
 			// The actor is first placed at the mount socket facing world +Z, so the walk out
 			// starts inside the vehicle.
-			this.TacticalActor.SetPosition(start, false);
-			this.TacticalActor.SetForward(new Vector3(0f, 0f, 1f), false);
+			this.TacticalActor.SetPosition(start);
+			this.TacticalActor.SetForward(new Vector3(0f, 0f, 1f));
 			SprintPathProcessor sprintPath = new SprintPathProcessor(StopReason.DestinationReached);
 			NavigationSettings navSettings = new NavigationSettings
 			{
