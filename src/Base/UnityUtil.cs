@@ -50,12 +50,12 @@ namespace Base
             return GetRandomElement(items as IList<T> ?? items.ToList(), random);
         }
 
-        public static T GetRandomElementReadOnly<T>(IReadOnlyList<T> list, Random random = null)
+        public static T GetRandomElementReadOnly<T>(IReadOnlyCollection<T> items, Random random = null)
         {
-            if (list == null || list.Count == 0) {
+            if (items == null || items.Count == 0) {
                 return default(T);
             }
-            return list[(random ?? _random).Next(list.Count)];
+            return items.ElementAt((random ?? _random).Next(items.Count));
         }
 
         public static IList<T> Shuffle<T>(this IList<T> list, Random random = null)
@@ -386,6 +386,35 @@ namespace Base
                 bounds.Encapsulate(corners[i]);
             }
             return bounds;
+        }
+
+        /// <summary>
+        /// World-space points of the rect: its centre, and the middles of its top, bottom and left edges.
+        /// </summary>
+        public static Vector3 GetRectMiddleCenter(this RectTransform rectTransform)
+        {
+            return GetRectPoint(rectTransform, 0.5f, 0.5f);
+        }
+
+        public static Vector3 GetRectUpperCenter(this RectTransform rectTransform)
+        {
+            return GetRectPoint(rectTransform, 0.5f, 1f);
+        }
+
+        public static Vector3 GetRectLowerCenter(this RectTransform rectTransform)
+        {
+            return GetRectPoint(rectTransform, 0.5f, 0f);
+        }
+
+        public static Vector3 GetRectMiddleLeft(this RectTransform rectTransform)
+        {
+            return GetRectPoint(rectTransform, 0f, 0.5f);
+        }
+
+        private static Vector3 GetRectPoint(RectTransform rectTransform, float x, float y)
+        {
+            Rect rect = rectTransform.rect;
+            return rectTransform.TransformPoint(new Vector3(Mathf.Lerp(rect.xMin, rect.xMax, x), Mathf.Lerp(rect.yMin, rect.yMax, y), 0f));
         }
 
         public static Bounds GetGuiBounds(Component component)

@@ -7,6 +7,8 @@ namespace Base.Levels.Nav
     {
         public abstract void SetEnabled(bool enabled);
 
+        public abstract bool GetEnabled();
+
         /// <summary>
         /// Whether an agent of the areas can pass the obstacle, within the given position
         /// tolerance.

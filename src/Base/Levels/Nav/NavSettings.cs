@@ -38,6 +38,27 @@ namespace Base.Levels.Nav
         }
 
         /// <summary>
+        /// The agent's volume, its round footprint cut into boxCount strips along z; each strip is
+        /// as wide as the circle at its edge nearer the centre, so together they cover the circle.
+        /// One strip is the whole square.
+        /// </summary>
+        public List<Box> GetPrism(int boxCount)
+        {
+            var boxes = new List<Box>();
+            float stripDepth = 2f * AgentRadius / boxCount;
+            for (int i = 0; i < boxCount; i++)
+            {
+                float zMin = -AgentRadius + i * stripDepth;
+                float zMax = zMin + stripDepth;
+                float nearestZ = zMin <= 0f && zMax >= 0f ? 0f : Mathf.Min(Mathf.Abs(zMin), Mathf.Abs(zMax));
+                float halfWidth = Mathf.Sqrt(Mathf.Max(0f, AgentRadius * AgentRadius - nearestZ * nearestZ));
+                var aabb = new AABB(new Vector3(-halfWidth, 0f, zMin), new Vector3(halfWidth, AgentHeight, zMax));
+                boxes.Add(new Box(aabb, Quaternion.identity));
+            }
+            return boxes;
+        }
+
+        /// <summary>
         /// The agent's volume above the step it can climb.
         /// </summary>
         public List<Box> GetPrismLifted()

@@ -155,6 +155,17 @@ namespace Base.Utils.Maths
         public static Vector3 ClampToBounds(Vector3 v, Bounds bounds) => Vector3.Min(Vector3.Max(v, bounds.min), bounds.max);
 
         /// <summary>
+        /// The collider's box in world space: its centre and scaled size, turned by its transform's rotation.
+        /// </summary>
+        public static Box BoxFromCollider(this BoxCollider collider)
+        {
+            Transform transform = collider.transform;
+            Vector3 size = Vector3.Scale(collider.size, transform.lossyScale);
+            size = new Vector3(Mathf.Abs(size.x), Mathf.Abs(size.y), Mathf.Abs(size.z));
+            return Box.FromCenterExtents(transform.TransformPoint(collider.center), size * 0.5f, transform.rotation);
+        }
+
+        /// <summary>
         /// The direction on the ground plane: y dropped and the rest normalized.
         /// </summary>
         public static Vector3 GetYFlatDirection(this Vector3 v) => new Vector3(v.x, 0f, v.z).normalized;

@@ -97,7 +97,7 @@ namespace PhoenixPoint.Tactical.Cameras
         /// <summary>
         /// ActiveLastFrame is true only when LateUpdate ran on the previous frame.
         /// </summary>
-        public bool ActiveLastFrame => _lastframeActive == Time.frameCount - 1;
+        public bool ActiveLastFrame => _lastframeActive == UnityEngine.Time.frameCount - 1;
         protected override bool AnimateCameraParams => false;
 
         private Sphere _collisionDetectionSphere;
@@ -119,7 +119,7 @@ namespace PhoenixPoint.Tactical.Cameras
 
         public void LateUpdate()
         {
-            _lastframeActive = Time.frameCount;
+            _lastframeActive = UnityEngine.Time.frameCount;
         }
 
         public override void OnActivate(bool activate)

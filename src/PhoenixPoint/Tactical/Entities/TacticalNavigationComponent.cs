@@ -944,7 +944,7 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 		}
 		if (!NavigationSettings.SkipCarveOnEnd && NavObstacle != null)
 		{
-			NavObstacle.SetEnabled(ShouldCarveNavMesh, false);
+			NavObstacle.SetEnabled(ShouldCarveNavMesh);
 		}
 		if (NavigationSettings.UpdateNavigationPerceptionRange && NavigationSettings.OverrideNavigationPerceptionRange >= 0f)
 		{

@@ -429,7 +429,7 @@ namespace PhoenixPoint.Tactical.Entities
             Base.Levels.Nav.NavAreas navAreas = Navigation.NavAreas & TacActor.Map.GetWalkableNavAreas();
             // A navmesh ray that reports a hit means the step-out cannot be reached in a straight
             // line.
-            if (Navigation.INavMesh.Raycast(actorPos, shootPos, navAreas, measureCost: true))
+            if (Navigation.INavMesh.Raycast(actorPos, shootPos, navAreas, ignoreNavObstacles: true))
             {
                 return false;
             }
@@ -564,14 +564,14 @@ namespace PhoenixPoint.Tactical.Entities
                 {
                     // With no cover, the facing is snapped to the nearest grid axis so cover can
                     // be looked up along it.
-                    targetDir = targetDir.SnapToDirection(TacticalMap.OrthogonalGridDirections);
+                    targetDir = TacticalMap.SnapToDirection(targetDir, TacticalMap.OrthogonalGridDirections);
                     coverPose.CoverInfo = TacMap.GetCoverInfoInDirection(gridPos, targetDir, Height);
                     coverPose.FaceDir = targetDir;
                 }
                 else
                 {
-                    Vector3 dirRight = TacActor.transform.right.SnapToDirection(TacticalMap.OrthogonalGridDirections);
-                    Vector3 dirFwd = TacActor.transform.forward.SnapToDirection(TacticalMap.OrthogonalGridDirections);
+                    Vector3 dirRight = TacticalMap.SnapToDirection(TacActor.transform.right, TacticalMap.OrthogonalGridDirections);
+                    Vector3 dirFwd = TacticalMap.SnapToDirection(TacActor.transform.forward, TacticalMap.OrthogonalGridDirections);
                     coverPose.CoverInfo = TacMap.GetCoverInfoInDirection(gridPos, dirRight, Height);
                     coverPose.FaceDir = dirFwd;
                 }

@@ -470,7 +470,7 @@ public class TacticalFactionVision : IDebugInfoWriter
 			CameraDirector cameraDirector = actor.CameraDirector;
 			if (cameraDirector.CurrentNode == null || !(cameraDirector.CurrentNode.Camera is MovementChasingPlanarCamDef))
 			{
-				actor.TacticalActorViewBase?.DoCameraChase(chaseTarget: true, waitChaseDone: true, waitEndTime: true, useSpline: true);
+				actor.TacticalActorViewBase?.DoCameraChase(chaseTransform: true);
 			}
 		}
 	}

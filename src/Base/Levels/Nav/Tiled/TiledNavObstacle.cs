@@ -38,6 +38,11 @@ namespace Base.Levels.Nav.Tiled
             }
         }
 
+        public override bool GetEnabled()
+        {
+            return _enabled;
+        }
+
         /// <summary>
         /// Agents of areas the obstacle does not block pass it.
         /// </summary>

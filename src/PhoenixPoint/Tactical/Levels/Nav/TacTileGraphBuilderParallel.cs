@@ -14,7 +14,6 @@ using Base.Utils;
 using Base.Utils.Dbg;
 using Base.Utils.Maths;
 using Base.Utils.GameConsole;
-using Base.Utils.LifecycleLogging;
 using PhoenixPoint.Common.Entities.Addons;
 using PhoenixPoint.Common.Utils;
 using Unity.Collections;
