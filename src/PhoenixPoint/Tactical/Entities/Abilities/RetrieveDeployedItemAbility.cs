@@ -44,7 +44,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			Vector3 facingTgt = (deployedItemActor.Pos - TacticalActorBase.Pos).normalized;
 			if (RetrieveDeployedItemAbilityDef.PlayRetrievalAnimation)
 			{
-				Timing.Start(deployedItemActor.NavigationComponent.Face(facingTgt));
+				Timing.Start(deployedItemActor.NavigationComponent.Face(facingTgt, false, false));
 			}
 			yield return Timing.Call(TacticalActor.TacticalNav.Face(facingTgt));
 			yield return Timing.Call(DoActionAnimation(true));

@@ -87,7 +87,7 @@ public class TriggerAbilityZoneOfControlStatus : TacStatus
 			movedActor.TimingScale.AddScale(TacticalLevel.ReturnFireTimeScale, this);
 		}
 		// The mover keeps the return-fire time scale until the ability finishes.
-		yield return Timing.Call(ability.Execute(abilityTarget), (Action)null);
+		yield return Timing.Call(ability.Execute(abilityTarget));
 		if (TriggerAbilityZoneOfControlStatusDef.ApplyTimingScale)
 		{
 			movedActor.TimingScale.RemoveScale(this);
