@@ -140,7 +140,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 
             if (TacticalActor.IsDead && this.JetJumpAbilityDef.DyingEvent)
             {
-                TacticalActor.TacActorEventusComponent.RaiseEvent(this.JetJumpAbilityDef.DyingEvent, raiseForClientOnly: false);
+                TacticalActor.TacActorEventusComponent.RaiseEvent(this.JetJumpAbilityDef.DyingEvent, false);
             }
         }
 

@@ -379,12 +379,12 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 		public void RestoreShields()
 		{
 			// Played on the ActorReactions channel as a recurring action.
-			ActionComponent.PlayAction(ActionChannel.ActorReactions, recurring: true, null, RestoreShieldsCrt, StartPlayingAction, ClearPlayingAction);
+			ActionComponent.PlayAction(ActionChannel.ActorReactions, true, null, RestoreShieldsCrt, StartPlayingAction, ClearPlayingAction);
 		}
 
 		public void LowerAllShields()
 		{
-			ActionComponent.PlayAction(ActionChannel.ActorReactions, recurring: true, null, LowerAllShieldsCrt, StartPlayingAction, ClearPlayingAction);
+			ActionComponent.PlayAction(ActionChannel.ActorReactions, true, null, LowerAllShieldsCrt, StartPlayingAction, ClearPlayingAction);
 		}
 
 		public void InitQueensWall()
@@ -461,7 +461,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			{
 				_actor.QueenWallDownOnTurn++;
 			}
-			_actor.TacticalActorViewBase.DoCameraChaseParam(_actor.QueensWall.transform, null, mouseControlsCamera: false, overrideState: false, ignoreShowActorFunc: false);
+			_actor.TacticalActorViewBase.DoCameraChaseParam(_actor.QueensWall.transform, null, false, false, false);
 			PlayAction(LowerQueensWallCrt);
 		}
 

@@ -3,6 +3,7 @@ using Base.Defs;
 using Base.Eventus;
 using PhoenixPoint.Common.Entities.GameTags;
 using PhoenixPoint.Tactical.Entities;
+using PhoenixPoint.Tactical.Entities.Equipments;
 using PhoenixPoint.Tactical.Eventus.Contexts;
 using PhoenixPoint.Tactical.Entities.Statuses;
 using UnityEngine;
@@ -35,7 +36,7 @@ namespace PhoenixPoint.Tactical.Eventus.Filters
       // The head slot is looked up through the perception def, so a unit whose def has a different
       // slot is checked there.
       var headSlot = actor.TacticalPerception.TacticalPerceptionDef.HeadSlot;
-      var itemSlot = actor.AddonsManager.RootAddon.FindAddonSlot(headSlot);
+      var itemSlot = actor.AddonsManager.RootAddon.FindAddonSlot(headSlot) as ItemSlot;
       // True if any item directly in the head slot carries the mutated tag; an empty or missing
       // slot gives false.
       return itemSlot != null && itemSlot.GetAllDirectItems().Any(x => x.GameTags.Contains(MutatedTagDef));
