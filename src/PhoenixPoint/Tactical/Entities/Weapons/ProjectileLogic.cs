@@ -18,6 +18,7 @@ using PhoenixPoint.Tactical.Eventus.Contexts;
 using PhoenixPoint.Tactical.Levels;
 using PhoenixPoint.Tactical.Levels.Destruction;
 using UnityEngine;
+using Unity.Collections;
 using Object = UnityEngine.Object;
 
 namespace PhoenixPoint.Tactical.Entities.Weapons
