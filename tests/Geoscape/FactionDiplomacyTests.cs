@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using Base.Core;
+using Base.Defs;
+using Base.Levels;
+using Base.Utils;
+using PhoenixPoint.Common.Core;
+using PhoenixPoint.Common.Game;
+using PhoenixPoint.Geoscape.Levels;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Geoscape
+{
+    // The game controller is found by its tag, so tests that build one run one at a time.
+    [Collection("GameController")]
+    public class FactionDiplomacyTests : IDisposable
+    {
+        private readonly GameObject _game;
+        private readonly GeoLevelController _level;
+
+        public FactionDiplomacyTests()
+        {
+            _game = new GameObject("Game") { tag = Game.Tag };
+            _game.AddComponent<DefRepository>().DefRepositoryDef = ScriptableObject.CreateInstance<DefRepositoryDef>();
+            _game.GetComponent<DefRepository>().DefRepositoryDef.AllDefs = new List<BaseDef>();
+            _game.AddComponent<SharedData>().DiplomacySettings = CreateSettings();
+            PhoenixGame phoenixGame = _game.AddComponent<PhoenixGame>();
+            GameObject levelObject = new GameObject("Geoscape");
+            phoenixGame.CurrentLevel = levelObject.AddComponent<Level>();
+            _level = levelObject.AddComponent<GeoLevelController>();
+        }
+
+        public void Dispose()
+        {
+            UnityEngine.Object.DestroyImmediate(_game);
+        }
+
+        private static PartyDiplomacySettingsDef CreateSettings()
+        {
+            var def = ScriptableObject.CreateInstance<PartyDiplomacySettingsDef>();
+            def.MaxDiplomacy = 100;
+            def.DiplomacyStates = new List<PartyDiplomacyStateEntry>
+            {
+                new PartyDiplomacyStateEntry { State = PartyDiplomacyState.Hostile, Range = new RangeDataInt(-100, -50) },
+                new PartyDiplomacyStateEntry { State = PartyDiplomacyState.Neutral, Range = new RangeDataInt(-49, 49) },
+                new PartyDiplomacyStateEntry { State = PartyDiplomacyState.Allied, Range = new RangeDataInt(50, 100) },
+            };
+            return def;
+        }
+
+        private GeoFaction CreateFaction(string name)
+        {
+            var def = ScriptableObject.CreateInstance<GeoFactionDef>();
+            def.name = name;
+            def.PPFactionDef = ScriptableObject.CreateInstance<PPFactionDef>();
+            var faction = new GeoFaction();
+            faction.Init(def, null);
+            faction.SetGeoLevel(_level);
+            _level.Factions.Add(faction);
+            return faction;
+        }
+
+        [Fact]
+        public void OthersShiftTowardTheTargetInProportionToHowTheyRegardTheActingFaction()
+        {
+            GeoFaction actor = CreateFaction("Actor");
+            GeoFaction friend = CreateFaction("Friend");
+            GeoFaction lukewarm = CreateFaction("Lukewarm");
+            GeoFaction target = CreateFaction("Target");
+            actor.Diplomacy.StartRelations(friend);
+            actor.Diplomacy.StartRelations(lukewarm);
+            actor.Diplomacy.StartRelations(target);
+            friend.Diplomacy.StartRelations(actor, 50);
+            friend.Diplomacy.StartRelations(target, 20);
+            lukewarm.Diplomacy.StartRelations(actor, 30);
+            lukewarm.Diplomacy.StartRelations(target, 20);
+
+            actor.Diplomacy.ApplySecondaryFactionAttitudeChange(target, -20);
+
+            // 50 * -20 / 100 = -10; 30 * -20 / 100 = -6.
+            Assert.Equal(10, friend.Diplomacy.GetDiplomacy(target));
+            Assert.Equal(14, lukewarm.Diplomacy.GetDiplomacy(target));
+            // A small change rounds to nothing for the lukewarm faction and is left out.
+            var small = new List<KeyValuePair<GeoFaction, int>>(actor.Diplomacy.GenerateSecondaryFactionAttitudeChange(target, 3));
+            Assert.Equal(new[] { new KeyValuePair<GeoFaction, int>(friend, 1) }, small);
+        }
+
+        [Fact]
+        public void AMaxDiplomacyStateCapsTheRelationOrFloorsIt()
+        {
+            GeoFaction phoenix = CreateFaction("Phoenix");
+            GeoFaction haven = CreateFaction("Haven");
+            phoenix.Diplomacy.StartRelations(haven, 80);
+
+            phoenix.Diplomacy.SetMaxDiplomacyState(haven, PartyDiplomacyState.Neutral);
+            Assert.Equal(49, phoenix.Diplomacy.GetDiplomacy(haven));
+            phoenix.Diplomacy.ModifyDiplomacy(haven, 30);
+            Assert.Equal(49, phoenix.Diplomacy.GetDiplomacy(haven));
+            phoenix.Diplomacy.ModifyDiplomacy(haven, -200);
+            Assert.Equal(-100, phoenix.Diplomacy.GetDiplomacy(haven));
+
+            // Without limitMax the state's range becomes the floor, and the cap is lifted.
+            phoenix.Diplomacy.SetMaxDiplomacyState(haven, PartyDiplomacyState.Neutral, false);
+            Assert.Equal(-49, phoenix.Diplomacy.GetDiplomacy(haven));
+            phoenix.Diplomacy.ModifyDiplomacy(haven, 200);
+            Assert.Equal(100, phoenix.Diplomacy.GetDiplomacy(haven));
+        }
+    }
+}
