@@ -1,13 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Base.Core;
-using Base.Defs;
-using Base.Levels;
-using Base.Utils;
 using PhoenixPoint.Common.Core;
-using PhoenixPoint.Common.Game;
 using PhoenixPoint.Geoscape.Levels;
-using UnityEngine;
 using Xunit;
 
 namespace Tests.Geoscape
@@ -16,50 +10,11 @@ namespace Tests.Geoscape
     [Collection("GameController")]
     public class FactionDiplomacyTests : IDisposable
     {
-        private readonly GameObject _game;
-        private readonly GeoLevelController _level;
+        private readonly GeoscapeLevel _geoscape = new GeoscapeLevel();
 
-        public FactionDiplomacyTests()
-        {
-            _game = new GameObject("Game") { tag = Game.Tag };
-            _game.AddComponent<DefRepository>().DefRepositoryDef = ScriptableObject.CreateInstance<DefRepositoryDef>();
-            _game.GetComponent<DefRepository>().DefRepositoryDef.AllDefs = new List<BaseDef>();
-            _game.AddComponent<SharedData>().DiplomacySettings = CreateSettings();
-            PhoenixGame phoenixGame = _game.AddComponent<PhoenixGame>();
-            GameObject levelObject = new GameObject("Geoscape");
-            phoenixGame.CurrentLevel = levelObject.AddComponent<Level>();
-            _level = levelObject.AddComponent<GeoLevelController>();
-        }
+        public void Dispose() => _geoscape.Dispose();
 
-        public void Dispose()
-        {
-            UnityEngine.Object.DestroyImmediate(_game);
-        }
-
-        private static PartyDiplomacySettingsDef CreateSettings()
-        {
-            var def = ScriptableObject.CreateInstance<PartyDiplomacySettingsDef>();
-            def.MaxDiplomacy = 100;
-            def.DiplomacyStates = new List<PartyDiplomacyStateEntry>
-            {
-                new PartyDiplomacyStateEntry { State = PartyDiplomacyState.Hostile, Range = new RangeDataInt(-100, -50) },
-                new PartyDiplomacyStateEntry { State = PartyDiplomacyState.Neutral, Range = new RangeDataInt(-49, 49) },
-                new PartyDiplomacyStateEntry { State = PartyDiplomacyState.Allied, Range = new RangeDataInt(50, 100) },
-            };
-            return def;
-        }
-
-        private GeoFaction CreateFaction(string name)
-        {
-            var def = ScriptableObject.CreateInstance<GeoFactionDef>();
-            def.name = name;
-            def.PPFactionDef = ScriptableObject.CreateInstance<PPFactionDef>();
-            var faction = new GeoFaction();
-            faction.Init(def, null);
-            faction.SetGeoLevel(_level);
-            _level.Factions.Add(faction);
-            return faction;
-        }
+        private GeoFaction CreateFaction(string name) => _geoscape.CreateFaction(name);
 
         [Fact]
         public void OthersShiftTowardTheTargetInProportionToHowTheyRegardTheActingFaction()
