@@ -113,5 +113,24 @@ namespace Tests.Geoscape
             research.AddResearchToQueue(Element(research, revealed));
             Assert.Same(Element(research, revealed), research.Current);
         }
+
+        [Fact]
+        public void AGiftUnlocksHiddenResearchAndItsPointsCompleteItOnlyWhenAsked()
+        {
+            ResearchDef kept = AddResearch("Kept", 100, ResearchState.Hidden);
+            ResearchDef finished = AddResearch("Finished", 100, ResearchState.Hidden);
+            FactionResearch research = StartResearch();
+
+            research.GiveResearch(kept, 150);
+            Assert.True(Element(research, kept).IsUnlocked);
+            Assert.Equal(150f, Element(research, kept).ResearchProgress);
+
+            research.GiveResearch(finished, 150, true);
+            Assert.True(Element(research, finished).IsCompleted);
+            Assert.Equal(100f, Element(research, finished).ResearchProgress);
+            // A completed research is not reset by another gift.
+            research.GiveResearch(finished, 10);
+            Assert.True(Element(research, finished).IsCompleted);
+        }
     }
 }
