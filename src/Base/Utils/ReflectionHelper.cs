@@ -6,8 +6,7 @@ using System.Reflection;
 namespace Base.Utils
 {
     /// <summary>
-    /// Type hierarchy and field helpers. The base types of a type are its base classes and the
-    /// interfaces it implements.
+    /// Type hierarchy and field helpers.
     /// </summary>
     public static class ReflectionHelper
     {
@@ -26,31 +25,22 @@ namespace Base.Utils
         }
 
         /// <summary>
-        /// All base classes and interfaces, nearest first.
+        /// All base classes, nearest first. Interfaces are left out: their members are not found
+        /// by name along the BaseType chain, where the serializer looks them up.
         /// </summary>
         public static IEnumerable<Type> GetBaseTypes(this Type type)
         {
-            var result = new List<Type>();
-            var queue = new Queue<Type>(GetImmediateBaseTypes(type));
-            while (queue.Count > 0) {
-                Type t = queue.Dequeue();
-                if (result.Contains(t)) {
-                    continue;
-                }
-                result.Add(t);
-                foreach (Type b in GetImmediateBaseTypes(t)) {
-                    queue.Enqueue(b);
-                }
+            for (Type t = type.BaseType; t != null; t = t.BaseType) {
+                yield return t;
             }
-            return result;
         }
 
         /// <summary>
-        /// The base classes above the type up to and including baseType.
+        /// The base classes above the type up to and including baseType; none when baseType is the type.
         /// </summary>
         public static IEnumerable<Type> GetInheritanceToBaseType(Type type, Type baseType)
         {
-            for (Type t = type.BaseType; t != null; t = t.BaseType) {
+            for (Type t = type == baseType ? null : type.BaseType; t != null; t = t.BaseType) {
                 yield return t;
                 if (t == baseType) {
                     yield break;

@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Base.Core;
+using Base.Serialization.General;
+using Base.Serialization.Tests;
+using Base.Utils;
+using Xunit;
+
+namespace Tests.Base
+{
+    public class SerializationTests
+    {
+        private static List<object> RoundTrip(string extension, params object[] objects) {
+            var serializer = new Serializer(null);
+            var data = new ByRef<byte[]>(null);
+            Timing.RunUntilComplete(serializer.Write(objects, extension, data, new TimeSlice(10f)));
+            Assert.NotNull(data.Value);
+            var read = new ByRef<IEnumerable<object>>(null);
+            Timing.RunUntilComplete(serializer.Read(read, new TimeSlice(10f), extension, data.Value));
+            return read.Value.ToList();
+        }
+
+        [Theory]
+        [InlineData(".sav")]
+        [InlineData(".j")]
+        [InlineData(".zj")]
+        public void SavegameObjectsComeBackWithValuesAndSharedReferences(string extension) {
+            var pig = new GuineaPig { Junior = new Piglet { J = 6 }, List = null, Breed = Breed.BulgarianWhite };
+            pig.Other = new GuineaPig { Name = null, Field = 77, ChProp = 'O', Long = long.MinValue, List = null };
+            pig.Other.Other = pig;
+
+            var read = RoundTrip(extension, pig, pig.Other);
+
+            Assert.Equal(2, read.Count);
+            var pig2 = Assert.IsType<GuineaPig>(read[0]);
+            Assert.Same(read[1], pig2.Other);
+            Assert.Same(pig2, pig2.Other.Other);
+            Assert.Null(pig2.Other.Name);
+            Assert.Equal(77, pig2.Other.Field);
+            Assert.Equal('O', pig2.Other.ChProp);
+            Assert.Equal(long.MinValue, pig2.Other.Long);
+            Assert.Equal(pig.Float, pig2.Float);
+            Assert.Equal(pig.Double, pig2.Double);
+            Assert.Equal(pig.ULong, pig2.ULong);
+            Assert.Equal(Breed.BulgarianWhite, pig2.Breed);
+            Assert.Equal(6, pig2.Junior.J);
+        }
+    }
+}
