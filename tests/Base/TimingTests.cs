@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using Base.Core;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Base
+{
+    [Collection("EngineLoop")]
+    public class TimingTests
+    {
+        private readonly List<string> _log = new List<string>();
+
+        private IEnumerator<NextUpdate> Child() {
+            _log.Add("child starts");
+            yield return NextUpdate.NextFrame;
+            _log.Add("child after a frame");
+            yield return NextUpdate.Seconds(1f);
+            _log.Add("child after a second");
+            yield return NextUpdate.FinishWithResult(42);
+        }
+
+        private IEnumerator<NextUpdate> Parent(Timing timing) {
+            _log.Add("parent starts");
+            yield return timing.Call(Child());
+            _log.Add("parent resumes with " + Timing.LastResult);
+        }
+
+        [Fact]
+        public void NestedCoroutinesRunInOrderAcrossFramesAndHandBackTheResult() {
+            var time = new GameObject("Time").AddComponent<TimeComponent>();
+            var timing = time.Timing;
+
+            var parent = timing.Start(Parent(timing));
+            Assert.Equal(new[] { "parent starts", "child starts" }, _log);
+
+            EngineLoop.RunFrame(0.1f);
+            Assert.Equal("child after a frame", _log[^1]);
+
+            EngineLoop.RunFrame(0.5f);
+            Assert.Equal(3, _log.Count);
+            Assert.False(parent.Stopped);
+
+            for (int i = 0; i < 3; i++) {
+                EngineLoop.RunFrame(0.3f);
+            }
+            Assert.Equal(new[] { "parent starts", "child starts", "child after a frame", "child after a second", "parent resumes with 42" }, _log);
+            Assert.True(parent.Stopped);
+            Object.Destroy(time.gameObject);
+        }
+    }
+}
