@@ -9,6 +9,7 @@ using Xunit;
 
 namespace Tests.Base
 {
+    [Collection("EngineLoop")]
     public class SerializationTests
     {
         private static List<object> RoundTrip(string extension, params object[] objects) {
