@@ -36,7 +36,7 @@ namespace Tests.Base
             EngineLoop.RunFrame(0.1f);
             Assert.Equal("child after a frame", _log[^1]);
 
-            EngineLoop.RunFrame(0.5f);
+            EngineLoop.RunFrame(0.3f);
             Assert.Equal(3, _log.Count);
             Assert.False(parent.Stopped);
 
@@ -45,6 +45,32 @@ namespace Tests.Base
             }
             Assert.Equal(new[] { "parent starts", "child starts", "child after a frame", "child after a second", "parent resumes with 42" }, _log);
             Assert.True(parent.Stopped);
+            Object.Destroy(time.gameObject);
+        }
+
+        private IEnumerator<NextUpdate> WaitASecond() {
+            yield return NextUpdate.Seconds(1f);
+            _log.Add("woke");
+        }
+
+        [Fact]
+        public void APausedChildClockHoldsItsWaitsAndDoesNotCountThePause() {
+            var time = new GameObject("Time").AddComponent<TimeComponent>();
+            var child = new Timing { ParentTime = time.Timing };
+            child.Start(WaitASecond(), NextUpdate.Now);
+
+            EngineLoop.RunFrame(0.3f);
+            EngineLoop.RunFrame(0.3f);
+            child.Paused = true;
+            for (int i = 0; i < 3; i++) {
+                EngineLoop.RunFrame(0.3f);
+            }
+            Assert.Empty(_log);
+            child.Paused = false;
+            EngineLoop.RunFrame(0.3f);
+            Assert.Empty(_log);
+            EngineLoop.RunFrame(0.2f);
+            Assert.Equal(new[] { "woke" }, _log);
             Object.Destroy(time.gameObject);
         }
     }
