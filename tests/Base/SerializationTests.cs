@@ -27,8 +27,10 @@ namespace Tests.Base
         [InlineData(".j")]
         [InlineData(".zj")]
         public void SavegameObjectsComeBackWithValuesAndSharedReferences(string extension) {
-            var pig = new GuineaPig { Junior = new Piglet { J = 6 }, List = null, Breed = Breed.BulgarianWhite };
-            pig.Other = new GuineaPig { Name = null, Field = 77, ChProp = 'O', Long = long.MinValue, List = null };
+            var pig = new GuineaPig { Junior = new Piglet { J = 6 }, Breed = Breed.BulgarianWhite };
+            pig.List.AddRange(new[] { 3, 1, 4 });
+            pig.Dict = new Dictionary<string, string> { { "1", "One" }, { "2", "Two" } };
+            pig.Other = new GuineaPig { Name = null, Field = 77, ChProp = 'O', Long = long.MinValue };
             pig.Other.Other = pig;
 
             var read = RoundTrip(extension, pig, pig.Other);
@@ -46,6 +48,10 @@ namespace Tests.Base
             Assert.Equal(pig.ULong, pig2.ULong);
             Assert.Equal(Breed.BulgarianWhite, pig2.Breed);
             Assert.Equal(6, pig2.Junior.J);
+            Assert.Equal(new[] { 3, 1, 4 }, pig2.List);
+            Assert.Empty(pig2.Other.List);
+            Assert.Equal(pig.Dict, pig2.Dict);
+            Assert.Null(pig2.Other.Dict);
         }
     }
 }
