@@ -40,8 +40,8 @@ namespace Tests.Base
             Assert.Equal("Decoration", set.gameObject.tag);
             Assert.Equal(9, set.gameObject.layer);
             Assert.Same(viewDef, set.GetComponent<ViewComponent>().BaseDef);
-            Object.Destroy(set.gameObject);
-            Object.Destroy(game);
+            Object.DestroyImmediate(set.gameObject);
+            Object.DestroyImmediate(game);
         }
 
         [Fact]
