@@ -25,7 +25,7 @@ namespace Base.Core
       ThisFrame = -6,
       Continue = -7,
 
-      Max
+      Max = 2
     }
 
     [SerializeMember]
