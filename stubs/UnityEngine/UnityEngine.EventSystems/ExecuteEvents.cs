@@ -13,6 +13,12 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } =
             (handler, data) => handler.OnPointerExit((PointerEventData)data);
 
+        public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } =
+            (handler, data) => handler.OnPointerDown((PointerEventData)data);
+
+        public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } =
+            (handler, data) => handler.OnPointerUp((PointerEventData)data);
+
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } =
             (handler, data) => handler.OnPointerClick((PointerEventData)data);
 
