@@ -1,5 +1,6 @@
-// Stand-in of the Unity engine's SystemInfo: the machine the player runs on, as .NET reports it; there
-// is no graphics device, so every graphics feature is unsupported and graphics sizes are 0.
+// Stand-in of the Unity engine's SystemInfo: the machine the player runs on, as .NET reports it. The
+// graphics device answers as a plain desktop GPU does (Vulkan, 4 GB, the desktop texture formats);
+// nothing is drawn on it, so the features that only rendering uses stay unsupported.
 using System;
 using System.Runtime.InteropServices;
 using UnityEngine.Rendering;
@@ -46,19 +47,19 @@ namespace UnityEngine
 
         public static BatteryStatus batteryStatus => BatteryStatus.Unknown;
 
-        public static GraphicsDeviceType graphicsDeviceType => GraphicsDeviceType.Null;
+        public static GraphicsDeviceType graphicsDeviceType => GraphicsDeviceType.Vulkan;
 
-        public static string graphicsDeviceName => "Null Device";
+        public static string graphicsDeviceName => "Stand-in desktop GPU";
 
-        public static string graphicsDeviceVendor => string.Empty;
+        public static string graphicsDeviceVendor => "Stand-in";
 
-        public static string graphicsDeviceVersion => "NULL 1.0";
+        public static string graphicsDeviceVersion => "Vulkan 1.2";
 
         public static CopyTextureSupport copyTextureSupport => CopyTextureSupport.None;
 
-        public static NPOTSupport npotSupport => NPOTSupport.None;
+        public static NPOTSupport npotSupport => NPOTSupport.Full;
 
-        public static bool SupportsTextureFormat(TextureFormat format) => false;
+        public static bool SupportsTextureFormat(TextureFormat format) => true;
 
         public static bool supportsRawShadowDepthSampling => false;
 
@@ -126,15 +127,15 @@ namespace UnityEngine
 
         public static int supportsMultisampledTextures => 0;
 
-        public static int maxTextureSize => 0;
+        public static int maxTextureSize => 16384;
 
-        public static int maxCubemapSize => 0;
+        public static int maxCubemapSize => 16384;
 
-        public static int graphicsShaderLevel => 0;
+        public static int graphicsShaderLevel => 50;
 
         public static int graphicsDeviceVendorID => 0;
 
-        public static int graphicsMemorySize => 0;
+        public static int graphicsMemorySize => 4096;
 
         public static int graphicsDeviceID => 0;
     }

@@ -2,6 +2,7 @@
 // language of the source. The game's terms are loaded into it by whoever hosts the game.
 using System;
 using System.Collections.Generic;
+using System.Text;
 
 namespace I2.Loc
 {
@@ -65,6 +66,72 @@ namespace I2.Loc
 				mTerms.Add(data);
 			}
 			return data;
+		}
+
+		/// <summary>
+		/// Adds the terms of a CSV table: a first line `Key,` and the languages' names, then a line
+		/// a term with its texts, quoted as CSV quotes. A term already in the source takes the new
+		/// texts.
+		/// </summary>
+		public void ImportCsv(string csv)
+		{
+			List<List<string>> rows = ReadCsv(csv);
+			if (rows.Count == 0)
+				return;
+			List<string> header = rows[0];
+			for (int i = 1; i < header.Count; i++)
+				AddLanguage(header[i], null);
+			foreach (List<string> row in rows.GetRange(1, rows.Count - 1))
+			{
+				if (row.Count == 0 || string.IsNullOrEmpty(row[0]))
+					continue;
+				TermData term = AddTerm(row[0]);
+				for (int i = 1; i < header.Count && i < row.Count; i++)
+					term.Languages[GetLanguageIndex(header[i])] = row[i];
+			}
+		}
+
+		private static List<List<string>> ReadCsv(string csv)
+		{
+			var rows = new List<List<string>>();
+			var row = new List<string>();
+			var field = new StringBuilder();
+			bool quoted = false;
+			for (int i = 0; i < csv.Length; i++)
+			{
+				char c = csv[i];
+				if (quoted)
+				{
+					if (c != '"')
+						field.Append(c);
+					else if (i + 1 < csv.Length && csv[i + 1] == '"')
+						field.Append(csv[++i]);
+					else
+						quoted = false;
+				}
+				else if (c == '"')
+					quoted = true;
+				else if (c == ',')
+				{
+					row.Add(field.ToString());
+					field.Clear();
+				}
+				else if (c == '\n')
+				{
+					row.Add(field.ToString());
+					field.Clear();
+					rows.Add(row);
+					row = new List<string>();
+				}
+				else if (c != '\r')
+					field.Append(c);
+			}
+			if (field.Length > 0 || row.Count > 0)
+			{
+				row.Add(field.ToString());
+				rows.Add(row);
+			}
+			return rows;
 		}
 
 		/// <summary>

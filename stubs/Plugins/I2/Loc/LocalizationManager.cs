@@ -1,5 +1,7 @@
 // Stand-in of I2 Localization's manager: terms are looked up in the language sources that are
 // registered in Sources, in the current language, and parameters written {[NAME]} are filled in.
+// At start it registers the game's language source: every CSV file under Resources/Languages,
+// merged into one source.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,6 +17,15 @@ namespace I2.Loc
 		private static string _currentLanguage;
 
 		public static readonly List<LanguageSourceData> Sources = new List<LanguageSourceData>();
+
+		static LocalizationManager()
+		{
+			var source = new LanguageSourceData();
+			foreach (TextAsset file in Resources.LoadAll<TextAsset>("Languages"))
+				source.ImportCsv(file.text);
+			if (source.mTerms.Count > 0)
+				Sources.Add(source);
+		}
 
 		/// <summary>
 		/// Asked for the values of parameters, after those of the text's own game object.
