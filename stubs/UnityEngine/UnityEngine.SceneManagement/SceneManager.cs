@@ -1,7 +1,8 @@
-// Stand-in of the Unity engine's SceneManager. No scene file exists: loading a scene by name or path
-// gives an empty loaded scene of that name on the next frame (EngineLoop.RunFrame), with its
-// sceneLoaded event and AsyncOperation; a Single load destroys the objects of the other scenes
-// except those kept by DontDestroyOnLoad.
+// Stand-in of the Unity engine's SceneManager. Loading a scene by name or path gives, on the next frame
+// (EngineLoop.RunFrame), a loaded scene of that name with the objects of Data/Scenes/NAME.json
+// (GameData), awake, or an empty one where there is no such file, with its sceneLoaded event and
+// AsyncOperation; a Single load destroys the objects of the other scenes except those kept by
+// DontDestroyOnLoad.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -163,6 +164,7 @@ namespace UnityEngine.SceneManagement
                 Time.LevelLoaded();
             }
             LoadedScenes.Add(scene);
+            GameData.BuildScene(scene);
             sceneLoaded?.Invoke(new Scene(scene), mode);
         }
 

@@ -123,13 +123,16 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Sends Awake and OnEnable to the scripts of a hierarchy that became active, in
+        /// Sends Awake and OnEnable to the scripts of the hierarchies that became active, in
         /// DefaultExecutionOrder order (then in hierarchy and component order).
         /// </summary>
-        private static void Activate(GameObject root)
+        internal static void Activate(params GameObject[] roots)
         {
             var behaviours = new List<MonoBehaviour>();
-            CollectActiveBehaviours(root, behaviours);
+            foreach (GameObject root in roots)
+            {
+                CollectActiveBehaviours(root, behaviours);
+            }
             foreach (MonoBehaviour behaviour in behaviours.OrderBy(b => EngineLoop.ExecutionOrderOf(b.GetType())))
             {
                 if (!behaviour.destroyed && behaviour.gameObject.activeInHierarchy)

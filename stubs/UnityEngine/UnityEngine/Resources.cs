@@ -1,6 +1,7 @@
 // Stand-in of the Unity engine's Resources: the player's Resources folder is Application.dataPath/Resources.
-// Its files load as TextAssets (by path without extension); no other asset kind exists as a file,
-// so loading one gives null.
+// Its files load as TextAssets (by path without extension); a .json file that holds a def or a prefab
+// (GameData) loads as that def or prefab when it is asked for as an Object, a def or a GameObject or
+// component. No other asset kind exists as a file, so loading one gives null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,6 +19,11 @@ namespace UnityEngine
 
         public static Object Load(string path, Type systemTypeInstance)
         {
+            Object asset = AssetOfType(GameData.ResourceAsset(path), systemTypeInstance);
+            if (asset != null)
+            {
+                return asset;
+            }
             if (!systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
             {
                 return null;
@@ -36,14 +42,32 @@ namespace UnityEngine
         {
             string directory = Path.Combine(Folder, path);
             var assets = new List<T>();
-            if (typeof(T).IsAssignableFrom(typeof(TextAsset)) && Directory.Exists(directory))
+            if (Directory.Exists(directory))
             {
                 foreach (string file in Directory.EnumerateFiles(directory, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
                 {
-                    assets.Add((T)(Object)LoadFile(file));
+                    string assetPath = Path.ChangeExtension(Path.GetRelativePath(Folder, file), null);
+                    if (AssetOfType(GameData.ResourceAsset(assetPath), typeof(T)) is T asset)
+                    {
+                        assets.Add(asset);
+                    }
+                    else if (typeof(T).IsAssignableFrom(typeof(TextAsset)))
+                    {
+                        assets.Add((T)(Object)LoadFile(file));
+                    }
                 }
             }
             return assets.ToArray();
+        }
+
+        /// <summary>A def or prefab as the type asked for: itself, or the prefab root's component of that type.</summary>
+        private static Object AssetOfType(Object asset, Type type)
+        {
+            if (type.IsInstanceOfType(asset))
+            {
+                return asset;
+            }
+            return asset is GameObject prefab && typeof(Component).IsAssignableFrom(type) ? prefab.GetComponent(type) : null;
         }
 
         private static TextAsset LoadFile(string file) => new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) };
