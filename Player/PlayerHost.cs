@@ -24,12 +24,18 @@ namespace Player
         public int FramesAfterStart = 30;
         public int FramesAfterLine = 2;
 
+        // The console's output goes to the host started last.
+        private static Action<string> _consoleOutput;
+
         private readonly TextWriter _output;
         private readonly List<GameObject> _hovered = new List<GameObject>();
 
         private sealed class OutputLogHandler : ILogHandler
         {
-            private readonly TextWriter _output;
+            // The console's output goes to the host started last.
+        private static Action<string> _consoleOutput;
+
+        private readonly TextWriter _output;
 
             public OutputLogHandler(TextWriter output)
             {
@@ -69,14 +75,18 @@ namespace Player
         public static string SceneFromArgs(string[] args) => args.FirstOrDefault(a => !a.StartsWith("-")) ?? "Boot";
 
         /// <summary>
-        /// Data/ under the root is Application.dataPath and PersistentData/ its persistentDataPath. The game's log
-        /// and its console go to the output; the scene is loaded and the first frames run.
+        /// Data/ under the root is Application.dataPath and PersistentData/ its persistentDataPath, unless another
+        /// folder is given for it (a test's fresh one). The game's log and its console go to the output; the scene
+        /// is loaded and the first frames run.
         /// </summary>
-        public void Start(string rootPath, string sceneName)
+        public void Start(string rootPath, string sceneName, string persistentDataPath = null)
         {
             Application.rootPath = rootPath;
+            Application.persistentDataPath = persistentDataPath;
             Debug.unityLogger.logHandler = new OutputLogHandler(_output);
-            GameConsoleWindow.WriteLineCallback += _output.WriteLine;
+            GameConsoleWindow.WriteLineCallback -= _consoleOutput;
+            _consoleOutput = _output.WriteLine;
+            GameConsoleWindow.WriteLineCallback += _consoleOutput;
             SceneManager.LoadScene(sceneName);
             RunFrames(FramesAfterStart);
         }
