@@ -3,9 +3,10 @@ namespace UnityEngine
 {
     public struct AnimatorStateInfo
     {
-        internal AnimatorStateInfo(int hash, float normalizedTime, float length, bool loop)
+        internal AnimatorStateInfo(int hash, float normalizedTime, float length, bool loop, string tag = null)
         {
             fullPathHash = hash;
+            tagHash = string.IsNullOrEmpty(tag) ? 0 : Hash(tag);
             this.normalizedTime = normalizedTime;
             this.length = length;
             this.loop = loop;
@@ -15,11 +16,12 @@ namespace UnityEngine
         public float length { get; }
         public bool loop { get; }
         public int fullPathHash { get; }
+        public int tagHash { get; }
 
         public bool IsName(string name) => fullPathHash != 0 && Hash(name) == fullPathHash;
 
-        /// <summary>No controller asset tags its states.</summary>
-        public bool IsTag(string tag) => false;
+        /// <summary>Whether the state carries that tag in its controller.</summary>
+        public bool IsTag(string tag) => tagHash != 0 && Hash(tag) == tagHash;
 
         /// <summary>A stable hash of a name (FNV-1a), the same in every run; zero is kept for "no state".</summary>
         internal static int Hash(string name)

@@ -1,4 +1,6 @@
-// Stand-in of the Unity engine's BoxCollider: keeps its centre and size.
+// Stand-in of the Unity engine's BoxCollider: a box of its centre and size, placed by the transform.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public class BoxCollider : Collider
@@ -6,6 +8,6 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
 
-        internal override Bounds LocalShape => new Bounds(center, size);
+        internal override List<Shape> WorldShapes() => new List<Shape> { WorldBox(center, size) };
     }
 }

@@ -1,4 +1,6 @@
-// Stand-in of the Unity engine's batched physics queries (RaycastCommand, SpherecastCommand, CapsulecastCommand, BoxcastCommand): they keep their parameters; run, they hit nothing, so every result slot stays empty.
+// Stand-in of the Unity engine's batched physics queries (RaycastCommand, SpherecastCommand, CapsulecastCommand, BoxcastCommand):
+// scheduled, each command is cast at once through Physics (its hits nearest first in its slot of maxHits results, one for
+// the shape casts; a slot's unused results stay empty). A SpherecastCommand keeps no parameters, so it hits nothing.
 using Unity.Collections;
 using Unity.Jobs;
 
@@ -21,12 +23,12 @@ namespace UnityEngine
         public int layerMask { get; set; }
         public int maxHits { get; set; }
 
-        public static JobHandle ScheduleBatch(NativeArray<RaycastCommand> commands, NativeArray<RaycastHit> results, int minCommandsPerJob, JobHandle dependsOn = default) => CastBatch.Run(results);
+        public static JobHandle ScheduleBatch(NativeArray<RaycastCommand> commands, NativeArray<RaycastHit> results, int minCommandsPerJob, JobHandle dependsOn = default) => CastBatch.Run(commands.Length, results, i => commands[i].maxHits, i => Physics.Cast(Shape.Point(D3.From(commands[i].from), 0), commands[i].direction, commands[i].distance, commands[i].layerMask, QueryTriggerInteraction.UseGlobal, false));
     }
 
     public struct SpherecastCommand
     {
-        public static JobHandle ScheduleBatch(NativeArray<SpherecastCommand> commands, NativeArray<RaycastHit> results, int minCommandsPerJob, JobHandle dependsOn = default) => CastBatch.Run(results);
+        public static JobHandle ScheduleBatch(NativeArray<SpherecastCommand> commands, NativeArray<RaycastHit> results, int minCommandsPerJob, JobHandle dependsOn = default) => CastBatch.Run(0, results, null, null);
     }
 
     public struct CapsulecastCommand
@@ -48,7 +50,8 @@ namespace UnityEngine
         public float distance { get; set; }
         public int layerMask { get; set; }
 
-        public static JobHandle ScheduleBatch(NativeArray<CapsulecastCommand> commands, NativeArray<RaycastHit> results, int minCommandsPerJob, JobHandle dependsOn = default) => CastBatch.Run(results);
+        public static JobHandle ScheduleBatch(NativeArray<CapsulecastCommand> commands, NativeArray<RaycastHit> results, int minCommandsPerJob, JobHandle dependsOn = default) =>
+            CastBatch.Run(commands.Length, results, i => 1, i => Physics.Cast(Shape.Segment(D3.From(commands[i].point1), D3.From(commands[i].point2), commands[i].radius), commands[i].direction, commands[i].distance, commands[i].layerMask, QueryTriggerInteraction.UseGlobal, false));
     }
 
     public struct BoxcastCommand
@@ -70,14 +73,24 @@ namespace UnityEngine
         public float distance { get; set; }
         public int layerMask { get; set; }
 
-        public static JobHandle ScheduleBatch(NativeArray<BoxcastCommand> commands, NativeArray<RaycastHit> results, int minCommandsPerJob, JobHandle dependsOn = default) => CastBatch.Run(results);
+        public static JobHandle ScheduleBatch(NativeArray<BoxcastCommand> commands, NativeArray<RaycastHit> results, int minCommandsPerJob, JobHandle dependsOn = default) =>
+            CastBatch.Run(commands.Length, results, i => 1, i => Physics.Cast(Shape.Box(commands[i].center, commands[i].halfExtents, commands[i].orientation), commands[i].direction, commands[i].distance, commands[i].layerMask, QueryTriggerInteraction.UseGlobal, false));
     }
 
     internal static class CastBatch
     {
-        internal static JobHandle Run(NativeArray<RaycastHit> results)
+        /// <summary>Casts each of count commands into its slot of results (maxHits of it, at least one), nearest hits first.</summary>
+        internal static JobHandle Run(int count, NativeArray<RaycastHit> results, System.Func<int, int> maxHits, System.Func<int, System.Collections.Generic.List<RaycastHit>> cast)
         {
             for (int i = 0; i < results.Length; i++) results[i] = default;
+            int start = 0;
+            for (int i = 0; i < count && start < results.Length; i++)
+            {
+                int slot = System.Math.Max(1, maxHits(i));
+                System.Collections.Generic.List<RaycastHit> hits = cast(i);
+                for (int h = 0; h < hits.Count && h < slot && start + h < results.Length; h++) results[start + h] = hits[h];
+                start += slot;
+            }
             return default;
         }
     }

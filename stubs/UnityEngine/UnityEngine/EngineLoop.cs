@@ -66,6 +66,7 @@ namespace UnityEngine
             SendToAll("Update");
             RunInvocations();
             StepCoroutines(Phase.Update);
+            Animator.UpdateAll(Time.deltaTime);
             SendToAll("LateUpdate");
             StepCoroutines(Phase.EndOfFrame);
             DestroyScheduledObjects();

@@ -1,4 +1,7 @@
-// Stand-in of the Unity engine's SphereCollider: keeps its centre and radius.
+// Stand-in of the Unity engine's SphereCollider: a sphere of its centre and radius, placed by the transform (the radius
+// scaled by the largest axis of its scale).
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public class SphereCollider : Collider
@@ -6,6 +9,10 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
 
-        internal override Bounds LocalShape => new Bounds(center, Vector3.one * (radius * 2f));
+        internal override List<Shape> WorldShapes()
+        {
+            Vector3 s = WorldScale;
+            return new List<Shape> { Shape.Point(D3.From(transform.TransformPoint(center)), radius * Mathf.Max(s.x, Mathf.Max(s.y, s.z))) };
+        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in of the Unity engine's StateMachineBehaviour: a script on an animator state; the stand-in has no state machine, so only callers' own calls reach its messages.
+// Stand-in of the Unity engine's StateMachineBehaviour: a script on an animator state; the Animator runs its own copy of each of its controller's behaviours as its states are entered, played and left.
 using UnityEngine.Animations;
 
 namespace UnityEngine
