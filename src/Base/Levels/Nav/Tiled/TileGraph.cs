@@ -78,8 +78,9 @@ namespace Base.Levels.Nav.Tiled
             AABB inside = AABB.GetIntersection(aabb);
             if (inside.IsEmpty)
                 return Enumerable.Empty<GraphNode>();
-            Rect rect = Utl.MinMaxRect(To2D(inside.Min), To2D(inside.Max));
-            return _tiles.GetInRect(rect)
+            // Every tile that the box reaches into, the one holding its max corner too.
+            RectInt tiles = Utl.MinMaxRectInt(_tiles.Indices(To2D(inside.Min)), _tiles.Indices(To2D(inside.Max)) + Vector2Int.one);
+            return _tiles.GetInRect(tiles)
                 .Where(column => column != null)
                 .SelectMany(column => column)
                 .Where(n => n.Center.y >= inside.Min.y && n.Center.y <= inside.Max.y);
