@@ -530,6 +530,23 @@ namespace UnityEngine
             return null;
         }
 
+        /// <summary>
+        /// An engine asset given as an object ({ "$type": "AnimationClip", "name": "…", …fields }): the asset of that
+        /// name, its fields filled, so that the fields that give only its name get the same one.
+        /// </summary>
+        public static Object InlineAsset(JsonElement value, Type type, DataContext context, string key)
+        {
+            Type actual = value.TryGetProperty("$type", out JsonElement typeName)
+                ? SerializedDataReader.ResolveType(typeName.GetString(), type, context.File, key) ?? type
+                : type;
+            Object asset = Placeholder(actual, value.TryGetProperty("name", out JsonElement name) ? name.GetString() : key);
+            if (asset != null)
+            {
+                SerializedDataReader.Fill(asset, value, context, key, "name");
+            }
+            return asset;
+        }
+
         /// <summary>A blank engine asset (sprite, texture, material, clip, font, mesh...) of that name, one a name.</summary>
         private static Object Placeholder(Type type, string name)
         {

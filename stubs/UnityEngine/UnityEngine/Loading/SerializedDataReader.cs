@@ -161,7 +161,9 @@ namespace UnityEngine
             }
             if (typeof(Object).IsAssignableFrom(type))
             {
-                return GameData.ResolveName(value.GetString(), type, context, key);
+                return value.ValueKind == JsonValueKind.Object
+                    ? GameData.InlineAsset(value, type, context, key)
+                    : GameData.ResolveName(value.GetString(), type, context, key);
             }
             Type element = ElementType(type);
             if (element != null)
