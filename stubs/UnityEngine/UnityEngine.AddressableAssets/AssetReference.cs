@@ -1,4 +1,6 @@
-// Stand-in of the engine maker's UnityEngine.AddressableAssets AssetReference and its typed kinds: a reference by GUID to an asset; no asset exists, so a load completes at once, failed and with no result.
+// Stand-in of the engine maker's UnityEngine.AddressableAssets AssetReference and its typed kinds: a reference by key to an asset.
+// The only assets are the prefabs of the player's data (Data/Prefabs), by name: a load completes at once, with that prefab, or failed
+// and with no result when no prefab has that name.
 using System;
 using UnityEngine.ResourceManagement.AsyncOperations;
 
@@ -20,15 +22,17 @@ namespace UnityEngine.AddressableAssets
         public string AssetGUID => m_AssetGUID;
         public object RuntimeKey => m_AssetGUID;
 
-        /// <summary>The loaded asset: none, as no asset exists.</summary>
-        public Object Asset => null;
+        /// <summary>The loaded asset: the data's prefab of that name, or none.</summary>
+        public Object Asset => GameData.PrefabNamed(m_AssetGUID);
 
         /// <summary>A key is valid when the GUID is a well-formed GUID.</summary>
         public bool RuntimeKeyIsValid() => Guid.TryParse(m_AssetGUID, out _);
 
         public AsyncOperationHandle<TObject> LoadAssetAsync<TObject>()
         {
-            return new AsyncOperationHandle<TObject>(default, AsyncOperationStatus.Failed, new InvalidOperationException($"No asset exists under key {RuntimeKey}."));
+            return Asset is TObject asset
+                ? new AsyncOperationHandle<TObject>(asset, AsyncOperationStatus.Succeeded, null)
+                : new AsyncOperationHandle<TObject>(default, AsyncOperationStatus.Failed, new InvalidOperationException($"No asset exists under key {RuntimeKey}."));
         }
 
         public void ReleaseAsset() { }

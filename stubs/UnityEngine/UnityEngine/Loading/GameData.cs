@@ -269,6 +269,12 @@ namespace UnityEngine
             return prefab.Root;
         }
 
+        /// <summary>The prefab of that name, or null: what an addressable asset reference gives.</summary>
+        internal static GameObject PrefabNamed(string name)
+        {
+            return !string.IsNullOrEmpty(name) && PrefabsByName.TryGetValue(name, out PrefabEntry prefab) ? FilledPrefab(prefab, prefab.File, "asset") : null;
+        }
+
         /// <summary>Builds the prefab's objects and components (not yet their fields), so that references to it resolve.</summary>
         private static GameObject PrefabObjects(PrefabEntry prefab, string file, string key)
         {

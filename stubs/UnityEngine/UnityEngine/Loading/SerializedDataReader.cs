@@ -188,6 +188,10 @@ namespace UnityEngine
                 }
                 return list;
             }
+            if (typeof(AddressableAssets.AssetReference).IsAssignableFrom(type) && value.ValueKind == JsonValueKind.String)
+            {
+                return Activator.CreateInstance(type, value.GetString());
+            }
             if (type == typeof(LayerMask))
             {
                 if (value.ValueKind == JsonValueKind.Number)
