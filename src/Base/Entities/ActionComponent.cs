@@ -26,18 +26,20 @@ namespace Base.Entities
         }
 
         /// <summary>
-        /// Queues the action on the channel and starts it at once when the channel is idle.
-        /// With includingWaiting it waits behind the actions already waiting too; without, it
-        /// goes right after the playing one.
+        /// Plays the action on the channel at once: the playing action is cancelled, and with
+        /// includingWaiting the waiting ones are dropped too; without, they wait after this one.
         /// </summary>
         public PlayingAction PlayAction(ActionChannel channel, bool includingWaiting, object param, Func<PlayingAction, IEnumerator<NextUpdate>> coroutine, Action<PlayingAction> onStart = null, Action<PlayingAction> onEnd = null)
         {
             var action = new PlayingAction(this, channel, param, coroutine, onStart, onEnd);
             List<PlayingAction> queue = Queue(channel);
-            if (includingWaiting || queue.Count == 0) {
-                queue.Add(action);
-            } else {
-                queue.Insert(1, action);
+            List<PlayingAction> dropped = queue.Take(includingWaiting ? queue.Count : 1).ToList();
+            foreach (PlayingAction old in dropped) {
+                queue.Remove(old);
+            }
+            queue.Insert(0, action);
+            foreach (PlayingAction old in dropped) {
+                old.Cancel();
             }
             StartNext(channel);
             return action;
@@ -56,7 +58,11 @@ namespace Base.Entities
                     waiting.Cancel();
                 }
             }
-            return PlayAction(channel, false, param, coroutine, onStart, onEnd);
+            var action = new PlayingAction(this, channel, param, coroutine, onStart, onEnd);
+            List<PlayingAction> channelQueue = Queue(channel);
+            channelQueue.Insert(Math.Min(1, channelQueue.Count), action);
+            StartNext(channel);
+            return action;
         }
 
         public void CancelAction(PlayingAction action)
