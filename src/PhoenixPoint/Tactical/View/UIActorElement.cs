@@ -33,11 +33,11 @@ namespace PhoenixPoint.Tactical.View
         }
 
         /// <summary>
-        /// Destroys the element together with its tracker.
+        /// Destroys the element together with its tracker; an element never initialized has none.
         /// </summary>
         public virtual void Done()
         {
-            Actor.BaseMap.GetComponent<UIObjectTrackersController>().DestroyTracker(UIObjectTracker);
+            Actor?.BaseMap.GetComponent<UIObjectTrackersController>().DestroyTracker(UIObjectTracker);
         }
 
         public void SetVisible(bool visible)
