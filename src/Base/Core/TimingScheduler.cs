@@ -749,7 +749,7 @@ namespace Base.Core
 
 		private void RemoveUpdateableFromList(Updateable updateable, IList<Updateable> list)
 		{
-			if (updateable.NextFrameIndex < list.Count)
+			if (updateable.NextFrameIndex >= 0 && updateable.NextFrameIndex < list.Count)
 			{
 				// The identity check means a stale index leaves the list untouched rather than
 				// nulling another updateable's slot. Nulled slots are skipped in Update.
