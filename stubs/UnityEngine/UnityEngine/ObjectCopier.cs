@@ -125,7 +125,11 @@ namespace UnityEngine
             {
                 return false;
             }
-            return IsSerializableType(field.FieldType);
+            // An abstract or interface field (or a list of them) holds the subclass that the data's "$type" picks.
+            Type type = field.FieldType;
+            Type element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : type;
+            bool ownAbstract = (element.IsAbstract || element.IsInterface) && element.Assembly != typeof(object).Assembly && element.Namespace?.StartsWith("System") != true;
+            return IsSerializableType(type) || ownAbstract;
         }
 
         internal static bool IsSerializableType(Type type)

@@ -45,6 +45,10 @@ namespace UnityEngine
             public readonly List<string> Keys = new List<string>();
         }
 
+        private static readonly HashSet<string> ObjectKeys = new HashSet<string>
+        {
+            "name", "tag", "layer", "active", "position", "rotation", "scale", "components", "children", "prefab",
+        };
         private static readonly JsonDocumentOptions JsonOptions = new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip };
         private static readonly List<KeyValuePair<ScriptableObject, JsonElement>> DefJson = new List<KeyValuePair<ScriptableObject, JsonElement>>();
         private static readonly Dictionary<ScriptableObject, string> DefFiles = new Dictionary<ScriptableObject, string>();
@@ -113,8 +117,7 @@ namespace UnityEngine
             }
             foreach (KeyValuePair<ScriptableObject, JsonElement> def in DefJson)
             {
-                var context = new DataContext { File = DefFiles[def.Key] };
-                SerializedDataReader.Fill(def.Key, def.Value, context, string.Empty, "name");
+                Fill(def.Key, def.Value, new DataContext { File = DefFiles[def.Key] }, string.Empty);
             }
             List<ScriptableObject> defs = DefJson.Select(d => d.Key).ToList();
             foreach (ScriptableObject def in defs)
@@ -248,13 +251,6 @@ namespace UnityEngine
 
         // ---- prefabs ----
 
-        /// <summary>The prefab of that name (its root GameObject, a dormant asset), built and filled, or null.</summary>
-        public static GameObject Prefab(string name)
-        {
-            EnsureLoaded();
-            return PrefabsByName.TryGetValue(name, out PrefabEntry entry) ? FilledPrefab(entry, entry.File, name) : null;
-        }
-
         private static GameObject FilledPrefab(PrefabEntry prefab, string file, string key)
         {
             PrefabObjects(prefab, file, key);
@@ -331,6 +327,13 @@ namespace UnityEngine
                 go.name = objectName.GetString();
             }
             string path = parent == null ? key : key + "/" + go.name;
+            foreach (JsonProperty property in json.EnumerateObject())
+            {
+                if (!ObjectKeys.Contains(property.Name) || (property.Name == "components" && json.TryGetProperty("prefab", out _)))
+                {
+                    Debug.LogWarning($"{file}: {path}.{property.Name}: an object takes no such key.");
+                }
+            }
             ReadState(go, json, file, path);
             if (!json.TryGetProperty("prefab", out _))
             {
@@ -425,7 +428,19 @@ namespace UnityEngine
         {
             for (int i = 0; i < build.Components.Count; i++)
             {
-                SerializedDataReader.Fill(build.Components[i].Key, build.Components[i].Value, context, build.Keys[i]);
+                Fill(build.Components[i].Key, build.Components[i].Value, context, build.Keys[i]);
+            }
+        }
+
+        private static void Fill(Object target, JsonElement json, DataContext context, string key)
+        {
+            try
+            {
+                SerializedDataReader.Fill(target, json, context, key, "name");
+            }
+            catch (Exception e)
+            {
+                Debug.LogError($"{context.File}: {key}: {target.GetType().Name} could not be filled: {(e as TargetInvocationException)?.InnerException ?? e}");
             }
         }
 

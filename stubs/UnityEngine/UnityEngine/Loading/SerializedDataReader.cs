@@ -69,9 +69,16 @@ namespace UnityEngine
                     continue;
                 }
                 string memberKey = key.Length == 0 ? property.Name : key + "." + property.Name;
-                if (!SetMember(target, property.Name, property.Value, context, memberKey))
+                try
                 {
-                    Debug.LogWarning($"{context.File}: {memberKey}: {target.GetType().Name} has no serialized field of that name.");
+                    if (!SetMember(target, property.Name, property.Value, context, memberKey))
+                    {
+                        Debug.LogWarning($"{context.File}: {memberKey}: {target.GetType().Name} has no serialized field of that name.");
+                    }
+                }
+                catch (TargetInvocationException e)
+                {
+                    Debug.LogError($"{context.File}: {memberKey}: setting it failed: {e.InnerException ?? e}");
                 }
             }
             FillNulls(target, 0);
@@ -85,7 +92,7 @@ namespace UnityEngine
                 bool engineType = type.Assembly == EngineAssembly;
                 foreach (FieldInfo field in ObjectCopier.FieldsOf(type))
                 {
-                    if (field.Name == name && (engineType ? field.IsPublic && !field.IsInitOnly : IsSerialized(field)))
+                    if (field.Name == name && (engineType ? field.IsPublic && !field.IsInitOnly : ObjectCopier.IsSerializedField(field)))
                     {
                         field.SetValue(target, Read(value, field.FieldType, context, key, field.GetValue(target)));
                         return true;
@@ -100,23 +107,6 @@ namespace UnityEngine
             }
             return false;
         }
-
-        internal static bool IsSerialized(FieldInfo field)
-        {
-            if (field.IsStatic || field.IsInitOnly || field.IsLiteral || field.IsDefined(typeof(NonSerializedAttribute), false))
-            {
-                return false;
-            }
-            if (!field.IsPublic && !field.IsDefined(typeof(SerializeField), false))
-            {
-                return false;
-            }
-            Type type = field.FieldType;
-            Type element = ElementType(type) ?? type;
-            return ObjectCopier.IsSerializableType(type) || ((element.IsAbstract || element.IsInterface) && IsOwnType(element));
-        }
-
-        private static bool IsOwnType(Type type) => type.Assembly != typeof(object).Assembly && type.Namespace?.StartsWith("System") != true;
 
         private static Type ElementType(Type type)
         {
@@ -252,7 +242,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo field in ObjectCopier.FieldsOf(type))
                 {
-                    if (!IsSerialized(field) || field.GetValue(target) != null)
+                    if (!ObjectCopier.IsSerializedField(field) || field.GetValue(target) != null)
                     {
                         continue;
                     }
@@ -269,7 +259,8 @@ namespace UnityEngine
                     {
                         field.SetValue(target, Activator.CreateInstance(fieldType));
                     }
-                    else if (depth < MaxDepth && !fieldType.IsValueType && !fieldType.IsAbstract && !fieldType.IsInterface && !typeof(Object).IsAssignableFrom(fieldType))
+                    else if (depth < MaxDepth && !fieldType.IsValueType && !fieldType.IsAbstract && !fieldType.IsInterface
+                        && !typeof(Object).IsAssignableFrom(fieldType) && !typeof(Delegate).IsAssignableFrom(fieldType))
                     {
                         object instance = ObjectCopier.NewInstance(fieldType);
                         FillNulls(instance, depth + 1);
