@@ -75,14 +75,13 @@ namespace Player
         public static string SceneFromArgs(string[] args) => args.FirstOrDefault(a => !a.StartsWith("-")) ?? "Boot";
 
         /// <summary>
-        /// Data/ under the root is Application.dataPath and PersistentData/ its persistentDataPath, unless another
-        /// folder is given for it (a test's fresh one). The game's log and its console go to the output; the scene
-        /// is loaded and the first frames run.
+        /// Data/ under the root is Application.dataPath and PersistentData/ its persistentDataPath (a test's root may
+        /// be a fresh folder that links Data/). The game's log and its console go to the output; the scene is loaded
+        /// and the first frames run.
         /// </summary>
-        public void Start(string rootPath, string sceneName, string persistentDataPath = null)
+        public void Start(string rootPath, string sceneName)
         {
             Application.rootPath = rootPath;
-            Application.persistentDataPath = persistentDataPath;
             Debug.unityLogger.logHandler = new OutputLogHandler(_output);
             GameConsoleWindow.WriteLineCallback -= _consoleOutput;
             _consoleOutput = _output.WriteLine;

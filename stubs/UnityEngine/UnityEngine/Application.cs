@@ -1,6 +1,6 @@
 // Stand-in of the Unity engine's Application. The player's folders lie under rootPath, which a host or
 // a test may set (by default the folder "Player" beside the program): dataPath is rootPath/Data and
-// persistentDataPath is rootPath/PersistentData unless set. platform reports the operating system it runs on.
+// persistentDataPath is rootPath/PersistentData. platform reports the operating system it runs on.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,18 +20,14 @@ namespace UnityEngine
 
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
 
-        private static string _persistentDataPath;
-
-        /// <summary>Stand-in only: a host or a test may set it; by default it is rootPath/PersistentData.</summary>
         public static string persistentDataPath
         {
             get
             {
-                string path = _persistentDataPath ?? Path.Combine(rootPath, "PersistentData");
+                string path = Path.Combine(rootPath, "PersistentData");
                 Directory.CreateDirectory(path);
                 return path;
             }
-            set => _persistentDataPath = value;
         }
 
         public static bool isPlaying => true;
