@@ -8,6 +8,8 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
 
+        internal override object ShapeKey => (center, size);
+
         internal override List<Shape> WorldShapes() => new List<Shape> { WorldBox(center, size) };
     }
 }

@@ -11,6 +11,8 @@ namespace UnityEngine
         public float height { get; set; } = 2f;
         public int direction { get; set; } = 1;
 
+        internal override object ShapeKey => (center, radius, height, direction);
+
         internal override List<Shape> WorldShapes()
         {
             Vector3 s = WorldScale;

@@ -6,7 +6,15 @@ namespace UnityEngine
 {
     public class Collider : Component
     {
+        /// <summary>Every collider made and not yet destroyed, in the order made.</summary>
+        internal static readonly List<Collider> Live = new List<Collider>();
+
         private Bounds? _bounds;
+
+        public Collider()
+        {
+            lock (Live) Live.Add(this);
+        }
 
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
@@ -20,7 +28,7 @@ namespace UnityEngine
             get
             {
                 if (_bounds.HasValue) return _bounds.Value;
-                List<Shape> shapes = WorldShapes();
+                List<Shape> shapes = QueryShapes();
                 if (shapes.Count == 0) return new Bounds(transform.position, Vector3.zero);
                 shapes[0].GetBounds(out D3 min, out D3 max);
                 foreach (Shape shape in shapes)
@@ -36,8 +44,29 @@ namespace UnityEngine
             set => _bounds = value;
         }
 
+        private List<Shape> _shapes;
+        private (Vector3, Quaternion, Vector3, object) _shapesKey;
+
         /// <summary>The shape in world space, by the transform's position, rotation and scale.</summary>
         internal virtual List<Shape> WorldShapes() => new List<Shape>();
+
+        /// <summary>What the shape is made of besides the transform; null: made afresh each time.</summary>
+        internal virtual object ShapeKey => null;
+
+        /// <summary>The world shapes, made again only when the pose or the shape's settings changed.</summary>
+        internal List<Shape> QueryShapes()
+        {
+            object shapeKey = ShapeKey;
+            if (shapeKey == null) return WorldShapes();
+            Transform t = transform;
+            var key = (t.position, t.rotation, t.lossyScale, shapeKey);
+            if (_shapes == null || !key.Equals(_shapesKey))
+            {
+                _shapes = WorldShapes();
+                _shapesKey = key;
+            }
+            return _shapes;
+        }
 
         /// <summary>A ray against this collider alone, whether or not it is enabled; a ray that starts inside misses.</summary>
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) =>
@@ -49,7 +78,7 @@ namespace UnityEngine
             Shape probe = Shape.Point(D3.From(position), 0);
             double best = double.MaxValue;
             Vector3 result = position;
-            foreach (Shape shape in WorldShapes())
+            foreach (Shape shape in QueryShapes())
             {
                 double distance = ShapeQuery.Distance(probe, default, shape, out D3 p, out D3 onShape) - shape.Radius;
                 if (distance <= 0) return position;

@@ -77,15 +77,22 @@ namespace UnityEngine
 
         private static Shape Capsule(Vector3 point0, Vector3 point1, float radius) => Shape.Segment(D3.From(point0), D3.From(point1), radius);
 
-        /// <summary>The colliders that a query with this mask and trigger setting may hit.</summary>
-        private static IEnumerable<Collider> Candidates(int layerMask, QueryTriggerInteraction queryTriggerInteraction)
+        /// <summary>The colliders that a query with this mask and trigger setting may hit: enabled, on active objects of loaded scenes.</summary>
+        private static List<Collider> Candidates(int layerMask, QueryTriggerInteraction queryTriggerInteraction)
         {
-            foreach (Collider collider in Object.FindObjectsOfType<Collider>())
+            var found = new List<Collider>();
+            lock (Collider.Live)
             {
-                if (!collider.enabled || (layerMask & (1 << collider.gameObject.layer)) == 0) continue;
-                if (collider.isTrigger && queryTriggerInteraction == QueryTriggerInteraction.Ignore) continue;
-                yield return collider;
+                Collider.Live.RemoveAll(c => c.destroyed);
+                foreach (Collider collider in Collider.Live)
+                {
+                    GameObject go = collider.gameObject;
+                    if (!collider.enabled || go == null || go.dormant || (layerMask & (1 << go.layer)) == 0) continue;
+                    if (collider.isTrigger && queryTriggerInteraction == QueryTriggerInteraction.Ignore) continue;
+                    if (go.activeInHierarchy && go.scene.isLoaded) found.Add(collider);
+                }
             }
+            return found;
         }
 
         /// <summary>Every collider hit by the query swept along direction, nearest first, one hit a collider.</summary>
@@ -120,7 +127,7 @@ namespace UnityEngine
             query.GetBounds(out D3 qMin, out D3 qMax);
             D3 qCenter = (qMin + qMax) * 0.5, qExtents = (qMax - qMin) * 0.5;
             double best = double.MaxValue;
-            foreach (Shape shape in collider.WorldShapes())
+            foreach (Shape shape in collider.QueryShapes())
             {
                 shape.GetBounds(out D3 min, out D3 max);
                 D3 grow = qExtents + new D3(ShapeQuery.Tolerance, ShapeQuery.Tolerance, ShapeQuery.Tolerance);
@@ -149,7 +156,7 @@ namespace UnityEngine
             query.GetBounds(out D3 qMin, out D3 qMax);
             foreach (Collider collider in Candidates(layerMask, queryTriggerInteraction))
             {
-                foreach (Shape shape in collider.WorldShapes())
+                foreach (Shape shape in collider.QueryShapes())
                 {
                     shape.GetBounds(out D3 min, out D3 max);
                     if (qMax.x < min.x || qMax.y < min.y || qMax.z < min.z || qMin.x > max.x || qMin.y > max.y || qMin.z > max.z) continue;

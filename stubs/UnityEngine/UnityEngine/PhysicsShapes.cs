@@ -88,16 +88,31 @@ namespace UnityEngine
         /// <summary>The world axis-aligned bounds of the shape with its radius.</summary>
         public void GetBounds(out D3 min, out D3 max)
         {
-            min = max = Center;
-            D3[] axes = { new D3(1, 0, 0), new D3(0, 1, 0), new D3(0, 0, 1) };
-            double[] lo = new double[3], hi = new double[3];
-            for (int i = 0; i < 3; i++)
+            switch (Kind)
             {
-                hi[i] = D3.Dot(Support(axes[i]), axes[i]) + Radius;
-                lo[i] = D3.Dot(Support(-axes[i]), axes[i]) - Radius;
+                case ShapeKind.Box:
+                    D3 e = new D3(
+                        Math.Abs(X.x) * Half.x + Math.Abs(Y.x) * Half.y + Math.Abs(Z.x) * Half.z,
+                        Math.Abs(X.y) * Half.x + Math.Abs(Y.y) * Half.y + Math.Abs(Z.y) * Half.z,
+                        Math.Abs(X.z) * Half.x + Math.Abs(Y.z) * Half.y + Math.Abs(Z.z) * Half.z);
+                    min = A - e;
+                    max = A + e;
+                    break;
+                case ShapeKind.Segment:
+                    min = new D3(Math.Min(A.x, B.x), Math.Min(A.y, B.y), Math.Min(A.z, B.z));
+                    max = new D3(Math.Max(A.x, B.x), Math.Max(A.y, B.y), Math.Max(A.z, B.z));
+                    break;
+                case ShapeKind.Triangle:
+                    min = new D3(Math.Min(A.x, Math.Min(B.x, C.x)), Math.Min(A.y, Math.Min(B.y, C.y)), Math.Min(A.z, Math.Min(B.z, C.z)));
+                    max = new D3(Math.Max(A.x, Math.Max(B.x, C.x)), Math.Max(A.y, Math.Max(B.y, C.y)), Math.Max(A.z, Math.Max(B.z, C.z)));
+                    break;
+                default:
+                    min = max = A;
+                    break;
             }
-            min = new D3(lo[0], lo[1], lo[2]);
-            max = new D3(hi[0], hi[1], hi[2]);
+            D3 r = new D3(Radius, Radius, Radius);
+            min = min - r;
+            max = max + r;
         }
 
         /// <summary>The shape with its box or radius made smaller by tol: a touch is no overlap.</summary>
@@ -194,6 +209,12 @@ namespace UnityEngine
             distance = 0;
             point = default;
             normal = -dir;
+            if (a.Kind == ShapeKind.Point && a.Radius == 0 && (b.Kind == ShapeKind.Box || b.Kind == ShapeKind.Point))
+            {
+                return b.Kind == ShapeKind.Box
+                    ? RayBox(a.A, dir, maxDistance, b, out startsInside, out distance, out point, out normal)
+                    : RaySphere(a.A, dir, maxDistance, b, out startsInside, out distance, out point, out normal);
+            }
             startsInside = Overlaps(a, b);
             if (startsInside) return false;
             // Swept against b made smaller by a skin, so that the nearest points stay apart and give a normal at a touch.
@@ -226,6 +247,65 @@ namespace UnityEngine
                 if (t > maxDistance) return false;
             }
             return false;
+        }
+
+        /// <summary>A ray against a box by its slabs; from inside (deeper than the tolerance) it misses.</summary>
+        private static bool RayBox(D3 origin, D3 dir, double maxDistance, Shape box, out bool startsInside, out double distance, out D3 point, out D3 normal)
+        {
+            D3 rel = origin - box.A;
+            double[] o = { D3.Dot(rel, box.X), D3.Dot(rel, box.Y), D3.Dot(rel, box.Z) };
+            double[] d = { D3.Dot(dir, box.X), D3.Dot(dir, box.Y), D3.Dot(dir, box.Z) };
+            double[] h = { box.Half.x, box.Half.y, box.Half.z };
+            D3[] axes = { box.X, box.Y, box.Z };
+            distance = 0;
+            point = default;
+            normal = -dir;
+            startsInside = Math.Abs(o[0]) < h[0] - Tolerance && Math.Abs(o[1]) < h[1] - Tolerance && Math.Abs(o[2]) < h[2] - Tolerance;
+            if (startsInside) return false;
+            double tEnter = double.NegativeInfinity, tExit = double.PositiveInfinity;
+            for (int i = 0; i < 3; i++)
+            {
+                if (Math.Abs(d[i]) < 1e-12)
+                {
+                    if (Math.Abs(o[i]) > h[i]) return false;
+                    continue;
+                }
+                double t1 = (-h[i] - o[i]) / d[i], t2 = (h[i] - o[i]) / d[i];
+                D3 n = axes[i] * (d[i] > 0 ? -1.0 : 1.0);
+                if (t1 > t2) (t1, t2) = (t2, t1);
+                if (t1 > tEnter)
+                {
+                    tEnter = t1;
+                    normal = n;
+                }
+                tExit = Math.Min(tExit, t2);
+            }
+            if (tEnter > tExit || tExit < 0 || tEnter > maxDistance) return false;
+            distance = Math.Max(0, tEnter);
+            point = origin + dir * distance;
+            return true;
+        }
+
+        /// <summary>A ray against a sphere; from inside (deeper than the tolerance) it misses.</summary>
+        private static bool RaySphere(D3 origin, D3 dir, double maxDistance, Shape sphere, out bool startsInside, out double distance, out D3 point, out D3 normal)
+        {
+            D3 rel = origin - sphere.A;
+            distance = 0;
+            point = default;
+            normal = -dir;
+            double r = sphere.Radius;
+            startsInside = rel.Length < r - Tolerance;
+            if (startsInside) return false;
+            double b = D3.Dot(rel, dir), c = rel.SqrLength - r * r, disc = b * b - c;
+            if (disc < 0) return false;
+            double t = -b - Math.Sqrt(disc);
+            if (t < 0) t = c <= 0 ? 0 : double.NaN;
+            if (double.IsNaN(t) || t > maxDistance) return false;
+            distance = t;
+            point = origin + dir * t;
+            D3 n = point - sphere.A;
+            normal = n.Length > 1e-12 ? n * (1.0 / n.Length) : -dir;
+            return true;
         }
 
         /// <summary>

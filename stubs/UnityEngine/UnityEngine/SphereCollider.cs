@@ -9,6 +9,8 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
 
+        internal override object ShapeKey => (center, radius);
+
         internal override List<Shape> WorldShapes()
         {
             Vector3 s = WorldScale;
