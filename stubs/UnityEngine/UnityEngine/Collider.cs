@@ -44,8 +44,7 @@ namespace UnityEngine
             set => _bounds = value;
         }
 
-        private List<Shape> _shapes;
-        private (Vector3, Quaternion, Vector3, object) _shapesKey;
+        private ShapeCache _shapes;
 
         /// <summary>The shape in world space, by the transform's position, rotation and scale.</summary>
         internal virtual List<Shape> WorldShapes() => new List<Shape>();
@@ -60,12 +59,18 @@ namespace UnityEngine
             if (shapeKey == null) return WorldShapes();
             Transform t = transform;
             var key = (t.position, t.rotation, t.lossyScale, shapeKey);
-            if (_shapes == null || !key.Equals(_shapesKey))
+            ShapeCache cache = _shapes;
+            if (cache == null || !key.Equals(cache.Key))
             {
-                _shapes = WorldShapes();
-                _shapesKey = key;
+                _shapes = cache = new ShapeCache { Key = key, Shapes = WorldShapes() };
             }
-            return _shapes;
+            return cache.Shapes;
+        }
+
+        private sealed class ShapeCache
+        {
+            public (Vector3, Quaternion, Vector3, object) Key;
+            public List<Shape> Shapes;
         }
 
         /// <summary>A ray against this collider alone, whether or not it is enabled; a ray that starts inside misses.</summary>
