@@ -1,4 +1,4 @@
-// Stand-in of the Unity engine's RaycastHit: what a physics query hit (the stand-in's queries hit nothing).
+// Stand-in of the Unity engine's RaycastHit: what a physics cast hit: the point, the surface normal, the distance along the cast and the collider, with its transform and rigidbody.
 namespace UnityEngine
 {
     public struct RaycastHit
