@@ -167,7 +167,7 @@ namespace UnityEngine
             if (old != null)
             {
                 runtime.Played.Remove(old);
-                foreach (StateMachineBehaviour behaviour in BehavioursOf(runtime, old)) behaviour.OnStateExit(this, Info(old), layer);
+                foreach (StateMachineBehaviour behaviour in BehavioursOf(runtime, old)) Guarded(() => behaviour.OnStateExit(this, Info(old), layer));
             }
             AnimationClip clip = state != null ? runtimeAnimatorController.ClipOf(state) : null;
             var played = new PlayedState
@@ -181,7 +181,7 @@ namespace UnityEngine
             played.Time = normalizedTime * played.Length;
             played.EventsFrom = played.Time;
             runtime.Played.Add(played);
-            foreach (StateMachineBehaviour behaviour in BehavioursOf(runtime, played)) behaviour.OnStateEnter(this, Info(played), layer);
+            foreach (StateMachineBehaviour behaviour in BehavioursOf(runtime, played)) Guarded(() => behaviour.OnStateEnter(this, Info(played), layer));
         }
 
         private bool Holds(AnimatorControllerCondition condition)
@@ -235,7 +235,7 @@ namespace UnityEngine
                 bool ends = !loops && played.Time >= played.Length && played.State != null && !string.IsNullOrEmpty(played.State.next);
                 RaiseEvents(runtime, played, loops, ends);
                 if (!runtime.Played.Contains(played)) continue;
-                foreach (StateMachineBehaviour behaviour in BehavioursOf(runtime, played)) behaviour.OnStateUpdate(this, Info(played), played.Layer);
+                foreach (StateMachineBehaviour behaviour in BehavioursOf(runtime, played)) Guarded(() => behaviour.OnStateUpdate(this, Info(played), played.Layer));
                 if (ends && runtime.Played.Contains(played))
                 {
                     AnimatorControllerState after = States.Find(s => s != null && s.name == played.State.next);
@@ -295,12 +295,32 @@ namespace UnityEngine
                         Type p = parameters[0].ParameterType;
                         argument = p == typeof(AnimationEvent) ? sent : p == typeof(string) ? sent.stringParameter : p == typeof(float) ? sent.floatParameter : p == typeof(int) ? sent.intParameter : (object)sent.objectReferenceParameter;
                     }
-                    method.Invoke(behaviour, parameters.Length == 1 ? new[] { argument } : null);
+                    try
+                    {
+                        method.Invoke(behaviour, parameters.Length == 1 ? new[] { argument } : null);
+                    }
+                    catch (TargetInvocationException e)
+                    {
+                        Debug.LogException(e.InnerException ?? e, behaviour);
+                    }
                     received = true;
                     break;
                 }
             }
             if (!received) Debug.LogError($"'{name}' AnimationEvent '{sent.functionName}' on animation '{clip?.name}' has no receiver! Are you missing a component?", this);
+        }
+
+        /// <summary>A script's exception is logged, as the engine does, and the animator goes on.</summary>
+        private void Guarded(Action call)
+        {
+            try
+            {
+                call();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e, this);
+            }
         }
 
         private static MethodInfo FindReceiver(Type type, string functionName)
