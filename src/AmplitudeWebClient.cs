@@ -51,7 +51,10 @@ using Timer = System.Threading.Timer;
 
 internal class AmplitudeWebClient
 {
-  private const string AmplitudeApiUri = "https://api.amplitude.com/httpapi";
+  /// <summary>
+  /// The collector's address; the start argument -telemetryUrl=URL sets it (Game.ApplyCommandLineArgs).
+  /// </summary>
+  internal static string AmplitudeApiUri = "https://api.amplitude.com/httpapi";
   private const string AmplitudeApiKey = "YOUR_AMPLITUDE_API_KEY";
   private const int EventsInQueueToBeginSending = 10;
   private static readonly TimeSpan RetryTime = TimeSpan.FromSeconds(180f);

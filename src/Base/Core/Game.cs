@@ -244,6 +244,13 @@ namespace Base.Core {
                 if (command.Contains("overrideResolution")) {
                     OverrideScreenResolution(command);
                 }
+                // Dashes are stripped from the whole argument, so an address given here has none.
+                if (command.StartsWith("telemetryUrl=")) {
+                    AmplitudeWebClient.AmplitudeApiUri = command.Substring("telemetryUrl=".Length);
+                }
+                if (command.StartsWith("trackerUrl=")) {
+                    Base.Utils.Web.JiraWebApi.TrackerUri = command.Substring("trackerUrl=".Length);
+                }
             }
         }
 

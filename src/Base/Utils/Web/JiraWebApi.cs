@@ -12,9 +12,14 @@ namespace Base.Utils.Web
 {
     public class JiraWebApi
     {
-        private const string JiraApiUri = "https://tracker.example/rest/api/2";
+        /// <summary>
+        /// The tracker's address; the start argument -trackerUrl=URL sets it (Game.ApplyCommandLineArgs).
+        /// </summary>
+        public static string TrackerUri = "https://tracker.example";
+
+        private static string JiraApiUri => TrackerUri + "/rest/api/2";
         
-        private const string JiraIssueUri = "https://tracker.example/browse/{0}"; //key
+        private static string JiraIssueUri => TrackerUri + "/browse/{0}"; //key
 
         private NameValueCollection _params;
 
