@@ -1,6 +1,6 @@
 // Stand-in of the Unity engine's player loop: whatever plays the engine player's part (a host program,
 // a test) calls RunFrame once a frame. A frame advances Time, finishes pending scene loads, then runs
-// Start, FixedUpdate, Update, Invoke, coroutines, LateUpdate and end-of-frame coroutines in
+// Start, FixedUpdate, Update, Invoke, coroutines, LateUpdate, OnGUI and end-of-frame coroutines in
 // DefaultExecutionOrder order, and last destroys the objects that Object.Destroy scheduled.
 using System;
 using System.Collections;
@@ -67,6 +67,7 @@ namespace UnityEngine
             RunInvocations();
             StepCoroutines(Phase.Update);
             SendToAll("LateUpdate");
+            GUI.RunPass(() => SendToAll("OnGUI"));
             StepCoroutines(Phase.EndOfFrame);
             DestroyScheduledObjects();
         }

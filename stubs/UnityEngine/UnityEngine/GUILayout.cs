@@ -1,22 +1,24 @@
-// Stand-in of the Unity engine's GUILayout (immediate mode): nothing is drawn or laid out, no button
-// is ever clicked, and a scroll view keeps its position.
+// Stand-in of the Unity engine's GUILayout (immediate mode): nothing is drawn or laid out, and a
+// scroll view keeps its position; controls are drawn and clicked through GUI's pass, by their labels.
 namespace UnityEngine
 {
     public static class GUILayout
     {
-        public static bool Button(string text, params GUILayoutOption[] options) => false;
+        public static bool Button(string text, params GUILayoutOption[] options) => GUI.Button(text);
 
-        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => false;
+        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => GUI.Button(text);
 
-        public static bool Button(GUIContent content, params GUILayoutOption[] options) => false;
+        public static bool Button(GUIContent content, params GUILayoutOption[] options) => GUI.Button(content.text);
 
-        public static void Label(string text, params GUILayoutOption[] options)
-        {
-        }
+        public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => GUI.Toggle(value, text);
 
-        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options)
-        {
-        }
+        public static string TextField(string text, params GUILayoutOption[] options) => GUI.TextField(text, false);
+
+        public static string TextArea(string text, params GUILayoutOption[] options) => GUI.TextField(text, true);
+
+        public static void Label(string text, params GUILayoutOption[] options) => GUI.Label(text);
+
+        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => GUI.Label(text);
 
         public static void Space(float pixels)
         {
