@@ -39,6 +39,7 @@ namespace UnityEngine
         public static void RunFrame(float deltaTime)
         {
             Time.Advance(deltaTime);
+            Input.NextFrame();
             SceneManager.ProcessPendingOperations();
 
             foreach (MonoBehaviour behaviour in OrderedBehaviours())
