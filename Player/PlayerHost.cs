@@ -113,7 +113,7 @@ namespace Player
                     Input.PressKey(words[1].Trim());
                     break;
                 default:
-                    if (words.Length > 0)
+                    if (words.Length > 0 && !GUI.Type(line))
                     {
                         TypeIntoConsole(line);
                     }
@@ -144,6 +144,10 @@ namespace Player
         private void Pointer(string target, bool click)
         {
             GameObject go = null;
+            if (click && GUI.Click(target))
+            {
+                return;
+            }
             if (!TryParseVector(target, out Vector3 position))
             {
                 go = FindActive(target);

@@ -11,8 +11,9 @@ namespace Player
     {
         public static int Main(string[] args)
         {
-            // The telemetry and issue-tracker stand-ins are to be started here, before the game, and a
-            // command-line setting points the game at them.
+            // The telemetry and issue-tracker stand-ins start here, before the game, where a command-line
+            // setting points the game at them.
+            Receivers.Start(args);
             var host = new PlayerHost(Console.Out);
             host.Start(PlayerHost.FindRootPath(), PlayerHost.SceneFromArgs(args));
             string line;

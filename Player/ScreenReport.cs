@@ -16,6 +16,7 @@ namespace Player
     {
         public static void Write(TextWriter output)
         {
+            if (GUI.Controls.Count > 0) output.WriteLine("GUI: " + string.Join(" ", GUI.Controls));
             var modules = Object.FindObjectsOfType<UIModuleBehavior>().Select(m => m.transform).ToList();
             foreach (Canvas canvas in Object.FindObjectsOfType<Canvas>().Where(c => c.isActiveAndEnabled && c.isRootCanvas))
             {
