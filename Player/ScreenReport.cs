@@ -16,7 +16,7 @@ namespace Player
     {
         public static void Write(TextWriter output)
         {
-            if (GUI.Controls.Count > 0) output.WriteLine("GUI: " + string.Join(" ", GUI.Controls));
+            if (GUI.Controls.Count > 0) output.WriteLine("GUI: " + string.Join(" ", GUI.Controls).Replace('\n', ' '));
             var modules = Object.FindObjectsOfType<UIModuleBehavior>().Select(m => m.transform).ToList();
             foreach (Canvas canvas in Object.FindObjectsOfType<Canvas>().Where(c => c.isActiveAndEnabled && c.isRootCanvas))
             {

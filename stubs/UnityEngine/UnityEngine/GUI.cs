@@ -23,7 +23,10 @@ namespace UnityEngine
 
         public static Color color { get; set; } = Color.white;
 
-        /// <summary>What the last pass drew, in order: labels as they are, "[Label]" for buttons and toggles, "[Name: text]" for text fields.</summary>
+        /// <summary>
+        /// What the last pass drew, in order: labels as they are, "[Label]" for buttons and toggles, "[Name: text]"
+        /// for text fields; a control drawn in another colour than white (highlighted) is marked with a '*'.
+        /// </summary>
         public static IReadOnlyList<string> Controls => drawn;
 
         public static void Box(Rect position, string text) => Label(text);
@@ -81,7 +84,7 @@ namespace UnityEngine
         internal static bool Button(string label)
         {
             nextControlName = null;
-            drawing.Add("[" + label + "]");
+            drawing.Add((color == Color.white ? "[" : "*[") + label + "]");
             clickable.Add(Key(label));
             if (pendingClick == null || pendingClick != Key(label))
                 return false;

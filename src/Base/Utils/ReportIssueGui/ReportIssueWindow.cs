@@ -30,6 +30,7 @@ public class ReportIssueWindow : MonoBehaviour {
     private readonly ConcurrentQueue<string> _statusChanges = new ConcurrentQueue<string>();
     private EditScreenshotWindow _screenshotWindow;
     private Texture2D _screenshot;
+    private Texture2D _editableScreenshot;
     private IssueUploader _uploader;
     private string _summary = string.Empty;
     private string _description = string.Empty;
@@ -75,7 +76,7 @@ public class ReportIssueWindow : MonoBehaviour {
     }
 
     private IEnumerator TakeScreenshot() {
-        _screenshot = null;
+        _screenshot = _editableScreenshot = null;
         Camera camera = Camera.main;
         if (camera == null) {
             yield break;
@@ -86,11 +87,18 @@ public class ReportIssueWindow : MonoBehaviour {
         }
         _screenshot = creator.Screenshot;
         Destroy(creator);
-        if (_screenshotWindow != null) {
-            var editable = new Texture2D(_screenshot.width, _screenshot.height, TextureFormat.RGBA32, false);
-            Graphics.CopyTexture(_screenshot, editable);
+        _editableScreenshot = new Texture2D(_screenshot.width, _screenshot.height, TextureFormat.RGBA32, false);
+        Graphics.CopyTexture(_screenshot, _editableScreenshot);
+    }
+
+    /// <summary>
+    /// The editor measures its image under its canvas, so it gets the screenshot once it is shown.
+    /// </summary>
+    private void EditScreenshot() {
+        _screenshotWindow.Visible = true;
+        if (_screenshotWindow.ScreenshotTexture != _editableScreenshot) {
             _screenshotWindow.OriginalScreenshotTexture = _screenshot;
-            _screenshotWindow.ScreenshotTexture = editable;
+            _screenshotWindow.ScreenshotTexture = _editableScreenshot;
         }
     }
 
@@ -114,7 +122,7 @@ public class ReportIssueWindow : MonoBehaviour {
         _attachData = GUILayout.Toggle(_attachData, "Attach scene data");
         _attachScreenshot = GUILayout.Toggle(_attachScreenshot, "Attach screenshot");
         if (_screenshotWindow != null && _screenshot != null && GUILayout.Button("Edit screenshot")) {
-            _screenshotWindow.Visible = true;
+            EditScreenshot();
         }
         GUILayout.BeginHorizontal();
         if (_uploader == null && GUILayout.Button("Send")) {
@@ -146,9 +154,8 @@ public class ReportIssueWindow : MonoBehaviour {
                 files.Add(new IssueUploader.UploadFile { Name = "issue_data." + ReportIssueData.FILE_EXTENSION, ContentType = "application/octet-stream", Data = data, SuffixIssueId = true, UploadPriority = 2 });
             }
         }
-        Texture2D screenshot = _screenshotWindow != null && _screenshotWindow.ScreenshotTexture != null ? _screenshotWindow.ScreenshotTexture : _screenshot;
-        if (_attachScreenshot && screenshot != null) {
-            files.Add(new IssueUploader.UploadFile { Name = "screenshot.png", ContentType = "image/png", Data = screenshot.EncodeToPNG(), SuffixIssueId = true, UploadPriority = 1 });
+        if (_attachScreenshot && _editableScreenshot != null) {
+            files.Add(new IssueUploader.UploadFile { Name = "screenshot.png", ContentType = "image/png", Data = _editableScreenshot.EncodeToPNG(), SuffixIssueId = true, UploadPriority = 1 });
         }
         _uploader = new IssueUploader();
         _uploader.OnUploadStatusChanged += (status, exception, final, issueId) =>
