@@ -17,7 +17,7 @@ namespace SubtitltesTool
         [SerializeField]
         public TextAsset SubtitleFile;
 
-        public SubtitlesParser Parser { get => (SRTParser)parser; set => parser = value; }
+        public SubtitlesParser Parser { get => parser; set => parser = value; }
         /// <summary>
         /// Setting this rebases startTime so that Time.time - startTime equals the value. At
         /// Time.time 100, setting 5 gives startTime 95. currentId resets so the next lookup scans

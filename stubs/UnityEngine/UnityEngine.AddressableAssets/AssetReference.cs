@@ -1,4 +1,6 @@
-// Stand-in of the engine maker's UnityEngine.AddressableAssets AssetReference and its typed kinds: a reference by GUID to an asset; no asset exists, so a load completes at once, failed and with no result.
+// Stand-in of the engine maker's UnityEngine.AddressableAssets AssetReference and its typed kinds: a reference by GUID
+// to an asset. There is no art: a clip, texture or sound (an engine asset that is no object, component or def)
+// loads on the next frame as a blank placeholder named by its key; any other load completes at once, failed.
 using System;
 using UnityEngine.ResourceManagement.AsyncOperations;
 
@@ -20,18 +22,31 @@ namespace UnityEngine.AddressableAssets
         public string AssetGUID => m_AssetGUID;
         public object RuntimeKey => m_AssetGUID;
 
-        /// <summary>The loaded asset: none, as no asset exists.</summary>
-        public Object Asset => null;
+        private Object _asset;
+
+        /// <summary>The loaded asset, until it is released.</summary>
+        public Object Asset => _asset;
 
         /// <summary>A key is valid when the GUID is a well-formed GUID.</summary>
         public bool RuntimeKeyIsValid() => Guid.TryParse(m_AssetGUID, out _);
 
         public AsyncOperationHandle<TObject> LoadAssetAsync<TObject>()
         {
+            Type type = typeof(TObject);
+            if (RuntimeKeyIsValid() && typeof(Object).IsAssignableFrom(type) && type != typeof(Object) && !typeof(GameObject).IsAssignableFrom(type)
+                && !typeof(Component).IsAssignableFrom(type) && !typeof(ScriptableObject).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+            {
+                return new AsyncOperationHandle<TObject>(() =>
+                {
+                    _asset = _asset ?? (Object)Activator.CreateInstance(type);
+                    _asset.name = m_AssetGUID;
+                    return (TObject)(object)_asset;
+                });
+            }
             return new AsyncOperationHandle<TObject>(default, AsyncOperationStatus.Failed, new InvalidOperationException($"No asset exists under key {RuntimeKey}."));
         }
 
-        public void ReleaseAsset() { }
+        public void ReleaseAsset() => _asset = null;
     }
 
     [Serializable]

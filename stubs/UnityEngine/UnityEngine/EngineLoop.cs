@@ -50,6 +50,8 @@ namespace UnityEngine
                 }
             }
 
+            ResourceManagement.AsyncOperations.PendingOperations.CompleteAll();
+
             for (int steps = 0; Time.fixedTime + Time.fixedDeltaTime <= Time.time; steps++)
             {
                 if (steps * Time.fixedDeltaTime >= Time.MaximumDeltaTime)

@@ -486,7 +486,8 @@ namespace UnityEngine
 
         /// <summary>
         /// The object that a field of the given type names: a path in the tree or scene, else a prefab,
-        /// else a def; an engine asset that is none of those is a blank placeholder of that name.
+        /// else a def; a text asset is the Resources file of that path; an engine asset that is none of those is a
+        /// blank placeholder of that name.
         /// </summary>
         public static Object ResolveName(string name, Type type, DataContext context, string key)
         {
@@ -521,6 +522,10 @@ namespace UnityEngine
                 }
                 Debug.LogError($"{context.File}: {key}: def '{name}' is a {def.GetType().Name}, not a {type.Name}.");
                 return null;
+            }
+            if (type == typeof(TextAsset) && Resources.Load<TextAsset>(name) is TextAsset text)
+            {
+                return text;
             }
             if (!sceneObject && !typeof(ScriptableObject).IsAssignableFrom(type))
             {
