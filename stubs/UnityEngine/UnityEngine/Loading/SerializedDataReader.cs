@@ -92,7 +92,7 @@ namespace UnityEngine
                 bool engineType = type.Assembly == EngineAssembly;
                 foreach (FieldInfo field in ObjectCopier.FieldsOf(type))
                 {
-                    if (field.Name == name && (engineType ? field.IsPublic && !field.IsInitOnly : ObjectCopier.IsSerializedField(field)))
+                    if (field.Name == name && (engineType ? (field.IsPublic && !field.IsInitOnly) || field.IsDefined(typeof(SerializeField)) : ObjectCopier.IsSerializedField(field)))
                     {
                         field.SetValue(target, Read(value, field.FieldType, context, key, field.GetValue(target)));
                         return true;
