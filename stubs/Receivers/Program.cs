@@ -2,15 +2,17 @@
 // collector (its HTTP API takes a form with an api_key and an event: one JSON event or an array of
 // them) and the issue tracker (its REST API: create metadata, new tickets, attachments). One
 // program listens on 127.0.0.1 at the port given on its command line, prints what it gets, and
-// answers as those servers do.
-//   dotnet run --project stubs/Receivers -- 5080
+// answers as those servers do. Given a process id too, it stops when that process (the player) ends.
+//   dotnet run --project stubs/Receivers -- 5080 [PID]
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.Json.Nodes;
+using System.Threading;
 using System.Web;
 
 namespace Receivers
@@ -22,6 +24,11 @@ namespace Receivers
         public static void Main(string[] args)
         {
             int port = int.Parse(args[0]);
+            if (args.Length > 1)
+            {
+                Process parent = Process.GetProcessById(int.Parse(args[1]));
+                new Thread(() => { parent.WaitForExit(); Environment.Exit(0); }) { IsBackground = true }.Start();
+            }
             var listener = new HttpListener();
             listener.Prefixes.Add($"http://127.0.0.1:{port}/");
             listener.Start();
