@@ -24,8 +24,8 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
 
         /// <summary>
-        /// What the last pass drew, in order: labels as they are, "[Label]" for buttons and toggles, "[Name: text]"
-        /// for text fields; a control drawn in another colour than white (highlighted) is marked with a '*'.
+        /// What the last pass drew, in order: labels as they are, "[Label]" for buttons, "[Label] (on)" or "(off)" for
+        /// toggles, "[Name: text]" for text fields; a control drawn in another colour than white (highlighted) is marked with a '*'.
         /// </summary>
         public static IReadOnlyList<string> Controls => drawn;
 
@@ -92,7 +92,12 @@ namespace UnityEngine
             return true;
         }
 
-        internal static bool Toggle(bool value, string label) => Button(label) ? !value : value;
+        internal static bool Toggle(bool value, string label)
+        {
+            value = Button(label) ? !value : value;
+            drawing[drawing.Count - 1] += value ? " (on)" : " (off)";
+            return value;
+        }
 
         internal static string TextField(string text, bool multiline)
         {
