@@ -69,9 +69,11 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
         private void EndCutscene()
         {
             DetachPlayer();
+            // The cutscene came through the view's switch queue: finishing that switch returns to the
+            // previous state and lets the next queued switch run.
             if (_returnToPreviousState)
             {
-                SwitchToPreviousState();
+                Context.View.FinishQueriedState();
             }
             _endOfCutsceneCallback?.Invoke();
         }
