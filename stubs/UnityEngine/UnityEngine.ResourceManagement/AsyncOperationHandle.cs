@@ -75,7 +75,17 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             List<Action> completing = pending;
             pending = new List<Action>();
             foreach (Action complete in completing)
-                complete();
+            {
+                // As the resource manager does, an exception in a Completed handler is logged and the others go on.
+                try
+                {
+                    complete();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
         }
     }
 
