@@ -246,7 +246,7 @@ namespace Player
         private static GameObject FindActive(string name)
         {
             List<GameObject> found = Object.FindObjectsOfType<Transform>()
-                .Where(t => t.name == name || (name.Contains('/') && PathOf(t).EndsWith("/" + name)))
+                .Where(t => (t.name == name || (name.Contains('/') && PathOf(t).EndsWith("/" + name))) && !ScreenReport.Hidden(t))
                 .Select(t => t.gameObject)
                 .ToList();
             return found.FirstOrDefault(g => ExecuteEvents.GetEventHandler<IPointerClickHandler>(g) != null) ?? found.FirstOrDefault();

@@ -16,7 +16,7 @@ namespace Player
     {
         public static void Write(TextWriter output)
         {
-            var modules = Object.FindObjectsOfType<UIModuleBehavior>().Select(m => m.transform).ToList();
+            var modules = Object.FindObjectsOfType<UIModuleBehavior>().Where(m => !Hidden(m.transform)).Select(m => m.transform).ToList();
             foreach (Canvas canvas in Object.FindObjectsOfType<Canvas>().Where(c => c.isActiveAndEnabled && c.isRootCanvas))
             {
                 foreach (Transform top in canvas.transform)
@@ -39,6 +39,22 @@ namespace Player
                 output.WriteLine(module.name);
                 WriteControls(output, module, module);
             }
+        }
+
+        /// <summary>
+        /// A module that an Animator shows stays active when its layer turns it off (the animation hides it):
+        /// at the off state (0), it and what it holds are not on the screen.
+        /// </summary>
+        public static bool Hidden(Transform t)
+        {
+            for (UIModuleBehavior m = t.GetComponentInParent<UIModuleBehavior>(); m != null; m = m.transform.parent?.GetComponentInParent<UIModuleBehavior>())
+            {
+                if (m.Animator != null && !string.IsNullOrEmpty(m.StateParameter) && m.StateID == 0)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         // Each control gets the texts under it; the module's line gets the texts outside any control.

@@ -2,7 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Base.Core;
+using PhoenixPoint.Common.Core;
+using PhoenixPoint.Common.Levels.Params;
 using PhoenixPoint.Common.View.ViewControllers;
+using PhoenixPoint.Home.View;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -49,6 +53,43 @@ namespace Tests.Home
                 RunUntilActive("ExitButton", log);
 
                 Assert.Empty(log.Errors);
+            }
+            finally
+            {
+                foreach (GameObject go in Object.FindObjectsOfType<GameObject>().Where(go => go.transform.parent == null))
+                    Object.DestroyImmediate(go);
+                Debug.unityLogger.logHandler = previousLog;
+                Application.rootPath = previousRoot;
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
+        public void NewGameAndStartLeaveTheMenuForTheGeoscapeWithTheChosenSettings()
+        {
+            string root = Directory.CreateTempSubdirectory("newgame").FullName;
+            Directory.CreateSymbolicLink(Path.Combine(root, "Data"), RepositoryData());
+            string previousRoot = Application.rootPath;
+            ILogHandler previousLog = Debug.unityLogger.logHandler;
+            var log = new ErrorLog();
+            Application.rootPath = root;
+            Debug.unityLogger.logHandler = log;
+            try
+            {
+                SceneManager.LoadScene("Boot");
+                RunUntilActive("AcceptButton", log).GetComponent<Button>().onClick.Invoke();
+                RunUntilActive("OKButton", log).GetComponent<PhoenixGeneralButton>().PointerClicked();
+
+                RunUntilActive("GameModeButton(Clone)", log).GetComponent<Button>().onClick.Invoke();
+                RunUntilActive("StartButton", log).GetComponent<Button>().onClick.Invoke();
+                for (int frame = 0; frame < 300 && !(GameUtl.CurrentLevel()?.LevelParams is GeoscapeGameParams); frame++)
+                    EngineLoop.RunFrame(1f / 30f);
+
+                var geoscape = GameUtl.CurrentLevel()?.LevelParams as GeoscapeGameParams;
+                Assert.True(geoscape != null, $"The game did not reach the geoscape. Errors: {string.Join("\n", log.Errors)}");
+                Assert.Same(GameUtl.GameComponent<SharedData>().DifficultyLevels[1], geoscape.Difficulty);
+                Assert.True(geoscape.TutorialEnabled);
+                Assert.Null(Object.FindObjectOfType<HomeScreenView>());
             }
             finally
             {

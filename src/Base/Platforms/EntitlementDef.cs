@@ -1,4 +1,5 @@
 using Base.Defs;
+using Base.Serialization.General;
 using Base.UI;
 using UnityEngine;
 
@@ -9,6 +10,7 @@ namespace Base.Platforms
     /// store knows it.
     /// </summary>
     [CreateAssetMenu(fileName = "EntitlementDef", menuName = "Defs/Platforms/Entitlement")]
+    [SerializeType(InheritCustomCreateFrom = typeof(BaseDef))]
     public class EntitlementDef : BaseDef
     {
         public LocalizedTextBind Name;
