@@ -55,6 +55,7 @@ namespace Base.Localization
                 if (String.IsNullOrWhiteSpace(language))
                 {
                     console.WriteLine("language not supported!");
+                    return;
                 }
             }
 

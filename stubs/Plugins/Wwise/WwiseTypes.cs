@@ -1,6 +1,6 @@
 // Stand-in of the Wwise integration's references to sound-bank content (AK.Wwise): each names an
 // object by its name and id; an id of 0 is a reference that was never set. They act through the
-// AkSoundEngine stand-in, which plays nothing.
+// AkSoundEngine stand-in, which plays nothing; the log tells what a sound device would have done.
 using System;
 using UnityEngine;
 
@@ -32,7 +32,10 @@ namespace AK.Wwise
 		/// </summary>
 		public uint Post(GameObject gameObject)
 		{
-			return IsValid() ? AkSoundEngine.PostEvent(Id, gameObject) : 0;
+			if (!IsValid())
+				return 0;
+			Debug.Log($"Wwise: event {Name} posted on {(gameObject != null ? gameObject.name : "none")}");
+			return AkSoundEngine.PostEvent(Id, gameObject);
 		}
 	}
 
@@ -41,6 +44,7 @@ namespace AK.Wwise
 	{
 		public void Load(bool decodeBank = false, bool saveDecodedBank = false)
 		{
+			Debug.Log($"Wwise: bank {Name} loaded");
 			AkSoundEngine.LoadBank(Id);
 		}
 
@@ -49,12 +53,14 @@ namespace AK.Wwise
 		/// </summary>
 		public void LoadAsync(AkCallbackManager.BankCallback callback = null)
 		{
+			Debug.Log($"Wwise: bank {Name} loaded");
 			AKRESULT result = AkSoundEngine.LoadBank(Id);
 			callback?.Invoke(Id, IntPtr.Zero, result, 0, null);
 		}
 
 		public void Unload()
 		{
+			Debug.Log($"Wwise: bank {Name} unloaded");
 			AkSoundEngine.UnloadBank(Id);
 		}
 	}
@@ -69,6 +75,7 @@ namespace AK.Wwise
 
 		public void SetGlobalValue(float value)
 		{
+			Debug.Log($"Wwise: {Name} = {value}");
 			AkSoundEngine.SetRTPCValue(Id, value);
 		}
 	}
