@@ -71,7 +71,8 @@ namespace I2.Loc
 		/// <summary>
 		/// Adds the terms of a CSV table: a first line `Key,` and the languages' names, then a line
 		/// a term with its texts, quoted as CSV quotes. A term already in the source takes the new
-		/// texts.
+		/// texts; an empty one leaves its text in that language as it is, so that several files
+		/// can each give some languages of a term.
 		/// </summary>
 		public void ImportCsv(string csv)
 		{
@@ -87,7 +88,8 @@ namespace I2.Loc
 					continue;
 				TermData term = AddTerm(row[0]);
 				for (int i = 1; i < header.Count && i < row.Count; i++)
-					term.Languages[GetLanguageIndex(header[i])] = row[i];
+					if (row[i].Length > 0)
+						term.Languages[GetLanguageIndex(header[i])] = row[i];
 			}
 		}
 
