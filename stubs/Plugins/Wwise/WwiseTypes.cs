@@ -13,6 +13,13 @@ namespace AK.Wwise
 		public uint Id;
 
 		public bool IsValid() => Id != 0;
+
+		/// <summary>
+		/// References to one object of the sound banks are equal, wherever they are set.
+		/// </summary>
+		public override bool Equals(object obj) => obj is BaseType other && other.GetType() == GetType() && other.Id == Id;
+
+		public override int GetHashCode() => (int)Id;
 	}
 
 	/// <summary>
