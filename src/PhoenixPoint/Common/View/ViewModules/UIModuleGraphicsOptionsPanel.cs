@@ -210,8 +210,8 @@ namespace PhoenixPoint.Common.View.ViewModules
 		private void InitGraphicsPresetPicker()
 		{
 			this.GraphicsPresetPicker.gameObject.SetActive(true);
-			int num = (int)this._currentPreset.TextureQuality;
-			int length = Enum.GetNames(typeof(OptionsManager.GraphicLevel)).Length;
+			int num = this._chosenPresetIndex;
+			int length = this.OptionsManager.OptionsManagerDef.DefinedPresets.Count;
 			this.GraphicsPresetPicker.Init(length, num, new Action<int>(this.OnGraphicsPresetChanged));
 			this.DisplayGraphicsPreset(num);
 		}
