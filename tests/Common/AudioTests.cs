@@ -1,0 +1,28 @@
+using Xunit;
+
+namespace Tests.Common
+{
+    [Collection("EngineLoop")]
+    public class AudioTests
+    {
+        [Fact]
+        public void TheMenuLevelPlaysItsMusicTheButtonsTheirSoundsAndTheMixersTakeTheConsolesVolumes()
+        {
+            using var session = new PlayerSession();
+            string start = session.Start();
+
+            Assert.Contains("Wwise: bank Init loaded", start);
+            Assert.Contains("Wwise: bank MainMenuMusic loaded", start);
+            Assert.Contains("Wwise: event MainMenuMusicStart posted on HomeScreenLevel", start);
+
+            string menu = session.Run("click AcceptButton", "click OKButton", "point ExitButton",
+                "setvolume Effects 0.5", "toggle_volume Master", "toggle_volume Master", "setvolume Voice 1");
+
+            Assert.Contains("Wwise: event MainMenuEnter posted on ExitButton", menu);
+            Assert.Contains("Wwise: SFXVolume = 0.5", menu);
+            Assert.Contains("Wwise: MasterVolume = 0\n", menu.Replace("\r", ""));
+            Assert.Contains("Wwise: MasterVolume = 1\n", menu.Replace("\r", ""));
+            Assert.Contains("Could not find mixer with this name!", menu);
+        }
+    }
+}

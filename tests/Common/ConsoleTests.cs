@@ -1,0 +1,28 @@
+using System.Text.RegularExpressions;
+using Base.Build;
+using Xunit;
+
+namespace Tests.Common
+{
+    [Collection("EngineLoop")]
+    public class ConsoleTests
+    {
+        [Fact]
+        public void ALineTypedAtThePlayerRunsItsCommandAndABoundKeyOrTheHistoryRunsALineAgain()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+
+            string output = session.Run("bind \"F5\" \"version\"", "key F5", "list_binds", "unbind_all", "key F5",
+                "bogus", "setvolume Music x", "version", "key BackQuote", "key UpArrow", "key Return", "key Escape", "dmpsch");
+
+            string version = RuntimeBuildInfo.Version + ", " + RuntimeBuildInfo.BuildRepoPath;
+            // Once from the bound key, once typed, once again from the history.
+            Assert.Equal(3, Regex.Matches(output, "^" + Regex.Escape(version) + "$", RegexOptions.Multiline).Count);
+            Assert.Contains("F5 - version", output);
+            Assert.Contains("Unknown identifier 'bogus'", output);
+            Assert.Contains("Invalid format for argument 2 (volume : Single = x) for command setvolume", output);
+            Assert.Contains("[Timing scheduler]", output);
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Common
+{
+    [Collection("EngineLoop")]
+    public class OptionsTests
+    {
+        [Fact]
+        public void TheOptionsSetAtThePlayerAreSavedReadBackAtTheNextLaunchAndApplied()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.Run("click AcceptButton", "click OKButton", "setvolume Music 0.3", "click OptionsButton",
+                "click GraphicsTab", "click GraphicsPresetPicker/NextArrow", "click ApplyButton",
+                "click GameplayTab", "click CollectTelemetryDataToggle", "click InterfaceTab", "click SubtitlesEnabledToggle",
+                "click CloseButton");
+
+            string launch = session.Start();
+            string options = session.Run("click OptionsButton", "click GraphicsTab", "screen", "click GameplayTab", "screen",
+                "click InterfaceTab", "screen");
+
+            Assert.Contains("Wwise: MusicVolume = 0.3", launch);
+            Assert.Equal(3, QualitySettings.GetQualityLevel());
+            Assert.Contains("CentralButton \"Very High\"", options);
+            Assert.Contains("CollectTelemetryDataToggle (off)", options);
+            Assert.Contains("SubtitlesEnabledToggle (off)", options);
+        }
+    }
+}

@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Linq;
+using Player;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Tests.Common
+{
+    /// <summary>
+    /// The player run on a fresh persistent data folder that links the repository's Data/. Start
+    /// again is the game's next launch: what the last one saved is there.
+    /// </summary>
+    public sealed class PlayerSession : IDisposable
+    {
+        private readonly string _root = Directory.CreateTempSubdirectory("player").FullName;
+        private readonly string _previousRoot = Application.rootPath;
+        private readonly ILogHandler _previousLog = Debug.unityLogger.logHandler;
+        private StringWriter _output;
+        private PlayerHost _host;
+
+        public PlayerSession()
+        {
+            Directory.CreateSymbolicLink(Path.Combine(_root, "Data"), Path.Combine(PlayerHost.FindRootPath(), "Data"));
+        }
+
+        /// <summary>Launches the game, after the last launch is gone; returns what it printed.</summary>
+        public string Start()
+        {
+            Stop();
+            _output = new StringWriter();
+            _host = new PlayerHost(_output);
+            _host.Start(_root, "Boot");
+            return _output.ToString();
+        }
+
+        /// <summary>Gives the lines to the player as its stdin; returns what they printed.</summary>
+        public string Run(params string[] lines)
+        {
+            int from = _output.GetStringBuilder().Length;
+            foreach (string line in lines)
+            {
+                _host.HandleLine(line);
+            }
+            return _output.ToString().Substring(from);
+        }
+
+        private static void Stop()
+        {
+            foreach (GameObject go in Object.FindObjectsOfType<GameObject>().Where(go => go.transform.parent == null))
+            {
+                Object.DestroyImmediate(go);
+            }
+        }
+
+        public void Dispose()
+        {
+            Stop();
+            Debug.unityLogger.logHandler = _previousLog;
+            Application.rootPath = _previousRoot;
+            Directory.Delete(_root, true);
+        }
+    }
+}
