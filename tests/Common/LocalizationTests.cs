@@ -6,7 +6,7 @@ namespace Tests.Common
     public class LocalizationTests
     {
         [Fact]
-        public void SwitchingTheLanguageChangesTheTextsOnScreenAndAnUnknownOneKeepsIt()
+        public void SwitchingTheLanguageByConsoleOrInTheInterfaceOptionsChangesTheTextsOnScreen()
         {
             using var session = new PlayerSession();
             session.Start();
@@ -22,6 +22,10 @@ namespace Tests.Common
 
                 string english = session.Run("next_language", "screen");
                 Assert.Contains("Button AcceptButton \"ACCEPT\"", english);
+
+                string options = session.Run("click AcceptButton", "click OKButton", "click OptionsButton", "click InterfaceTab",
+                    "click LanguageSelectionDropdown", "click Item 1", "screen");
+                Assert.Contains("Toggle SubtitlesEnabledToggle (on) \"Untertitel\"", options);
             }
             finally
             {

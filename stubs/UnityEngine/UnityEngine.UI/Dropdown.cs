@@ -1,12 +1,14 @@
 // Stand-in of the Unity engine's UI Dropdown: keeps its options and the chosen one, shows the chosen option in
-// its caption, and calls its onValueChanged listeners whenever the choice changes.
+// its caption, and calls its onValueChanged listeners whenever the choice changes. A click shows the list of
+// options, a toggle an option ("Item N: text"); a click on one chooses it and hides the list.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Dropdown : Selectable
+    public class Dropdown : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class OptionData
@@ -34,6 +36,8 @@ namespace UnityEngine.UI
         private readonly List<OptionData> _options = new List<OptionData>();
 
         private int _value;
+
+        private GameObject _list;
 
         public Text captionText;
 
@@ -73,6 +77,50 @@ namespace UnityEngine.UI
             _options.Clear();
             _value = 0;
             RefreshShownValue();
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (interactable)
+            {
+                Show();
+            }
+        }
+
+        public void Show()
+        {
+            if (_list != null)
+            {
+                return;
+            }
+            _list = new GameObject("Dropdown List", typeof(RectTransform));
+            _list.transform.SetParent(transform, false);
+            for (int i = 0; i < _options.Count; i++)
+            {
+                int index = i;
+                string text = _options[i].text;
+                var item = new GameObject(text == null ? $"Item {i}" : $"Item {i}: {text}", typeof(RectTransform));
+                item.transform.SetParent(_list.transform, false);
+                var toggle = item.AddComponent<Toggle>();
+                toggle.isOn = i == _value;
+                toggle.onValueChanged.AddListener(on =>
+                {
+                    value = index;
+                    Hide();
+                });
+                var label = new GameObject("Item Label", typeof(RectTransform));
+                label.transform.SetParent(item.transform, false);
+                label.AddComponent<Text>().text = text;
+            }
+        }
+
+        public void Hide()
+        {
+            if (_list != null)
+            {
+                Destroy(_list);
+                _list = null;
+            }
         }
 
         // The caption shows the chosen option, or nothing when there is none.
