@@ -8,13 +8,13 @@ namespace Tests.Common
     public class ConsoleTests
     {
         [Fact]
-        public void ALineTypedAtThePlayerRunsItsCommandAndABoundKeyOrTheHistoryRunsALineAgain()
+        public void ALineTypedAtThePlayerRunsItsCommandOrSetsItsVariableAndABoundKeyOrTheHistoryRunsALineAgain()
         {
             using var session = new PlayerSession();
             session.Start();
 
             string output = session.Run("bind \"F5\" \"version\"", "key F5", "list_binds", "unbind_all", "key F5",
-                "bogus", "setvolume Music x", "version", "key BackQuote", "key UpArrow", "key Return", "key Escape", "dmpsch");
+                "bogus", "setvolume Music x", "insta_build=true", "insta_build", "insta_build=false", "version", "key BackQuote", "key UpArrow", "key Return", "key Escape", "dmpsch");
 
             string version = RuntimeBuildInfo.Version + ", " + RuntimeBuildInfo.BuildRepoPath;
             // Once from the bound key, once typed, once again from the history.
@@ -23,6 +23,7 @@ namespace Tests.Common
             Assert.Contains("Unknown identifier 'bogus'", output);
             Assert.Contains("Invalid format for argument 2 (volume : Single = x) for command setvolume", output);
             Assert.Contains("[Timing scheduler]", output);
+            Assert.Contains("insta_build = True", output);
         }
     }
 }
