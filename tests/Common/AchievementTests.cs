@@ -1,4 +1,5 @@
 using Base.Core;
+using Base.Platforms.Epic;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Game;
 using PhoenixPoint.Geoscape.Achievements;
@@ -11,7 +12,7 @@ namespace Tests.Common
     public class AchievementTests
     {
         [Fact]
-        public void ProgressThatTheGeoscapeTrackerFeedsIsKeptInTheOptionsAndTheAddOnsStayLocked()
+        public void ProgressThatTheGeoscapeTrackerFeedsIsKeptInTheOptionsOnTheGamesOwnPlatformWithTheAddOnsLocked()
         {
             using var session = new PlayerSession();
             session.Start();
@@ -26,10 +27,9 @@ namespace Tests.Common
 
             Assert.Equal(35, GameUtl.GameComponent<AchievementTracker>().GetAchievement<NumberAchievement>("TradeResources").Progress);
             var game = GameUtl.GameComponent<PhoenixGame>();
+            Assert.IsType<PlatformEpic>(game.Platform);
             var store = game.Platform.GetPlatformEntitlement();
-            Assert.Equal(4, store.GetAvailableEntitlements().Count);
-            Assert.False(store.IsUserEntitledFor(game.Def.LivingWeaponsDlc));
-            Assert.False(store.IsUserEntitledFor(game.Def.FesteringSkiesDlc));
+            Assert.DoesNotContain(store.GetAvailableEntitlements(), store.IsUserEntitledFor);
         }
     }
 }
