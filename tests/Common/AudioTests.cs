@@ -6,7 +6,7 @@ namespace Tests.Common
     public class AudioTests
     {
         [Fact]
-        public void TheMenuLevelPlaysItsMusicTheButtonsTheirSoundsAndTheMixersTakeTheConsolesVolumes()
+        public void TheMenuLevelPlaysItsMusicTheButtonsTheirSoundsAndTheMixersTakeTheVolumesOfTheConsoleAndTheAudioOptions()
         {
             using var session = new PlayerSession();
             string start = session.Start();
@@ -23,6 +23,9 @@ namespace Tests.Common
             Assert.Contains("Wwise: MasterVolume = 0\n", menu.Replace("\r", ""));
             Assert.Contains("Wwise: MasterVolume = 1\n", menu.Replace("\r", ""));
             Assert.Contains("Could not find mixer with this name!", menu);
+
+            session.Run("click OptionsButton", "click MasterSound", "click CloseButton");
+            Assert.Contains("Wwise: MasterVolume = 0\n", session.Start().Replace("\r", ""));
         }
     }
 }

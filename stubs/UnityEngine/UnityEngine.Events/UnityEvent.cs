@@ -12,6 +12,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistentCalls();
             foreach (Delegate listener in Listeners)
             {
                 ((UnityAction)listener)();
@@ -28,6 +29,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistentCalls(arg0);
             foreach (Delegate listener in Listeners)
             {
                 ((UnityAction<T0>)listener)(arg0);
@@ -44,6 +46,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1)
         {
+            InvokePersistentCalls(arg0, arg1);
             foreach (Delegate listener in Listeners)
             {
                 ((UnityAction<T0, T1>)listener)(arg0, arg1);

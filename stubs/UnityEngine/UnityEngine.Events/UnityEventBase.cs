@@ -1,6 +1,9 @@
-// Stand-in of the Unity engine's UnityEventBase: keeps the listeners added at run time and calls them in order.
+// Stand-in of the Unity engine's UnityEventBase: keeps the listeners added at run time and calls them in order,
+// after the listeners that the data sets, as the engine's editor sets them (m_PersistentCalls).
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 
 namespace UnityEngine.Events
@@ -13,7 +16,38 @@ namespace UnityEngine.Events
         private static readonly ConditionalWeakTable<UnityEventBase, List<Delegate>> _listeners =
             new ConditionalWeakTable<UnityEventBase, List<Delegate>>();
 
+        /// <summary>
+        /// A listener that the data sets: a public method, by its name, of the target (a component, or the
+        /// first component of a game object that has it); it takes the event's arguments, or none.
+        /// </summary>
+        [Serializable]
+        public class PersistentCall
+        {
+            public Object m_Target;
+            public string m_MethodName;
+        }
+
+        public List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
         private List<Delegate> ListenerList => _listeners.GetValue(this, _ => new List<Delegate>());
+
+        protected void InvokePersistentCalls(params object[] args)
+        {
+            foreach (PersistentCall call in m_PersistentCalls)
+            {
+                Object[] targets = call.m_Target is GameObject go ? go.GetComponents<Component>() : new[] { call.m_Target };
+                foreach (Object target in targets.Where(t => t != null))
+                {
+                    MethodInfo method = target.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+                        .FirstOrDefault(m => m.Name == call.m_MethodName && (m.GetParameters().Length == args.Length || m.GetParameters().Length == 0));
+                    if (method != null)
+                    {
+                        method.Invoke(target, method.GetParameters().Length == 0 ? null : args);
+                        break;
+                    }
+                }
+            }
+        }
 
         protected void AddDelegate(Delegate listener)
         {
