@@ -1,6 +1,6 @@
 // Stand-in of the Wwise integration's references to sound-bank content (AK.Wwise): each names an
 // object by its name and id; an id of 0 is a reference that was never set. They act through the
-// AkSoundEngine stand-in, which plays nothing.
+// AkSoundEngine stand-in, which plays nothing; the log tells what a sound device would have done.
 using System;
 using UnityEngine;
 
@@ -13,6 +13,13 @@ namespace AK.Wwise
 		public uint Id;
 
 		public bool IsValid() => Id != 0;
+
+		/// <summary>
+		/// References to one object of the sound banks are equal, wherever they are set.
+		/// </summary>
+		public override bool Equals(object obj) => obj is BaseType other && other.GetType() == GetType() && other.Id == Id;
+
+		public override int GetHashCode() => (int)Id;
 	}
 
 	/// <summary>
@@ -32,7 +39,10 @@ namespace AK.Wwise
 		/// </summary>
 		public uint Post(GameObject gameObject)
 		{
-			return IsValid() ? AkSoundEngine.PostEvent(Id, gameObject) : 0;
+			if (!IsValid())
+				return 0;
+			Debug.Log($"Wwise: event {Name} posted on {(gameObject != null ? gameObject.name : "none")}");
+			return AkSoundEngine.PostEvent(Id, gameObject);
 		}
 	}
 
@@ -41,6 +51,7 @@ namespace AK.Wwise
 	{
 		public void Load(bool decodeBank = false, bool saveDecodedBank = false)
 		{
+			Debug.Log($"Wwise: bank {Name} loaded");
 			AkSoundEngine.LoadBank(Id);
 		}
 
@@ -49,12 +60,14 @@ namespace AK.Wwise
 		/// </summary>
 		public void LoadAsync(AkCallbackManager.BankCallback callback = null)
 		{
+			Debug.Log($"Wwise: bank {Name} loaded");
 			AKRESULT result = AkSoundEngine.LoadBank(Id);
 			callback?.Invoke(Id, IntPtr.Zero, result, 0, null);
 		}
 
 		public void Unload()
 		{
+			Debug.Log($"Wwise: bank {Name} unloaded");
 			AkSoundEngine.UnloadBank(Id);
 		}
 	}
@@ -69,6 +82,7 @@ namespace AK.Wwise
 
 		public void SetGlobalValue(float value)
 		{
+			Debug.Log($"Wwise: {Name} = {value}");
 			AkSoundEngine.SetRTPCValue(Id, value);
 		}
 	}

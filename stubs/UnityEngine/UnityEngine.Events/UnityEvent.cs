@@ -12,7 +12,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
-            InvokePersistent();
+            InvokePersistentCalls();
             foreach (Delegate listener in Listeners)
             {
                 ((UnityAction)listener)();
@@ -29,7 +29,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
-            InvokePersistent(arg0);
+            InvokePersistentCalls(arg0);
             foreach (Delegate listener in Listeners)
             {
                 ((UnityAction<T0>)listener)(arg0);
@@ -46,7 +46,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1)
         {
-            InvokePersistent(arg0, arg1);
+            InvokePersistentCalls(arg0, arg1);
             foreach (Delegate listener in Listeners)
             {
                 ((UnityAction<T0, T1>)listener)(arg0, arg1);

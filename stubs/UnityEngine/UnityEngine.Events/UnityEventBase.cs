@@ -1,6 +1,5 @@
 // Stand-in of the Unity engine's UnityEventBase: keeps the listeners added at run time and calls them in order,
-// after the persistent calls that the data gives (a target object and the name of a public method on it or on
-// one of its components, called with the event's arguments).
+// after the listeners that the data sets, as the engine's editor sets them (m_PersistentCalls).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,6 +16,10 @@ namespace UnityEngine.Events
         private static readonly ConditionalWeakTable<UnityEventBase, List<Delegate>> _listeners =
             new ConditionalWeakTable<UnityEventBase, List<Delegate>>();
 
+        /// <summary>
+        /// A listener that the data sets: a public method, by its name, of the target (a component, or the
+        /// first component of a game object that has it); it takes the event's arguments, or none.
+        /// </summary>
         [Serializable]
         public class PersistentCall
         {
@@ -26,25 +29,25 @@ namespace UnityEngine.Events
 
         public List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 
-        protected void InvokePersistent(params object[] args)
+        private List<Delegate> ListenerList => _listeners.GetValue(this, _ => new List<Delegate>());
+
+        protected void InvokePersistentCalls(params object[] args)
         {
-            Type[] types = args.Select(a => a?.GetType() ?? typeof(object)).ToArray();
             foreach (PersistentCall call in m_PersistentCalls)
             {
-                IEnumerable<object> targets = call.m_Target is GameObject go ? go.GetComponents<Component>() : new object[] { call.m_Target };
-                foreach (object target in targets.Where(t => t != null))
+                Object[] targets = call.m_Target is GameObject go ? go.GetComponents<Component>() : new[] { call.m_Target };
+                foreach (Object target in targets.Where(t => t != null))
                 {
-                    MethodInfo method = target.GetType().GetMethod(call.m_MethodName, BindingFlags.Public | BindingFlags.Instance, null, types, null);
+                    MethodInfo method = target.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+                        .FirstOrDefault(m => m.Name == call.m_MethodName && (m.GetParameters().Length == args.Length || m.GetParameters().Length == 0));
                     if (method != null)
                     {
-                        method.Invoke(target, args);
+                        method.Invoke(target, method.GetParameters().Length == 0 ? null : args);
                         break;
                     }
                 }
             }
         }
-
-        private List<Delegate> ListenerList => _listeners.GetValue(this, _ => new List<Delegate>());
 
         protected void AddDelegate(Delegate listener)
         {

@@ -1,0 +1,36 @@
+using Xunit;
+
+namespace Tests.Common
+{
+    [Collection("EngineLoop")]
+    public class LocalizationTests
+    {
+        [Fact]
+        public void SwitchingTheLanguageByConsoleOrInTheInterfaceOptionsChangesTheTextsOnScreen()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            try
+            {
+                Assert.Contains("German", session.Run("languages"));
+
+                string german = session.Run("set_language German", "screen");
+                Assert.Contains("Button AcceptButton \"AKZEPTIEREN\"", german);
+
+                Assert.Contains("language not supported!", session.Run("set_language Klingon"));
+                Assert.Contains("curr language: German", session.Run("languages"));
+
+                string english = session.Run("next_language", "screen");
+                Assert.Contains("Button AcceptButton \"ACCEPT\"", english);
+
+                string options = session.Run("click AcceptButton", "click OKButton", "click OptionsButton", "click InterfaceTab",
+                    "click LanguageSelectionDropdown", "click Item 1", "screen");
+                Assert.Contains("Toggle SubtitlesEnabledToggle (on) \"Untertitel\"", options);
+            }
+            finally
+            {
+                session.Run("set_language English");
+            }
+        }
+    }
+}
