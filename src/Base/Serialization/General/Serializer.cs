@@ -243,11 +243,12 @@ namespace Base.Serialization.General
             SerializeMembersType serializeMembersByDefault = typeAttr?.SerializeMembersByDefault ?? SerializeMembersType.SerializeOwn;
             var createMethod = GetTypeCustomCreateMethod(type, out bool createCanFail);
             HashSet<string> customCreateParameterNames = createMethod != null ? CustomCreateParameterNames(createMethod.Method).ToHashSet() : null;
-            // The members that an unattributed collection class (List<T>, Dictionary<K,V>) or Array
-            // declares are its internals: its elements are written in their place.
+            // The members that an unattributed collection class (List<T>, Dictionary<K,V>) declares
+            // are its internals: its elements are written in their place. An indexer (an array's,
+            // a vector's) is no member.
             var infos = GetAllMembers(type)
                 .Where(mi => !IsSerializeableCollection(mi.DeclaringType) || IsComplexTypeSerializeable(mi.DeclaringType))
-                .Where(mi => mi.DeclaringType != typeof(Array))
+                .Where(mi => !(mi is PropertyInfo property && property.GetIndexParameters().Length > 0))
                 .Where(mi => ShouldSerializeMember(type, serializeMembersByDefault, mi, customCreateParameterNames));
 
             foreach (var info in infos)
