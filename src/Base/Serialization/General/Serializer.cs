@@ -177,7 +177,6 @@ namespace Base.Serialization.General
                 .Concat(type.GetBaseTypes())
                 .SelectMany(t => t.GetMembers(MemberBindingFlags))    // get all the fields and properties of this object
                 .Where(mi => mi.MemberType == MemberTypes.Field || mi.MemberType == MemberTypes.Property)    // filter only the fields and properties
-                .Where(mi => !(mi is PropertyInfo property && property.GetIndexParameters().Length > 0))    // an indexer (Vector3's this[int]) is no member
                 .Distinct(MemberNameEqualityComparer.Default);        // avoid getting duplicated members if two types have members with the same name - keep the first one defined
             return infos;
         }
@@ -245,9 +244,11 @@ namespace Base.Serialization.General
             var createMethod = GetTypeCustomCreateMethod(type, out bool createCanFail);
             HashSet<string> customCreateParameterNames = createMethod != null ? CustomCreateParameterNames(createMethod.Method).ToHashSet() : null;
             // The members that an unattributed collection class (List<T>, Dictionary<K,V>) declares
-            // are its internals: its elements are written in their place.
+            // are its internals: its elements are written in their place. An indexer (an array's,
+            // a vector's) is no member.
             var infos = GetAllMembers(type)
                 .Where(mi => !IsSerializeableCollection(mi.DeclaringType) || IsComplexTypeSerializeable(mi.DeclaringType))
+                .Where(mi => !(mi is PropertyInfo property && property.GetIndexParameters().Length > 0))
                 .Where(mi => ShouldSerializeMember(type, serializeMembersByDefault, mi, customCreateParameterNames));
 
             foreach (var info in infos)
