@@ -50,6 +50,8 @@ namespace UnityEngine
                 }
             }
 
+            ResourceManagement.AsyncOperations.PendingOperations.CompleteAll();
+
             for (int steps = 0; Time.fixedTime + Time.fixedDeltaTime <= Time.time; steps++)
             {
                 if (steps * Time.fixedDeltaTime >= Time.MaximumDeltaTime)
@@ -69,7 +71,7 @@ namespace UnityEngine
             StepCoroutines(Phase.Update);
             Animator.UpdateAll(Time.deltaTime);
             SendToAll("LateUpdate");
-            SendToAll("OnGUI");
+            GUI.RunPass(() => SendToAll("OnGUI"));
             StepCoroutines(Phase.EndOfFrame);
             DestroyScheduledObjects();
         }
