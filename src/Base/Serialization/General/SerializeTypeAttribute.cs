@@ -7,7 +7,7 @@ namespace Base.Serialization.General
     {
         public int Version = Serializer.Version;
         public bool Embedded;
-        public SerializeMembersType SerializeMembersByDefault = SerializeMembersType.SerializeOwn;
+        public SerializeMembersType SerializeMembersByDefault = SerializeMembersType.SerializeMarked;
         public bool InheritCustomSerialization = true;
         public Type InheritCustomCreateFrom;
         public string[] PreviousFullNames;

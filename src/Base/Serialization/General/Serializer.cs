@@ -177,7 +177,6 @@ namespace Base.Serialization.General
                 .Concat(type.GetBaseTypes())
                 .SelectMany(t => t.GetMembers(MemberBindingFlags))    // get all the fields and properties of this object
                 .Where(mi => mi.MemberType == MemberTypes.Field || mi.MemberType == MemberTypes.Property)    // filter only the fields and properties
-                .Where(mi => !(mi is PropertyInfo p && p.GetIndexParameters().Length > 0))    // an indexer (an array's IList.Item) holds elements, not a member
                 .Distinct(MemberNameEqualityComparer.Default);        // avoid getting duplicated members if two types have members with the same name - keep the first one defined
             return infos;
         }

@@ -1,8 +1,11 @@
+using Base.Serialization.General;
+
 namespace PhoenixPoint.Common.Core
 {
 	/// <summary>
-	/// Identifies a diplomatic party; relations are kept by this key.
+	/// Identifies a diplomatic party; relations are kept by this key, and saved with it.
 	/// </summary>
+	[SerializeType]
 	public interface IDiplomaticPartyKey
 	{
 	}
