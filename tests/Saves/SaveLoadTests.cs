@@ -1,0 +1,28 @@
+using Tests.Common;
+using Xunit;
+
+namespace Tests.Saves
+{
+    [Collection("EngineLoop")]
+    public class SaveLoadTests
+    {
+        [Fact]
+        public void AGeoscapeGameSavedFromTheConsoleAndLoadedBackHasTheResearchItWasSavedWith()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
+                "click GameModeButton(Clone)", "wait 5", "click StartButton", "wait 90",
+                "research complete px AlienBiology", "save_game first", "wait 30");
+
+            string changed = session.Run("research complete px AlienWeapons", "wait 3", "list_games", "wait 5", "research_stats");
+            Assert.Contains(" first v.1", changed);
+            Assert.Contains("PX_AlienWeapons_ResearchDef - State: Completed", changed);
+
+            string loaded = session.Run("load_game first", "wait 90", "research_stats");
+            Assert.Contains("Loading savegame first...", loaded);
+            Assert.Contains("PX_AlienBiology_ResearchDef - State: Completed", loaded);
+            Assert.Contains("PX_AlienWeapons_ResearchDef - State: Unlocked", loaded);
+        }
+    }
+}
