@@ -175,16 +175,13 @@ namespace Base
         }
 
         /// <summary>
-        /// The object at the path from the top of the scene, created with its parents if missing;
-        /// kept across scene loads when asked.
+        /// The object at the path from the top of the scene, created with its parents if missing.
+        /// A new one belongs to the active scene (the level's), so the actors and markers under it
+        /// go when the level unloads, whichever flag the caller gives.
         /// </summary>
-        public static GameObject FindOrCreate(string path, bool dontDestroyOnLoad)
+        public static GameObject FindOrCreate(string path, bool levelRoot)
         {
-            GameObject go = FindOrCreateTransform(null, path).gameObject;
-            if (dontDestroyOnLoad) {
-                Object.DontDestroyOnLoad(go.transform.root.gameObject);
-            }
-            return go;
+            return FindOrCreateTransform(null, path).gameObject;
         }
 
         /// <summary>

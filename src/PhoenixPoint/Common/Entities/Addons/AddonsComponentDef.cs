@@ -1,4 +1,5 @@
 using Base.Defs;
+using Base.Serialization.General;
 using UnityEngine;
 
 namespace PhoenixPoint.Common.Entities.Addons
@@ -6,6 +7,7 @@ namespace PhoenixPoint.Common.Entities.Addons
 	/// <summary>
 	/// Which addons manager, with its rig and skeleton, an actor is built on.
 	/// </summary>
+	[SerializeType(InheritCustomCreateFrom = typeof(BaseDef))]
 	[CreateAssetMenu(fileName = "AddonsComponentDef", menuName = "Defs/Entities/AddonsComponent")]
 	public class AddonsComponentDef : ObjectDef
 	{
