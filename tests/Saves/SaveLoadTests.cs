@@ -23,6 +23,10 @@ namespace Tests.Saves
             Assert.Contains("Loading savegame first...", loaded);
             Assert.Contains("PX_AlienBiology_ResearchDef - State: Completed", loaded);
             Assert.Contains("PX_AlienWeapons_ResearchDef - State: Unlocked", loaded);
+
+            string missing = session.Run("load_game nothere", "wait 5", "research_stats");
+            Assert.Contains("Could not find savegame nothere", missing);
+            Assert.Contains("PX_AlienWeapons_ResearchDef - State: Unlocked", missing);
         }
     }
 }
