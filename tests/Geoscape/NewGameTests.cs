@@ -64,6 +64,8 @@ namespace Tests.Geoscape
                 Click(RunUntilActive("GeoscapeButton", log));
                 GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
                 DateTime start = level.Timing.Now.DateTime;
+                // The campaign starts at the game def's start time, not at the calendar's zero.
+                Assert.Equal(2047, start.Year);
                 Click(RunUntilActive("PauseTimeButton", log));
 
                 ResearchElement[] research = level.PhoenixFaction.Research.AllResearchesArray;
