@@ -1,4 +1,5 @@
 // Stand-in of the Unity engine's ExecuteEvents: calls a UI event on the components of an object that handle it.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -22,14 +23,22 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } =
             (handler, data) => handler.OnPointerClick((PointerEventData)data);
 
-        // Runs the event on every enabled handler on the object; true when one handled it.
+        // Runs the event on every enabled handler on the object; true when one handled it. A handler's
+        // exception is logged and the others still run, as in the engine.
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor)
             where T : IEventSystemHandler
         {
             List<T> handlers = GetHandlers<T>(target);
             foreach (T handler in handlers)
             {
-                functor(handler, eventData);
+                try
+                {
+                    functor(handler, eventData);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
             }
             return handlers.Count > 0;
         }
