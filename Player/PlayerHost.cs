@@ -75,14 +75,13 @@ namespace Player
         public static string SceneFromArgs(string[] args) => args.FirstOrDefault(a => !a.StartsWith("-")) ?? "Boot";
 
         /// <summary>
-        /// Data/ under the root is Application.dataPath and PersistentData/ its persistentDataPath, unless another
-        /// folder is given for it (a test's fresh one). The game's log and its console go to the output; the scene
-        /// is loaded and the first frames run.
+        /// Data/ under the root is Application.dataPath and PersistentData/ its persistentDataPath (a test's root may
+        /// be a fresh folder that links Data/). The game's log and its console go to the output; the scene is loaded
+        /// and the first frames run.
         /// </summary>
-        public void Start(string rootPath, string sceneName, string persistentDataPath = null)
+        public void Start(string rootPath, string sceneName)
         {
             Application.rootPath = rootPath;
-            Application.persistentDataPath = persistentDataPath;
             Debug.unityLogger.logHandler = new OutputLogHandler(_output);
             GameConsoleWindow.WriteLineCallback -= _consoleOutput;
             _consoleOutput = _output.WriteLine;
@@ -123,7 +122,7 @@ namespace Player
                     Input.PressKey(words[1].Trim());
                     break;
                 default:
-                    if (words.Length > 0)
+                    if (words.Length > 0 && !GUI.Type(line))
                     {
                         TypeIntoConsole(line);
                     }
@@ -154,6 +153,10 @@ namespace Player
         private void Pointer(string target, bool click)
         {
             GameObject go = null;
+            if (click && GUI.Click(target))
+            {
+                return;
+            }
             if (!TryParseVector(target, out Vector3 position))
             {
                 go = FindActive(target);
@@ -246,7 +249,7 @@ namespace Player
         private static GameObject FindActive(string name)
         {
             List<GameObject> found = Object.FindObjectsOfType<Transform>()
-                .Where(t => t.name == name || (name.Contains('/') && PathOf(t).EndsWith("/" + name)))
+                .Where(t => (t.name == name || (name.Contains('/') && PathOf(t).EndsWith("/" + name))) && !ScreenReport.Hidden(t))
                 .Select(t => t.gameObject)
                 .ToList();
             return found.FirstOrDefault(g => ExecuteEvents.GetEventHandler<IPointerClickHandler>(g) != null) ?? found.FirstOrDefault();

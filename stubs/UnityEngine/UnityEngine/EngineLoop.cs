@@ -1,6 +1,6 @@
 // Stand-in of the Unity engine's player loop: whatever plays the engine player's part (a host program,
 // a test) calls RunFrame once a frame. A frame advances Time, finishes pending scene loads, then runs
-// Start, FixedUpdate, Update, Invoke, coroutines, LateUpdate, OnGUI and end-of-frame coroutines in
+// Start, FixedUpdate, Update, Invoke, coroutines, the animators, LateUpdate, OnGUI and end-of-frame coroutines in
 // DefaultExecutionOrder order, and last destroys the objects that Object.Destroy scheduled.
 using System;
 using System.Collections;
@@ -50,6 +50,8 @@ namespace UnityEngine
                 }
             }
 
+            ResourceManagement.AsyncOperations.PendingOperations.CompleteAll();
+
             for (int steps = 0; Time.fixedTime + Time.fixedDeltaTime <= Time.time; steps++)
             {
                 if (steps * Time.fixedDeltaTime >= Time.MaximumDeltaTime)
@@ -69,7 +71,7 @@ namespace UnityEngine
             StepCoroutines(Phase.Update);
             Animator.UpdateAll(Time.deltaTime);
             SendToAll("LateUpdate");
-            SendToAll("OnGUI");
+            GUI.RunPass(() => SendToAll("OnGUI"));
             StepCoroutines(Phase.EndOfFrame);
             DestroyScheduledObjects();
         }
