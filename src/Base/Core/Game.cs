@@ -145,8 +145,7 @@ namespace Base.Core {
         /// Returns null, and logs it, when the object belongs to no level.
         /// </summary>
         public Level GetContainingLevel(GameObject obj) {
-            // Actor roots such as /TacticalActors are kept through DontDestroyOnLoad: they belong to the current level.
-            var level = Levels.FirstOrDefault(l => l.ContainsObject(obj)) ?? (obj.scene.name == "DontDestroyOnLoad" ? CurrentLevel : null);
+            var level = Levels.FirstOrDefault(l => l.ContainsObject(obj));
             if (level == null) {
                 Debug.Log("Game.GetContainingLevel() could not find level of object "+obj.name+" from scene "+obj.scene.name);
                 return null;
