@@ -269,6 +269,12 @@ namespace UnityEngine
             return prefab.Root;
         }
 
+        /// <summary>The prefab of that name, or null: what an addressable asset reference gives.</summary>
+        internal static GameObject PrefabNamed(string name)
+        {
+            return !string.IsNullOrEmpty(name) && PrefabsByName.TryGetValue(name, out PrefabEntry prefab) ? FilledPrefab(prefab, prefab.File, "asset") : null;
+        }
+
         /// <summary>Builds the prefab's objects and components (not yet their fields), so that references to it resolve.</summary>
         private static GameObject PrefabObjects(PrefabEntry prefab, string file, string key)
         {
@@ -528,6 +534,23 @@ namespace UnityEngine
             }
             Debug.LogError($"{context.File}: {key}: nothing named '{name}' ({(sceneObject ? "no path in the tree, no prefab, no def" : "no def")}).");
             return null;
+        }
+
+        /// <summary>
+        /// An engine asset given as an object ({ "$type": "AnimationClip", "name": "…", …fields }): the asset of that
+        /// name, its fields filled, so that the fields that give only its name get the same one.
+        /// </summary>
+        public static Object InlineAsset(JsonElement value, Type type, DataContext context, string key)
+        {
+            Type actual = value.TryGetProperty("$type", out JsonElement typeName)
+                ? SerializedDataReader.ResolveType(typeName.GetString(), type, context.File, key) ?? type
+                : type;
+            Object asset = Placeholder(actual, value.TryGetProperty("name", out JsonElement name) ? name.GetString() : key);
+            if (asset != null)
+            {
+                SerializedDataReader.Fill(asset, value, context, key, "name");
+            }
+            return asset;
         }
 
         /// <summary>A blank engine asset (sprite, texture, material, clip, font, mesh...) of that name, one a name.</summary>

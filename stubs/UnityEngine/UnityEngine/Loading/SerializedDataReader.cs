@@ -161,7 +161,9 @@ namespace UnityEngine
             }
             if (typeof(Object).IsAssignableFrom(type))
             {
-                return GameData.ResolveName(value.GetString(), type, context, key);
+                return value.ValueKind == JsonValueKind.Object
+                    ? GameData.InlineAsset(value, type, context, key)
+                    : GameData.ResolveName(value.GetString(), type, context, key);
             }
             Type element = ElementType(type);
             if (element != null)
@@ -185,6 +187,10 @@ namespace UnityEngine
                     }
                 }
                 return list;
+            }
+            if (typeof(AddressableAssets.AssetReference).IsAssignableFrom(type) && value.ValueKind == JsonValueKind.String)
+            {
+                return Activator.CreateInstance(type, value.GetString());
             }
             if (type == typeof(LayerMask))
             {
