@@ -122,7 +122,7 @@ namespace Player
                     Input.PressKey(words[1].Trim());
                     break;
                 default:
-                    if (words.Length > 0)
+                    if (words.Length > 0 && !GUI.Type(line))
                     {
                         TypeIntoConsole(line);
                     }
@@ -153,6 +153,10 @@ namespace Player
         private void Pointer(string target, bool click)
         {
             GameObject go = null;
+            if (click && GUI.Click(target))
+            {
+                return;
+            }
             if (!TryParseVector(target, out Vector3 position))
             {
                 go = FindActive(target);
@@ -245,7 +249,7 @@ namespace Player
         private static GameObject FindActive(string name)
         {
             List<GameObject> found = Object.FindObjectsOfType<Transform>()
-                .Where(t => t.name == name || (name.Contains('/') && PathOf(t).EndsWith("/" + name)))
+                .Where(t => (t.name == name || (name.Contains('/') && PathOf(t).EndsWith("/" + name))) && !ScreenReport.Hidden(t))
                 .Select(t => t.gameObject)
                 .ToList();
             return found.FirstOrDefault(g => ExecuteEvents.GetEventHandler<IPointerClickHandler>(g) != null) ?? found.FirstOrDefault();

@@ -1,6 +1,7 @@
-// Stand-in of the engine maker's UnityEngine.AddressableAssets AssetReference and its typed kinds: a reference by key to an asset.
-// The only assets are the prefabs of the player's data (Data/Prefabs), by name: a load completes at once, with that prefab, or failed
-// and with no result when no prefab has that name.
+// Stand-in of the engine maker's UnityEngine.AddressableAssets AssetReference and its typed kinds: a reference by GUID
+// to an asset. There is no art: a clip, texture or sound (an engine asset that is no object, component or def)
+// loads on the next frame as a blank placeholder named by its key; a prefab of the player's data (Data/Prefabs), by name,
+// loads at once; any other load completes at once, failed.
 using System;
 using UnityEngine.ResourceManagement.AsyncOperations;
 
@@ -22,20 +23,33 @@ namespace UnityEngine.AddressableAssets
         public string AssetGUID => m_AssetGUID;
         public object RuntimeKey => m_AssetGUID;
 
-        /// <summary>The loaded asset: the data's prefab of that name, or none.</summary>
-        public Object Asset => GameData.PrefabNamed(m_AssetGUID);
+        private Object _asset;
+
+        /// <summary>The loaded asset, until it is released.</summary>
+        public Object Asset => _asset ?? GameData.PrefabNamed(m_AssetGUID);
 
         /// <summary>A key is valid when the GUID is a well-formed GUID.</summary>
         public bool RuntimeKeyIsValid() => Guid.TryParse(m_AssetGUID, out _);
 
         public AsyncOperationHandle<TObject> LoadAssetAsync<TObject>()
         {
-            return Asset is TObject asset
-                ? new AsyncOperationHandle<TObject>(asset, AsyncOperationStatus.Succeeded, null)
-                : new AsyncOperationHandle<TObject>(default, AsyncOperationStatus.Failed, new InvalidOperationException($"No asset exists under key {RuntimeKey}."));
+            if (GameData.PrefabNamed(m_AssetGUID) is TObject prefab)
+                return new AsyncOperationHandle<TObject>(prefab, AsyncOperationStatus.Succeeded, null);
+            Type type = typeof(TObject);
+            if (RuntimeKeyIsValid() && typeof(Object).IsAssignableFrom(type) && type != typeof(Object) && !typeof(GameObject).IsAssignableFrom(type)
+                && !typeof(Component).IsAssignableFrom(type) && !typeof(ScriptableObject).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+            {
+                return new AsyncOperationHandle<TObject>(() =>
+                {
+                    _asset = _asset ?? (Object)Activator.CreateInstance(type);
+                    _asset.name = m_AssetGUID;
+                    return (TObject)(object)_asset;
+                });
+            }
+            return new AsyncOperationHandle<TObject>(default, AsyncOperationStatus.Failed, new InvalidOperationException($"No asset exists under key {RuntimeKey}."));
         }
 
-        public void ReleaseAsset() { }
+        public void ReleaseAsset() => _asset = null;
     }
 
     [Serializable]
