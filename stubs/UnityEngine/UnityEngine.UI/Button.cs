@@ -13,9 +13,11 @@ namespace UnityEngine.UI
         {
         }
 
-        private readonly ButtonClickedEvent _onClick = new ButtonClickedEvent();
+        // Serialized under the engine's name, so data can set the listeners that the editor sets.
+        [SerializeField]
+        private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
-        public ButtonClickedEvent onClick => _onClick;
+        public ButtonClickedEvent onClick => m_OnClick;
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
@@ -23,7 +25,7 @@ namespace UnityEngine.UI
             {
                 return;
             }
-            _onClick.Invoke();
+            m_OnClick.Invoke();
         }
     }
 }

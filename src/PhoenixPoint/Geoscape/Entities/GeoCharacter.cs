@@ -141,7 +141,7 @@ namespace PhoenixPoint.Geoscape.Entities
 
         public CharacterStats CharacterStats { get; private set; }
 
-        public List<PassiveModifierAbilityDef> PassiveModifiers { get; private set; }
+        public List<PassiveModifierAbilityDef> PassiveModifiers { get; private set; } = new List<PassiveModifierAbilityDef>();
 
         /// <summary>
         /// Only armour items are checked, including every addon of each armour item, for an ability
