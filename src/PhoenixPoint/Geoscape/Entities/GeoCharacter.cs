@@ -301,6 +301,8 @@ namespace PhoenixPoint.Geoscape.Entities
             }
 
             Health.Owner = this;
+            // Health has no negative range: its ratio, which UpdateStats keeps, is Value over Max.
+            Health.SetMin(0f, false);
             _statsRepo.AddStat(Health);
 
             AddonDef skeletonChassisAddonDef = ClassDef?.GetAddonsMangerDef()?.SkeletonChassisAddonDef;
