@@ -1,0 +1,35 @@
+using System.Linq;
+using Base.Core;
+using PhoenixPoint.Geoscape.Entities;
+using PhoenixPoint.Geoscape.Levels;
+using Tests.Common;
+using Xunit;
+
+namespace Tests.Mission
+{
+    [Collection("EngineLoop")]
+    public class MissionLaunchTests
+    {
+        [Fact]
+        public void ANewGamesMissionLaunchedFromTheGeoscapeAndWonComesBackCompletedWithTheSquad()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            string launched = session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
+                "click GameModeButton(Clone)", "wait 5", "click StartButton", "wait 90",
+                "click Site_Exploration", "create_mission scavenging", "launch_mission", "wait 100", "win", "wait 30");
+            Assert.Contains("====== Run Tactical Game ======", launched);
+            Assert.Contains("Soldier_2: StartTurn()", launched);
+
+            string back = session.Run("click ContinueButton", "wait 200");
+            Assert.Contains("====== Run Geoscape ======", back);
+            Assert.Contains("Geoscape UI State: UIStateGeoModal GeoScavengeOutcome", back);
+            Assert.DoesNotContain("killed", back);
+
+            GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            GeoSite site = level.Map.AllSites.Single(s => s.name == "Site_Exploration");
+            Assert.Null(site.ActiveMission);
+            Assert.Equal(2, level.PhoenixFaction.Vehicles.First().Characters.Count(c => c.IsAlive));
+        }
+    }
+}
