@@ -1,7 +1,7 @@
 // Stand-in of the engine maker's UnityEngine.AddressableAssets AssetReference and its typed kinds: a reference by GUID
 // to an asset. There is no art: a clip, texture or sound (an engine asset that is no object, component or def)
-// loads on the next frame as a blank placeholder named by its key; a prefab of the player's data (Data/Prefabs), by name,
-// loads at once; any other load completes at once, failed.
+// loads on the next frame as a blank placeholder named by its key; a key that names a prefab of the player's data
+// (Data/Prefabs) loads at once with that prefab; any other load completes at once, failed.
 using System;
 using UnityEngine.ResourceManagement.AsyncOperations;
 
@@ -34,7 +34,9 @@ namespace UnityEngine.AddressableAssets
         public AsyncOperationHandle<TObject> LoadAssetAsync<TObject>()
         {
             if (GameData.PrefabNamed(m_AssetGUID) is TObject prefab)
+            {
                 return new AsyncOperationHandle<TObject>(prefab, AsyncOperationStatus.Succeeded, null);
+            }
             Type type = typeof(TObject);
             if (RuntimeKeyIsValid() && typeof(Object).IsAssignableFrom(type) && type != typeof(Object) && !typeof(GameObject).IsAssignableFrom(type)
                 && !typeof(Component).IsAssignableFrom(type) && !typeof(ScriptableObject).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)

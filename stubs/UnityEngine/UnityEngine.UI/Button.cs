@@ -13,7 +13,7 @@ namespace UnityEngine.UI
         {
         }
 
-        // Serialized under the engine's name, so data can set the listeners that the editor sets.
+        // Serialized under the engine's name, so data may give the listeners the editor sets.
         [SerializeField]
         private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
