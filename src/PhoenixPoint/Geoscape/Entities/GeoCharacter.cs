@@ -141,7 +141,7 @@ namespace PhoenixPoint.Geoscape.Entities
 
         public CharacterStats CharacterStats { get; private set; }
 
-        public List<PassiveModifierAbilityDef> PassiveModifiers { get; private set; }
+        public List<PassiveModifierAbilityDef> PassiveModifiers { get; private set; } = new List<PassiveModifierAbilityDef>();
 
         /// <summary>
         /// Only armour items are checked, including every addon of each armour item, for an ability
@@ -301,6 +301,8 @@ namespace PhoenixPoint.Geoscape.Entities
             }
 
             Health.Owner = this;
+            // Health has no negative range: its ratio, which UpdateStats keeps, is Value over Max.
+            Health.SetMin(0f, false);
             _statsRepo.AddStat(Health);
 
             AddonDef skeletonChassisAddonDef = ClassDef?.GetAddonsMangerDef()?.SkeletonChassisAddonDef;
