@@ -24,13 +24,13 @@ namespace Tests.Common
             Directory.CreateSymbolicLink(Path.Combine(_root, "Data"), Path.Combine(PlayerHost.FindRootPath(), "Data"));
         }
 
-        /// <summary>Launches the game, after the last launch is gone; returns what it printed.</summary>
-        public string Start()
+        /// <summary>Launches the game at the scene, after the last launch is gone; returns what it printed.</summary>
+        public string Start(string scene = "Boot")
         {
             Stop();
             _output = new StringWriter();
             _host = new PlayerHost(_output);
-            _host.Start(_root, "Boot");
+            _host.Start(_root, scene);
             return _output.ToString();
         }
 

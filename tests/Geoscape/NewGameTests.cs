@@ -1,7 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 using Base.Core;
 using PhoenixPoint.Common.Game;
 using PhoenixPoint.Common.Levels.Params;
@@ -9,82 +6,49 @@ using PhoenixPoint.Common.View.ViewControllers;
 using PhoenixPoint.Geoscape.Entities.Research;
 using PhoenixPoint.Geoscape.Levels;
 using PhoenixPoint.Geoscape.View.ViewStates;
+using Tests.Common;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
-using Object = UnityEngine.Object;
 
 namespace Tests.Geoscape
 {
     [Collection("EngineLoop")]
     public class NewGameTests
     {
-        private sealed class ErrorLog : ILogHandler
-        {
-            public readonly List<string> Errors = new List<string>();
-
-            public void LogFormat(LogType logType, Object context, string format, params object[] args)
-            {
-                if (logType == LogType.Error || logType == LogType.Exception || logType == LogType.Assert)
-                    Errors.Add(args == null || args.Length == 0 ? format : string.Format(format, args));
-            }
-
-            public void LogException(Exception exception, Object context)
-            {
-                Errors.Add(exception.ToString());
-            }
-        }
-
         [Fact]
         public void ANewGamesGeoscapePassesGameTimeAndCompletesAQueuedResearchThatRevealsTheNext()
         {
-            string root = Directory.CreateTempSubdirectory("geoscape").FullName;
-            Directory.CreateSymbolicLink(Path.Combine(root, "Data"), RepositoryData());
-            string previousRoot = Application.rootPath;
-            ILogHandler previousLog = Debug.unityLogger.logHandler;
-            var log = new ErrorLog();
-            Application.rootPath = root;
-            Debug.unityLogger.logHandler = log;
-            try
-            {
-                SceneManager.LoadScene("Boot");
-                RunUntilActive("AcceptButton", log).GetComponent<Button>().onClick.Invoke();
-                RunUntilActive("OKButton", log).GetComponent<PhoenixGeneralButton>().PointerClicked();
-                RunUntilActive("ExitButton", log);
+            using var data = new DataRoot();
+            SceneManager.LoadScene("Boot");
+            data.RunUntilActive("AcceptButton").GetComponent<Button>().onClick.Invoke();
+            data.RunUntilActive("OKButton").GetComponent<PhoenixGeneralButton>().PointerClicked();
+            data.RunUntilActive("ExitButton");
 
-                // What the new game settings' Start does with the campaign mode's binding.
-                PhoenixGame game = GameUtl.GameComponent<PhoenixGame>();
-                game.FinishLevel(new PlayNewGameResult { LevelSceneBinding = game.Def.GameModeDefs[0].LevelSceneBinding });
+            // What the new game settings' Start does with the campaign mode's binding.
+            PhoenixGame game = GameUtl.GameComponent<PhoenixGame>();
+            game.FinishLevel(new PlayNewGameResult { LevelSceneBinding = game.Def.GameModeDefs[0].LevelSceneBinding });
 
-                RunUntil(() => GameUtl.CurrentLevel()?.GetComponent<GeoLevelController>()?.View.CurrentViewState is UIStateVehicleSelected, "the geoscape", log);
-                Click(RunUntilActive("ResearchButton", log));
-                Click(RunUntilActive("AddToQueueButton", log));
-                Click(RunUntilActive("GeoscapeButton", log));
-                GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
-                DateTime start = level.Timing.Now.DateTime;
-                // The campaign starts at the game def's start time, not at the calendar's zero.
-                Assert.Equal(2047, start.Year);
-                Click(RunUntilActive("PauseTimeButton", log));
+            data.RunUntil(() => GameUtl.CurrentLevel()?.GetComponent<GeoLevelController>()?.View.CurrentViewState is UIStateVehicleSelected, "the geoscape");
+            Click(data.RunUntilActive("ResearchButton"));
+            Click(data.RunUntilActive("AddToQueueButton"));
+            Click(data.RunUntilActive("GeoscapeButton"));
+            GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            DateTime start = level.Timing.Now.DateTime;
+            // The campaign starts at the game def's start time, not at the calendar's zero.
+            Assert.Equal(2047, start.Year);
+            Click(data.RunUntilActive("PauseTimeButton"));
 
-                ResearchElement[] research = level.PhoenixFaction.Research.AllResearchesArray;
-                Assert.True(research[0].IsInProgress);
-                RunUntilActive("NewResearchesButton", log);
+            ResearchElement[] research = level.PhoenixFaction.Research.AllResearchesArray;
+            Assert.True(research[0].IsInProgress);
+            data.RunUntilActive("NewResearchesButton");
 
-                Assert.True(research[0].IsCompleted);
-                Assert.True(research[1].IsUnlocked);
-                Assert.True(level.Timing.Now.DateTime >= start.AddHours(2));
-                Assert.Empty(log.Errors);
-            }
-            finally
-            {
-                foreach (GameObject go in Object.FindObjectsOfType<GameObject>().Where(go => go.transform.parent == null))
-                    Object.DestroyImmediate(go);
-                Debug.unityLogger.logHandler = previousLog;
-                Application.rootPath = previousRoot;
-                Directory.Delete(root, true);
-            }
+            Assert.True(research[0].IsCompleted);
+            Assert.True(research[1].IsUnlocked);
+            Assert.True(level.Timing.Now.DateTime >= start.AddHours(2));
+            Assert.Empty(data.Errors);
         }
 
         // As the player's pointer clicks a control: the button and the game's own button both take it.
@@ -95,34 +59,6 @@ namespace Tests.Geoscape
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler);
-        }
-
-        private static GameObject RunUntilActive(string name, ErrorLog log)
-        {
-            GameObject found = null;
-            RunUntil(() => (found = Object.FindObjectsOfType<GameObject>().FirstOrDefault(go => go.name == name && go.activeInHierarchy)) != null, name, log);
-            return found;
-        }
-
-        private static void RunUntil(Func<bool> condition, string what, ErrorLog log)
-        {
-            for (int frame = 0; frame < 600; frame++)
-            {
-                EngineLoop.RunFrame(1f / 30f);
-                if (condition())
-                    return;
-            }
-            Assert.Fail($"{what} never showed. Errors: {string.Join("\n", log.Errors)}");
-        }
-
-        private static string RepositoryData()
-        {
-            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-            {
-                if (File.Exists(Path.Combine(dir.FullName, "Data", "README.md")))
-                    return Path.Combine(dir.FullName, "Data");
-            }
-            throw new DirectoryNotFoundException("Data/ of the repository");
         }
     }
 }
