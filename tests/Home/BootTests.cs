@@ -26,6 +26,8 @@ namespace Tests.Home
             data.RunUntilActive("ExitButton", 300);
 
             Assert.Empty(data.Errors);
+            // The data starts the free cursor's event system disabled.
+            Assert.False(GameObject.Find("FreeCursor").GetComponent<UnityEngine.EventSystems.EventSystem>().enabled);
         }
 
         [Fact]
@@ -46,6 +48,20 @@ namespace Tests.Home
             Assert.Same(GameUtl.GameComponent<SharedData>().DifficultyLevels[1], geoscape.Difficulty);
             Assert.True(geoscape.TutorialEnabled);
             Assert.Null(Object.FindObjectOfType<HomeScreenView>());
+        }
+
+        [Fact]
+        public void TheHardestDifficultyIsNamedDescribedAndStartsTheGameWithItsResources()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            string settings = session.Run("click AcceptButton", "click OKButton", "click GameModeButton(Clone)", "wait 5",
+                "click Difficulty4", "wait 3", "screen");
+            Assert.Contains("Difficulty4 \"Legend\"", settings);
+            Assert.Contains("The hardest challenge: every mistake counts.", settings);
+
+            string geoscape = session.Run("click StartButton", "wait 120", "screen");
+            Assert.Contains("\"150 [+0]\" \"75 [+0]\"", geoscape);
         }
     }
 }

@@ -54,7 +54,7 @@ namespace UnityEngine
         private static readonly Assembly EngineAssembly = typeof(Object).Assembly;
         private static readonly HashSet<Type> BookkeepingTypes = new HashSet<Type>
         {
-            typeof(Object), typeof(Component), typeof(MonoBehaviour), typeof(ScriptableObject), typeof(GameObject),
+            typeof(Object), typeof(Component), typeof(ScriptableObject), typeof(GameObject),
         };
         private static Dictionary<string, List<Type>> typesByName;
         private static int indexedAssemblies;
