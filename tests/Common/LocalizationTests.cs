@@ -26,6 +26,11 @@ namespace Tests.Common
                 string options = session.Run("click AcceptButton", "click OKButton", "click OptionsButton", "click InterfaceTab",
                     "click LanguageSelectionDropdown", "click Item 1", "screen");
                 Assert.Contains("Toggle SubtitlesEnabledToggle (on) \"Untertitel\"", options);
+
+                string newGame = session.Run("click CloseButton", "click GameModeButton(Clone)", "wait 5", "screen");
+                Assert.Contains("Difficulty4 \"Legende\"", newGame);
+                Assert.Contains("AddOn1 \"Erste Erweiterung\" \"NICHT IM BESITZ\"", newGame);
+                Assert.Contains("StartButton \"STARTEN\"", newGame);
             }
             finally
             {
