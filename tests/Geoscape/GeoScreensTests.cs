@@ -1,0 +1,78 @@
+using Tests.Common;
+using Xunit;
+
+namespace Tests.Geoscape
+{
+    [Collection("EngineLoop")]
+    public class GeoScreensTests
+    {
+        private static PlayerSession NewGameWithoutTutorial()
+        {
+            var session = new PlayerSession();
+            session.Start();
+            session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
+                "click GameModeButton(Clone)", "wait 5", "click GameOptionToggle", "wait 2", "click StartButton", "wait 90");
+            return session;
+        }
+
+        [Fact]
+        public void TheLogPhoenixpediaCreditsHelpAndOutlinerOpenWithTheirContentAndCloseBackToTheMap()
+        {
+            using PlayerSession session = NewGameWithoutTutorial();
+            string help = session.Run("screen", "click ExitButton", "wait 3", "key f1", "wait 3", "screen");
+            Assert.Equal(2, help.Split("F1 shows this help.").Length - 1);
+
+            string log = session.Run("research complete px AlienBiology", "wait 3", "click NewResearchesButton", "wait 3",
+                "click GeoscapeButton", "wait 3", "click LogButton", "wait 3", "screen", "click CloseButton", "wait 3");
+            Assert.Contains("\"Research completed: Alien Biology\"", log);
+            Assert.EndsWith("Geoscape UI State: VehicleSelected", log.TrimEnd());
+
+            string pedia = session.Run("click PhoenixpediaButton", "wait 3", "screen", "click GeoscapeButton", "wait 3");
+            Assert.Contains("Button PhoenixpediaEntry \"The Geoscape\"", pedia);
+            Assert.EndsWith("Geoscape UI State: VehicleSelected", pedia.TrimEnd());
+
+            string credits = session.Run("credits", "wait 3", "screen", "key escape", "wait 3");
+            Assert.Contains("\"CREDITS\" \"Thank you for playing.\"", credits);
+            Assert.EndsWith("Geoscape UI State: VehicleSelected", credits.TrimEnd());
+
+            // With its last aircraft lost, the map shows nothing selected: the outliner lists the base.
+            string outliner = session.Run("click Site_PhoenixBase", "wait 3", "vehicle_destroy", "wait 3", "click GeoscapeButton", "wait 3", "screen");
+            Assert.Contains("Geoscape UI State: NothingSelected", outliner);
+            Assert.Contains("Button OutlinerBaseItem(Clone) \"Phoenix Base Alpha\"", outliner);
+            Assert.DoesNotContain("Exception", help + log + pedia + credits + outliner);
+        }
+
+        [Fact]
+        public void LosingTheLastBaseShowsGameOverAndReturnsToTheMainMenu()
+        {
+            using PlayerSession session = NewGameWithoutTutorial();
+            string lost = session.Run("click Site_PhoenixBase", "wait 3", "site_destroy", "wait 60", "key escape", "wait 5", "screen");
+            Assert.Contains("Geoscape UI State: UIStateGeoCutscene", lost);
+            Assert.Contains("\"GAME OVER\" \"The last Phoenix base has fallen.\"", lost);
+
+            string menu = session.Run("wait 60", "screen");
+            Assert.Contains("GameModeButton(Clone) \"NEW GAME\"", menu);
+        }
+
+        [Fact]
+        public void ThePauseMenuOverwritesDeletesAndLoadsSavesAndTheQuickKeysSaveAndLoad()
+        {
+            using PlayerSession session = NewGameWithoutTutorial();
+            // Escape opens the pause menu on the map and closes it again.
+            Assert.Contains("Button ResumeButton", session.Run("key escape", "wait 3", "screen"));
+            Assert.DoesNotContain("Button ResumeButton", session.Run("key escape", "wait 3", "screen"));
+
+            string output = session.Run("save_game first", "wait 30", "save_game second", "wait 30",
+                "key escape", "wait 3", "click SaveButton", "wait 3", "click SaveButton", "wait 3", "click Yes", "wait 30",
+                "click CloseButton", "wait 3", "click LoadButton", "wait 3", "click DeleteButton", "wait 3", "click Yes", "wait 10",
+                "click LoadButton", "wait 3", "click Yes", "wait 90",
+                "key f5", "wait 30", "key f9", "wait 90");
+            Assert.Contains("WriteSavegame called for second_1", output);
+            Assert.Contains("DeleteSavegame called for second_1", output);
+            Assert.Contains("Loading game... first", output);
+            Assert.Contains("WriteSavegame called for quicksave", output);
+            Assert.Contains("Loading game... quicksave", output);
+            Assert.DoesNotContain("Exception", output);
+        }
+    }
+}
