@@ -1,0 +1,41 @@
+using System.Linq;
+using Base.Core;
+using PhoenixPoint.Common.Core;
+using PhoenixPoint.Geoscape.Levels;
+using Tests.Common;
+using Xunit;
+
+namespace Tests.Geoscape
+{
+    [Collection("EngineLoop")]
+    public class HavensTests
+    {
+        [Fact]
+        public void AnAircraftAtAHavenOpensItsDetailsRecruitsItsSoldierForPayAndTradesMaterialsForFood()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            // A new game without the tutorial reveals the haven nearest to the base; the aircraft flies there.
+            session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10", "click GameModeButton(Clone)", "wait 5",
+                "click GameOptionToggle", "click StartButton", "wait 90",
+                "point Site_HavenNewJericho", "click Site_HavenNewJericho", "wait 3", "click MenuItem0", "wait 300",
+                // An arrival may raise an encounter: its first choice, then its outcome's button.
+                "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3");
+            GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            int soldiers = level.PhoenixFaction.Soldiers.Count();
+            float supplies = level.PhoenixFaction.Wallet[ResourceType.Supplies].Value;
+            float materials = level.PhoenixFaction.Wallet[ResourceType.Materials].Value;
+
+            string details = session.Run("point Site_HavenNewJericho", "click Site_HavenNewJericho", "wait 3", "click MenuItem0", "wait 3", "screen");
+            Assert.Contains("Geoscape UI State: UIStateHavenDetailsScreen", details);
+            Assert.Contains("RecruitButton \"Recruit\"", details);
+
+            // The recruit costs 40 food and 20 materials; the trade gives 20 food for 10 materials.
+            string done = session.Run("click RecruitButton", "wait 3", "click TradeOffer0/TradeButton", "wait 3", "click CloseButton", "wait 3");
+            Assert.DoesNotContain("Exception", done);
+            Assert.Equal(soldiers + 1, level.PhoenixFaction.Soldiers.Count());
+            Assert.Equal(supplies - 40 + 20, level.PhoenixFaction.Wallet[ResourceType.Supplies].Value);
+            Assert.Equal(materials - 20 - 10, level.PhoenixFaction.Wallet[ResourceType.Materials].Value);
+        }
+    }
+}
