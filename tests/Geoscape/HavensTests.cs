@@ -2,6 +2,7 @@ using System.Linq;
 using Base.Core;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Geoscape.Levels;
+using PhoenixPoint.Geoscape.Levels.Factions;
 using Tests.Common;
 using Xunit;
 
@@ -36,6 +37,30 @@ namespace Tests.Geoscape
             Assert.Equal(soldiers + 1, level.PhoenixFaction.Soldiers.Count());
             Assert.Equal(supplies - 40 + 20, level.PhoenixFaction.Wallet[ResourceType.Supplies].Value);
             Assert.Equal(materials - 20 - 10, level.PhoenixFaction.Wallet[ResourceType.Materials].Value);
+        }
+
+        [Fact]
+        public void AManufacturedAircraftAndGroundVehicleAreEachDeployedAtTheBaseFromTheAssetDeploymentScreen()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10", "click GameModeButton(Clone)", "wait 5",
+                "click GameOptionToggle", "click StartButton", "wait 90");
+            // The aircraft leads the equipment tab; the ground vehicle is alone on the vehicles tab.
+            string aircraft = session.Run("click ManufacturingButton", "wait 3", "click EquipmentFilterButton", "wait 3", "click AddToQueueButton", "wait 3",
+                "click VehiclesFilterButton", "wait 3", "click AddToQueueButton", "wait 3", "click GeoscapeButton", "wait 3", "click PauseTimeButton", "wait 1500", "screen");
+            Assert.Contains("Geoscape UI State: GeoAssetDeployment", aircraft);
+            Assert.Contains("A new aircraft is ready", aircraft);
+
+            // The new aircraft's arrival at the base may raise an encounter; then time runs again.
+            string vehicle = session.Run("click DeployInBaseButton", "wait 3", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3",
+                "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3", "click PauseTimeButton", "wait 1500", "screen");
+            Assert.Contains("A new ground vehicle is ready", vehicle);
+            session.Run("click DeployInBaseButton", "wait 3");
+
+            GeoPhoenixFaction phoenix = GameUtl.CurrentLevel().GetComponent<GeoLevelController>().PhoenixFaction;
+            Assert.Equal(2, phoenix.Vehicles.Count());
+            Assert.Contains(phoenix.GroundVehicles.Single(), phoenix.Sites.First().Characters);
         }
     }
 }
