@@ -184,6 +184,9 @@ namespace Player
             Input.mousePosition = new Vector3(screen.x, screen.y, 0f);
             if (click)
             {
+                // The mouse comes to rest there for a frame before its button goes down, as a user's
+                // does, so the press is a click and not the end of a drag.
+                RunFrames(1);
                 Input.PressMouseButton(0);
             }
         }
