@@ -70,12 +70,13 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers
 		}
 
 		/// <summary>
-		/// Only shows the icon and stores the index; bars, lock marks and the level-up indicator
-		/// are left as they were.
+		/// Shows the icon and the character info button and stores the index; bars, lock marks and
+		/// the level-up indicator are left as they were.
 		/// </summary>
 		public void SetUsed(int charIndex)
 		{
 			UnitIcon.gameObject.SetActive(true);
+			CharInfoButton.gameObject.SetActive(true);
 			CharIndex = charIndex;
 		}
 
