@@ -126,6 +126,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
                 currentSite = site;
             }
             this._currentSite = currentSite;
+            this._rosterTabsModule.CheckAvailableTabs(this.Context);
             this._rosterTabsModule.SetTab(null);
             this._rosterTabsModule.SoldiersTabClicked += new Action(this.OnGeoRosterSoldiersTabClicked);
             this._rosterTabsModule.VehiclesTabClicked += new Action(this.OnGeoRosterVehiclesTabClicked);
