@@ -1,0 +1,116 @@
+using System.Linq;
+using Base.Core;
+using PhoenixPoint.Geoscape.Entities;
+using PhoenixPoint.Geoscape.Levels;
+using PhoenixPoint.Geoscape.Levels.Factions;
+using Tests.Common;
+using Xunit;
+
+namespace Tests.Geoscape
+{
+    [Collection("EngineLoop")]
+    public class RosterTests
+    {
+        private static readonly string[] NewGame =
+        {
+            "click AcceptButton", "wait 10", "click OKButton", "wait 10",
+            "click GameModeButton(Clone)", "wait 5", "click GameOptionToggle", "click StartButton", "wait 90",
+        };
+
+        private static GeoPhoenixFaction Phoenix => GameUtl.CurrentLevel().GetComponent<GeoLevelController>().PhoenixFaction;
+
+        [Fact]
+        public void TheRosterListsTheSquadAndARowOrACrewSlotOpensTheSoldiersStatus()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.Run(NewGame);
+            GeoCharacter[] squad = Phoenix.Vehicles.First().Characters.ToArray();
+
+            string roster = session.Run("click RosterButton", "wait 10", "screen");
+            Assert.Contains("Geoscape UI State: UIStateGeoRoster", roster);
+            Assert.Contains($"\"{squad[0].DisplayName}\" \"Manticore 1\" \"Ready\"", roster);
+            Assert.Contains($"\"{squad[1].DisplayName}\" \"Manticore 1\" \"Ready\"", roster);
+
+            string status = session.Run("click GeoRosterItem 1", "wait 10", "screen", "click CloseButton", "wait 5");
+            Assert.Contains($"CharacterStatus\n  \"{squad[1].DisplayName}\" \"1\" \"120/120\"", status);
+            Assert.Contains("Geoscape UI Exit State: GeoCharacterStatus", status);
+
+            string crew = session.Run("click RosterButton", "wait 10", "click CharInfoButton", "wait 5", "screen", "click CloseButton", "wait 5");
+            Assert.Contains($"CharacterStatus\n  \"{squad[0].DisplayName}\"", crew);
+            Assert.DoesNotContain("Exception", roster + status + crew);
+        }
+
+        [Fact]
+        public void ACrewSlotOpensEquipWhereAStoredRifleGoesToTheSoldierAndBackAndCustomizationRecolours()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.Run(NewGame);
+            GeoCharacter soldier = Phoenix.Vehicles.First().Characters.First();
+
+            session.Run("click Button", "wait 5", "click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 2", "wait 10",
+                "click ReadyList/TacUI_UIInventoryList_ItemSlotPrefab 3", "wait 10");
+            Assert.Equal(2, soldier.EquipmentItems.Count);
+            session.Run("click ReadyList/TacUI_UIInventoryList_ItemSlotPrefab 3", "wait 10",
+                "click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 2", "wait 10");
+            Assert.Single(soldier.EquipmentItems);
+
+            string customize = session.Run("click CustomizeButton", "wait 5", "click ArmorColorCustomization/RightArrow", "wait 3", "click BackButton", "wait 5");
+            Assert.Equal("Blue_CustomizationColorTagDef", soldier.Identity.PrimaryColorTag.name);
+            Assert.Contains("Geoscape UI State: VehicleSelected", customize);
+            Assert.Equal(2, Phoenix.ItemStorage.Items[soldier.EquipmentItems.First().ItemDef].CommonItemData.Count);
+        }
+
+        [Fact]
+        public void AContainedAlienShowsThroughTheAliensTabAndIsKilledThere()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.Run(NewGame);
+            string containment = session.Run("research complete px PX_AlienBiology", "wait 5", "geo_capture_alien crabman", "wait 5",
+                "click NewResearchesButton", "wait 5", "click GeoscapeButton", "wait 5", "click Button", "wait 5",
+                "click AliensTab", "wait 10", "screen");
+            Assert.Contains("GeoRosterAlienContainmentItem GeoRosterItem 0 \"1\" \"Crabman\"", containment);
+            Assert.Single(Phoenix.CapturedUnits);
+
+            string killed = session.Run("click KillAlienButton", "wait 10");
+            Assert.Empty(Phoenix.CapturedUnits);
+            Assert.Contains("Geoscape UI State: UIStateGeoRoster", killed);
+        }
+
+        [Fact]
+        public void AfterAWonMissionASoldierSpendsASkillPointOnWillpower()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.Run(NewGame);
+            session.Run("click Site_Exploration", "create_mission scavenging", "launch_mission", "wait 100", "win", "wait 30",
+                "click ContinueButton", "wait 200", "click ContinueButton", "wait 10");
+            GeoCharacter soldier = Phoenix.Vehicles.First().Characters.First();
+            Assert.Equal(2, soldier.LevelProgression.Level);
+            Assert.Equal(20, soldier.Progression.SkillPoints);
+
+            string progression = session.Run("click Button", "wait 5", "click ProgressButton", "wait 5",
+                "click IncreaseWillStatButton", "wait 3", "click CloseButton", "wait 5");
+            Assert.Contains("Geoscape UI State: CharacterProgression", progression);
+            Assert.Equal(19, soldier.Progression.SkillPoints);
+            Assert.Equal(1, soldier.Progression.Will);
+        }
+
+        [Fact]
+        public void TheMutationScreenGivesASoldierAMutatedHead()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.Run(NewGame);
+            GeoCharacter soldier = Phoenix.Vehicles.First().Characters.First();
+            string mutate = session.Run("unlock_all_stuff", "wait 3", "click NewResearchesButton", "wait 3", "click GeoscapeButton", "wait 3",
+                "click Button", "wait 5", "click MutationButton", "wait 5", "click Mutation0", "wait 3", "click MutateButton", "wait 3",
+                "key escape", "wait 5");
+            Assert.Contains("Geoscape UI State: UIStateMutate", mutate);
+            Assert.Contains(soldier.ArmourItems, i => i.ItemDef.name == "MutatedHead_ItemDef");
+            Assert.DoesNotContain(soldier.ArmourItems, i => i.ItemDef.name == "Soldier_Head_ItemDef");
+        }
+    }
+}
