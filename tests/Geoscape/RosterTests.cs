@@ -33,7 +33,7 @@ namespace Tests.Geoscape
             Assert.Contains($"\"{squad[1].DisplayName}\" \"Manticore 1\" \"Ready\"", roster);
 
             string status = session.Run("click GeoRosterItem 1", "wait 10", "screen", "click CloseButton", "wait 5");
-            Assert.Contains($"CharacterStatus\n  \"{squad[1].DisplayName}\" \"1\" \"120/120\"", status);
+            Assert.Contains($"CharacterStatus\n  \"{squad[1].DisplayName}\" \"1\" \"Assault\" \"120/120\"", status);
             Assert.Contains("Geoscape UI Exit State: GeoCharacterStatus", status);
 
             string crew = session.Run("click RosterButton", "wait 10", "click CharInfoButton", "wait 5", "screen", "click CloseButton", "wait 5");
