@@ -5,8 +5,9 @@ using UnityEngine;
 namespace PhoenixPoint.Geoscape.View.ViewStates
 {
     /// <summary>
-    /// Shows one modal over the geoscape. The modal's result leaves the state, then reaches the
-    /// dialog handler, and the view is told that the modal closed.
+    /// Shows one modal over the geoscape. The modal's result finishes the view's queued switch
+    /// (leaving the state and letting the next queued one show), then reaches the dialog handler,
+    /// and the view is told that the modal closed.
     /// </summary>
     public class UIStateGeoModal : GeoscapeViewState
     {
@@ -52,7 +53,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
                 return;
             }
             _finished = true;
-            SwitchToPreviousState();
+            Context.View.FinishQueriedState();
             _dialogHandler?.Invoke(result);
             Context.View.ModalClosed(ModalType);
         }
