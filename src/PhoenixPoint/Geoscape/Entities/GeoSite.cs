@@ -540,6 +540,13 @@ namespace PhoenixPoint.Geoscape.Entities
 
 		public void RevealAroundSite(GeoFaction faction, EarthUnits revealDistance)
 		{
+			foreach (GeoSite site in GeoMap.GetSitesInRange(this, revealDistance, true, true))
+			{
+				if (site.CanBeRevealed)
+				{
+					site.SetVisible(faction, true);
+				}
+			}
 		}
 
 		public void RefreshVisuals()
