@@ -105,6 +105,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 
         public void ShowPauseGameMessage(bool showMessage)
         {
+            GameIsPaused.gameObject.SetActive(showMessage);
         }
 
         /// <summary>
