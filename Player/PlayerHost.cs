@@ -245,13 +245,21 @@ namespace Player
             _hovered.AddRange(now);
         }
 
-        // By name, or by the end of its path ("Panel/OK"); among several, one that takes a click.
+        // By name, or by the end of its path ("Panel/OK"); among several, one that takes a click, or the Nth
+        // made of them with "NAME#N" (copies of one template share its name).
         private static GameObject FindActive(string name)
         {
+            int hash = name.LastIndexOf('#');
+            int index = hash > 0 && int.TryParse(name.Substring(hash + 1), out int n) ? n - 1 : -1;
+            name = index >= 0 ? name.Substring(0, hash) : name;
             List<GameObject> found = Object.FindObjectsOfType<Transform>()
                 .Where(t => (t.name == name || (name.Contains('/') && PathOf(t).EndsWith("/" + name))) && !ScreenReport.Hidden(t))
                 .Select(t => t.gameObject)
                 .ToList();
+            if (index >= 0)
+            {
+                return index < found.Count ? found[index] : null;
+            }
             return found.FirstOrDefault(g => ExecuteEvents.GetEventHandler<IPointerClickHandler>(g) != null) ?? found.FirstOrDefault();
         }
 
