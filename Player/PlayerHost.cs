@@ -181,7 +181,15 @@ namespace Player
                 return;
             }
             Hover(null, null);
-            Input.mousePosition = new Vector3(screen.x, screen.y, 0f);
+            Vector3 pointer = new Vector3(screen.x, screen.y, 0f);
+            if (click && Input.mousePosition != pointer)
+            {
+                // The mouse arrives a frame before it presses, as a hand moves it: a press that came
+                // with the move would read as a drag of the globe.
+                Input.mousePosition = pointer;
+                RunFrames(1);
+            }
+            Input.mousePosition = pointer;
             if (click)
             {
                 Input.PressMouseButton(0);

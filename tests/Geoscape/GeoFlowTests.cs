@@ -47,7 +47,7 @@ namespace Tests.Geoscape
             GeoSite exploration = Level.Map.AllSites.Single(s => s.name == "Site_Exploration");
             Assert.False(exploration.GetVisible(Level.PhoenixFaction));
 
-            session.Run("point Site_HavenSynedrion", "wait 2", "click Site_HavenSynedrion", "wait 5", "click MenuItem0", "wait 2");
+            session.Run("click Site_HavenSynedrion", "wait 5", "click MenuItem0", "wait 2");
             // The chosen item hides the menu with its items.
             Assert.DoesNotContain("MenuItem0", session.Run("screen"));
             session.Run("wait 600", "click GeoSiteEncountersChoiceButtonPrefab(Clone)#2", "wait 10",
@@ -55,7 +55,7 @@ namespace Tests.Geoscape
             Assert.True(exploration.GetVisible(Level.PhoenixFaction));
             Assert.False(exploration.GetInspected(Level.PhoenixFaction));
 
-            string menu = session.Run("point Site_Exploration", "wait 2", "click Site_Exploration", "wait 5",
+            string menu = session.Run("click Site_Exploration", "wait 5",
                 "click MenuItem0", "wait 600", "screen");
             Assert.Contains("MenuItem0 \"Explore\"", menu);
             session.Run("click MenuItem0", "wait 5");
