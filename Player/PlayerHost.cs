@@ -181,12 +181,17 @@ namespace Player
                 return;
             }
             Hover(null, null);
-            Input.mousePosition = new Vector3(screen.x, screen.y, 0f);
+            Vector3 pointer = new Vector3(screen.x, screen.y, 0f);
+            if (click && Input.mousePosition != pointer)
+            {
+                // The mouse arrives a frame before it presses, as a hand moves it: a press that came
+                // with the move would read as a drag of the globe.
+                Input.mousePosition = pointer;
+                RunFrames(1);
+            }
+            Input.mousePosition = pointer;
             if (click)
             {
-                // The mouse comes to rest there for a frame before its button goes down, as a user's
-                // does, so the press is a click and not the end of a drag.
-                RunFrames(1);
                 Input.PressMouseButton(0);
             }
         }
@@ -248,13 +253,21 @@ namespace Player
             _hovered.AddRange(now);
         }
 
-        // By name, or by the end of its path ("Panel/OK"); among several, one that takes a click.
+        // By name, or by the end of its path ("Panel/OK"); among several, one that takes a click, or the Nth
+        // made of them with "NAME#N" (copies of one template share its name).
         private static GameObject FindActive(string name)
         {
+            int hash = name.LastIndexOf('#');
+            int index = hash > 0 && int.TryParse(name.Substring(hash + 1), out int n) ? n - 1 : -1;
+            name = index >= 0 ? name.Substring(0, hash) : name;
             List<GameObject> found = Object.FindObjectsOfType<Transform>()
                 .Where(t => (t.name == name || (name.Contains('/') && PathOf(t).EndsWith("/" + name))) && !ScreenReport.Hidden(t))
                 .Select(t => t.gameObject)
                 .ToList();
+            if (index >= 0)
+            {
+                return index < found.Count ? found[index] : null;
+            }
             return found.FirstOrDefault(g => ExecuteEvents.GetEventHandler<IPointerClickHandler>(g) != null) ?? found.FirstOrDefault();
         }
 
