@@ -347,7 +347,7 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents
 		}
 
 		/// <summary>
-		/// Counts occupied slots, not empty ones: with 3 slots and 1 soldier this returns 1.
+		/// Counts empty slots: with 3 slots and 1 soldier this returns 2.
 		/// </summary>
 		public int GetFreeSlots(SlotType type)
 		{
@@ -355,7 +355,7 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents
 			int num = 0;
 			foreach (GeoCharacter obj in soldierSlots)
 			{
-				num += ((obj == null) ? 0 : 1);
+				num += ((obj == null) ? 1 : 0);
 			}
 			return num;
 		}

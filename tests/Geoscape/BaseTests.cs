@@ -1,0 +1,40 @@
+using System.Text.RegularExpressions;
+using Tests.Common;
+using Xunit;
+
+namespace Tests.Geoscape
+{
+    [Collection("EngineLoop")]
+    public class BaseTests
+    {
+        [Fact]
+        public void TheBaseScreenShowsTheStartingFacilitiesBuildsLivingQuartersOnAFreeSlotAndClosesToTheMap()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
+                "click GameModeButton(Clone)", "wait 5", "click GameOptionToggle", "click StartButton", "wait 90");
+            string layout = session.Run("click PhoenixBasesButton", "wait 5", "screen");
+            Assert.Contains("Geoscape UI State: PXBaseLayout", layout);
+            Assert.Contains("\"Training Facility\"", layout);
+            Assert.Contains("\"Vehicle Bay\"", layout);
+            Assert.Contains("\"Power\" \"13/15\"", layout);
+            string slot = Regex.Match(layout, @"(Slot_\d_\d) ""BUILD""").Groups[1].Value;
+
+            string building = session.Run($"click {slot}", "point BuildFacility1", "screen", "click BuildFacility1", "screen");
+            Assert.Contains($"{slot} \"BUILD\" \"Living Quarters\" \"Room for eight more soldiers at the base.\" \"1\" \"2\" \"120\"", building);
+            Assert.Contains($"{slot} \"Living Quarters\" \"UNDER CONSTRUCTION\" \"2d\"", building);
+
+            // Back on the map the materials are paid; two days later the quarters are built and house eight more.
+            string map = session.Run("click GeoscapeButton", "wait 2", "screen");
+            Assert.Contains("\"300 [+18]\" \"180 [+0]\"", map);
+            Assert.Contains("\"2/16\"", map);
+            string built = session.Run("geo_speed 100", "click PauseTimeButton", "wait 200", "click PauseTimeButton", "screen",
+                "click PhoenixBasesButton", "wait 2", "screen", "key escape", "wait 2");
+            Assert.Contains("\"2/24\"", built);
+            Assert.Contains($"{slot} \"Living Quarters\"\n", built.Replace("\r", ""));
+            Assert.EndsWith("Geoscape UI State: VehicleSelected", built.Trim());
+            Assert.DoesNotContain("Exception", built);
+        }
+    }
+}
