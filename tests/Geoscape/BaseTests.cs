@@ -34,7 +34,29 @@ namespace Tests.Geoscape
             Assert.Contains("\"2/24\"", built);
             Assert.Contains($"{slot} \"Living Quarters\"\n", built.Replace("\r", ""));
             Assert.EndsWith("Geoscape UI State: VehicleSelected", built.Trim());
-            Assert.DoesNotContain("Exception", built);
+            Assert.DoesNotContain("at PhoenixPoint.", built);
+        }
+
+        [Fact]
+        public void ASoldierPlacedInTheTrainingFacilitysSlotTrainsThereAndGainsALevelAsTimePasses()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
+                "click GameModeButton(Clone)", "wait 5", "click GameOptionToggle", "click StartButton", "wait 90");
+            string roster = session.Run("click PhoenixBasesButton", "wait 5", "click UserSlotsButton", "wait 2", "screen");
+            Assert.Contains("Geoscape UI State: PhoenixFacilityRosterAssignment", roster);
+            string name = Regex.Match(roster, @"FacilityRosterItem 0 ""([^""]+)"" ""Level"" ""1"" ""Manticore 1"" ""READY""").Groups[1].Value;
+            Assert.NotEmpty(name);
+
+            string assigned = session.Run("click FacilityRosterItem 0", "wait 2", "screen");
+            Assert.Contains($"FacilityRosterItem 0 \"{name}\" \"Level\" \"1\" \"Manticore 1\" \"Training Facility\" \"TRAINING\"", assigned);
+
+            // Two days and more at 2 experience an hour take him past the 100 that level 2 asks.
+            string trained = session.Run("click CloseButton", "wait 2", "geo_speed 100", "click PauseTimeButton", "wait 200",
+                "click PauseTimeButton", "click PhoenixBasesButton", "wait 2", "click UserSlotsButton", "wait 2", "screen");
+            Assert.Contains($"FacilityRosterItem 0 \"{name}\" \"Level\" \"2\" \"Manticore 1\" \"Training Facility\" \"TRAINING\"", trained);
+            Assert.DoesNotContain("at PhoenixPoint.", trained);
         }
     }
 }

@@ -1,11 +1,12 @@
 // Stand-in of the Unity engine's Selectable: the base of the UI controls. It keeps whether it is interactable,
-// can be selected, and finds the nearest enabled control in a direction from where the controls stand.
+// can be selected, takes the pointer's press (so a control inside another clickable one gets its own click),
+// and finds the nearest enabled control in a direction from where the controls stand.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Selectable : UIBehaviour
+    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
     {
         private static readonly List<Selectable> _enabledSelectables = new List<Selectable>();
 
@@ -19,6 +20,14 @@ namespace UnityEngine.UI
         {
             get => _interactable;
             set => _interactable = value;
+        }
+
+        public virtual void OnPointerDown(PointerEventData eventData)
+        {
+        }
+
+        public virtual void OnPointerUp(PointerEventData eventData)
+        {
         }
 
         public Image image
