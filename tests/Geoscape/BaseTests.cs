@@ -1,4 +1,8 @@
+using System.Linq;
 using System.Text.RegularExpressions;
+using Base.Core;
+using PhoenixPoint.Geoscape.Entities;
+using PhoenixPoint.Geoscape.Levels;
 using Tests.Common;
 using Xunit;
 
@@ -46,16 +50,21 @@ namespace Tests.Geoscape
                 "click GameModeButton(Clone)", "wait 5", "click GameOptionToggle", "click StartButton", "wait 90");
             string roster = session.Run("click PhoenixBasesButton", "wait 5", "click UserSlotsButton", "wait 2", "screen");
             Assert.Contains("Geoscape UI State: PhoenixFacilityRosterAssignment", roster);
-            string name = Regex.Match(roster, @"FacilityRosterItem 0 ""([^""]+)"" ""Level"" ""1"" ""Manticore 1"" ""READY""").Groups[1].Value;
-            Assert.NotEmpty(name);
+            string row = Regex.Match(roster, @"(\S*RosterItem 0) .*").Value;
+            Assert.DoesNotContain("Training Facility", row);
 
-            string assigned = session.Run("click FacilityRosterItem 0", "wait 2", "screen");
-            Assert.Contains($"FacilityRosterItem 0 \"{name}\" \"Level\" \"1\" \"Manticore 1\" \"Training Facility\" \"TRAINING\"", assigned);
+            string assigned = session.Run($"click {row.Split(' ')[0]} 0", "wait 2", "screen", "key escape", "wait 2");
+            Assert.Contains("\"Training Facility\"", Regex.Match(assigned, @"\S*RosterItem 0 .*").Value);
+            Assert.EndsWith("Geoscape UI State: VehicleSelected", assigned.Trim());
+            GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            GeoCharacter soldier = level.PhoenixFaction.Bases.Single().AssignmentCache.Keys.Single();
+            Assert.Equal(1, soldier.LevelProgression.Level);
 
             // Two days and more at 2 experience an hour take him past the 100 that level 2 asks.
-            string trained = session.Run("click CloseButton", "wait 2", "geo_speed 100", "click PauseTimeButton", "wait 200",
-                "click PauseTimeButton", "click PhoenixBasesButton", "wait 2", "click UserSlotsButton", "wait 2", "screen");
-            Assert.Contains($"FacilityRosterItem 0 \"{name}\" \"Level\" \"2\" \"Manticore 1\" \"Training Facility\" \"TRAINING\"", trained);
+            string trained = session.Run("geo_speed 100", "click PauseTimeButton", "wait 200", "click PauseTimeButton",
+                "click PhoenixBasesButton", "wait 2", "click UserSlotsButton", "wait 2", "screen");
+            Assert.Contains("\"Training Facility\"", Regex.Match(trained, @"\S*RosterItem 0 .*").Value);
+            Assert.Equal(2, soldier.LevelProgression.Level);
             Assert.DoesNotContain("at PhoenixPoint.", trained);
         }
     }
