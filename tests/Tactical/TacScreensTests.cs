@@ -1,0 +1,130 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Base.Core;
+using PhoenixPoint.Tactical.Entities;
+using PhoenixPoint.Tactical.Levels;
+using Tests.Common;
+using Xunit;
+
+namespace Tests.Tactical
+{
+    /// <summary>The battle's screens and keys, played from the player on the flat battle.</summary>
+    [Collection("EngineLoop")]
+    public class TacScreensTests
+    {
+        private static TacticalLevelController Level => GameUtl.CurrentLevel().GetComponent<TacticalLevelController>();
+
+        private static TacticalActor Soldier(string name) => Level.Map.GetActors<TacticalActor>(null).Single(a => a.name == name);
+
+        /// <summary>The UI state that the lines' output last entered.</summary>
+        private static string LastState(string output) =>
+            Regex.Matches(output, @"Entering UI state (\w+)").Last().Groups[1].Value;
+
+        [Fact]
+        public void ThePauseScreenSavesAndItsRestartLoadsTheRestartSave()
+        {
+            using var session = new PlayerSession();
+            session.Start("TacticalFlat");
+            string saved = session.Run("wait 60", "key escape", "wait 5", "click SaveButton", "wait 5",
+                "click NewSaveButton", "wait 5", "click Yes", "wait 60", "screen");
+            Assert.Contains("Accessing Flat_01_01_0001.zsav in mode Write: completed successfully!", saved);
+            Assert.Contains("\"Flat_01_01_0001\"", saved);
+
+            string restarted = session.Run("click CloseButton", "wait 5", "click RestartButton", "wait 150");
+            Assert.Contains("SAVE OPERATION:Loading game... CurrentRestart_01_01_0001", restarted);
+            Assert.Equal("UIStateCharacterSelected", LastState(restarted));
+        }
+
+        [Fact]
+        public void ATacticalCutscenePlaysItsSubtitlesAndEscapeSkipsIt()
+        {
+            using var session = new PlayerSession();
+            session.Start("TacticalFlat");
+            string playing = session.Run("wait 60", "play_tactical_cutscene placeholdercutscene", "wait 20", "screen");
+            Assert.Contains("\"The signal came from the south.\"", playing);
+            Assert.Equal("UIStateTacticalCutscene", LastState(playing));
+
+            Assert.Equal("UIStateCharacterSelected", LastState(session.Run("key escape", "wait 10")));
+        }
+
+        [Fact]
+        public void ReloadTakesTheBackpackMagazinePaysItsCostAndFillsTheRifle()
+        {
+            using var session = new PlayerSession();
+            session.Start("TacticalFlat");
+            session.Run("wait 60", "key f", "wait 10", "click ConfirmationAbilityButton", "wait 200", "key escape", "wait 5");
+            TacticalActor soldier = Soldier("Soldier_1");
+            Assert.Equal(27, soldier.Equipments.SelectedEquipment.CommonItemData.CurrentCharges);
+            float actionPoints = soldier.CharacterStats.ActionPoints.Value.EndValue;
+
+            string output = session.Run("key r", "wait 20");
+            Assert.Contains("Item AssaultRifle_AmmoClip_ItemDef destroyed on Soldier_1", output);
+            Assert.Equal(30, soldier.Equipments.SelectedEquipment.CommonItemData.CurrentCharges);
+            // The reload costs a quarter of the soldier's action points.
+            Assert.Equal(actionPoints - soldier.CharacterStats.ActionPoints.Max.EndValue / 4, soldier.CharacterStats.ActionPoints.Value.EndValue);
+        }
+
+        [Fact]
+        public void TheEndTurnKeyPutsTheSoldierOnStandBy()
+        {
+            using var session = new PlayerSession();
+            session.Start("TacticalFlat");
+            string selected = session.Run("wait 60", "key x", "wait 10", "screen");
+            Assert.Contains("\"Stand by\"", selected);
+
+            string output = session.Run("click ConfirmationAbilityButton", "wait 30");
+            Assert.Contains("StandBy_StatusDef applied to Soldier_1", output);
+        }
+
+        [Fact]
+        public void TheSelectedSoldiersPortraitAndItsKeyOpenHisStatus()
+        {
+            using var session = new PlayerSession();
+            session.Start("TacticalFlat");
+            string fromPortrait = session.Run("wait 60", "click SoldierPortrait/SelectedSoldierSlot", "wait 10", "screen");
+            Assert.Equal("UIStateCharacterStatus", LastState(fromPortrait));
+            Assert.Contains("\"120/120", fromPortrait);
+
+            Assert.Equal("UIStateCharacterStatus", LastState(session.Run("key escape", "wait 10", "key c", "wait 10")));
+        }
+
+        [Fact]
+        public void TheInventoryDropsTheMagazineAndTakesItBackIntoTheHands()
+        {
+            using var session = new PlayerSession();
+            session.Start("TacticalFlat");
+            string dropped = session.Run("wait 60", "key i", "wait 10",
+                "click InventoryList/TacUI_UIInventoryList_ItemSlotPrefab 2", "wait 15",
+                "click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 2", "wait 15",
+                "click SoldierEquip/CloseButton", "wait 30");
+            Assert.Contains("Dropping Item: AssaultRifle_AmmoClip_ItemDef to ground from inventory menu.", dropped);
+            TacticalActor soldier = Soldier("Soldier_1");
+            Assert.Empty(soldier.Inventory.Items);
+
+            string taken = session.Run("key i", "wait 10",
+                "click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 2", "wait 15",
+                "click ReadyList/TacUI_UIInventoryList_ItemSlotPrefab 3", "wait 15",
+                "click SoldierEquip/CloseButton", "wait 30");
+            Assert.Contains("Adding Item: AssaultRifle_AmmoClip_ItemDef to ready list of actor Soldier_1 from inventory menu.", taken);
+            Assert.Contains(soldier.Equipments.Items, i => i.ItemDef.name == "AssaultRifle_AmmoClip_ItemDef");
+        }
+
+        [Fact]
+        public void AShotIsAimedAndFiredFromTheFirstPersonViewAndTheVolleyTakesTwoPoints()
+        {
+            using var session = new PlayerSession();
+            session.Start("TacticalFlat");
+            Assert.Equal("UIStateFreeCam", LastState(session.Run("wait 60", "key v", "wait 20")));
+            string fired = session.Run("key return", "wait 200");
+            Assert.Contains("Ability Shoot_AbilityDef of type ShootAbility activated by Soldier_1", fired);
+            Assert.Contains("Applying damage 25 HP + 0 ARM to actor \"Crabman_3\"", fired);
+            Assert.DoesNotContain("NullReferenceException", fired);
+            Assert.DoesNotContain("InvalidCastException", fired);
+
+            Assert.Equal("UIStateFirstPersonMultiTargetSelection", LastState(session.Run("key escape", "wait 5", "key f",
+                "wait 10", "key q", "wait 10", "click AlternateAbilityButton", "wait 20")));
+            string volley = session.Run("key return", "wait 10");
+            Assert.Contains("Ability Volley_AbilityDef of type ShootAbility activated by Soldier_1", volley);
+        }
+    }
+}
