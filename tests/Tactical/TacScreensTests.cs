@@ -85,7 +85,7 @@ namespace Tests.Tactical
             Assert.Equal("UIStateCharacterStatus", LastState(fromPortrait));
             Assert.Contains("\"120/120", fromPortrait);
 
-            Assert.Equal("UIStateCharacterStatus", LastState(session.Run("key escape", "wait 10", "key c", "wait 10")));
+            Assert.Equal("UIStateCharacterStatus", LastState(session.Run("key escape", "wait 10", "key i", "wait 10")));
         }
 
         [Fact]
@@ -93,7 +93,7 @@ namespace Tests.Tactical
         {
             using var session = new PlayerSession();
             session.Start("TacticalFlat");
-            string dropped = session.Run("wait 60", "key i", "wait 10",
+            string dropped = session.Run("wait 60", "key b", "wait 10",
                 "click InventoryList/TacUI_UIInventoryList_ItemSlotPrefab 2", "wait 15",
                 "click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 2", "wait 15",
                 "click SoldierEquip/CloseButton", "wait 30");
@@ -101,7 +101,7 @@ namespace Tests.Tactical
             TacticalActor soldier = Soldier("Soldier_1");
             Assert.Empty(soldier.Inventory.Items);
 
-            string taken = session.Run("key i", "wait 10",
+            string taken = session.Run("key b", "wait 10",
                 "click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 2", "wait 15",
                 "click ReadyList/TacUI_UIInventoryList_ItemSlotPrefab 3", "wait 15",
                 "click SoldierEquip/CloseButton", "wait 30");
