@@ -814,6 +814,9 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		// RestartAbilities.
 		CharacterStats.ActionPoints.SetToMin();
 		CharacterStats.WillPoints.SetToMax();
+		// Endurance's maximum is the full endurance its body parts give at the start, as the
+		// squad panel and the devour effect read it (max health = Endurance.Max x multiplier).
+		CharacterStats.Endurance.SetMax(CharacterStats.Endurance, false);
 	}
 
 	public void AddItemTagModifications(IEnumerable<EquipmentItemTagStatModification> itemTagMods, object source)
