@@ -1,5 +1,6 @@
 // Stand-in of I2 Localization's Localize component: it translates its term and writes the result
-// into the text component of its game object, again whenever the language changes.
+// into the text component of its game object, again whenever the language changes or mTerm is set
+// directly (as the game's modules do).
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -16,6 +17,8 @@ namespace I2.Loc
 		public string mTerm;
 
 		public UnityEvent LocalizeEvent = new UnityEvent();
+
+		private string _localizedTerm;
 
 		public string Term
 		{
@@ -45,6 +48,12 @@ namespace I2.Loc
 			OnLocalize();
 		}
 
+		private void LateUpdate()
+		{
+			if (mTerm != _localizedTerm)
+				OnLocalize();
+		}
+
 		/// <summary>
 		/// A term with no translation leaves the text as it is.
 		/// </summary>
@@ -54,6 +63,7 @@ namespace I2.Loc
 				return;
 			if (string.IsNullOrEmpty(mTerm))
 				return;
+			_localizedTerm = mTerm;
 			MainTranslation = LocalizationManager.GetTranslation(mTerm, true, 0, true, true, gameObject);
 			LocalizeEvent.Invoke();
 			if (MainTranslation == null)

@@ -441,6 +441,9 @@ namespace PhoenixPoint.Tactical.View.ViewModules
       if (ability.UsesWillPoints)
         abilityButton.WillpointPriceText.text = ability.WillPointCost.ToString();
       abilityButton.Ability = ability;
+      // The pooled buttons are copies of one prefab; each is named after the ability it holds
+      // (e.g. Overwatch_AbilityDef), so one can be told from another.
+      abilityButton.Button.name = ability.TacticalAbilityDef.name;
       // Old listeners are cleared because buttons are pooled. Otherwise one click would fire
       // selection for every ability the button ever held.
       abilityButton.ActionPoints.SetActionPoints(ability);
