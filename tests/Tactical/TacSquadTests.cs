@@ -27,13 +27,19 @@ namespace Tests.Tactical
         {
             using var session = new PlayerSession();
             session.Start("TacticalFlat");
-            string output = session.Run("wait 60", "key o", "wait 10", "point 11 0 -0.5", "wait 5",
-                "click ConfirmationAbilityButton", "wait 60", "key backspace", "wait 600");
-
-            int alienTurn = output.IndexOf("Changing turn to \"Alien\"");
-            int overwatchShot = output.IndexOf("Ability Shoot_AbilityDef of type ShootAbility activated by Soldier_1");
-            Assert.InRange(overwatchShot, alienTurn + 1, int.MaxValue);
-            Assert.Contains("Changing turn to \"Phoenix\" | Turn 2", output);
+            session.Run("wait 60");
+            // The alien's AI may also shoot from where it stands, which no overwatch answers: a few
+            // turns give it the chance to move into the cone.
+            bool fired = false;
+            for (int turn = 1; turn <= 4 && !fired; turn++)
+            {
+                string output = session.Run("key o", "wait 10", "point 11 0 -0.5", "wait 5", "click ConfirmationAbilityButton",
+                    "wait 60", "key backspace", "wait 600");
+                string alienTurn = output.Substring(output.IndexOf("Changing turn to \"Alien\""));
+                fired = alienTurn.Contains("Ability Shoot_AbilityDef of type ShootAbility activated by Soldier_");
+                Assert.Contains($"Changing turn to \"Phoenix\" | Turn {turn + 1}", alienTurn);
+            }
+            Assert.True(fired);
         }
 
         [Fact]
