@@ -36,13 +36,16 @@ namespace Tests.Tactical
         }
 
         [Fact]
-        public void ATacticalCutscenePlaysItsSubtitlesAndEscapeSkipsIt()
+        public void ATacticalCutscenePlaysItsAssSubtitlesInTurnWithTheirStylesAndEscapeSkipsIt()
         {
             using var session = new PlayerSession();
             session.Start("TacticalFlat");
-            string playing = session.Run("wait 60", "play_tactical_cutscene placeholdercutscene", "wait 20", "screen");
+            string playing = session.Run("wait 60", "play_tactical_cutscene placeholderasscutscene", "wait 20", "screen");
             Assert.Contains("\"The signal came from the south.\"", playing);
             Assert.Equal("UIStateTacticalCutscene", LastState(playing));
+            Assert.Contains("\"We leave at dawn.\"", session.Run("wait 60", "screen"));
+            UnityEngine.UI.Text whisper = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Single(t => t.text == "We leave at dawn." && t.gameObject.activeInHierarchy);
+            Assert.Equal((UnityEngine.FontStyle.Italic, 36), (whisper.fontStyle, whisper.fontSize));
 
             Assert.Equal("UIStateCharacterSelected", LastState(session.Run("key escape", "wait 10")));
         }
