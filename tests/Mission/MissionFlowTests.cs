@@ -7,7 +7,7 @@ namespace Tests.Mission
     public class MissionFlowTests
     {
         [Fact]
-        public void ExploringTheScavengingSiteFromTheSiteMenuOpensTheMissionBrief()
+        public void TheScavengingSiteExploredFromTheSiteMenuOpensItsBriefThenTheDeploymentThenTheBattle()
         {
             using var session = new PlayerSession();
             session.Start();
@@ -18,6 +18,13 @@ namespace Tests.Mission
             Assert.Contains("Geoscape UI State: UIStateGeoModal GeoScavengeBrief", brief);
             Assert.Contains("\"Pandorans\"", brief);
             Assert.Contains("Button CancelButton", brief);
+
+            string deployment = session.Run("click ConfirmButton", "wait 10", "screen");
+            Assert.Contains("Geoscape UI State: GeoRosterDeployment", deployment);
+            Assert.Contains("\"Squad: 2/8\"", deployment);
+
+            string battle = session.Run("click DeployButton", "wait 100");
+            Assert.Contains("====== Run Tactical Game ======", battle);
         }
     }
 }
