@@ -1,3 +1,6 @@
+using Base.Core;
+using PhoenixPoint.Common.Core;
+using PhoenixPoint.Geoscape.Levels;
 using Tests.Common;
 using Xunit;
 
@@ -7,7 +10,7 @@ namespace Tests.Mission
     public class MissionFlowTests
     {
         [Fact]
-        public void TheScavengingSiteExploredFromTheSiteMenuOpensItsBriefThenTheDeploymentThenTheBattle()
+        public void TheScavengingSiteIsPlayedFromTheSiteMenuThroughItsBriefDeploymentAndBattleToTheCratesResources()
         {
             using var session = new PlayerSession();
             session.Start();
@@ -23,8 +26,18 @@ namespace Tests.Mission
             Assert.Contains("Geoscape UI State: GeoRosterDeployment", deployment);
             Assert.Contains("\"Squad: 2/8\"", deployment);
 
-            string battle = session.Run("click DeployButton", "wait 100");
+            // Two bursts of the rifle kill the crabman; the materials crate stands untouched.
+            string battle = session.Run("click DeployButton", "wait 160", "key f", "wait 10", "click ConfirmationAbilityButton", "wait 200",
+                "key f", "wait 10", "click ConfirmationAbilityButton", "wait 300");
             Assert.Contains("====== Run Tactical Game ======", battle);
+            Assert.Contains("Entering UI state UIStateBattleSummary", battle);
+
+            string outcome = session.Run("click ContinueButton", "wait 200", "screen");
+            Assert.Contains("Geoscape UI State: UIStateGeoModal GeoScavengeOutcome", outcome);
+            Assert.DoesNotContain("does not have valid ResourceCratesDeployInfos", outcome);
+            Assert.Contains("\"60\"", outcome);
+            GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            Assert.Equal(360f, level.PhoenixFaction.Wallet[ResourceType.Materials].Value);
         }
     }
 }
