@@ -22,9 +22,14 @@ namespace Tests.Mission
             Assert.Contains("\"Pandorans\"", brief);
             Assert.Contains("Button CancelButton", brief);
 
-            string deployment = session.Run("click ConfirmButton", "wait 10", "screen");
+            // The site's first visit may also have drawn an encounter, queued behind the brief: it is answered and closed.
+            string deployment = session.Run("click ConfirmButton", "wait 10",
+                "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 5", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 5", "screen");
             Assert.Contains("Geoscape UI State: GeoRosterDeployment", deployment);
             Assert.Contains("\"Squad: 2/8\"", deployment);
+
+            GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            float materials = level.PhoenixFaction.Wallet[ResourceType.Materials].Value;
 
             // Two bursts of the rifle kill the crabman; the materials crate stands untouched.
             string battle = session.Run("click DeployButton", "wait 160", "key f", "wait 10", "click ConfirmationAbilityButton", "wait 200",
@@ -36,8 +41,8 @@ namespace Tests.Mission
             Assert.Contains("Geoscape UI State: UIStateGeoModal GeoScavengeOutcome", outcome);
             Assert.DoesNotContain("does not have valid ResourceCratesDeployInfos", outcome);
             Assert.Contains("\"60\"", outcome);
-            GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
-            Assert.Equal(360f, level.PhoenixFaction.Wallet[ResourceType.Materials].Value);
+            level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            Assert.Equal(materials + 60f, level.PhoenixFaction.Wallet[ResourceType.Materials].Value);
         }
     }
 }

@@ -52,7 +52,9 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
                 return;
             }
             _finished = true;
-            SwitchToPreviousState();
+            // The modal came through the view's switch queue: finishing that switch returns to
+            // the previous state and lets the next queued switch run.
+            Context.View.FinishQueriedState();
             _dialogHandler?.Invoke(result);
             Context.View.ModalClosed(ModalType);
         }

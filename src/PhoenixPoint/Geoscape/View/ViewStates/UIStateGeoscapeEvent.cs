@@ -40,7 +40,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
         public void FinishEncounter()
         {
             _siteEncountersModule.EncounterFinished -= FinishEncounter;
-            SwitchToPreviousState();
+            Context.View.FinishQueriedState();
         }
     }
 }
