@@ -1,0 +1,48 @@
+using Base.Core;
+using PhoenixPoint.Common.Core;
+using PhoenixPoint.Geoscape.Levels;
+using Tests.Common;
+using Xunit;
+
+namespace Tests.Mission
+{
+    [Collection("EngineLoop")]
+    public class MissionFlowTests
+    {
+        [Fact]
+        public void TheScavengingSiteIsPlayedFromTheSiteMenuThroughItsBriefDeploymentAndBattleToTheCratesResources()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
+                "click GameModeButton(Clone)", "wait 5", "click GameOptionToggle", "click StartButton", "wait 90",
+                "click Site_Scavenging", "wait 1", "click Site_Scavenging", "wait 1", "click MenuItem0", "wait 300");
+            string brief = session.Run("click MenuItem0", "wait 300", "screen");
+            Assert.Contains("Geoscape UI State: UIStateGeoModal GeoScavengeBrief", brief);
+            Assert.Contains("\"Pandorans\"", brief);
+            Assert.Contains("Button CancelButton", brief);
+
+            // The site's first visit may also have drawn an encounter, queued behind the brief: it is answered and closed.
+            string deployment = session.Run("click ConfirmButton", "wait 10",
+                "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 5", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 5", "screen");
+            Assert.Contains("Geoscape UI State: GeoRosterDeployment", deployment);
+            Assert.Contains("\"Squad: 2/8\"", deployment);
+
+            GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            float materials = level.PhoenixFaction.Wallet[ResourceType.Materials].Value;
+
+            // Two bursts of the rifle kill the crabman; the materials crate stands untouched.
+            string battle = session.Run("click DeployButton", "wait 160", "key f", "wait 10", "click ConfirmationAbilityButton", "wait 200",
+                "key f", "wait 10", "click ConfirmationAbilityButton", "wait 300");
+            Assert.Contains("====== Run Tactical Game ======", battle);
+            Assert.Contains("Entering UI state UIStateBattleSummary", battle);
+
+            string outcome = session.Run("click ContinueButton", "wait 200", "screen");
+            Assert.Contains("Geoscape UI State: UIStateGeoModal GeoScavengeOutcome", outcome);
+            Assert.DoesNotContain("does not have valid ResourceCratesDeployInfos", outcome);
+            Assert.Contains("\"60\"", outcome);
+            level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            Assert.Equal(materials + 60f, level.PhoenixFaction.Wallet[ResourceType.Materials].Value);
+        }
+    }
+}
