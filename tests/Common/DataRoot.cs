@@ -45,6 +45,13 @@ namespace Tests.Common
             Debug.unityLogger.logHandler = new ErrorLog(Errors);
         }
 
+        /// <summary>Skips the intro that the launch plays, with Escape as the user does.</summary>
+        public void SkipIntro()
+        {
+            RunUntilActive("CutscenesPlayer", 300);
+            Input.PressKey("escape");
+        }
+
         public GameObject RunUntilActive(string name, int frames = 600)
         {
             GameObject found = null;

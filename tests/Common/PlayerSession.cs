@@ -24,13 +24,20 @@ namespace Tests.Common
             Directory.CreateSymbolicLink(Path.Combine(_root, "Data"), Path.Combine(PlayerHost.FindRootPath(), "Data"));
         }
 
-        /// <summary>Launches the game at the scene, after the last launch is gone; returns what it printed.</summary>
-        public string Start(string scene = "Boot")
+        /// <summary>
+        /// Launches the game at the scene, after the last launch is gone, and at Boot skips the intro
+        /// that every launch plays, with Escape as the user does; returns what it printed.
+        /// </summary>
+        public string Start(string scene = "Boot", bool skipIntro = true)
         {
             Stop();
             _output = new StringWriter();
             _host = new PlayerHost(_output);
             _host.Start(_root, scene);
+            if (scene == "Boot" && skipIntro)
+            {
+                _host.HandleLine("key escape");
+            }
             return _output.ToString();
         }
 

@@ -23,6 +23,7 @@ namespace Tests.Geoscape
         {
             using var data = new DataRoot();
             SceneManager.LoadScene("Boot");
+            data.SkipIntro();
             data.RunUntilActive("AcceptButton").GetComponent<Button>().onClick.Invoke();
             data.RunUntilActive("OKButton").GetComponent<PhoenixGeneralButton>().PointerClicked();
             data.RunUntilActive("ExitButton");

@@ -20,6 +20,7 @@ namespace Tests.Home
         {
             using var data = new DataRoot();
             SceneManager.LoadScene("Boot");
+            data.SkipIntro();
 
             data.RunUntilActive("AcceptButton", 300).GetComponent<Button>().onClick.Invoke();
             data.RunUntilActive("OKButton", 300).GetComponent<PhoenixGeneralButton>().PointerClicked();
@@ -35,6 +36,7 @@ namespace Tests.Home
         {
             using var data = new DataRoot();
             SceneManager.LoadScene("Boot");
+            data.SkipIntro();
             data.RunUntilActive("AcceptButton", 300).GetComponent<Button>().onClick.Invoke();
             data.RunUntilActive("OKButton", 300).GetComponent<PhoenixGeneralButton>().PointerClicked();
 
@@ -48,6 +50,16 @@ namespace Tests.Home
             Assert.Same(GameUtl.GameComponent<SharedData>().DifficultyLevels[1], geoscape.Difficulty);
             Assert.True(geoscape.TutorialEnabled);
             Assert.Null(Object.FindObjectOfType<HomeScreenView>());
+        }
+
+        [Fact]
+        public void EveryLaunchPlaysTheIntroWithItsSubtitlesUntilEscapeSkipsItToTheLicence()
+        {
+            using var session = new PlayerSession();
+            session.Start(skipIntro: false);
+            Assert.Contains("\"The world we knew is gone.\"", session.Run("wait 10", "screen"));
+            Assert.Contains("\"We begin again.\"", session.Run("wait 60", "screen"));
+            Assert.Contains("Button AcceptButton", session.Run("key escape", "screen"));
         }
 
         [Fact]

@@ -56,6 +56,8 @@ namespace Tests.Tools
             Debug.unityLogger.logHandler = new KeptLog(Log);
             GameConsoleWindow.WriteLineCallback += Console.Add;
             SceneManager.LoadScene("Boot");
+            RunUntilActive("CutscenesPlayer");
+            Key("escape");
             RunUntilActive("AcceptButton").GetComponent<Button>().onClick.Invoke();
             RunUntilActive("SettingButton").GetComponent<Toggle>().isOn = shareUsageData;
             RunUntilActive("OKButton").GetComponent<PhoenixGeneralButton>().PointerClicked();
