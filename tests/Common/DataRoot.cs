@@ -43,6 +43,7 @@ namespace Tests.Common
             Directory.CreateSymbolicLink(Path.Combine(_root, "Data"), Path.Combine(PlayerHost.FindRootPath(), "Data"));
             Application.rootPath = _root;
             Debug.unityLogger.logHandler = new ErrorLog(Errors);
+            PlayerSession.PointAtTheReceivers();
         }
 
         /// <summary>Skips the intro that the launch plays, with Escape as the user does.</summary>

@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
 using Player;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -21,6 +25,7 @@ namespace Tests.Common
 
         public PlayerSession()
         {
+            PointAtTheReceivers();
             Directory.CreateSymbolicLink(Path.Combine(_root, "Data"), Path.Combine(PlayerHost.FindRootPath(), "Data"));
         }
 
@@ -50,6 +55,29 @@ namespace Tests.Common
                 _host.HandleLine(line);
             }
             return _output.ToString().Substring(from);
+        }
+
+        private static readonly Lazy<int> ReceiversPort = new Lazy<int>(() =>
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint) probe.LocalEndpoint).Port;
+            probe.Stop();
+            new Thread(() => Receivers.Program.Main(new[] { port.ToString() })) { IsBackground = true }.Start();
+            Thread.Sleep(200);
+            return port;
+        });
+
+        /// <summary>
+        /// Points the game's telemetry and issue tracker at the receivers on this machine, as the player's
+        /// start arguments do, so no test sends to the built-in addresses.
+        /// </summary>
+        internal static void PointAtTheReceivers()
+        {
+            string receivers = $"http://127.0.0.1:{ReceiversPort.Value}";
+            typeof(PhoenixPoint.Common.Game.PhoenixGame).Assembly.GetType("AmplitudeWebClient")
+                .GetField("AmplitudeApiUri", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, receivers + "/httpapi");
+            Base.Utils.Web.JiraWebApi.TrackerUri = receivers;
         }
 
         private static void Stop()

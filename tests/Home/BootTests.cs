@@ -72,7 +72,7 @@ namespace Tests.Home
             Assert.Contains("Difficulty4 \"Legend\"", settings);
             Assert.Contains("The hardest challenge: every mistake counts.", settings);
 
-            string geoscape = session.Run("click StartButton", "wait 120", "screen");
+            string geoscape = session.Run("click GameOptionToggle", "click StartButton", "wait 120", "screen");
             Assert.Contains("\"150 [+0]\" \"75 [+0]\"", geoscape);
         }
     }
