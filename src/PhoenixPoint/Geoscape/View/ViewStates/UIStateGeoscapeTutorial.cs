@@ -5,7 +5,9 @@ using UnityEngine;
 namespace PhoenixPoint.Geoscape.View.ViewStates
 {
     /// <summary>
-    /// Shows one tutorial step; confirming it goes back to the previous state.
+    /// Shows one tutorial step; confirming it finishes the view's queued switch (leaving the state
+    /// and letting the next queued one show) and completes the step, which starts the next
+    /// objective.
     /// </summary>
     public class UIStateGeoscapeTutorial : GeoscapeViewState
     {
@@ -26,13 +28,19 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
             Context.View.SetInputState("Tutorial");
             Debug.Log("Geoscape UI State: UIStateGeoscapeTutorial");
             _tutorialModule.SetTutorialStep(_step);
-            _tutorialModule.OnConfirm += SwitchToPreviousState;
+            _tutorialModule.OnConfirm += Confirm;
         }
 
         protected override void ExitState()
         {
             base.ExitState();
-            _tutorialModule.OnConfirm -= SwitchToPreviousState;
+            _tutorialModule.OnConfirm -= Confirm;
+        }
+
+        private void Confirm()
+        {
+            Context.View.FinishQueriedState();
+            Context.Level.Tutorial.CompleteStep(_step.StepType);
         }
     }
 }
