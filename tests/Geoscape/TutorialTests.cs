@@ -7,7 +7,7 @@ namespace Tests.Geoscape
     public class TutorialTests
     {
         [Fact]
-        public void ANewGameWithTheTutorialShowsEachStepsPopUpAndItsNextObjective()
+        public void ANewGameWithTheTutorialShowsEachStepsPopUpAndGoesThroughItsObjectives()
         {
             using var session = new PlayerSession();
             session.Start();
@@ -16,9 +16,19 @@ namespace Tests.Geoscape
             Assert.Contains("\"THE GEOSCAPE\" \"This is the Geoscape", start);
 
             string geoscape = session.Run("click ConfirmButton", "wait 3", "screen");
-            Assert.Contains("Completed tutorial step 'Geoscape'", geoscape);
-            Assert.Contains("GeoObjectivesPrimaryObjectivesElementPrefab \"Open the Phoenix base\"", geoscape);
-            Assert.DoesNotContain("Exception", start + geoscape);
+            Assert.Contains("PrimaryObjectivesElementPrefab \"Open the Phoenix base\"", geoscape);
+
+            // The base's pop-up shows over its layout; the damaged vehicle bay is repaired there.
+            string phoenixBase = session.Run("click PhoenixBasesButton", "wait 5", "screen", "click ConfirmButton", "wait 3",
+                "click RepairButton", "wait 3", "click OkButton", "wait 3", "click GeoscapeButton", "wait 3", "screen");
+            Assert.Contains("\"PHOENIX BASE\" \"This is the layout of your base", phoenixBase);
+            Assert.Contains("PrimaryObjectivesElementPrefab \"Repair the vehicle bay\"", phoenixBase);
+
+            // The repair was sped up to its last tenth: a few hours of game time finish it.
+            string aircraft = session.Run("click PauseTimeButton", "wait 450", "screen", "click ConfirmButton", "wait 3", "screen");
+            Assert.Contains("\"AIRCRAFT\" \"The vehicle bay works again", aircraft);
+            Assert.Contains("PrimaryObjectivesElementPrefab \"Fly the Manticore to the scavenging site\"", aircraft);
+            Assert.DoesNotContain("Exception", start + geoscape + phoenixBase + aircraft);
         }
     }
 }
