@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Base.Core;
 using PhoenixPoint.Geoscape.Entities;
@@ -85,13 +86,17 @@ namespace Tests.Geoscape
             using var session = new PlayerSession();
             session.Start();
             session.Run(NewGame);
-            session.Run("click Site_Exploration", "create_mission scavenging", "launch_mission", "wait 100", "win", "wait 30",
+            // The soldier whose shot kills the alien earns the experience of a level.
+            session.Run("click Site_Exploration", "create_mission scavenging", "launch_mission", "wait 160",
+                "key f", "wait 10", "click ConfirmationAbilityButton", "wait 200", "key f", "wait 10", "click ConfirmationAbilityButton", "wait 300",
                 "click ContinueButton", "wait 200", "click ContinueButton", "wait 10");
-            GeoCharacter soldier = Phoenix.Vehicles.First().Characters.First();
-            Assert.Equal(2, soldier.LevelProgression.Level);
+            GeoCharacter[] crew = Phoenix.Vehicles.First().Characters.ToArray();
+            int slot = Array.FindIndex(crew, c => c.LevelProgression.Level == 2);
+            Assert.True(slot >= 0, "no soldier reached level 2");
+            GeoCharacter soldier = crew[slot];
             Assert.Equal(20, soldier.Progression.SkillPoints);
 
-            string progression = session.Run("click Button", "wait 5", "click ProgressButton", "wait 5",
+            string progression = session.Run($"click Button#{slot + 1}", "wait 5", "click ProgressButton", "wait 5",
                 "click IncreaseWillStatButton", "wait 3", "click CloseButton", "wait 5");
             Assert.Contains("Geoscape UI State: CharacterProgression", progression);
             Assert.Equal(19, soldier.Progression.SkillPoints);
