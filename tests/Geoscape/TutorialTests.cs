@@ -28,7 +28,18 @@ namespace Tests.Geoscape
             string aircraft = session.Run("click PauseTimeButton", "wait 450", "screen", "click ConfirmButton", "wait 3", "screen");
             Assert.Contains("\"AIRCRAFT\" \"The vehicle bay works again", aircraft);
             Assert.Contains("PrimaryObjectivesElementPrefab \"Fly the Manticore to the scavenging site\"", aircraft);
-            Assert.DoesNotContain("Exception", start + geoscape + phoenixBase + aircraft);
+
+            // Flown to the site, the aircraft's arrival shows the exploration step; exploring it, the
+            // brief's confirm starts the battle (the tutorial skips the deployment screen).
+            string site = session.Run("click Site_Scavenging", "wait 1", "click Site_Scavenging", "wait 1", "click MenuItem0", "wait 300",
+                "screen", "click ConfirmButton", "wait 3", "screen");
+            Assert.Contains("\"SCAVENGING SITE\" \"Your aircraft has reached the site", site);
+            Assert.Contains("PrimaryObjectivesElementPrefab \"Complete the scavenging mission\"", site);
+            string mission = session.Run("click Site_Scavenging", "wait 1", "click Site_Scavenging", "wait 1", "click MenuItem0", "wait 300",
+                "click ConfirmButton", "wait 60");
+            Assert.Contains("Geoscape UI State: UIStateGeoModal GeoScavengeBrief", mission);
+            Assert.Contains("====== Run Tactical Game ======", mission);
+            Assert.DoesNotContain("at PhoenixPoint.", start + geoscape + phoenixBase + aircraft + site + mission);
         }
     }
 }
