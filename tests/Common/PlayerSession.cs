@@ -77,7 +77,7 @@ namespace Tests.Common
             string receivers = $"http://127.0.0.1:{ReceiversPort.Value}";
             typeof(PhoenixPoint.Common.Game.PhoenixGame).Assembly.GetType("AmplitudeWebClient")
                 .GetField("AmplitudeApiUri", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, receivers + "/httpapi");
-            Base.Utils.Web.JiraWebApi.TrackerUri = receivers;
+            global::Base.Utils.Web.JiraWebApi.TrackerUri = receivers;
         }
 
         private static void Stop()
