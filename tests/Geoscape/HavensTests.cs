@@ -31,12 +31,12 @@ namespace Tests.Geoscape
             Assert.Contains("Geoscape UI State: UIStateHavenDetailsScreen", details);
             Assert.Contains("RecruitButton \"Recruit\"", details);
 
-            // The recruit costs 40 food and 20 materials; the trade gives 20 food for 10 materials.
+            // The recruit costs 40 food and 30 materials (his magazine's 10 among them); the trade gives 20 food for 10 materials.
             string done = session.Run("click RecruitButton", "wait 3", "click TradeOffer0/TradeButton", "wait 3", "click CloseButton", "wait 3");
             Assert.DoesNotContain("Exception", done);
             Assert.Equal(soldiers + 1, level.PhoenixFaction.Soldiers.Count());
             Assert.Equal(supplies - 40 + 20, level.PhoenixFaction.Wallet[ResourceType.Supplies].Value);
-            Assert.Equal(materials - 20 - 10, level.PhoenixFaction.Wallet[ResourceType.Materials].Value);
+            Assert.Equal(materials - 30 - 10, level.PhoenixFaction.Wallet[ResourceType.Materials].Value);
         }
 
         [Fact]

@@ -50,11 +50,11 @@ namespace Tests.Geoscape
             session.Run(NewGame);
             GeoCharacter soldier = Phoenix.Vehicles.First().Characters.First();
 
-            session.Run("click Button", "wait 5", "click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 2", "wait 10",
+            session.Run("click Button", "wait 5", "click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 3", "wait 10",
                 "click ReadyList/TacUI_UIInventoryList_ItemSlotPrefab 3", "wait 10");
             Assert.Equal(2, soldier.EquipmentItems.Count);
             session.Run("click ReadyList/TacUI_UIInventoryList_ItemSlotPrefab 3", "wait 10",
-                "click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 2", "wait 10");
+                "click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 3", "wait 10");
             Assert.Single(soldier.EquipmentItems);
 
             string customize = session.Run("click CustomizeButton", "wait 5", "click ArmorColorCustomization/RightArrow", "wait 3", "click BackButton", "wait 5");

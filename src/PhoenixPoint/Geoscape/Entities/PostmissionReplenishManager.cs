@@ -250,10 +250,10 @@ namespace PhoenixPoint.Geoscape.Entities
                 else 
                 {
                     global::UnityEngine.Debug.Log(string.Format("REPLENISHMENT: cannot restore {0} to {1} by any means!", item, debugRemoveLater.DisplayName));
-                    // Drops the entry from the preferred loadout when the faction can manufacture
-                    // the item, so it is not listed as missing later; the item stays preferred
-                    // only if it cannot be made.
-                    if (item.ItemDef.CanManufacture(faction) == global::PhoenixPoint.Common.Entities.Items.ItemManufacturing.ManufactureFailureReason.None)
+                    // Drops the entry from the preferred loadout when the faction cannot
+                    // manufacture the item; one it can make stays preferred, so it is listed as
+                    // missing and the replenish screen offers it.
+                    if (item.ItemDef.CanManufacture(faction) != global::PhoenixPoint.Common.Entities.Items.ItemManufacturing.ManufactureFailureReason.None)
                     {
                         preferredItems.RemoveAt(i);
                         // Steps back so the element shifted into slot i is not skipped.

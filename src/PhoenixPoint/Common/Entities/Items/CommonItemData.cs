@@ -144,7 +144,7 @@ namespace PhoenixPoint.Common.Entities.Items
 					Ammo.ReloadCharges(delta, canCreateMagazines);
 				}
 			}
-			else if (_itemDef.DestroyAtZeroCharges)
+			else if (_itemDef.DestroyAtZeroCharges && _count > 1)
 			{
 				SetStack(_count, TotalCharges + delta);
 			}

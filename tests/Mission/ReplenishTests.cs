@@ -1,0 +1,46 @@
+using System.Linq;
+using Base.Core;
+using PhoenixPoint.Common.Core;
+using PhoenixPoint.Geoscape.Entities;
+using PhoenixPoint.Geoscape.Levels;
+using PhoenixPoint.Geoscape.Levels.Factions;
+using Tests.Common;
+using Xunit;
+
+namespace Tests.Mission
+{
+    [Collection("EngineLoop")]
+    public class ReplenishTests
+    {
+        private static GeoPhoenixFaction Phoenix => GameUtl.CurrentLevel().GetComponent<GeoLevelController>().PhoenixFaction;
+
+        [Fact]
+        public void ASoldierBackWithoutTheMagazineHeReloadedFromIsShownOnTheReplenishScreenAndItsRefillIsPaidAndEquipped()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            // The stored rifles' magazine is scrapped from the equip screen, so the storage holds no spare.
+            session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
+                "click GameModeButton(Clone)", "wait 5", "click GameOptionToggle", "click StartButton", "wait 90",
+                "click Button", "wait 5", "click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 2", "wait 10",
+                "click ScrapItemArea", "wait 10", "click ScrapButton", "wait 10", "click CloseButton", "wait 5",
+                "click Site_Exploration", "create_mission scavenging", "launch_mission", "wait 160");
+            // Soldier_1 shoots and reloads from his backpack; the second soldier kills the crabman.
+            string back = session.Run("key f", "wait 10", "click ConfirmationAbilityButton", "wait 200", "key escape", "wait 5", "key r", "wait 20",
+                "click NextSoldierButton", "wait 5", "key f", "wait 10", "click ConfirmationAbilityButton", "wait 200",
+                "click ContinueButton", "wait 200", "click ContinueButton", "wait 30");
+            GeoCharacter soldier = Phoenix.Vehicles.First().Characters.First(c => c.InventoryItems.Count == 0);
+
+            Assert.Contains("Geoscape UI State: Replenish", back);
+            string screen = session.Run("screen");
+            Assert.Contains($"ReplenishSoldierHeader(Clone) \"2\" \"{soldier.DisplayName}\"", screen);
+            float materials = Phoenix.Wallet[ResourceType.Materials].Value;
+
+            string replenished = session.Run("click ReplenishAllButton", "wait 5", "click OkButton", "wait 5");
+            Assert.Equal(materials - 10f, Phoenix.Wallet[ResourceType.Materials].Value);
+            Assert.Equal("AssaultRifle_AmmoClip_ItemDef", soldier.InventoryItems.Single().ItemDef.name);
+            Assert.Contains("Geoscape UI Exit State: Replenish", replenished);
+            Assert.DoesNotContain("NullReferenceException", back + screen + replenished);
+        }
+    }
+}
