@@ -57,7 +57,10 @@ namespace Tests.Common
             return _output.ToString().Substring(from);
         }
 
-        private static readonly Lazy<int> ReceiversPort = new Lazy<int>(() =>
+        private static readonly Lazy<int> ReceiversPort = new Lazy<int>(StartReceivers);
+
+        /// <summary>Starts the receivers (stubs/Receivers) on a free port of this machine; returns the port.</summary>
+        internal static int StartReceivers()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -66,7 +69,7 @@ namespace Tests.Common
             new Thread(() => Receivers.Program.Main(new[] { port.ToString() })) { IsBackground = true }.Start();
             Thread.Sleep(200);
             return port;
-        });
+        }
 
         /// <summary>
         /// Points the game's telemetry and issue tracker at the receivers on this machine, as the player's

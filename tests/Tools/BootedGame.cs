@@ -111,14 +111,8 @@ namespace Tests.Tools
         /// </summary>
         public static int StartReceivers(StringBuilder printed)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint) probe.LocalEndpoint).Port;
-            probe.Stop();
             System.Console.SetOut(TextWriter.Synchronized(new StringWriter(printed)));
-            new Thread(() => Receivers.Program.Main(new[] { port.ToString() })) { IsBackground = true }.Start();
-            Thread.Sleep(200);
-            return port;
+            return Tests.Common.PlayerSession.StartReceivers();
         }
 
         public void Dispose()
