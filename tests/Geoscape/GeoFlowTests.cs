@@ -74,7 +74,7 @@ namespace Tests.Geoscape
             Assert.DoesNotContain("\"GAME PAUSED\"", session.Run("click PauseTimeButton", "wait 3", "screen"));
 
             string diplomacy = session.Run("diplomacy_set nj px 30", "click DiplomacyButton", "wait 5", "screen");
-            Assert.Contains("\"Diplomacy state neutral 30%\"", diplomacy);
+            Assert.Contains("\"Neutral 30%\"", diplomacy);
 
             string scrap = session.Run("click GeoscapeButton", "wait 5", "give_item PX_MedKit", "click ManufacturingButton", "wait 5",
                 "click ScrapModeButton", "wait 5", "click AddToQueueButton", "wait 10", "click ScrapAllButton", "wait 5",
