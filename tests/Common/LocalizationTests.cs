@@ -37,5 +37,27 @@ namespace Tests.Common
                 session.Run("set_language English");
             }
         }
+
+        [Fact]
+        public void TheLanguageChosenIsKeptAtTheNextStart()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.Run("set_language German");
+
+            session.Start();
+            Assert.Contains("curr language: German", session.Run("languages"));
+            Assert.Contains("Button AcceptButton \"AKZEPTIEREN\"", session.Run("screen"));
+        }
+
+        [Fact]
+        public void TheEquipmentScreenShowsItsStorageInPlainEnglishWithItsCounts()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            string equip = session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10", "click GameModeButton(Clone)", "wait 5",
+                "click GameOptionToggle", "click StartButton", "wait 90", "click Button", "wait 5", "screen");
+            Assert.Matches("SoldierEquip\n  .*\"Storage \\d+/50\" \"Stores\"", equip);
+        }
     }
 }

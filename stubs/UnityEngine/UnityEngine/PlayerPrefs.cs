@@ -49,5 +49,7 @@ namespace UnityEngine
         public static void SetInt(string key, int value) => Set(key, "i:" + value.ToString(CultureInfo.InvariantCulture));
 
         public static string GetString(string key, string defaultValue) => Get(key, "s:") ?? defaultValue;
+
+        public static void SetString(string key, string value) => Set(key, "s:" + value);
     }
 }

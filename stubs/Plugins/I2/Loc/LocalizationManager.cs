@@ -1,7 +1,7 @@
 // Stand-in of I2 Localization's manager: terms are looked up in the language sources that are
 // registered in Sources, in the current language, and parameters written {[NAME]} are filled in.
 // At start it registers the game's language source: every CSV file under Resources/Languages,
-// merged into one source.
+// merged into one source. The language chosen is kept in PlayerPrefs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,7 +14,7 @@ namespace I2.Loc
 	{
 		private static readonly Regex ParameterPattern = new Regex(@"\{\[(.*?)\]\}");
 
-		private static string _currentLanguage;
+		private const string LanguagePref = "Language";
 
 		public static readonly List<LanguageSourceData> Sources = new List<LanguageSourceData>();
 
@@ -38,16 +38,21 @@ namespace I2.Loc
 		public static event Action OnLocalizeEvent;
 
 		/// <summary>
-		/// Until it is set, the first language of the sources.
+		/// Kept in PlayerPrefs, so that the next start has it; until one is set, the first
+		/// language of the sources.
 		/// </summary>
 		public static string CurrentLanguage
 		{
-			get => _currentLanguage ?? GetAllLanguages().FirstOrDefault();
+			get
+			{
+				string language = PlayerPrefs.GetString(LanguagePref, null);
+				return string.IsNullOrEmpty(language) ? GetAllLanguages().FirstOrDefault() : language;
+			}
 			set
 			{
-				if (_currentLanguage == value)
+				if (PlayerPrefs.GetString(LanguagePref, null) == value)
 					return;
-				_currentLanguage = value;
+				PlayerPrefs.SetString(LanguagePref, value);
 				OnLocalizeEvent?.Invoke();
 			}
 		}
