@@ -63,6 +63,17 @@ namespace Tests.Home
         }
 
         [Fact]
+        public void TheIntroLeftAloneEndsAtItsClipsLengthAndGivesWayToTheLicence()
+        {
+            using var session = new PlayerSession();
+            session.Start(skipIntro: false);
+            // The intro's clip (Data/Assets) is 5 s long: 150 frames from its start, a few frames into the launch.
+            string ended = session.Run("wait 140", "screen");
+            Assert.Contains("HomeScreen UI State: LicenseAgreement", ended);
+            Assert.Contains("Button AcceptButton", ended);
+        }
+
+        [Fact]
         public void TheHardestDifficultyIsNamedDescribedAndStartsTheGameWithItsResources()
         {
             using var session = new PlayerSession();

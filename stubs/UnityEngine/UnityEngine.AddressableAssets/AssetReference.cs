@@ -1,6 +1,6 @@
 // Stand-in of the engine maker's UnityEngine.AddressableAssets AssetReference and its typed kinds: a reference by GUID
 // to an asset. There is no art: a clip, texture or sound (an engine asset that is no object, component or def)
-// loads on the next frame as a blank placeholder named by its key; a key that names a prefab of the player's data
+// loads on the next frame as the asset of that name in Data/Assets (a clip's length), else a blank placeholder named by its key; a key that names a prefab of the player's data
 // (Data/Prefabs) loads at once with that prefab; any other load completes at once, failed.
 using System;
 using UnityEngine.ResourceManagement.AsyncOperations;
@@ -43,8 +43,7 @@ namespace UnityEngine.AddressableAssets
             {
                 return new AsyncOperationHandle<TObject>(() =>
                 {
-                    _asset = _asset ?? (Object)Activator.CreateInstance(type);
-                    _asset.name = m_AssetGUID;
+                    _asset = _asset ?? GameData.Placeholder(type, m_AssetGUID);
                     return (TObject)(object)_asset;
                 });
             }

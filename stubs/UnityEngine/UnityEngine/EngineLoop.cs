@@ -1,6 +1,6 @@
 // Stand-in of the Unity engine's player loop: whatever plays the engine player's part (a host program,
 // a test) calls RunFrame once a frame. A frame advances Time, finishes pending scene loads, then runs
-// Start, FixedUpdate, Update, Invoke, coroutines, the animators, LateUpdate, OnGUI and end-of-frame coroutines in
+// Start, FixedUpdate, Update, Invoke, coroutines, the animators, the video players, LateUpdate, OnGUI and end-of-frame coroutines in
 // DefaultExecutionOrder order, and last destroys the objects that Object.Destroy scheduled.
 using System;
 using System.Collections;
@@ -70,6 +70,7 @@ namespace UnityEngine
             RunInvocations();
             StepCoroutines(Phase.Update);
             Animator.UpdateAll(Time.deltaTime);
+            Video.VideoPlayer.UpdateAll(Time.deltaTime);
             SendToAll("LateUpdate");
             GUI.RunPass(() => SendToAll("OnGUI"));
             StepCoroutines(Phase.EndOfFrame);

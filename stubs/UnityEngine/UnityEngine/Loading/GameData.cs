@@ -1,7 +1,7 @@
 // Stand-in of the Unity engine's asset database in a player: the game's data, read from
 // Application.dataPath in the form that Data/README.md lays out. The first time something asks
 // (a scene load, Resources), every def of Data/Defs and Data/Resources and every prefab of
-// Data/Prefabs and Data/Resources is read in one pass, so that names resolve across files; defs
+// Data/Prefabs and Data/Resources, and every engine asset of Data/Assets, is read in one pass, so that names resolve across files; defs
 // then get Awake and OnEnable, and prefabs stay dormant assets that Instantiate copies. A name that
 // resolves to nothing or a def name given twice is logged with its file and key, and the rest loads.
 using System;
@@ -108,6 +108,14 @@ namespace UnityEngine
                 else
                 {
                     AddDefs(file, json, path);
+                }
+            }
+
+            foreach ((string file, JsonElement json) in JsonFiles(Path.Combine(dataPath, "Assets")))
+            {
+                foreach (JsonElement asset in json.EnumerateArray())
+                {
+                    InlineAsset(asset, typeof(Object), new DataContext { File = file }, string.Empty);
                 }
             }
 
@@ -558,8 +566,8 @@ namespace UnityEngine
             return asset;
         }
 
-        /// <summary>A blank engine asset (sprite, texture, material, clip, font, mesh...) of that name, one a name.</summary>
-        private static Object Placeholder(Type type, string name)
+        /// <summary>A blank engine asset (sprite, texture, material, clip, font, mesh...) of that name, one a name (with the fields Data/Assets gives it).</summary>
+        internal static Object Placeholder(Type type, string name)
         {
             if (Placeholders.TryGetValue((type, name), out Object asset))
             {
