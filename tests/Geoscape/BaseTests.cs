@@ -23,9 +23,11 @@ namespace Tests.Geoscape
             Assert.Contains("\"Training Facility\"", layout);
             Assert.Contains("\"Vehicle Bay\"", layout);
             Assert.Contains("\"Power\" \"13/15\"", layout);
+            Assert.Contains("\"ROCK\"", layout);
             string slot = Regex.Match(layout, @"(Slot_\d_\d) ""BUILD""").Groups[1].Value;
 
-            string building = session.Run($"click {slot}", "point BuildFacility1", "screen", "click BuildFacility1", "screen");
+            string building = session.Run($"click {slot}", "point BuildFacility2", "screen", "point BuildFacility1", "screen", "click BuildFacility1", "screen");
+            Assert.Contains("\" \"Room for fifty items and sixteen soldiers at the base.\"", building);
             Assert.Contains($"{slot} \"BUILD\" \"Living Quarters\" \"Room for eight more soldiers at the base.\" \"1\" \"2\" \"120\"", building);
             Assert.Contains($"{slot} \"Living Quarters\" \"UNDER CONSTRUCTION\" \"2d\"", building);
 

@@ -43,6 +43,19 @@ namespace Tests.Geoscape
         }
 
         [Fact]
+        public void TheLastResearchsModalOffersNoNewResearchAndItsContinueButtonClosesIt()
+        {
+            using PlayerSession session = NewGameWithoutTutorial();
+            string modal = session.Run("research complete px PX_AlienCommand", "wait 3", "screen");
+            Assert.Contains("Button CloseButton \"Continue\"", modal);
+            Assert.DoesNotContain("NewResearchesButton", modal);
+
+            string closed = session.Run("click CloseButton", "wait 3", "screen");
+            Assert.DoesNotContain("CloseButton", closed);
+            Assert.EndsWith("Geoscape UI State: VehicleSelected", closed.Split("Screen:")[0].TrimEnd());
+        }
+
+        [Fact]
         public void LosingTheLastBaseShowsGameOverAndReturnsToTheMainMenu()
         {
             using PlayerSession session = NewGameWithoutTutorial();
@@ -63,10 +76,11 @@ namespace Tests.Geoscape
             Assert.DoesNotContain("Button ResumeButton", session.Run("key escape", "wait 3", "screen"));
 
             string output = session.Run("save_game first", "wait 30", "save_game second", "wait 30",
-                "key escape", "wait 3", "click SaveButton", "wait 3", "click SaveButton", "wait 3", "click Yes", "wait 30",
+                "key escape", "wait 3", "click SaveButton", "wait 3", "click SaveButton", "wait 3", "screen", "click Yes", "wait 30",
                 "click CloseButton", "wait 3", "click LoadButton", "wait 3", "click DeleteButton", "wait 3", "click Yes", "wait 10",
                 "click LoadButton", "wait 3", "click Yes", "wait 90",
                 "key f5", "wait 30", "key f9", "wait 90");
+            Assert.Contains("DialogBox\n  \"Overwrite this save?\"\n  Button Yes \"Yes\"\n  Button No \"No\"", output.Replace("\r", ""));
             Assert.Contains("WriteSavegame called for second_1", output);
             Assert.Contains("DeleteSavegame called for second_1", output);
             Assert.Contains("Loading game... first", output);

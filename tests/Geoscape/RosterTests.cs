@@ -73,6 +73,7 @@ namespace Tests.Geoscape
                 "click NewResearchesButton", "wait 5", "click GeoscapeButton", "wait 5", "click Button", "wait 5",
                 "click AliensTab", "wait 10", "screen");
             Assert.Contains("GeoRosterAlienContainmentItem GeoRosterItem 0 \"1\" \"Crabman\"", containment);
+            Assert.Contains("\"Alien containment (1/4)\"", containment);
             Assert.Single(Phoenix.CapturedUnits);
 
             string killed = session.Run("click KillAlienButton", "wait 10");
