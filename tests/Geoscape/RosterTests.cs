@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Base.Core;
+using PhoenixPoint.Common.Entities.GameTagsTypes;
 using PhoenixPoint.Geoscape.Entities;
 using PhoenixPoint.Geoscape.Levels;
 using PhoenixPoint.Geoscape.Levels.Factions;
@@ -43,7 +44,7 @@ namespace Tests.Geoscape
         }
 
         [Fact]
-        public void ACrewSlotOpensEquipWhereAStoredRifleGoesToTheSoldierAndBackAndCustomizationRecolours()
+        public void ACrewSlotOpensEquipWhereAStoredRifleGoesToTheSoldierAndBackAndCustomizationChangesTheFaceAndColour()
         {
             using var session = new PlayerSession();
             session.Start();
@@ -57,10 +58,44 @@ namespace Tests.Geoscape
                 "click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 3", "wait 10");
             Assert.Single(soldier.EquipmentItems);
 
-            string customize = session.Run("click CustomizeButton", "wait 5", "click ArmorColorCustomization/RightArrow", "wait 3", "click BackButton", "wait 5");
+            FaceTagDef face = soldier.Identity.FaceTag;
+            string customize = session.Run("click CustomizeButton", "wait 5", "click HeadCustomization/RightArrow", "click ArmorColorCustomization/RightArrow", "wait 3",
+                "click BackButton", "wait 5");
+            Assert.NotNull(soldier.Identity.FaceTag);
+            Assert.NotEqual(face, soldier.Identity.FaceTag);
+            Assert.DoesNotContain("negative index", customize);
             Assert.Equal("Blue_CustomizationColorTagDef", soldier.Identity.PrimaryColorTag.name);
             Assert.Contains("Geoscape UI State: VehicleSelected", customize);
             Assert.Equal(2, Phoenix.ItemStorage.Items[soldier.EquipmentItems.First().ItemDef].CommonItemData.Count);
+        }
+
+        [Fact]
+        public void AnArmourSlotOfTheEquipmentRefusesAMagazine()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.Run(NewGame);
+            GeoCharacter soldier = Phoenix.Vehicles.First().Characters.First();
+
+            // The stored magazine is dropped on the helmet's slot.
+            string equip = session.Run("click Button", "wait 5", "click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 2", "wait 10",
+                "click ArmorList/TacUI_UIInventoryList_ItemSlotPrefab 2", "wait 10");
+            Assert.Equal(3, soldier.ArmourItems.Count());
+            Assert.Contains(soldier.ArmourItems, i => i.ItemDef.name == "Soldier_Head_ItemDef");
+            Assert.DoesNotContain("Could not attach addon", equip);
+        }
+
+        [Fact]
+        public void ScrappingTheStoredMagazineKeepsTheStoredRiflesAndHidesItsCount()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.Run(NewGame);
+
+            string scrapped = session.Run("click Button", "wait 5", "click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 2", "wait 10",
+                "click ScrapItemArea", "click ScrapButton", "wait 3", "screen");
+            Assert.Equal(new[] { "AssaultRifle_WeaponDef x2" }, Phoenix.ItemStorage.Items.Values.Select(i => $"{i.ItemDef.name} x{i.CommonItemData.Count}"));
+            Assert.DoesNotContain("TacUI_UIInventoryList_ItemSlotPrefab 2 \"0\"", scrapped);
         }
 
         [Fact]
