@@ -70,29 +70,21 @@ namespace Tests.Geoscape
         }
 
         [Fact]
-        public void AnArmourSlotOfTheEquipmentRefusesAMagazine()
+        public void AnArmourSlotRefusesTheStoredMagazineAndItsScrapLeavesTheStoredRiflesWithNoCountOnItsSlot()
         {
             using var session = new PlayerSession();
             session.Start();
             session.Run(NewGame);
             GeoCharacter soldier = Phoenix.Vehicles.First().Characters.First();
 
-            // The stored magazine is dropped on the helmet's slot.
+            // The stored magazine is dropped on the helmet's slot, then scrapped.
             string equip = session.Run("click Button", "wait 5", "click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 2", "wait 10",
                 "click ArmorList/TacUI_UIInventoryList_ItemSlotPrefab 2", "wait 10");
             Assert.Equal(3, soldier.ArmourItems.Count());
             Assert.Contains(soldier.ArmourItems, i => i.ItemDef.name == "Soldier_Head_ItemDef");
             Assert.DoesNotContain("Could not attach addon", equip);
-        }
 
-        [Fact]
-        public void ScrappingTheStoredMagazineKeepsTheStoredRiflesAndHidesItsCount()
-        {
-            using var session = new PlayerSession();
-            session.Start();
-            session.Run(NewGame);
-
-            string scrapped = session.Run("click Button", "wait 5", "click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 2", "wait 10",
+            string scrapped = session.Run("click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 2", "wait 10",
                 "click ScrapItemArea", "click ScrapButton", "wait 3", "screen");
             Assert.Equal(new[] { "AssaultRifle_WeaponDef x2" }, Phoenix.ItemStorage.Items.Values.Select(i => $"{i.ItemDef.name} x{i.CommonItemData.Count}"));
             Assert.DoesNotContain("TacUI_UIInventoryList_ItemSlotPrefab 2 \"0\"", scrapped);
