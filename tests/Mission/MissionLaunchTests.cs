@@ -31,5 +31,18 @@ namespace Tests.Mission
             Assert.Null(site.ActiveMission);
             Assert.Equal(2, level.PhoenixFaction.Vehicles.First().Characters.Count(c => c.IsAlive));
         }
+
+        [Fact]
+        public void ALostMissionsOutcomeSaysItBroughtNoResourcesAndNoItems()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            string outcome = session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
+                "click GameModeButton(Clone)", "wait 5", "click StartButton", "wait 90",
+                "click Site_Exploration", "create_mission scavenging", "launch_mission", "wait 100", "lose", "wait 30",
+                "click ContinueButton", "wait 200", "screen");
+            Assert.Contains("Geoscape UI State: UIStateGeoModal GeoScavengeOutcome", outcome);
+            Assert.Contains("\"No resources\" \"No items\"", outcome);
+        }
     }
 }

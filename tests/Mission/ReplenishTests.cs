@@ -1,11 +1,15 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using Base.Core;
 using PhoenixPoint.Common.Core;
+using PhoenixPoint.Common.Entities.Items;
 using PhoenixPoint.Geoscape.Entities;
 using PhoenixPoint.Geoscape.Levels;
 using PhoenixPoint.Geoscape.Levels.Factions;
+using PhoenixPoint.Geoscape.View.ViewControllers.Manufacturing;
 using Tests.Common;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Tests.Mission
 {
@@ -41,6 +45,32 @@ namespace Tests.Mission
             Assert.Equal("AssaultRifle_AmmoClip_ItemDef", soldier.InventoryItems.Single().ItemDef.name);
             Assert.Contains("Geoscape UI Exit State: Replenish", replenished);
             Assert.DoesNotContain("NullReferenceException", back + screen + replenished);
+        }
+
+        [Fact]
+        public void AMagazineThatPhoenixCannotAffordStaysPreferredAndIsShownGreyedOnTheReplenishScreen()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            // Legend starts with 150 materials and no storage; the training facility takes them all, and an ambush has no crate.
+            string layout = session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
+                "click GameModeButton(Clone)", "wait 5", "click Difficulty4", "click GameOptionToggle", "click StartButton", "wait 90",
+                "click PhoenixBasesButton", "wait 5", "screen");
+            string slot = Regex.Match(layout, @"(Slot_\d_\d) ""BUILD""").Groups[1].Value;
+            session.Run($"click {slot}", "click BuildFacility3", "key escape", "wait 5");
+            Assert.Equal(0f, Phoenix.Wallet[ResourceType.Materials].Value);
+
+            string back = session.Run("click Site_Exploration", "create_mission ambush", "launch_mission", "wait 160",
+                "key f", "wait 10", "click ConfirmationAbilityButton", "wait 200", "key escape", "wait 5", "key r", "wait 20", "win", "wait 30",
+                "click ContinueButton", "wait 200", "click ContinueButton", "wait 30", "screen");
+            Assert.Contains("Geoscape UI State: Replenish", back);
+            Assert.DoesNotContain("preferred loadout", back);
+            Assert.DoesNotContain("does not have valid ResourceCratesDeployInfos", back);
+            Assert.Contains("GeoManufacturingItemListPrefab(Clone) \"Assault rifle magazine\" \"2\" \"10\"", back);
+            GeoManufactureItem row = Object.FindObjectsOfType<GeoManufactureItem>().Single();
+            Assert.Equal("AssaultRifle_AmmoClip_ItemDef", row.ItemDef.name);
+            Assert.Equal(ItemManufacturing.ManufactureFailureReason.NotEnoughResources, row.ManufactureState);
+            Assert.True(row.DisabledItemIcon.enabled);
         }
     }
 }

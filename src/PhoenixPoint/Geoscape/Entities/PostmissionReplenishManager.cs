@@ -251,9 +251,9 @@ namespace PhoenixPoint.Geoscape.Entities
                 {
                     global::UnityEngine.Debug.Log(string.Format("REPLENISHMENT: cannot restore {0} to {1} by any means!", item, debugRemoveLater.DisplayName));
                     // Drops the entry from the preferred loadout when the faction cannot
-                    // manufacture the item; one it can make stays preferred, so it is listed as
-                    // missing and the replenish screen offers it.
-                    if (item.ItemDef.CanManufacture(faction) != global::PhoenixPoint.Common.Entities.Items.ItemManufacturing.ManufactureFailureReason.None)
+                    // manufacture the item; one it can make, or only cannot afford now, stays
+                    // preferred, so it is listed as missing and the replenish screen offers it.
+                    if (item.ItemDef.CanManufacture(faction) is not (global::PhoenixPoint.Common.Entities.Items.ItemManufacturing.ManufactureFailureReason.None or global::PhoenixPoint.Common.Entities.Items.ItemManufacturing.ManufactureFailureReason.NotEnoughResources))
                     {
                         preferredItems.RemoveAt(i);
                         // Steps back so the element shifted into slot i is not skipped.
