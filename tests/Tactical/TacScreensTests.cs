@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Text.RegularExpressions;
 using Base.Core;
+using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Levels;
 using Tests.Common;
@@ -68,7 +69,7 @@ namespace Tests.Tactical
         }
 
         [Fact]
-        public void TheEndTurnKeyPutsTheSoldierOnStandBy()
+        public void TheEndTurnKeyPutsTheSoldierOnStandByUntilHisNextTurn()
         {
             using var session = new PlayerSession();
             session.Start("TacticalFlat");
@@ -77,6 +78,11 @@ namespace Tests.Tactical
 
             string output = session.Run("click ConfirmationAbilityButton", "wait 30");
             Assert.Contains("StandBy_StatusDef applied to Soldier_1", output);
+
+            string nextTurn = session.Run("key backspace", "wait 250");
+            Assert.Contains("Changing turn to \"Phoenix\" | Turn 2", nextTurn);
+            Assert.Contains("StandBy_StatusDef unapplied from Soldier_1", nextTurn);
+            Assert.False(Soldier("Soldier_1").IsOnStandBy);
         }
 
         [Fact]
@@ -86,9 +92,26 @@ namespace Tests.Tactical
             session.Start("TacticalFlat");
             string fromPortrait = session.Run("wait 60", "click SoldierPortrait/SelectedSoldierSlot", "wait 10", "screen");
             Assert.Equal("UIStateCharacterStatus", LastState(fromPortrait));
-            Assert.Contains("\"120/120", fromPortrait);
+            // Willpower's maximum is the soldier's full willpower, not the infinite one of a bare stat.
+            Assert.Contains("\"120/120\" \"8/8\" \"14/14\"", fromPortrait);
 
             Assert.Equal("UIStateCharacterStatus", LastState(session.Run("key escape", "wait 10", "key i", "wait 10")));
+        }
+
+        [Fact]
+        public void ABattleFromTheGeoscapeShowsItsObjectiveAndTheHeadsLossLowersTheSoldiersStats()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            string battle = session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
+                "click GameModeButton(Clone)", "wait 5", "click StartButton", "wait 90",
+                "click Site_Exploration", "create_mission scavenging", "launch_mission", "wait 100", "screen");
+            Assert.Contains("Objectives\n  \"Eliminate all enemy units.\"", battle);
+
+            string headLost = session.Run("point Soldier_1", "damage Head 45", "wait 5");
+            Assert.DoesNotContain("Cannot unapply stat modification", headLost);
+            CharacterStats stats = Soldier("Soldier_1").CharacterStats;
+            Assert.Equal((9f, 4f, 0f), (stats.Endurance.Value.EndValue, stats.Willpower.Value.EndValue, stats.Perception.Value.EndValue));
         }
 
         [Fact]

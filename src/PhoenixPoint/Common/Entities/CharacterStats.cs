@@ -80,37 +80,29 @@ namespace PhoenixPoint.Common.Entities
 		}
 
 		/// <summary>
-		/// Geoscape setup: the stats are rebuilt from the body parts, the bonus attributes of
-		/// the character's progression and the passive modifiers.
+		/// Geoscape setup: the stats are rebuilt from the bonus attributes of the character's
+		/// progression (the base values), and the modifications of the body parts and the passive
+		/// modifiers. The body parts' modifications are those that the tactical body parts add and
+		/// take back when one is lost, so the deployed stats carry them.
 		/// </summary>
 		public void InitStats(ComponentSetDef template, List<BodyPartAspectDef> bodyParts, IEnumerable<PassiveModifierAbilityDef> passiveModifiers, BaseCharacterStats? bonusStats)
 		{
 			foreach (BaseStat stat in this.GetStats(_statsRepo))
 			{
 				stat.Modifications.Clear();
-				stat.Value.BaseValue = 0f;
+				stat.Value = default;
 			}
 
-			BaseCharacterStats bonus = bonusStats ?? default;
-			float endurance = bonus.Endurance + bodyParts.Sum(b => b.Endurance);
-			float willpower = bonus.Willpower + bodyParts.Sum(b => b.WillPower);
-			float speed = bonus.Speed + bodyParts.Sum(b => b.Speed);
-			Perception.Value.BaseValue = bodyParts.Sum(b => b.Perception);
-			Stealth.Value.BaseValue = bodyParts.Sum(b => b.Stealth);
-			Accuracy.Value.BaseValue = bodyParts.Sum(b => b.Accuracy);
-
-			foreach (StatModification modification in passiveModifiers.SelectMany(a => a.StatModifications.Select(m => m.GetStatModification(a))))
+			IEnumerable<StatModification> bodyPartModifications = bodyParts.SelectMany(b => b.GetNonZeroBaseModifications().Concat(b.StatModifications.Select(m => m.GetStatModification(b))));
+			foreach (StatModification modification in bodyPartModifications.Concat(passiveModifiers.SelectMany(a => a.StatModifications.Select(m => m.GetStatModification(a)))))
 			{
 				_statsRepo.GetStat(modification.StatName, _owner)?.AddStatModification(modification);
 			}
 
-			SetFullAttribute(Endurance, endurance);
-			SetFullAttribute(Willpower, willpower);
-			SetFullAttribute(Speed, speed);
-			foreach (BaseStat stat in new[] { Perception, Stealth, Accuracy })
-			{
-				stat.ReapplyModifications();
-			}
+			BaseCharacterStats bonus = bonusStats ?? default;
+			SetFullAttribute(Endurance, bonus.Endurance);
+			SetFullAttribute(Willpower, bonus.Willpower);
+			SetFullAttribute(Speed, bonus.Speed);
 
 			SetCompositePointStatsBounds(template.GetComponentDef<TacticalActorDef>());
 			WillPoints.SetToMax();

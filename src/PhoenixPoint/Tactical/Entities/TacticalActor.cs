@@ -814,9 +814,11 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		// RestartAbilities.
 		CharacterStats.ActionPoints.SetToMin();
 		CharacterStats.WillPoints.SetToMax();
-		// Endurance's maximum is the full endurance its body parts give at the start, as the
-		// squad panel and the devour effect read it (max health = Endurance.Max x multiplier).
+		// Endurance's and Willpower's maxima are the full values their body parts give at the
+		// start, as the squad panel, the status screen and the devour effect read them (max
+		// health = Endurance.Max x multiplier).
 		CharacterStats.Endurance.SetMax(CharacterStats.Endurance, false);
+		CharacterStats.Willpower.SetMax(CharacterStats.Willpower, false);
 	}
 
 	public void AddItemTagModifications(IEnumerable<EquipmentItemTagStatModification> itemTagMods, object source)
