@@ -46,6 +46,18 @@ namespace Tests.Common
             return _output.ToString();
         }
 
+        /// <summary>
+        /// Launches the battle's scene and runs 60 frames, and more until its first soldier is selected:
+        /// the battle first writes its restart save, whose work is spread over frames by real time.
+        /// Returns what it printed.
+        /// </summary>
+        public string StartBattle(string scene = "TacticalFlat")
+        {
+            const string ready = "Entering UI state UIStateCharacterSelected";
+            string printed = Start(scene) + Run("wait 60");
+            return printed.Contains(ready) ? printed : printed + RunUntil(ready);
+        }
+
         /// <summary>Gives the lines to the player as its stdin; returns what they printed.</summary>
         public string Run(params string[] lines)
         {
@@ -55,6 +67,21 @@ namespace Tests.Common
                 _host.HandleLine(line);
             }
             return _output.ToString().Substring(from);
+        }
+
+        /// <summary>
+        /// Runs frames, ten at a time, until what they print shows the text, at most the given frames:
+        /// a save, a load and the AI's turn spread their work over frames by real time, so a user
+        /// waits for them to finish. Returns what the frames printed.
+        /// </summary>
+        public string RunUntil(string text, int frames = 3000)
+        {
+            var printed = new System.Text.StringBuilder();
+            for (int frame = 0; frame < frames && !printed.ToString().Contains(text); frame += 10)
+            {
+                printed.Append(Run("wait 10"));
+            }
+            return printed.ToString();
         }
 
         private static readonly Lazy<int> ReceiversPort = new Lazy<int>(StartReceivers);

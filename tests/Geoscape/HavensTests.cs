@@ -17,11 +17,12 @@ namespace Tests.Geoscape
             using var session = new PlayerSession();
             session.Start();
             // A new game without the tutorial reveals the haven nearest to the base; the aircraft flies there.
-            session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10", "click GameModeButton(Clone)", "wait 5",
+            string arrival = session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10", "click GameModeButton(Clone)", "wait 5",
                 "click GameOptionToggle", "click StartButton", "wait 90",
-                "point Site_HavenNewJericho", "click Site_HavenNewJericho", "wait 3", "click MenuItem0", "wait 300",
-                // An arrival may raise an encounter: its first choice, then its outcome's button.
-                "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3");
+                "point Site_HavenNewJericho", "click Site_HavenNewJericho", "wait 3", "click MenuItem0", "wait 300", "screen");
+            // The stranger's event comes at an aircraft's first stop at a site: its trade, then its outcome's button.
+            Assert.Contains("\"Trade with the stranger (Materials: 50)\"", arrival);
+            session.Run("click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3");
             GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
             int soldiers = level.PhoenixFaction.Soldiers.Count();
             float supplies = level.PhoenixFaction.Wallet[ResourceType.Supplies].Value;
@@ -52,9 +53,10 @@ namespace Tests.Geoscape
             Assert.Contains("Geoscape UI State: GeoAssetDeployment", aircraft);
             Assert.Contains("A new aircraft is ready", aircraft);
 
-            // The new aircraft's arrival at the base may raise an encounter; then time runs again.
-            string vehicle = session.Run("click DeployInBaseButton", "wait 3", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3",
+            // The new aircraft is the first to stop at a site, at the base: the stranger's event comes; then time runs again.
+            string vehicle = session.Run("click DeployInBaseButton", "wait 3", "screen", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3",
                 "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3", "click PauseTimeButton", "wait 1500", "screen");
+            Assert.Contains("\"Trade with the stranger (Materials: 50)\"", vehicle);
             Assert.Contains("A new ground vehicle is ready", vehicle);
             session.Run("click DeployInBaseButton", "wait 3");
 

@@ -22,9 +22,10 @@ namespace Tests.Mission
             Assert.Contains("\"Pandorans\"", brief);
             Assert.Contains("Button CancelButton", brief);
 
-            // The site's first visit may also have drawn an encounter, queued behind the brief: it is answered and closed.
-            string deployment = session.Run("click ConfirmButton", "wait 10",
+            // The aircraft's first stop at a site also raised the stranger's event, queued behind the brief: it is answered and closed.
+            string deployment = session.Run("click ConfirmButton", "wait 10", "screen",
                 "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 5", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 5", "screen");
+            Assert.Contains("\"Trade with the stranger (Materials: 50)\"", deployment);
             Assert.Contains("Geoscape UI State: GeoRosterDeployment", deployment);
             Assert.Contains("\"Squad: 2/8\"", deployment);
 

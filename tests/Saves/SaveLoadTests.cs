@@ -13,13 +13,15 @@ namespace Tests.Saves
             session.Start();
             session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
                 "click GameModeButton(Clone)", "wait 5", "click StartButton", "wait 90",
-                "research complete px AlienBiology", "save_game first", "wait 30");
+                "research complete px AlienBiology", "save_game first");
+            // A save and a load spread their work over frames by real time: the user waits for them to end.
+            session.RunUntil("Accessing first.zsav in mode Write: completed successfully!");
 
             string changed = session.Run("research complete px AlienWeapons", "wait 3", "list_games", "wait 5", "research_stats");
             Assert.Contains(" first v.1", changed);
             Assert.Contains("PX_AlienWeapons_ResearchDef - State: Completed", changed);
 
-            string loaded = session.Run("load_game first", "wait 90", "research_stats");
+            string loaded = session.Run("load_game first") + session.RunUntil("Geoscape UI State: VehicleSelected") + session.Run("research_stats");
             Assert.Contains("Loading savegame first...", loaded);
             Assert.Contains("PX_AlienBiology_ResearchDef - State: Completed", loaded);
             Assert.Contains("PX_AlienWeapons_ResearchDef - State: Unlocked", loaded);

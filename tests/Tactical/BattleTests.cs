@@ -13,9 +13,9 @@ namespace Tests.Tactical
         public void ABattleStartedFromItsSceneIsWonWhenTheSoldiersKillTheAlien()
         {
             using var session = new PlayerSession();
-            session.Start("TacticalFlat");
+            session.StartBattle();
             // Two bursts of the selected soldier's rifle (3 x 25 through the head's armour of 5) kill the 80 HP alien.
-            string output = session.Run("wait 60", "key f", "wait 10", "click ConfirmationAbilityButton", "wait 200",
+            string output = session.Run("key f", "wait 10", "click ConfirmationAbilityButton", "wait 200",
                 "key f", "wait 10", "click ConfirmationAbilityButton", "wait 300");
 
             TacticalLevelController level = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>();

@@ -24,13 +24,14 @@ namespace Tests.Tactical
         public void ThePauseScreenSavesAndItsRestartLoadsTheRestartSave()
         {
             using var session = new PlayerSession();
-            session.Start("TacticalFlat");
-            string saved = session.Run("wait 60", "key escape", "wait 5", "click SaveButton", "wait 5",
-                "click NewSaveButton", "wait 5", "click Yes", "wait 60", "screen");
+            session.StartBattle();
+            string saved = session.Run("key escape", "wait 5", "click SaveButton", "wait 5", "click NewSaveButton", "wait 5", "click Yes")
+                + session.RunUntil("Accessing Flat_01_01_0001.zsav in mode Write: completed successfully!") + session.Run("wait 5", "screen");
             Assert.Contains("Accessing Flat_01_01_0001.zsav in mode Write: completed successfully!", saved);
             Assert.Contains("\"Flat_01_01_0001\"", saved);
 
-            string restarted = session.Run("click CloseButton", "wait 5", "click RestartButton", "wait 150");
+            string restarted = session.Run("click CloseButton", "wait 5", "click RestartButton")
+                + session.RunUntil("Changing turn to \"Phoenix\" | Turn 1") + session.Run("wait 5");
             Assert.Contains("SAVE OPERATION:Loading game... CurrentRestart_01_01_0001", restarted);
             Assert.Equal("UIStateCharacterSelected", LastState(restarted));
         }
@@ -39,8 +40,8 @@ namespace Tests.Tactical
         public void ATacticalCutscenePlaysItsAssSubtitlesInTurnWithTheirStylesAndEscapeSkipsIt()
         {
             using var session = new PlayerSession();
-            session.Start("TacticalFlat");
-            string playing = session.Run("wait 60", "play_tactical_cutscene placeholderasscutscene", "wait 20", "screen");
+            session.StartBattle();
+            string playing = session.Run("play_tactical_cutscene placeholderasscutscene", "wait 20", "screen");
             Assert.Contains("\"The signal came from the south.\"", playing);
             Assert.Equal("UIStateTacticalCutscene", LastState(playing));
             Assert.Contains("\"We leave at dawn.\"", session.Run("wait 60", "screen"));
@@ -54,8 +55,8 @@ namespace Tests.Tactical
         public void ReloadTakesTheBackpackMagazinePaysItsCostAndFillsTheRifle()
         {
             using var session = new PlayerSession();
-            session.Start("TacticalFlat");
-            session.Run("wait 60", "key f", "wait 10", "click ConfirmationAbilityButton", "wait 200", "key escape", "wait 5");
+            session.StartBattle();
+            session.Run("key f", "wait 10", "click ConfirmationAbilityButton", "wait 200", "key escape", "wait 5");
             TacticalActor soldier = Soldier("Soldier_1");
             Assert.Equal(27, soldier.Equipments.SelectedEquipment.CommonItemData.CurrentCharges);
             float actionPoints = soldier.CharacterStats.ActionPoints.Value.EndValue;
@@ -71,8 +72,8 @@ namespace Tests.Tactical
         public void TheEndTurnKeyPutsTheSoldierOnStandBy()
         {
             using var session = new PlayerSession();
-            session.Start("TacticalFlat");
-            string selected = session.Run("wait 60", "key x", "wait 10", "screen");
+            session.StartBattle();
+            string selected = session.Run("key x", "wait 10", "screen");
             Assert.Contains("\"Stand by\"", selected);
 
             string output = session.Run("click ConfirmationAbilityButton", "wait 30");
@@ -83,8 +84,8 @@ namespace Tests.Tactical
         public void TheSelectedSoldiersPortraitAndItsKeyOpenHisStatus()
         {
             using var session = new PlayerSession();
-            session.Start("TacticalFlat");
-            string fromPortrait = session.Run("wait 60", "click SoldierPortrait/SelectedSoldierSlot", "wait 10", "screen");
+            session.StartBattle();
+            string fromPortrait = session.Run("click SoldierPortrait/SelectedSoldierSlot", "wait 10", "screen");
             Assert.Equal("UIStateCharacterStatus", LastState(fromPortrait));
             Assert.Contains("\"120/120", fromPortrait);
 
@@ -95,8 +96,8 @@ namespace Tests.Tactical
         public void TheInventoryDropsTheMagazineAndTakesItBackIntoTheHands()
         {
             using var session = new PlayerSession();
-            session.Start("TacticalFlat");
-            string dropped = session.Run("wait 60", "key b", "wait 10",
+            session.StartBattle();
+            string dropped = session.Run("key b", "wait 10",
                 "click InventoryList/TacUI_UIInventoryList_ItemSlotPrefab 2", "wait 15",
                 "click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 2", "wait 15",
                 "click SoldierEquip/CloseButton", "wait 30");
@@ -116,8 +117,8 @@ namespace Tests.Tactical
         public void AShotIsAimedAndFiredFromTheFirstPersonViewAndTheVolleyTakesTwoPoints()
         {
             using var session = new PlayerSession();
-            session.Start("TacticalFlat");
-            Assert.Equal("UIStateFreeCam", LastState(session.Run("wait 60", "key v", "wait 20")));
+            session.StartBattle();
+            Assert.Equal("UIStateFreeCam", LastState(session.Run("key v", "wait 20")));
             string fired = session.Run("key return", "wait 200");
             Assert.Contains("Ability Shoot_AbilityDef of type ShootAbility activated by Soldier_1", fired);
             Assert.Contains("Applying damage 25 HP + 0 ARM to actor \"Crabman_3\"", fired);
