@@ -75,12 +75,14 @@ namespace Player
         public static string SceneFromArgs(string[] args) => args.FirstOrDefault(a => !a.StartsWith("-")) ?? "Boot";
 
         /// <summary>
-        /// Data/ under the root is Application.dataPath and PersistentData/ its persistentDataPath (a test's root may
-        /// be a fresh folder that links Data/). The game's log and its console go to the output; the scene is loaded
+        /// The engine starts empty, as a new process does (a test may launch again in its process). Data/ under the root
+        /// is Application.dataPath and PersistentData/ its persistentDataPath (a test's root may be a fresh folder that
+        /// links Data/). The game's log and its console go to the output; the scene is loaded
         /// and the first frames run.
         /// </summary>
         public void Start(string rootPath, string sceneName)
         {
+            EngineLoop.NewLaunch();
             Application.rootPath = rootPath;
             Debug.unityLogger.logHandler = new OutputLogHandler(_output);
             GameConsoleWindow.WriteLineCallback -= _consoleOutput;

@@ -41,6 +41,7 @@ namespace Tests.Common
         public DataRoot()
         {
             Directory.CreateSymbolicLink(Path.Combine(_root, "Data"), Path.Combine(PlayerHost.FindRootPath(), "Data"));
+            EngineLoop.NewLaunch();
             Application.rootPath = _root;
             Debug.unityLogger.logHandler = new ErrorLog(Errors);
             PlayerSession.PointAtTheReceivers();
@@ -73,8 +74,7 @@ namespace Tests.Common
 
         public void Dispose()
         {
-            foreach (GameObject go in Object.FindObjectsOfType<GameObject>().Where(go => go.transform.parent == null))
-                Object.DestroyImmediate(go);
+            EngineLoop.NewLaunch();
             Debug.unityLogger.logHandler = _previousLog;
             Application.rootPath = _previousRoot;
             Directory.Delete(_root, true);

@@ -1,13 +1,11 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using Player;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace Tests.Common
 {
@@ -83,13 +81,8 @@ namespace Tests.Common
             global::Base.Utils.Web.JiraWebApi.TrackerUri = receivers;
         }
 
-        private static void Stop()
-        {
-            foreach (GameObject go in Object.FindObjectsOfType<GameObject>().Where(go => go.transform.parent == null))
-            {
-                Object.DestroyImmediate(go);
-            }
-        }
+        // The launch's objects are destroyed and what the engine kept of it is forgotten, as when its process ends.
+        private static void Stop() => EngineLoop.NewLaunch();
 
         public void Dispose()
         {

@@ -50,6 +50,7 @@ namespace Tests.Tools
         {
             _root = Directory.CreateTempSubdirectory("tools").FullName;
             Directory.CreateSymbolicLink(Path.Combine(_root, "Data"), RepositoryData());
+            EngineLoop.NewLaunch();
             Application.rootPath = _root;
             Debug.unityLogger.logHandler = new KeptLog(Log);
             GameConsoleWindow.WriteLineCallback += Console.Add;
@@ -115,8 +116,7 @@ namespace Tests.Tools
 
         public void Dispose()
         {
-            foreach (GameObject go in Object.FindObjectsOfType<GameObject>().Where(go => go.transform.parent == null))
-                Object.DestroyImmediate(go);
+            EngineLoop.NewLaunch();
             GameConsoleWindow.WriteLineCallback -= Console.Add;
             Debug.unityLogger.logHandler = _previousLog;
             Application.rootPath = _previousRoot;

@@ -70,6 +70,8 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         internal static void Add(Action complete) => pending.Add(complete);
 
+        internal static void Clear() => pending.Clear();
+
         internal static void CompleteAll()
         {
             List<Action> completing = pending;

@@ -182,6 +182,20 @@ namespace UnityEngine.SceneManagement
             }
         }
 
+        /// <summary>Destroys the objects of every scene and of DontDestroyOnLoad, and forgets the scenes and the loads not yet done (EngineLoop.NewLaunch).</summary>
+        internal static void UnloadAll()
+        {
+            IEnumerable<SceneData> scenes = dontDestroyOnLoadScene == null ? LoadedScenes : LoadedScenes.Append(dontDestroyOnLoadScene);
+            foreach (SceneData scene in scenes.ToArray())
+            {
+                Unload(scene);
+            }
+            Pending.Clear();
+            LoadedScenes.Clear();
+            dontDestroyOnLoadScene = null;
+            activeScene = null;
+        }
+
         private static SceneData CreateScene(string name, string path) =>
             new SceneData { Handle = ++lastHandle, Name = name, Path = path, IsLoaded = true };
 

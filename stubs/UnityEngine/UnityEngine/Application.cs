@@ -51,7 +51,7 @@ namespace UnityEngine
         }
 
         /// <summary>Stand-in only: set once Quit has been called, so that the host stops running frames.</summary>
-        public static bool isQuitRequested { get; private set; }
+        public static bool isQuitRequested { get; internal set; }
 
         /// <summary>Asks the host to stop running frames.</summary>
         public static void Quit() => isQuitRequested = true;

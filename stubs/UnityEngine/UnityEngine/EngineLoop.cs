@@ -76,6 +76,27 @@ namespace UnityEngine
             DestroyScheduledObjects();
         }
 
+        /// <summary>
+        /// Stand-in only: what a new engine process starts from, for a host that launches the game again in the same
+        /// process (a test). The objects of every scene and of DontDestroyOnLoad are destroyed, as at a Single load, and
+        /// the frame loop's scripts, coroutines, invokes and destroys, the loaded data with its prefabs and defs, and the
+        /// colliders are forgotten; the next scene load reads the data again.
+        /// </summary>
+        public static void NewLaunch()
+        {
+            SceneManager.UnloadAll();
+            Behaviours.Clear();
+            behavioursSorted = true;
+            Coroutines.Clear();
+            Invocations.Clear();
+            DestroyQueue.Clear();
+            ResourceManagement.AsyncOperations.PendingOperations.Clear();
+            GameData.Forget();
+            ScriptableObject.ForgetAll();
+            lock (Collider.Live) Collider.Live.Clear();
+            Application.isQuitRequested = false;
+        }
+
         internal static long NextCreationOrder() => Interlocked.Increment(ref creationCounter);
 
         internal static void Register(MonoBehaviour behaviour)

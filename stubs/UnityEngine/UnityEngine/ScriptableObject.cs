@@ -90,6 +90,15 @@ namespace UnityEngine
             base.DestroyNow();
         }
 
+        /// <summary>Forgets every ScriptableObject made so far (EngineLoop.NewLaunch): FindObjectsOfType finds them no more.</summary>
+        internal static void ForgetAll()
+        {
+            lock (Instances)
+            {
+                Instances.Clear();
+            }
+        }
+
         /// <summary>The ScriptableObjects that are still alive (for FindObjectsOfType).</summary>
         internal static List<ScriptableObject> LiveInstances()
         {

@@ -67,14 +67,8 @@ namespace UnityEngine
             {
                 return;
             }
+            Forget();
             loadedDataPath = dataPath;
-            DefJson.Clear();
-            DefFiles.Clear();
-            DefsByName.Clear();
-            PrefabsByName.Clear();
-            ResourcePrefabs.Clear();
-            ResourceDefs.Clear();
-            Placeholders.Clear();
             try
             {
                 Assembly.Load("Assembly-CSharp");
@@ -129,6 +123,19 @@ namespace UnityEngine
             {
                 def.RunCreationMessages();
             }
+        }
+
+        /// <summary>Drops what was read, its defs, prefabs and placeholders: the next load reads the data again.</summary>
+        internal static void Forget()
+        {
+            loadedDataPath = null;
+            DefJson.Clear();
+            DefFiles.Clear();
+            DefsByName.Clear();
+            PrefabsByName.Clear();
+            ResourcePrefabs.Clear();
+            ResourceDefs.Clear();
+            Placeholders.Clear();
         }
 
         private static IEnumerable<(string, JsonElement)> JsonFiles(string folder)
