@@ -70,18 +70,18 @@ namespace Tests.Common
         }
 
         /// <summary>
-        /// Runs frames, ten at a time, until what they print shows the text, at most the given frames:
-        /// a save, a load and the AI's turn spread their work over frames by real time, so a user
-        /// waits for them to finish. Returns what the frames printed.
+        /// Gives the lines, then runs frames ten at a time, at most 3000, until what they printed shows the
+        /// text: a save, a load and the AI's turn spread their work over frames by real time, so a user
+        /// waits for them to finish. Returns what they printed.
         /// </summary>
-        public string RunUntil(string text, int frames = 3000)
+        public string RunUntil(string text, params string[] lines)
         {
-            var printed = new System.Text.StringBuilder();
-            for (int frame = 0; frame < frames && !printed.ToString().Contains(text); frame += 10)
+            string printed = Run(lines);
+            for (int frame = 0; frame < 3000 && !printed.Contains(text); frame += 10)
             {
-                printed.Append(Run("wait 10"));
+                printed += Run("wait 10");
             }
-            return printed.ToString();
+            return printed;
         }
 
         private static readonly Lazy<int> ReceiversPort = new Lazy<int>(StartReceivers);

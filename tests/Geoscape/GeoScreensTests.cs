@@ -75,11 +75,16 @@ namespace Tests.Geoscape
             Assert.Contains("Button ResumeButton", session.Run("key escape", "wait 3", "screen"));
             Assert.DoesNotContain("Button ResumeButton", session.Run("key escape", "wait 3", "screen"));
 
-            string output = session.Run("save_game first", "wait 30", "save_game second", "wait 30",
-                "key escape", "wait 3", "click SaveButton", "wait 3", "click SaveButton", "wait 3", "screen", "click Yes", "wait 30",
-                "click CloseButton", "wait 3", "click LoadButton", "wait 3", "click DeleteButton", "wait 3", "click Yes", "wait 10",
-                "click LoadButton", "wait 3", "click Yes", "wait 90",
-                "key f5", "wait 30", "key f9", "wait 90");
+            // A save and a load are spread over frames by real time: each is waited for, as a user does; a loaded
+            // geoscape takes keys once its curtain has lifted, half a second after it starts.
+            string output = session.RunUntil("Accessing first.zsav in mode Write: completed successfully!", "save_game first")
+                + session.RunUntil("Accessing second.zsav in mode Write: completed successfully!", "save_game second")
+                + session.RunUntil("Accessing second_1.zsav in mode Write: completed successfully!",
+                    "key escape", "wait 3", "click SaveButton", "wait 3", "click SaveButton", "wait 3", "screen", "click Yes")
+                + session.RunUntil("Geoscape UI State: VehicleSelected", "click CloseButton", "wait 3", "click LoadButton", "wait 3",
+                    "click DeleteButton", "wait 3", "click Yes", "wait 10", "click LoadButton", "wait 3", "click Yes")
+                + session.RunUntil("Accessing quicksave.zsav in mode Write: completed successfully!", "wait 20", "key f5")
+                + session.RunUntil("Geoscape UI State: VehicleSelected", "key f9");
             Assert.Contains("DialogBox\n  \"Overwrite this save?\"\n  Button Yes \"Yes\"\n  Button No \"No\"", output.Replace("\r", ""));
             Assert.Contains("WriteSavegame called for second_1", output);
             Assert.Contains("DeleteSavegame called for second_1", output);

@@ -115,9 +115,10 @@ namespace Tests.Geoscape
             session.Start();
             session.Run(NewGame);
             // The soldier whose shot kills the alien earns the experience of a level.
-            session.Run("click Site_Exploration", "create_mission scavenging", "launch_mission", "wait 160",
-                "key f", "wait 10", "click ConfirmationAbilityButton", "wait 200", "key f", "wait 10", "click ConfirmationAbilityButton", "wait 300",
-                "click ContinueButton", "wait 200", "click ContinueButton", "wait 10");
+            session.RunUntil("Entering UI state UIStateCharacterSelected", "click Site_Exploration", "create_mission scavenging", "launch_mission");
+            session.RunUntil("Geoscape UI State: UIStateGeoModal GeoScavengeOutcome", "key f", "wait 10", "click ConfirmationAbilityButton", "wait 200",
+                "key f", "wait 10", "click ConfirmationAbilityButton", "wait 300", "click ContinueButton");
+            session.Run("click ContinueButton", "wait 10");
             GeoCharacter[] crew = Phoenix.Vehicles.First().Characters.ToArray();
             int slot = Array.FindIndex(crew, c => c.LevelProgression.Level == 2);
             Assert.True(slot >= 0, "no soldier reached level 2");

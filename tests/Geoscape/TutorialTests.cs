@@ -35,8 +35,9 @@ namespace Tests.Geoscape
                 "screen", "click ConfirmButton", "wait 3", "screen");
             Assert.Contains("\"SCAVENGING SITE\" \"Your aircraft has reached the site", site);
             Assert.Contains("PrimaryObjectivesElementPrefab \"Complete the scavenging mission\"", site);
-            string mission = session.Run("click Site_Scavenging", "wait 1", "click Site_Scavenging", "wait 1", "click MenuItem0", "wait 300",
-                "click ConfirmButton", "wait 60");
+            // The geoscape's save before the battle is spread over frames by real time.
+            string mission = session.RunUntil("====== Run Tactical Game ======", "click Site_Scavenging", "wait 1", "click Site_Scavenging", "wait 1",
+                "click MenuItem0", "wait 300", "click ConfirmButton");
             Assert.Contains("Geoscape UI State: UIStateGeoModal GeoScavengeBrief", mission);
             Assert.Contains("====== Run Tactical Game ======", mission);
             Assert.DoesNotContain("at PhoenixPoint.", start + geoscape + phoenixBase + aircraft + site + mission);

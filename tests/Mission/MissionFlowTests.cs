@@ -32,13 +32,14 @@ namespace Tests.Mission
             GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
             float materials = level.PhoenixFaction.Wallet[ResourceType.Materials].Value;
 
-            // Two bursts of the rifle kill the crabman; the materials crate stands untouched.
-            string battle = session.Run("click DeployButton", "wait 160", "key f", "wait 10", "click ConfirmationAbilityButton", "wait 200",
-                "key f", "wait 10", "click ConfirmationAbilityButton", "wait 300");
+            // Once the battle has started (its restart save written), two bursts of the rifle kill the crabman; the materials crate stands untouched.
+            string battle = session.RunUntil("Entering UI state UIStateCharacterSelected", "click DeployButton") + session.Run("key f", "wait 10",
+                "click ConfirmationAbilityButton", "wait 200", "key f", "wait 10", "click ConfirmationAbilityButton", "wait 300");
             Assert.Contains("====== Run Tactical Game ======", battle);
             Assert.Contains("Entering UI state UIStateBattleSummary", battle);
 
-            string outcome = session.Run("click ContinueButton", "wait 200", "screen");
+            // The geoscape is loaded back from its save before it shows the outcome.
+            string outcome = session.RunUntil("Geoscape UI State: UIStateGeoModal GeoScavengeOutcome", "click ContinueButton") + session.Run("screen");
             Assert.Contains("Geoscape UI State: UIStateGeoModal GeoScavengeOutcome", outcome);
             Assert.DoesNotContain("does not have valid ResourceCratesDeployInfos", outcome);
             Assert.Contains("\"60\"", outcome);

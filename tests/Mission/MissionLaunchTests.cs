@@ -15,13 +15,13 @@ namespace Tests.Mission
         {
             using var session = new PlayerSession();
             session.Start();
-            string launched = session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
+            string launched = session.RunUntil("Entering UI state UIStateCharacterSelected", "click AcceptButton", "wait 10", "click OKButton", "wait 10",
                 "click GameModeButton(Clone)", "wait 5", "click StartButton", "wait 90",
-                "click Site_Exploration", "create_mission scavenging", "launch_mission", "wait 100", "win", "wait 30");
+                "click Site_Exploration", "create_mission scavenging", "launch_mission") + session.Run("win", "wait 30");
             Assert.Contains("====== Run Tactical Game ======", launched);
             Assert.Contains("Soldier_2: StartTurn()", launched);
 
-            string back = session.Run("click ContinueButton", "wait 200");
+            string back = session.RunUntil("Geoscape UI State: UIStateGeoModal GeoScavengeOutcome", "click ContinueButton");
             Assert.Contains("====== Run Geoscape ======", back);
             Assert.Contains("Geoscape UI State: UIStateGeoModal GeoScavengeOutcome", back);
             Assert.DoesNotContain("killed", back);
@@ -37,10 +37,10 @@ namespace Tests.Mission
         {
             using var session = new PlayerSession();
             session.Start();
-            string outcome = session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
+            session.RunUntil("Entering UI state UIStateCharacterSelected", "click AcceptButton", "wait 10", "click OKButton", "wait 10",
                 "click GameModeButton(Clone)", "wait 5", "click StartButton", "wait 90",
-                "click Site_Exploration", "create_mission scavenging", "launch_mission", "wait 100", "lose", "wait 30",
-                "click ContinueButton", "wait 200", "screen");
+                "click Site_Exploration", "create_mission scavenging", "launch_mission");
+            string outcome = session.RunUntil("Geoscape UI State: UIStateGeoModal GeoScavengeOutcome", "lose", "wait 30", "click ContinueButton") + session.Run("screen");
             Assert.Contains("Geoscape UI State: UIStateGeoModal GeoScavengeOutcome", outcome);
             Assert.Contains("\"No resources\" \"No items\"", outcome);
         }

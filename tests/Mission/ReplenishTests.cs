@@ -24,15 +24,15 @@ namespace Tests.Mission
             using var session = new PlayerSession();
             session.Start();
             // The stored rifles' magazine is scrapped from the equip screen, so the storage holds no spare.
-            session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
+            session.RunUntil("Entering UI state UIStateCharacterSelected", "click AcceptButton", "wait 10", "click OKButton", "wait 10",
                 "click GameModeButton(Clone)", "wait 5", "click GameOptionToggle", "click StartButton", "wait 90",
                 "click Button", "wait 5", "click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 2", "wait 10",
                 "click ScrapItemArea", "wait 10", "click ScrapButton", "wait 10", "click CloseButton", "wait 5",
-                "click Site_Exploration", "create_mission scavenging", "launch_mission", "wait 160");
+                "click Site_Exploration", "create_mission scavenging", "launch_mission");
             // Soldier_1 shoots and reloads from his backpack; the second soldier kills the crabman.
-            string back = session.Run("key f", "wait 10", "click ConfirmationAbilityButton", "wait 200", "key escape", "wait 5", "key r", "wait 20",
-                "click NextSoldierButton", "wait 5", "key f", "wait 10", "click ConfirmationAbilityButton", "wait 200",
-                "click ContinueButton", "wait 200", "click ContinueButton", "wait 30");
+            string back = session.RunUntil("Geoscape UI State: UIStateGeoModal GeoScavengeOutcome", "key f", "wait 10",
+                "click ConfirmationAbilityButton", "wait 200", "key escape", "wait 5", "key r", "wait 20", "click NextSoldierButton", "wait 5",
+                "key f", "wait 10", "click ConfirmationAbilityButton", "wait 200", "click ContinueButton") + session.Run("click ContinueButton", "wait 30");
             GeoCharacter soldier = Phoenix.Vehicles.First().Characters.First(c => c.InventoryItems.Count == 0);
 
             Assert.Contains("Geoscape UI State: Replenish", back);
@@ -60,9 +60,10 @@ namespace Tests.Mission
             session.Run($"click {slot}", "click BuildFacility3", "key escape", "wait 5");
             Assert.Equal(0f, Phoenix.Wallet[ResourceType.Materials].Value);
 
-            string back = session.Run("click Site_Exploration", "create_mission ambush", "launch_mission", "wait 160",
-                "key f", "wait 10", "click ConfirmationAbilityButton", "wait 200", "key escape", "wait 5", "key r", "wait 20", "win", "wait 30",
-                "click ContinueButton", "wait 200", "click ContinueButton", "wait 30", "screen");
+            string back = session.RunUntil("Entering UI state UIStateCharacterSelected", "click Site_Exploration", "create_mission ambush", "launch_mission")
+                + session.RunUntil("Geoscape UI State: UIStateGeoModal", "key f", "wait 10", "click ConfirmationAbilityButton", "wait 200",
+                    "key escape", "wait 5", "key r", "wait 20", "win", "wait 30", "click ContinueButton")
+                + session.Run("click ContinueButton", "wait 30", "screen");
             Assert.Contains("Geoscape UI State: Replenish", back);
             Assert.DoesNotContain("preferred loadout", back);
             Assert.DoesNotContain("does not have valid ResourceCratesDeployInfos", back);

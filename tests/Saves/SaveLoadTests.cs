@@ -13,9 +13,9 @@ namespace Tests.Saves
             session.Start();
             session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
                 "click GameModeButton(Clone)", "wait 5", "click StartButton", "wait 90",
-                "research complete px AlienBiology", "save_game first");
+                "research complete px AlienBiology");
             // A save and a load spread their work over frames by real time: the user waits for them to end.
-            session.RunUntil("Accessing first.zsav in mode Write: completed successfully!");
+            session.RunUntil("Accessing first.zsav in mode Write: completed successfully!", "save_game first");
 
             string changed = session.Run("research complete px AlienWeapons", "wait 3", "list_games", "wait 5", "research_stats");
             Assert.Contains(" first v.1", changed);

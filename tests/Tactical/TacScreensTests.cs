@@ -26,13 +26,13 @@ namespace Tests.Tactical
         {
             using var session = new PlayerSession();
             session.StartBattle();
-            string saved = session.Run("key escape", "wait 5", "click SaveButton", "wait 5", "click NewSaveButton", "wait 5", "click Yes")
-                + session.RunUntil("Accessing Flat_01_01_0001.zsav in mode Write: completed successfully!") + session.Run("wait 5", "screen");
+            string saved = session.RunUntil("Accessing Flat_01_01_0001.zsav in mode Write: completed successfully!",
+                "key escape", "wait 5", "click SaveButton", "wait 5", "click NewSaveButton", "wait 5", "click Yes") + session.Run("wait 5", "screen");
             Assert.Contains("Accessing Flat_01_01_0001.zsav in mode Write: completed successfully!", saved);
             Assert.Contains("\"Flat_01_01_0001\"", saved);
 
-            string restarted = session.Run("click CloseButton", "wait 5", "click RestartButton")
-                + session.RunUntil("Changing turn to \"Phoenix\" | Turn 1") + session.Run("wait 5");
+            string restarted = session.RunUntil("Changing turn to \"Phoenix\" | Turn 1", "click CloseButton", "wait 5", "click RestartButton")
+                + session.Run("wait 5");
             Assert.Contains("SAVE OPERATION:Loading game... CurrentRestart_01_01_0001", restarted);
             Assert.Equal("UIStateCharacterSelected", LastState(restarted));
         }
@@ -80,7 +80,8 @@ namespace Tests.Tactical
             string output = session.Run("click ConfirmationAbilityButton", "wait 30");
             Assert.Contains("StandBy_StatusDef applied to Soldier_1", output);
 
-            string nextTurn = session.Run("key backspace", "wait 250");
+            // The alien's AI thinks in slices of real time: its turn ends when it is done.
+            string nextTurn = session.RunUntil("Changing turn to \"Phoenix\" | Turn 2", "key backspace");
             Assert.Contains("Changing turn to \"Phoenix\" | Turn 2", nextTurn);
             Assert.Contains("StandBy_StatusDef unapplied from Soldier_1", nextTurn);
             Assert.False(Soldier("Soldier_1").IsOnStandBy);
@@ -104,9 +105,9 @@ namespace Tests.Tactical
         {
             using var session = new PlayerSession();
             session.Start();
-            string battle = session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
+            string battle = session.RunUntil("Entering UI state UIStateCharacterSelected", "click AcceptButton", "wait 10", "click OKButton", "wait 10",
                 "click GameModeButton(Clone)", "wait 5", "click StartButton", "wait 90",
-                "click Site_Exploration", "create_mission scavenging", "launch_mission", "wait 100", "screen");
+                "click Site_Exploration", "create_mission scavenging", "launch_mission") + session.Run("screen");
             Assert.Contains("Objectives\n  \"Eliminate all enemy units.\"", battle);
 
             string headLost = session.Run("point Soldier_1", "damage Head 45", "wait 5");

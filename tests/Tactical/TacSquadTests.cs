@@ -31,7 +31,7 @@ namespace Tests.Tactical
             // can only attack after a move, whose first step the overwatch answers.
             session.Run("key o", "wait 10", "point 11 0 -0.5", "wait 5", "click ConfirmationAbilityButton",
                 "wait 60");
-            string output = session.Run("key backspace") + session.RunUntil("Changing turn to \"Phoenix\" | Turn 2");
+            string output = session.RunUntil("Changing turn to \"Phoenix\" | Turn 2", "key backspace");
             string alienTurn = output.Substring(output.IndexOf("Changing turn to \"Alien\" | Turn 1"));
 
             Assert.Contains("Ability Move_AbilityDef of type MoveAbility activated by Crabman_3", alienTurn);
@@ -46,10 +46,8 @@ namespace Tests.Tactical
             session.StartBattle();
             // The burst destroys the alien's head (its endurance bonus goes) and leaves it at 5 of 80.
             session.Run("key f", "wait 10", "click ConfirmationAbilityButton", "wait 200");
-            string saved = session.Run("point Crabman_3", "wait 2", "list_stats", "quick_save")
-                + session.RunUntil("Accessing quicksave.zsav in mode Write: completed successfully!");
-            string loaded = session.Run("quick_load") + session.RunUntil("Changing turn to \"Phoenix\" | Turn 1")
-                + session.Run("point Crabman_3", "wait 2", "list_stats");
+            string saved = session.RunUntil("Accessing quicksave.zsav in mode Write: completed successfully!", "point Crabman_3", "wait 2", "list_stats", "quick_save");
+            string loaded = session.RunUntil("Changing turn to \"Phoenix\" | Turn 1", "quick_load") + session.Run("point Crabman_3", "wait 2", "list_stats");
 
             foreach (string stat in new[] { "Health: 5/80", "Endurance: 6 (0 + 6)", "RightHand_Health: 50/50", "RightHand_Armor: 10/10" })
             {
