@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Text.RegularExpressions;
 using Tests.Common;
 using Xunit;
 
@@ -15,6 +17,12 @@ namespace Tests.Geoscape
             return session;
         }
 
+        /// <summary>
+        /// The geoscape's last UI state change in the output: the telemetry's batch, sent 10 s of real time after
+        /// its first event, may log after it from its own thread.
+        /// </summary>
+        private static string LastState(string output) => Regex.Matches(output, @"Geoscape UI (Exit )?State: \S+").Last().Value;
+
         [Fact]
         public void TheLogPhoenixpediaCreditsHelpAndOutlinerOpenWithTheirContentAndCloseBackToTheMap()
         {
@@ -25,15 +33,15 @@ namespace Tests.Geoscape
             string log = session.Run("research complete px AlienBiology", "wait 3", "click NewResearchesButton", "wait 3",
                 "click GeoscapeButton", "wait 3", "click LogButton", "wait 3", "screen", "click CloseButton", "wait 3");
             Assert.Contains("\"Research completed: Alien Biology\"", log);
-            Assert.EndsWith("Geoscape UI State: VehicleSelected", log.TrimEnd());
+            Assert.Equal("Geoscape UI State: VehicleSelected", LastState(log));
 
             string pedia = session.Run("click PhoenixpediaButton", "wait 3", "screen", "click GeoscapeButton", "wait 3");
             Assert.Contains("Button PhoenixpediaEntry \"The Geoscape\"", pedia);
-            Assert.EndsWith("Geoscape UI State: VehicleSelected", pedia.TrimEnd());
+            Assert.Equal("Geoscape UI State: VehicleSelected", LastState(pedia));
 
             string credits = session.Run("credits", "wait 3", "screen", "key escape", "wait 3");
             Assert.Contains("\"CREDITS\" \"Thank you for playing.\"", credits);
-            Assert.EndsWith("Geoscape UI State: VehicleSelected", credits.TrimEnd());
+            Assert.Equal("Geoscape UI State: VehicleSelected", LastState(credits));
 
             // With its last aircraft lost, the map shows nothing selected: the outliner lists the base.
             string outliner = session.Run("click Site_PhoenixBase", "wait 3", "vehicle_destroy", "wait 3", "click GeoscapeButton", "wait 3", "screen");
@@ -52,7 +60,7 @@ namespace Tests.Geoscape
 
             string closed = session.Run("click CloseButton", "wait 3", "screen");
             Assert.DoesNotContain("CloseButton", closed);
-            Assert.EndsWith("Geoscape UI State: VehicleSelected", closed.Split("Screen:")[0].TrimEnd());
+            Assert.Equal("Geoscape UI State: VehicleSelected", LastState(closed));
         }
 
         [Fact]
