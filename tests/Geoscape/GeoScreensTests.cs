@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Text.RegularExpressions;
 using Tests.Common;
 using Xunit;
 
@@ -15,6 +17,12 @@ namespace Tests.Geoscape
             return session;
         }
 
+        /// <summary>
+        /// The geoscape's last UI state change in the output: the telemetry's batch, sent 10 s of real time after
+        /// its first event, may log after it from its own thread.
+        /// </summary>
+        private static string LastState(string output) => Regex.Matches(output, @"Geoscape UI (Exit )?State: \S+").Last().Value;
+
         [Fact]
         public void TheLogPhoenixpediaCreditsHelpAndOutlinerOpenWithTheirContentAndCloseBackToTheMap()
         {
@@ -25,15 +33,15 @@ namespace Tests.Geoscape
             string log = session.Run("research complete px AlienBiology", "wait 3", "click NewResearchesButton", "wait 3",
                 "click GeoscapeButton", "wait 3", "click LogButton", "wait 3", "screen", "click CloseButton", "wait 3");
             Assert.Contains("\"Research completed: Alien Biology\"", log);
-            Assert.EndsWith("Geoscape UI State: VehicleSelected", log.TrimEnd());
+            Assert.Equal("Geoscape UI State: VehicleSelected", LastState(log));
 
             string pedia = session.Run("click PhoenixpediaButton", "wait 3", "screen", "click GeoscapeButton", "wait 3");
             Assert.Contains("Button PhoenixpediaEntry \"The Geoscape\"", pedia);
-            Assert.EndsWith("Geoscape UI State: VehicleSelected", pedia.TrimEnd());
+            Assert.Equal("Geoscape UI State: VehicleSelected", LastState(pedia));
 
             string credits = session.Run("credits", "wait 3", "screen", "key escape", "wait 3");
             Assert.Contains("\"CREDITS\" \"Thank you for playing.\"", credits);
-            Assert.EndsWith("Geoscape UI State: VehicleSelected", credits.TrimEnd());
+            Assert.Equal("Geoscape UI State: VehicleSelected", LastState(credits));
 
             // With its last aircraft lost, the map shows nothing selected: the outliner lists the base.
             string outliner = session.Run("click Site_PhoenixBase", "wait 3", "vehicle_destroy", "wait 3", "click GeoscapeButton", "wait 3", "screen");
@@ -52,7 +60,7 @@ namespace Tests.Geoscape
 
             string closed = session.Run("click CloseButton", "wait 3", "screen");
             Assert.DoesNotContain("CloseButton", closed);
-            Assert.EndsWith("Geoscape UI State: VehicleSelected", closed.Split("Screen:")[0].TrimEnd());
+            Assert.Equal("Geoscape UI State: VehicleSelected", LastState(closed));
         }
 
         [Fact]
@@ -75,11 +83,16 @@ namespace Tests.Geoscape
             Assert.Contains("Button ResumeButton", session.Run("key escape", "wait 3", "screen"));
             Assert.DoesNotContain("Button ResumeButton", session.Run("key escape", "wait 3", "screen"));
 
-            string output = session.Run("save_game first", "wait 30", "save_game second", "wait 30",
-                "key escape", "wait 3", "click SaveButton", "wait 3", "click SaveButton", "wait 3", "screen", "click Yes", "wait 30",
-                "click CloseButton", "wait 3", "click LoadButton", "wait 3", "click DeleteButton", "wait 3", "click Yes", "wait 10",
-                "click LoadButton", "wait 3", "click Yes", "wait 90",
-                "key f5", "wait 30", "key f9", "wait 90");
+            // A save and a load are spread over frames by real time: each is waited for, as a user does; a loaded
+            // geoscape takes keys once its curtain has lifted, half a second after it starts.
+            string output = session.RunUntil("Accessing first.zsav in mode Write: completed successfully!", "save_game first")
+                + session.RunUntil("Accessing second.zsav in mode Write: completed successfully!", "save_game second")
+                + session.RunUntil("Accessing second_1.zsav in mode Write: completed successfully!",
+                    "key escape", "wait 3", "click SaveButton", "wait 3", "click SaveButton", "wait 3", "screen", "click Yes")
+                + session.RunUntil("Geoscape UI State: VehicleSelected", "click CloseButton", "wait 3", "click LoadButton", "wait 3",
+                    "click DeleteButton", "wait 3", "click Yes", "wait 10", "click LoadButton", "wait 3", "click Yes")
+                + session.RunUntil("Accessing quicksave.zsav in mode Write: completed successfully!", "wait 20", "key f5")
+                + session.RunUntil("Geoscape UI State: VehicleSelected", "key f9");
             Assert.Contains("DialogBox\n  \"Overwrite this save?\"\n  Button Yes \"Yes\"\n  Button No \"No\"", output.Replace("\r", ""));
             Assert.Contains("WriteSavegame called for second_1", output);
             Assert.Contains("DeleteSavegame called for second_1", output);
