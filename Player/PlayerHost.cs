@@ -32,10 +32,7 @@ namespace Player
 
         private sealed class OutputLogHandler : ILogHandler
         {
-            // The console's output goes to the host started last.
-        private static Action<string> _consoleOutput;
-
-        private readonly TextWriter _output;
+            private readonly TextWriter _output;
 
             public OutputLogHandler(TextWriter output)
             {

@@ -39,7 +39,7 @@ namespace Tests.Geoscape
                 "click PhoenixBasesButton", "wait 2", "screen", "key escape", "wait 2");
             Assert.Contains("\"2/24\"", built);
             Assert.Contains($"{slot} \"Living Quarters\"\n", built.Replace("\r", ""));
-            Assert.EndsWith("Geoscape UI State: VehicleSelected", built.Trim());
+            Assert.Equal("Geoscape UI State: VehicleSelected", GeoScreensTests.LastState(built));
             Assert.DoesNotContain("at PhoenixPoint.", built);
         }
 
@@ -57,7 +57,7 @@ namespace Tests.Geoscape
 
             string assigned = session.Run($"click {row.Split(' ')[0]} 0", "wait 2", "screen", "key escape", "wait 2");
             Assert.Contains("\"Training Facility\"", Regex.Match(assigned, @"\S*RosterItem 0 .*").Value);
-            Assert.EndsWith("Geoscape UI State: VehicleSelected", assigned.Trim());
+            Assert.Equal("Geoscape UI State: VehicleSelected", GeoScreensTests.LastState(assigned));
             GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
             GeoCharacter soldier = level.PhoenixFaction.Bases.Single().AssignmentCache.Keys.Single();
             Assert.Equal(1, soldier.LevelProgression.Level);

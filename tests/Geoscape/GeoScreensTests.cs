@@ -21,7 +21,7 @@ namespace Tests.Geoscape
         /// The geoscape's last UI state change in the output: the telemetry's batch, sent 10 s of real time after
         /// its first event, may log after it from its own thread.
         /// </summary>
-        private static string LastState(string output) => Regex.Matches(output, @"Geoscape UI (Exit )?State: \S+").Last().Value;
+        internal static string LastState(string output) => Regex.Matches(output, @"Geoscape UI (Exit )?State: \S+").Last().Value;
 
         [Fact]
         public void TheLogPhoenixpediaCreditsHelpAndOutlinerOpenWithTheirContentAndCloseBackToTheMap()
