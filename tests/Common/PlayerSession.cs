@@ -28,12 +28,12 @@ namespace Tests.Common
         }
 
         /// <summary>
-        /// Launches the game at the scene, after the last launch is gone, and at Boot skips the intro
-        /// that every launch plays, with Escape as the user does; returns what it printed.
+        /// Launches the game at the scene, after the last launch is gone (PlayerHost.Start empties the
+        /// engine first), and at Boot skips the intro that every launch plays, with Escape as the user
+        /// does; returns what it printed.
         /// </summary>
         public string Start(string scene = "Boot", bool skipIntro = true)
         {
-            Stop();
             _output = new StringWriter();
             _host = new PlayerHost(_output);
             _host.Start(_root, scene);
