@@ -58,25 +58,15 @@ namespace PhoenixPoint.Common.Entities.Items
 
 		/// <summary>
 		/// Negative charges mean full. An item that takes ammunition and gets no ammo manager
-		/// gets its own, loaded with the charges in new magazines.
+		/// gets its own, empty: its charges are only those of magazines that exist, loaded later
+		/// (for free into the weapons a faction provides, or from storage or the backpack).
 		/// </summary>
 		public CommonItemData(ICommonItem owner, int count, int charges, AmmoManager ammo)
 		{
 			_itemDef = owner.ItemDef;
 			_count = count;
-			int initialCharges = charges < 0 ? ChargesMax : Math.Min(charges, ChargesMax);
-			if (ammo == null && UsesAmmunition(_itemDef))
-			{
-				Ammo = new AmmoManager(owner);
-				if (initialCharges > 0)
-				{
-					Ammo.ReloadCharges(initialCharges, true);
-				}
-				return;
-			}
-
-			Ammo = ammo;
-			_charges = initialCharges;
+			_charges = charges < 0 ? ChargesMax : Math.Min(charges, ChargesMax);
+			Ammo = ammo == null && UsesAmmunition(_itemDef) ? new AmmoManager(owner) : ammo;
 		}
 
 		public CommonItemData(ICommonItem owner, ItemData data)
