@@ -1057,6 +1057,7 @@ namespace PhoenixPoint.Geoscape.Levels
 				return new GeoSiteInstaceData
 				{
 					Rot = this.SiteInfo.Rotation,
+					Name = this.SiteInfo.SiteName,
 					SiteType = this.SiteType,
 					SiteTags = new List<string>(this.SiteTags),
 					TacUnits = new List<GeoTacUnit>(),
