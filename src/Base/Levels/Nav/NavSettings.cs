@@ -17,6 +17,21 @@ namespace Base.Levels.Nav
         public float AgentClimb;
 
         /// <summary>
+        /// Settings meet by their values: each level's nav mesh makes its own copy of an agent type's
+        /// settings, and a def keeps the one it was first given.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            return obj is NavSettings other && Name == other.Name && AgentRadius == other.AgentRadius && AgentHeight == other.AgentHeight
+                && AgentMaxSlope == other.AgentMaxSlope && AgentClimb == other.AgentClimb;
+        }
+
+        public override int GetHashCode()
+        {
+            return System.HashCode.Combine(Name, AgentRadius, AgentHeight, AgentMaxSlope, AgentClimb);
+        }
+
+        /// <summary>
         /// A capsule fits an agent at least as tall as it is wide; wider agents use the prism.
         /// </summary>
         public bool HasValidCapsule()
