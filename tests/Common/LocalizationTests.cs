@@ -55,8 +55,8 @@ namespace Tests.Common
         {
             using var session = new PlayerSession();
             session.Start();
-            string equip = session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10", "click GameModeButton(Clone)", "wait 5",
-                "click GameOptionToggle", "click StartButton", "wait 90", "click Button", "wait 5", "screen");
+            session.NewGame("click GameOptionToggle");
+            string equip = session.Run("click Button", "wait 5", "screen");
             Assert.Matches("SoldierEquip\n  .*\"Storage \\d+/50\" \"Stores\"", equip);
         }
     }

@@ -56,6 +56,17 @@ namespace Tests.Common
             return printed.Contains(ready) ? printed : printed + RunUntil(ready);
         }
 
+        /// <summary>
+        /// A first launch's new game as a user starts it: the licence and the usage-data choice
+        /// accepted, the game mode picked, the settings' lines (a difficulty, the tutorial's toggle),
+        /// START, and 90 frames for the geoscape to open. Returns what it printed.
+        /// </summary>
+        public string NewGame(params string[] settings)
+        {
+            return Run("click AcceptButton", "wait 10", "click OKButton", "wait 10", "click GameModeButton(Clone)", "wait 5")
+                + Run(settings) + Run("click StartButton", "wait 90");
+        }
+
         /// <summary>Gives the lines to the player as its stdin; returns what they printed.</summary>
         public string Run(params string[] lines)
         {

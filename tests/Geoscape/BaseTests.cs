@@ -16,8 +16,7 @@ namespace Tests.Geoscape
         {
             using var session = new PlayerSession();
             session.Start();
-            session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
-                "click GameModeButton(Clone)", "wait 5", "click GameOptionToggle", "click StartButton", "wait 90");
+            session.NewGame("click GameOptionToggle");
             string layout = session.Run("click PhoenixBasesButton", "wait 5", "screen");
             Assert.Contains("Geoscape UI State: PXBaseLayout", layout);
             Assert.Contains("\"Training Facility\"", layout);
@@ -48,8 +47,7 @@ namespace Tests.Geoscape
         {
             using var session = new PlayerSession();
             session.Start();
-            session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
-                "click GameModeButton(Clone)", "wait 5", "click GameOptionToggle", "click StartButton", "wait 90");
+            session.NewGame("click GameOptionToggle");
             string roster = session.Run("click PhoenixBasesButton", "wait 5", "click UserSlotsButton", "wait 2", "screen");
             Assert.Contains("Geoscape UI State: PhoenixFacilityRosterAssignment", roster);
             string row = Regex.Match(roster, @"(\S*RosterItem 0) .*").Value;

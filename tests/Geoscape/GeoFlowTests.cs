@@ -11,12 +11,6 @@ namespace Tests.Geoscape
     [Collection("EngineLoop")]
     public class GeoFlowTests
     {
-        private static readonly string[] NewGameWithoutTutorial =
-        {
-            "click AcceptButton", "wait 10", "click OKButton", "wait 10", "click GameModeButton(Clone)", "wait 5",
-            "click GameOptionToggle", "click StartButton", "wait 90"
-        };
-
         private static GeoLevelController Level => GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
 
         [Fact]
@@ -24,7 +18,7 @@ namespace Tests.Geoscape
         {
             using var session = new PlayerSession();
             session.Start();
-            session.Run(NewGameWithoutTutorial);
+            session.NewGame("click GameOptionToggle");
 
             string first = session.Run("geo_event_trigger PX_STRANGER", "wait 30", "screen");
             Assert.Contains("Trade with the stranger (Materials: 50)", first);
@@ -43,7 +37,7 @@ namespace Tests.Geoscape
         {
             using var session = new PlayerSession();
             session.Start();
-            session.Run(NewGameWithoutTutorial);
+            session.NewGame("click GameOptionToggle");
             GeoSite exploration = Level.Map.AllSites.Single(s => s.name == "Site_Exploration");
             Assert.False(exploration.GetVisible(Level.PhoenixFaction));
 
@@ -67,7 +61,7 @@ namespace Tests.Geoscape
         {
             using var session = new PlayerSession();
             session.Start();
-            session.Run(NewGameWithoutTutorial);
+            session.NewGame("click GameOptionToggle");
 
             // A new game starts paused; the pause button lets time run.
             Assert.Contains("\"GAME PAUSED\"", session.Run("screen"));

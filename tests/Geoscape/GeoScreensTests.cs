@@ -12,8 +12,7 @@ namespace Tests.Geoscape
         {
             var session = new PlayerSession();
             session.Start();
-            session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
-                "click GameModeButton(Clone)", "wait 5", "click GameOptionToggle", "wait 2", "click StartButton", "wait 90");
+            session.NewGame("click GameOptionToggle", "wait 2");
             return session;
         }
 

@@ -17,9 +17,8 @@ namespace Tests.Geoscape
             using var session = new PlayerSession();
             session.Start();
             // A new game without the tutorial reveals the haven nearest to the base; the aircraft flies there.
-            string arrival = session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10", "click GameModeButton(Clone)", "wait 5",
-                "click GameOptionToggle", "click StartButton", "wait 90",
-                "point Site_HavenNewJericho", "click Site_HavenNewJericho", "wait 3", "click MenuItem0", "wait 300", "screen");
+            session.NewGame("click GameOptionToggle");
+            string arrival = session.Run("point Site_HavenNewJericho", "click Site_HavenNewJericho", "wait 3", "click MenuItem0", "wait 300", "screen");
             // The stranger's event comes at an aircraft's first stop at a site: its trade, then its outcome's button.
             Assert.Contains("\"Trade with the stranger (Materials: 50)\"", arrival);
             session.Run("click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3");
@@ -45,8 +44,7 @@ namespace Tests.Geoscape
         {
             using var session = new PlayerSession();
             session.Start();
-            session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10", "click GameModeButton(Clone)", "wait 5",
-                "click GameOptionToggle", "click StartButton", "wait 90");
+            session.NewGame("click GameOptionToggle");
             // The aircraft leads the equipment tab; the ground vehicle is alone on the vehicles tab.
             string aircraft = session.Run("click ManufacturingButton", "wait 3", "click EquipmentFilterButton", "wait 3", "click AddToQueueButton", "wait 3",
                 "click VehiclesFilterButton", "wait 3", "click AddToQueueButton", "wait 3", "click GeoscapeButton", "wait 3", "click PauseTimeButton", "wait 1500", "screen");

@@ -13,12 +13,6 @@ namespace Tests.Geoscape
     [Collection("EngineLoop")]
     public class RosterTests
     {
-        private static readonly string[] NewGame =
-        {
-            "click AcceptButton", "wait 10", "click OKButton", "wait 10",
-            "click GameModeButton(Clone)", "wait 5", "click GameOptionToggle", "click StartButton", "wait 90",
-        };
-
         private static GeoPhoenixFaction Phoenix => GameUtl.CurrentLevel().GetComponent<GeoLevelController>().PhoenixFaction;
 
         [Fact]
@@ -26,7 +20,7 @@ namespace Tests.Geoscape
         {
             using var session = new PlayerSession();
             session.Start();
-            session.Run(NewGame);
+            session.NewGame("click GameOptionToggle");
             GeoCharacter[] squad = Phoenix.Vehicles.First().Characters.ToArray();
 
             string roster = session.Run("click RosterButton", "wait 10", "screen");
@@ -48,7 +42,7 @@ namespace Tests.Geoscape
         {
             using var session = new PlayerSession();
             session.Start();
-            session.Run(NewGame);
+            session.NewGame("click GameOptionToggle");
             GeoCharacter soldier = Phoenix.Vehicles.First().Characters.First();
 
             session.Run("click Button", "wait 5", "click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 3", "wait 10",
@@ -74,7 +68,7 @@ namespace Tests.Geoscape
         {
             using var session = new PlayerSession();
             session.Start();
-            session.Run(NewGame);
+            session.NewGame("click GameOptionToggle");
             GeoCharacter soldier = Phoenix.Vehicles.First().Characters.First();
 
             // The stored magazine is dropped on the helmet's slot, then scrapped.
@@ -95,7 +89,7 @@ namespace Tests.Geoscape
         {
             using var session = new PlayerSession();
             session.Start();
-            session.Run(NewGame);
+            session.NewGame("click GameOptionToggle");
             string containment = session.Run("research complete px PX_AlienBiology", "wait 5", "geo_capture_alien crabman", "wait 5",
                 "click NewResearchesButton", "wait 5", "click GeoscapeButton", "wait 5", "click Button", "wait 5",
                 "click AliensTab", "wait 10", "screen");
@@ -113,7 +107,7 @@ namespace Tests.Geoscape
         {
             using var session = new PlayerSession();
             session.Start();
-            session.Run(NewGame);
+            session.NewGame("click GameOptionToggle");
             // The soldier whose shot kills the alien earns the experience of a level.
             session.RunUntil("Entering UI state UIStateCharacterSelected", "click Site_Exploration", "create_mission scavenging", "launch_mission");
             session.RunUntil("Geoscape UI State: UIStateGeoModal GeoScavengeOutcome", "key f", "wait 10", "click ConfirmationAbilityButton", "wait 200",
@@ -137,7 +131,7 @@ namespace Tests.Geoscape
         {
             using var session = new PlayerSession();
             session.Start();
-            session.Run(NewGame);
+            session.NewGame("click GameOptionToggle");
             GeoCharacter soldier = Phoenix.Vehicles.First().Characters.First();
             string mutate = session.Run("unlock_all_stuff", "wait 3", "click NewResearchesButton", "wait 3", "click GeoscapeButton", "wait 3",
                 "click Button", "wait 5", "click MutationButton", "wait 5", "click Mutation0", "wait 3", "click MutateButton", "wait 3",

@@ -13,8 +13,8 @@ namespace Tests.Geoscape
         private static void StartNewGame(PlayerSession session)
         {
             session.Start();
-            session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10", "click GameModeButton(Clone)", "wait 5",
-                "click GameOptionToggle", "click StartButton", "wait 90", "click ExitButton", "wait 3");
+            session.NewGame("click GameOptionToggle");
+            session.Run("click ExitButton", "wait 3");
         }
 
         [Fact]

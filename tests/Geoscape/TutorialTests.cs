@@ -11,8 +11,8 @@ namespace Tests.Geoscape
         {
             using var session = new PlayerSession();
             session.Start();
-            string start = session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
-                "click GameModeButton(Clone)", "wait 5", "click StartButton", "wait 90", "click ExitButton", "wait 3", "screen");
+            session.NewGame();
+            string start = session.Run("click ExitButton", "wait 3", "screen");
             Assert.Contains("\"THE GEOSCAPE\" \"This is the Geoscape", start);
 
             string geoscape = session.Run("click ConfirmButton", "wait 3", "screen");

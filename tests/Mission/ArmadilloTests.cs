@@ -17,8 +17,8 @@ namespace Tests.Mission
         {
             using var session = new PlayerSession();
             session.Start();
-            string output = session.RunUntil("Entering UI state UIStateCharacterSelected", "click AcceptButton", "wait 10", "click OKButton", "wait 10",
-                "click GameModeButton(Clone)", "wait 5", "click StartButton", "wait 90", "give_soldier armadillo",
+            session.NewGame();
+            string output = session.RunUntil("Entering UI state UIStateCharacterSelected", "give_soldier armadillo",
                 "click Site_Exploration", "create_mission scavenging", "launch_mission");
 
             TacticalLevelController battle = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>();

@@ -14,9 +14,8 @@ namespace Tests.Mission
         {
             using var session = new PlayerSession();
             session.Start();
-            session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
-                "click GameModeButton(Clone)", "wait 5", "click GameOptionToggle", "click StartButton", "wait 90",
-                "click Site_Scavenging", "wait 1", "click Site_Scavenging", "wait 1", "click MenuItem0", "wait 300");
+            session.NewGame("click GameOptionToggle");
+            session.Run("click Site_Scavenging", "wait 1", "click Site_Scavenging", "wait 1", "click MenuItem0", "wait 300");
             string brief = session.Run("click MenuItem0", "wait 300", "screen");
             Assert.Contains("Geoscape UI State: UIStateGeoModal GeoScavengeBrief", brief);
             Assert.Contains("\"Pandorans\"", brief);

@@ -15,8 +15,8 @@ namespace Tests.Mission
         {
             using var session = new PlayerSession();
             session.Start();
-            string launched = session.RunUntil("Entering UI state UIStateCharacterSelected", "click AcceptButton", "wait 10", "click OKButton", "wait 10",
-                "click GameModeButton(Clone)", "wait 5", "click StartButton", "wait 90",
+            session.NewGame();
+            string launched = session.RunUntil("Entering UI state UIStateCharacterSelected",
                 "click Site_Exploration", "create_mission scavenging", "launch_mission") + session.Run("win", "wait 30");
             Assert.Contains("====== Run Tactical Game ======", launched);
             Assert.Contains("Soldier_2: StartTurn()", launched);
@@ -37,9 +37,8 @@ namespace Tests.Mission
         {
             using var session = new PlayerSession();
             session.Start();
-            session.RunUntil("Entering UI state UIStateCharacterSelected", "click AcceptButton", "wait 10", "click OKButton", "wait 10",
-                "click GameModeButton(Clone)", "wait 5", "click StartButton", "wait 90",
-                "click Site_Exploration", "create_mission scavenging", "launch_mission");
+            session.NewGame();
+            session.RunUntil("Entering UI state UIStateCharacterSelected", "click Site_Exploration", "create_mission scavenging", "launch_mission");
             string outcome = session.RunUntil("Geoscape UI State: UIStateGeoModal GeoScavengeOutcome", "lose", "wait 30", "click ContinueButton") + session.Run("screen");
             Assert.Contains("Geoscape UI State: UIStateGeoModal GeoScavengeOutcome", outcome);
             Assert.Contains("\"No resources\" \"No items\"", outcome);

@@ -24,8 +24,8 @@ namespace Tests.Mission
             using var session = new PlayerSession();
             session.Start();
             // The stored rifles' magazine is scrapped from the equip screen, so the storage holds no spare.
-            session.RunUntil("Entering UI state UIStateCharacterSelected", "click AcceptButton", "wait 10", "click OKButton", "wait 10",
-                "click GameModeButton(Clone)", "wait 5", "click GameOptionToggle", "click StartButton", "wait 90",
+            session.NewGame("click GameOptionToggle");
+            session.RunUntil("Entering UI state UIStateCharacterSelected",
                 "click Button", "wait 5", "click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 2", "wait 10",
                 "click ScrapItemArea", "wait 10", "click ScrapButton", "wait 10", "click CloseButton", "wait 5",
                 "click Site_Exploration", "create_mission scavenging", "launch_mission");
@@ -53,9 +53,8 @@ namespace Tests.Mission
             using var session = new PlayerSession();
             session.Start();
             // Legend starts with 150 materials and no storage; the training facility takes them all, and an ambush has no crate.
-            string layout = session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
-                "click GameModeButton(Clone)", "wait 5", "click Difficulty4", "click GameOptionToggle", "click StartButton", "wait 90",
-                "click PhoenixBasesButton", "wait 5", "screen");
+            session.NewGame("click Difficulty4", "click GameOptionToggle");
+            string layout = session.Run("click PhoenixBasesButton", "wait 5", "screen");
             string slot = Regex.Match(layout, @"(Slot_\d_\d) ""BUILD""").Groups[1].Value;
             session.Run($"click {slot}", "click BuildFacility3", "key escape", "wait 5");
             Assert.Equal(0f, Phoenix.Wallet[ResourceType.Materials].Value);

@@ -13,9 +13,8 @@ namespace Tests.Mission
         {
             using var session = new PlayerSession();
             session.Start();
-            session.RunUntil("Entering UI state UIStateCharacterSelected", "click AcceptButton", "wait 10", "click OKButton", "wait 10",
-                "click GameModeButton(Clone)", "wait 5", "click StartButton", "wait 90",
-                "click Site_Exploration", "create_mission scavenging", "launch_mission");
+            session.NewGame();
+            session.RunUntil("Entering UI state UIStateCharacterSelected", "click Site_Exploration", "create_mission scavenging", "launch_mission");
             session.RunUntil("Geoscape UI State: UIStateGeoModal GeoScavengeOutcome", "win", "wait 30", "click ContinueButton");
 
             string second = session.RunUntil("Entering UI state UIStateCharacterSelected", "click ContinueButton", "wait 10",

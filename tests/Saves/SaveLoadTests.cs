@@ -11,9 +11,8 @@ namespace Tests.Saves
         {
             using var session = new PlayerSession();
             session.Start();
-            session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
-                "click GameModeButton(Clone)", "wait 5", "click StartButton", "wait 90",
-                "research complete px AlienBiology");
+            session.NewGame();
+            session.Run("research complete px AlienBiology");
             // A save and a load spread their work over frames by real time: the user waits for them to end.
             session.RunUntil("Accessing first.zsav in mode Write: completed successfully!", "save_game first");
 

@@ -105,8 +105,8 @@ namespace Tests.Tactical
         {
             using var session = new PlayerSession();
             session.Start();
-            string battle = session.RunUntil("Entering UI state UIStateCharacterSelected", "click AcceptButton", "wait 10", "click OKButton", "wait 10",
-                "click GameModeButton(Clone)", "wait 5", "click StartButton", "wait 90",
+            session.NewGame();
+            string battle = session.RunUntil("Entering UI state UIStateCharacterSelected",
                 "click Site_Exploration", "create_mission scavenging", "launch_mission") + session.Run("screen");
             Assert.Contains("Objectives\n  \"Eliminate all enemy units.\"", battle);
 

@@ -6,7 +6,7 @@ using PhoenixPoint.Geoscape.Levels.Factions;
 using Tests.Common;
 using Xunit;
 
-namespace Tests
+namespace Tests.Geoscape
 {
     [Collection("EngineLoop")]
     public class RosterTransferTests
@@ -16,8 +16,7 @@ namespace Tests
         {
             using var session = new PlayerSession();
             session.Start();
-            session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10", "click GameModeButton(Clone)", "wait 5",
-                "click GameOptionToggle", "click StartButton", "wait 90");
+            session.NewGame("click GameOptionToggle");
             GeoPhoenixFaction phoenix = GameUtl.CurrentLevel().GetComponent<GeoLevelController>().PhoenixFaction;
             GeoVehicle aircraft = phoenix.Vehicles.Single();
             GeoSite phoenixBase = phoenix.Sites.First();

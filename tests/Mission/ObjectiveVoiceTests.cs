@@ -1,23 +1,17 @@
 using Tests.Common;
 using Xunit;
 
-namespace Tests
+namespace Tests.Mission
 {
     [Collection("EngineLoop")]
     public class ObjectiveVoiceTests
     {
-        private static readonly string[] NewGame =
-        {
-            "click AcceptButton", "wait 10", "click OKButton", "wait 10",
-            "click GameModeButton(Clone)", "wait 5", "click GameOptionToggle", "click StartButton", "wait 90",
-        };
-
         [Fact]
         public void AScavengingBattlesObjectivesListTheCratesToKeepWithTheirCounts()
         {
             using var session = new PlayerSession();
             session.Start();
-            session.Run(NewGame);
+            session.NewGame("click GameOptionToggle");
             string battle = session.RunUntil("Entering UI state UIStateCharacterSelected",
                 "click Site_Exploration", "create_mission scavenging", "launch_mission") + session.Run("screen");
             Assert.Contains("with description KEY_TAC_OBJECTIVE_PROTECT_CRATES_DESCRIPTION for faction Phoenix", battle);
@@ -29,7 +23,7 @@ namespace Tests
         {
             using var session = new PlayerSession();
             session.Start();
-            session.Run(NewGame);
+            session.NewGame("click GameOptionToggle");
             string customize = session.Run("click Button", "wait 5", "click CustomizeButton", "wait 5",
                 "click VoiceCustomization/RightArrow", "wait 3");
             Assert.DoesNotContain("Null or invalid sound bank load request!", customize);

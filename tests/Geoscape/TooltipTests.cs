@@ -1,7 +1,7 @@
 using Tests.Common;
 using Xunit;
 
-namespace Tests
+namespace Tests.Geoscape
 {
     [Collection("EngineLoop")]
     public class TooltipTests
@@ -13,8 +13,8 @@ namespace Tests
             session.Start();
             try
             {
-                session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
-                    "click GameModeButton(Clone)", "wait 5", "click GameOptionToggle", "wait 2", "click StartButton", "wait 90", "click ExitButton", "wait 3");
+                session.NewGame("click GameOptionToggle", "wait 2");
+                session.Run("click ExitButton", "wait 3");
                 // A tooltip shows 0.4 s after the pointer rests on its control.
                 string pause = session.Run("point PauseTimeButton", "wait 30", "screen");
                 Assert.Contains("\"Pause or resume time\"", pause);

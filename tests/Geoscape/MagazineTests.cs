@@ -5,7 +5,7 @@ using PhoenixPoint.Geoscape.Levels.Factions;
 using Tests.Common;
 using Xunit;
 
-namespace Tests
+namespace Tests.Geoscape
 {
     [Collection("EngineLoop")]
     public class MagazineTests
@@ -20,8 +20,7 @@ namespace Tests
         {
             using var session = new PlayerSession();
             session.Start();
-            session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
-                "click GameModeButton(Clone)", "wait 5", "click GameOptionToggle", "click StartButton", "wait 90");
+            session.NewGame("click GameOptionToggle");
             string before = Stored();
             Assert.Equal("AssaultRifle_AmmoClip_ItemDef x1 (0 loaded), AssaultRifle_WeaponDef x2 (0 loaded)", before);
 
