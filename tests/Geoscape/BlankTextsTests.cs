@@ -11,8 +11,8 @@ namespace Tests.Geoscape
         {
             using var session = new PlayerSession();
             session.Start();
-            session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10", "click GameModeButton(Clone)", "wait 5",
-                "click GameOptionToggle", "click StartButton", "wait 90", "click ExitButton", "wait 3");
+            session.NewGame("click GameOptionToggle");
+            session.Run("click ExitButton", "wait 3");
 
             string outcome = session.Run("geo_event_trigger PX_STRANGER", "wait 30",
                 "click GeoSiteEncountersChoiceButtonPrefab(Clone)#2", "wait 10", "screen");
