@@ -1,4 +1,5 @@
 using Base.Core;
+using PhoenixPoint.Geoscape.Events;
 using PhoenixPoint.Geoscape.Levels;
 using Tests.Common;
 using Xunit;
@@ -28,6 +29,32 @@ namespace Tests.Mission
             Assert.Contains("====== Run Geoscape ======", back);
             Assert.Contains("Geoscape UI State: UIStateGeoModal GeoScavengeOutcome", back);
             Assert.NotNull(GameUtl.CurrentLevel().GetComponent<GeoLevelController>());
+        }
+
+        [Fact]
+        public void AnAmbushDrawnOnExploringTheExplorationSiteAfterABattleIsFoughtAndWonBackToTheGeoscape()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
+                "click GameModeButton(Clone)", "wait 5", "click GameOptionToggle", "click StartButton", "wait 90",
+                "click Site_Scavenging", "click MenuItem0", "wait 300", "click MenuItem0", "wait 300", "click ConfirmButton", "wait 10",
+                "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 5", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 5");
+            session.RunUntil("Entering UI state UIStateCharacterSelected", "click DeployButton");
+            session.RunUntil("Geoscape UI State: UIStateGeoModal GeoScavengeOutcome", "win", "wait 30", "click ContinueButton");
+
+            // The draw is made certain here; the stranger's event, the one event a site may be given, was met at the first stop.
+            GameUtl.CurrentLevel().GetComponent<GeoscapeEventSystem>().ExplorationAmbushChance = 100;
+            string brief = session.Run("click ContinueButton", "wait 10",
+                "click Site_Exploration", "click MenuItem0", "wait 300", "click MenuItem0", "wait 400", "click ConfirmButton", "wait 30", "screen");
+            Assert.Contains("Geoscape UI State: UIStateGeoModal GeoAmbushBrief", brief);
+            Assert.Contains("\"Squad: 2/8\"", brief);
+
+            string battle = session.RunUntil("Entering UI state UIStateCharacterSelected", "click DeployButton");
+            Assert.Contains("Using plot TacticalFlat_Ambush_MapPlotDef for mission GeoAmbushMission", battle);
+            Assert.Contains("Soldier_2: StartTurn()", battle);
+            string back = session.RunUntil("Geoscape UI State: UIStateGeoModal GeoAmbushOutcome", "win", "wait 30", "click ContinueButton");
+            Assert.Contains("====== Run Geoscape ======", back);
         }
     }
 }
