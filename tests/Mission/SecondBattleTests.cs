@@ -35,9 +35,8 @@ namespace Tests.Mission
         {
             using var session = new PlayerSession();
             session.Start();
-            session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10",
-                "click GameModeButton(Clone)", "wait 5", "click GameOptionToggle", "click StartButton", "wait 90",
-                "click Site_Scavenging", "click MenuItem0", "wait 300", "click MenuItem0", "wait 300", "click ConfirmButton", "wait 10",
+            session.NewGame("click GameOptionToggle");
+            session.Run("click Site_Scavenging", "click MenuItem0", "wait 300", "click MenuItem0", "wait 300", "click ConfirmButton", "wait 10",
                 "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 5", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 5");
             session.RunUntil("Entering UI state UIStateCharacterSelected", "click DeployButton");
             session.RunUntil("Geoscape UI State: UIStateGeoModal GeoScavengeOutcome", "win", "wait 30", "click ContinueButton");
