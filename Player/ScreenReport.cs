@@ -71,7 +71,8 @@ namespace Player
                 List<string> texts = TextsOf(t, t);
                 if (t != module || texts.Count > 0)
                 {
-                    output.WriteLine(line + string.Concat(texts.Select(s => $" \"{s}\"")));
+                    bool greyed = t.GetComponent<Selectable>() is Selectable control && !control.IsInteractable();
+                    output.WriteLine(line + string.Concat(texts.Select(s => $" \"{s}\"")) + (greyed ? " (greyed)" : ""));
                 }
             }
             foreach (Transform child in t)

@@ -47,7 +47,7 @@ namespace Tests.Geoscape
                 "point TransferActionMenuElement(Clone)/ErrorTooltip", "wait 30", "screen", "click TransferActionMenuElement(Clone)", "wait 5");
             Assert.Equal(1, vehicles.Count(aircraft.Characters.Contains));
             Assert.Equal(1, vehicles.Count(phoenixBase.Characters.Contains));
-            Assert.Contains("TransferActionMenuElement(Clone) \"Manticore 1 [5/6]\"", refused);
+            Assert.Contains("TransferActionMenuElement(Clone) \"Manticore 1 [5/6]\" (greyed)", refused);
             Assert.Contains("\"No room for another vehicle\"", refused);
         }
     }
