@@ -23,6 +23,15 @@ namespace Tests.Geoscape
         internal static string LastState(string output) => Regex.Matches(output, @"Geoscape UI (Exit )?State: \S+").Last().Value;
 
         [Fact]
+        public void ManufacturingOpensOnTheFirstTabWithItemsToMake()
+        {
+            using PlayerSession session = NewGameWithoutTutorial();
+            string manufacturing = session.Run("click ExitButton", "wait 3", "click ManufacturingButton", "wait 5", "screen");
+            Assert.Contains("Button+PhoenixGeneralButton ArmorFilterButton (greyed)", manufacturing);
+            Assert.Contains("GeoManufacturingItemListPrefab(Clone) \"Medkit\"", manufacturing);
+        }
+
+        [Fact]
         public void TheLogPhoenixpediaCreditsHelpAndOutlinerOpenWithTheirContentAndCloseBackToTheMap()
         {
             using PlayerSession session = NewGameWithoutTutorial();

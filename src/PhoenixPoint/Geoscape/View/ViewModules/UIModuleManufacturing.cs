@@ -206,7 +206,8 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
             {
                 // With no caller filter, the first enabled type tab is clicked, which sets
                 // _typeFilter and runs DoFilter. This expects at least one tab to be interactable.
-                // Otherwise buttonToSelect is null.
+                // Otherwise buttonToSelect is null. The tabs are enabled for this mode's items first.
+                RefreshFilters();
                 PhoenixGeneralButton buttonToSelect = _filterButtons.FirstOrDefault(b => b.IsInteractable());
                 ArmorFilterButton.TabbingControl.SelectedButton = buttonToSelect;
                 buttonToSelect.BaseButton.onClick.Invoke();
