@@ -189,8 +189,8 @@ public static class TTUtil
 
     public static void SetWidgetText(GameObject widget, string text)
     {
-        // Writes to the first Text found on the widget or its children.
-        UnityEngine.UI.Text t =  widget.GetComponentInChildren<UnityEngine.UI.Text>();
+        // Writes to the first Text found on the widget or its children, shown or still hidden.
+        UnityEngine.UI.Text t =  widget.GetComponentInChildren<UnityEngine.UI.Text>(true);
         t.text = text;
     }
 

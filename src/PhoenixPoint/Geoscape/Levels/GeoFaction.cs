@@ -1997,7 +1997,7 @@ namespace PhoenixPoint.Geoscape.Levels
 
         public void CreateScanner(GeoSite site, ComponentSetDef scannerDef)
         {
-            var scanner = ActorSpawner.SpawnActor<GeoScanner>(scannerDef, null);
+            var scanner = ActorSpawner.SpawnActor<GeoScanner>(scannerDef, null, false);
             scanner.Owner = this;
             scanner.Location = site;
             scanner.PivotTransform.localRotation = site.Rot;
