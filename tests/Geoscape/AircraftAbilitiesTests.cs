@@ -1,6 +1,7 @@
 using System.Linq;
 using Base.Core;
 using PhoenixPoint.Common.Core;
+using PhoenixPoint.Geoscape.Entities;
 using PhoenixPoint.Geoscape.Levels;
 using Tests.Common;
 using Xunit;
@@ -70,6 +71,39 @@ namespace Tests.Geoscape
             Assert.Contains("Show tutorial step 'H_ScanStarted'", completed);
             Assert.Contains("\"TUTORIAL COMPLETE\"", completed);
             Assert.Contains("Achievement CompleteTutorial progress: 100%", session.Run("click ConfirmButton", "wait 3"));
+        }
+
+        [Fact]
+        public void ARadarBuiltAtTheBaseFromItsMenuRevealsTheSitesAroundAndARefuelStationRefuelsTheLandedAircraft()
+        {
+            using var session = new PlayerSession();
+            try
+            {
+                session.Start();
+                session.NewGame("click GameOptionToggle");
+                string menu = session.Run("click ExitButton", "inf_fuel=false", "rangev 100", "click Site_PhoenixBase", "wait 2", "screen");
+                Assert.Contains("MenuItem1 \"Build radar\"", menu);
+                Assert.Contains("MenuItem2 \"Build refuel station\"", menu);
+                Assert.False(Visible("Site_Exploration"));
+
+                session.Run("click MenuItem1", "wait 3");
+                Assert.True(Visible("Site_Exploration"));
+                Assert.Equal(225f, Level.PhoenixFaction.Wallet[ResourceType.Materials].Value);
+                Assert.Equal(125f, Level.PhoenixFaction.Wallet[ResourceType.Tech].Value);
+
+                GeoVehicle manticore = Level.PhoenixFaction.Vehicles.Single();
+                Assert.Equal(100f, manticore.RangeRemaining.Value);
+                // The radar's item is greyed now, and greyed items go to the end of the menu.
+                Assert.Contains("MenuItem1 \"Build refuel station\"", session.Run("click Site_PhoenixBase", "wait 2", "screen"));
+                session.Run("click MenuItem1", "wait 3");
+                Assert.Equal(manticore.Stats.MaximumRange, manticore.RangeRemaining);
+                Assert.Equal(125f, Level.PhoenixFaction.Wallet[ResourceType.Materials].Value);
+            }
+            finally
+            {
+                // The console variable is static: the next launch in this process starts with infinite fuel again.
+                GeoNavComponent.InfFuel = true;
+            }
         }
 
         [Fact]
