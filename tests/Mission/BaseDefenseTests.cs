@@ -2,7 +2,10 @@ using System.Linq;
 using Base.Core;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Geoscape.Entities;
+using PhoenixPoint.Common.Levels.Missions;
 using PhoenixPoint.Geoscape.Levels;
+using PhoenixPoint.Tactical.Entities;
+using PhoenixPoint.Tactical.Levels;
 using Tests.Common;
 using Xunit;
 
@@ -12,7 +15,7 @@ namespace Tests.Mission
     public class BaseDefenseTests
     {
         [Fact]
-        public void AnAlienAttackOnThePhoenixBaseIsBriefedFoughtWithItsSoldiersAndLostWithTheBase()
+        public void AnAlienAttackOnThePhoenixBaseIsBriefedFoughtAmongItsFacilitiesWithItsSoldiersAndLostWithTheBase()
         {
             using var session = new PlayerSession();
             session.Start();
@@ -21,10 +24,13 @@ namespace Tests.Mission
             Assert.Contains("Geoscape UI State: UIStateGeoModal GeoPhoenixBaseDefenseBrief", brief);
             Assert.Contains("is under attack by Pandorans!", brief);
 
-            // Confirm fights at once with the soldiers at the base.
-            string battle = session.RunUntil("Entering UI state UIStateCharacterSelected", "click ConfirmButton");
-            Assert.Contains("====== Run Tactical Game ======", battle);
-            Assert.Contains("Soldier_2: StartTurn()", battle);
+            // Confirm fights at once with the soldiers at the base, on a plot laid out from the base's facilities,
+            // each a parcel with its structural target.
+            string battle = session.RunUntil("Entering UI state UIStateCharacterSelected", "click ConfirmButton") + session.Run("screen");
+            Assert.Contains("GeneratePlot: Done generating Phoenix Base Plot.", battle);
+            Assert.Contains("\"Eliminate all enemy units.\" \"Keep the base's facilities intact (100%).\"", battle);
+            TacticalLevelController tactical = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>();
+            Assert.Equal(2, tactical.Factions.Single(f => f.ParticipantKind == TacMissionParticipant.Player).Actors.OfType<TacticalActor>().Count());
 
             string outcome = session.RunUntil("Geoscape UI State: UIStateGeoModal GeoPhoenixBaseDefenseOutcome", "lose", "wait 30", "click ContinueButton");
             Assert.Contains("Geoscape UI State: UIStateGeoModal GeoPhoenixBaseDefenseOutcome", outcome);
