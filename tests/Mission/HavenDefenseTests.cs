@@ -31,7 +31,7 @@ namespace Tests.Mission
             int leader = haven.Leader.Diplomacy.GetDiplomacy(level.PhoenixFaction);
 
             string brief = session.Run("point Site_HavenNewJericho", "create_mission haven al living", "click Site_HavenNewJericho", "wait 3",
-                "click MenuItem0", "wait 5", "screen");
+                "click MenuItem1", "wait 5", "screen");
             Assert.Contains("Geoscape UI State: UIStateGeoModal GeoHavenAttackBrief", brief);
             Assert.Contains("\"Pandorans\" \"" + haven.LeaderName + "\"", brief);
 
