@@ -32,7 +32,7 @@ namespace Tests.Geoscape
             using var session = new PlayerSession();
             session.StartBattle();
             string tooltip = session.Run("point MemberTooltip", "wait 3", "screen").Replace("\r", "");
-            Assert.Matches("\"[A-Z ]+\nSoldier\"", tooltip);
+            Assert.Matches("\"[A-Z ]+\nAssault\"", tooltip);
         }
     }
 }

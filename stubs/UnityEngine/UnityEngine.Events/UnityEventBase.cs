@@ -18,13 +18,22 @@ namespace UnityEngine.Events
 
         /// <summary>
         /// A listener that the data sets: a public method, by its name, of the target (a component, or the
-        /// first component of a game object that has it); it takes the event's arguments, or none.
+        /// first component of a game object that has it); it takes the event's arguments, or none, or the
+        /// object argument that the editor sets (m_Arguments), a game object given to a component parameter
+        /// as its component of that type.
         /// </summary>
         [Serializable]
         public class PersistentCall
         {
             public Object m_Target;
             public string m_MethodName;
+            public ArgumentCache m_Arguments;
+        }
+
+        [Serializable]
+        public class ArgumentCache
+        {
+            public Object m_ObjectArgument;
         }
 
         public List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
@@ -33,8 +42,10 @@ namespace UnityEngine.Events
 
         protected void InvokePersistentCalls(params object[] args)
         {
+            object[] eventArgs = args;
             foreach (PersistentCall call in m_PersistentCalls)
             {
+                args = call.m_Arguments?.m_ObjectArgument != null ? new object[] { call.m_Arguments.m_ObjectArgument } : eventArgs;
                 Object[] targets = call.m_Target is GameObject go ? go.GetComponents<Component>() : new[] { call.m_Target };
                 foreach (Object target in targets.Where(t => t != null))
                 {
@@ -42,6 +53,11 @@ namespace UnityEngine.Events
                         .FirstOrDefault(m => m.Name == call.m_MethodName && (m.GetParameters().Length == args.Length || m.GetParameters().Length == 0));
                     if (method != null)
                     {
+                        Type parameter = method.GetParameters().FirstOrDefault()?.ParameterType;
+                        if (args.Length == 1 && args[0] is GameObject argument && typeof(Component).IsAssignableFrom(parameter))
+                        {
+                            args = new object[] { argument.GetComponent(parameter) };
+                        }
                         method.Invoke(target, method.GetParameters().Length == 0 ? null : args);
                         break;
                     }
