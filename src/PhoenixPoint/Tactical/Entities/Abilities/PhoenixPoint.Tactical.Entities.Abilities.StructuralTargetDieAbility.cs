@@ -71,11 +71,11 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 
     public override void PostProcessDeath()
     {
-      // Hides the target and its deployment objects and stops it carving the navmesh, so units can
+      // Hides the target and its root objects and stops it carving the navmesh, so units can
       // path through where it stood.
       StructuralTarget actor = (StructuralTarget) this.Actor;
       actor.gameObject.SetActive(false);
-      foreach (Transform rootObject in actor.Deployment.GetRootObjects())
+      foreach (Transform rootObject in actor.GetRootObjects())
         rootObject.gameObject.SetActive(false);
       this.TacticalActorBase.NavigationComponent.SetShouldCarveNavMesh(false);
     }
