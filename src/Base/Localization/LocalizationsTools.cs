@@ -31,7 +31,7 @@ namespace Base.Localization
 
             for (int i = 0; i < args.Length; ++i)
             {
-                string strk = k_ParamsFormat.Replace("[X]", i.ToString());
+                string strk = k_ParamsFormat.Replace("X", i.ToString());
                 locString = locString.Replace(strk, args[i]);
             }
             return locString;    
