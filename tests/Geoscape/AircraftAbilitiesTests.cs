@@ -28,7 +28,7 @@ namespace Tests.Geoscape
 
             string inFlight = session.Run("set_vmp 80", "click Site_Scavenging", "wait 1", "click MenuItem0", "wait 30",
                 "click " + RepairButton, "wait 2", "click " + RepairButton, "wait 2", "get_vmp", "screen");
-            Assert.Contains("\"Emergency repair\" \"RequirementsNotMet\" \"0\" \"50\" \"10\"", inFlight);
+            Assert.Contains("\"Emergency repair\" \"The requirements are not met.\" \"0\" \"50\" \"10\"", inFlight);
             Assert.Contains("Vehicle Manticore 1 has 80 maintenance points", inFlight);
 
             string repaired = session.Run("wait 300", "click " + RepairButton, "wait 2", "click " + RepairButton, "wait 2", "get_vmp");
@@ -47,7 +47,7 @@ namespace Tests.Geoscape
             Assert.False(Visible("Site_Exploration"));
 
             string refused = session.Run("point " + ScanButton, "click " + ScanButton, "wait 2", "screen");
-            Assert.Contains("\"Scan\" \"NoScanChargesLeft\"", refused);
+            Assert.Contains("\"Scan\" \"A scan is already running.\"", refused);
             Assert.Single(Level.PhoenixFaction.Scanners);
 
             string revealed = session.Run("key space", "wait 300", "click Site_Exploration", "wait 2", "screen");
