@@ -1,0 +1,46 @@
+using System.Linq;
+using Base.Core;
+using PhoenixPoint.Common.Core;
+using PhoenixPoint.Geoscape.Entities;
+using PhoenixPoint.Geoscape.Levels;
+using Tests.Common;
+using Xunit;
+
+namespace Tests.Mission
+{
+    [Collection("EngineLoop")]
+    public class AlienBaseTests
+    {
+        /// <summary>
+        /// No site is in the mist here, so the palace promoted by the console is the nest: the
+        /// aircraft explores it, the brief leads to the deployment, and the nest's guardian killed
+        /// wins the battle, whose outcome destroys the nest.
+        /// </summary>
+        [Fact]
+        public void ANestAssaultWonByKillingItsGuardianDestroysTheNest()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.NewGame("click GameOptionToggle");
+            session.Run("click ExitButton", "find_tagged_sites AlienPalace", "wait 30", "point Site_AlienBase", "alien_promote_base nest",
+                "tpv", "wait 10", "click Site_AlienBase", "wait 5", "click MenuItem0", "geo_speed 100");
+            string brief = session.RunUntil("Geoscape UI State: UIStateGeoModal GeoAlienBaseBrief") + session.Run("screen");
+            Assert.Contains("\"Alien Nest\" \"Threat: high\" \"Pandorans\" \"Kill the nest guardian.", brief);
+
+            session.Run("click ConfirmButton", "wait 10", "click GeoSiteEncountersChoiceButtonPrefab(Clone)#2", "wait 5",
+                "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 5");
+            string battle = session.RunUntil("Entering UI state UIStateCharacterSelected", "click DeployButton") + session.Run("screen");
+            Assert.Contains("Plot: TacticalFlat_AlienBase_MapPlotDef", battle);
+            Assert.Contains("\"Kill the nest guardian. The nest dies with it.\"", battle);
+
+            string won = session.Run("point Crabman_3", "damage 1000", "wait 60", "screen");
+            Assert.Contains("\"Mission Completed\"", won);
+            string outcome = session.RunUntil("Geoscape UI State: UIStateGeoModal GeoAlienBaseOutcome", "click ContinueButton") + session.Run("screen");
+            Assert.Contains("\"Nest destroyed\"", outcome);
+
+            GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            Assert.Equal(GeoSiteState.Destroyed, level.Map.AllSites.Single(s => s.name == "Site_AlienBase").State);
+            Assert.Empty(level.AlienFaction.Bases);
+        }
+    }
+}
