@@ -90,11 +90,21 @@ namespace UnityEngine
             base.DestroyNow();
         }
 
-        /// <summary>Forgets every ScriptableObject made so far (EngineLoop.NewLaunch): FindObjectsOfType finds them no more.</summary>
+        /// <summary>
+        /// Forgets every ScriptableObject made so far (EngineLoop.NewLaunch): FindObjectsOfType finds them no more, and
+        /// they compare equal to null, as in a new process a static that kept one holds none.
+        /// </summary>
         internal static void ForgetAll()
         {
             lock (Instances)
             {
+                foreach (WeakReference<ScriptableObject> reference in Instances)
+                {
+                    if (reference.TryGetTarget(out ScriptableObject target))
+                    {
+                        target.destroyed = true;
+                    }
+                }
                 Instances.Clear();
             }
         }
