@@ -1,0 +1,49 @@
+using Base.Core;
+using PhoenixPoint.Common.Core;
+using PhoenixPoint.Geoscape.Levels;
+using Tests.Common;
+using Xunit;
+
+namespace Tests.Mission
+{
+    [Collection("EngineLoop")]
+    public class InfiltrationTests
+    {
+        /// <summary>
+        /// A new game without the tutorial, its aircraft at the New Jericho haven (the stranger's event answered),
+        /// and the haven's details open.
+        /// </summary>
+        private static void OpenHavenDetails(PlayerSession session)
+        {
+            session.Start();
+            session.NewGame("click GameOptionToggle");
+            session.Run("point Site_HavenNewJericho", "click Site_HavenNewJericho", "wait 3", "click MenuItem0", "wait 300",
+                "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3",
+                "point Site_HavenNewJericho", "click Site_HavenNewJericho", "wait 3", "click MenuItem0", "wait 3");
+        }
+
+        [Fact]
+        public void TheFarmsInfiltrationStealsTheResourcesOfItsCrateAndCostsTheRelationWithTheFaction()
+        {
+            using var session = new PlayerSession();
+            OpenHavenDetails(session);
+            string brief = session.Run("click InfiltrateButton", "wait 5", "screen");
+            Assert.Contains("Geoscape UI State: UIStateGeoModal HavenInfiltrateBrief", brief);
+            Assert.Contains("MissionButton0 \"Steal resources\"", brief);
+
+            GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            float materials = level.PhoenixFaction.Wallet[ResourceType.Materials].Value;
+            int relation = level.NewJerichoFaction.Diplomacy.GetDiplomacy(level.PhoenixFaction);
+
+            // The haven's guards, New Jericho's soldiers, stand in the battle against the squad.
+            string battle = session.RunUntil("Entering UI state UIStateCharacterSelected", "click ConfirmButton", "wait 10", "click DeployButton");
+            Assert.Contains("Deployment at turn 0 for Faction: NewJericho_TacticalFactionDef", battle);
+            string outcome = session.RunUntil("Geoscape UI State: UIStateGeoModal HavenInfiltrateOutcome", "win", "wait 30", "click ContinueButton") + session.Run("screen");
+            Assert.Contains("\"Resources stolen\"", outcome);
+
+            level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            Assert.Equal(materials + 60f, level.PhoenixFaction.Wallet[ResourceType.Materials].Value);
+            Assert.Equal(relation - 10, level.NewJerichoFaction.Diplomacy.GetDiplomacy(level.PhoenixFaction));
+        }
+    }
+}
