@@ -27,7 +27,7 @@ namespace Tests.Mission
         {
             using var session = new PlayerSession();
             OpenHavenDetails(session);
-            string brief = session.Run("click InfiltrateButton", "wait 5", "screen");
+            string brief = session.Run("click InfiltrateButton#2", "wait 5", "screen");
             Assert.Contains("Geoscape UI State: UIStateGeoModal HavenInfiltrateBrief", brief);
             Assert.Contains("MissionButton0 \"Steal resources\"", brief);
 
@@ -44,6 +44,27 @@ namespace Tests.Mission
             level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
             Assert.Equal(materials + 60f, level.PhoenixFaction.Wallet[ResourceType.Materials].Value);
             Assert.Equal(relation - 10, level.NewJerichoFaction.Diplomacy.GetDiplomacy(level.PhoenixFaction));
+        }
+
+        [Fact]
+        public void TheLivingQuartersInfiltrationStealsTheResearchThatOnlyTheFactionHas()
+        {
+            using var session = new PlayerSession();
+            OpenHavenDetails(session);
+            GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            Assert.Contains(level.NewJerichoFaction.Research.Completed, r => r.ResearchID == "NJ_Barricades");
+            Assert.DoesNotContain(level.PhoenixFaction.Research.Unlocked, r => r.ResearchID == "NJ_Barricades");
+
+            string brief = session.Run("click InfiltrateButton", "wait 5", "screen");
+            Assert.Contains("MissionButton0 \"Steal research\"", brief);
+            session.RunUntil("Entering UI state UIStateCharacterSelected", "click ConfirmButton", "wait 10", "click DeployButton");
+            string outcome = session.RunUntil("Geoscape UI State: UIStateGeoModal HavenInfiltrateOutcome", "win", "wait 30", "click ContinueButton")
+                + session.Run("point InfiltrationRewardIcon(Clone)", "wait 30", "screen");
+            Assert.Contains("\"Research stolen\"", outcome);
+            Assert.Contains("\"Barricades\"", outcome);
+            level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            // The stolen research reaches Phoenix's research unlocked, with its whole cost done.
+            Assert.Contains(level.PhoenixFaction.Research.Unlocked, r => r.ResearchID == "NJ_Barricades" && r.Progress01 == 1f);
         }
     }
 }

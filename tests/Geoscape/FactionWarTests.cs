@@ -1,0 +1,53 @@
+using System.Linq;
+using Base.Core;
+using PhoenixPoint.Common.Core;
+using PhoenixPoint.Geoscape.Entities;
+using PhoenixPoint.Geoscape.Levels;
+using PhoenixPoint.Geoscape.Levels.Factions;
+using Tests.Common;
+using Xunit;
+
+namespace Tests.Geoscape
+{
+    [Collection("EngineLoop")]
+    public class FactionWarTests
+    {
+        [Fact]
+        public void AFactionsRequestIsAcceptedOnTheDiplomacyScreenAndTheSabotageItNamesPaysItsReward()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.NewGame("click GameOptionToggle");
+            GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            GeoFaction newJericho = level.NewJerichoFaction;
+            FactionAggressionRequest request = newJericho.Diplomacy.GetFactionDiplomacyState(level.PhoenixFaction).AggresionMission;
+            // New Jericho asks for the sabotage of a zone of Anu or Synedrion, drawn by their hostility.
+            GeoFaction target = level.GetFaction(request.AgainstFaction);
+            GeoHaven haven = target.Havens.First();
+            int zone = haven.Zones.ToList().FindIndex(z => z.Def == request.AgainstZoneType) + 1;
+            string site = target == level.AnuFaction ? "Site_HavenAnu" : "Site_HavenSynedrion";
+
+            string diplomacy = session.Run("click ExitButton", "click DiplomacyButton", "wait 5", "screen", "click AcceptMissionButton", "wait 3", "key escape", "wait 3");
+            Assert.Contains("\"Sabotage the " + request.AgainstZoneType.ViewElementDef.DisplayName1.Localize() + " of a " + target.Def.Name.Localize() + " haven.\"", diplomacy);
+            Assert.True(request.Accepted);
+
+            // At the target's haven the zone's infiltration now offers the sabotage, after its own mission.
+            session.Run("point " + site, "click " + site, "wait 3", "click MenuItem0", "wait 600",
+                "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3");
+            string brief = session.Run("point " + site, "click " + site, "wait 3", "click MenuItem0", "wait 3", "click InfiltrateButton#" + zone, "wait 5", "screen");
+            Assert.Contains("MissionButton1 \"Sabotage\"", brief);
+            float materials = level.PhoenixFaction.Wallet[ResourceType.Materials].Value;
+            int relation = newJericho.Diplomacy.GetDiplomacy(level.PhoenixFaction);
+
+            session.RunUntil("Entering UI state UIStateCharacterSelected", "click MissionButton1", "wait 3", "click ConfirmButton", "wait 10", "click DeployButton");
+            string outcome = session.RunUntil("Geoscape UI State: UIStateGeoModal HavenInfiltrateOutcome", "win", "wait 30", "click ContinueButton") + session.Run("screen");
+            Assert.Contains("\"Zone sabotaged\"", outcome);
+
+            level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            newJericho = level.NewJerichoFaction;
+            Assert.Equal(materials + 100f, level.PhoenixFaction.Wallet[ResourceType.Materials].Value);
+            Assert.Equal(relation + 10, newJericho.Diplomacy.GetDiplomacy(level.PhoenixFaction));
+            Assert.Null(newJericho.Diplomacy.GetFactionDiplomacyState(level.PhoenixFaction).AggresionMission);
+        }
+    }
+}
