@@ -2,6 +2,7 @@ using System.Linq;
 using Base.Core;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Geoscape.Entities;
+using PhoenixPoint.Geoscape.Entities.Sites;
 using PhoenixPoint.Geoscape.Levels;
 using PhoenixPoint.Geoscape.Levels.Factions;
 using Tests.Common;
@@ -48,6 +49,33 @@ namespace Tests.Geoscape
             Assert.Equal(materials + 100f, level.PhoenixFaction.Wallet[ResourceType.Materials].Value);
             Assert.Equal(relation + 10, newJericho.Diplomacy.GetDiplomacy(level.PhoenixFaction));
             Assert.Null(newJericho.Diplomacy.GetFactionDiplomacyState(level.PhoenixFaction).AggresionMission);
+        }
+
+        [Fact]
+        public void TwoFactionsAtWarSendTheirAircraftToAttackEachOthersHavens()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.NewGame("click GameOptionToggle");
+            string diplomacy = session.Run("click ExitButton", "diplomacy_set nj anu -90", "diplomacy_set anu nj -90", "click DiplomacyButton", "wait 5", "screen", "key escape", "wait 3");
+            Assert.Contains("\"War -90%\"", diplomacy);
+
+            GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            GeoSite newJericho = level.NewJerichoFaction.Havens.First().Site;
+            GeoSite anu = level.AnuFaction.Havens.First().Site;
+            // Time runs; an event or an attack's message pauses it, and the user answers and runs it again.
+            for (int frames = 0; frames < 3000 && !(newJericho.ActiveMission is GeoHavenDefenseMission && anu.ActiveMission is GeoHavenDefenseMission); frames += 30)
+            {
+                if (level.Timing.Paused)
+                {
+                    session.Run("click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3", "click PauseTimeButton");
+                }
+                session.Run("wait 30");
+            }
+            Assert.Equal(level.AnuFaction.Def.PPFactionDef, ((GeoHavenDefenseMission)newJericho.ActiveMission).AttackerFaction);
+            Assert.Equal(level.NewJerichoFaction.Def.PPFactionDef, ((GeoHavenDefenseMission)anu.ActiveMission).AttackerFaction);
+            Assert.Contains(level.AnuFaction.Vehicles, v => v.CurrentSite == newJericho);
+            Assert.Contains(level.NewJerichoFaction.Vehicles, v => v.CurrentSite == anu);
         }
     }
 }
