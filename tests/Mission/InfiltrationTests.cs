@@ -1,3 +1,4 @@
+using System.Linq;
 using Base.Core;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Geoscape.Levels;
@@ -65,6 +66,24 @@ namespace Tests.Mission
             level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
             // The stolen research reaches Phoenix's research unlocked, with its whole cost done.
             Assert.Contains(level.PhoenixFaction.Research.Unlocked, r => r.ResearchID == "NJ_Barricades" && r.Progress01 == 1f);
+        }
+
+        [Fact]
+        public void TheFactionsAircraftParkedAtItsHavenIsStolenAndFliesForPhoenix()
+        {
+            using var session = new PlayerSession();
+            OpenHavenDetails(session);
+            GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            Assert.Single(level.NewJerichoFaction.Vehicles);
+
+            string brief = session.Run("click StealAircraftButton", "wait 5", "screen");
+            Assert.Contains("MissionButton0 \"Steal aircraft\"", brief);
+            session.RunUntil("Entering UI state UIStateCharacterSelected", "click ConfirmButton", "wait 10", "click DeployButton");
+            string outcome = session.RunUntil("Geoscape UI State: UIStateGeoModal HavenInfiltrateOutcome", "win", "wait 30", "click ContinueButton") + session.Run("screen");
+            Assert.Contains("\"Aircraft stolen\"", outcome);
+            level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            Assert.Empty(level.NewJerichoFaction.Vehicles);
+            Assert.Equal(2, level.PhoenixFaction.Vehicles.Count());
         }
     }
 }
