@@ -154,6 +154,11 @@ namespace PhoenixPoint.Geoscape.Core
             }
             foreach (RewardDiplomacyChange change in Diplomacy)
             {
+                // A haven leader killed by the mission is gone before the reward applies.
+                if (change.Party == null)
+                {
+                    continue;
+                }
                 IDiplomaticParty target = change.Target ?? faction;
                 change.Party.Diplomacy.ModifyDiplomacy(target, change.Value);
                 if (ApplySecondaryDiplomacyEffects && change.Party is GeoFaction party && target is GeoFaction towards)

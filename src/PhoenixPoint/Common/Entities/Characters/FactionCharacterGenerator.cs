@@ -6,6 +6,7 @@ using Base.Defs;
 using PhoenixPoint.Common.Entities.GameTags;
 using PhoenixPoint.Common.Entities.GameTagsTypes;
 using PhoenixPoint.Common.Entities.Items;
+using PhoenixPoint.Common.Levels.Missions;
 using PhoenixPoint.Geoscape.Core;
 using PhoenixPoint.Geoscape.Entities;
 using PhoenixPoint.Geoscape.Entities.Sites;
@@ -132,12 +133,20 @@ namespace PhoenixPoint.Common.Entities.Characters
 		}
 
 		/// <summary>
-		/// The haven leader as a character of the leader's faction, with the leader's identity.
+		/// The haven leader as a character of the leader's faction, with the leader's identity, tagged
+		/// as the assassination mission's target.
 		/// </summary>
 		public GeoCharacter GenerateHavenLeader(GeoHavenLeader leader, bool canGenerateElite, int deployment)
 		{
 			GeoFaction faction = leader.Faction;
-			return GenerateCharacter(faction, GetRandomFactionCharacterClass(faction, true, canGenerateElite), leader.Identity);
+			GeoCharacter character = GenerateCharacter(faction, GetRandomFactionCharacterClass(faction, true, canGenerateElite), leader.Identity);
+			// The leader carries the tag by which the assassination mission finds its target.
+			GameTagDef leaderTag = Level.AvailableMissionTypes.OfType<AssassinateLeaderMissionTypeDef>().FirstOrDefault()?.KillTargetGameTag;
+			if (character != null && leaderTag != null)
+			{
+				character.GameTags.Add(leaderTag);
+			}
+			return character;
 		}
 
 		private GeoCharacter GenerateCharacter(GeoFaction faction, ClassTagDef classTag, CharacterIdentity identity)
