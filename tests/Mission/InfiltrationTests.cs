@@ -1,6 +1,7 @@
 using System.Linq;
 using Base.Core;
 using PhoenixPoint.Common.Core;
+using PhoenixPoint.Geoscape.Entities;
 using PhoenixPoint.Geoscape.Levels;
 using Tests.Common;
 using Xunit;
@@ -84,6 +85,26 @@ namespace Tests.Mission
             level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
             Assert.Empty(level.NewJerichoFaction.Vehicles);
             Assert.Equal(2, level.PhoenixFaction.Vehicles.Count());
+        }
+
+        [Fact]
+        public void TheLeaderAmongTheGuardsIsTheAssassinationsTargetAndTheHavenLosesHim()
+        {
+            using var session = new PlayerSession();
+            OpenHavenDetails(session);
+            GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            GeoHaven haven = level.NewJerichoFaction.Havens.First();
+            Assert.NotNull(haven.Leader);
+
+            string brief = session.Run("click InfiltrateButton#2", "wait 5", "screen");
+            Assert.Contains("MissionButton1 \"Assassinate the leader\"", brief);
+            string battle = session.RunUntil("Entering UI state UIStateCharacterSelected", "click MissionButton1", "wait 3", "click ConfirmButton", "wait 10", "click DeployButton");
+            Assert.Contains("Adding objective of type KillActorFactionObjective", battle);
+            Assert.DoesNotContain("Missing actor with tag", battle);
+            Assert.Contains("HavenLeader_GameTagDef", battle);
+            session.RunUntil("Geoscape UI State: UIStateGeoModal HavenInfiltrateOutcome", "win", "wait 30", "click ContinueButton");
+            level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            Assert.Null(level.NewJerichoFaction.Havens.First().Leader);
         }
     }
 }
