@@ -33,8 +33,13 @@ namespace Tests.Geoscape
             Assert.True(request.Accepted);
 
             // At the target's haven the zone's infiltration now offers the sabotage, after its own mission.
-            session.Run("point " + site, "click " + site, "wait 3", "click MenuItem0", "wait 600",
-                "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3");
+            session.Run("point " + site, "click " + site, "wait 3", "click MenuItem0", "wait 600");
+            if (target == level.AnuFaction)
+            {
+                // An Anu haven's first stop raises its patrol's event first: the patrol is left to its fate.
+                session.Run("click GeoSiteEncountersChoiceButtonPrefab(Clone)#2", "wait 3", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3");
+            }
+            session.Run("click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3");
             string brief = session.Run("point " + site, "click " + site, "wait 3", "click MenuItem0", "wait 3", "click InfiltrateButton#" + zone, "wait 5", "screen");
             Assert.Contains("MissionButton1 \"Sabotage\"", brief);
             float materials = level.PhoenixFaction.Wallet[ResourceType.Materials].Value;
