@@ -57,7 +57,7 @@ namespace Base.Levels.Nav.Tiled {
       return Equals(Origin, other.Origin)
         && Areas.Equals(other.Areas)
         && Equals(ObstacleToIgnore, other.ObstacleToIgnore)
-        && Utl.Equals(MaxDistance, other.MaxDistance, 0.01f)
+        && (MaxDistance == other.MaxDistance || Utl.Equals(MaxDistance, other.MaxDistance, 0.01f))
         && Equals(NavCostFactorFuncs, other.NavCostFactorFuncs)
         && GraphVersion.Equals(other.GraphVersion);
     }
