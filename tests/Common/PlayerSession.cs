@@ -59,12 +59,19 @@ namespace Tests.Common
         /// <summary>
         /// A first launch's new game as a user starts it: the licence and the usage-data choice
         /// accepted, the game mode picked, the settings' lines (a difficulty, the tutorial's toggle),
-        /// START, and 90 frames for the geoscape to open. Returns what it printed.
+        /// START, the tutorial's battles ended, and 90 frames for the geoscape to open. Returns what it printed.
         /// </summary>
         public string NewGame(params string[] settings)
         {
-            return Run("click AcceptButton", "wait 10", "click OKButton", "wait 10", "click GameModeButton(Clone)", "wait 5")
+            string printed = Run("click AcceptButton", "wait 10", "click OKButton", "wait 10", "click GameModeButton(Clone)", "wait 5")
                 + Run(settings) + Run("click StartButton", "wait 90");
+            // With the tutorial on, its two battles come first (GeoscapeGameModeDef.TutorialLevels): each is ended as a
+            // user may end it, `win`, then the summary's Continue, and the geoscape follows.
+            for (int battle = 0; battle < 2 && printed.Contains("====== Run Tactical Game ======") && !printed.Contains("====== Run Geoscape ======"); battle++)
+            {
+                printed += RunUntil("Entering UI state UIStateBattleSummary", "win") + Run("click ContinueButton", "wait 90");
+            }
+            return printed;
         }
 
         /// <summary>Gives the lines to the player as its stdin; returns what they printed.</summary>
