@@ -37,10 +37,16 @@ namespace Base.Entities
             foreach (PlayingAction old in dropped) {
                 queue.Remove(old);
             }
-            queue.Insert(0, action);
             foreach (PlayingAction old in dropped) {
                 old.Cancel();
             }
+            // An action that a cancelled one's end started (the idle after a move) gives way to this
+            // one, which was asked for later.
+            foreach (PlayingAction started in queue.Where(a => a.State == PlayState.Playing).ToList()) {
+                queue.Remove(started);
+                started.Cancel();
+            }
+            queue.Insert(0, action);
             StartNext(channel);
             return action;
         }
