@@ -1,0 +1,77 @@
+using Tests.Common;
+using Xunit;
+
+namespace Tests.Tactical
+{
+    [Collection("EngineLoop")]
+    public class TacticalTutorialTests
+    {
+        private const string Selected = "Entering UI state UIStateCharacterSelected";
+
+        /// <summary>A first launch's new game with the tutorial on, up to its first battle's cutscene.</summary>
+        private static string NewGameToTheFirstBattle(PlayerSession session)
+        {
+            session.Start();
+            session.Run("click AcceptButton", "wait 10", "click OKButton", "wait 10", "click GameModeButton(Clone)", "wait 5");
+            return session.RunUntil("Tactical UI Enter State: TacticalCutscene", "click StartButton");
+        }
+
+        /// <summary>Moves the selected soldier to the floor position and waits for the move to end; returns the screen.</summary>
+        private static string MoveTo(PlayerSession session, string position)
+        {
+            return session.RunUntil(Selected, $"click {position}", "wait 5", $"click {position}") + session.Run("wait 20", "screen");
+        }
+
+        [Fact]
+        public void TheFirstBattleLeadsFromPopUpToPopUpUntilBothSoldiersBoardTheScarab()
+        {
+            using var session = new PlayerSession();
+            Assert.Contains("Loading scene FirstTacticalTutorial", NewGameToTheFirstBattle(session));
+            // Escape skips the cutscene; the modules wake 2 s after the first selection, with the first pop-up.
+            string movement = session.RunUntil(Selected, "key escape") + session.Run("wait 65", "screen");
+            Assert.Contains("\"MOVEMENT\" \"Click the marked position", movement);
+
+            Assert.Contains("\"ENEMY SPOTTED\"", MoveTo(session, "-5.5 0 1.5"));
+            Assert.Contains("\"SELECTION\"", session.Run("click CloseButton", "wait 20", "screen"));
+            Assert.Contains("\"ACTION POINTS\"", session.Run("click Soldier_1", "wait 10", "screen"));
+            Assert.Contains("\"SHOOTING\"", MoveTo(session, "-5.5 0 -2.5"));
+            // The shot kills the marked gunner, hit or miss.
+            string shot = session.Run("click Shoot_AbilityDef", "wait 10", "click ConfirmationAbilityButton", "wait 150", "screen");
+            Assert.Contains("Die_AbilityDef of type DieAbility activated by Crabman_4", shot);
+            Assert.Contains("\"STAND-BY\"", shot);
+            string endTurn = session.Run("click StandBy_AbilityDef", "wait 10", "click ConfirmationAbilityButton", "wait 60", "click Soldier_2", "wait 10", "screen");
+            Assert.Contains("\"END TURN\"", endTurn);
+
+            // The other gunner's forced shot hits the immortal soldier in the aliens' turn.
+            string health = session.RunUntil("Changing turn to \"Phoenix\"", "key backspace") + session.RunUntil(Selected) + session.Run("wait 20", "screen");
+            Assert.Contains("Shoot_AbilityDef of type ShootAbility activated by Crabman_3", health);
+            Assert.Contains("\"HEALTH\"", health);
+            Assert.Contains("\"COVER\"", session.Run("click CloseButton", "wait 20", "screen"));
+            Assert.Contains("\"FREE AIM\"", MoveTo(session, "-4.5 0 3.5"));
+            string freeAim = session.Run("click Shoot_AbilityDef", "wait 10", "click AlternateAbilityButton", "wait 30", "key return", "wait 150");
+            Assert.Contains("Die_AbilityDef of type DieAbility activated by Crabman_3", freeAim);
+
+            // Both soldiers step forward; the brawlers' three forced moves fill the aliens' turn.
+            MoveTo(session, "-2.5 0 2.5");
+            session.Run("click Soldier_1", "wait 10");
+            MoveTo(session, "-2.5 0 -2.5");
+            string brawlers = session.RunUntil("Changing turn to \"Phoenix\"", "key backspace");
+            Assert.Contains("Ability Move_AbilityDef of type MoveAbility activated by Crabman_7", brawlers);
+            Assert.DoesNotContain("TiledNav.ClearUnusedNodePaths", brawlers);
+
+            // The free fight ends with the last alien; the Scarab comes, and both soldiers board it.
+            string evacuation = session.Run("point Crabman_5", "damage 1000", "point Crabman_6", "damage 1000", "point Crabman_7", "damage 1000", "wait 200", "screen");
+            Assert.Contains("\"EVACUATION\" \"Bring both soldiers to the Scarab", evacuation);
+            session.Run("click Soldier_2", "wait 10");
+            MoveTo(session, "-8.5 0 5.5");
+            session.Run("click EnterVehicle_AbilityDef", "wait 10", "click ConfirmationAbilityButton", "wait 60", "click Soldier_1", "wait 10");
+            MoveTo(session, "-8.5 0 5.5");
+            string won = session.RunUntil("Entering UI state UIStateBattleSummary", "click EnterVehicle_AbilityDef", "wait 10", "click ConfirmationAbilityButton")
+                + session.Run("wait 5", "screen");
+            Assert.Contains("\"Mission Completed\"", won);
+            Assert.Contains("Button ContinueButton \"OK\"", won);
+            Assert.Contains("Loading scene SecondTacticalTutorial", session.Run("click ContinueButton", "wait 60"));
+            Assert.DoesNotContain("Exception", movement + shot + endTurn + health + freeAim + brawlers + evacuation + won);
+        }
+    }
+}
