@@ -1,3 +1,7 @@
+using System.Linq;
+using Base.Core;
+using PhoenixPoint.Tactical.Entities;
+using PhoenixPoint.Tactical.Levels;
 using Tests.Common;
 using Xunit;
 
@@ -72,6 +76,41 @@ namespace Tests.Tactical
             Assert.Contains("Button ContinueButton \"OK\"", won);
             Assert.Contains("Loading scene SecondTacticalTutorial", session.Run("click ContinueButton", "wait 60"));
             Assert.DoesNotContain("Exception", movement + shot + endTurn + health + freeAim + brawlers + evacuation + won);
+        }
+        [Fact]
+        public void TheSecondBattleOpensTheCrateOnArrivalAndTheWoundedSoldiersFriendTakesUpTheGrenade()
+        {
+            using var session = new PlayerSession();
+            session.StartBattle("SecondTacticalTutorial");
+            Assert.Contains("\"INVENTORY\" \"Open the soldier's inventory.\"", session.Run("wait 65", "screen"));
+            Assert.Contains("\"EQUIPMENT\" \"The inventory shows", session.Run("click Inventory_AbilityDef", "wait 30", "screen"));
+            Assert.Contains("\"SUPPLY CRATE\"", session.Run("click SoldierEquip/CloseButton", "wait 30", "screen"));
+
+            // Arrived beside the crate, the soldier opens it: its medkit and grenade go into his free ready slots.
+            string crate = session.RunUntil("Entering UI state UIStateInventory", "click -6.5 0 -2.5", "wait 5", "click ContextualMenuItem1")
+                + session.Run("wait 20", "screen");
+            Assert.Contains("OpenCrate_AbilityDef of type OpenCrateAbility activated by Soldier_1", crate);
+            Assert.Contains("\"MEDKIT\"", crate);
+            Assert.Contains("\"GRENADE\"", session.Run("click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 2", "wait 15",
+                "click ReadyList/TacUI_UIInventoryList_ItemSlotPrefab 3", "wait 15", "screen"));
+            session.Run("click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 3", "wait 15", "click ReadyList/TacUI_UIInventoryList_ItemSlotPrefab 4", "wait 15");
+            session.RunUntil(Selected, "click SoldierEquip/CloseButton");
+            TacticalLevelController battle = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>();
+            TacticalActor first = battle.Map.GetActors<TacticalActor>(null).Single(a => a.name == "Soldier_1");
+            Assert.Equal(new[] { "AssaultRifle_WeaponDef", "PX_MedKit_ItemDef", "TutorialGrenade_WeaponDef" }, first.Equipments.Items.Select(i => i.ItemDef.name).OrderBy(n => n));
+
+            // The other soldier moves up; in the aliens' turn both gunners fire at him, and his first body part is disabled.
+            session.Run("click Soldier_2", "wait 10");
+            Assert.Contains("\"ALLIES\"", session.RunUntil(Selected, "click -6.5 0 2.5", "wait 5", "click ContextualMenuItem1") + session.Run("wait 20", "screen"));
+            string status = session.RunUntil("Changing turn to \"Phoenix\"", "key backspace") + session.RunUntil(Selected) + session.Run("wait 20", "screen");
+            Assert.Contains("Shoot_AbilityDef of type ShootAbility activated by Crabman_3", status);
+            Assert.Contains("Shoot_AbilityDef of type ShootAbility activated by Crabman_4", status);
+            Assert.Contains("\"STATUS EFFECTS\"", status);
+            TacticalActor second = battle.Map.GetActors<TacticalActor>(null).Single(a => a.name == "Soldier_2");
+            Assert.Equal(0f, (float)second.BodyState.GetHealthSlots().First().GetHealth());
+            Assert.Contains("\"Select the grenade.\"", session.Run("click CloseButton", "wait 20", "screen"));
+            Assert.Contains("\"Move to the marked position.\"", session.Run("click TacUI_UIModuleWeaponSelection_EquipmentScrollerElementPrefab(Clone)#3", "wait 10", "screen"));
+            Assert.DoesNotContain("Exception", crate + status);
         }
     }
 }
