@@ -78,7 +78,7 @@ namespace Tests.Tactical
             Assert.DoesNotContain("Exception", movement + shot + endTurn + health + freeAim + brawlers + evacuation + won);
         }
         [Fact]
-        public void TheSecondBattleOpensTheCrateOnArrivalAndTheWoundedSoldiersFriendTakesUpTheGrenade()
+        public void TheSecondBattleOpensTheCrateThrowsTheGrenadeHealsTheWoundedAndTheHeavyJoinsAndJetJumps()
         {
             using var session = new PlayerSession();
             session.StartBattle("SecondTacticalTutorial");
@@ -110,7 +110,26 @@ namespace Tests.Tactical
             Assert.Equal(0f, (float)second.BodyState.GetHealthSlots().First().GetHealth());
             Assert.Contains("\"Select the grenade.\"", session.Run("click CloseButton", "wait 20", "screen"));
             Assert.Contains("\"Move to the marked position.\"", session.Run("click TacUI_UIModuleWeaponSelection_EquipmentScrollerElementPrefab(Clone)#3", "wait 10", "screen"));
-            Assert.DoesNotContain("Exception", crate + status);
+
+            // The grenade is thrown at the marked floor; after the aliens' empty turn the medkit heals the wounded soldier.
+            Assert.Contains("\"GRENADES\"", session.RunUntil(Selected, "click -6.5 0 0.5", "wait 5", "click ContextualMenuItem1") + session.Run("wait 20", "screen"));
+            string thrown = session.Run("click Throw_AbilityDef", "wait 15", "click 1.5 0 0.5", "wait 150");
+            Assert.Contains("Throw_AbilityDef of type ShootAbility activated by Soldier_1", thrown);
+            Assert.Contains("\"HEALING\"", session.RunUntil("Changing turn to \"Phoenix\"", "key backspace") + session.RunUntil(Selected) + session.Run("wait 20", "screen"));
+            string healed = session.Run("click TacUI_UIModuleWeaponSelection_EquipmentScrollerElementPrefab(Clone)#2", "wait 20",
+                "click PX_MedKit_HealAbilityDef", "wait 20", "click Soldier_2", "wait 100", "screen");
+            Assert.Contains("PX_MedKit_HealAbilityDef of type HealAbility activated by Soldier_1", healed);
+            Assert.Contains("\"RESCUE\"", healed);
+
+            // The healed soldier reaches the New Jericho heavy, who joins the squad and jet-jumps forward.
+            session.Run("click Soldier_2", "wait 10");
+            string joined = session.RunUntil(Selected, "click -4.5 0 4.5", "wait 5", "click ContextualMenuItem1") + session.Run("wait 20", "click Soldier_8", "wait 20", "screen");
+            Assert.Contains("SelectedSoldierSlot \"Jonah Kell\"", joined);
+            Assert.Contains("\"WILL POINTS\"", joined);
+            string jump = session.Run("click JetJump_AbilityDef", "wait 20", "click 1.5 0 6.5", "wait 5", "click 1.5 0 6.5", "wait 100", "screen");
+            Assert.Contains("JetJump_AbilityDef of type JetJumpAbility activated by Soldier_8", jump);
+            Assert.Contains("\"End your turn.\"", jump);
+            Assert.DoesNotContain("Exception", crate + status + thrown + healed + joined + jump);
         }
     }
 }
