@@ -1,0 +1,42 @@
+using System.Linq;
+using Base.Core;
+using PhoenixPoint.Common.Core;
+using PhoenixPoint.Geoscape.Entities;
+using PhoenixPoint.Common.Levels.Missions;
+using PhoenixPoint.Geoscape.Levels;
+using PhoenixPoint.Tactical.Entities;
+using PhoenixPoint.Tactical.Levels;
+using Tests.Common;
+using Xunit;
+
+namespace Tests.Mission
+{
+    [Collection("EngineLoop")]
+    public class BaseDefenseTests
+    {
+        [Fact]
+        public void AnAlienAttackOnThePhoenixBaseIsBriefedFoughtAmongItsFacilitiesWithItsSoldiersAndLostWithTheBase()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.NewGame("click GameOptionToggle");
+            string brief = session.Run("point Site_PhoenixBase", "create_mission base", "wait 5", "screen");
+            Assert.Contains("Geoscape UI State: UIStateGeoModal GeoPhoenixBaseDefenseBrief", brief);
+            Assert.Contains("is under attack by Pandorans!", brief);
+
+            // Confirm fights at once with the soldiers at the base, on a plot laid out from the base's facilities,
+            // each a parcel with its structural target.
+            string battle = session.RunUntil("Entering UI state UIStateCharacterSelected", "click ConfirmButton") + session.Run("screen");
+            Assert.Contains("GeneratePlot: Done generating Phoenix Base Plot.", battle);
+            Assert.Contains("\"Eliminate all enemy units.\" \"Keep the base's facilities intact (100%).\"", battle);
+            TacticalLevelController tactical = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>();
+            Assert.Equal(2, tactical.Factions.Single(f => f.ParticipantKind == TacMissionParticipant.Player).Actors.OfType<TacticalActor>().Count());
+
+            string outcome = session.RunUntil("Geoscape UI State: UIStateGeoModal GeoPhoenixBaseDefenseOutcome", "lose", "wait 30", "click ContinueButton");
+            Assert.Contains("Geoscape UI State: UIStateGeoModal GeoPhoenixBaseDefenseOutcome", outcome);
+            GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            Assert.Equal(GeoSiteState.Destroyed, level.Map.AllSites.Single(s => s.name == "Site_PhoenixBase").State);
+            Assert.True(level.AlienFaction.SDI > 0);
+        }
+    }
+}
