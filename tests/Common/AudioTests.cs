@@ -27,7 +27,7 @@ namespace Tests.Common
             session.Run("click OptionsButton", "click MasterSound", "click CloseButton");
             Assert.Contains("Wwise: MasterVolume = 0\n", session.Start().Replace("\r", ""));
 
-            string game = session.Run("click GameModeButton(Clone)", "click StartButton", "wait 30");
+            string game = session.Run("click GameModeButton(Clone)", "click GameOptionToggle", "click StartButton", "wait 30");
             Assert.Contains("Wwise: event MainMenuMusicStop posted on HomeScreenLevel", game);
             Assert.Contains("Wwise: event GeoscapeMusicStart posted on GeoscapeLevel", game);
         }
