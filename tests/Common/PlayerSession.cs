@@ -53,7 +53,28 @@ namespace Tests.Common
         {
             const string ready = "Entering UI state UIStateCharacterSelected";
             string printed = Start(scene) + Run("wait 60");
-            return printed.Contains(ready) ? printed : printed + RunUntil(ready);
+            return (printed.Contains(ready) ? printed : printed + RunUntil(ready)) + RunUntilTheCameraStands();
+        }
+
+        /// <summary>
+        /// Runs frames five at a time, at most 600, until the main camera stands still: it glides to the soldier
+        /// selected when a battle or its turn starts, which the battle's own work delays by real time, and a user
+        /// points at the map once it stands. Returns what they printed.
+        /// </summary>
+        public string RunUntilTheCameraStands()
+        {
+            string printed = "";
+            for (int frame = 0; frame < 600 && Camera.main != null; frame += 5)
+            {
+                Vector3 position = Camera.main.transform.position;
+                Quaternion rotation = Camera.main.transform.rotation;
+                printed += Run("wait 5");
+                if (Vector3.Distance(position, Camera.main.transform.position) < 0.01f && Quaternion.Angle(rotation, Camera.main.transform.rotation) < 0.1f)
+                {
+                    break;
+                }
+            }
+            return printed;
         }
 
         /// <summary>
