@@ -41,6 +41,7 @@ namespace Tests.Geoscape
 
             session.Run("click CloseButton", "wait 5", "key escape", "wait 5");
             session.RunUntil("Entering UI state UIStateCharacterSelected", "click Site_Exploration", "create_mission scavenging", "launch_mission");
+            session.RunUntilTheCameraStands();
             TacticalLevelController battle = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>();
             TacticalActor actor = battle.Map.GetActors<TacticalActor>(null).Single(a => a.GetAbility<ExtraMoveAbility>() != null);
             Assert.Equal(new[] { "Assault", "Sniper" }, actor.ClassViewElementDefs.Select(v => v.DisplayName2.Localize()));

@@ -33,6 +33,7 @@ namespace Tests.Mission
             Assert.Contains("Plot: TacticalFlat_AlienBase_MapPlotDef", battle);
             Assert.Contains("\"Kill the nest guardian. The nest dies with it.\"", battle);
 
+            session.RunUntilTheCameraStands();
             string won = session.Run("point Crabman_3", "damage 1000", "wait 60", "screen");
             Assert.Contains("\"Mission Completed\"", won);
             string outcome = session.RunUntil("Geoscape UI State: UIStateGeoModal GeoAlienBaseOutcome", "click ContinueButton") + session.Run("screen");

@@ -32,6 +32,7 @@ namespace Tests.Tactical
                 "click StorageList/TacUI_UIInventoryList_ItemSlotPrefab 4", "wait 10", "click ReadyList/TacUI_UIInventoryList_ItemSlotPrefab 3", "wait 10",
                 "click CloseButton", "wait 5");
             session.RunUntil("Entering UI state UIStateCharacterSelected", "click Site_Exploration", $"create_mission {mission}", "launch_mission");
+            session.RunUntilTheCameraStands();
         }
 
         [Fact]
@@ -60,6 +61,7 @@ namespace Tests.Tactical
             session.Start();
             session.NewGame("click GameOptionToggle");
             session.RunUntil("Entering UI state UIStateCharacterSelected", "click Site_Exploration", "create_mission scavenging", "launch_mission");
+            session.RunUntilTheCameraStands();
             StructuralTarget crate = Level.Map.GetActors<StructuralTarget>(null).Single();
             string destroyed = session.Run($"point {crate.name}", "damage 60", "wait 30");
             Assert.Contains("Ability ResourceCrate_DieAbilityDef of type StructuralTargetDieAbility activated", destroyed);
@@ -96,7 +98,7 @@ namespace Tests.Tactical
             session.Start();
             session.NewGame("click GameOptionToggle");
             string start = session.RunUntil("Entering UI state UIStateCharacterSelected", "click Site_Exploration", "create_mission ambush", "launch_mission")
-                + session.Run("screen");
+                + session.Run("screen") + session.RunUntilTheCameraStands();
             Assert.Contains("\"Survive 3 more turns.\"", start);
             foreach (TacticalActor alien in Level.Map.GetActors<TacticalActor>(null).Where(a => a.TacticalFaction.TacticalFactionDef.name == "Alien_TacticalFactionDef").ToList())
             {
@@ -107,7 +109,7 @@ namespace Tests.Tactical
             {
                 evacuation = session.RunUntil($"Changing turn to \"Phoenix\" | Turn {turn}", "key backspace");
             }
-            evacuation += session.Run("wait 5", "screen");
+            evacuation += session.Run("wait 5", "screen") + session.RunUntilTheCameraStands();
             Assert.Contains("Unlocking objective tags: AmbushEvacuation_TacticalLevelLockTagDef", evacuation);
             Assert.Contains("\"Reach the exit zone and evacuate.\"", evacuation);
 
