@@ -41,6 +41,8 @@ namespace Tests.Home
             data.RunUntilActive("OKButton", 300).GetComponent<PhoenixGeneralButton>().PointerClicked();
 
             data.RunUntilActive("GameModeButton(Clone)", 300).GetComponent<Button>().onClick.Invoke();
+            // The tutorial turned off: with it on, the tactical tutorial's battles come before the geoscape.
+            data.RunUntilActive("GameOptionToggle", 300).GetComponent<Button>().onClick.Invoke();
             data.RunUntilActive("StartButton", 300).GetComponent<Button>().onClick.Invoke();
             for (int frame = 0; frame < 300 && !(GameUtl.CurrentLevel()?.LevelParams is GeoscapeGameParams); frame++)
                 EngineLoop.RunFrame(1f / 30f);
@@ -48,7 +50,7 @@ namespace Tests.Home
             var geoscape = GameUtl.CurrentLevel()?.LevelParams as GeoscapeGameParams;
             Assert.True(geoscape != null, $"The game did not reach the geoscape. Errors: {string.Join("\n", data.Errors)}");
             Assert.Same(GameUtl.GameComponent<SharedData>().DifficultyLevels[1], geoscape.Difficulty);
-            Assert.True(geoscape.TutorialEnabled);
+            Assert.False(geoscape.TutorialEnabled);
             Assert.Null(Object.FindObjectOfType<HomeScreenView>());
         }
 
