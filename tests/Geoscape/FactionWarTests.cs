@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Base.Core;
 using PhoenixPoint.Common.Core;
@@ -33,8 +34,9 @@ namespace Tests.Geoscape
             Assert.True(request.Accepted);
 
             // At the target's haven the zone's infiltration now offers the sabotage, after its own mission.
+            // The first stop raises the stranger's event, or at an Anu haven its patrol's: its second choice sends no squad.
             session.Run("point " + site, "click " + site, "wait 3", "click MenuItem0", "wait 600",
-                "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3");
+                "click GeoSiteEncountersChoiceButtonPrefab(Clone)#2", "wait 3", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3");
             string brief = session.Run("point " + site, "click " + site, "wait 3", "click MenuItem0", "wait 3", "click InfiltrateButton#" + zone, "wait 5", "screen");
             Assert.Contains("MissionButton1 \"Sabotage\"", brief);
             float materials = level.PhoenixFaction.Wallet[ResourceType.Materials].Value;
@@ -57,10 +59,15 @@ namespace Tests.Geoscape
             using var session = new PlayerSession();
             session.Start();
             session.NewGame("click GameOptionToggle");
-            string diplomacy = session.Run("click ExitButton", "diplomacy_set nj anu -90", "diplomacy_set anu nj -90", "click DiplomacyButton", "wait 5", "screen", "key escape", "wait 3");
+            GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            DateTime start = level.Timing.Now.DateTime;
+            // A week of peace: the factions' aircraft fly off and back to their havens, their stops raise no event and time runs on.
+            string peace = session.Run("click ExitButton", "geo_speed 1000", "key space", "wait 60", "screen", "key space", "geo_speed 100");
+            Assert.DoesNotContain("GAME PAUSED", peace);
+            Assert.True(level.Timing.Now.DateTime >= start.AddDays(7));
+            string diplomacy = session.Run("diplomacy_set nj anu -90", "diplomacy_set anu nj -90", "click DiplomacyButton", "wait 5", "screen", "key escape", "wait 3");
             Assert.Contains("\"War -90%\"", diplomacy);
 
-            GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
             GeoSite newJericho = level.NewJerichoFaction.Havens.First().Site;
             GeoSite anu = level.AnuFaction.Havens.First().Site;
             // Time runs; an event or an attack's message pauses it, and the user answers and runs it again.

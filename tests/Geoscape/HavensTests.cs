@@ -51,10 +51,8 @@ namespace Tests.Geoscape
             Assert.Contains("Geoscape UI State: GeoAssetDeployment", aircraft);
             Assert.Contains("A new aircraft is ready", aircraft);
 
-            // The new aircraft is the first to stop at a site, at the base: the stranger's event comes; then time runs again.
-            string vehicle = session.Run("click DeployInBaseButton", "wait 3", "screen", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3",
-                "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3", "click PauseTimeButton", "wait 1500", "screen");
-            Assert.Contains("\"Trade with the stranger (Materials: 50)\"", vehicle);
+            // The new aircraft stands at the base; time runs again.
+            string vehicle = session.Run("click DeployInBaseButton", "wait 3", "click PauseTimeButton", "wait 1500", "screen");
             Assert.Contains("A new ground vehicle is ready", vehicle);
             session.Run("click DeployInBaseButton", "wait 3");
 
