@@ -12,15 +12,14 @@ namespace Tests.Geoscape
             using var session = new PlayerSession();
             session.Start();
             session.NewGame("click GameOptionToggle");
-            // The aircraft's first stop at an Anu haven places the priority event there, and the arrival raises it (the stranger's comes too).
+            // The aircraft's first stop at an Anu haven places the priority event there (not the stranger's), and the arrival raises it.
             string met = session.RunUntil("Geoscape Event 'PX_ANU_PATROL' triggered!",
                 "click ExitButton", "wait 3", "point Site_HavenAnu", "click Site_HavenAnu", "wait 3", "click MenuItem0") + session.Run("wait 5", "screen");
             Assert.Contains("\"A patrol in trouble\"", met);
             Assert.Contains("GeoSiteEncountersChoiceButtonPrefab(Clone) \"Send the squad in\"", met);
 
-            // The choice's StartMission makes the haven's custom mission and opens its deployment; the stranger's event is answered first.
-            string deployment = session.Run("click GeoSiteEncountersChoiceButtonPrefab(Clone)#1", "wait 10",
-                "click GeoSiteEncountersChoiceButtonPrefab(Clone)#2", "wait 3", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3", "screen");
+            // The choice's StartMission makes the haven's custom mission and opens its deployment.
+            string deployment = session.Run("click GeoSiteEncountersChoiceButtonPrefab(Clone)#1", "wait 10", "screen");
             Assert.Contains("Geoscape UI State: GeoRosterDeployment", deployment);
 
             string battle = session.RunUntil("Entering UI state UIStateCharacterSelected", "click DeployButton") + session.Run("screen");
