@@ -78,7 +78,7 @@ namespace Tests.Tactical
             Assert.DoesNotContain("Exception", movement + shot + endTurn + health + freeAim + brawlers + evacuation + won);
         }
         [Fact]
-        public void TheSecondBattleOpensTheCrateThrowsTheGrenadeHealsTheWoundedAndTheHeavyJoinsAndJetJumps()
+        public void TheSecondBattleOpensTheCrateThrowsTheGrenadeHealsTheWoundedAndTheHeavyJoinsAndJetJumpsAndReturnFireFollows()
         {
             using var session = new PlayerSession();
             session.StartBattle("SecondTacticalTutorial");
@@ -97,7 +97,7 @@ namespace Tests.Tactical
             session.RunUntil(Selected, "click SoldierEquip/CloseButton");
             TacticalLevelController battle = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>();
             TacticalActor first = battle.Map.GetActors<TacticalActor>(null).Single(a => a.name == "Soldier_1");
-            Assert.Equal(new[] { "AssaultRifle_WeaponDef", "PX_MedKit_ItemDef", "TutorialGrenade_WeaponDef" }, first.Equipments.Items.Select(i => i.ItemDef.name).OrderBy(n => n));
+            Assert.Equal(new[] { "AssaultRifle_WeaponDef", "TutorialGrenade_WeaponDef", "TutorialMedKit_ItemDef" }, first.Equipments.Items.Select(i => i.ItemDef.name).OrderBy(n => n));
 
             // The other soldier moves up; in the aliens' turn both gunners fire at him, and his first body part is disabled.
             session.Run("click Soldier_2", "wait 10");
@@ -129,7 +129,16 @@ namespace Tests.Tactical
             string jump = session.Run("click JetJump_AbilityDef", "wait 20", "click 1.5 0 6.5", "wait 5", "click 1.5 0 6.5", "wait 100", "screen");
             Assert.Contains("JetJump_AbilityDef of type JetJumpAbility activated by Soldier_8", jump);
             Assert.Contains("\"End your turn.\"", jump);
-            Assert.DoesNotContain("Exception", crate + status + thrown + healed + joined + jump);
+
+            // The heal used up the tutorial's one-charge medkit, so the rifle is selected again; after the brawlers raise
+            // their shields and the last gunner fires, the soldier moves up and takes aim for the return-fire lesson.
+            Assert.Equal("AssaultRifle_WeaponDef", first.Equipments.SelectedWeapon.ItemDef.name);
+            string reaction = session.RunUntil("Changing turn to \"Phoenix\"", "key backspace") + session.RunUntil(Selected) + session.Run("wait 20", "screen");
+            Assert.Contains("DeployShield_AbilityDef of type DeployShieldAbility activated by Crabman_7", reaction);
+            Assert.Contains("\"RETURN FIRE\"", reaction);
+            string aim = session.RunUntil(Selected, "click -3.5 0 0.5", "wait 5", "click -3.5 0 0.5") + session.Run("wait 20", "click Shoot_AbilityDef", "wait 10", "screen");
+            Assert.Contains("Entering UI state UIStateShoot", aim);
+            Assert.DoesNotContain("Exception", crate + status + thrown + healed + joined + jump + reaction + aim);
         }
     }
 }
