@@ -94,7 +94,7 @@ namespace Tests.Mission
             OpenHavenDetails(session);
             GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
             GeoHaven haven = level.NewJerichoFaction.Havens.First();
-            Assert.NotNull(haven.Leader);
+            var leader = haven.Leader.Id;
 
             string brief = session.Run("click InfiltrateButton#2", "wait 5", "screen");
             Assert.Contains("MissionButton1 \"Assassinate the leader\"", brief);
@@ -104,7 +104,7 @@ namespace Tests.Mission
             Assert.Contains("HavenLeader_GameTagDef", battle);
             session.RunUntil("Geoscape UI State: UIStateGeoModal HavenInfiltrateOutcome", "win", "wait 30", "click ContinueButton");
             level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
-            Assert.Null(level.NewJerichoFaction.Havens.First().Leader);
+            Assert.NotEqual(leader, level.NewJerichoFaction.Havens.First().Leader.Id);
         }
     }
 }

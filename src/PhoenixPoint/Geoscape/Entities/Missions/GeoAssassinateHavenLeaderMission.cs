@@ -63,9 +63,9 @@ namespace PhoenixPoint.Geoscape.Entities.Missions
 		{
 			if (result.GetResultByFacionDef(base.Site.GeoLevel.ViewerFaction.Def.PPFactionDef).State == TacFactionState.Won)
 			{
-				// The leader dies only on a win. Common haven-attack rewards are processed on
-				// every outcome.
-				Haven.KillLeader();
+				// The leader dies only on a win, and a new leader takes the haven over. Common
+				// haven-attack rewards are processed on every outcome.
+				Haven.SpawnNewLeader();
 			}
 			HavenMissionUtil.ProcessHavenAttackCommonRewards(this, null, result, reward, true);
 		}

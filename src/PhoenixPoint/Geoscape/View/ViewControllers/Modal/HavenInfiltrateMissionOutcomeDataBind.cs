@@ -47,8 +47,7 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Modal
 				}
 				GeoMission obj = null;
 				GeoHavenZone zone = null;
-				// Only these four mission kinds are handled; each stores its zone under its own
-				// member name.
+				// Each haven mission kind stores its zone under its own member name.
 				if (_modal.Data is GeoStealResourcesFromHavenMission)
 				{
 					GeoStealResourcesFromHavenMission geoStealResourcesFromHavenMission = (GeoStealResourcesFromHavenMission)_modal.Data;
@@ -76,6 +75,13 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Modal
 					_ = geoStealAircraftMission.Haven;
 					zone = geoStealAircraftMission.Zone;
 					obj = geoStealAircraftMission;
+				}
+				else if (_modal.Data is GeoAssassinateHavenLeaderMission)
+				{
+					// The assassination keeps no zone: its art is the first zone that offers it.
+					GeoAssassinateHavenLeaderMission geoAssassinateHavenLeaderMission = (GeoAssassinateHavenLeaderMission)_modal.Data;
+					zone = geoAssassinateHavenLeaderMission.Haven.Zones.FirstOrDefault((GeoHavenZone z) => z.Def.AvailableMissions.Contains(geoAssassinateHavenLeaderMission.MissionDef));
+					obj = geoAssassinateHavenLeaderMission;
 				}
 				// Any other data type logs an error and closes the modal instead of showing an
 				// empty outcome.
