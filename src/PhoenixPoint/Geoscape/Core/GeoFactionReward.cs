@@ -154,7 +154,7 @@ namespace PhoenixPoint.Geoscape.Core
             }
             foreach (RewardDiplomacyChange change in Diplomacy)
             {
-                // A haven leader killed by the mission is gone before the reward applies.
+                // A party that is gone (a haven's leader no longer there) is skipped.
                 if (change.Party == null)
                 {
                     continue;
