@@ -1,0 +1,50 @@
+using System.Linq;
+using Base.Core;
+using PhoenixPoint.Geoscape.Levels;
+using Tests.Common;
+using Xunit;
+
+namespace Tests.Mission
+{
+    /// <summary>The infiltration battles ended by their objectives, as a user plays them: the console used, the
+    /// aircraft boarded, the key structure destroyed.</summary>
+    [Collection("EngineLoop")]
+    public class InfiltrationObjectivesTests
+    {
+        /// <summary>
+        /// A new game without the tutorial, its aircraft at the New Jericho haven (the stranger's event answered),
+        /// and the haven's details open.
+        /// </summary>
+        private static void OpenHavenDetails(PlayerSession session)
+        {
+            session.Start();
+            session.NewGame("click GameOptionToggle");
+            session.Run("point Site_HavenNewJericho", "click Site_HavenNewJericho", "wait 3", "click MenuItem0", "wait 300",
+                "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3",
+                "point Site_HavenNewJericho", "click Site_HavenNewJericho", "wait 3", "click MenuItem0", "wait 3");
+        }
+
+        /// <summary>The first soldier walks beside the console and uses it.</summary>
+        private static string UseTheConsole(PlayerSession session)
+        {
+            return session.Run("click Soldier_1", "wait 10", "click -3.5 0 2.5", "wait 5", "click -3.5 0 2.5", "wait 150",
+                "click InteractWithConsole_AbilityDef", "wait 10", "click ConfirmationAbilityButton", "wait 30");
+        }
+
+        [Fact]
+        public void TheStealResearchBattleIsWonByUsingTheArchiveConsole()
+        {
+            using var session = new PlayerSession();
+            OpenHavenDetails(session);
+            session.Run("click InfiltrateButton", "wait 5");
+            session.RunUntil("Entering UI state UIStateCharacterSelected", "click ConfirmButton", "wait 10", "click DeployButton");
+            session.RunUntilTheCameraStands();
+            string battle = UseTheConsole(session) + session.RunUntil("Entering UI state UIStateBattleSummary") + session.Run("wait 5", "screen");
+            Assert.Contains("\"Mission Completed\"", battle);
+            string outcome = session.RunUntil("Geoscape UI State: UIStateGeoModal HavenInfiltrateOutcome", "click ContinueButton") + session.Run("screen");
+            Assert.Contains("\"Research stolen\"", outcome);
+            GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            Assert.Contains(level.PhoenixFaction.Research.Unlocked, r => r.ResearchID == "NJ_Barricades");
+        }
+    }
+}
