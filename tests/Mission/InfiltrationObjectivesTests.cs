@@ -1,6 +1,8 @@
 using System.Linq;
 using Base.Core;
 using PhoenixPoint.Geoscape.Levels;
+using PhoenixPoint.Tactical.Entities;
+using PhoenixPoint.Tactical.Levels;
 using Tests.Common;
 using Xunit;
 
@@ -45,6 +47,32 @@ namespace Tests.Mission
             Assert.Contains("\"Research stolen\"", outcome);
             GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
             Assert.Contains(level.PhoenixFaction.Research.Unlocked, r => r.ResearchID == "NJ_Barricades");
+        }
+
+        [Fact]
+        public void TheStolenAircraftIsBoardedAndHeldForThreeTurns()
+        {
+            using var session = new PlayerSession();
+            OpenHavenDetails(session);
+            session.Run("click StealAircraftButton", "wait 5");
+            session.RunUntil("Entering UI state UIStateCharacterSelected", "click ConfirmButton", "wait 10", "click DeployButton");
+            session.RunUntilTheCameraStands();
+            string boarded = UseTheConsole(session) + session.Run("screen");
+            Assert.Contains("\"Survive 3 more turns.\"", boarded);
+            // The guards are put down with the developer console, so that the three turns held are certain.
+            TacticalLevelController battle = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>();
+            foreach (TacticalActor guard in battle.Map.GetActors<TacticalActor>(null).Where(a => a.TacticalFaction.TacticalFactionDef.name == "NewJericho_TacticalFactionDef").ToList())
+            {
+                session.Run($"point {guard.name}", "damage 500");
+            }
+            for (int turn = 2; turn <= 4; turn++)
+            {
+                session.RunUntil(turn < 4 ? $"Changing turn to \"Phoenix\" | Turn {turn}" : "Entering UI state UIStateBattleSummary", "key backspace");
+            }
+            string outcome = session.RunUntil("Geoscape UI State: UIStateGeoModal HavenInfiltrateOutcome", "wait 5", "click ContinueButton") + session.Run("screen");
+            Assert.Contains("\"Aircraft stolen\"", outcome);
+            GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            Assert.Empty(level.NewJerichoFaction.Vehicles);
         }
     }
 }
