@@ -30,11 +30,10 @@ namespace Tests.Mission
                 "point Site_HavenNewJericho", "click Site_HavenNewJericho", "wait 3", "click MenuItem0", "wait 3");
         }
 
-        /// <summary>The first soldier walks beside the console and uses it.</summary>
-        private static string UseTheConsole(PlayerSession session)
+        /// <summary>The first soldier walks to the tile beside the objective's deploy zone.</summary>
+        private static void WalkToTheObjective(PlayerSession session)
         {
-            return session.Run("click Soldier_1", "wait 10", "click -3.5 0 2.5", "wait 5", "click -3.5 0 2.5", "wait 150",
-                "click InteractWithConsole_AbilityDef", "wait 10", "click ConfirmationAbilityButton", "wait 30");
+            session.Run("click Soldier_1", "wait 10", "click -3.5 0 2.5", "wait 5", "click -3.5 0 2.5", "wait 150");
         }
 
         [Fact]
@@ -45,7 +44,9 @@ namespace Tests.Mission
             session.Run("click InfiltrateButton", "wait 5");
             session.RunUntil("Entering UI state UIStateCharacterSelected", "click ConfirmButton", "wait 10", "click DeployButton");
             session.RunUntilTheCameraStands();
-            string battle = UseTheConsole(session) + session.RunUntil("Entering UI state UIStateBattleSummary") + session.Run("wait 5", "screen");
+            WalkToTheObjective(session);
+            string battle = session.RunUntil("Entering UI state UIStateBattleSummary", "click InteractWithConsole_AbilityDef", "wait 10", "click ConfirmationAbilityButton")
+                + session.Run("wait 5", "screen");
             Assert.Contains("\"Mission Completed\"", battle);
             string outcome = session.RunUntil("Geoscape UI State: UIStateGeoModal HavenInfiltrateOutcome", "click ContinueButton") + session.Run("screen");
             Assert.Contains("\"Research stolen\"", outcome);
@@ -61,7 +62,8 @@ namespace Tests.Mission
             session.Run("click StealAircraftButton", "wait 5");
             session.RunUntil("Entering UI state UIStateCharacterSelected", "click ConfirmButton", "wait 10", "click DeployButton");
             session.RunUntilTheCameraStands();
-            string boarded = UseTheConsole(session) + session.Run("screen");
+            WalkToTheObjective(session);
+            string boarded = session.Run("click InteractWithConsole_AbilityDef", "wait 10", "click ConfirmationAbilityButton", "wait 30", "screen");
             Assert.Contains("\"Survive 3 more turns.\"", boarded);
             // The guards are put down with the developer console, so that the three turns held are certain.
             TacticalLevelController battle = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>();
@@ -102,9 +104,9 @@ namespace Tests.Mission
             // The first soldier walks beside the 30 HP generator and fires a burst (3 x 30) at it.
             StructuralTarget generator = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>().Map.GetActors<StructuralTarget>(null)
                 .Single(s => s.name.StartsWith("InfiltrationKeyStructure"));
-            string battle = session.Run("click Soldier_1", "wait 10", "click -3.5 0 2.5", "wait 5", "click -3.5 0 2.5", "wait 150",
-                "key f", "wait 10", $"click {generator.name}", "wait 10", "click ConfirmationAbilityButton", "wait 100");
-            battle += session.RunUntil("Entering UI state UIStateBattleSummary") + session.Run("wait 5", "screen");
+            WalkToTheObjective(session);
+            string battle = session.RunUntil("Entering UI state UIStateBattleSummary", "key f", "wait 10", $"click {generator.name}", "wait 10", "click ConfirmationAbilityButton")
+                + session.Run("wait 5", "screen");
             Assert.Contains("\"Mission Completed\"", battle);
             string outcome = session.RunUntil("Geoscape UI State: UIStateGeoModal HavenInfiltrateOutcome", "click ContinueButton") + session.Run("screen");
             Assert.Contains("\"Zone sabotaged\"", outcome);
