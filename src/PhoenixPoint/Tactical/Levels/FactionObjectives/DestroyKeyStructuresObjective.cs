@@ -52,7 +52,8 @@ namespace PhoenixPoint.Tactical.Levels.FactionObjectives
 
         /// <summary>
         /// The destroyed share of the key structures, weighted by StructuralValue. Example: values
-        /// 2 and 1 at health ratios 0.5 and 1 give 1 of 3 destroyed, 0.33.
+        /// 2 and 1 at health ratios 0.5 and 1 give 1 of 3 destroyed, 0.33. Structures without a
+        /// deployment have no StructuralValue and count alike.
         /// </summary>
         public override float GetCompletion()
         {
@@ -60,7 +61,7 @@ namespace PhoenixPoint.Tactical.Levels.FactionObjectives
             int total = keyStructures.Sum(s => s.StructuralValue);
             if (total == 0)
             {
-                return 0f;
+                return keyStructures.Count == 0 ? 0f : 1f - keyStructures.Average(s => s.Health.Ratio);
             }
             float remaining = keyStructures.Sum(s => s.Health.Ratio * s.StructuralValue);
             return 1f - remaining / total;
