@@ -31,8 +31,9 @@ namespace Tests.Tactical
         {
             using var session = new PlayerSession();
             Assert.Contains("Loading scene FirstTacticalTutorial", NewGameToTheFirstBattle(session));
-            // Escape skips the cutscene; the modules wake 2 s after the first selection, with the first pop-up.
-            string movement = session.RunUntil(Selected, "key escape") + session.Run("wait 65", "screen");
+            // The tutorial looks once a frame for the cutscene, then for its end: the cutscene shows a frame before Escape
+            // skips it. The modules wake 2 s of game time (60 frames) after the first selection, with the first pop-up.
+            string movement = session.RunUntil(Selected, "wait 1", "key escape") + session.Run("wait 65", "screen");
             Assert.Contains("\"MOVEMENT\" \"Click the marked position", movement);
 
             Assert.Contains("\"ENEMY SPOTTED\"", MoveTo(session, "-5.5 0 1.5"));
