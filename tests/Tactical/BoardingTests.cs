@@ -30,7 +30,9 @@ namespace Tests.Tactical
                 }
             }
 
-            // The Armadillo spawned 2 m ahead of the entry point; the selected soldier walks there and boards.
+            // The Armadillo spawned 2 m ahead of the entry point; the selected soldier walks there and boards. The menu's Move
+            // item moves: the launch's first press turns the game's input to the mouse, which puts the game's cursor at the
+            // screen's centre until the mouse moves (PlanarScrollCamera), so a second click on the same point may land there.
             session.Run("point -1.5 0 1.5");
             Spawn("armadillo");
             TacticalActor armadillo = battle.Map.GetActors<TacticalActor>(null).Single(a => a.Vehicle != null);
