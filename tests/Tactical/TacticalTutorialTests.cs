@@ -78,7 +78,7 @@ namespace Tests.Tactical
             Assert.DoesNotContain("Exception", movement + shot + endTurn + health + freeAim + brawlers + evacuation + won);
         }
         [Fact]
-        public void TheSecondBattleOpensTheCrateThrowsTheGrenadeHealsTheWoundedAndTheHeavyJoinsAndJetJumpsAndReturnFireFollows()
+        public void TheSecondBattleOpensTheCrateThrowsTheGrenadeHealsTheWoundedTheHeavyJoinsAndJetJumpsThenOverwatchAndTheStatusLeadToTheWonBattle()
         {
             using var session = new PlayerSession();
             session.StartBattle("SecondTacticalTutorial");
@@ -138,7 +138,36 @@ namespace Tests.Tactical
             Assert.Contains("\"RETURN FIRE\"", reaction);
             string aim = session.RunUntil(Selected, "click -3.5 0 0.5", "wait 5", "click -3.5 0 0.5") + session.Run("wait 20", "click Shoot_AbilityDef", "wait 10", "screen");
             Assert.Contains("Entering UI state UIStateShoot", aim);
-            Assert.DoesNotContain("Exception", crate + status + thrown + healed + joined + jump + reaction + aim);
+
+            // The marked gunner (the fifth spotted enemy) takes the shot, hit or miss; the other soldier moves up and sets
+            // his overwatch cone on the marked floor.
+            string overwatch = session.RunUntil(Selected, "click UiSpottedEnemyFlankedButton#5", "wait 10", "click ConfirmationAbilityButton")
+                + session.Run("wait 20", "screen");
+            Assert.Contains("Shoot_AbilityDef of type ShootAbility activated by Soldier_1", overwatch);
+            Assert.Contains("\"OVERWATCH\"", overwatch);
+            session.Run("click Soldier_2", "wait 10");
+            overwatch += session.RunUntil(Selected, "click -4.5 0 2.5", "wait 5", "click -4.5 0 2.5")
+                + session.Run("wait 20", "click Overwatch_AbilityDef", "wait 30", "click 2.5 0 1.5", "wait 40", "screen");
+            Assert.Contains("Overwatch_AbilityDef of type OverwatchAbility activated by Soldier_2", overwatch);
+            Assert.Contains("\"SOLDIER STATUS\"", overwatch);
+
+            // His status opens from his Info; after the turn ends the tutorial gives the mission's objectives back, the
+            // aliens play their own turn, and the battle is won when the last of them dies.
+            string info = session.Run("click Soldier_2", "wait 10", "click ContextualMenuItem1", "wait 20", "screen");
+            Assert.Contains("Entering UI state UIStateCharacterStatus", info);
+            Assert.Contains("\"Bo Lindqvist\"", info);
+            session.Run("click CloseButton", "wait 20");
+            string aliens = session.RunUntil("Changing turn to \"Phoenix\"", "key backspace") + session.RunUntil(Selected) + session.Run("wait 20", "screen");
+            Assert.DoesNotContain("Broken coroutine call chain", aliens);
+            Assert.Contains("\"Eliminate all enemy units.\"", aliens);
+            foreach (TacticalActor alien in battle.Map.GetActors<TacticalActor>(null).Where(a => a.name.StartsWith("Crabman_") && a.IsAlive).ToList())
+            {
+                session.Run($"point {alien.name}", "damage 1000");
+            }
+            string won = session.RunUntil("Entering UI state UIStateBattleSummary") + session.Run("wait 5", "screen");
+            Assert.Contains("\"Mission Completed\"", won);
+            Assert.Contains("Button ContinueButton \"OK\"", won);
+            Assert.DoesNotContain("Exception", crate + status + thrown + healed + joined + jump + reaction + aim + overwatch + info + aliens + won);
         }
     }
 }
