@@ -137,14 +137,16 @@ namespace Tests.Tactical
             string reaction = session.RunUntil("Changing turn to \"Phoenix\"", "key backspace") + session.RunUntil(Selected) + session.Run("wait 20", "screen");
             Assert.Contains("DeployShield_AbilityDef of type DeployShieldAbility activated by Crabman_7", reaction);
             Assert.Contains("\"RETURN FIRE\"", reaction);
+            Assert.DoesNotContain("WaitForEvent timeout", reaction);
             string aim = session.RunUntil(Selected, "click -3.5 0 0.5", "wait 5", "click -3.5 0 0.5") + session.Run("wait 20", "click Shoot_AbilityDef", "wait 10", "screen");
             Assert.Contains("Entering UI state UIStateShoot", aim);
 
-            // The marked gunner (the fifth spotted enemy) takes the shot, hit or miss; the other soldier moves up and sets
-            // his overwatch cone on the marked floor.
+            // The marked gunner (the fifth spotted enemy) takes the shot, hit or miss, and the gunners who see the soldier
+            // fire back; the other soldier moves up and sets his overwatch cone on the marked floor.
             string overwatch = session.RunUntil(Selected, "click UiSpottedEnemyFlankedButton#5", "wait 10", "click ConfirmationAbilityButton")
                 + session.Run("wait 20", "screen");
             Assert.Contains("Shoot_AbilityDef of type ShootAbility activated by Soldier_1", overwatch);
+            Assert.Contains("Shoot_AbilityDef of type ShootAbility activated by Crabman_", overwatch);
             Assert.Contains("\"OVERWATCH\"", overwatch);
             session.Run("click Soldier_2", "wait 10");
             overwatch += session.RunUntil(Selected, "click -4.5 0 2.5", "wait 5", "click -4.5 0 2.5")
