@@ -1,3 +1,7 @@
+using System.Linq;
+using Base.Core;
+using Base.Utils;
+using PhoenixPoint.Geoscape.Levels;
 using Tests.Common;
 using Xunit;
 
@@ -7,16 +11,27 @@ namespace Tests.Saves
     public class LoadedSiteMenuTests
     {
         [Fact]
-        public void ALoadedGamesBaseSiteWithItsAircraftParkedOpensItsMenuWhenClicked()
+        public void ALoadedGameShowsTheRivalAircraftAtTheHavensAndItsBaseWithTheAircraftParkedOpensItsMenuWhenClicked()
         {
             using var session = new PlayerSession();
             session.Start();
             session.NewGame("click GameOptionToggle");
             session.Run("click ExitButton", "wait 5");
             session.RunUntil("Accessing first.zsav in mode Write: completed successfully!", "save_game first");
-            // The save is read by real time; the loaded level then opens its UI scene and selects the aircraft in frames.
-            string loaded = session.RunUntil("Loading scene GeoscapeUI Additive", "load_game first") + session.Run("wait 10");
+            // The save is read by real time; the map takes clicks once the loaded level plays and its curtain has lifted.
+            string loaded = session.RunUntil("Loading scene GeoscapeUI Additive", "load_game first");
+            var curtain = GameUtl.GameComponent<LevelSwitchCurtainController>();
+            for (int frame = 0; frame < 600 && !curtain.IsCurtainLifted; frame += 5)
+            {
+                loaded += session.Run("wait 5");
+            }
             Assert.Matches("Loading savegame first[\\s\\S]*Loading scene GeoscapeUI Additive[\\s\\S]*Geoscape UI State: VehicleSelected", loaded);
+            Assert.True(curtain.IsCurtainLifted);
+
+            // The rivals' aircraft stand at the havens that Phoenix has inspected, as in the new game: the sites enter
+            // play with their saved state before the aircraft that look at it.
+            GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            Assert.Equal(4, level.Map.Vehicles.Count(vehicle => vehicle.IsVisible));
 
             // The aircraft parked at the base lies under the pointer with the base, its position read back from the
             // save: the base's site is what the click picks, as in a new game, and its menu opens.
