@@ -30,15 +30,14 @@ namespace Tests.Tactical
                 }
             }
 
-            // The Armadillo spawned 2 m ahead of the entry point; the selected soldier walks there and boards. The menu's Move
-            // item moves: the launch's first press turns the game's input to the mouse, which puts the game's cursor at the
-            // screen's centre until the mouse moves (PlanarScrollCamera), so a second click on the same point may land there.
+            // The Armadillo spawned 2 m ahead of the entry point; the selected soldier walks there and boards: the first
+            // click on the floor shows the Move item, the second on the same point moves.
             session.Run("point -1.5 0 1.5");
             Spawn("armadillo");
             TacticalActor armadillo = battle.Map.GetActors<TacticalActor>(null).Single(a => a.Vehicle != null);
             TacticalActor first = battle.View.SelectedActor;
             TacticalActor fourth = battle.Map.GetActors<TacticalActor>(null).Single(a => a.Vehicle == null && a.TacticalFaction == first.TacticalFaction && a != first);
-            session.Run("click -1.5 0 -0.5", "wait 5", "click ContextualMenuItem1", "wait 150",
+            session.Run("click -1.5 0 -0.5", "wait 5", "click -1.5 0 -0.5", "wait 150",
                 "click EnterVehicle_AbilityDef", "wait 10", "click ConfirmationAbilityButton", "wait 30");
             Assert.True(first.IsMounted, first.Pos.ToString());
             Assert.True(first.IsOffMap);
@@ -61,7 +60,7 @@ namespace Tests.Tactical
             Assert.Empty(fourth.GetAbility<EnterVehicleAbility>().GetTargets());
 
             // The Armadillo drives 3 m with its passengers aboard.
-            session.Run($"click {armadillo.name}", "wait 10", "click 1.5 0 1.5", "wait 5", "click ContextualMenuItem1", "wait 150");
+            session.Run($"click {armadillo.name}", "wait 10", "click 1.5 0 1.5", "wait 5", "click 1.5 0 1.5", "wait 150");
             Assert.True(Vector3.Distance(new Vector3(1.5f, 0f, 1.5f), armadillo.Pos) < 0.01f, armadillo.Pos.ToString());
             Assert.All(armadillo.Vehicle.Passengers, p => Assert.Equal(armadillo.Pos.x, p.Pos.x, 2));
 

@@ -1,5 +1,6 @@
 // Stand-in of the Unity engine's Input: there is no device. The host (the player) presses a key or a mouse
-// button for one frame and sets the mouse position; otherwise nothing is pressed and every axis is 0. Keys are
+// button for one frame and sets the mouse position; otherwise nothing is pressed. The "Mouse X" and "Mouse Y"
+// axes report, in pixels, how far the mouse moved since the frame before; every other axis is 0. Keys are
 // known by the engine's key names ("a", "left ctrl", "mouse 0") or by their KeyCode names, in any case.
 using System;
 using System.Collections.Generic;
@@ -35,7 +36,18 @@ namespace UnityEngine
 
         public static bool GetMouseButtonDown(int button) => GetKeyDown("mouse " + button);
 
-        public static float GetAxis(string axisName) => 0f;
+        public static float GetAxis(string axisName)
+        {
+            switch (axisName)
+            {
+                case "Mouse X": return _mouseDelta.x;
+                case "Mouse Y": return _mouseDelta.y;
+            }
+            return 0f;
+        }
+
+        private static Vector3 _lastMousePosition;
+        private static Vector3 _mouseDelta;
 
         // A press lasts one frame, so a key held is one pressed in this frame.
         internal static void NextFrame()
@@ -43,6 +55,8 @@ namespace UnityEngine
             _released = _held;
             _held = _pressed;
             _pressed = new HashSet<string>();
+            _mouseDelta = mousePosition - _lastMousePosition;
+            _lastMousePosition = mousePosition;
         }
 
         // The engine's key name without spaces, lower case; a KeyCode name becomes its key name.
