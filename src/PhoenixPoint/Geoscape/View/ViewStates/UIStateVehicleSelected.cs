@@ -415,7 +415,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
             {
                 if (ability is ExploreSiteAbility)
                 {
-                    Context.Level.Timing.Paused = false;
+                    this._timeControlModule.SetTimeState(false);
                 }
 
                 ability.Activate();
@@ -779,7 +779,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
                 {
                     if (this.ShouldUnpauseOnVehicleDestinationSet())
                     {
-                        Context.Level.Timing.Paused = false;
+                        this._timeControlModule.SetTimeState(false);
                     }
                     return;
                 }
@@ -808,7 +808,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
 
                 if (this.ShouldUnpauseOnVehicleDestinationSet())
                 {
-                    Context.Level.Timing.Paused = false;
+                    this._timeControlModule.SetTimeState(false);
                 }
             }
         }
