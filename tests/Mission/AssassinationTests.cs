@@ -14,12 +14,8 @@ namespace Tests.Mission
         public void TheWonAssassinationsOutcomeShowsTheLeaderKilledAndTheSitesInfoBoxNamesTheNewLeader()
         {
             using var session = new PlayerSession();
-            session.Start();
-            session.NewGame("click GameOptionToggle");
-            session.Run("point Site_HavenNewJericho", "click Site_HavenNewJericho", "wait 3", "click MenuItem0", "wait 300",
-                "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3",
-                "point Site_HavenNewJericho", "click Site_HavenNewJericho", "wait 3", "click MenuItem0", "wait 3",
-                "click InfiltrateButton#2", "wait 5", "click MissionButton1", "wait 3");
+            InfiltrationTests.OpenHavenDetails(session);
+            session.Run("click InfiltrateButton#2", "wait 5", "click MissionButton1", "wait 3");
             session.RunUntil("Entering UI state UIStateCharacterSelected", "click ConfirmButton", "wait 10", "click DeployButton");
 
             // The outcome names the deed and the relation changes that the raid costs: the faction's and the leader's.

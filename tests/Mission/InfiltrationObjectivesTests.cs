@@ -17,19 +17,6 @@ namespace Tests.Mission
     [Collection("EngineLoop")]
     public class InfiltrationObjectivesTests
     {
-        /// <summary>
-        /// A new game without the tutorial, its aircraft at the New Jericho haven (the stranger's event answered),
-        /// and the haven's details open.
-        /// </summary>
-        private static void OpenHavenDetails(PlayerSession session)
-        {
-            session.Start();
-            session.NewGame("click GameOptionToggle");
-            session.Run("point Site_HavenNewJericho", "click Site_HavenNewJericho", "wait 3", "click MenuItem0", "wait 300",
-                "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3", "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 3",
-                "point Site_HavenNewJericho", "click Site_HavenNewJericho", "wait 3", "click MenuItem0", "wait 3");
-        }
-
         /// <summary>The first soldier walks to the tile beside the objective's deploy zone.</summary>
         private static void WalkToTheObjective(PlayerSession session)
         {
@@ -40,7 +27,7 @@ namespace Tests.Mission
         public void TheStealResearchBattleIsWonByUsingTheArchiveConsole()
         {
             using var session = new PlayerSession();
-            OpenHavenDetails(session);
+            InfiltrationTests.OpenHavenDetails(session);
             session.Run("click InfiltrateButton", "wait 5");
             session.RunUntil("Entering UI state UIStateCharacterSelected", "click ConfirmButton", "wait 10", "click DeployButton");
             session.RunUntilTheCameraStands();
@@ -58,7 +45,7 @@ namespace Tests.Mission
         public void TheStolenAircraftIsBoardedAndHeldForThreeTurns()
         {
             using var session = new PlayerSession();
-            OpenHavenDetails(session);
+            InfiltrationTests.OpenHavenDetails(session);
             session.Run("click StealAircraftButton", "wait 5");
             session.RunUntil("Entering UI state UIStateCharacterSelected", "click ConfirmButton", "wait 10", "click DeployButton");
             session.RunUntilTheCameraStands();

@@ -15,7 +15,7 @@ namespace Tests.Mission
         /// A new game without the tutorial, its aircraft at the New Jericho haven (the stranger's event answered),
         /// and the haven's details open.
         /// </summary>
-        private static void OpenHavenDetails(PlayerSession session)
+        internal static void OpenHavenDetails(PlayerSession session)
         {
             session.Start();
             session.NewGame("click GameOptionToggle");
