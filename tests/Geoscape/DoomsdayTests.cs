@@ -23,7 +23,7 @@ namespace Tests.Geoscape
 
             string over = session.Run("click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 10", "key escape", "wait 5", "screen");
             Assert.Contains("Geoscape UI State: UIStateGeoCutscene", over);
-            Assert.Contains("\"GAME OVER\"", over);
+            Assert.Contains("\"GAME OVER\" \"The Phoenix Project has failed.\"", over);
         }
     }
 }

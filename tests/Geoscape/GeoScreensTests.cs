@@ -77,7 +77,7 @@ namespace Tests.Geoscape
             using PlayerSession session = NewGameWithoutTutorial();
             string lost = session.Run("click Site_PhoenixBase", "wait 3", "site_destroy", "wait 60", "key escape", "wait 5", "screen");
             Assert.Contains("Geoscape UI State: UIStateGeoCutscene", lost);
-            Assert.Contains("\"GAME OVER\" \"The last Phoenix base has fallen.\"", lost);
+            Assert.Contains("\"GAME OVER\" \"The Phoenix Project has failed.\"", lost);
 
             string menu = session.Run("wait 60", "screen");
             Assert.Contains("GameModeButton(Clone) \"NEW GAME\"", menu);
