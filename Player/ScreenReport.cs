@@ -77,11 +77,23 @@ namespace Player
             }
             foreach (Transform child in t)
             {
-                if (child.gameObject.activeInHierarchy && child.GetComponent<UIModuleBehavior>() == null)
+                if (child.gameObject.activeInHierarchy && child.GetComponent<UIModuleBehavior>() == null && !HiddenCanvas(child))
                 {
                     WriteControls(output, module, child);
                 }
             }
+        }
+
+        // A canvas turned off (a tooltip's hide) draws nothing under it, though its objects stay active.
+        private static bool HiddenCanvas(Transform t) => t.GetComponent<Canvas>() is Canvas canvas && !canvas.enabled;
+
+        private static bool UnderHiddenCanvas(Transform t, Transform top)
+        {
+            for (; t != null && t != top; t = t.parent)
+            {
+                if (HiddenCanvas(t)) return true;
+            }
+            return false;
         }
 
         private static string ValueOf(Transform t)
@@ -100,7 +112,8 @@ namespace Player
             var texts = new List<string>();
             foreach (Text text in t.GetComponentsInChildren<Text>())
             {
-                if (text.isActiveAndEnabled && !string.IsNullOrEmpty(text.text) && OwnerOf(text.transform, owner) == owner)
+                if (text.isActiveAndEnabled && !string.IsNullOrEmpty(text.text) && OwnerOf(text.transform, owner) == owner
+                    && !UnderHiddenCanvas(text.transform, t))
                 {
                     texts.Add(text.text);
                 }
