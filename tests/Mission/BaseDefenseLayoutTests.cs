@@ -38,7 +38,7 @@ namespace Tests.Mission
 
                 string battle = session.Run("point Site_PhoenixBase", "create_mission base", "wait 5")
                     + session.RunUntil("Entering UI state UIStateCharacterSelected", "click ConfirmButton");
-                Assert.Contains(right ? "TileGraph update in bounds [min:(-2.0, -1.2, -6.0)" : "TileGraph update in bounds [min:(-14.0, -1.2, -6.0), max:(-6.0", battle);
+                Assert.Contains(right ? "TileGraph update in bounds [min:(-2.0, -6.0, -6.0)" : "TileGraph update in bounds [min:(-14.0, -6.0, -6.0), max:(-6.0", battle);
                 Assert.DoesNotContain("outside of the map bounds", battle);
                 TacticalLevelController tactical = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>();
                 Assert.Equal(2, tactical.Factions.Single(f => f.ParticipantKind == TacMissionParticipant.Player).Actors.OfType<TacticalActor>().Count());

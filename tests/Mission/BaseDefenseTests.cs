@@ -1,7 +1,11 @@
+using System.Collections.Generic;
 using System.Linq;
 using Base.Core;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Geoscape.Entities;
+using PhoenixPoint.Geoscape.Entities.PhoenixBases;
+using PhoenixPoint.Geoscape.Entities.Sites;
+using PhoenixPoint.Tactical.Entities.StructuralTargets;
 using PhoenixPoint.Common.Levels.Missions;
 using PhoenixPoint.Geoscape.Levels;
 using PhoenixPoint.Tactical.Entities;
@@ -38,5 +42,31 @@ namespace Tests.Mission
             Assert.Equal(GeoSiteState.Destroyed, level.Map.AllSites.Single(s => s.name == "Site_PhoenixBase").State);
             Assert.True(level.AlienFaction.SDI > 0);
         }
+
+        [Fact]
+        public void AFacilitysStructureDestroyedInTheBattleDamagesItsFacility()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.NewGame("click GameOptionToggle");
+            IEnumerable<uint> facilities = PhoenixBase().Layout.Facilities.Select(f => f.FacilityId).ToList();
+            string battle = session.Run("point Site_PhoenixBase", "create_mission base", "wait 5")
+                + session.RunUntil("Entering UI state UIStateCharacterSelected", "click ConfirmButton");
+            // The battle's layout passes its own check, each facility once (its corridor below it), so each has one structure.
+            Assert.DoesNotContain("on the same position", battle);
+            Assert.DoesNotContain("does not have any facility below", battle);
+            List<StructuralTarget> structures = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>().Map.GetActors<StructuralTarget>(null).ToList();
+            Assert.Equal(facilities.OrderBy(id => id), structures.Select(s => (uint)s.FacilityID).OrderBy(id => id));
+
+            uint destroyedFacility = (uint)structures[0].FacilityID;
+            string destroyed = session.Run("point " + structures[0].name, "damage 100", "wait 5");
+            Assert.Contains("Ability ResourceCrate_DieAbilityDef of type StructuralTargetDieAbility activated by " + structures[0].name, destroyed);
+            Assert.DoesNotContain("Object reference not set", destroyed);
+            session.RunUntil("Geoscape UI State: UIStateGeoModal GeoPhoenixBaseDefenseOutcome", "win", "wait 30", "click ContinueButton");
+            Assert.Equal(GeoPhoenixFacility.FacilityState.Destroyed, PhoenixBase().Layout.Facilities.Single(f => f.FacilityId == destroyedFacility).State);
+        }
+
+        private static GeoPhoenixBase PhoenixBase() =>
+            GameUtl.CurrentLevel().GetComponent<GeoLevelController>().Map.AllSites.Single(s => s.name == "Site_PhoenixBase").GetComponent<GeoPhoenixBase>();
     }
 }
