@@ -105,7 +105,7 @@ namespace PhoenixPoint.Tactical.Entities.StructuralTargets
             {
                 Debug.Log(string.Format("Spawning {0} structural target with low health: {1:0.00} HP. StartingHealthRatio {2}. InitialHealthRatio {3}.", name, structuralTargetInstanceData.Health, StartingHealthRatio, initalHealthRatio), this);
             }
-            StructuralTarget structuralTarget = ActorSpawner.SpawnActor<StructuralTarget>(tacActorData.GenerateInstanceComponentSetDef(), baseData);
+            StructuralTarget structuralTarget = ActorSpawner.SpawnActor<StructuralTarget>(tacActorData.GenerateInstanceComponentSetDef(), baseData, false);
             GameObject gameObject = structuralTarget.gameObject;
             Transform transform = base.transform;
             // Position is snapped on X and Z to the tactical grid; rotation and scale are copied
