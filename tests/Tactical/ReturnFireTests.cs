@@ -1,3 +1,7 @@
+using System.Linq;
+using Base.Core;
+using PhoenixPoint.Tactical.Entities;
+using PhoenixPoint.Tactical.Levels;
 using Tests.Common;
 using Xunit;
 
@@ -7,18 +11,21 @@ namespace Tests.Tactical
     public class ReturnFireTests
     {
         [Fact]
-        public void SoldiersWhoLearnedReturnFireAnswerTheAliensShot()
+        public void ASoldierWhoLearnedReturnFireAnswersTheAliensShotWithABurstThatHitsIt()
         {
             using var session = new PlayerSession();
             session.StartBattle();
-            // Both learn it: the alien's shot is answered by whichever has a clear line, wherever it stands.
-            session.Run("point Soldier_1", "teach ReturnFire_AbilityDef", "point Soldier_2", "teach ReturnFire_AbilityDef");
+            session.Run("point Soldier_1", "teach ReturnFire_AbilityDef");
             string output = session.RunUntil("Changing turn to \"Phoenix\" | Turn 2", "key backspace");
             string alienTurn = output.Substring(output.IndexOf("Changing turn to \"Alien\" | Turn 1"));
             int alienShot = alienTurn.IndexOf("Ability Shoot_AbilityDef of type ShootAbility activated by Crabman_3");
+            int returnFire = alienTurn.IndexOf("Ability Shoot_AbilityDef of type ShootAbility activated by Soldier_1");
 
-            Assert.True(alienShot >= 0);
-            Assert.Contains("Ability Shoot_AbilityDef of type ShootAbility activated by Soldier_", alienTurn.Substring(alienShot));
+            Assert.True(alienShot >= 0 && returnFire > alienShot);
+            // The weapon's ReturnFirePerc gives the whole burst: three rounds spent, and they hit the alien.
+            Assert.Contains("Applying damage 25 HP + 0 ARM to actor \"Crabman_3\"", alienTurn.Substring(returnFire));
+            TacticalActor soldier = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>().Map.GetActors<TacticalActor>(null).Single(a => a.name == "Soldier_1");
+            Assert.Equal(27, soldier.Equipments.SelectedEquipment.CommonItemData.CurrentCharges);
         }
     }
 }

@@ -147,6 +147,7 @@ namespace Tests.Tactical
                 + session.Run("wait 20", "screen");
             Assert.Contains("Shoot_AbilityDef of type ShootAbility activated by Soldier_1", overwatch);
             Assert.Contains("Shoot_AbilityDef of type ShootAbility activated by Crabman_", overwatch);
+            Assert.Contains("Applying damage 10 HP + 0 ARM to actor \"Soldier_1\"", overwatch);
             Assert.Contains("\"OVERWATCH\"", overwatch);
             session.Run("click Soldier_2", "wait 10");
             overwatch += session.RunUntil(Selected, "click -4.5 0 2.5", "wait 5", "click -4.5 0 2.5")
