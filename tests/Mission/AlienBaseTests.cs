@@ -13,19 +13,21 @@ namespace Tests.Mission
     {
         /// <summary>
         /// No site is in the mist here, so the palace promoted by the console is the nest: the
-        /// aircraft explores it, the brief leads to the deployment, and the nest's guardian killed
+        /// aircraft explores it, the brief leads to the deployment, the battle holds the guardian
+        /// and the nest's crabmen, the aliens' turn brings one more (a new game's Veteran deployment
+        /// of 900, a quarter to 30% of it each turn, 200 a crabman), and the nest's guardian killed
         /// wins the battle, whose outcome destroys the nest.
         /// </summary>
         [Fact]
         public void ANestAssaultWonByKillingItsGuardianDestroysTheNest()
         {
             using var session = new PlayerSession();
-            session.Start();
+            Assert.DoesNotContain("NestMission.json", session.Start());
             session.NewGame("click GameOptionToggle");
             session.Run("click ExitButton", "find_tagged_sites AlienPalace", "wait 30", "point Site_AlienBase", "alien_promote_base nest",
                 "tpv", "wait 10", "click Site_AlienBase", "wait 5", "click MenuItem0", "geo_speed 100");
             string brief = session.RunUntil("Geoscape UI State: UIStateGeoModal GeoAlienBaseBrief") + session.Run("screen");
-            Assert.Contains("\"Alien Nest\" \"Threat: high\" \"Pandorans\" \"Kill the nest guardian.", brief);
+            Assert.Contains("\"Alien Nest\" \"Threat: high\" \"Pandorans\" \"Kill the nest guardian among its crabmen. The nest keeps sending more until it falls.\"", brief);
 
             session.Run("click ConfirmButton", "wait 10", "click GeoSiteEncountersChoiceButtonPrefab(Clone)#2", "wait 5",
                 "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 5");
@@ -33,6 +35,11 @@ namespace Tests.Mission
             Assert.Contains("Plot: TacticalFlat_AlienBase_MapPlotDef", battle);
             Assert.Contains("\"Kill the nest guardian. The nest dies with it.\"", battle);
 
+            Assert.Contains("Crabman_3,Crabman_4,Crabman_5\n", session.Run("list_actors false al"));
+            session.RunUntil("Deployment at turn 1 for Faction: Alien_TacticalFactionDef", "key backspace");
+            Assert.Contains("Crabman_3,Crabman_4,Crabman_5,Crabman_6\n", session.Run("list_actors false al"));
+
+            session.RunUntil("Changing turn to \"Phoenix\" | Turn 2");
             session.RunUntilTheCameraStands();
             string won = session.Run("point Crabman_3", "damage 1000", "wait 60", "screen");
             Assert.Contains("\"Mission Completed\"", won);
