@@ -41,7 +41,15 @@ namespace Tests.Mission
 
             session.RunUntil("Changing turn to \"Phoenix\" | Turn 2");
             session.RunUntilTheCameraStands();
+            // A crabman standing in front of the guardian, as the camera sees it, takes the pointed damage:
+            // the camera turns, and the guardian is pointed at again.
             string won = session.Run("point Crabman_3", "damage 1000", "wait 60", "screen");
+            for (int i = 0; i < 3 && !won.Contains("to actor \"Crabman_3\""); i++)
+            {
+                session.Run("click NavRotateCameraClockwise");
+                session.RunUntilTheCameraStands();
+                won = session.Run("point Crabman_3", "damage 1000", "wait 60", "screen");
+            }
             Assert.Contains("\"Mission Completed\"", won);
             string outcome = session.RunUntil("Geoscape UI State: UIStateGeoModal GeoAlienBaseOutcome", "click ContinueButton") + session.Run("screen");
             Assert.Contains("\"Nest destroyed\"", outcome);
