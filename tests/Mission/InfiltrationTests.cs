@@ -49,6 +49,23 @@ namespace Tests.Mission
         }
 
         [Fact]
+        public void AWonRaidInWhichASoldierDiedListsHisRecoveredItemsInItsOutcome()
+        {
+            using var session = new PlayerSession();
+            OpenHavenDetails(session);
+            session.RunUntil("Entering UI state UIStateCharacterSelected", "click InfiltrateButton#2", "wait 5", "click ConfirmButton", "wait 10", "click DeployButton");
+            session.RunUntilTheCameraStands();
+            string outcome = session.Run("point Soldier_1", "damage 1000", "wait 30")
+                + session.RunUntil("Geoscape UI State: UIStateGeoModal HavenInfiltrateOutcome", "win", "wait 30", "click ContinueButton")
+                + session.Run("wait 5", "point TacUI_UIInventoryList_ItemSlotPrefab(Clone)#4", "wait 10", "screen");
+            Assert.DoesNotContain("Exception", outcome);
+            // The dead soldier's armour, rifle and magazines, one entry each; hovering one names it.
+            Assert.Equal(5, outcome.Split("UIInventorySlot TacUI_UIInventoryList_ItemSlotPrefab(Clone)").Length - 1);
+            Assert.Contains("\"Resources stolen\"", outcome);
+            Assert.Contains("\"Assault rifle magazine\"", outcome);
+        }
+
+        [Fact]
         public void TheLivingQuartersInfiltrationStealsTheResearchThatOnlyTheFactionHas()
         {
             using var session = new PlayerSession();
