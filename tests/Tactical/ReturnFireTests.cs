@@ -15,16 +15,19 @@ namespace Tests.Tactical
         {
             using var session = new PlayerSession();
             session.StartBattle();
-            session.Run("point Soldier_1", "teach ReturnFire_AbilityDef");
+            // Both learn it: the alien's shot is answered by the soldier it shot at, whichever that is.
+            session.Run("point Soldier_1", "teach ReturnFire_AbilityDef", "point Soldier_2", "teach ReturnFire_AbilityDef");
             string output = session.RunUntil("Changing turn to \"Phoenix\" | Turn 2", "key backspace");
             string alienTurn = output.Substring(output.IndexOf("Changing turn to \"Alien\" | Turn 1"));
             int alienShot = alienTurn.IndexOf("Ability Shoot_AbilityDef of type ShootAbility activated by Crabman_3");
-            int returnFire = alienTurn.IndexOf("Ability Shoot_AbilityDef of type ShootAbility activated by Soldier_1");
+            const string answer = "Ability Shoot_AbilityDef of type ShootAbility activated by ";
+            int returnFire = alienTurn.IndexOf(answer + "Soldier_", System.Math.Max(alienShot, 0));
 
             Assert.True(alienShot >= 0 && returnFire > alienShot);
+            string shooter = alienTurn.Substring(returnFire + answer.Length, "Soldier_1".Length);
             // The weapon's ReturnFirePerc gives the whole burst: three rounds spent, and they hit the alien.
             Assert.Contains("Applying damage 25 HP + 0 ARM to actor \"Crabman_3\"", alienTurn.Substring(returnFire));
-            TacticalActor soldier = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>().Map.GetActors<TacticalActor>(null).Single(a => a.name == "Soldier_1");
+            TacticalActor soldier = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>().Map.GetActors<TacticalActor>(null).Single(a => a.name == shooter);
             Assert.Equal(27, soldier.Equipments.SelectedEquipment.CommonItemData.CurrentCharges);
         }
     }
