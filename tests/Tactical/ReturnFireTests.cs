@@ -17,7 +17,8 @@ namespace Tests.Tactical
             session.StartBattle();
             // Both learn it: the alien's shot is answered by the soldier it shot at, whichever that is.
             session.Run("point Soldier_1", "teach ReturnFire_AbilityDef", "point Soldier_2", "teach ReturnFire_AbilityDef");
-            string output = session.RunUntil("Changing turn to \"Phoenix\" | Turn 2", "key backspace");
+            // The answers' bursts can kill the alien in its own turn, so the test waits for the first hit and the burst's end.
+            string output = session.RunUntil("Applying damage 25 HP + 0 ARM to actor \"Crabman_3\"", "key backspace") + session.Run("wait 30");
             string alienTurn = output.Substring(output.IndexOf("Changing turn to \"Alien\" | Turn 1"));
             int alienShot = alienTurn.IndexOf("Ability Shoot_AbilityDef of type ShootAbility activated by Crabman_3");
             const string answer = "Ability Shoot_AbilityDef of type ShootAbility activated by ";
