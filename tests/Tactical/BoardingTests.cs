@@ -66,7 +66,7 @@ namespace Tests.Tactical
 
             // On the next turn the first passenger, selected first, exits to the entry point beside it.
             session.RunUntil("Changing turn to \"Phoenix\" | Turn 2", "key backspace");
-            output = session.Run("wait 10") + session.RunUntilTheCameraStands() + session.Run("click ExitVehicle_AbilityDef", "wait 10", "click 1.5 0 -0.5", "wait 60");
+            output = session.Run("wait 10") + session.RunUntilTheCameraStands() + session.Run("click ExitVehicle_AbilityDef", "wait 30", "click 1.5 0 -0.5", "wait 60");
             Assert.False(first.IsMounted);
             Assert.True(Vector3.Distance(new Vector3(1.5f, first.Pos.y, -0.5f), first.Pos) < 0.01f, first.Pos.ToString());
             Assert.Equal(2, armadillo.Vehicle.Passengers.Count);

@@ -3,6 +3,7 @@ using Base.Core;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Levels;
 using Tests.Common;
+using UnityEngine;
 using Xunit;
 
 namespace Tests.Tactical
@@ -122,13 +123,15 @@ namespace Tests.Tactical
             Assert.Contains("PX_MedKit_HealAbilityDef of type HealAbility activated by Soldier_1", healed);
             Assert.Contains("\"RESCUE\"", healed);
 
-            // The healed soldier reaches the New Jericho heavy, who joins the squad and jet-jumps forward.
+            // The healed soldier reaches the New Jericho heavy, who joins the squad and jet-jumps onto the clicked (marked) tile.
             session.Run("click Soldier_2", "wait 10");
             string joined = session.RunUntil(Selected, "click -4.5 0 4.5", "wait 5", "click ContextualMenuItem1") + session.Run("wait 20", "click Soldier_8", "wait 20", "screen");
             Assert.Contains("SelectedSoldierSlot \"Jonah Kell\"", joined);
             Assert.Contains("\"WILL POINTS\"", joined);
             string jump = session.Run("click JetJump_AbilityDef", "wait 20", "click 1.5 0 6.5", "wait 5", "click 1.5 0 6.5", "wait 100", "screen");
             Assert.Contains("JetJump_AbilityDef of type JetJumpAbility activated by Soldier_8", jump);
+            TacticalActor heavy = battle.Map.GetActors<TacticalActor>(null).Single(a => a.name == "Soldier_8");
+            Assert.Equal("(1.5, 6.5)", new Vector2(heavy.Pos.x, heavy.Pos.z).ToString());
             Assert.Contains("\"End your turn.\"", jump);
 
             // The heal used up the tutorial's one-charge medkit, so the rifle is selected again; after the brawlers raise

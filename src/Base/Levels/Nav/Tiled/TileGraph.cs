@@ -24,7 +24,8 @@ namespace Base.Levels.Nav.Tiled
         public override DbgContextNodeGraph CtxGraph => CtxTileGraph;
         public override int DimensionsMask => 5;
         public override Vector3 NodeSize => _nodeSize;
-        public override Vector3 MinPositionDelta => _nodeSize * 0.5f;
+        // Half a tile on the ground plane; a tile's nodes stand at any height, so y has no step.
+        public override Vector3 MinPositionDelta => new Vector3(_nodeSize.x * 0.5f, 0f, _nodeSize.z * 0.5f);
 
         public Vector2 TileSize => To2D(_nodeSize);
 
