@@ -10,8 +10,8 @@ using Xunit;
 
 namespace Tests.Tactical
 {
-    /// <summary>What a battle offers beside moving and shooting: the medkit, the crate, the located beacon, the ambush's
-    /// evacuation, the battle's texts and the capture of a paralysed alien, played from the player.</summary>
+    /// <summary>What a battle offers beside moving and shooting: the medkit, the grenade's blast, the crate, the located
+    /// beacon, the ambush's evacuation, the battle's texts and the capture of a paralysed alien, played from the player.</summary>
     [Collection("EngineLoop")]
     public class BattleItemsTests
     {
@@ -52,6 +52,32 @@ namespace Tests.Tactical
             TacticalActor healer = Actor("Soldier_1");
             Assert.Equal(1, healer.Equipments.Equipments.Single(e => e.TacticalItemDef.name == "PX_MedKit_ItemDef").CommonItemData.CurrentCharges);
             Assert.Equal(2f, (float)healer.CharacterStats.ActionPoints / healer.CharacterStats.ActionPoints.Max * 4f);
+        }
+
+        [Fact]
+        public void AThrownGrenadesBlastDamagesTheAlienWithinItsRadiusAndNotTheOneBeyondIt()
+        {
+            using var session = new PlayerSession();
+            session.StartBattle();
+            // A second alien spawned 4 m from the landing point; a spawned actor rebuilds the map's navigation over frames.
+            session.Run("point 5.5 0 3.5", "spawn crabman al", "wait 10");
+            for (int i = 0; i < 100 && Level.Map.IsMapUpdateInProgress; i++)
+            {
+                session.Run("wait 5");
+            }
+            TacticalActor near = Actor("Crabman_3");
+            TacticalActor far = Level.Map.GetActors<TacticalActor>(null).Single(a => a != near && a.TacticalFaction == near.TacticalFaction);
+
+            // The grenade (blast radius 1.5; its def gives no spread radius, so it lands where aimed) goes from the backpack
+            // to a ready slot and is thrown 1 m in front of Crabman_3, 11 m from the soldiers.
+            session.Run("click Soldier_1", "wait 10", "give TutorialGrenade", "key b", "wait 20",
+                "click InventoryList/TacUI_UIInventoryList_ItemSlotPrefab 3", "wait 15", "click ReadyList/TacUI_UIInventoryList_ItemSlotPrefab 3", "wait 15",
+                "click SoldierEquip/CloseButton", "wait 30", "click TacUI_UIModuleWeaponSelection_EquipmentScrollerElementPrefab(Clone)#2", "wait 10",
+                "click Throw_AbilityDef", "wait 15");
+            string thrown = session.RunUntil("Entering UI state UIStateCharacterSelected", "click 5.5 0 -0.5");
+            Assert.Contains("Throw_AbilityDef of type ShootAbility activated by Soldier_1", thrown);
+            Assert.True((float)near.Health < 80f, $"{near.name} at {near.Pos}: {(float)near.Health}/80");
+            Assert.Equal(80f, (float)far.Health);
         }
 
         [Fact]
