@@ -4,6 +4,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
+using Base.Core;
+using PhoenixPoint.Tactical.Levels;
 using Player;
 using UnityEngine;
 
@@ -73,6 +75,22 @@ namespace Tests.Common
                 {
                     break;
                 }
+            }
+            return printed;
+        }
+
+        /// <summary>
+        /// Spawns the actor (`spawn` with its id and faction) where the pointer is, and runs frames five at a time,
+        /// at most 500, while the battle's map rebuilds its navigation, which it does over frames by real time: a user
+        /// waits for it. Returns what they printed.
+        /// </summary>
+        public string Spawn(string actor)
+        {
+            string printed = Run($"spawn {actor}", "wait 10");
+            TacticalMap map = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>().Map;
+            for (int i = 0; i < 100 && map.IsMapUpdateInProgress; i++)
+            {
+                printed += Run("wait 5");
             }
             return printed;
         }

@@ -59,12 +59,9 @@ namespace Tests.Tactical
         {
             using var session = new PlayerSession();
             session.StartBattle();
-            // A second alien spawned 4 m from the landing point; a spawned actor rebuilds the map's navigation over frames.
-            session.Run("point 5.5 0 3.5", "spawn crabman al", "wait 10");
-            for (int i = 0; i < 100 && Level.Map.IsMapUpdateInProgress; i++)
-            {
-                session.Run("wait 5");
-            }
+            // A second alien spawned 4 m from the landing point.
+            session.Run("point 5.5 0 3.5");
+            session.Spawn("crabman al");
             TacticalActor near = Actor("Crabman_3");
             TacticalActor far = Level.Map.GetActors<TacticalActor>(null).Single(a => a != near && a.TacticalFaction == near.TacticalFaction);
 

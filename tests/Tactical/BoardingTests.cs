@@ -20,20 +20,10 @@ namespace Tests.Tactical
             using var session = new PlayerSession();
             session.StartBattle();
             TacticalLevelController battle = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>();
-            // A spawned actor rebuilds the map's navigation over frames by real time: a user waits for it.
-            void Spawn(string id)
-            {
-                session.Run($"spawn {id} px", "wait 10");
-                for (int i = 0; i < 100 && battle.Map.IsMapUpdateInProgress; i++)
-                {
-                    session.Run("wait 5");
-                }
-            }
-
             // The Armadillo spawned 2 m ahead of the entry point; the selected soldier walks there and boards: the first
             // click on the floor shows the Move item, the second on the same point moves.
             session.Run("point -1.5 0 1.5");
-            Spawn("armadillo");
+            session.Spawn("armadillo px");
             TacticalActor armadillo = battle.Map.GetActors<TacticalActor>(null).Single(a => a.Vehicle != null);
             TacticalActor first = battle.View.SelectedActor;
             TacticalActor fourth = battle.Map.GetActors<TacticalActor>(null).Single(a => a.Vehicle == null && a.TacticalFaction == first.TacticalFaction && a != first);
@@ -46,7 +36,7 @@ namespace Tests.Tactical
             for (int i = 0; i < 2; i++)
             {
                 session.Run("point -1.5 0 -0.5");
-                Spawn("soldier");
+                session.Spawn("soldier px");
                 TacticalActor spawned = battle.Map.GetActors<TacticalActor>(null).Single(a => !a.IsMounted && Vector3.Distance(a.Pos, EntryPoint) < 0.01f);
                 session.Run($"click {spawned.name}", "wait 10", "click EnterVehicle_AbilityDef", "wait 10", "click ConfirmationAbilityButton", "wait 30");
                 Assert.True(spawned.IsMounted);
