@@ -126,12 +126,17 @@ namespace Base.Audio
 
 		public IEnumerator<NextUpdate> InitGameStateSounds()
 		{
-			foreach (GamestateSound gamestateSound in this._stateSoundsNeedingInit)
+			List<GamestateSound> soundsToInit = new List<GamestateSound>(this._stateSoundsNeedingInit);
+			foreach (GamestateSound gamestateSound in soundsToInit)
 			{
+				if (!this._stateSoundsNeedingInit.Contains(gamestateSound))
+				{
+					continue;
+				}
 				// Each Init runs to completion before the next one starts.
 				yield return Timing.Current.Call(gamestateSound.Init(), null);
 			}
-			this._stateSoundsNeedingInit.Clear();
+			this._stateSoundsNeedingInit.ExceptWith(soundsToInit);
 			yield break;
 		}
 
