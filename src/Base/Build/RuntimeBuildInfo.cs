@@ -81,7 +81,7 @@ namespace Base.Build
 				if (_repoInfo == null)
 				{
 					_version = null;
-					_repoInfo = LoadRepoInfo();
+					_repoInfo = DuringBuild ? GetRepoInfoFromSubversion() : LoadRepoInfo();
 				}
 
 				return _repoInfo.Revision;
@@ -95,7 +95,7 @@ namespace Base.Build
 				if (_repoInfo == null)
 				{
 					_version = null;
-					_repoInfo = LoadRepoInfo();
+					_repoInfo = DuringBuild ? GetRepoInfoFromSubversion() : LoadRepoInfo();
 				}
 
 				return _repoInfo.Path ?? "<Unknown>";
