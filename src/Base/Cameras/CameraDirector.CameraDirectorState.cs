@@ -74,7 +74,7 @@ namespace Base.Cameras
         public void ClearUnmanagedParams(params CameraDirectorHint[] used)
         {
             // Unmanaged items are removed unless their hint is in the used list.
-            StateItems.RemoveWhere(item => item.Params.Unmanaged && !used.Contains(item.Hint));
+            StateItems.RemoveWhere(item => item.Params != null && item.Params.Unmanaged && !used.Contains(item.Hint));
         }
 
         public override string ToString()
