@@ -98,11 +98,15 @@ namespace Base.Cameras
                 // the behaviour that was active before the last switch then stands in for it.
                 if (fogA == null) fogA = _previousCamera;
                 
-                var fogB = CurrentBehavior;
+                var fogB = CurrentBehavior ?? fogA;
+                if (fogA == null) fogA = fogB;
 
-                var settingsA = fogA.GetFogSettings();
-                var settingsB = fogB.GetFogSettings();
-                CameraBehavior.FogSettings.Lerp(settingsA, settingsB, CurrentSettings, CinemachineBrain.ActiveBlend.BlendWeight);
+                if (fogA != null)
+                {
+                    var settingsA = fogA.GetFogSettings();
+                    var settingsB = fogB.GetFogSettings();
+                    CameraBehavior.FogSettings.Lerp(settingsA, settingsB, CurrentSettings, CinemachineBrain.ActiveBlend.BlendWeight);
+                }
             }
             else if(!_expectingBlend)
             {
