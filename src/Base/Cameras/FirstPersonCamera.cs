@@ -230,7 +230,10 @@ namespace Base.Cameras
                 // YAW
                 YawDeg = Mathf.Lerp(_endAnimParams.y, _startAnimParams.y, param_end);
                 // Animation set above overrides camera offsets
-                _position = CamOffset(GetTarget(2000.0f));
+                if (CamOffset != null)
+                {
+                    _position = CamOffset(GetTarget(2000.0f));
+                }
 
                 // we perform the easing for the zoom only
                 // first 20 % of the total time is spent zooming OUT
