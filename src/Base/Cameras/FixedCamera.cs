@@ -27,9 +27,9 @@ namespace Base.Cameras
             {
                 Transform t = (Transform) param;
                 Position = t.position;
-                // Takes the angles of the root transform, not of t itself, while the position
+                // Takes the angles of t itself, matching the position which also
                 // comes from t.
-                OrientationAngles = t.root.eulerAngles;
+                OrientationAngles = t.eulerAngles;
                 return true;
             }
             if (hint == CameraHint.FieldOfView)
