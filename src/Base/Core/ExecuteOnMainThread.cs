@@ -92,7 +92,11 @@ namespace Base.Core {
                 Global.Swap(ref _actions, ref _currentActions);
             }
             foreach (var action in _currentActions) {
-                action();
+                try {
+                    action();
+                } catch (Exception ex) {
+                    Diag.LogException(ex, "Exception while executing scheduled action");
+                }
             }
             _currentActions.Clear();
         }
