@@ -232,6 +232,9 @@ namespace Base.Core
       if (!IsTime)
         throw new System.InvalidOperationException("This NextUpdate instance does not represent time: " + this);
 
+      if (IsTimeOrNextFrame)
+        return TimeOrNextFrame(Relative ? NextTime / sourceTime.GetScaleTowards(targetTime) : ConvertToTime(NextTime, sourceTime, targetTime), Relative);
+
       // A relative offset only needs rescaling; an absolute time is also rebased onto the target
       // clock.
       if (Relative)
