@@ -674,12 +674,12 @@ public class DefRepository : MonoBehaviour
     }
 
     /// <summary>
-    /// With includeInherited, only the exact type's entry is removed from _runtimeDefs, even though
-    /// subtype instances are destroyed.
+    /// With includeInherited, the entries of the type and all its subtypes are removed from
+    /// _runtimeDefs along with their destroyed instances.
     /// </summary>
     public void ClearRuntimeDefs(Type type, bool includeInherited)
     {
-        GetRuntimeDefs(type, includeInherited).ForEach((BaseDef inst) =>
+        GetRuntimeDefs(type ?? typeof(BaseDef), type == null || includeInherited).ForEach((BaseDef inst) =>
         {
             _guid2Def.Remove(inst.Guid);
             UnityEngine.Object.Destroy(inst);
@@ -688,6 +688,13 @@ public class DefRepository : MonoBehaviour
         if (type == null)
         {
             _runtimeDefs.Clear();
+        }
+        else if (includeInherited)
+        {
+            foreach (Type t in _runtimeDefs.Keys.Where(type.IsAssignableFrom).ToList())
+            {
+                _runtimeDefs.Remove(t);
+            }
         }
         else
         {
