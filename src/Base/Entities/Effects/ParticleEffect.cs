@@ -20,11 +20,15 @@ namespace Base.Entities.Effects
 
 		protected override void OnApply(EffectTarget target)
 		{
-			// Returns null when AttachToTarget is off, so the removal path below would throw
-			// unless AttachToTarget is set.
+			// Returns null when AttachToTarget is off, so the removal path below has nothing
+			// to search unless AttachToTarget is set.
 			Transform attachTransform = GetAttachTransform(target);
 			if (!ParticleEffectDef.Create)
 			{
+				if (attachTransform == null)
+				{
+					return;
+				}
 				GameObject gameObject = null;
 				Transform[] children = attachTransform.GetChildren();
 				foreach (Transform transform in children)
