@@ -282,9 +282,18 @@ namespace Base.Entities.Statuses
 
         public virtual void ReapplyModifications()
         {
-            // Recomputes every modification from the current base but leaves the stored
-            // application values as they were.
-            Value.ModificationValue = Modifications.Sum(mod => CalcModValueBasedOn(Value.BaseValue, mod, _roundingMode));
+            // Recomputes every modification from the current base and updates the stored
+            // application values to match.
+            float total = 0;
+            for (int i = 0; i < Modifications.Count; i++)
+            {
+                var mod = Modifications[i];
+                float modValue = CalcModValueBasedOn(Value.BaseValue, mod, _roundingMode);
+                mod.SetApplicationValue(modValue);
+                Modifications[i] = mod;
+                total += modValue;
+            }
+            Value.ModificationValue = total;
         }
 
         public float CalcModValueBasedOn(float baseValue)
