@@ -286,8 +286,11 @@ namespace Base.Entities.Statuses
                 for (int i = Statuses.Count() - 1; i >= 0; i--)
                 {
                     Status status = Statuses[i];
-                    // Every status in the list is read as timed here; one lasting forever has a
-                    // null Timer and would throw.
+                    // Statuses without a timer last until unapplied and are skipped here.
+                    if (!status.IsTimed)
+                    {
+                        continue;
+                    }
                     if (status.Timer.IsElapsed)
                     {
                         RemoveStatus(status);
