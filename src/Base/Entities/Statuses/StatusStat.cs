@@ -60,9 +60,9 @@ namespace Base.Entities.Statuses
             float oldCapacity = OverchargeCapacity;
             OverchargeCapacity = capacity;
             OnStatChange(StatChangeType.OverchargeCapacity, oldCapacity, OverchargeCapacity);
-            // Only lowers Value, when capacity is negative; a positive capacity just allows Set to
-            // go higher later.
-            Set(Mathf.Min(Value, Value + OverchargeCapacity));
+            // Only lowers Value when it is above Max plus the new capacity; a positive capacity
+            // just allows Set to go higher later.
+            Set(Mathf.Min(Value, Max + OverchargeCapacity));
         }
 
         public override void Set(float f, bool triggerStatChangeEvent = true)
@@ -99,7 +99,7 @@ namespace Base.Entities.Statuses
                 Value.EndValue = newValue;
             }
 
-            OnStatChange(StatChangeType.Value, oldValue, f);
+            OnStatChange(StatChangeType.Value, oldValue, oldValue + f);
         }
 
         public void SetToMax()
@@ -274,6 +274,14 @@ namespace Base.Entities.Statuses
                 .Sum(mod => CalcModValueBasedOn(Min.BaseValue, mod, RoundingMode));
             Max.ModificationValue = GetMaxModifications()
                 .Sum(mod => CalcModValueBasedOn(Max.BaseValue, mod, RoundingMode));
+            // The stored application values follow, so a later removal takes back what is applied now.
+            for (int i = 0; i < Modifications.Count; i++)
+            {
+                StatModification mod = Modifications[i];
+                ModifiableValue bound = GetMaxModifications().Contains(mod) ? Max : GetMinModifications().Contains(mod) ? Min : Value;
+                mod.SetApplicationValue(CalcModValueBasedOn(bound.BaseValue, mod, RoundingMode));
+                Modifications[i] = mod;
+            }
         }
 
         public System.Collections.Generic.IEnumerable<StatModification> GetMaxModifications()
