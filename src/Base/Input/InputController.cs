@@ -338,7 +338,7 @@ namespace Base.Input
         /// </summary>
         private InputAction GetAction(string name)
         {
-            return _actions[name].FirstOrDefault();
+            return _actions?[name].FirstOrDefault();
         }
 
         private static AxisValue GetAxisRaw(string name, List<AxisValue> axisValues)
