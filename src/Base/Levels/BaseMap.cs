@@ -292,7 +292,7 @@ namespace Base.Levels
                 triggerGo.SetActive(true);
                 // The trigger's world rotation is cancelled to identity, so the box stays
                 // axis-aligned and the world-space bounds can be used as its center and size.
-                triggerGo.transform.rotation = Quaternion.Inverse(go.transform.rotation);
+                triggerGo.transform.rotation = Quaternion.identity;
                 BoxCollider col = triggerGo.GetComponent<BoxCollider>();
                 if (col == null)
                 {
@@ -408,8 +408,8 @@ namespace Base.Levels
         
         private static JobHandle ScheduleCapsulecast(NativeArray<T> requests, NativeArray<RaycastHit> results)
         {
-            // The requests are handed to the sphere cast scheduler.
-            return SpherecastCommand.ScheduleBatch((NativeArray<SpherecastCommand>)(object)requests, results, MinCommandsPerJob, new JobHandle());
+            // The requests are handed to the capsule cast scheduler.
+            return CapsulecastCommand.ScheduleBatch((NativeArray<CapsulecastCommand>)(object)requests, results, MinCommandsPerJob, new JobHandle());
         }
         
         private static JobHandle ScheduleBoxcast(NativeArray<T> requests, NativeArray<RaycastHit> results)
@@ -456,7 +456,7 @@ namespace Base.Levels
                 return DoubleMaxHitsRaycast;
             }
 
-            throw new NotImplementedException("Unknown cast command");
+            return null;
         }
         
         private static IEnumerable<RaycastHit> ResultSlice(NativeArray<RaycastHit> results, int start, int end)
@@ -534,7 +534,7 @@ namespace Base.Levels
                     int overflowResultIdx = 0;
                     foreach (int overflowId in overflowing)
                     {
-                        overflowInput[overflowResultIdx] = _requests[overflowId];
+                        overflowInput[overflowResultIdx] = _doubleMaxHits(_requests[overflowId]);
                         overflowResultIdx++;
                     }
                     
