@@ -551,11 +551,11 @@ namespace Base.Levels.Nav.Tiled {
 
                 // An exit with no matching entry happens when the line starts inside the collider.
                 // It becomes a very short interval ending at the exit, with its start clamped so
-                // it is never below 0.
+                // it is never before the line's start.
                 if (!foundExisting) {
                     var newOverlap = new OverlapInterval {
                         Collider = res.Collider,
-                        StartDist = Mathf.Max(distCurrCast - 1e-05f, 0),
+                        StartDist = Mathf.Max(distCurrCast - 1e-05f, dist0),
                         EndDist = distCurrCast,
                     };
                     // The list must stay sorted by StartDist, because later BinarySearch calls on
@@ -568,12 +568,11 @@ namespace Base.Levels.Nav.Tiled {
                 }
             }
             
-            var lineLength = line.delta.magnitude;
             // Entries that never got an exit are closed as very short intervals, capped at the
-            // line length, so no NaN end reaches the IntervalSet.
+            // line's end, so no NaN end reaches the IntervalSet.
             foreach (var o in overlaps) {
                 if (o.EndDist.IsNaN()) {
-                    o.EndDist = Mathf.Min(o.StartDist + 1e-05f, lineLength);
+                    o.EndDist = Mathf.Max(o.StartDist, Mathf.Min(o.StartDist + 1e-05f, dist1));
                 }
             }
         }
