@@ -26,13 +26,13 @@ namespace Base.Levels.Nav.Tiled {
     }
 
     /// <summary>
-    /// Maps current space into the recorded space: inverse of the recorded pose times the current
-    /// pose, both at unit scale.
+    /// Maps recorded space into the current space: the current pose times the inverse of the
+    /// recorded pose, both at unit scale.
     /// </summary>
     protected Matrix4x4 GetRecordedToCurrentMatrix(Vector3 position, Quaternion rotation) {
       var recordedTransform = Matrix4x4.TRS(ReferencePosition, ReferenceRotation, Vector3.one);
       var currTransform = Matrix4x4.TRS(position, rotation, Vector3.one);
-      return recordedTransform.inverse * currTransform;
+      return currTransform * recordedTransform.inverse;
     }
 
     /// <summary>
