@@ -104,13 +104,16 @@ namespace Base.Levels.Nav.Tiled {
                 isVisited = true;
             }
 
-            // A node already in the map keeps its frontier entry; only its distance and
-            // predecessor change when the new route is shorter. No second heap entry is pushed, so
-            // the heap score stays the one from the first discovery.
+            // A node already in the map gets its distance and predecessor changed when the new
+            // route is shorter, and a second heap entry is pushed with the new score. The older
+            // entry stays in the heap and expands the node again with its current distance.
             if (distanceToStart < newNodeInfo.DistanceToStart) {
                 newNodeInfo.Node = neighbour;
                 newNodeInfo.CameFromNodeInfo = currentNodeInfo;
                 newNodeInfo.DistanceToStart = distanceToStart;
+                if (isVisited) {
+                    frontier.Push(new NodeWithScore { Node = neighbour, Score = newNodeInfo.DistanceToStart + heuristicDistance });
+                }
             }
 
             if (!isVisited) {
