@@ -38,9 +38,9 @@ namespace Base.Levels
         public Collider Collider;
         public RaycastHit Hit => _hit;
         /// <summary>
-        /// Overlap results have no hit, so the body is looked up on the collider itself.
+        /// Overlap results have no hit, so the body is taken from the collider's attached rigidbody.
         /// </summary>
-        public Rigidbody Rigidbody => HitIsValid ? _hit.rigidbody : Collider.GetComponent<Rigidbody>();
+        public Rigidbody Rigidbody => HitIsValid ? _hit.rigidbody : Collider.attachedRigidbody;
 
         public Transform Transform => !HitIsValid ? Collider.transform : _hit.transform;
 
