@@ -86,7 +86,7 @@ namespace Base.Levels.SceneObjectIds
             var forScene = GetForScene(go.scene);
             if (forScene._gameObjectToMappingIndex.TryGetValue(go, out var index))
                 return forScene.IdToObjectMappings[index].Id;
-            while (id == SceneObjectId.Invalid || forScene._idToMappingIndex.ContainsKey(id))
+            while (!id.IsValid || forScene._idToMappingIndex.ContainsKey(id))
                 id = SceneObjectId.CreateNew();
 
             forScene.IdToObjectMappings.Add(new IdToObjectMapping { Id = id, Object = go });
