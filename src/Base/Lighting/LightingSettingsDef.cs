@@ -30,7 +30,7 @@ namespace Base.Lighting
 
             if (lightsGO != null)
             {
-                LightingSettingsCharacters lightProfiles = LightingSettingsData.LightsPrefab.GetComponent<LightingSettingsCharacters>();
+                LightingSettingsCharacters lightProfiles = lightsGO.GetComponent<LightingSettingsCharacters>();
                 if (lightProfiles != null)
                 {
                     
