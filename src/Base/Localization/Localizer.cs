@@ -38,7 +38,7 @@ namespace Base.Localization
         private void SetLanguage(Language lang)
         {
             _currentLanguage = GetLanguageDef(lang);
-            _strings = _currentLanguage.Pairs.ToDictionary(p => p.Key, p => p.Value, System.StringComparer.OrdinalIgnoreCase);
+            _strings = _currentLanguage.Pairs.GroupBy(p => p.Key, System.StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => g.First().Value, System.StringComparer.OrdinalIgnoreCase);
         }
 
         public string Localize(string s)
