@@ -141,7 +141,7 @@ namespace Base.Platforms
 
             foreach (var ach in Achievements)
             {
-                var progressCount = ach.AchievementData.ProgressCounts.FirstOrDefault(p => p.NotifyTarget.AchievementNotifyDef == notifyDef);
+                var progressCount = ach.AchievementData?.ProgressCounts.FirstOrDefault(p => p.NotifyTarget.AchievementNotifyDef == notifyDef);
                 if (progressCount != null && !progressCount.IsFull)
                 {
                     // The sum is clamped to the target count, so IsFull flips exactly when the
@@ -170,7 +170,7 @@ namespace Base.Platforms
                 return;
 
             // First throws when no achievement is bound to def.
-            var ach = Achievements.First(a => a.AchievementData.AchievementDef == def);
+            var ach = Achievements.First(a => a.AchievementData?.AchievementDef == def);
             var updates = new List<AchievementUpdateData>
             {
                 new AchievementUpdateData
@@ -192,7 +192,7 @@ namespace Base.Platforms
 
             foreach (var progress in achievementsProgress)
             {
-                var ach = Achievements.First(a => a.AchievementData.AchievementDef == progress.Def);
+                var ach = Achievements.First(a => a.AchievementData?.AchievementDef == progress.Def);
                 updates.Add(new AchievementUpdateData
                 {
                     Achievement = ach,
