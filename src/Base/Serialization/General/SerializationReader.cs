@@ -167,6 +167,7 @@ namespace Base.Serialization.General {
             foreach (var post in _postReadCallbackObjects) {
                 CallPostReadCallback(post);
             }
+            _postReadCallbackObjects.Clear();
             _invokingReadCallbacks = false;
         }
 
