@@ -500,9 +500,9 @@ namespace Base.Serialization.General
 			writer.WriteStream.WriteKey(SerializationID.EnumNameKey);
 			writer.WriteStream.Write(name);
 			writer.WriteStream.WriteKey(SerializationID.EnumValueKey);
-			// The cast unboxes to int, so this expects an enum whose underlying type is int; the
+			// The value is converted to int, so this expects an enum value that fits in an int; the
 			// name is written first so reading can prefer it.
-			writer.WriteStream.Write((int)o);
+			writer.WriteStream.Write(Convert.ToInt32(o));
 			writer.WriteStream.CloseSection();
 		}
 		static bool ReadEnum(SerializationType serType, ref object o, SerializationReader reader)
@@ -788,6 +788,7 @@ namespace Base.Serialization.General
 			// load; if none can be read, the declared default is used.
 			foreach (var name in member.Names)
 			{
+				o = null;
 				reader.ReadStream.ReadKey(name);
 				if (member.SerializationType.Read(ref o, reader))
 				{
