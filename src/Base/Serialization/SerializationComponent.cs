@@ -108,7 +108,7 @@ namespace Base.Serialization
             Utils.ByRef<List<SavegameMetaData>> allSaves = new Utils.ByRef<List<SavegameMetaData>>();
             // All savegames are read first, so the list does not change while the handler migrates
             // them.
-            yield return Timing.Current.Call(GetSavegames(allSaves));
+            yield return Timing.Current.Call(GetSavegames(allSaves, true));
 
             // Find incompatible savegames
             List<SavegameMetaData> incompatibleSaves =
