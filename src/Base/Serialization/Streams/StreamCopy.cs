@@ -162,8 +162,12 @@ namespace Base.Serialization.Streams
 					return false;
 				_dst.OpenSection(false);
 				// The loop ends when the array runs out, because PeekType returns null. A child
-				// that fails partway also just ends the loop and is not reported.
-				while (CopyValue()) { }
+				// that fails partway returns false at once.
+				while (_src.PeekType() != null)
+				{
+					if (!CopyValue())
+						return false;
+				}
 				_dst.CloseSection();
 				success = _src.CloseSection();
 			}
