@@ -202,11 +202,16 @@ public class MessageBox : MonoBehaviour
 	public void CloseModal(MessageBoxCallbackResult result)
 	{
 		DialogHandled?.Invoke();
-		_callbackHandler?.Invoke(result);
 		DialogBox.SetActive(value: false);
 		InputConsumer.SetActive(value: false);
 		DetachClickEvents();
 		_currentData = null;
+		_callbackHandler?.Invoke(result);
+		// The callback may have opened a new dialog, which then stays current.
+		if (_currentData != null)
+		{
+			return;
+		}
 		// Restoring a stacked dialog runs ShowModal again, which reapplies the input override.
 		// Input and cursor settings are released only once the stack is empty.
 		if (_modalPopupStack.Count > 0)
@@ -288,6 +293,7 @@ public class MessageBox : MonoBehaviour
 		GameUtl.GetFreeCursorController().ControllerSettingsOverride = FreeCursorSettings;
 		_input.OverrideEventHandlers.AddUnique(OnInputEventInternal, 0);
 		// Listeners are removed in CloseModal, so each dialog adds them afresh.
+		DetachClickEvents();
 		AttachClickEvents();
 		DialogBox.SetActive(value: true);
 		InputConsumer.SetActive(value: true);
