@@ -68,6 +68,11 @@ namespace Base.UI.Tweens
             this.SetNewCurveDuration();
         }
 
+        void OnEnable()
+        {
+            this.OTriggerOnEnable();
+        }
+
         void OTriggerOnEnable()
         {
             if (this.TriggerOnEnable)
@@ -163,7 +168,7 @@ namespace Base.UI.Tweens
 
                     if (this._bufferRunning % 2 == 0 && this._bufferRunning > 0)
                     {
-                        this._bufferRunning = 0;
+                        this._bufferRunning = 1;
                         this._currentLoop = this._currentLoop + 1;
                     }
 
