@@ -61,7 +61,7 @@ namespace Base.UI
                 if (go != null)
                 {
                     Behavior = go.GetComponent<UIModuleBehavior>();
-                    continue;
+                    if (Behavior != null) continue;
                 }
 
                 yield return NextUpdate.NextFrame;
