@@ -138,7 +138,7 @@ namespace Base.UI
                 float normalizedDotProduct = Vector3.Dot(vectToTracker, cameraTx.forward);
                 float sqDotProduct = normalizedDotProduct * normalizedDotProduct;
 
-                var isVisible = sqDotProduct > sqDistance * cosFovSquared;
+                var isVisible = normalizedDotProduct > 0f && sqDotProduct > sqDistance * cosFovSquared;
                 return isVisible;
             }
 
