@@ -181,7 +181,7 @@ namespace Base.UI
         public void OpenInstant()
         {
             _progress = _endFrame;
-            _graphic.material.SetFloat(ProgressProperty, Curve.Evaluate(_progress));
+            _materialInstance.SetFloat(ProgressProperty, Curve.Evaluate(_progress));
             // Setting IsOpen to match the new progress means the polling loop sees the animation
             // as finished.
             IsOpen = true;
@@ -191,7 +191,7 @@ namespace Base.UI
         public void CloseInstant()
         {
             _progress = 0f;
-            _graphic.material.SetFloat(ProgressProperty, Curve.Evaluate(_progress));
+            _materialInstance.SetFloat(ProgressProperty, Curve.Evaluate(_progress));
             IsOpen = false;
             OnHasClosed?.Invoke();
         }
