@@ -124,6 +124,12 @@ namespace Base.UI.VideoPlayback
             // twice.
             if (this.IsStopped)
             {
+                // Warmed up but never started playing: free what WarmUpPlayer acquired.
+                if (this._videoPlaybackTexture != null)
+                {
+                    this.VideoPlayer.Stop();
+                    this.ReleasePlayer();
+                }
                 return;
             }
 
