@@ -61,6 +61,9 @@ namespace Base.Utils.Dbg
 				case LogCategory.Error:
 					Debug.LogError(message, context as UnityEngine.Object);
 					break;
+				case LogCategory.Assert:
+					Debug.LogError(message, context as UnityEngine.Object);
+					break;
 				case LogCategory.Exception:
 					Debug.LogError("Exception: " + message);
 					// For exceptions the context slot carries the Exception, not a Unity object.
