@@ -38,8 +38,8 @@ namespace Base.Utils.GameConsole {
             }
 
             public bool IsActive() {
-                // Input is a Unity key name. GetKeyDown with an unknown name throws, and this
-                // happens every frame.
+                // Input is a Unity key name. GetKeyDown with an unknown name throws, so bind
+                // checks the name first.
                 if (!UnityEngine.Input.GetKeyDown(Input))
                     return false;
 
@@ -205,6 +205,7 @@ namespace Base.Utils.GameConsole {
             InputModifiers modifiers;
             try {
                 ParseInputEvent(inputEvent, out input, out modifiers);
+                UnityEngine.Input.GetKeyDown(input);
             } catch (Exception ex) {
                 console.WriteLine("Invalid input event: " + ex.Message);
                 return;
