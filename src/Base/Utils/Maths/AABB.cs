@@ -198,10 +198,20 @@ namespace Base.Utils.Maths
       // works pretty similar to (faster) ray-box intersection, but has to possibility to handle both signs of the length (we pass along a line, in both directions)
       for (int i = 0; i < 3; i++)
       {
-        // Near-zero direction components are skipped to avoid dividing by them. If p0 equals p1,
-        // every axis is skipped, so the result is true with infinite t values.
+        // Near-zero direction components are skipped to avoid dividing by them, once p0 is known to
+        // lie within that axis slab. If p0 equals p1 and lies in the box, every axis is skipped, so
+        // the result is true with infinite t values.
         if (Utl.IsZero(d[i], epsilon:1e-5f))
+        {
+          if (p0[i] < Min[i] || p0[i] > Max[i])
+          {
+            // An empty interval, t0 above t1, for callers that read the t values.
+            t0 = float.PositiveInfinity;
+            t1 = float.NegativeInfinity;
+            return false;
+          }
           continue;
+        }
 
         // Example: Min.x 0, Max.x 10, p0.x -5, d.x 5 give t0i 1 and t1i 3.
         float t0i = (Min[i] - p0[i])/d[i];
