@@ -155,8 +155,9 @@ namespace Base.Utils
 					};
 					yield return data;
 					// Recursion follows references with no visited set, so reference cycles with
-					// recursion on never end.
-					if (shouldEnumerate(data))
+					// recursion on never end. A value type member of the same type as its owner
+					// is listed but not expanded.
+					if (shouldEnumerate(data) && !(data.Value is ValueType && data.Value.GetType() == parent.Value.GetType()))
 					{
 						foreach (var subData in EnumerateMembersInternal(data, bindFlags, memberTypeFlags, shouldEnumerate))
 						{
