@@ -112,8 +112,8 @@ namespace Base.Utils.Profiler
 
     public void DumpStats(TextWriter writer, long timeDivider)
     {
-      // Needs at least one recorded scope, because Max over an empty sequence throws.
-      int maxIdLength  = _entries.Select(kv => kv.Key).Max(id => id.Length);
+      // With no recorded scope the widths fall back to the headers and only the header row is written.
+      int maxIdLength  = _entries.Select(kv => kv.Key.Length).DefaultIfEmpty(0).Max();
       int maxCallsSize = GetNumColumnSize(kv => kv.Value.TimesCalled, "Calls");
       int maxTicksSize = GetNumColumnSize(kv => kv.Value.TotalTicks / timeDivider, "Total");
       // Integer division rounds down twice: 25 ticks over 2 calls gives 12 before the divider.
@@ -136,7 +136,7 @@ namespace Base.Utils.Profiler
     {
       // Width is the wider of the header and the longest N0 text; 1234567 formats as "1,234,567",
       // which is 9 characters.
-      int numbersMaxLength = _entries.Select(columnFunc).Max(n => n.ToString(NumbersFormat, CultureInfo.InvariantCulture).Length);
+      int numbersMaxLength = _entries.Select(columnFunc).Select(n => n.ToString(NumbersFormat, CultureInfo.InvariantCulture).Length).DefaultIfEmpty(0).Max();
       int headerLength     = header.Length;
 
       return Math.Max(numbersMaxLength, headerLength);
