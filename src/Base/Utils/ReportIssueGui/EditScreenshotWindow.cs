@@ -106,6 +106,8 @@ namespace Base.Utils.ReportIssueGui
             // A null camera fits a Screen Space Overlay canvas. The point comes back relative to
             // the rect's pivot.
             UnityEngine.RectTransformUtility.ScreenPointToLocalPointInRectangle(_screenshotRawImage.rectTransform, dragEvent.position, null, out Vector2 coord);
+            // Converts local rect units to screen pixels, matching _imageRectDimensions.
+            coord *= GetComponentInParent<Canvas>().scaleFactor;
             // Moves the origin to the bottom-left corner, which SetPixel uses, assuming a centred
             // pivot.
             coord += _imageRectDimensions / 2;
