@@ -382,7 +382,9 @@ public static class DebrisChunks
 
 	private static void DisableKinematic(Transform[] chunks)
 	{
-		foreach (var rb in chunks) rb.GetComponent<Rigidbody>().isKinematic = false;
+		foreach (var rb in chunks)
+			if (rb)
+				rb.GetComponent<Rigidbody>().isKinematic = false;
 	}
 
 	private static void EnableKinematic(Transform[] chunks)
@@ -552,16 +554,19 @@ public static class DebrisChunks
 			if (explosionSize > 13) // hack
 			{
 				Debug.LogWarning("DebrisChunks: Too large box for renderers, fracturing individual renderers.");
+				var allChunks = new List<Transform>();
 				foreach (var r in doomedCopy)
 				{
 					var sz = Mathf.Max(r.bounds.size.x, r.bounds.size.y, r.bounds.size.z);
-					if (sz < 19.5f && Fracture.TryRandomFractureObjects(new[] {r}, breakingForce, out newChunks, skipFar,
+					if (sz < 19.5f && Fracture.TryRandomFractureObjects(new[] {r}, breakingForce, out var rChunks, skipFar,
 						    GetRoot(),
 						    big))
 					{
-						// newChunks is overwritten each iteration, so only the last renderer's
-						// chunks are released and pushed in the next Tick.
-						AddRigidBodyLifes(newChunks, lifes, debrisMinLife, debrisMaxLife);
+						// Chunks of every renderer are gathered, so all of them are released and
+						// pushed in the next Tick.
+						AddRigidBodyLifes(rChunks, lifes, debrisMinLife, debrisMaxLife);
+						allChunks.AddRange(rChunks);
+						newChunks = allChunks.ToArray();
 					}
 					else
 					{
