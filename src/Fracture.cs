@@ -19,6 +19,7 @@ public static class Fracture
     static List<Rigidbody> _freeBodies = new List<Rigidbody>();
     static List<Rigidbody> _freeScaledBodies = new List<Rigidbody>();
     static List<BoxCollider> _freeColliders = new List<BoxCollider>();
+    static HashSet<Mesh> _chunkMeshes = new HashSet<Mesh>();
 
     /// <summary>
     /// Triangle storage for the per-voxel linked lists. Slot 0 is a sentinel, so a LastTri or Prev
@@ -172,6 +173,8 @@ public static class Fracture
                     c.transform.rotation = Quaternion.identity;
                     _freeColliders.Add(c);
                 }
+                foreach (var s in body.GetComponentsInChildren<SphereCollider>())
+                    Destroy(s.gameObject);
 
                 if (body.GetComponent<MeshFilter>())
                 {
@@ -219,6 +222,7 @@ public static class Fracture
                 {
                     root = b.transform;
                     obj = root.GetComponentInChildren<MeshFilter>().gameObject;
+                    b.isKinematic = false;
                     break;
                 }
             }
@@ -234,6 +238,7 @@ public static class Fracture
                 {
                     obj = b.gameObject;
                     root = b.transform;
+                    b.isKinematic = false;
                     break;
                 }
             }
@@ -243,6 +248,9 @@ public static class Fracture
         {
             filter = obj.GetComponent<MeshFilter>();
             rend = obj.GetComponent<MeshRenderer>();
+            // Only a chunk's own mesh copy is destroyed; a warmed-up body still shares its source mesh.
+            if (_chunkMeshes.Remove(filter.sharedMesh))
+                UnityEngine.Object.Destroy(filter.sharedMesh);
         }
         else
         {
@@ -422,6 +430,7 @@ public static class Fracture
                 // Reading .mesh gives this chunk its own mesh instance, so SetTriangles below
                 // doesn't alter the shared intact mesh.
                 Mesh mesh = chunk.Filter.mesh;
+                _chunkMeshes.Add(mesh);
 
                 for (int subMeshIdx = 0; subMeshIdx < chunk.Subchunks.Length; subMeshIdx++)
                 {
