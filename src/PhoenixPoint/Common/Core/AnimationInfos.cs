@@ -131,7 +131,7 @@ namespace PhoenixPoint.Common.Core
     /// </summary>
     public bool GetAnimInfo(GameObject animatedObj, AnimationClip clip, out AnimInfo animInfo)
     {
-      if (this._infos.TryGetValue(clip, out animInfo))
+      if ((object) clip != null && this._infos.TryGetValue(clip, out animInfo))
         return true;
       animInfo = new AnimInfo();
       if ((UnityEngine.Object) clip != (UnityEngine.Object) null)
