@@ -94,12 +94,15 @@ namespace PhoenixPoint.Common.Core
 		/// <summary>
 		/// Takes (subtract) the specified resource pack from the wallet.
 		/// </summary>
-		/// <returns>Always true.</returns>
+		/// <returns>True if the wallet had enough of every stored resource in the pack.</returns>
 		public bool Take(ResourcePack pack, OperationReason reason)
 		{
-			// The result is discarded. Each unit is checked again by the single-unit Take below,
-			// so a unit the wallet cannot cover is skipped while the others are still taken.
-			this.HasResources(pack);
+			// Nothing is taken unless the wallet can cover every unit it stores. Research and
+			// Production units are not stored, so they are not checked, as in the single-unit Take.
+			if (!pack.All(u => !this.CanAccumilateResource(u.Type) || this.HasResources(u)))
+			{
+				return false;
+			}
 			Wallet.ResourcesChangedEventHandler resourcesChangedEventHandler = this.ResourcesChanged;
 			// Listeners are detached while each unit is taken so they get one combined event
 			// instead of one per unit. They must be restored before the event is raised below.
