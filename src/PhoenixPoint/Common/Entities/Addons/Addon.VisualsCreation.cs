@@ -507,8 +507,9 @@ namespace PhoenixPoint.Common.Entities.Addons
 				}
 			}
 
-			// Cleared before the events below, so handlers see the addon detached. With
-			// _parentSlot null here, OnAddonDetached is never called.
+			// Cleared before the events below, so handlers see the addon detached. The old slot
+			// is kept so it still receives OnAddonDetached.
+			var detachedFromSlot = _parentSlot;
 			_parentSlot = null;
 			if (_manager != null)
 			{
@@ -516,7 +517,7 @@ namespace PhoenixPoint.Common.Entities.Addons
 				_manager = null;
 			}
 
-			_parentSlot?.OnAddonDetached(this);
+			detachedFromSlot?.OnAddonDetached(this);
 			Detached?.Invoke(this);
 			if (manager != null)
 			{
