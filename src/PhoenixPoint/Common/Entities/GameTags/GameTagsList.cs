@@ -105,10 +105,11 @@ namespace PhoenixPoint.Common.Entities.GameTags
         /// </summary>
         public void ReplaceRange(IEnumerable<TGameTag> e)
         {
-            // If e is empty, MergeRange returns early and Changed is never raised, even though the
-            // list was just cleared.
+            // If e is empty, MergeRange would return early without raising Changed, so it is
+            // raised here for the cleared list instead.
             _tags.Clear();
-            MergeRange(e);
+            if (e.Any()) MergeRange(e);
+            else Changed?.Invoke();
         }
 
         /// <summary>
