@@ -119,9 +119,12 @@ namespace PhoenixPoint.Common.Entities.Items
         /// </summary>
         public Item RemoveItem(ItemDef itemDef)
         {
-            // If no item matches, GetItem returns null and that null is passed on to RemoveItem.
+            // If no item matches, GetItem returns null and that null is returned without removing anything.
             Item item = this.GetItem(itemDef);
-            this.RemoveItem(item);
+            if (item != null)
+            {
+                this.RemoveItem(item);
+            }
             return item;
         }
 
