@@ -183,8 +183,8 @@ namespace PhoenixPoint.Common.Entities.Items
         /// </summary>
         public virtual ItemManufacturing.ManufactureFailureReason CanManufacture(GeoFaction faction)
         {
-            // Free storage is compared with HandsToUse, not StorageUsed.
-            if (faction.GetTotalStorage() - faction.ItemStorage.GetStorageUsed() < HandsToUse)
+            // Free storage is compared with StorageUsed.
+            if (faction.GetTotalStorage() - faction.ItemStorage.GetStorageUsed() < StorageUsed)
                 return ItemManufacturing.ManufactureFailureReason.NotEnoughSpace;
             if (!faction.Wallet.HasResources(ManufacturePrice))
                 return ItemManufacturing.ManufactureFailureReason.NotEnoughResources;
