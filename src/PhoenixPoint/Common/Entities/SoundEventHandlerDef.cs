@@ -74,11 +74,11 @@ namespace PhoenixPoint.Common.Entities
             // Set only when the surface came from the surface blender; environment tag switches
             // are then skipped so they do not override the blended material switch.
             var ignoreEnvMaterials = false;
-            if (CheckForSurfaceBlender && context is IPhysicsMaterialProvider physicsMaterialProvider)
+            if (context is IPhysicsMaterialProvider physicsMaterialProvider)
             {
                 var surface = physicsMaterialProvider.GetSurfaceType();
                 SetMaterialSwitch(surface.PhysicMaterial, emitter);
-                ignoreEnvMaterials = surface.IsSurfaceBlenderResult;
+                ignoreEnvMaterials = CheckForSurfaceBlender && surface.IsSurfaceBlenderResult;
             }
             if (context is IGameTagsProvider gameTagsProvider) { SetTagSwitch(gameTagsProvider.GameTags, emitter, ignoreEnvMaterials); }
             SetFilterSwitch(context, emitter);
