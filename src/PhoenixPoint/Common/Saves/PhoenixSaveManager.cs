@@ -768,7 +768,7 @@ namespace PhoenixPoint.Common.Saves
                             }
                         }
 
-                        if (_allSavesNoScreenshotsMap.ContainsKey(dependencyOfCurrentSave.CorrespondingRestartSave))
+                        if (dependencyOfCurrentSave.CorrespondingRestartSave != null && _allSavesNoScreenshotsMap.ContainsKey(dependencyOfCurrentSave.CorrespondingRestartSave))
                         {
                             savesToDelete.Add(_allSavesNoScreenshotsMap[dependencyOfCurrentSave.CorrespondingRestartSave]);
                         }
