@@ -49,6 +49,14 @@ public class DifficultiesDropdownController : MonoBehaviour
     {
         _controller = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
         bool flag = _controller != null;
+        if (flag)
+        {
+            int num = _difficulties.IndexOf(_controller.CurrentDifficultyLevel);
+            if (num >= 0)
+            {
+                ControlledObject.value = num;
+            }
+        }
         gameObject.transform.parent.gameObject.SetActive(flag);
     }
 
