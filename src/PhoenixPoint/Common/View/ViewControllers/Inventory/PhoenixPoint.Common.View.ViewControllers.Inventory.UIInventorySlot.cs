@@ -216,13 +216,19 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
             {
                 HideAllImages();
             }
+            else
+            {
+                _item.CommonItemData.OnItemModified -= this.UpdateItem;
+                _item.CommonItemData.OnItemModified += this.UpdateItem;
+                UpdateItem();
+            }
         }
 
         private void OnDisable()
         {
             if (_item != null)
             {
-                // The item's event is unhooked while disabled but not hooked again in OnEnable.
+                // The item's event is unhooked while disabled and hooked again in OnEnable.
                 _item.CommonItemData.OnItemModified -= this.UpdateItem;
             }
         }
