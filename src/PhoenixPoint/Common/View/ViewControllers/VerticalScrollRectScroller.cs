@@ -74,6 +74,7 @@ namespace PhoenixPoint.Common.View.ViewControllers
             if (this.DownHotkey != null)
             {
                 this.DownHotkey.Init(input);
+                this.DownHotkey.SetCallback(new Action<InputEvent>(this.OnScroll));
             }
             this._input = input;
             // 1 is the top of the content, so every Init starts the list scrolled to the first
