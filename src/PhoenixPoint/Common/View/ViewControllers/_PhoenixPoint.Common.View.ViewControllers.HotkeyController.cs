@@ -126,12 +126,12 @@ namespace PhoenixPoint.Common.View.ViewControllers
 			}
 		}
 		/// <summary>
-		/// Returns true only when a subscribed callback ran; while hidden, every event is ignored,
-		/// including device changes.
+		/// Returns true only when a subscribed callback ran; while hidden, every event is ignored
+		/// except device changes.
 		/// </summary>
 		private bool OnInputEvent(InputEvent ev)
 		{
-			if (_hidden)
+			if (_hidden && ev.Type != InputEventType.InputTypeChanged)
 			{
 				return false;
 			}
