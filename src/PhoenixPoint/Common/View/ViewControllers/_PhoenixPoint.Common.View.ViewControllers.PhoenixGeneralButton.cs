@@ -264,6 +264,7 @@ namespace PhoenixPoint.Common.View.ViewControllers
 			}
 			if (this.IsSelected && this.IsNonInteractableWhenSelected)
 			{
+				this.PointerHold?.Invoke(startHolding: false);
 				return;
 			}
 			// Releasing off the button cancels the press without a selection or click.
@@ -271,6 +272,7 @@ namespace PhoenixPoint.Common.View.ViewControllers
 			{
 				this.SetNormalState();
 				this._isPressed = false;
+				this.PointerHold?.Invoke(startHolding: false);
 			}
 			else if (this.BaseButton.interactable)
 			{
