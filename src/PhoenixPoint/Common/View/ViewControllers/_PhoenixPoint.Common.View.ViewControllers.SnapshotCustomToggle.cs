@@ -39,7 +39,7 @@ namespace PhoenixPoint.Common.View.ViewControllers
 					{
 						return;
 					}
-					_colorCont = image.GetComponent<UIColorController>();
+					_colorCont = _toggleImage.GetComponent<UIColorController>();
 				}
 				_colorCont.UseSecondaryColor = !isOn;
 				_colorCont.UpdateColor();
