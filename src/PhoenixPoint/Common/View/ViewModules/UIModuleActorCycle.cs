@@ -250,16 +250,16 @@ namespace PhoenixPoint.Common.View.ViewModules
 
         public void NextSoldier()
         {
-            // Uses CurrentCharacter, so for a non-GeoCharacter unit IndexOf gets null and returns
-            // -1; the rotate helper then decides which index is chosen.
-            var index = _characters.IndexOf(CurrentCharacter);
+            // Uses CurrentGeoTacUnit, so non-GeoCharacter units are found as well; the rotate
+            // helper then decides which index is chosen.
+            var index = _characters.IndexOf(CurrentGeoTacUnit);
             index = index.IncRotate(_characters.Count);
             SelectSoldier(index);
         }
 
         public void PrevSoldier()
         {
-            var index = _characters.IndexOf(CurrentCharacter);
+            var index = _characters.IndexOf(CurrentGeoTacUnit);
             index = index.DecRotate(_characters.Count);
             SelectSoldier(index);
         }
@@ -270,9 +270,9 @@ namespace PhoenixPoint.Common.View.ViewModules
         /// </summary>
         private void SelectSoldier(int characterIndex, bool initial = false)
         {
-            var lastCharacter = CurrentCharacter;
+            var lastCharacter = CurrentGeoTacUnit;
             _currentCharacter = _characters[characterIndex];
-            if (lastCharacter != CurrentCharacter)
+            if (lastCharacter != CurrentGeoTacUnit)
             {
                 CharacterChangedHandler(lastCharacter, initial);
             }
