@@ -109,7 +109,7 @@ namespace PhoenixPoint.Common.View.ViewModules
 
             // Finishing pauses scrolling, so OnScrollFinished fires once until Restart clears the
             // pause.
-            if (ScrollingContent.anchoredPosition.y > ScrollingContent.rect.height)
+            if (_totalScroll > ScrollingContent.rect.height)
             {
                 ScrollPaused = true;
                 OnScrollFinished?.Invoke();
