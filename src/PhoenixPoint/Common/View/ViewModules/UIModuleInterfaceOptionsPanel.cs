@@ -197,11 +197,13 @@ namespace PhoenixPoint.Common.View.ViewModules
 
         private void OnShowGamepadSchemeButtonClicked()
         {
+            this.GamepadMapping.gameObject.SetActive(true);
             this.BackButton.gameObject.SetActive(true);
         }
 
         private void OnShowKeyboardMouseSchemeButtonClicked()
         {
+            this.KeyboardMouseMapping.gameObject.SetActive(true);
             this.BackButton.gameObject.SetActive(true);
         }
 
