@@ -401,9 +401,9 @@ namespace PhoenixPoint.Common.View.ViewModules
 
 		public bool IsSoldierEquipmentSlot(UIInventorySlot slot)
 		{
-			// True for any slot that is not in the primary InventoryList, and also for slots in
+			// True for any slot that is not in the StorageList, and also for slots in
 			// SecondaryInventoryList.
-			return !this.InventoryList.Slots.Contains(slot) || this.SecondaryInventoryList.Slots.Contains(slot);
+			return !this.StorageList.Slots.Contains(slot) || this.SecondaryInventoryList.Slots.Contains(slot);
 		}
 
 		public void RefreshPrimarySoldierWeight(int maxWeight)
