@@ -139,7 +139,13 @@ namespace PhoenixPoint.Geoscape.Cameras {
                 if (EventSystem.current.IsPointerOverGameObject()) {
                     if (this._mouseButtonDown) {
                         this._mouseButtonDown = false;
-                        this._dragging = false;
+                        if (this._dragging) {
+                            this._dragging = false;
+                            Action<bool> cameraDragging = this.CameraDragging;
+                            if (cameraDragging != null) {
+                                cameraDragging(false);
+                            }
+                        }
                     }
                 } else if (ie.Type == InputEventType.Pressed) {
                     this._mouseButtonDown = true;
