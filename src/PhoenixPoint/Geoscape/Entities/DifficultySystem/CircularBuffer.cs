@@ -88,7 +88,7 @@ namespace PhoenixPoint.Geoscape.Entities.DifficultySystem
 			int num = Mathf.Min(_size, _capacity);
 			for (int i = 0; i < num; i++)
 			{
-				array[num - 1 - i] = _items[Mod(_head - i, _capacity)];
+				array[num - 1 - i] = _items[Mod(_head - i, _items.Length)];
 			}
 			_items = array;
 			_tail = 0;
