@@ -226,7 +226,7 @@ namespace PhoenixPoint.Geoscape.Entities.DifficultySystem
 
                 // Only units tied to a geoscape character add to the HP pool. Damage from all
                 // units counts regardless.
-                if (tacUnit.GeoUnitId != GeoTacUnitId.None)
+                if (tacUnit != null && tacUnit.GeoUnitId != GeoTacUnitId.None)
                 {
                     GeoCharacter geoCharacter = _level.GetTacUnitById(tacUnit.GeoUnitId) as GeoCharacter;
 
@@ -249,7 +249,9 @@ namespace PhoenixPoint.Geoscape.Entities.DifficultySystem
 
             // Healing enlarges the pool instead of cancelling damage. Example: 30 damage, 100 max
             // HP and 20 healing give 1 - 30/120 = 0.75. The result can go negative if damage
-            // exceeds the pool.
+            // exceeds the pool. With no geoscape units the pool is empty and the factor is neutral.
+            if (maxUnitsHP + healingDone == 0)
+                return 1f;
             return 1 - (takenDamage / (maxUnitsHP + healingDone));
         }
 
@@ -265,9 +267,8 @@ namespace PhoenixPoint.Geoscape.Entities.DifficultySystem
             int alive = allUnits.Sum(t => t.IsAlive ? 1 : 0);
             int all = allUnits.Count();
 
-            // With no geoscape units, all is zero and the float division gives NaN, or infinity if
-            // any units are alive.
-            var result = (float)alive / all;
+            // With no geoscape units, all is zero and the factor is neutral, as nobody was lost.
+            var result = all == 0 ? 1f : (float)alive / all;
 
             return result;
         }
