@@ -128,9 +128,10 @@ namespace PhoenixPoint.Geoscape.Entities
 		/// </summary>
 		public static void PickItemsForAddon(AddonDef addon, IEnumerable<TacticalItemDef> allParts, List<TacticalItemDef> outItems)
 		{
-			// The cast gives null for a slot that is not an ItemSlotDef, and reading Optional on
-			// it would throw.
+			// The cast gives null for a slot that is not an ItemSlotDef; such slots are
+			// skipped.
 			foreach (ItemSlotDef slot in from bind in addon.ProvidedSlots
+			where bind.ProvidedSlot is ItemSlotDef
 			select bind.ProvidedSlot as ItemSlotDef)
 			{
 				if (!slot.Optional || UnityEngine.Random.Range(0, 100) < 50)
