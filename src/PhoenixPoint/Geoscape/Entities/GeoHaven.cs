@@ -190,13 +190,9 @@ namespace PhoenixPoint.Geoscape.Entities
             {
                 _leaderDiplomacyUpdateable.Stop();
             }
-            // The timer is started only when the owner def does not set
-            // UpdateDiplomacyWithFactions, while UpdateLeaderDiplomacy runs its faction-drift
-            // branch only when that flag is set.
-            if (!Site.Owner.Def.UpdateDiplomacyWithFactions)
-            {
-                _leaderDiplomacyUpdateable = Site.Timing.Start(UpdateLeaderDiplomacy, NextUpdate.After(LeaderDiplomacyUpdateInterval));
-            }
+            // The timer is started for every leader, while UpdateLeaderDiplomacy runs its
+            // faction-drift branch only when the owner def sets UpdateDiplomacyWithFactions.
+            _leaderDiplomacyUpdateable = Site.Timing.Start(UpdateLeaderDiplomacy, NextUpdate.After(LeaderDiplomacyUpdateInterval));
             // Losing Phoenix diplomacy at or below zero through this subscription clears the
             // offered recruit.
             Leader.Diplomacy.GetRelation(Site.GeoLevel.PhoenixFaction).OnDiplomacyChanged += PhoenixFactionDiplomacy_OnDiplomacyChanged;
@@ -1162,8 +1158,9 @@ namespace PhoenixPoint.Geoscape.Entities
         {
             if (relation.Diplomacy <= 0 && AvailableRecruit != null)
             {
-                // The recruit is only unlinked here, not removed from the site.
-                AvailableRecruit = null;
+                // The recruit is destroyed and removed from the site.
+                KillRecruit();
+                Site.RefreshVisuals();
             }
         }
 
