@@ -123,7 +123,7 @@ namespace PhoenixPoint.Geoscape.Entities
             float havenDefenceMod = 1.0f;
             // The attacker strength modifier only applies when it differs from 1, the site is
             // inside a mist repeller and the attacker is not Synedrion.
-            if (site.Owner.FactionStatModifiers?.HavenAttackerStrengthModifier != 1f)
+            if ((site.Owner.FactionStatModifiers?.HavenAttackerStrengthModifier ?? 1f) != 1f)
             {
                 var tmp = GameUtl.GameComponent<SharedData>();
                 if (site.IsInMistRepeller && attacker.Faction.Def.PPFactionDef != tmp.SynedrionFactionDef)
