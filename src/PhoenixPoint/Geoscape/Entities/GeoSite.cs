@@ -967,7 +967,7 @@ namespace PhoenixPoint.Geoscape.Entities
 			if (geoSiteInstaceData.SiteTags == null)
 			{
 				GeoSiteSceneDef.SiteInfo siteInfo = GeoSiteTypeMappingDef.Instance.GetOldSiteByName(base.ActorCreateData.Name);
-				geoSiteInstaceData.SiteTags = siteInfo.SiteTags.ToList();
+				geoSiteInstaceData.SiteTags = siteInfo?.SiteTags.ToList() ?? new List<string>();
 			}
 
 			// Sites with no tags, and every site that is not an exploration site, are always
