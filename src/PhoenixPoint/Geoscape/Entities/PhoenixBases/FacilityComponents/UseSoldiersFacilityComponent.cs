@@ -380,14 +380,14 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents
 					{
 						return false;
 					}
-					// User availability also follows the auto-assign stat: Experience requires max
-					// level, Health requires injury, Stamina requires not fully rested. A null
+					// User availability also follows the auto-assign stat: Experience requires below
+					// max level, Health requires injury, Stamina requires not fully rested. A null
 					// Fatigue fails the Stamina test. None accepts anyone who passed the issue
 					// check.
 					switch (Def.AutoAssignType)
 					{
 						case UseSoldiersFacilityComponentDef.AutoAssingPriority.Experience:
-							return geoCharacter.LevelProgression?.IsMaxLevel ?? false;
+							return geoCharacter.LevelProgression?.IsMaxLevel == false;
 						case UseSoldiersFacilityComponentDef.AutoAssingPriority.Health:
 							return geoCharacter.IsInjured;
 						case UseSoldiersFacilityComponentDef.AutoAssingPriority.Stamina:
