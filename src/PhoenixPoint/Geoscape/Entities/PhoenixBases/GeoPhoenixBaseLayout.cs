@@ -227,6 +227,8 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
       facility.OnFacilityStateUpdated -= new GeoPhoenixFacility.FacilityStateEventHandler(this.Facility_OnFacilityStateUpdated);
       facility.FacilityId = 0U;
       this.UpdateLayoutCache();
+      if (updateNearbyCorridors)
+        this.UpdateNearbyCorridors(facility);
       GeoPhoenixBaseLayout.BaseFacilityEventHandler facilityRemoved = this.OnFacilityRemoved;
       if (facilityRemoved == null)
         return;
@@ -274,6 +276,12 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
         facilityDef = this.GetProperCorridorDef(position, out rotation);
       GeoPhoenixFacility geoPhoenixFacility = new GeoPhoenixFacility(facilityDef, position, rotation);
       this.AddFacility(geoPhoenixFacility, isCorridor);
+      if (!dontPlaceCorridors)
+      {
+        List<GeoPhoenixFacility> lowerLevelCorridors = this.CreateLowerLevelCorridors(geoPhoenixFacility);
+        this.UpdateNearbyCorridors(geoPhoenixFacility);
+        this.UpdateCorridors((IEnumerable<GeoPhoenixFacility>) lowerLevelCorridors);
+      }
       return geoPhoenixFacility;
     }
 
@@ -370,7 +378,7 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
       bool hasUpperLevelFacility = false;
       // Every facility next to the position is collected, as the set of its tiles at Manhattan
       // distance 1. The count of these distinct neighbour tiles picks the corridor shape.
-      foreach (GeoPhoenixFacility facility in this._facilities)
+      foreach (GeoPhoenixFacility facility in forFacilities)
       {
         IEnumerable<Vector2Int> collection = facility.FacilityTiles.Where<Vector2Int>((Func<Vector2Int, bool>) (q => Math.Abs(q.x - position.x) + Math.Abs(q.y - position.y) == 1));
         list.AddRange(collection);
