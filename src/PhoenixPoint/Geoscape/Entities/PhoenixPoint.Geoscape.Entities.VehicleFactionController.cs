@@ -41,11 +41,12 @@ namespace PhoenixPoint.Geoscape.Entities {
 		private void OnVehicleArrived(GeoVehicle vehicle, bool justPassing)
 		{
 			this._lastVisitedSited = vehicle.CurrentSite;
-			// The subscription is dropped when the vehicle is at another site, but the field is
-			// not cleared, so the timed wait below stays skipped.
+			// The subscription is dropped and the field cleared when the vehicle is at another
+			// site, so the timed wait below is scheduled.
 			if (this._waitSiteMission != null && vehicle.CurrentSite != this._waitSiteMission)
 			{
 				this._waitSiteMission.SiteMissionEnded -= new GeoSite.SiteChangedEventHandler<GeoMission>(this.OnSiteMissionEnded);
+				this._waitSiteMission = null;
 			}
 			// A stop on the way or a pending mission wait schedules no timer. Any earlier timer is
 			// stopped first, so at most one is pending.
@@ -79,6 +80,7 @@ namespace PhoenixPoint.Geoscape.Entities {
 		private void OnSiteMissionEnded(GeoSite site, GeoMission mission)
 		{
 			site.SiteMissionEnded -= new GeoSite.SiteChangedEventHandler<GeoMission>(this.OnSiteMissionEnded);
+			this._waitSiteMission = null;
 			// If the vehicle is travelling or at another site, the mission end is ignored.
 			if (!this.Vehicle.Travelling && this.Vehicle.CurrentSite == site)
 			{
