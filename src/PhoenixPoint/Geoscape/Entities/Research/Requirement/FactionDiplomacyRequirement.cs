@@ -88,11 +88,11 @@ namespace PhoenixPoint.Geoscape.Entities.Research.Requirement
         }
 
         /// <summary>
-        /// Any state change reaching the threshold adds one, whichever faction pair it concerns.
+        /// A state change towards the "to" side of the relation reaching the threshold adds one.
         /// </summary>
         private void OnMaxDiplomacyStateChanged(GeoFaction faction, GeoFaction towards, PartyDiplomacyState state, PartyDiplomacyState previousState)
         {
-            if (state < this._factionDiplomacyRequirementDef.DiplomacyState)
+            if (towards != this.GetToFactionForRelation() || state < this._factionDiplomacyRequirementDef.DiplomacyState)
                 return;
             this.UpdateProgress(1);
         }
