@@ -652,9 +652,9 @@ namespace PhoenixPoint.Geoscape.Entities.Research
                     {
                         continue;
                     }
-                    // The original per-tick amount is passed to each queued research. The
-                    // remainder is not.
-                    remainder = AddProgressToResearch(research, progress, completeResearchIfReady, canContributeToAllies);
+                    // Only the remainder is passed on to each queued research, not the
+                    // original per-tick amount.
+                    remainder = AddProgressToResearch(research, remainder, completeResearchIfReady, canContributeToAllies);
                     if (remainder == 0)
                     {
                         break;
