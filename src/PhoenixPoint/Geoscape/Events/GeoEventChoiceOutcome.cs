@@ -233,7 +233,7 @@ namespace PhoenixPoint.Geoscape.Events {
                     site = level.PhoenixFaction.StartingBase;
                 }
 
-                var contextSite = GetRandomSiteForEncounter(level, setEvent.EventID, site, setEvent.Distance, null, setEvent.NearestSite);
+                var contextSite = GetRandomSiteForEncounter(level, setEvent.EventID, site, setEvent.Distance, site, setEvent.NearestSite);
                 if (contextSite == null)
                     continue;
 
