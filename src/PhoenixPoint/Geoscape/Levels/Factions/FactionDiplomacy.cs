@@ -217,7 +217,7 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
       this.RemoveAggressionRequest(diplomacyState);
       GeoLevelController component = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
       // Targets exclude the faction receiving the offer and this faction itself.
-      List<GeoFaction> list1 = component.FactionsWithDiplomacy.Where<GeoFaction>((Func<GeoFaction, bool>) (f => f.Def != (UnityEngine.Object) diplomacyState.FactionDef && f.Def.PPFactionDef != (UnityEngine.Object) this.FactionDef)).ToList<GeoFaction>();
+      List<GeoFaction> list1 = component.FactionsWithDiplomacy.Where<GeoFaction>((Func<GeoFaction, bool>) (f => (UnityEngine.Object) f.Def.PPFactionDef != (UnityEngine.Object) diplomacyState.FactionDef && f.Def.PPFactionDef != (UnityEngine.Object) this.FactionDef)).ToList<GeoFaction>();
       GeoFaction currentFaction = component.GetFaction(this.FactionDef);
       // Weight is the negated diplomacy of the candidate toward this faction, so factions hostile
       // to it are picked more often.
