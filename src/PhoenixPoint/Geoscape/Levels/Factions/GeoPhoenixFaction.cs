@@ -565,10 +565,10 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 
 		private void OnMaxDiplomacyStateChanged(GeoFaction faction, GeoFaction towards, PartyDiplomacyState state, PartyDiplomacyState previousState)
 		{
-			PhoenixDiplomacySettings phoenixDiplomacySettings = Enumerable.FirstOrDefault<PhoenixDiplomacySettings>(this.FactionDef.FactionsDiplomacySettings, (PhoenixDiplomacySettings s) => s.FactionDef == faction.Def.PPFactionDef);
-			if (phoenixDiplomacySettings != null)
+			PhoenixDiplomacySettings phoenixDiplomacySettings = Enumerable.FirstOrDefault<PhoenixDiplomacySettings>(this.FactionDef.FactionsDiplomacySettings, (PhoenixDiplomacySettings s) => s.FactionDef == faction.Def);
+			if (phoenixDiplomacySettings != null && towards == this)
 			{
-				PhoenixDiplomacySettings.DiplomacyStateSettings diplomacyStateSettings = Enumerable.FirstOrDefault<PhoenixDiplomacySettings.DiplomacyStateSettings>(phoenixDiplomacySettings.StateSettings, (PhoenixDiplomacySettings.DiplomacyStateSettings s) => s.State == phoenixDiplomacySettings.StartingState);
+				PhoenixDiplomacySettings.DiplomacyStateSettings diplomacyStateSettings = Enumerable.FirstOrDefault<PhoenixDiplomacySettings.DiplomacyStateSettings>(phoenixDiplomacySettings.StateSettings, (PhoenixDiplomacySettings.DiplomacyStateSettings s) => s.State == state);
 				GameTagDef tag;
 				if (diplomacyStateSettings == null)
 				{
