@@ -77,8 +77,8 @@ namespace PhoenixPoint.Geoscape.Levels.Factions.Modifiers
             }
             else
             {
-                // The operator returns a new value, so this local is reassigned while the entry
-                // stored in the list is not changed by it.
+                // The operator adds into its left operand and returns it, so the entry stored in the
+                // list holds the merged values.
                 geoVehicleStatModifier += mod;
             }
             UpdateVehicleStats(mod.IsGlobal ? this._faction.Vehicles : this._faction.Vehicles.Where(t => t.VehicleDef == mod.VehicleDef), geoVehicleStatModifier);
