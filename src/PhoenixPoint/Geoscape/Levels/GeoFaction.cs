@@ -276,7 +276,7 @@ namespace PhoenixPoint.Geoscape.Levels
             foreach (var vehicle in Vehicles)
             {
                 vehicle.OnCharacterAdded += OnCharacterAdded;
-                vehicle.OnCharacterRemoved -= OnCharacterRemoved;
+                vehicle.OnCharacterRemoved += OnCharacterRemoved;
             }
 
             if (Def.HasManufacturing)
