@@ -549,10 +549,10 @@ namespace PhoenixPoint.Geoscape.Levels
 		private void InitAlienBases(GeoInitialWorldSetup.SimContext context, IEnumerable<GeoInitialWorldSetup.SiteSimulatedData> alienBases)
 		{
 			List<GeoInitialWorldSetup.SiteSimulatedData> validBases = alienBases.ToList<GeoInitialWorldSetup.SiteSimulatedData>();
-			// Sites carrying the palace tag are removed from the palace candidates.
+			// Only sites carrying the palace tag are kept as palace candidates.
 			if (!string.IsNullOrEmpty(this.PalacePlacementSiteTag))
 			{
-				validBases.RemoveAll((GeoInitialWorldSetup.SiteSimulatedData site) => Enumerable.Contains<string>(site.SiteTags, this.PalacePlacementSiteTag));
+				validBases.RemoveAll((GeoInitialWorldSetup.SiteSimulatedData site) => !Enumerable.Contains<string>(site.SiteTags, this.PalacePlacementSiteTag));
 			}
 			GeoInitialWorldSetup.SiteSimulatedData palaceSimSite = null;
 			GeoInitialWorldSetup.SiteSimulatedData phxBase = context.StartingPhoenixBase;
@@ -699,8 +699,9 @@ namespace PhoenixPoint.Geoscape.Levels
 					if (allStartingSites.Count == 0)
 					{
 						// The first rival with candidates picks any site; each later rival picks
-						// again until its site is at least FactionStartingSafeRange from every
-						// start chosen so far.
+						// again, without repeats, until its site is at least
+						// FactionStartingSafeRange from every start chosen so far. If no site
+						// qualifies, the last pick is kept.
 						GeoInitialWorldSetup.SiteSimulatedData simSite = potentialSites[UnityEngine.Random.Range(0, potentialSites.Count)];
 						simSite.Owner = faction;
 						simSite.SiteType = GeoSiteType.Haven;
@@ -709,10 +710,13 @@ namespace PhoenixPoint.Geoscape.Levels
 					else
 					{
 						GeoInitialWorldSetup.SiteSimulatedData newStartingSite = null;
+						List<GeoInitialWorldSetup.SiteSimulatedData> remainingSites = new List<GeoInitialWorldSetup.SiteSimulatedData>(potentialSites);
 						bool isValid = true;
-						while (isValid)
+						while (isValid && remainingSites.Count > 0)
 						{
-							newStartingSite = potentialSites[UnityEngine.Random.Range(0, potentialSites.Count)];
+							int pickIndex = UnityEngine.Random.Range(0, remainingSites.Count);
+							newStartingSite = remainingSites[pickIndex];
+							remainingSites.RemoveAt(pickIndex);
 							isValid = false;
 							foreach (GeoInitialWorldSetup.SiteSimulatedData otherStart in allStartingSites)
 							{
