@@ -105,7 +105,8 @@ namespace PhoenixPoint.Geoscape.Levels
       this._firstExpand = true;
       SitePathNode foundNode = this.FindPath_AStar(startNode, goalNode, this._goals,
         (Pathfinder<SitePathNode>.FloodConditionCallback) ((node, pos, toOrigin) => true));
-      // A default node means no path was found, and in that case _pathCache is not refilled here.
+      // A default node means no path was found, and _pathCache then stays empty.
+      this._pathCache.Clear();
       if (!foundNode.Equals(new SitePathNode()))
         this.BacktracePath(startNode, foundNode, this._pathCache, false);
       this._pathNodesCache.Clear();
