@@ -354,9 +354,9 @@ namespace PhoenixPoint.Geoscape.Levels
             {
                 foreach (ResearchElement item2 in _level.PhoenixFaction.Research.Revealed)
                 {
-                    if (item2.ResearchDef.Tags.Contains(CriticalPathResearchTag) && item2.GetUnlockRequirements().OfType<CaptureActorResearchRequirement>().Any())
+                    if (item2.ResearchDef.Tags.Contains(CriticalPathResearchTag) && item2.HasUnlockCounterRequirements && item2.GetUnlockRequirements().OfType<CaptureActorResearchRequirement>().Any())
                     {
-                        PhoenixFaction.AddObjective(CreateResearchObjective(PhoenixFaction, item2));
+                        PhoenixFaction.AddObjective(CreateResearchRequirementObjective(PhoenixFaction, item2));
                     }
                 }
                 // The tag is added after the loop, so later reveals of capture research are no
