@@ -700,6 +700,7 @@ namespace PhoenixPoint.Geoscape.Levels
                 Parameters = new LocalizedTextBind[] { new LocalizedTextBind(originalTargetContainer.Name, true), new LocalizedTextBind(container.Name, true) }
             };
 
+            AddEntry(entry, container as GeoActor);
             _level.View.QueueLogSound(entry, _messagesDef.SoundHavenRecruit);
         }
 
