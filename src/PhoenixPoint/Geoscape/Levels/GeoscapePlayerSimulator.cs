@@ -772,6 +772,7 @@ namespace PhoenixPoint.Geoscape.Levels
                     var sortable = storedItems
                         .OrderByDescending(s => s.ItemDef.ScrapPrice.ByResourceType(res.Type).RoundedValue)
                         .Where(i => i.CommonItemData.Count > 1) // spare 1 of each item
+                        .Where(i => i.ItemDef.ScrapPrice.ByResourceType(res.Type).RoundedValue > 0)
                         .ToList();
 
                     while (needed > 0 && sortable.Count > 0)
