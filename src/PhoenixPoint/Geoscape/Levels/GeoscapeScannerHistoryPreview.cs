@@ -76,7 +76,10 @@ public class GeoscapeScannerHistoryPreview : MonoBehaviour
         }
 
         // Set the appropriate properties on the block
-        _propertyBlock.SetVectorArray("_Points", points);
+        if (points.Count > 0)
+        {
+            _propertyBlock.SetVectorArray("_Points", points);
+        }
         // Tells the shader how many entries are live, since the array keeps its full size.
         _propertyBlock.SetInt("_Points_Length", points.Count);
 
