@@ -68,11 +68,11 @@ namespace PhoenixPoint.Geoscape.Levels.Objectives
 
         private void Map_SiteInspectedChanged(GeoSite site, GeoFaction value)
         {
-            // Only sites of this type that have left the functioning state cause a refresh.
-            if(site.Type == this.SiteType && site.State != GeoSiteState.Functioning)
+            // Only functioning sites of this type cause a refresh.
+            if(site.Type == this.SiteType && site.State == GeoSiteState.Functioning)
             {
-                // A change reported for the filtering faction itself does not trigger a refresh.
-                if(this.InspectedByFaction != null && GeoLevel.GetFaction(this.InspectedByFaction) == value)
+                // Only a change reported for the filtering faction itself triggers a refresh.
+                if(this.InspectedByFaction == null || GeoLevel.GetFaction(this.InspectedByFaction) != value)
                 {
                     return;
                 }
