@@ -48,7 +48,10 @@ namespace PhoenixPoint.Geoscape.Levels.Objectives
 
         public override void OnUnassignedFromFaction(GeoFaction faction)
         {
-            _zone.Haven.Site.StateChanged -= Site_StateChanged;
+            if (_zone.Haven != null)
+            {
+                _zone.Haven.Site.StateChanged -= Site_StateChanged;
+            }
             _zone.OnZoneConstructed -= OnZoneConstructed;
         }
 
