@@ -25,8 +25,8 @@ namespace PhoenixPoint.Geoscape.Levels.Objectives
         public override string GetTitle()
         {
             // The base title is a format string, and {0} receives the mission site's localized
-            // name.
-            return string.Format(base.GetTitle(), Mission.Site.LocalizedSiteName);
+            // name, or nothing when the mission has no site.
+            return string.Format(base.GetTitle(), Mission.Site?.LocalizedSiteName);
         }
 
         public override IEnumerable<GeoActor> GetRelatedActors()
