@@ -551,7 +551,8 @@ namespace PhoenixPoint.Geoscape.Levels
             }
 		}
 		/// <summary>
-		/// The value returned is the actor's deploy cost.
+		/// The value returned is the actor's deploy cost plus half its gear cost, its stats, and
+		/// its skill cost divided by 1.5.
 		/// </summary>
 		private int CaclulateUniqueEnemyActorStrength(ActorDeployData actor)
         {
@@ -592,7 +593,7 @@ namespace PhoenixPoint.Geoscape.Levels
 			teamslots /= 2;
 			int stats = instanceData.Strength + instanceData.Speed +instanceData.Will;
 			float skillPoints = instanceData.Abilites.Sum(s => s.CharacterProgressionData?.SkillPointCost ?? 0) / 1.5f;
-			return deployCost;
+			return Mathf.RoundToInt(deployCost + teamslots + stats + skillPoints);
         }
 
 		/// <summary>
