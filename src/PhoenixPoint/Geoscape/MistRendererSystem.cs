@@ -556,7 +556,7 @@ namespace PhoenixPoint.Geoscape
 				return false;
 			}
 
-			if (index >= _mistData.Length)
+			if (index * 4 + 3 >= _mistData.Length)
 			{
 				Debug.LogError("Site " + site.name + " has invalid coordinates");
 				return false;
@@ -576,7 +576,7 @@ namespace PhoenixPoint.Geoscape
 				return false;
 			}
 
-			if (index >= _repellerData.Length)
+			if (index * 4 + 3 >= _repellerData.Length)
 			{
 				Debug.LogError("Site " + site.name + " has invalid coordinates");
 				return false;
@@ -595,7 +595,7 @@ namespace PhoenixPoint.Geoscape
 				return false;
 			}
 
-			if (index >= array.Length)
+			if (index * 4 + 3 >= array.Length)
 			{
 				Debug.LogError("Site " + site.name + " has invalid coordinates");
 				return false;
