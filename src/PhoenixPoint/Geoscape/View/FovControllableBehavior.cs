@@ -18,9 +18,12 @@ namespace PhoenixPoint.Geoscape.View
 
         public void OnEnable()
         {
-            // Rotation at enable time is the pose blended away from and restored when billboarding
-            // ends.
-            _originalRot = base.transform.localRotation;
+            // Rotation at enable time, unless billboarding is under way, is the pose blended away
+            // from and restored when billboarding ends.
+            if (!_updateBillboard)
+            {
+                _originalRot = base.transform.localRotation;
+            }
         }
 
         /// <summary>
