@@ -66,8 +66,8 @@ namespace PhoenixPoint.Geoscape.View
         }
 
         /// <summary>
-        /// A destroyed state takes priority over occupancy; an unoccupied base also gets
-        /// PhoenixBaseDestroyed.
+        /// A destroyed state takes priority over occupancy; an unoccupied base gets
+        /// PhoenixBaseFree.
         /// </summary>
         public Material GetPhoenixBase(bool occupied, GeoSiteState state)
         {
@@ -77,7 +77,7 @@ namespace PhoenixPoint.Geoscape.View
             }
             else if (!occupied)
             {
-                return PhoenixBaseDestroyed;
+                return PhoenixBaseFree;
             }
             else
             {
