@@ -1178,6 +1178,10 @@ namespace PhoenixPoint.Geoscape.View
             {
                 _lastHighlightedPath.SetActive(value: false);
             }
+            if ((UnityEngine.Object)site != (UnityEngine.Object)null && SelectedActor is GeoVehicle)
+            {
+                GetSiteLinkMarker(site);
+            }
             // Animations, sound and the SiteMouseHover event fire only when the hovered site
             // changes, not once per frame. A change to null still raises the event so listeners
             // can clear.
@@ -1572,10 +1576,15 @@ namespace PhoenixPoint.Geoscape.View
             RequestGamePause();
             if (!SuppressEvents)
             {
-                _researchCompleteData = new GeoResearchCompleteData();
-                _researchCompleteData.ResearchElement = research;
-                _researchCompleteData.SwitchToResearchState = false;
-                OpenModal(ModalType.GeoResearchComplete, ResearchCompleteModalHandler, _researchCompleteData);
+                GeoResearchCompleteData researchCompleteData = new GeoResearchCompleteData();
+                researchCompleteData.ResearchElement = research;
+                researchCompleteData.SwitchToResearchState = false;
+                _researchCompleteData = researchCompleteData;
+                OpenModal(ModalType.GeoResearchComplete, delegate (ModalResult result)
+                {
+                    _researchCompleteData = researchCompleteData;
+                    ResearchCompleteModalHandler(result);
+                }, researchCompleteData);
             }
         }
 
