@@ -69,6 +69,7 @@ namespace PhoenixPoint.Geoscape.View
                 // run for a state that is no longer current.
                 if (this._stateStack.CurrentState != this)
                 {
+                    this._selectEventPending = (this._cancelEventPending = false);
                     return;
                 }
             }
@@ -99,6 +100,7 @@ namespace PhoenixPoint.Geoscape.View
                     // run on a state that has been left.
                     if (this._stateStack.CurrentState != this)
                     {
+                        this._selectEventPending = (this._cancelEventPending = false);
                         return;
                     }
                 }
