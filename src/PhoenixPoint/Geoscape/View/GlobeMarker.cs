@@ -60,11 +60,11 @@ namespace PhoenixPoint.Geoscape.View
 
         private IEnumerator UpdateExpirationTimer()
         {
-            while (_expiringTimer > 0)
+            do
             {
                 yield return null;
                 _expiringTimer -= Time.deltaTime;
-            }
+            } while (_expiringTimer > 0);
 
             // State is cleared before invoking, so the callback can start a new timer on this
             // marker.
