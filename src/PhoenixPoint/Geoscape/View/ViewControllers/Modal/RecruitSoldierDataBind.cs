@@ -93,9 +93,9 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Modal
 				ActorInfo.LevelLabel.gameObject.SetActive(value: true);
 				ActorInfo.LevelLabel.text = _data.Haven.AvailableRecruit.Progression.LevelProgression.Level.ToString();
 			}
-			// Cost depends on the owner of the triggering vehicle and reads TriggeredVehicle.Owner
-			// before ValidateRecruit checks TriggeredVehicle for null.
-			ResourcePack recruitCost = _data.Haven.GetRecruitCost(_data.TriggeredVehicle.Owner);
+			// Cost depends on the owner of the triggering vehicle, or on the Phoenix faction when
+			// there is no triggering vehicle.
+			ResourcePack recruitCost = _data.Haven.GetRecruitCost((_data.TriggeredVehicle != null) ? _data.TriggeredVehicle.Owner : _data.Haven.Site.GeoLevel.PhoenixFaction);
 			MaterialsPriceText.text = recruitCost.ByResourceType(ResourceType.Materials).RoundedValue.ToString();
 			TechPriceText.text = recruitCost.ByResourceType(ResourceType.Tech).RoundedValue.ToString();
 			FoodPriceText.text = recruitCost.ByResourceType(ResourceType.Supplies).RoundedValue.ToString();
