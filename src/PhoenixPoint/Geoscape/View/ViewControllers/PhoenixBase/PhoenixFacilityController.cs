@@ -472,7 +472,7 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.PhoenixBase
 		{
 			// Power can be toggled only on a functioning facility that can be powered and only
 			// while the slot allows it; the request is passed on and not applied here.
-			if (!(Facility == null) && Facility.CanBePowered && Facility.State == GeoPhoenixFacility.FacilityState.Functioning && CanTogglePower)
+			if (!(ContainedFacility == null) && ContainedFacility.CanBePowered && ContainedFacility.State == GeoPhoenixFacility.FacilityState.Functioning && CanTogglePower)
 			{
 				OnPowerToggle?.Invoke(this);
 			}
