@@ -149,7 +149,7 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Research
                 if (researchRequirement != null)
                 {
                     ResearchDescription.gameObject.SetActive(value: true);
-                    ResearchDescription.text = string.Format(researchRequirement.RequirementDef.RequirementText?.Localize(), researchRequirement.Progress, researchRequirement.Total);
+                    ResearchDescription.text = string.Format(researchRequirement.RequirementDef.RequirementText?.Localize() ?? string.Empty, researchRequirement.Progress, researchRequirement.Total);
                 }
                 else
                 {
