@@ -59,7 +59,7 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Roster
                 float heightOffset = (newPosition.y - corners[3].y);
                 // Keeps the menu's bottom at or above MinBottonPosition while keeping it level
                 // with the item's top, e.g. bottom 100, height 50, minimum 250 gives y 300.
-                float correctedY = Math.Max(corners[3].y, MinBottonPosition - heightOffset) + heightOffset;
+                float correctedY = Math.Max(corners[3].y, MinBottonPosition) + heightOffset;
                 newPosition = new Vector3(newPosition.x + PanelOffset, correctedY, 0);
             }
                 
