@@ -247,7 +247,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 		{
 			_vehicleActionsBar[_selectedActionButtonIndex].OnPointerHover(false);
 			AbilityButtonController abilityButtonController = null;
-			// Loops until a button with an ability is found. If every button has a null Ability
+			// Loops until a shown button with an ability is found. If no shown button has an Ability
 			// this never ends, so callers must fill the bar before scrolling.
 			while (abilityButtonController == null)
 			{
@@ -259,7 +259,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 				{
 					_selectedActionButtonIndex = Global.DecRotate(_selectedActionButtonIndex, _vehicleActionsBar.Count);
 				}
-				if (_vehicleActionsBar[_selectedActionButtonIndex].Ability != null)
+				if (_vehicleActionsBar[_selectedActionButtonIndex].Ability != null && _vehicleActionsBar[_selectedActionButtonIndex].gameObject.activeSelf)
 				{
 					abilityButtonController = _vehicleActionsBar[_selectedActionButtonIndex];
 				}
