@@ -324,9 +324,9 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 				List<Vector2Int> corridors = new List<Vector2Int>();
 				foreach (Vector2Int tileBuildable in facility.BuildableTiles)
 				{
-					// Only buildable tiles inside the layout (excluding the last row and column)
-					// and not covered by the facility itself count as corridor neighbours.
-					if (tileBuildable.x >= 0 && tileBuildable.x < this._base.Layout.Dimensions.x - 1 && tileBuildable.y >= 0 && tileBuildable.y < this._base.Layout.Dimensions.y - 1 && !facility.FacilityTiles.Contains(tileBuildable))
+					// Only buildable tiles inside the layout and not covered by the facility
+					// itself count as corridor neighbours.
+					if (tileBuildable.x >= 0 && tileBuildable.x < this._base.Layout.Dimensions.x && tileBuildable.y >= 0 && tileBuildable.y < this._base.Layout.Dimensions.y && !facility.FacilityTiles.Contains(tileBuildable))
 					{
 						Vector2Int diff = tileBuildable - tile;
 						// Keeps the neighbours within one step, diagonals included, and stores
