@@ -66,7 +66,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 					this.MissionDescription.text = this._diplomacyState.Description.Localize();
 					this._missionSite = this._diplomacyState.PointOfInterest;
 				}
-				else if (this._diplomacyState.AggresionMission != null)
+				else if (this._diplomacyState?.AggresionMission != null)
 				{
 					this.AvailableMissionParentObj.SetActive(true);
 					this.MissionDescription.text = this._diplomacyState.AggresionMission.GetDescription();
