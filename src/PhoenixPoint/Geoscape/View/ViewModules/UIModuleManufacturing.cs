@@ -191,9 +191,9 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
             if (Mode == UIMode.Scrap)
             {
                 // Scrap storage is a working copy of the faction inventory and is filled only when
-                // empty. This keeps items already moved into the scrap queue from reappearing when
+                // it and the scrap queue are both empty. This keeps items already moved into the scrap queue from reappearing when
                 // Init runs again through a mode switch. Close empties both copies.
-                if (_scrapStorage.IsEmpty)
+                if (_scrapStorage.IsEmpty && _scrapItems.IsEmpty)
                 {
                     _scrapStorage.AddItems(_faction.ItemStorage);
                 }
@@ -388,7 +388,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
                 // Rows that already existed at Awake or on an earlier call have their handlers
                 // attached already. Only rows created beyond the old child count get them here, so
                 // repeated calls do not subscribe twice.
-                if (j >= array.Length)
+                if (j > array.Length)
                 {
                     geoManufactureQueueItem.OnCancel += CancelItem;
                     geoManufactureQueueItem.OnEnter += OnEnterSlot;
