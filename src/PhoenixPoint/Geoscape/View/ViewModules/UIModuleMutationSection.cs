@@ -167,8 +167,19 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
                     mutationSlot.SetEnable(false);
                 }
 
-                mutationSlot.AvailableMarker.SetActive(canAffordMutation);
-                mutationSlot.CostText.GetComponent<UIColorController>().SetWarningActive(!canAffordMutation);
+                // Locked slots keep the markers set by RefreshContainerSlots.
+                if (_context != null && mutationSlot.Mutation.UnlockRequirements != null)
+                {
+                    _context.SenderItem = mutationSlot.Mutation;
+                    if (!mutationSlot.Mutation.UnlockRequirements.IsRequirementMet(_context))
+                    {
+                        continue;
+                    }
+                }
+
+                bool canAffordSlotMutation = CanAffordMutation(mutationSlot.Mutation);
+                mutationSlot.AvailableMarker.SetActive(canAffordSlotMutation);
+                mutationSlot.CostText.GetComponent<UIColorController>().SetWarningActive(!canAffordSlotMutation);
             }
 
             // Mutate is offered only for an affordable selection that differs from the mutation
