@@ -355,10 +355,11 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 					var isInQueue = _faction.Manufacture.Contains(item);	
 					if (!isInQueue)	//create then equip it
 					{
+						var canManufacture = item.CanManufacture(_faction) == ManufactureFailureReason.None;
 						var instantCreateDef = AddToQueue(item);
-						// A def that failed to manufacture also returns null, so with hiding on it
-						// is dropped from the missing list even though nothing was queued.
-						if (hideMissingWhenAddedToQueue || instantCreateDef != null) newEquipment.Remove(item);
+						// A def that failed to manufacture also returns null, so it is only dropped
+						// from the missing list when it could be manufactured.
+						if ((hideMissingWhenAddedToQueue && canManufacture) || instantCreateDef != null) newEquipment.Remove(item);
 						if (instantCreateDef != null)
 						{
 							GeoItem newItem = new GeoItem(item);
@@ -378,8 +379,9 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 				foreach (ItemDef item in missingItems.MissingInventoryItems)
 				{
 					//create then equip it
+					var canManufacture = item.CanManufacture(_faction) == ManufactureFailureReason.None;
 					var instantCreateDef = AddToQueue(item);
-					if (hideMissingWhenAddedToQueue || instantCreateDef != null) newInventory.Remove(item);
+					if ((hideMissingWhenAddedToQueue && canManufacture) || instantCreateDef != null) newInventory.Remove(item);
 					if (instantCreateDef != null)
 					{
 						GeoItem newItem = new GeoItem(item);
@@ -397,8 +399,9 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 				foreach (ItemDef item in missingItems.MissingArmourItems)
 				{
 					//create then equip it
+					var canManufacture = item.CanManufacture(_faction) == ManufactureFailureReason.None;
 					var instantCreateDef = AddToQueue(item);
-					if (hideMissingWhenAddedToQueue || instantCreateDef != null) newArmour.Remove(item);
+					if ((hideMissingWhenAddedToQueue && canManufacture) || instantCreateDef != null) newArmour.Remove(item);
 					if (instantCreateDef != null)
 					{
 						GeoItem newItem = new GeoItem(item);
@@ -429,6 +432,8 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			}
 
 			_missingItems = newList;
+			_replenishedState.Clear();
+			SetupReplenishData();
 
 			SetupQueue();
 			RefreshItemList();
@@ -512,9 +517,9 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			}
 			else
 			{
-				// The soldier still has missing items, so the row stays and is only marked as
-				// replenished.
-				_replenishedState[index] = true;
+				// The soldier still has missing items, but this row is gone, so its flag is removed
+				// and the next row keeps its own flag.
+				_replenishedState.RemoveAt(index);
 			}
 		}
 
