@@ -283,6 +283,8 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
                 researchQueueItem.Init(_faction.Research.ResearchQueue[i], _faction);
                 researchQueueItem.OnCancel -= Cancel;
                 researchQueueItem.OnCancel += Cancel;
+                researchQueueItem.OnEnter -= OnEnterQueueElement;
+                researchQueueItem.OnEnter += OnEnterQueueElement;
                 researchQueueItem.SendToTopOfQueue -= SendToTopOfQueue;
                 researchQueueItem.SendToTopOfQueue += SendToTopOfQueue;
             }
