@@ -256,15 +256,15 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
             }
 
             // One description entry means a single page. Two or more start in paging mode, with
-            // Continue shown until the text index moves on.
+            // Continue shown on every page before the last.
             _pagingEvent = _geoEvent.EventData.Description.Count > 1;
 
             // A lone choice with no outcome text key is applied at once, skipping the choice page,
-            // and the screen goes straight to the closing page. The last description text stands
+            // and unless it starts a mission the screen goes straight to the closing page. The last description text stands
             // in for the outcome and the choice's own label becomes the button.
             if(_geoEvent.EventData.Choices.Count == 1 && string.IsNullOrEmpty(_geoEvent.EventData.Choices[0].Outcome.OutcomeText.General.LocalizationKey) )
             {
-                SelectChoice(_geoEvent, _geoEvent.EventData.Choices[0]);
+                if (SelectChoice(_geoEvent, _geoEvent.EventData.Choices[0])) return;
                 // Narration has to start here because SetClosingEncounter passes override text,
                 // and SetEncounter only plays audio when no override text is given.
                 AudioPlayer.Play(_geoEvent.EventData.Description[_encounterTextIndex]);
@@ -689,7 +689,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
             if (_pagingEvent)
             {
                 _encounterTextIndex++;
-                SetEncounter(_geoEvent, false);
+                SetEncounter(_geoEvent, _encounterTextIndex < _geoEvent.EventData.Description.Count - 1);
             }
             else
             {
