@@ -249,7 +249,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			{
 				// Blocked slots are the continuation cells of a multi-slot character and carry no
 				// bars.
-				if (unitsOnBoardElement.Blocked)
+				if (unitsOnBoardElement.Blocked || unitsOnBoardElement.CharIndex < 0)
 				{
 					continue;
 				}
