@@ -76,7 +76,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
             CharacterChangedHandler(_actorCycleModule.CurrentCharacter, true);
 
             _rosterTabsModule.SetTab(null);
-            // This handler is not removed in ExitState, so each entry adds one more subscription.
+            // This handler is removed in ExitState.
             _rosterTabsModule.BackToDeploymentClicked += SwitchToPreviousState;
 
             _actorCycleModule.OnCharacterChanged += CharacterChangedHandler;
@@ -118,6 +118,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
             _actorCycleModule.OnCharacterChanged -= CharacterChangedHandler;
             _customizationModule.OnCustomizationChanged -= RefreshSoldierDisplay;
             _customizationModule.BackButton.PointerClicked -= SwitchToPreviousState;
+            _rosterTabsModule.BackToDeploymentClicked -= SwitchToPreviousState;
             _customizationModule.HideHelmetToggle.onValueChanged.RemoveListener(UpdateHelmetShown);
 
             // Tells the Wwise tracker that the module's sound object is no longer in use, to match
