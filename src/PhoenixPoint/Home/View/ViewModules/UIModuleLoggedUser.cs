@@ -105,6 +105,7 @@ namespace PhoenixPoint.Home.View.ViewModules
                 // Frees any earlier picture before replacing it.
                 DisposeUserPicture();
                 ProfilePicture.gameObject.SetActive(true);
+                UserName.gameObject.SetActive(true);
                 _userPicture = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(.5f, .5f));
                 ProfilePicture.overrideSprite = _userPicture;
             };
