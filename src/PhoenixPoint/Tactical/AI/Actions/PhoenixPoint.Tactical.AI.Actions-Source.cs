@@ -268,9 +268,9 @@ namespace PhoenixPoint.Tactical.AI.Actions
 			// may depend on the selected equipment. Every exit path below restores the previous
 			// selection.
 			tacticalActor.Equipments.SetSelectedEquipment(weapon);
-			// First throws when no reload ability matches both the def and this weapon, so the
-			// null test below never sees null from it.
-			ReloadAbility reloadAbility = tacticalActor.GetAbilities<ReloadAbility>().First((ReloadAbility x) => x.ReloadAbilityDef == reloadAbilityDef && x.GetSource<Weapon>() == weapon);
+			// FirstOrDefault gives null when no reload ability matches both the def and this
+			// weapon, and the null test below handles that.
+			ReloadAbility reloadAbility = tacticalActor.GetAbilities<ReloadAbility>().FirstOrDefault((ReloadAbility x) => x.ReloadAbilityDef == reloadAbilityDef && x.GetSource<Weapon>() == weapon);
 			if (reloadAbility == null || !reloadAbility.IsEnabled(null))
 			{
 				tacticalActor.Equipments.SetSelectedEquipment(currentEquipment);
