@@ -59,6 +59,7 @@ namespace PhoenixPoint.Tactical.AI.Considerations
         abilityTarget.ActorGridPosition = actor1.Pos;
         if (AIUtil.GetShootTarget(equipment, abilityTarget, new Vector3?(target1.Pos), null) != null)
         {
+          num1 = 0;
           foreach (TacticalActorBase tacticalActorBase in tacticalActorBases)
           {
             // The enemy itself is within MaxRange of itself, so it adds to its own count.
