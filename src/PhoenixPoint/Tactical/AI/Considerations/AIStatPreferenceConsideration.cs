@@ -65,10 +65,9 @@ namespace PhoenixPoint.Tactical.AI.Considerations
                         AIStatPreferenceConsiderationDef.Stat));
             }
 
-            // Distinct drops equal stat values, so allies sharing a value are counted once in the
-            // sum.
+            // Every ally's stat value counts in the sum, including allies sharing the same value.
             float[] values = tacAITarget.Actor.TacticalFaction.GetAllAliveFriendlyActors<TacticalActor>(tacAITarget.Actor)
-                .Select(friendly => (float) friendly.Status.GetStat(statName)).Distinct().ToArray();
+                .Select(friendly => (float) friendly.Status.GetStat(statName)).ToArray();
             float num2 = values.Sum();
             
             float num = (float)tacAITarget.Actor.Status.GetStat(statName);
