@@ -57,10 +57,15 @@ namespace PhoenixPoint.Tactical.AI.TargetGenerators
         {
           foreach (AIScoredTarget prevGenTarget in (IEnumerable<AIScoredTarget>) prevGenTargets)
           {
-            tacAiTarget.MergeWith(prevGenTarget.Target);
+            TacAITarget mergedTarget = new TacAITarget()
+            {
+              Pos = tacAiTarget.Pos,
+              PathLength = tacAiTarget.PathLength
+            };
+            mergedTarget.MergeWith(prevGenTarget.Target);
             AIScoredTarget aiScoredTarget = new AIScoredTarget()
             {
-              Target = (IAITarget) tacAiTarget,
+              Target = (IAITarget) mergedTarget,
               Score = prevGenTarget.Score
             };
             targets.Add(aiScoredTarget);
