@@ -36,10 +36,15 @@ namespace PhoenixPoint.Tactical.AI.TargetGenerators
         {
           foreach (AIScoredTarget prevGenTarget in (IEnumerable<AIScoredTarget>) prevGenTargets)
           {
-            waypointMovementDatum.MergeWith(prevGenTarget.Target);
+            TacAITarget mergedTarget = new TacAITarget()
+            {
+              Pos = waypointMovementDatum.Pos,
+              PathLength = waypointMovementDatum.PathLength
+            };
+            mergedTarget.MergeWith(prevGenTarget.Target);
             AIScoredTarget aiScoredTarget = new AIScoredTarget()
             {
-              Target = (IAITarget) waypointMovementDatum,
+              Target = (IAITarget) mergedTarget,
               Score = prevGenTarget.Score
             };
             targets.Add(aiScoredTarget);
