@@ -87,11 +87,11 @@ namespace PhoenixPoint.Tactical.Cameras
                     break;
                 case FocusType.RootAimPoint:
                     Transform aimPoint1 = actor.GetAimPoint();
-                    // A missing aim point is only logged; the next line still dereferences it and
-                    // throws.
+                    // A missing aim point is logged and the actor then adds no point.
                     if ((UnityEngine.Object)aimPoint1 == (UnityEngine.Object)null)
                         Debug.LogError((object)string.Format("No aimpoint for actor {0}", (object)actor), (UnityEngine.Object)actor);
-                    points.Add(aimPoint1.position);
+                    else
+                        points.Add(aimPoint1.position);
                     break;
                 case FocusType.AllAimPoints:
                     // Yields one point per aim point, so an actor with none adds nothing.
