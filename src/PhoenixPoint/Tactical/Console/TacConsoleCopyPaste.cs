@@ -120,8 +120,10 @@ namespace PhoenixPoint.Tactical.Console
 				// Skips the option word. A bare integer right after it is read as the index, so
 				// "-name bob 2" picks the third match.
 				i++;
-				if (i < args.Length && int.TryParse(args[i], out index))
+				int bareIndex;
+				if (i < args.Length && int.TryParse(args[i], out bareIndex))
 				{
+					index = bareIndex;
 					i++;
 				}
 			}
