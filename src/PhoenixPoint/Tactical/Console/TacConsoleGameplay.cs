@@ -392,6 +392,12 @@ namespace PhoenixPoint.Tactical.Console
                         }
                     }
 
+                    if (dmgReceiver == null)
+                    {
+                        console.WriteLine("No enabled item attached in this slot");
+                        return;
+                    }
+
                     dmgReceiver.ApplyDamage(new DamageResult
                     {
                         ArmorDamage = 0f,
@@ -508,11 +514,11 @@ namespace PhoenixPoint.Tactical.Console
                 return;
             }
 
-            // After the position is set, the move-finished callbacks run as though the selected
+            // After the position is set, the move-finished callbacks run as though the teleported
             // actor had moved, so systems that listen for movement update.
             actorA.SetPosition(targetPos);
-            actorA.OnFinishedMovingActor(tacticalView.SelectedActor);
-            actorA.OnAbilityExecuteFinished(tacticalView.SelectedActor.GetAbility<MoveAbility>(), new TacticalAbilityTarget(targetPos));
+            actorA.OnFinishedMovingActor(actorA);
+            actorA.OnAbilityExecuteFinished(actorA.GetAbility<MoveAbility>(), new TacticalAbilityTarget(targetPos));
 
             // The situation cache and the view state hold the old positions, so both are reset
             // after the move.
