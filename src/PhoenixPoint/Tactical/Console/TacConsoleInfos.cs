@@ -46,9 +46,9 @@ public class TacConsoleInfos
 			{
 				TacConsoleGameplay.WriteActorDetails(console, tacticalActorBase);
 			}
-			else
+			else if (!(view.SelectedActor == null))
 			{
-				// Only the view is null-checked, so this branch expects a selected actor.
+				// Path length is only computed when there is a selected actor to start from.
 				PathRequest pathRequest = view.SelectedActor.TacticalNav.CreatePathRequest();
 				pathRequest.Src = view.SelectedActor.Pos;
 				pathRequest.Dst = selectionInfo.ActionGridPos;
