@@ -91,7 +91,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 
             GetDamagePayload().ApplyDamagePayload(default, default, this, predictor, effectActor);
             // The on-actor effect uses the same effect target, positioned at the damage origin.
-            if (TacticalActorBase != null && ApplyDamageEffectAbilityDef.EffectToApplyOnActor != null)
+            if (predictor == null && TacticalActorBase != null && ApplyDamageEffectAbilityDef.EffectToApplyOnActor != null)
                 Effect.Apply(Repo, ApplyDamageEffectAbilityDef.EffectToApplyOnActor, effectActor);
         }
 
