@@ -185,7 +185,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
                 ToggleStatusForAll(TacticalActorBase.Pos, true);
             }
 
-            if (!ActiveAbility || ApplyStatusAbilityDef.StatusApplicationTrigger != StatusApplicationTrigger.StartTurn)
+            if (ActiveAbility || ApplyStatusAbilityDef.StatusApplicationTrigger != StatusApplicationTrigger.StartTurn)
             {
                 return;
             }
@@ -197,7 +197,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
         public override void EndTurn()
         {
             base.EndTurn();
-            if (!ActiveAbility || ApplyStatusAbilityDef.StatusApplicationTrigger != StatusApplicationTrigger.EndTurn)
+            if (ActiveAbility || ApplyStatusAbilityDef.StatusApplicationTrigger != StatusApplicationTrigger.EndTurn)
             {
                 return;
             }
@@ -217,7 +217,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
                 {
                     ToggleStatusForAll(newTilePos, true);
                 }
-                else if (TargetFilterPredicate(OriginTargetData, TacticalActorBase, TacticalActorBase.Pos, movedActor, newTilePos))
+                else if (movedActor.Status != null)
                 {
                     SetAuraStatusForActor(movedActor, TacticalActorBase.Pos, newTilePos);
                 }
