@@ -190,7 +190,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 				Debug.Log($"Destroying all items for on actor death {TacticalActorBase}");
 				foreach (var item in GetDroppableItems())
 				{
-					item.InventoryComponent.RemoveItem(item);
+					item.InventoryComponent?.RemoveItem(item);
 					item.Destroy();
 				}
 			}
@@ -227,7 +227,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 
 						if (ShouldDestroyItem(item))
 						{
-							item.InventoryComponent.RemoveItem(item);
+							item.InventoryComponent?.RemoveItem(item);
 							item.Destroy();
 						}
 						else
