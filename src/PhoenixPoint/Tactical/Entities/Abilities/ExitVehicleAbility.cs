@@ -128,6 +128,10 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			{
 				yield return this.Timing.Call(this.NavigateOutside(vehicleActor, abilityTarget.PositionToApply), null);
 			}
+			else
+			{
+				this.TacticalActor.SetPosition(abilityTarget.PositionToApply);
+			}
 			// The mounted status is removed only after the walk out, and then the nav obstacle is
 			// turned back on.
 			this.TacticalActor.Status.UnapplyStatus(this.MountedStatus);
