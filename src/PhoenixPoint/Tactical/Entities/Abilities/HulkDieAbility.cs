@@ -46,7 +46,9 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
       yield return Timing.Call(TacticalActor.TacticalNav.NavObstacleEnable(false));
 
       // Both anim events must be named; the hulk spawn event is awaited after the effect event.
-      if (HulkDieAbilityDef.PlayDeathAnimation && !string.IsNullOrEmpty(HulkDieAbilityDef.HulkSpawnAnimationEventName))
+      if (HulkDieAbilityDef.PlayDeathAnimation
+          && !string.IsNullOrEmpty(HulkDieAbilityDef.EffectAnimationEventName)
+          && !string.IsNullOrEmpty(HulkDieAbilityDef.HulkSpawnAnimationEventName))
       {
         //Needed because sometimes it is on top of the stack and we won't see any actual death animation
         Animator.ResetTrigger("Reaction");
@@ -62,7 +64,8 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
       DropItems();
       // Without the animated path the effect is spawned here, so it still plays exactly once.
       if (!HulkDieAbilityDef.PlayDeathAnimation
-          || string.IsNullOrEmpty(HulkDieAbilityDef.EffectAnimationEventName))
+          || string.IsNullOrEmpty(HulkDieAbilityDef.EffectAnimationEventName)
+          || string.IsNullOrEmpty(HulkDieAbilityDef.HulkSpawnAnimationEventName))
       {
         SpawnDeathEffect();
       }
