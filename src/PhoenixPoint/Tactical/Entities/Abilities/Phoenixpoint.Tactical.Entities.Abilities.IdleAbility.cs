@@ -218,10 +218,11 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 
 		private IEnumerator<NextUpdate> DoAimOrPeek(CoverPose pose, IdleAbility.Peek peek, PlayingAction action)
 		{
-			// Only logs; a null target still reaches the next line and throws there.
+			// Logs and ends the coroutine when there is no valid target.
 			if (pose.LookAtTarget == null || pose.LookAtTarget.Actor == null)
 			{
 				Debug.LogError(string.Format("Idle ability of {0} trying to DoAimOrPeek without valid target {1}", this.TacticalActor, pose.LookAtTarget));
+				yield break;
 			}
 			Transform newTargetTr = pose.LookAtTarget.Actor.GetAimPoint();
 			List<PathPointInfo> list;
