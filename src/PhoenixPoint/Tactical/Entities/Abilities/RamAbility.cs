@@ -125,13 +125,14 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 				{
 					ItemSlot itemSlot = null;
 					float num2 = float.PositiveInfinity;
-					// The first slot is taken without a distance test, so it is never compared
+					// The first slot is taken with its distance recorded, so it is compared
 					// against the slots after it.
 					foreach (ItemSlot itemSlot2 in keyValuePair.Value)
 					{
 						if (itemSlot == null)
 						{
 							itemSlot = itemSlot2;
+							num2 = (itemSlot2.GetAimPoint().position - this.TacticalActor.GetAimPoint().position).sqrMagnitude;
 						}
 						else
 						{
@@ -350,13 +351,13 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 					StopReason stopReason = this.TacticalActor.TacticalNav.StopReason;
 					if ((stopReason != StopReason.None && stopReason != StopReason.NavigationCanceled) || flag2)
 					{
-						this.TacticalDemolition.TriggerActorMoved(this.TacticalActor, this.TacticalActor.Pos - Vector3.back * 0.5f, this.TacticalActor.Rot);
+						this.TacticalDemolition.TriggerActorMoved(this.TacticalActor, this.TacticalActor.Pos + this.TacticalActor.transform.forward * 0.5f, this.TacticalActor.Rot);
 					}
 				}
 				yield return this.Timing.Call(this.TacticalActor.TacticalNav.WaitUntilFinished(), null);
-				// A cancelled navigation means DamageableDemolition ran out of force and already
-				// called DisableRam.
-				if (this.TacticalActor.TacticalNav.StopReason != StopReason.NavigationCanceled)
+				// A cancelled navigation with no force left means DamageableDemolition ran out of
+				// force and already called DisableRam.
+				if (this.TacticalActor.TacticalNav.StopReason != StopReason.NavigationCanceled || this._currentForce > 0f)
 				{
 					this.DisableRam();
 				}
