@@ -97,7 +97,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 		{
 			// Valid targets carry a passenger and are under mind control.
 			return from t in base.GetDefaultTargets(targetData, sourceActor, sourcePosition)
-			where t.Actor.Vehicle != null && t.Actor.Status.GetStatus<MindControlStatus>() != null
+			where t.Actor.Vehicle != null && t.Actor.Vehicle.Passengers.Any<TacticalActorBase>() && t.Actor.Status.GetStatus<MindControlStatus>() != null
 			select t;
 		}
 	}
