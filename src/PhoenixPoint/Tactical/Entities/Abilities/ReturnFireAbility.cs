@@ -46,11 +46,11 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 				return GetDisabledStateDefaults(filter);
 			}
 			ShootAbility ability2 = GetDefaultShootAbility();
-			// When NoSuitableEquipment is ignored and no shoot ability exists, the next line
-			// dereferences null.
-			if (ability2 == null && !filter.IsStateIgnored(AbilityDisabledState.NoSuitableEquipment))
+			// When NoSuitableEquipment is ignored and no shoot ability exists, only the default
+			// checks apply.
+			if (ability2 == null)
 			{
-				return AbilityDisabledState.NoSuitableEquipment;
+				return filter.IsStateIgnored(AbilityDisabledState.NoSuitableEquipment) ? GetDisabledStateDefaults(filter) : AbilityDisabledState.NoSuitableEquipment;
 			}
 			AbilityDisabledState weaponDisabledState = ability2.GetWeaponDisabledState(filter);
 			if (weaponDisabledState != AbilityDisabledState.NotDisabled)
