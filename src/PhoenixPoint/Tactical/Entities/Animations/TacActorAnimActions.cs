@@ -137,7 +137,7 @@ namespace PhoenixPoint.Tactical.Entities.Animations
 				{
 					context,
 					base.name,
-					this.TacActorAnimActionsDef.name,
+					(this.TacActorAnimActionsDef != null) ? this.TacActorAnimActionsDef.name : "null",
 					typeof(T).Name
 				}), this);
 			}
