@@ -14,8 +14,8 @@ namespace PhoenixPoint.Tactical.Entities.Animations
 	public class TacActorJumpAbilityAnimActionDef : TacActorSimpleAbilityAnimActionDef
 	{
 		/// <summary>
-		/// Matches only a JumpAbilityContext whose ability passes the base ability filter; Angle
-		/// plays no part in matching.
+		/// Matches only a JumpAbilityContext whose ability passes the base ability filter and whose
+		/// Angle is at or above ConditionAngle for a high jump, or below it otherwise.
 		/// </summary>
 		public override bool Match(object context)
 		{
@@ -25,6 +25,10 @@ namespace PhoenixPoint.Tactical.Entities.Animations
 			}
 			TacActorJumpAbilityAnimActionDef.JumpAbilityContext jumpAbilityContext = (TacActorJumpAbilityAnimActionDef.JumpAbilityContext)context;
 			if (!base.Match(jumpAbilityContext.Ability))
+			{
+				return false;
+			}
+			if (this.HighJump != (jumpAbilityContext.Angle >= this.ConditionAngle))
 			{
 				return false;
 			}
