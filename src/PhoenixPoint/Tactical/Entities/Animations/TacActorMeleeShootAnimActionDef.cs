@@ -22,6 +22,10 @@ namespace PhoenixPoint.Tactical.Entities.Animations
 			{
 				return false;
 			}
+			if (!(context is TacActorShootAnimActionDef.ShootContext))
+			{
+				return false;
+			}
 			TacActorShootAnimActionDef.ShootContext shootContext = (TacActorShootAnimActionDef.ShootContext)context;
 			if (shootContext.Target == null)
 			{
