@@ -33,9 +33,8 @@ namespace PhoenixPoint.Tactical.Entities
 
             var layer = collision.gameObject.layer;
 
-            // Tests a layer index against another with a bitwise AND rather than comparing them,
-            // so other layers that share a bit also pass.
-            if ((layer & UnityLayers.Environment.Index) > 0)
+            // Tests whether the collided object is on the environment layer.
+            if (layer == UnityLayers.Environment.Index)
             {
                 GameUtl.GameComponent<Base.Eventus.EventusManager>().RaiseEvent("RagdollFall", _context);
             }
