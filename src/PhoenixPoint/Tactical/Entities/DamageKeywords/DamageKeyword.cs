@@ -166,7 +166,7 @@ namespace PhoenixPoint.Tactical.Entities.DamageKeywords
 				else if (Base.Utils.Maths.Utl.LesserThanOrEqualTo(_accum.GetUnscaledArmor(data.Target) - data.DamageResult.ArmorMitigatedDamage, other.DamageResult.ArmorMitigatedDamage, 1e-05f))
 				{
 					float dmg = other.DamageResult.ArmorMitigatedDamage - (_accum.GetUnscaledArmor(data.Target) - data.DamageResult.ArmorMitigatedDamage);
-					other.DamageResult.ArmorMitigatedDamage = dmg;
+					other.DamageResult.ArmorMitigatedDamage -= dmg;
 					other.DamageResult.HealthDamage += dmg;
 				}
 			}
