@@ -331,7 +331,7 @@ namespace PhoenixPoint.Tactical.Entities
 			{
 				return 0f;
 			}
-			return this.ArmourShred;
+			return this.GetRawShredValue();
 		}
 
 		public float GenerateArmourPiercingAmount()
