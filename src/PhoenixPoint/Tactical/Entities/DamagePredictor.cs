@@ -249,10 +249,10 @@ public sealed class DamagePredictor
                                    $"and real {tac.BodyState.GetHealthSlots().Count()} body parts count do not match.", tac);
             }
 
-            // Parentless trackers are summed for armour; the actor's own tracker is read
+            // Body-part trackers are summed for armour; the actor's own tracker is read
             // separately for health.
             totalArmorDamage = dummy.GetAllTrackers()
-                .Where(tc => tc.Parent == null)
+                .Where(tc => tc.Parent != null)
                 .Sum(tc => tc.ArmorTracker.Delta);
             tracker = dummy.GetTracker(tac);
         }
@@ -332,11 +332,12 @@ public sealed class DamagePredictor
         else if (Target.GetTargetActor() == null)
         {
             // With no target actor (a ground target) every ready actor on the map is considered,
-            // filtered by the payload area.
-            IEnumerable<ITargetDummyProvider> levelActors = Weapon.TacticalActor.Map
+            // filtered by the payload area when a weapon is used.
+            IEnumerable<ITargetDummyProvider> levelActors = Shooter.Map
                 .GetActors<TacticalActorBase>(null)
                 .OfType<ITargetDummyProvider>();
-            TryAddPredictedActor(levelActors, simulation);
+            if (Weapon != null) TryAddPredictedActor(levelActors, simulation);
+            else foreach (var levelActor in levelActors.Where(d => d.IsDummyReady)) TryAddPredictedActor(levelActor, simulation);
         }
 
         var stopwatch = new Stopwatch();
