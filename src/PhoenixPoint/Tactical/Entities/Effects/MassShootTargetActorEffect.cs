@@ -81,19 +81,20 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 				return null;
 			}
 
-			if (shootTarget.Actor == null)
+			TacticalActorBase targetActor = shootTarget?.Actor;
+			if (targetActor == null)
 			{
-				if (shootTarget.DamageReceiver != null)
+				if (shootTarget?.DamageReceiver != null)
 				{
-					shootTarget.Actor = shootTarget.DamageReceiver.GetActor();
+					targetActor = shootTarget.DamageReceiver.GetActor();
 				}
 				else
 				{
-					shootTarget.Actor = (effectTarget.Object.GetSourceTacticalActorBase() != null || effectTarget.GameObject != null)
+					targetActor = (effectTarget.Object.GetSourceTacticalActorBase() != null || effectTarget.GameObject != null)
 					                    ? effectTarget.GameObject.transform.GetActorFromTransform<TacticalActorBase>()
 					                    : null;
 				}
-				if (shootTarget.Actor == null)
+				if (targetActor == null)
 				{
 					Debug.LogError($"MassShootTargetActorEffect: No actor found to shoot! Called from {Source}");
 					return null;
@@ -102,7 +103,7 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 
             // A fresh target is built so that every shooter fires a synced attack at the actor
             // itself, with the actor as damage receiver.
-            shootTarget = new TacticalAbilityTarget(shootTarget.Actor, AttackType.Synced);
+            shootTarget = new TacticalAbilityTarget(targetActor, AttackType.Synced);
             shootTarget.DamageReceiver = shootTarget.Actor;
             return shootTarget;
 		}
