@@ -177,8 +177,10 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
                 {
                     this.OwnerItem.TacticalActor.Status.RemoveStatModification(itemStatModification.GetStatModification(this.BodyPartAspectDef));
                 }
-                // Abilities are removed only for non-CombinationHolder parts, even though enabling
-                // adds them to every non-Equipment item.
+            }
+            // Abilities are removed from every non-Equipment item, matching what enabling adds.
+            if (this.OwnerItem as Equipment == null)
+            {
                 this.OwnerItem.RemoveAbilitiesFromActor();
             }
         }
@@ -200,11 +202,10 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
         // Token: 0x06001755 RID: 5973 RVA: 0x0008CFC0 File Offset: 0x0008B1C0
         public void UnapplyBasicStats()
         {
-            // Armour pieces return here, so neither the carry weight change nor their base stats
-            // are removed on disable.
+            // Armour pieces also undo their carry weight change.
             if (this._armourPiece)
             {
-                return;
+                this.OwnerItem.TacticalActor.CharacterStats.CarryWeight.RemoveStatModification(this.OwnerItem.WeightCarryWeightModification);
             }
             foreach (StatModification mod in this.BodyPartAspectDef.GetNonZeroBaseModifications())
             {
