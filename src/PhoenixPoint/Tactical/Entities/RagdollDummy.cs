@@ -209,7 +209,10 @@ namespace PhoenixPoint.Tactical.Entities
 				}
 			}
 			this._leash.connectedBody = this._leashedBody;
-			this._leash.transform.position = this._leashedBody.transform.position;
+			if (this._leashedBody)
+			{
+				this._leash.transform.position = this._leashedBody.transform.position;
+			}
 		}
 
 		public void SetActive(bool active)
@@ -262,7 +265,7 @@ namespace PhoenixPoint.Tactical.Entities
 			if (!this.IsActive)
 			{
 				this.SetActive(true);
-				if (this._leash)
+				if (this._leash && this._leashedBody)
 				{
 					// The leash is moved onto the body before enabling, so the spring starts
 					// unstretched.
