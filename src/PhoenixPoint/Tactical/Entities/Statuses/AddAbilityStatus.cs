@@ -20,6 +20,8 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
     [SerializeMember]
     public bool IsFollowup;
 
+    private bool _abilityAdded;
+
     public AddAbilityStatusDef AddAbilityStatusDef => this.Def<AddAbilityStatusDef>();
 
     public override void OnApply(StatusComponent statusComponent)
@@ -34,6 +36,7 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
       else
       {
         TacticalAbility ability = (TacticalAbility) this.TacticalActorBase.AddAbility((AbilityDef) this.AddAbilityStatusDef.AbilityDef, (object) this);
+        this._abilityAdded = true;
         // Copies the saved counters onto the new ability so a restored status keeps its turn
         // usage.
         ability.UsesThisTurn = this.UsesThisTurn;
@@ -44,7 +47,10 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
     public override void OnUnapply()
     {
       base.OnUnapply();
-      // Removes the ability by def, whether or not this status added it.
+      // Removes the ability by def, only when this status added it.
+      if (!this._abilityAdded)
+        return;
+      this._abilityAdded = false;
       this.TacticalActorBase.RemoveAbility((AbilityDef) this.AddAbilityStatusDef.AbilityDef);
     }
 
