@@ -62,6 +62,7 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
           return;
         // Counting attacks is needed only with a positive limit; OnUnapply checks the same
         // condition so unsubscribe matches subscribe.
+        this.TacticalActor.AbilityExecutedEvent -= new Action<TacticalAbility>(this.AbilityExecutedHandler);
         this.TacticalActor.AbilityExecutedEvent += new Action<TacticalAbility>(this.AbilityExecutedHandler);
       }
     }
@@ -69,6 +70,8 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
     public override void OnUnapply()
     {
       base.OnUnapply();
+      if ((UnityEngine.Object) this.TacticalActor == (UnityEngine.Object) null)
+        return;
       foreach (var damageKeywordPair in this.AddAttackBoostStatusDef.DamageKeywordPairs)
         this.TacticalActor.RemoveDamageKeywordPair(damageKeywordPair);
       if (!this.LimitedAttacks)
