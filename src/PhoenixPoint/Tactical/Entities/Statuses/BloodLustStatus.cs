@@ -69,6 +69,10 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 		public override void OnUnapply()
 		{
 			base.OnUnapply();
+			if (this.TacticalActor == null)
+			{
+				return;
+			}
 			foreach (StatModificationTarget statModificationTarget in this.BloodLustStatusDef.StatModificationTargets)
 			{
 				BaseStat baseStat = this.TacticalActor.CharacterStats.TryGetStat(statModificationTarget);
