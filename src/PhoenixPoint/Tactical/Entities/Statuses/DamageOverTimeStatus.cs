@@ -142,6 +142,12 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 			}
 			if (this.DamageOverTimeStatusDef.HasInitialDamageApplication)
 			{
+				if (this._damageAccum == null)
+				{
+					this._damageAccum = new DamageAccumulation(this.DamageEffect.DamageEffectDef, (this.Source != null) ? this.Source : this, this.DamageOverTimeStatusDef.DamageTypeDef);
+					this._damageAccum.InitialAmount = levelValue * this.DamagePerTurn;
+				}
+				this._skipLowerLevel = true;
 				this.ApplyEffect();
 			}
 			base.RequestUnapply(statusComponent);
