@@ -34,8 +34,9 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 		{
 			bool isAlreadyApplied = Applied;
 			base.OnApply(statusComponent);
-			// The handler is subscribed on every apply, re-applies included, while OnUnapply
-			// removes it once.
+			// The handler is removed before subscribing, so re-applies leave a single subscription
+			// for OnUnapply to remove.
+			TacticalLevel.FactionKnowledgeChangedEvent -= OnFactionKnowledgeChanged;
 			TacticalLevel.FactionKnowledgeChangedEvent += OnFactionKnowledgeChanged;
 			if (!isAlreadyApplied)
 			{
