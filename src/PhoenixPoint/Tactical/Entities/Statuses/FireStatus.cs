@@ -151,16 +151,18 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 
         /// <summary>
         /// These work on Value, which is a level rather than total damage when DisplayFullDamage is
-        /// off, but SetValue stores the result as total damage.
+        /// off, so the result is scaled back to total damage for SetValue.
         /// </summary>
         public void AddDamageOverTimeLevel(float amount)
         {
-            SetValue(Value + amount);
+            float level = Value + amount;
+            SetValue(FireStatusDef.DisplayFullDamage ? level : level * DamagePerTurn);
         }
 
         public void LowerDamageOverTimeLevel(float amount)
         {
-            SetValue(Value - amount);
+            float level = Value - amount;
+            SetValue(FireStatusDef.DisplayFullDamage ? level : level * DamagePerTurn);
         }
 
         /// <summary>
