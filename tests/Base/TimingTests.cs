@@ -73,5 +73,18 @@ namespace Tests.Base
             Assert.Equal(new[] { "woke" }, _log);
             Object.Destroy(time.gameObject);
         }
+
+        [Fact]
+        public void AScheduledActionThatThrowsRunsOnceAndTheActionsAfterItStillRun() {
+            var main = new GameObject("Main").AddComponent<ExecuteOnMainThread>();
+            main.ScheduleAction(() => { _log.Add("throws"); throw new System.InvalidOperationException("scheduled fault"); });
+            main.ScheduleAction(() => _log.Add("runs"));
+
+            for (int i = 0; i < 4; i++) {
+                EngineLoop.RunFrame(0.1f);
+            }
+            Assert.Equal(new[] { "throws", "runs" }, _log);
+            Object.Destroy(main.gameObject);
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Text.RegularExpressions;
 using Base.Core;
+using Base.Entities.Statuses;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Levels;
@@ -114,6 +115,23 @@ namespace Tests.Tactical
             Assert.DoesNotContain("Cannot unapply stat modification", headLost);
             CharacterStats stats = Soldier("Soldier_1").CharacterStats;
             Assert.Equal((9f, 4f, 0f), (stats.Endurance.Value.EndValue, stats.Willpower.Value.EndValue, stats.Perception.Value.EndValue));
+        }
+
+        [Fact]
+        public void AModificationTakenBackAfterTheBaseValueChangedLeavesTheNewBaseValue()
+        {
+            // Base 10 with a 1.5 multiplier adds 5; at base 20 the stats re-apply it as 10, and taking it back leaves 20.
+            foreach (BaseStat stat in new BaseStat[] { new BaseStat(), new StatusStat() })
+            {
+                stat.Value.BaseValue = 10f;
+                var modification = new StatModification(StatModificationType.Multiply, stat.Name, 1.5f, this, 0f);
+                stat.AddStatModification(modification);
+                stat.Value.BaseValue = 20f;
+                stat.ReapplyModifications();
+                Assert.Equal(30f, stat.Value.EndValue);
+                stat.RemoveStatModification(modification);
+                Assert.Equal(20f, stat.Value.EndValue);
+            }
         }
 
         [Fact]
