@@ -32,6 +32,22 @@ namespace Tests.Common
         }
 
         [Fact]
+        public void ACostThatTheWalletCannotCoverIsNotTakenInPart()
+        {
+            var wallet = new Wallet();
+            wallet.Give(new ResourcePack(new ResourceUnit(ResourceType.Supplies, 100), new ResourceUnit(ResourceType.Materials, 20)), OperationReason.None);
+            var diffs = new List<(ResourceType, float)[]>();
+            wallet.ResourcesChanged += (w, diff, reason) => diffs.Add(diff.Select(u => (u.Type, u.Value)).ToArray());
+
+            var tooDear = new ResourcePack(new ResourceUnit(ResourceType.Supplies, 60), new ResourceUnit(ResourceType.Materials, 30));
+
+            Assert.False(wallet.Take(tooDear, OperationReason.Purchase));
+            Assert.Equal(100f, wallet[ResourceType.Supplies].Value);
+            Assert.Equal(20f, wallet[ResourceType.Materials].Value);
+            Assert.Empty(diffs);
+        }
+
+        [Fact]
         public void ResearchAndProductionAreNeverStoredAndADiffCannotDriveStockBelowZero()
         {
             var wallet = new Wallet();
