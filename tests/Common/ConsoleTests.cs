@@ -25,5 +25,16 @@ namespace Tests.Common
             Assert.Contains("[Timing scheduler]", output);
             Assert.Contains("insta_build = True", output);
         }
+
+        [Fact]
+        public void TheProfilerDumpPrintsItsTableWhenNoScopeIsRecorded()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+
+            string output = session.Run("prof reset", "prof dump");
+
+            Assert.Contains("ID  Calls  Total  Mean", output);
+        }
     }
 }
