@@ -48,7 +48,7 @@ namespace PhoenixPoint.Geoscape.Levels.Objectives
     public override string GetTitle()
     {
       ResearchRequirement trackingRequirement = this.TrackingRequirement;
-      return trackingRequirement == null ? base.GetTitle() : string.Format(trackingRequirement.RequirementDef.RequirementText?.Localize(), (object) trackingRequirement.Progress, (object) trackingRequirement.Total);
+      return trackingRequirement == null ? base.GetTitle() : string.Format(trackingRequirement.RequirementDef.RequirementText?.Localize() ?? string.Empty, (object) trackingRequirement.Progress, (object) trackingRequirement.Total);
     }
 
     public override bool IsCompleted() => this.Research.State == ResearchState.Unlocked;
