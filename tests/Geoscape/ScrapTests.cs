@@ -29,5 +29,19 @@ namespace Tests.Geoscape
             Assert.Equal("AssaultRifle_WeaponDef x2", string.Join(", ", Level.PhoenixFaction.ItemStorage.Items.Values
                 .Select(i => $"{i.ItemDef.name} x{i.CommonItemData.Count}")));
         }
+
+        [Fact]
+        public void EverythingQueuedForScrapIsNotListedAgainWhenScrapModeIsReopened()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.NewGame("click GameOptionToggle");
+
+            session.Run("click ExitButton", "wait 5", "click ManufacturingButton", "wait 5", "click ScrapModeButton", "wait 5");
+            string reopened = session.Run("click AddToQueueButton", "wait 5", "click AddToQueueButton", "wait 5", "click AddToQueueButton", "wait 5",
+                "click ScrapModeButton", "wait 5", "screen");
+            Assert.DoesNotContain("GeoManufacturingItemListPrefab(Clone) \"Assault Rifle\"", reopened);
+            Assert.DoesNotContain("GeoManufacturingItemListPrefab(Clone) \"Assault rifle magazine\"", reopened);
+        }
     }
 }
