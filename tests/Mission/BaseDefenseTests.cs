@@ -58,9 +58,12 @@ namespace Tests.Mission
             List<StructuralTarget> structures = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>().Map.GetActors<StructuralTarget>(null).ToList();
             Assert.Equal(facilities.OrderBy(id => id), structures.Select(s => (uint)s.FacilityID).OrderBy(id => id));
 
-            uint destroyedFacility = (uint)structures[0].FacilityID;
-            string destroyed = session.Run("point " + structures[0].name, "damage 100", "wait 5");
-            Assert.Contains("Ability ResourceCrate_DieAbilityDef of type StructuralTargetDieAbility activated by " + structures[0].name, destroyed);
+            // The pointer picks what the camera sees first: the structure farthest from every unit, so that none stands in front of it.
+            List<TacticalActor> units = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>().Map.GetActors<TacticalActor>(null).ToList();
+            StructuralTarget structure = structures.OrderByDescending(s => units.Min(u => UnityEngine.Vector3.Distance(u.Pos, s.Pos))).First();
+            uint destroyedFacility = (uint)structure.FacilityID;
+            string destroyed = session.Run("point " + structure.name, "damage 100", "wait 5");
+            Assert.Contains("Ability ResourceCrate_DieAbilityDef of type StructuralTargetDieAbility activated by " + structure.name, destroyed);
             Assert.DoesNotContain("Object reference not set", destroyed);
             session.RunUntil("Geoscape UI State: UIStateGeoModal GeoPhoenixBaseDefenseOutcome", "win", "wait 30", "click ContinueButton");
             Assert.Equal(GeoPhoenixFacility.FacilityState.Destroyed, PhoenixBase().Layout.Facilities.Single(f => f.FacilityId == destroyedFacility).State);
