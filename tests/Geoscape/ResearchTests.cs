@@ -132,5 +132,26 @@ namespace Tests.Geoscape
             research.GiveResearch(finished, 10);
             Assert.True(Element(research, finished).IsCompleted);
         }
+
+        [Fact]
+        public void OnlyWhatIsLeftOfATickThatCompletesTheCurrentResearchGoesOnToTheQueue()
+        {
+            ResearchDef gifted = AddResearch("Gifted", 100, ResearchState.Unlocked);
+            ResearchDef next = AddResearch("Next", 100, ResearchState.Unlocked);
+            ResearchDef last = AddResearch("Last", 100, ResearchState.Unlocked);
+            FactionResearch research = StartResearch();
+            research.AddResearchToQueue(Element(research, gifted));
+            research.AddResearchToQueue(Element(research, next));
+            research.AddResearchToQueue(Element(research, last));
+            research.GiveResearch(gifted, 150);
+
+            // The tick's 1 point takes the gift's 150 past the cost of 100: the 51 over it go to
+            // the next research, and nothing further.
+            research.Update();
+
+            Assert.True(Element(research, gifted).IsCompleted);
+            Assert.Equal(51f, Element(research, next).ResearchProgress);
+            Assert.Equal(0f, Element(research, last).ResearchProgress);
+        }
     }
 }
