@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using PhoenixPoint.Common.Core;
+using PhoenixPoint.Geoscape.Entities.Research.Requirement;
 using PhoenixPoint.Geoscape.Levels;
+using UnityEngine;
 using Xunit;
 
 namespace Tests.Geoscape
@@ -60,6 +62,29 @@ namespace Tests.Geoscape
             Assert.Equal(-49, phoenix.Diplomacy.GetDiplomacy(haven));
             phoenix.Diplomacy.ModifyDiplomacy(haven, 200);
             Assert.Equal(100, phoenix.Diplomacy.GetDiplomacy(haven));
+        }
+
+        [Fact]
+        public void ADiplomacyResearchRequirementIsMetOnlyByTheStateTowardItsOwnFaction()
+        {
+            GeoFaction owner = CreateFaction("Owner");
+            GeoFaction with = CreateFaction("With");
+            GeoFaction third = CreateFaction("Third");
+            with.Diplomacy.StartRelations(owner, 0);
+            with.Diplomacy.StartRelations(third, 0);
+            // Capped at Neutral, the relation does not meet the requirement when it is set up.
+            with.Diplomacy.SetMaxDiplomacyState(owner, PartyDiplomacyState.Neutral);
+            var def = ScriptableObject.CreateInstance<FactionDiplomacyRequirementDef>();
+            def.name = "AlliedWithOwner";
+            def.WithFaction = with.Def;
+            def.DiplomacyState = PartyDiplomacyState.Allied;
+            ResearchRequirement requirement = def.Instantiate();
+            requirement.Initialize(def, owner, r => { });
+
+            with.Diplomacy.SetMaxDiplomacyState(third, PartyDiplomacyState.Allied, false);
+            Assert.False(requirement.IsCompleted);
+            with.Diplomacy.SetMaxDiplomacyState(owner, PartyDiplomacyState.Allied, false);
+            Assert.True(requirement.IsCompleted);
         }
     }
 }
