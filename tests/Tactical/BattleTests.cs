@@ -25,5 +25,14 @@ namespace Tests.Tactical
             Assert.Equal(TacFactionState.Defeated, aliens.State);
             Assert.Contains("Entering UI state UIStateBattleSummary", output);
         }
+
+        [Fact]
+        public void CopyTakesTheIndexGivenBeforeAnotherOption()
+        {
+            using var session = new PlayerSession();
+            session.StartBattle();
+            // The Phoenix faction's soldiers are Soldier_1 and Soldier_2; -ind 1 picks the second.
+            Assert.Contains("Actor Soldier_2 set to slot 0.", session.Run("copy -ind 1 -fac Phoenix"));
+        }
     }
 }
