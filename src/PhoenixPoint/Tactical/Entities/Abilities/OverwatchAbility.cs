@@ -28,12 +28,12 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
     protected override AbilityDisabledState GetDisabledStateInternal(IgnoredAbilityDisabledStatesFilter filter)
     {
       ShootAbility defaultShootAbility = this.GetDefaultShootAbility();
-      if (defaultShootAbility == null && !filter.IsStateIgnored(AbilityDisabledState.NoSuitableEquipment))
-        return AbilityDisabledState.NoSuitableEquipment;
+      IgnoredAbilityDisabledStatesFilter filter2 = new IgnoredAbilityDisabledStatesFilter(filter, AbilityDisabledState.NoValidTarget);
+      if (defaultShootAbility == null)
+        return filter.IsStateIgnored(AbilityDisabledState.NoSuitableEquipment) ? this.GetDisabledStateDefaults(filter2) : AbilityDisabledState.NoSuitableEquipment;
       // The shoot ability's check ignores targets and action points, since overwatch has no
       // targets now and uses its own cost.
       IgnoredAbilityDisabledStatesFilter filter1 = new IgnoredAbilityDisabledStatesFilter(filter, AbilityDisabledState.NoValidTarget, AbilityDisabledState.NotEnoughActionPoints);
-      IgnoredAbilityDisabledStatesFilter filter2 = new IgnoredAbilityDisabledStatesFilter(filter, AbilityDisabledState.NoValidTarget);
       AbilityDisabledState disabledState = defaultShootAbility.GetDisabledState(filter1);
       return disabledState != AbilityDisabledState.NotDisabled ? disabledState : this.GetDisabledStateDefaults(filter2);
     }
