@@ -46,8 +46,9 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 		{
 			bool alreadyApplied = Applied;
 			base.OnApply(statusComponent);
-			// Subscribed even on reapply, before the early return, so repeated applies add
-			// repeated handlers.
+			// Subscribed even on reapply, before the early return; the handler is removed first so
+			// repeated applies leave one handler.
+			this.TacticalLevel.ActorDeathEvent -= OnControllerDied;
 			this.TacticalLevel.ActorDeathEvent += OnControllerDied;
 			if (alreadyApplied)
 			{
