@@ -45,10 +45,12 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 			// Assumes the status source resolves to an equipment; a null result would throw on the
 			// subscription.
 			_sourceEquipment = GetSourceEquipment();
+			_sourceEquipment.Detached -= OnDetached;
 			_sourceEquipment.Detached += OnDetached;
 			
 			// Any move by this actor removes the shield; moves by other actors are filtered out in
 			// the handler.
+			TacticalActor.TacticalLevel.ActorMovedEvent -= OnActorMoved;
 			TacticalActor.TacticalLevel.ActorMovedEvent += OnActorMoved;
 		}
 
