@@ -1,9 +1,11 @@
 using System;
 using Base.Core;
+using Base.Defs;
 using Base.Entities.Statuses;
 using Base.Levels;
 using PhoenixPoint.Common.Game;
 using PhoenixPoint.Tactical.Entities;
+using PhoenixPoint.Tactical.Entities.DamageKeywords;
 using PhoenixPoint.Tactical.Entities.Effects;
 using PhoenixPoint.Tactical.Entities.Effects.DamageTypes;
 using PhoenixPoint.Tactical.Levels;
@@ -63,6 +65,26 @@ namespace Tests.Tactical
             accum = new DamageAccumulation(Weapon(_fire), null);
             accum.AddTarget(new Receiver(armour: 4, health: 2), Vector3.zero, Vector3.zero, default);
             Assert.Equal(10f, accum.Amount);
+        }
+
+        [Fact]
+        public void AKeywordHitPastTheArmourLeftCountsOnlyThatArmourAsMitigated()
+        {
+            DamageAccumulation accum = new DamageAccumulation(Weapon(null), null);
+            Receiver target = new Receiver(armour: 9, health: 20);
+            DamageKeyword keyword = new GameObject("repo").AddComponent<DefRepository>().Instantiate<DamageKeyword>(ScriptableObject.CreateInstance<DamageKeywordDef>());
+
+            // Armour 9 stops a first hit of 4 whole, leaving 5 of it.
+            accum.Amount = 4f;
+            DamageAccumulation.TargetData data = null;
+            Assert.True(keyword.ProcessKeywordData(accum, target, Vector3.zero, Vector3.zero, default, 4f, ref data, null));
+            Assert.Equal(4f, data.DamageResult.ArmorMitigatedDamage);
+            Assert.Equal(0f, data.DamageResult.HealthDamage);
+
+            // A second hit of 7 meets those 5: 5 more are mitigated and 2 go to health.
+            Assert.True(keyword.ProcessKeywordData(accum, target, Vector3.zero, Vector3.zero, default, 7f, ref data, null));
+            Assert.Equal(9f, data.DamageResult.ArmorMitigatedDamage);
+            Assert.Equal(2f, data.DamageResult.HealthDamage);
         }
 
         private static DamageEffectDef Weapon(DamageTypeBaseEffectDef damageType)
