@@ -28,6 +28,20 @@ namespace Tests.Tactical
         }
 
         [Fact]
+        public void APayloadThatShredsByItsKeywordShredsByTheKeywordsValue()
+        {
+            StandardDamageTypeEffectDef damageType = ScriptableObject.CreateInstance<StandardDamageTypeEffectDef>();
+            damageType.FormulaEffect = Weapon(shredChance: 0);
+            DamagePayload payload = new DamagePayload { DamageType = damageType, ArmourShredProbabilityPerc = 100 };
+            ShreddingDamageKeywordDataDef shredding = ScriptableObject.CreateInstance<ShreddingDamageKeywordDataDef>();
+            shredding.DamageTypeDef = damageType;
+            payload.DamageKeywords.Add(new DamageKeywordPair { DamageKeywordDef = shredding, Value = 3f });
+
+            // The plain shred field is left at zero: the keyword's 3 is what a sure roll shreds.
+            Assert.Equal(3f, new DamageAccumulation(payload, null, 10f).ArmorShred);
+        }
+
+        [Fact]
         public void KeywordsRoundTheirValueAndSetPiercingAndShred()
         {
             DamageAccumulation accum = new DamageAccumulation(Weapon(shredChance: 0), null);
