@@ -1,7 +1,11 @@
 using System.Linq;
 using Base.Core;
+using PhoenixPoint.Tactical.Entities;
+using PhoenixPoint.Tactical.Entities.Effects;
+using PhoenixPoint.Tactical.Entities.Statuses;
 using PhoenixPoint.Tactical.Levels;
 using Tests.Common;
+using UnityEngine;
 using Xunit;
 
 namespace Tests.Tactical
@@ -33,6 +37,30 @@ namespace Tests.Tactical
             session.StartBattle();
             // The Phoenix faction's soldiers are Soldier_1 and Soldier_2; -ind 1 picks the second.
             Assert.Contains("Actor Soldier_2 set to slot 0.", session.Run("copy -ind 1 -fac Phoenix"));
+        }
+
+        [Fact]
+        public void ASecondDamageOverTimeOnASoldierHitsAtOnceAndRaisesTheFirstOnesLevel()
+        {
+            using var session = new PlayerSession();
+            session.StartBattle();
+            TacticalActor soldier = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>().Map.GetActors<TacticalActor>(null).First(a => a.name == "Soldier_1");
+            // As the data loads them, the defs have empty condition lists.
+            var noConditions = new global::Base.Entities.Effects.ApplicationConditions.EffectConditionDef[0];
+            DamageEffectDef damage = ScriptableObject.CreateInstance<DamageEffectDef>();
+            damage.MinimumDamage = damage.MaximumDamage = 5f;
+            damage.ApplicationConditions = noConditions;
+            DamageOverTimeStatusDef bleeding = ScriptableObject.CreateInstance<DamageOverTimeStatusDef>();
+            bleeding.EffectDef = damage;
+            bleeding.ApplicationConditions = noConditions;
+            float health = soldier.Health;
+
+            // Each application hits for its level of 5 at once; the second stacks into the first, at level 2.
+            DamageOverTimeStatus first = (DamageOverTimeStatus)soldier.Status.ApplyStatus(bleeding);
+            soldier.Status.ApplyStatus(bleeding);
+            Assert.Same(first, soldier.Status.GetStatus<DamageOverTimeStatus>(bleeding));
+            Assert.Equal(2f, first.Value);
+            Assert.Equal(health - 10f, (float)soldier.Health);
         }
     }
 }
