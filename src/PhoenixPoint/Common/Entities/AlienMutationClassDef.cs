@@ -238,7 +238,7 @@ namespace PhoenixPoint.Common.Entities
 		public static Dictionary<ItemSlotDef, List<TacticalItemDef>> GetItemsPerSlot(AddonDef addon, IEnumerable<TacticalItemDef> allParts)
 		{
 			Dictionary<ItemSlotDef, List<TacticalItemDef>> dictionary = new Dictionary<ItemSlotDef, List<TacticalItemDef>>();
-			foreach (ItemSlotDef slot in addon.ProvidedSlots.Select((AddonDef.ProvidedSlotBind bind) => bind.ProvidedSlot as ItemSlotDef))
+			foreach (ItemSlotDef slot in addon.ProvidedSlots.Select((AddonDef.ProvidedSlotBind bind) => bind.ProvidedSlot).OfType<ItemSlotDef>())
 			{
 				List<TacticalItemDef> list = allParts.Where((TacticalItemDef a) => a.IsCompatibleWithSlotFrom(slot, addon)).ToList();
 				if (!dictionary.ContainsKey(slot))
@@ -247,7 +247,7 @@ namespace PhoenixPoint.Common.Entities
 				}
 				foreach (TacticalItemDef item in list)
 				{
-					foreach (ItemSlotDef subSlot in item.ProvidedSlots.Select((AddonDef.ProvidedSlotBind bind) => bind.ProvidedSlot as ItemSlotDef))
+					foreach (ItemSlotDef subSlot in item.ProvidedSlots.Select((AddonDef.ProvidedSlotBind bind) => bind.ProvidedSlot).OfType<ItemSlotDef>())
 					{
 						List<TacticalItemDef> list2 = allParts.Where((TacticalItemDef a) => a.IsCompatibleWithSlotFrom(subSlot, item)).ToList();
 						if (!dictionary.ContainsKey(subSlot))
