@@ -88,5 +88,18 @@ namespace Tests.Home
             string geoscape = session.Run("click GameOptionToggle", "click StartButton", "wait 120", "screen");
             Assert.Contains("\"150 [+0]\" \"75 [+0]\"", geoscape);
         }
+
+        [Fact]
+        public void TheCreditsRollToTheirEndAndGiveWayToTheMainMenu()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            string credits = session.Run("click AcceptButton", "click OKButton", "wait 5", "click CreditsButton", "wait 5", "screen");
+            Assert.Contains("\"CREDITS\" \"Thank you for playing.\"", credits);
+
+            string ended = session.Run("wait 300", "screen");
+            Assert.Contains("HomeScreen UI State: MainMenu", ended);
+            Assert.Contains("CreditsButton \"CREDITS\"", ended);
+        }
     }
 }
