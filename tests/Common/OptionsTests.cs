@@ -26,5 +26,16 @@ namespace Tests.Common
             Assert.Contains("CollectTelemetryDataToggle (off)", options);
             Assert.Contains("SubtitlesEnabledToggle (off)", options);
         }
+
+        [Fact]
+        public void TheGamepadSchemeButtonShowsTheGamepadMapping()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            string options = session.Run("click AcceptButton", "click OKButton", "click OptionsButton", "click InterfaceTab",
+                "click ShowGamepadSchemeButton", "screen");
+
+            Assert.Contains("GeoscapeMappingButton \"GEOSCAPE\"", options);
+        }
     }
 }
