@@ -8,6 +8,8 @@ using PhoenixPoint.Geoscape.Levels;
 using PhoenixPoint.Geoscape.Levels.Factions;
 using PhoenixPoint.Geoscape.View.ViewControllers.Manufacturing;
 using Tests.Common;
+using Tests.Geoscape;
+using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -71,6 +73,19 @@ namespace Tests.Mission
             Assert.Equal("AssaultRifle_AmmoClip_ItemDef", row.ItemDef.name);
             Assert.Equal(ItemManufacturing.ManufactureFailureReason.NotEnoughResources, row.ManufactureState);
             Assert.True(row.DisabledItemIcon.enabled);
+        }
+
+        [Fact]
+        public void AnItemThatTakesNoHandsIsRefusedForWantOfSpaceWhenTheStorageIsFull()
+        {
+            using var geoscape = new GeoscapeLevel();
+            // A faction without a base has no storage; a mounted gun takes a storage place but no hand.
+            geoscape.Level.Map = geoscape.Level.gameObject.AddComponent<GeoMap>();
+            GeoFaction faction = geoscape.CreateFaction("Phoenix");
+            var gun = ScriptableObject.CreateInstance<ItemDef>();
+            gun.StorageUsed = 1;
+            gun.HandsToUse = 0;
+            Assert.Equal(ItemManufacturing.ManufactureFailureReason.NotEnoughSpace, gun.CanManufacture(faction));
         }
     }
 }
