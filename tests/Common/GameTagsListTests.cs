@@ -52,5 +52,17 @@ namespace Tests.Common
             filter.Tags = new GameTagDef[] { weapon };
             Assert.False(filter.ShouldPlayEvent(new SimpleTagsEventContext(tags)));
         }
+
+        [Fact]
+        public void ReplacingTheTagsWithNoneTellsTheListenersOnce()
+        {
+            var tags = new GameTagsList(new GameTagDef[] { Tag<GenderTagDef>("Male") });
+            int changes = 0;
+            tags.Changed += () => changes++;
+
+            tags.ReplaceRange(new GameTagDef[0]);
+            Assert.Empty(tags);
+            Assert.Equal(1, changes);
+        }
     }
 }
