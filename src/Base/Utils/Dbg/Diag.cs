@@ -59,8 +59,6 @@ namespace Base.Utils.Dbg
 					Debug.LogWarning(message, context as UnityEngine.Object);
 					break;
 				case LogCategory.Error:
-					Debug.LogError(message, context as UnityEngine.Object);
-					break;
 				case LogCategory.Assert:
 					Debug.LogError(message, context as UnityEngine.Object);
 					break;

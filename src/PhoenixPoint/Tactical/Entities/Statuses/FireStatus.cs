@@ -161,8 +161,7 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 
         public void LowerDamageOverTimeLevel(float amount)
         {
-            float level = Value - amount;
-            SetValue(FireStatusDef.DisplayFullDamage ? level : level * DamagePerTurn);
+            AddDamageOverTimeLevel(-amount);
         }
 
         /// <summary>
