@@ -69,6 +69,9 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 			// here.
 			if (!this.HealthChangeStatusDef.TargetBodypartsHealth || 
 				this.HealthChangeStatusDef.BodypartSlotNames.Length == 0 || this.TacticalActor == null) {
+				if (shouldRaiseEventus) {
+					this.RaiseEventusEvent();
+				}
 				return;
 			}
 			foreach (string slotName in this.HealthChangeStatusDef.BodypartSlotNames) {
