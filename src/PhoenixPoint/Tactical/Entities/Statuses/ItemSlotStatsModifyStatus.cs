@@ -58,11 +58,11 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 		{
 			bool isAlreadyApplied = Applied;
 			base.OnApply(statusComponent);
-			// Unapply is only requested, so execution continues and the slot loop below still
-			// dereferences TacticalActor.
+			// Without a tactical actor there are no slots to modify, so unapply is requested.
 			if (TacticalActor == null)
 			{
 				RequestUnapply(statusComponent);
+				return;
 			}
 			// A reapply must not stack the modifications a second time.
 			if (isAlreadyApplied)
