@@ -13,6 +13,11 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 		{
 			bool applied = Applied;
 			base.OnApply(statusComponent);
+			// A refused instant status is never unapplied, so its modifiers would stay for good.
+			if (UnapplyRequested && IsInstant)
+			{
+				return;
+			}
 
 			foreach (StatsModifierPopup statsModifier in TacStatsModifyStatusDef.StatsModifiers)
 			{
