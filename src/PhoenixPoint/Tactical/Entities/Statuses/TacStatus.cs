@@ -233,6 +233,11 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 
 		private void ApplyAnimations()
 		{
+			if (TacticalActor == null)
+			{
+				return;
+			}
+
 			Equipment equipment = GetSourceEquipment();
 			if (equipment == null)
 			{
