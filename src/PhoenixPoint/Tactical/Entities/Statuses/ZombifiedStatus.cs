@@ -26,8 +26,8 @@ public class ZombifiedStatus : DamageOverTimeStatus
 			TacticalActorBase sourceTacticalActorBase = TacUtil.GetSourceTacticalActorBase(Source);
 			if (sourceTacticalActorBase == null)
 			{
-				// Only logged; the next lines still dereference the source, so a source without an
-				// actor fails there.
+				// Only logged; a source without an actor keeps the actor's current faction as the
+				// target.
 				Debug.LogError($"Invalid Zombified status source {Source}! Couldn't find TacticalActor.");
 			}
 			TacticalLevel.ActorDied(new DeathReport(TacticalActor)
@@ -36,7 +36,7 @@ public class ZombifiedStatus : DamageOverTimeStatus
 			});
 			// Stored and serialized so the faction can be restored on a later OnApply without the
 			// source.
-			TargetFaction = sourceTacticalActorBase.TacticalFaction.TacticalFactionDef;
+			TargetFaction = (sourceTacticalActorBase != null) ? sourceTacticalActorBase.TacticalFaction.TacticalFactionDef : TacticalActor.TacticalFaction.TacticalFactionDef;
 			TacticalActor.CharacterStats.WillPoints.SetToMax();
 			OverwatchStatus status = statusComponent.GetStatus<OverwatchStatus>();
 			if (status != null)
