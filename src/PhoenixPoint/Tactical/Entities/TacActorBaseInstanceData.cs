@@ -102,8 +102,9 @@ namespace PhoenixPoint.Tactical.Entities {
         protected override void UnshareMembers() {
             base.UnshareMembers();
             
-            // Unlike the other lists, AdditionalGameTags is not null-checked before copying.
-            AdditionalGameTags = new List<GameTagDef>(AdditionalGameTags);
+            // Like the other lists, AdditionalGameTags is null-checked before copying.
+            if (AdditionalGameTags!=null)
+               AdditionalGameTags = new List<GameTagDef>(AdditionalGameTags);
             if (Stats!=null)
                Stats = new List<BaseStat>(Stats);
             if (Statuses!=null)
