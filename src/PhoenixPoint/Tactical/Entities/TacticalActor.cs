@@ -722,9 +722,9 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		{
 			return 0f;
 		}
-		// Cost is a fraction of current points here, e.g. 12 AP with cost 0.5 leaves 6 AP times
-		// the move factor.
-		return moveAbility.DistanceToAPFactor * ((float)CharacterStats.ActionPoints - (float)CharacterStats.ActionPoints * ability.TacticalAbilityDef.ActionPointCost);
+		// Cost is a fraction of maximum points here, e.g. 12 AP max with cost 0.5 reserves 6 AP;
+		// what remains is multiplied by the move factor.
+		return moveAbility.DistanceToAPFactor * ((float)CharacterStats.ActionPoints - CalcActionPointCost(ability.TacticalAbilityDef.ActionPointCost));
 	}
 
 	private void SetupBodyParts()
