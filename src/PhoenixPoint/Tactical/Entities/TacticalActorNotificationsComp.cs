@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Base.Entities;
 using PhoenixPoint.Tactical.Entities.Equipments;
 using PhoenixPoint.Common.Entities.Addons;
@@ -18,6 +19,7 @@ namespace PhoenixPoint.Tactical.Entities
     /// </summary>
     private HashSet<ItemSlot> _trackedSlots = new HashSet<ItemSlot>();
     private HashSet<TacticalItem> _trackedItems = new HashSet<TacticalItem>();
+    private HashSet<TacticalItem> _slotTrackedItems = new HashSet<TacticalItem>();
     public TacticalActor TacticalActor { get; protected set; }
     
     public void OnActorInitialized(ActorComponent actor)
@@ -107,6 +109,7 @@ namespace PhoenixPoint.Tactical.Entities
       ItemSlot itemSlot = tacticalItem.ParentItemSlot;
       if (itemSlot != null && itemSlot.DamageHandler == DamageHandler.Slot)
       {
+        _slotTrackedItems.Add(tacticalItem);
         if (!_trackedSlots.Contains(itemSlot))
         {
           itemSlot.DamageImplementation.ReachingZeroHealth += OnBodySlotBroken;
@@ -151,7 +154,8 @@ namespace PhoenixPoint.Tactical.Entities
       ItemSlot itemSlot = tacticalItem.ParentItemSlot;
       if (itemSlot != null && itemSlot.DamageHandler == DamageHandler.Slot)
       {
-        if (_trackedSlots.Contains(itemSlot))
+        _slotTrackedItems.Remove(tacticalItem);
+        if (_trackedSlots.Contains(itemSlot) && !_slotTrackedItems.Any(i => i.ParentItemSlot == itemSlot))
         {
           itemSlot.DamageImplementation.ReachingZeroHealth -= OnBodySlotBroken;
           itemSlot.DamageImplementation.NoLongerAtZeroHealth -= OnBodySlotRestored;
