@@ -81,7 +81,7 @@ namespace PhoenixPoint.Tactical.Entities
             {
                 Renderer renderer = MapObstructions.GetValidRenderer(col);
                 // A shield is matched by renderer name alone, with case ignored.
-                if (renderer.name.ToUpperInvariant().Contains("SHIELD"))
+                if (renderer && renderer.name.ToUpperInvariant().Contains("SHIELD"))
                 {
                     newShields.Add(renderer.gameObject);
                 } 
