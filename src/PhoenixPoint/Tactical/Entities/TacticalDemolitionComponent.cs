@@ -151,7 +151,7 @@ namespace PhoenixPoint.Tactical.Entities
                         var damageable = collider.GetComponent<IDamageable>();
                         if (damageable == null)
                         {
-                            damageable = collider.transform.parent.GetComponent<IDamageable>();
+                            damageable = collider.transform.parent?.GetComponent<IDamageable>();
                         }
 
                         return damageable;
@@ -173,7 +173,7 @@ namespace PhoenixPoint.Tactical.Entities
                 var destructible = result.Collider.GetComponent<IDamagableObject>();
                 if (destructible == null)
                 {
-                    destructible = result.Collider.transform.parent.GetComponent<IDamagableObject>();
+                    destructible = result.Collider.transform.parent?.GetComponent<IDamagableObject>();
                     if(destructible == null)
                     {
                         continue;
