@@ -294,12 +294,20 @@ namespace PhoenixPoint.Tactical.Entities
             Vector3 shootPos = GetShotOrigin(weapon, actorPos, targetVariant);
             if (Utl.IsNaN(shootPos))
             {
+                if (simulation && setTargetDummy)
+                {
+                    ((TacticalActor)target.GetTargetActor()).TargetDummy.Deactivate();
+                }
                 return false;
             }
 
             Vector3 visionPoint = GetVisionPointAt(actorPos);
             if (IsWeaponClippingThroughWall(shootPos, visionPoint, out _))
             {
+                if (simulation && setTargetDummy)
+                {
+                    ((TacticalActor)target.GetTargetActor()).TargetDummy.Deactivate();
+                }
                 return false;
             }
 
