@@ -485,6 +485,11 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
                     {
                         foreach (var result in cast.Results)
                         {
+                            if (destroyed)
+                            {
+                                break;
+                            }
+
                             var currHit = result.GetCastHit();
                             // In a real shot, a window that breaks does not count as a hit and
                             // does not stop the projectile.
