@@ -44,6 +44,7 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
         private PhysicsCast _lineOfEffectCast;
         private TacticalTargetData _originData;
         private TacticalTargetData _targetsData;
+        private float _baseOriginRange;
 
         // Properties
         public WeaponDef WeaponDef => this.Def<WeaponDef>();
@@ -120,6 +121,7 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
             // The base range starts from the default ability and is adjusted for the delivery type
             // with no actor bonus, since no owner is known yet.
             this._originData.Range = this.WeaponDef.DamagePayload.GetRangeByDeliveryType(this._originData.Range, null);
+            this._baseOriginRange = this._originData.Range;
             // Target range is the area radius for the delivery type, with positive infinity passed
             // as the fallback.
             this._targetsData.Range = this.WeaponDef.DamagePayload.GetAreaRadiusByDeliveryType(float.PositiveInfinity);
@@ -429,7 +431,7 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
                 position = projectileOriginPosition + normVector * range;
             }
 
-            var trajectory = CreateTrajectory(projectileOriginPosition, position, sourceActor: sourceActor, spreadMiltuplier: shootAbility.ShootAbilityDef.ProjectileSpreadMultiplier);
+            var trajectory = CreateTrajectory(projectileOriginPosition, position, sourceActor: sourceActor, attackType: target.AttackType, spreadMiltuplier: shootAbility.ShootAbilityDef.ProjectileSpreadMultiplier);
 
             Vector3 origin;
             Vector3 direction;
@@ -1074,7 +1076,7 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
                 var pos1 = abilityTarget.MultiAbilityTargets[0].PositionToApply;
                 var pos2 = abilityTarget.MultiAbilityTargets[1].PositionToApply;
                 float distance = (pos2 - pos1).magnitude;
-                float stepDistance = distance / (totalShots - 1);
+                float stepDistance = totalShots > 1 ? distance / (totalShots - 1) : 0f;
                 if (distance == 0) distance = 1E-05f;
                 for (int i = 0; i < totalShots; i++)
                 {
@@ -1106,7 +1108,7 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
             // Writes into the weapon's cached origin data, so each call changes the range seen by
             // earlier callers. Thrown items use a throwing range; others use delivery range with
             // the actor's bonus, times the ability multiplier.
-            _originData.Range = IsThrowable ? GetThrowingRange(shootAbilityDef.ProjectileRangeMultiplier) : GetDamagePayload().GetRangeByDeliveryType(_originData.Range, TacticalActor.CharacterStats.BonusAttackRange) * shootAbilityDef.ProjectileRangeMultiplier;
+            _originData.Range = IsThrowable ? GetThrowingRange(shootAbilityDef.ProjectileRangeMultiplier) : GetDamagePayload().GetRangeByDeliveryType(_baseOriginRange, TacticalActor.CharacterStats.BonusAttackRange) * shootAbilityDef.ProjectileRangeMultiplier;
             return _originData;
         }
 
