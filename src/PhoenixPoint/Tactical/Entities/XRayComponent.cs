@@ -18,7 +18,7 @@ namespace PhoenixPoint.Tactical.Entities
 
 		public TacticalActor Actor;
 		
-		private bool _envObscured = true;
+		private bool _envObscured = false;
 		private bool _topCamera = true;
 		private bool _alive = true;
 
