@@ -423,7 +423,7 @@ namespace PhoenixPoint.Tactical.Entities
 			}
 
 			//extra hit damage will be added after the damage keyword has been processed and potentially adjusted
-			var preKeywordIndividualHitDamage = damageAmountApplied * appliedMultiplier * targetDamageTypeMultiplier + sourceBonusMultiplier;
+			var preKeywordIndividualHitDamage = damageAmountApplied * appliedMultiplier * targetDamageTypeMultiplier;
 
 			return new TargetData() { 
 				Target = target, AmountApplied = initialDamage,
