@@ -407,7 +407,7 @@ namespace PhoenixPoint.Tactical.Levels.ActorDeployment
 			string spawnId = args[0];
 			TacActorDef actorDef = defRepo
 											 .GetAllDefs<TacActorDef>()
-											 .FirstOrDefault(chDef => chDef.SpawnCommandId.StartsWith(spawnId, StringComparison.OrdinalIgnoreCase));
+											 .FirstOrDefault(chDef => chDef.SpawnCommandId != null && chDef.SpawnCommandId.StartsWith(spawnId, StringComparison.OrdinalIgnoreCase));
 			if (actorDef == null)
 			{
 				throw new ConsoleCommandException("Invalid spawn id: '" + spawnId + "'. Valid values are: " + validSpawnIds());
