@@ -151,7 +151,7 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
             UnityEngine.Bounds bounds = SupportStruct.GetBounds(t);
             UnityEngine.Bounds testBounds = SupportStruct.GetNeighbourTestBounds(bounds);
 
-            return GetRendsFromColliders(Physics.OverlapBox(bounds.center, bounds.extents, Quaternion.identity, (int)UnityLayers.BlockingAll, QueryTriggerInteraction.Ignore), t);
+            return GetRendsFromColliders(Physics.OverlapBox(testBounds.center, testBounds.extents, Quaternion.identity, (int)UnityLayers.BlockingAll, QueryTriggerInteraction.Ignore), t);
         }
 
         /// <summary>
