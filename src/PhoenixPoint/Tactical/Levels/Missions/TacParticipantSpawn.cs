@@ -297,13 +297,13 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
         }
 
         /// <summary>
-        /// Unlike the filter, this needs at least one applicable limit that allows spawning, so
-        /// with no limits at all nothing counts as allowed.
+        /// Like the filter, an actor is allowed unless an applicable limit forbids spawning, so
+        /// actors matched by no limit are allowed.
         /// </summary>
         private bool IsAllowedByDeploymentLimits(ActorDeployData actor)
         {
-            return Enumerable.Any<ActorDeployLimit>(this._actorDeployLimit, (ActorDeployLimit limit) => {
-                return limit.AllowsSpawning && limit.IsApplicableToActor(actor);
+            return Enumerable.All<ActorDeployLimit>(this._actorDeployLimit, (ActorDeployLimit limit) => {
+                return limit.AllowsSpawning || !limit.IsApplicableToActor(actor);
             });
         }
 
