@@ -77,6 +77,7 @@ namespace PhoenixPoint.Tactical.Levels.Mist
 			}
 
 			SetIntensity(intensity);
+			SetIsBorder(isBorder);
 		}
 
 		public void SetIsBorder(bool isBorder)
