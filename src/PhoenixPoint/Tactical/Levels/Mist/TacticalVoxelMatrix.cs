@@ -547,12 +547,12 @@ namespace PhoenixPoint.Tactical.Levels.Mist
                     break;
                 }
 
+                addedNeighbors.Clear();
+
                 foreach (var voxel in temp)
                 {
-                    // temp2 starts each pass as the previous pass's additions, not the whole
-                    // entity. It therefore only blocks duplicates within one pass. addedNeighbors
-                    // is never cleared, so every later pass re-adds all earlier additions to
-                    // tempEntity.Voxels.
+                    // temp2 keeps every voxel reached so far, so none is added twice. addedNeighbors
+                    // is cleared each pass, so it holds only this pass's additions.
                     AddNeighborsToMistFront(temp2, tempEntity, voxel, addedNeighbors);
                 }
 
@@ -562,7 +562,6 @@ namespace PhoenixPoint.Tactical.Levels.Mist
                 temp.Clear();
                 temp.AddRange(addedNeighbors);
 
-                temp2.Clear();
                 temp2.AddRange(addedNeighbors);
             }
 
@@ -760,10 +759,11 @@ namespace PhoenixPoint.Tactical.Levels.Mist
                     {
                         Debug.LogError($"Voxel at position doesn't have a playing sound. Why was it added to the _soundedVoxels list?");
                     }
+
+                    continue;
                 }
 
-                // A missing sound is only logged; the trigger below still runs and would
-                // dereference the null.
+                // A missing sound is logged and the voxel is skipped.
                 var wasFire = (voxel.GetPrevVoxelType() == TacticalVoxelType.Fire);
                 var nowEmpty = voxel.GetVoxelType() == TacticalVoxelType.Empty;
 
@@ -830,6 +830,7 @@ namespace PhoenixPoint.Tactical.Levels.Mist
                 if (closestVoxelToEntity == null)
                 {
                     Debug.LogError($"Closest voxel wasn't found");
+                    continue;
                 }
 
                 if (closestVoxelToEntity.GetSound() != null)
