@@ -74,6 +74,7 @@ namespace PhoenixPoint.Tactical.Levels.Mist
             {
                 // Without animation the quality preset is applied at once; with animation it is
                 // applied only when the grow finishes.
+                StopAllCoroutines();
                 SetQualityLevel(GameUtl.GameComponent<OptionsManager>().CurrentGraphicsPreset.ParticleQuality);
             }
         }
