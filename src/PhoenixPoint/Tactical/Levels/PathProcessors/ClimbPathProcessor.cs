@@ -379,7 +379,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
                 new PathPointInfo
                 {
                     Animation = GetRunForwardAnim(Actor),
-                    Facing = GetFacingForSegment(segment),
+                    Facing = -GetFacingForSegment(segment),
                     Position = pos0,
                     ValidInterruptMask = StopReason.None,
                     DoSteering = true,
