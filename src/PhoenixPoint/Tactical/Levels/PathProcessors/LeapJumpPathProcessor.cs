@@ -71,9 +71,9 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 			float verticalOffset = 0;
 			if (bSurfaceFacing)
 			{
-				// Normal is negated at take-off but not at landing; facing is rebuilt from the
+				// Normal is taken the same way at take-off as at landing; facing is rebuilt from the
 				// flat direction against this normal.
-				normal = -PathRequest.Actor.Map.GetAverageNavNormalInArea(positionA,
+				normal = PathRequest.Actor.Map.GetAverageNavNormalInArea(positionA,
 					navComponent.AgentNavSettings.AgentRadius, navComponent.NavAreas, out verticalOffset);
 			}
 			if (bSurfaceFacing)
