@@ -465,11 +465,12 @@ namespace PhoenixPoint.Tactical.Levels
 		}
 
 		/// <summary>
-		/// Mathf.Round rounds halves to even, so 1.5 maps to 2.5 but 2.5 also maps to 2.5.
+		/// Gives the smallest cell center at or above a. For example, 1.5 gives 1.5, and 3.7 gives
+		/// 4.5.
 		/// </summary>
 		public static float RoundToGridUp(float a)
 		{
-			return Mathf.Round(a) + 0.5f;
+			return Mathf.Ceil(a - 0.5f) + 0.5f;
 		}
 
 		/// <summary>
@@ -612,7 +613,7 @@ namespace PhoenixPoint.Tactical.Levels
 				Collider collider = _coverClips[i];
 				// Window panes and sliding doors, whether on the collider or its parent, never
 				// count as cover.
-				if (!collider.CompareTag("WindowPane") && !collider.GetComponent<SlidingDoor>() && !collider.transform.parent.GetComponent<SlidingDoor>())
+				if (!collider.CompareTag("WindowPane") && !collider.GetComponent<SlidingDoor>() && (collider.transform.parent == null || !collider.transform.parent.GetComponent<SlidingDoor>()))
 				{
 					return true;
 				}
