@@ -69,9 +69,9 @@ namespace PhoenixPoint.Tactical
 				}
 				else if (obj is TacticalItemAspectBase)
 				{
-					// Item aspects have no Source of their own, so the walk jumps to the owning
-					// item's Source.
-					obj = ((TacticalItemAspectBase)obj).OwnerItem.Source;
+					// Item aspects have no Source of their own, so the walk continues from the
+					// owning item.
+					obj = ((TacticalItemAspectBase)obj).OwnerItem;
 				}
 				else if (obj is TacticalAbility)
 				{
