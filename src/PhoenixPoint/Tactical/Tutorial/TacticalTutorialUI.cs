@@ -198,6 +198,11 @@ namespace PhoenixPoint.Tactical.Tutorial
 
         public void ClosePopupInstant()
         {
+            if (this._slideRoutine != null)
+            {
+                base.StopCoroutine(this._slideRoutine);
+                this._slideRoutine = null;
+            }
             // Parks the popup off-screen on the right without animation, whatever side it was last
             // opened on.
             this._popupRect.anchoredPosition = this.GetPopupClosedPosition(PopupScreenPosition.Right);
