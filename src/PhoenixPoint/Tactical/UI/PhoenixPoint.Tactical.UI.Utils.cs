@@ -31,10 +31,9 @@ namespace PhoenixPoint.Tactical.UI
 			List<Vector3> list = (from p in tacticalPathRequest.Path
 			select p.Position).ToList<Vector3>();
 			int count = list.Count;
-			// Walks backwards so removals do not shift the indices still to be checked; index (i +
-			// 1) % count wraps the last point onto the first, which can drop the final point if
-			// the path ends where it began.
-			for (int i = count - 1; i >= 0; i--)
+			// Walks backwards so removals do not shift the indices still to be checked; each point
+			// is compared with the next one, and the last point is never compared with the first.
+			for (int i = count - 2; i >= 0; i--)
 			{
 				int index = (i + 1) % count;
 				int index2 = i;
