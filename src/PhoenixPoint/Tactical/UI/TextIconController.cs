@@ -91,7 +91,7 @@ namespace PhoenixPoint.Tactical.UI
                 return;
             }
 
-            var bounds = new Bounds();
+            var bounds = new Bounds(ScalePoint(textComp.cachedTextGenerator.verts[_iconAtCharIndex * 4].position, transform.lossyScale), Vector3.zero);
             GetCharParams(textComp, _iconAtCharIndex, ref bounds);
             // third char is the clear one
             GetCharParams(textComp, _iconAtCharIndex + 2, ref bounds);
