@@ -15,6 +15,7 @@ namespace PhoenixPoint.Tactical.View
 		public bool Once;
 
 		private float _lastSpawnTimestamp;
+		private bool _spawnedOnce;
 		private List<Func<bool, bool>> _update = new List<Func<bool, bool>>();
 
 		private void Spawn()
@@ -86,14 +87,16 @@ namespace PhoenixPoint.Tactical.View
 			}
 
 			_update.Clear();
+			_spawnedOnce = false;
 		}
 
 		void Update()
 		{
-			if (Time.time - _lastSpawnTimestamp >= SpawnInterval)
+			if ((!Once || !_spawnedOnce) && Time.time - _lastSpawnTimestamp >= SpawnInterval)
 			{
 				Spawn();
 				_lastSpawnTimestamp = Time.time;
+				_spawnedOnce = true;
 			}
 
 			// Iterating backwards lets RemoveAt drop finished entries without skipping the next
