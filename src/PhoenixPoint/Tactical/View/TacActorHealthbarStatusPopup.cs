@@ -54,6 +54,7 @@ namespace PhoenixPoint.Tactical.View
                 if (string.IsNullOrEmpty(_currentText))
                 {
                     _currentText = text;
+                    _appendedText = text;
                 }
 
                 string text4 = "";
@@ -68,9 +69,9 @@ namespace PhoenixPoint.Tactical.View
 
                 if (!string.IsNullOrEmpty(text4))
                 {
-                    // Wraps the joined part names in a localized suffix each time SetData runs, so
-                    // repeated calls wrap text that was already wrapped.
-                    _currentText = text4.LocalizeWithParams(new string[] { _currentText });
+                    // Wraps the joined part names in a localized suffix each time SetData runs,
+                    // always starting from the unwrapped names.
+                    _currentText = text4.LocalizeWithParams(new string[] { _appendedText });
                 }
             }
             else
@@ -142,6 +143,7 @@ namespace PhoenixPoint.Tactical.View
 
             // Any other text is joined in front, newest first; this changes the popup's text even
             // before SetData runs.
+            _appendedText = text + ", " + (_appendedText ?? _currentText);
             _currentText = text + ", " + _currentText;
             return true;
         }
@@ -168,6 +170,8 @@ namespace PhoenixPoint.Tactical.View
 
         // Token: 0x04006440 RID: 25664
         private string _currentText;
+
+        private string _appendedText;
 
         // Token: 0x0400643F RID: 25663
         private int? _currentVal;
