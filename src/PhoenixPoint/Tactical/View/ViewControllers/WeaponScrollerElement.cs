@@ -70,6 +70,9 @@ namespace PhoenixPoint.Tactical.View.ViewControllers
 			if (Equipment != null && Equipment.IsUsable)
 			{
 				WeaponEnabledIcon.gameObject.SetActive(true);
+				var button = GetComponent<PhoenixGeneralButton>().BaseButton;
+				button.onClick.RemoveListener(OnClicked);
+				button.onClick.AddListener(OnClicked);
 			}
 			else
 			{
@@ -80,9 +83,8 @@ namespace PhoenixPoint.Tactical.View.ViewControllers
 					WeaponDisabledOverlay.gameObject.SetActive(true);
 				}
 
-				// Removes every listener on the Button, including OnClicked added in Awake. A
-				// disabled element therefore stays unclickable even after a later SetElement call
-				// with a usable item.
+				// Removes every listener on the Button, including OnClicked added in Awake. OnClicked
+				// is added again when a later SetElement call has a usable item.
 				GetComponent<Button>().onClick.RemoveAllListeners();
 			}
 
