@@ -105,7 +105,7 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 
 		/// <summary>
 		/// Order matters: the panel is reset first, then the override state, then the ability's own
-		/// disabled state, which has the final say on the error text.
+		/// disabled state, which applies only when no override is set.
 		/// </summary>
 		public void SetAbility(TacticalAbility ability, bool visibleDescription = true, bool visibleConfirmationButton = true, bool visibleAltButton = false)
 		{
@@ -149,7 +149,7 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 			{
 				filter = IgnoredAbilityDisabledStatesFilter.IgnoreOffMapFilter;
 			}
-			SetButtonState(_ability.GetDisabledState(filter), visibleAltButton);
+			SetButtonState((_overrideDisabled != AbilityDisabledState.NotDisabled) ? _overrideDisabled : _ability.GetDisabledState(filter), visibleAltButton);
 			// Runs after SetButtonState, which always activates the button, so a hidden button
 			// stays hidden.
 			ConfirmationAbilityButton.gameObject.SetActive(visibleConfirmationButton);
