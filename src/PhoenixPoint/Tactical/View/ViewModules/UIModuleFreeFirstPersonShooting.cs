@@ -185,12 +185,13 @@ namespace PhoenixPoint.Tactical.View.ViewModules
             if (damageReceiver != null && damageReceiver.GetActor() != null && damageReceiver.GetActor().IsDead)
             {
                 // A dead target hides the panel and the old highlight is removed.
-                // SelectedDamageReceiver is left unchanged, so it can still be unhighlighted
-                // later. The dead actor is never highlighted.
+                // SelectedDamageReceiver is cleared, so returning to the same target selects it
+                // again. The dead actor is never highlighted.
                 Crosshair_OutOfRangeWarning.SetActive(false);
                 TargetingInfoPanel.SetActive(false);
                 if (SelectedDamageReceiver != null)
                     HighlightDamageReceiver(SelectedDamageReceiver, false);
+                SelectedDamageReceiver = null;
 
                 return;
             }
@@ -308,10 +309,9 @@ namespace PhoenixPoint.Tactical.View.ViewModules
             var weapon = actor.Equipments.SelectedWeapon;
             var actorShareData = actor.SharedData;
 
-            // SelectedAbility.AttackType is read here, before the null check on SelectedAbility
-            // below.
+            // Without a selected ability, the regular attack type is used for the spread.
             var spread = TacticalActor.ConsoleVar_WeaponSpread *
-                         weapon.GetWeaponSpread(SelectedAbility.AttackType, weapon.GetAllSpreadMultipliers(actor),
+                         weapon.GetWeaponSpread(SelectedAbility != null ? SelectedAbility.AttackType : AttackType.Regular, weapon.GetAllSpreadMultipliers(actor),
                              actor.CharacterStats.Accuracy);
 
             if (SelectedAbility != null)
