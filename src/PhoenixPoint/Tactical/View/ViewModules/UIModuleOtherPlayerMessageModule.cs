@@ -52,7 +52,7 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 
         private void SetAnimation(TacticalFactionDef factionDef, bool goToIdleState)
         {
-            var componentInChildren = GetComponent<UnityEngine.Animator>();
+            var componentInChildren = GetComponentInChildren<UnityEngine.Animator>();
             // The animator is left untouched while inactive, so turn banners are dropped when the
             // object is hidden.
             if (componentInChildren && componentInChildren.gameObject.activeInHierarchy)
