@@ -216,8 +216,8 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 				ActorContributionChangedHandler(actor.Contribution);
 			}
 
-			// Runs even when Contribution is null, in which case the handler dereferences null.
-			if (ContributionDisplay.activeInHierarchy)
+			// Runs only when Contribution is set.
+			if (ContributionDisplay.activeInHierarchy && actor.Contribution != null)
 				ActorContributionChangedHandler(actor.Contribution);
 
 			// class display
