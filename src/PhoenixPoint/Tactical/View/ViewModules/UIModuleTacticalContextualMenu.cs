@@ -195,7 +195,13 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 
 			// Clamps to the active items only, so hovering never passes the last shown entry. This
 			// relies on active items being contiguous from index 0.
-			targetIndex = Mathf.Clamp(targetIndex, 0, _menuItems.Count(item => item.gameObject.activeSelf) - 1);
+			int activeItemCount = _menuItems.Count(item => item.gameObject.activeSelf);
+			if (activeItemCount == 0)
+			{
+				return;
+			}
+
+			targetIndex = Mathf.Clamp(targetIndex, 0, activeItemCount - 1);
 
 			OnAbilityHover(true, _menuItems[targetIndex]);
 		}
