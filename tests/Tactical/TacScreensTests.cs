@@ -169,6 +169,8 @@ namespace Tests.Tactical
 
             Assert.Equal("UIStateFirstPersonMultiTargetSelection", LastState(session.Run("key escape", "wait 5", "key f",
                 "wait 10", "key q", "wait 10", "click AlternateAbilityButton", "wait 20")));
+            // Each press picks one point; the press after the second fires.
+            Assert.DoesNotContain("Ability Volley_AbilityDef", session.Run("key return", "wait 10", "key return", "wait 10"));
             string volley = session.Run("key return", "wait 10");
             Assert.Contains("Ability Volley_AbilityDef of type ShootAbility activated by Soldier_1", volley);
         }

@@ -98,9 +98,7 @@ namespace PhoenixPoint.Tactical.View.ViewStates
             {
                 if (ev.Name == "Select")
                 {
-                    // Pressing Select runs the confirm step three times in one press.
-                    OnAbilityButtonClicked();
-                    OnAbilityButtonClicked();
+                    // Pressing Select runs the confirm step once per press.
                     OnAbilityButtonClicked(); // Simulate player input.
 
                     consumed = true;
@@ -112,7 +110,9 @@ namespace PhoenixPoint.Tactical.View.ViewStates
                     if (_lastSelectedTargetIndex > -1)
                     {
                         _lastSelectedTargetIndex--;
-                        _abilityConfirmationButtonModule.SetButtonText(_buttonTexts[_lastSelectedTargetIndex + 1]);
+                        _abilityConfirmationButtonModule.SetButtonText(_lastSelectedTargetIndex + 1 < _buttonTexts.Length
+                            ? _buttonTexts[_lastSelectedTargetIndex + 1]
+                            : _shootAbility.ShootAbilityDef.ViewElementDef.DisplayName1.Localize(null));
                     }
                     else
                     {
