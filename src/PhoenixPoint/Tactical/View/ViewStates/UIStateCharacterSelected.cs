@@ -999,17 +999,16 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 
         private void MoveAndActivateAbility(MoveAbilityTargetData moveData, TacticalAbility ability, TacticalAbilityTarget abilityTarget)
         {
-            if (!this.ActorMoveAbility.IsEnabled())
-            {
-                return;
-            }
-
-
             // A zero-length path ending at the character's own position means the attack can
             // happen from here, so no move is issued.
             if (moveData.PathLength.IsZero() && moveData.Position.Equals(SelectedCharacter.Pos, 1e-05f))
             {
                 ActivateAbility(ability, abilityTarget, StateStackAction.ClearStackAndPush);
+                return;
+            }
+
+            if (this.ActorMoveAbility == null || !this.ActorMoveAbility.IsEnabled())
+            {
                 return;
             }
 
