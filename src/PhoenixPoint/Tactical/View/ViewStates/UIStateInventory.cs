@@ -416,10 +416,12 @@ namespace PhoenixPoint.Tactical.View.ViewStates
         if (this.CanPayForTransfer())
         {
           if (this.ShouldApplyCosts())
+          {
             this.PrimaryActor.GetAbility<InventoryAbility>().ApplyCosts();
+            this._alreadyPayedAbility = true;
+          }
           this.AttemptMoveItems();
           this.InitInventory(true);
-          this._alreadyPayedAbility = true;
         }
         else
           this.InitInventory(true);
