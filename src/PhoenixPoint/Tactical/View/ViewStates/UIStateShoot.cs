@@ -741,10 +741,10 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 
         protected void EnemySelected(TacticalActorBase target, Button selectedButton)
         {
-            TacticalAbilityTarget selectedTarget = _selectedValidShoots.FirstOrDefault(t => t.Actor == target);
-            // Selecting the current target again, or an actor that is not a valid shot, does
-            // nothing. This avoids rebuilding the camera and crosshair.
-            if (selectedTarget == null || selectedTarget.Actor == _abilityTargetActor)
+            TacticalAbilityTarget selectedTarget = _selectedValidShoots?.FirstOrDefault(t => t.Actor == target);
+            // With a valid shoot list, selecting the current target again, or an actor that is not
+            // a valid shot, does nothing. This avoids rebuilding the camera and crosshair.
+            if (_selectedValidShoots != null && (selectedTarget == null || selectedTarget.Actor == _abilityTargetActor))
             {
                 return;
             }
