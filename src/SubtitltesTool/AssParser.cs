@@ -76,6 +76,11 @@ namespace SubtitltesTool
                     string prop = ParserUtils.ParseLineTillChar(ref text, ref pointer, ':', out notEnough);
                     if (!string.IsNullOrEmpty(prop))
                     {
+                        if (prop.Trim() == "Comment")
+                        {
+                            ParserUtils.ParseLine(ref text, ref pointer);
+                            continue;
+                        }
                         // Splits into at most as many fields as the Format line names, so commas
                         // inside the last field (Text) are kept.
                         string[] parameters = ParserUtils.ParseLineWithBraces(ref text, ref pointer, format.Parameters.Length);
