@@ -59,7 +59,7 @@ namespace SubtitltesTool
         internal float GetFloatParam(string styleName, string paramName)
         {
             string floatParam = GetParamByName(styleName, paramName);
-            return floatParam != null ? float.Parse(floatParam) : 0;
+            return floatParam != null ? float.Parse(floatParam, System.Globalization.CultureInfo.InvariantCulture) : 0;
         }
     }
 }
