@@ -132,7 +132,7 @@ namespace SubtitltesTool
             int row = alignment % 3;
             rectTransform.anchorMin = Vector2.zero;
             rectTransform.anchorMax = Vector2.one;
-            textComponent.SetAlignment((TextAnchor)(alignment * (2 - col) + row));
+            textComponent.SetAlignment((TextAnchor)(3 * (2 - col) + row));
         }
 
         private void UpdateElementHeight()
@@ -195,9 +195,9 @@ namespace SubtitltesTool
                         alpha = existingTime / fadeIn;
                     }
 
-                    if (existingTime - touration - fadeOut > 0)
+                    if (existingTime > touration - fadeOut)
                     {
-                        alpha = 1 - (touration - existingTime) / fadeOut;
+                        alpha = (touration - existingTime) / fadeOut;
                     }
 
                     var color = styles.GetColourParam(styleName, "PrimaryColour");
@@ -212,8 +212,8 @@ namespace SubtitltesTool
                     Vector2 initialPos = new Vector2(float.Parse(commands[1]), float.Parse(commands[2]));
                     Vector2 finalPos = new Vector2(float.Parse(commands[3]), float.Parse(commands[4]));
                     touration = part.EndTime - part.StartTime;
-                    // The two optional move times are read but the progress below uses only the
-                    // offsets.
+                    // The two optional move times are read but are not used by the progress
+                    // below.
                     if (commands.Length == 7)
                     {
                         x1Time = float.Parse(commands[5]);
@@ -221,7 +221,7 @@ namespace SubtitltesTool
                     }
                     // Progress is clamped to 0..1, so the line stays at the end point after the
                     // move ends.
-                    float progress = Mathf.Clamp01((existingTime - startOffset) / (touration - startOffset - endOffset));
+                    float progress = startOffset == -1 ? Mathf.Clamp01(existingTime / touration) : CalculateProgress(startOffset, endOffset, existingTime);
                     Vector2 thisFramePos = Vector2.Lerp(initialPos, finalPos, progress);
                     SetCustomPosition(thisFramePos);
                     return;
@@ -236,7 +236,7 @@ namespace SubtitltesTool
 
                 case "3c":
                     color = ApproximateColor(styles.GetColourParam(styleName, "OutlineColour"), commands[1], startOffset, endOffset, existingTime);
-                    SetShadowColor(color);
+                    SetOutlineColor(color);
                     return;
 
                 case "4c":
@@ -266,8 +266,8 @@ namespace SubtitltesTool
                     return;
                 case "b0":
                     result.Append("</b>");
-                    // Peek throws when no tag is open.
-                    if(tags.Peek() == "</b>")
+                    // Only a matching open tag is popped.
+                    if(tags.Count > 0 && tags.Peek() == "</b>")
                     {
                         tags.Pop();
                     }
@@ -383,13 +383,13 @@ namespace SubtitltesTool
                     case "fscx":
                         // Tag scale is a percentage, e.g. 150 gives 1.5.
                         float xScale = float.Parse(commands[0].Remove(0, 4)) / 100;
-                        xScale = ApproximateFloat(styles.GetIntParam(styleName, "ScaleX"), xScale, startOffset, endOffset, existingTime);
+                        xScale = ApproximateFloat(styles.GetIntParam(styleName, "ScaleX") / 100f, xScale, startOffset, endOffset, existingTime);
                         Vector3 localScale = rectTransform.localScale;
                         rectTransform.localScale = new Vector3(xScale, localScale.y, localScale.z);
                         return;
                     case "fscy":
                         float yScale = float.Parse(commands[0].Remove(0, 4)) / 100;
-                        yScale = ApproximateFloat(styles.GetIntParam(styleName, "ScaleY"), yScale, startOffset, endOffset, existingTime);
+                        yScale = ApproximateFloat(styles.GetIntParam(styleName, "ScaleY") / 100f, yScale, startOffset, endOffset, existingTime);
                         localScale = rectTransform.localScale;
                         rectTransform.localScale = new Vector3(localScale.x, yScale, localScale.z);
                         return;
