@@ -19,9 +19,9 @@ namespace SubtitltesTool
 
         internal void ExecuteCommands(AssSubtitlePartView partView, AssSubtitlePart assSubtitlePart, float existingTime)
         {
-            // ASS escapes \n and \h become a newline and a space before braces split text from tag
+            // ASS escapes \n, \N and \h become a newline and a space before braces split text from tag
             // blocks.
-            string[] chunks = assSubtitlePart.GetLinesAsOne().Replace("\\n", "\n")
+            string[] chunks = assSubtitlePart.GetLinesAsOne().Replace("\\n", "\n").Replace("\\N", "\n")
                 .Replace("\\h", " ").Split(separators);
             StringBuilder result = new StringBuilder("");
             var tags = new Stack<string>();
@@ -31,8 +31,8 @@ namespace SubtitltesTool
                 if (string.IsNullOrEmpty(currentChunk))
                     continue;
                 // Chunk order alternates text and tag blocks; a block starting with "*\" is
-                // treated as tags too. A lone "*" chunk throws on the second index.
-                if (currentChunk[0] == '\\' || (currentChunk[0] == '*' && currentChunk[1] == '\\'))
+                // treated as tags too. A lone "*" chunk is kept as text.
+                if (currentChunk[0] == '\\' || (currentChunk[0] == '*' && currentChunk.Length > 1 && currentChunk[1] == '\\'))
                 {
                     var commands = ParserUtils.SplitAssCommandsWithBracers(ref currentChunk);
                     foreach (string command in commands)
