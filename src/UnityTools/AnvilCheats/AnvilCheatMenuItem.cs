@@ -263,9 +263,8 @@ namespace UnityTools.AnvilCheats
 					_unpackedArguments.Add(ArgumentFalse);
 				}
 
-				// This is an if, not else-if, so a Bool argument falls through to the else branch
-				// and is also added as itself after its true and false choices.
-				if (argument.ArgType == AnvilArgumentType.DefTypeCollection)
+				// A Bool argument adds only its true and false choices, not itself.
+				else if (argument.ArgType == AnvilArgumentType.DefTypeCollection)
 				{
 					// The type is looked up by name in this assembly only; if it is not found,
 					// defType is null.
