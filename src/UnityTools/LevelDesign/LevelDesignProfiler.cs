@@ -263,9 +263,10 @@ namespace UnityTools.LevelDesign
             GameObject[] allObjects = CollectSceneObjects().ToArray();
             
             //Try to bound the environment to the map bounds
-            Bounds? samplingArea = GameUtl.GameComponent<Game>() == null
+            PhoenixPoint.Tactical.Levels.TacticalMap tacticalMap = GameUtl.GameComponent<Game>() == null
 	            ? null
-	            : GameUtl.CurrentLevel()?.GetComponent<PhoenixPoint.Tactical.Levels.TacticalMap>()?.Bounds;
+	            : GameUtl.CurrentLevel()?.GetComponent<PhoenixPoint.Tactical.Levels.TacticalMap>();
+            Bounds? samplingArea = tacticalMap != null ? tacticalMap.Bounds : (Bounds?) null;
 	        
 	        // Parcel bounds are used only when no tactical map bounds were found.
 	        if (!samplingArea.HasValue)
