@@ -54,6 +54,8 @@ namespace UnityTools.LevelDesign {
 					return;
 
 				Vector3 screenPos = camera.WorldToScreenPoint(Bounds.center);
+				if (screenPos.z < 0)
+					return;
 
 				EditorUtil.BeginColorPocket(color);
 
