@@ -47,7 +47,11 @@ namespace UnityTools
 			{
 				// Read before the controller is replaced below, otherwise the dummy clip would be
 				// reported.
-				Clip = CharacterAnimator.GetCurrentAnimatorClipInfo(0)[0].clip;
+				var clipInfo = CharacterAnimator.GetCurrentAnimatorClipInfo(0);
+				if (clipInfo.Length > 0)
+				{
+					Clip = clipInfo[0].clip;
+				}
 			}
 			
 			if (CharacterAnimator)
