@@ -346,6 +346,7 @@ namespace UnityTools.UI.QuasaTra
                                     break;
                                 }
                             }
+                            break;
                         }
                     }
                 }
