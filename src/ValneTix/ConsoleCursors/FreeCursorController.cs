@@ -174,6 +174,10 @@ namespace ValneTix.ConsoleCursors
             //Set objects to pass to event handler, probably be needing to get input object from controller
             CursorObject = cursorObject;
             InputObject = this.gameObject;
+            if (UsingController)
+            {
+                SetFreeCursorActive(true);
+            }
             //---evidence cursor setting setup
             CursorObject.SetActive(false);
         }
@@ -184,7 +188,13 @@ namespace ValneTix.ConsoleCursors
             if (_input != null)
             {
                 _input.EventHandlers.Remove(HandleInput);
+                if (_controllerSettingsOverride != null)
+                {
+                    _input.OverrideEventHandlers.Remove(HandleInput);
+                }
             }
+            FreeCursorSettingsDef.OnFreeCursorEnter -= OnEnter;
+            FreeCursorSettingsDef.OnFreeCursorExit -= OnExit;
         }
         
         private bool HandleInput(InputEvent ev)
@@ -313,11 +323,15 @@ namespace ValneTix.ConsoleCursors
                 // The last known screen position is clamped to the camera's pixel size before the
                 // cursor is placed there. For example, an x of 2000 on a 1920-wide camera becomes
                 // 1920.
-                var screenPoint = GetView().CursorScreenPos;
-                //somehow jump cursor to previous position
-                screenPoint.x = Mathf.Clamp(screenPoint.x, 0, GetView().Camera.pixelWidth);
-                screenPoint.y = Mathf.Clamp(screenPoint.y, 0, GetView().Camera.pixelHeight);
-                cursorRect.anchoredPosition = screenPoint;
+                var view = GetView();
+                if (view != null)
+                {
+                    var screenPoint = view.CursorScreenPos;
+                    //somehow jump cursor to previous position
+                    screenPoint.x = Mathf.Clamp(screenPoint.x, 0, view.Camera.pixelWidth);
+                    screenPoint.y = Mathf.Clamp(screenPoint.y, 0, view.Camera.pixelHeight);
+                    cursorRect.anchoredPosition = screenPoint;
+                }
             }
             else
             {
@@ -356,7 +370,7 @@ namespace ValneTix.ConsoleCursors
                 return;
 
             //Check if the cursor is within the room boundaries
-            if (boundaries.rect.Contains(CursorObject.transform.position))
+            if (boundaries.rect.Contains(boundaries.InverseTransformPoint(CursorObject.transform.position)))
             {
                 cursorRect.anchoredPosition += new Vector2(xMovement, yMovement);
                 if (movingCanvas != null)
@@ -548,7 +562,7 @@ namespace ValneTix.ConsoleCursors
             if (_pointer.pointerEnter != null || currentlyHoveredObjects.Any())
             {   //This if statement checks for the hover-effect when the cursor passes over clickable objects.
                 
-                if (_pointer.pointerEnter
+                if (_pointer.pointerEnter == null || _pointer.pointerEnter
                     .GetComponent<Button>() == null)
                 {
                     // If several hovered objects carry a Button, the last one in the list becomes
@@ -751,6 +765,7 @@ namespace ValneTix.ConsoleCursors
                         if (right || left)
                         {
                             _navigationHolder.ScrollController.ScrollToElement(nextRectTransform);
+                            _navigationHolder.ScrollController.ScrollRoutineFinish -= ScrollToElementSnap;
                             _navigationHolder.ScrollController.ScrollRoutineFinish += ScrollToElementSnap;
                             _snapToObjectCoroutineResult = selectableObject;
 
@@ -814,7 +829,7 @@ namespace ValneTix.ConsoleCursors
             }
 
             // These are static events, so the handlers stay attached across instances until
-            // SwitchingToMouseInput removes them.
+            // SwitchingToMouseInput or OnDestroy removes them.
             FreeCursorSettingsDef.OnFreeCursorEnter += OnEnter;
             FreeCursorSettingsDef.OnFreeCursorExit += OnExit;
 
