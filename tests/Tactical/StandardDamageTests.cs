@@ -5,6 +5,7 @@ using Base.Entities.Statuses;
 using Base.Levels;
 using PhoenixPoint.Common.Game;
 using PhoenixPoint.Tactical.Entities;
+using PhoenixPoint.Tactical.Entities.Abilities;
 using PhoenixPoint.Tactical.Entities.DamageKeywords;
 using PhoenixPoint.Tactical.Entities.Effects;
 using PhoenixPoint.Tactical.Entities.Effects.DamageTypes;
@@ -65,6 +66,24 @@ namespace Tests.Tactical
             accum = new DamageAccumulation(Weapon(_fire), null);
             accum.AddTarget(new Receiver(armour: 4, health: 2), Vector3.zero, Vector3.zero, default);
             Assert.Equal(10f, accum.Amount);
+        }
+
+        [Fact]
+        public void AnAttackersDamageBonusIsAddedOnceAfterTheArmour()
+        {
+            StandardDamageTypeEffectDef damageType = ScriptableObject.CreateInstance<StandardDamageTypeEffectDef>();
+            DamageMultiplierAbilityDef bonus = ScriptableObject.CreateInstance<DamageMultiplierAbilityDef>();
+            bonus.DamageTypeDef = damageType;
+            bonus.MultiplierType = DamageMultiplierType.Outgoing;
+            bonus.Multiplier = 1.5f;
+            TacticalActor attacker = new GameObject("attacker").AddComponent<TacticalActor>();
+            attacker.AddAbility(new GameObject("repo").AddComponent<DefRepository>().Instantiate<DamageMultiplierAbility>(bonus), null);
+            DamageAccumulation accum = new DamageAccumulation(Weapon(damageType), null) { SourceActor = attacker };
+            Receiver target = new Receiver(armour: 4, health: 20);
+
+            // 10 past armour 4 leaves 6, and the bonus of half the 10 adds 5.
+            accum.AddTarget(target, Vector3.zero, Vector3.zero, default);
+            Assert.Equal(11f, accum.GetTargetDamageResult(target).Value.HealthDamage);
         }
 
         [Fact]
