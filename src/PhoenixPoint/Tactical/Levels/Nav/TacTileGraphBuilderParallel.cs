@@ -67,7 +67,7 @@ namespace PhoenixPoint.Tactical.Levels.Nav
 
             if (map.NavigableRoot.GetComponent<NavMeshSurface>() != null)
             {
-                new InvalidOperationException("The map's navigable root still has navmesh components. Update your Navigable from the correct prefab.");
+                throw new InvalidOperationException("The map's navigable root still has navmesh components. Update your Navigable from the correct prefab.");
             }
         }
 
