@@ -279,7 +279,7 @@ namespace SubtitltesTool
                     return;
                 case "i0":
                     result.Append("</i>");
-                    if (tags.Peek() == "</i>")
+                    if (tags.Count > 0 && tags.Peek() == "</i>")
                     {
                         tags.Pop();
                     }
@@ -296,7 +296,7 @@ namespace SubtitltesTool
                     if (textComponent.IsTMPUsed())
                     {
                         result.Append("</u>");
-                        if (tags.Peek() == "</u>")
+                        if (tags.Count > 0 && tags.Peek() == "</u>")
                         {
                             tags.Pop();
                         }
@@ -313,7 +313,7 @@ namespace SubtitltesTool
                     if (textComponent.IsTMPUsed())
                     {
                         result.Append("</s>");
-                        if (tags.Peek() == "</s>")
+                        if (tags.Count > 0 && tags.Peek() == "</s>")
                         {
                             tags.Pop();
                         }
