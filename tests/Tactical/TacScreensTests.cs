@@ -49,6 +49,8 @@ namespace Tests.Tactical
             Assert.Contains("\"We leave at dawn.\"", session.Run("wait 60", "screen"));
             UnityEngine.UI.Text whisper = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Single(t => t.text == "We leave at dawn." && t.gameObject.activeInHierarchy);
             Assert.Equal((UnityEngine.FontStyle.Italic, 36), (whisper.fontStyle, whisper.fontSize));
+            // The style's alignment 2 is the bottom centre.
+            Assert.Equal(UnityEngine.TextAnchor.LowerCenter, whisper.alignment);
 
             Assert.Equal("UIStateCharacterSelected", LastState(session.Run("key escape", "wait 10")));
         }
