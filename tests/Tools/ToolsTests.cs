@@ -110,6 +110,14 @@ namespace Tests.Tools
             }
         }
 
+        [Fact]
+        public void AnAssScriptsCommentedOutEventIsNotAmongItsSubtitles()
+        {
+            var parts = (SubtitlePart[]) new AssParser().ParseString("[Events]\nFormat: Layer, Start, End, Style, Text\n"
+                + "Comment: 0,0:00:00.50,0:00:02.00,Default,Old line\nDialogue: 0,0:00:02.50,0:00:04.00,Default,New line\n");
+            Assert.Equal(new[] { "New line" }, parts.Select(p => p.GetLinesAsOne()));
+        }
+
         /// <summary>The cutscene player's objects, as a UI module holds them; the subtitles by the def's kind.</summary>
         private static VideoPlaybackController Cutscene(GameObject root, VideoPlaybackSourceDef def, out Text text)
         {
