@@ -180,6 +180,21 @@ namespace Tests.Tools
         }
 
         [Fact]
+        public void TheCheatMenusBoolArgumentOffersOnlyTrueAndFalse()
+        {
+            using (var game = new BootedGame())
+            {
+                game.Type("toggle_anvil_cheats");
+                game.Key("space");
+                game.Key("space");
+                Assert.Contains("*[true]", GUI.Controls);
+                game.Key("down");
+                game.Key("down");
+                Assert.Contains("*[true]", GUI.Controls);
+            }
+        }
+
+        [Fact]
         public void TheLevelDesignProfilerCollectsTheScenesInformationAndProfAnswers()
         {
             using (var game = new BootedGame())
