@@ -13,6 +13,7 @@ using SubtitltesTool;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Video;
+using UnityTools.UI.QuasaTra;
 using Xunit;
 
 namespace Tests.Tools
@@ -192,6 +193,19 @@ namespace Tests.Tools
                 game.Key("down");
                 Assert.Contains("*[true]", GUI.Controls);
             }
+        }
+
+        [Fact]
+        public void AComposedTextCutsAWordWiderThanTheLineAndStartsTheNextLineWithItsRest()
+        {
+            var root = new GameObject("Description", typeof(RectTransform));
+            ((RectTransform) root.transform).sizeDelta = new Vector2(36, 100);
+            var text = root.AddComponent<QuasaTra>();
+            text.CompositionMode = QuasaTra.ECompositionMode.Always;
+            text.Text = "abcdefghij\nxyz";
+            EngineLoop.RunFrame(0.1f);
+            Assert.Equal(new[] { "abcde", "fghij", "xyz" }, root.GetComponentsInChildren<Text>().Select(t => t.text));
+            UnityEngine.Object.Destroy(root);
         }
 
         [Fact]
