@@ -64,8 +64,9 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 				RequestUnapply(statusComponent);
 				return;
 			}
-			// A reapply must not stack the modifications a second time.
-			if (isAlreadyApplied)
+			// A reapply must not stack the modifications a second time, and a refused instant
+			// status, never unapplied, must not keep them.
+			if (isAlreadyApplied || UnapplyRequested && IsInstant)
 			{
 				return;
 			}
