@@ -1,5 +1,7 @@
 using System.Linq;
 using Base.Core;
+using Base.Entities.Effects.ApplicationConditions;
+using Base.Entities.Statuses;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Entities.Effects;
 using PhoenixPoint.Tactical.Entities.Statuses;
@@ -61,6 +63,25 @@ namespace Tests.Tactical
             Assert.Same(first, soldier.Status.GetStatus<DamageOverTimeStatus>(bleeding));
             Assert.Equal(2f, first.Value);
             Assert.Equal(health - 10f, (float)soldier.Health);
+        }
+
+        [Fact]
+        public void AnInstantStatsStatusWhoseConditionFailsLeavesTheSoldiersStatsAsTheyWere()
+        {
+            using var session = new PlayerSession();
+            session.StartBattle();
+            TacticalActor soldier = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>().Map.GetActors<TacticalActor>(null).First(a => a.name == "Soldier_1");
+            // A roll between 0 and 0 never reaches 0.5, so the status is refused on its first apply.
+            RandomValueEffectConditionDef never = ScriptableObject.CreateInstance<RandomValueEffectConditionDef>();
+            never.Max = 0f;
+            TacStatsModifyStatusDef focus = ScriptableObject.CreateInstance<TacStatsModifyStatusDef>();
+            focus.Duration = 0f;
+            focus.ApplicationConditions = new EffectConditionDef[] { never };
+            focus.StatsModifiers = new[] { new StatsModifierPopup { StatModification = new StatModification(StatModificationType.Add, "Perception", 10f, null, 0f) } };
+            float perception = soldier.CharacterStats.Perception;
+
+            soldier.Status.ApplyStatus(focus);
+            Assert.Equal(perception, (float)soldier.CharacterStats.Perception);
         }
     }
 }
