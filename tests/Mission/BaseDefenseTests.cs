@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using Base.Core;
+using Base.Entities.Effects.ApplicationConditions;
+using Base.Entities.Statuses;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Geoscape.Entities;
 using PhoenixPoint.Geoscape.Entities.PhoenixBases;
@@ -9,8 +11,11 @@ using PhoenixPoint.Tactical.Entities.StructuralTargets;
 using PhoenixPoint.Common.Levels.Missions;
 using PhoenixPoint.Geoscape.Levels;
 using PhoenixPoint.Tactical.Entities;
+using PhoenixPoint.Tactical.Entities.Equipments;
+using PhoenixPoint.Tactical.Entities.Statuses;
 using PhoenixPoint.Tactical.Levels;
 using Tests.Common;
+using UnityEngine;
 using Xunit;
 
 namespace Tests.Mission
@@ -67,6 +72,33 @@ namespace Tests.Mission
             Assert.DoesNotContain("Object reference not set", destroyed);
             session.RunUntil("Geoscape UI State: UIStateGeoModal GeoPhoenixBaseDefenseOutcome", "win", "wait 30", "click ContinueButton");
             Assert.Equal(GeoPhoenixFacility.FacilityState.Destroyed, PhoenixBase().Layout.Facilities.Single(f => f.FacilityId == destroyedFacility).State);
+        }
+
+        [Fact]
+        public void StatusesOnAFacilitysStructureTakeHoldOrLeaveWithoutAnError()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.NewGame("click GameOptionToggle");
+            session.Run("point Site_PhoenixBase", "create_mission base", "wait 5");
+            session.RunUntil("Entering UI state UIStateCharacterSelected", "click ConfirmButton");
+            TacticalLevelController tactical = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>();
+            StructuralTarget structure = tactical.Map.GetActors<StructuralTarget>(null).First();
+            Equipment rifle = tactical.Map.GetActors<TacticalActor>(null).First(a => a.Equipments.SelectedEquipment != null).Equipments.SelectedEquipment;
+            var noConditions = new EffectConditionDef[0];
+
+            // A status from a soldier's weapon holds on the structure, which has no item animations to take.
+            TacStatusDef marked = ScriptableObject.CreateInstance<TacStatusDef>();
+            marked.ApplicationConditions = noConditions;
+            Assert.NotNull(structure.Status.ApplyStatus(marked, rifle));
+            Assert.NotNull(structure.Status.GetStatus<TacStatus>(marked));
+
+            // One that changes body slots finds none on the structure and leaves at once.
+            ItemSlotStatsModifyStatusDef plating = ScriptableObject.CreateInstance<ItemSlotStatsModifyStatusDef>();
+            plating.ApplicationConditions = noConditions;
+            plating.StatsModifications = new[] { new ItemSlotStatsModifyStatusDef.ItemSlotModification { Type = ItemSlotStatsModifyStatusDef.StatType.Armour, ModificationType = StatModificationType.Add, Value = 5f } };
+            structure.Status.ApplyStatus(plating);
+            Assert.Null(structure.Status.GetStatus<TacStatus>(plating));
         }
 
         private static GeoPhoenixBase PhoenixBase() =>
