@@ -3,6 +3,7 @@ using Base.Core;
 using Base.Entities.Effects.ApplicationConditions;
 using Base.Entities.Statuses;
 using PhoenixPoint.Tactical.Entities;
+using PhoenixPoint.Tactical.Entities.Abilities;
 using PhoenixPoint.Tactical.Entities.Effects;
 using PhoenixPoint.Tactical.Entities.Statuses;
 using PhoenixPoint.Tactical.Levels;
@@ -82,6 +83,19 @@ namespace Tests.Tactical
 
             soldier.Status.ApplyStatus(focus);
             Assert.Equal(perception, (float)soldier.CharacterStats.Perception);
+        }
+
+        [Fact]
+        public void AfterAWalkASoldiersRangeToMoveAndOverwatchKeepsHalfHisMaximumPointsForTheOverwatch()
+        {
+            using var session = new PlayerSession();
+            session.StartBattle();
+            TacticalActor soldier = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>().Map.GetActors<TacticalActor>(null).First(a => a.name == "Soldier_1");
+            OverwatchAbility overwatch = soldier.GetAbility<OverwatchAbility>();
+
+            // Of his 14 AP, a 4 m walk spends 4 (1 m an AP); the overwatch costs half of 14, so 3 m are left to move.
+            soldier.CharacterStats.ActionPoints.Subtract(4f);
+            Assert.Equal(3f, soldier.GetMaxMoveAndActRange(overwatch));
         }
     }
 }
