@@ -113,5 +113,33 @@ namespace Tests.Tactical
             // Round the wall through the gap: the path passes z above 3.
             Assert.Contains(corners, c => c.z > 3f && Mathf.Abs(c.x) < 1f);
         }
+
+        [Fact]
+        public void ACrateAtTheSceneRootGivesHighCover()
+        {
+            // A crate with no parent, on the tile east of (2.5, -3.5), stands higher than an actor.
+            GameObject crate = new GameObject("Crate") { layer = UnityLayers.Objects.Index };
+            crate.transform.position = new Vector3(3.5f, 1f, -3.5f);
+            crate.AddComponent<BoxCollider>().size = new Vector3(1f, 2f, 1f);
+            try
+            {
+                CoverInfo cover = _level.GetComponent<TacticalMap>().GetCoverInfoInDirection(new Vector3(2.5f, 0f, -3.5f), Vector3.right, 1.8f);
+                Assert.Equal(CoverType.High, cover.CoverType);
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(crate);
+            }
+        }
+
+        [Fact]
+        public void ARangeOfOneFromATileTakesTheTilesOnEverySide()
+        {
+            // The cells' edges sit on whole numbers, so the range's west and south edges fall on tile centres.
+            List<Vector3> tiles = TacticalMap.GetPositionsInRange(new Vector3(0.5f, 0f, 0.5f), 1f, 1f).ToList();
+            Assert.Equal(4, tiles.Count);
+            Assert.Contains(new Vector3(-0.5f, 0f, 0.5f), tiles);
+            Assert.Contains(new Vector3(0.5f, 0f, -0.5f), tiles);
+        }
     }
 }
