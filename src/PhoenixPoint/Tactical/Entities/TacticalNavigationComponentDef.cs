@@ -291,34 +291,33 @@ namespace PhoenixPoint.Tactical.Entities
             }
 
 
-            Vector3 shootPos = GetShotOrigin(weapon, actorPos, targetVariant);
-            if (Utl.IsNaN(shootPos))
+            // The dummy is deactivated only when this call placed it; a dummy that was already
+            // active is left as found.
+            void DeactivatePlacedDummy()
             {
                 if (simulation && setTargetDummy)
                 {
                     ((TacticalActor)target.GetTargetActor()).TargetDummy.Deactivate();
                 }
+            }
+
+            Vector3 shootPos = GetShotOrigin(weapon, actorPos, targetVariant);
+            if (Utl.IsNaN(shootPos))
+            {
+                DeactivatePlacedDummy();
                 return false;
             }
 
             Vector3 visionPoint = GetVisionPointAt(actorPos);
             if (IsWeaponClippingThroughWall(shootPos, visionPoint, out _))
             {
-                if (simulation && setTargetDummy)
-                {
-                    ((TacticalActor)target.GetTargetActor()).TargetDummy.Deactivate();
-                }
+                DeactivatePlacedDummy();
                 return false;
             }
 
             Vector3 shootAt = weapon.TargetPosition(target, shootPos, simulation);
             CastResult? castResult = weapon.TraceLineOfEffect(shootPos, shootAt, simulation);
-            // The dummy is deactivated only when this call placed it; a dummy that was already
-            // active is left as found.
-            if (simulation && setTargetDummy)
-            {
-                ((TacticalActor)target.GetTargetActor()).TargetDummy.Deactivate();
-            }
+            DeactivatePlacedDummy();
 
             Collider collider = castResult.HasValue ? castResult.GetValueOrDefault().Collider : null;
             if (collider == null)
