@@ -18,6 +18,9 @@ namespace Tests.Common
             var tooDear = new ResourcePack(new ResourceUnit(ResourceType.Supplies, 60), new ResourceUnit(ResourceType.Materials, 30));
             Assert.False(wallet.HasResources(tooDear));
             Assert.False(wallet.Take(new ResourceUnit(ResourceType.Materials, 30), OperationReason.Purchase));
+            // No part of a cost it cannot cover is taken.
+            Assert.False(wallet.Take(tooDear, OperationReason.Purchase));
+            Assert.Equal(100f, wallet[ResourceType.Supplies].Value);
             Assert.Equal(20f, wallet[ResourceType.Materials].Value);
             Assert.Empty(diffs);
 
@@ -29,22 +32,6 @@ namespace Tests.Common
             Assert.Equal(0f, wallet[ResourceType.Materials].Value);
             var single = Assert.Single(diffs);
             Assert.Equal(new[] { (ResourceType.Supplies, -60f), (ResourceType.Materials, -20f) }, single);
-        }
-
-        [Fact]
-        public void ACostThatTheWalletCannotCoverIsNotTakenInPart()
-        {
-            var wallet = new Wallet();
-            wallet.Give(new ResourcePack(new ResourceUnit(ResourceType.Supplies, 100), new ResourceUnit(ResourceType.Materials, 20)), OperationReason.None);
-            var diffs = new List<(ResourceType, float)[]>();
-            wallet.ResourcesChanged += (w, diff, reason) => diffs.Add(diff.Select(u => (u.Type, u.Value)).ToArray());
-
-            var tooDear = new ResourcePack(new ResourceUnit(ResourceType.Supplies, 60), new ResourceUnit(ResourceType.Materials, 30));
-
-            Assert.False(wallet.Take(tooDear, OperationReason.Purchase));
-            Assert.Equal(100f, wallet[ResourceType.Supplies].Value);
-            Assert.Equal(20f, wallet[ResourceType.Materials].Value);
-            Assert.Empty(diffs);
         }
 
         [Fact]

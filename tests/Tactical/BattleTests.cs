@@ -16,6 +16,8 @@ namespace Tests.Tactical
     [Collection("EngineLoop")]
     public class BattleTests
     {
+        private static TacticalActor Soldier(string name) => GameUtl.CurrentLevel().GetComponent<TacticalLevelController>().Map.GetActors<TacticalActor>(null).First(a => a.name == name);
+
         [Fact]
         public void ABattleStartedFromItsSceneIsWonWhenTheSoldiersKillTheAlien()
         {
@@ -47,7 +49,7 @@ namespace Tests.Tactical
         {
             using var session = new PlayerSession();
             session.StartBattle();
-            TacticalActor soldier = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>().Map.GetActors<TacticalActor>(null).First(a => a.name == "Soldier_1");
+            TacticalActor soldier = Soldier("Soldier_1");
             // As the data loads them, the defs have empty condition lists.
             var noConditions = new global::Base.Entities.Effects.ApplicationConditions.EffectConditionDef[0];
             DamageEffectDef damage = ScriptableObject.CreateInstance<DamageEffectDef>();
@@ -71,7 +73,7 @@ namespace Tests.Tactical
         {
             using var session = new PlayerSession();
             session.StartBattle();
-            TacticalActor soldier = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>().Map.GetActors<TacticalActor>(null).First(a => a.name == "Soldier_1");
+            TacticalActor soldier = Soldier("Soldier_1");
             // A roll between 0 and 0 never reaches 0.5, so the status is refused on its first apply.
             RandomValueEffectConditionDef never = ScriptableObject.CreateInstance<RandomValueEffectConditionDef>();
             never.Max = 0f;
@@ -90,7 +92,7 @@ namespace Tests.Tactical
         {
             using var session = new PlayerSession();
             session.StartBattle();
-            TacticalActor soldier = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>().Map.GetActors<TacticalActor>(null).First(a => a.name == "Soldier_1");
+            TacticalActor soldier = Soldier("Soldier_1");
             OverwatchAbility overwatch = soldier.GetAbility<OverwatchAbility>();
 
             // Of his 14 AP, a 4 m walk spends 4 (1 m an AP); the overwatch costs half of 14, so 3 m are left to move.
