@@ -45,32 +45,32 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 
 		private Vector3 GetFilterSize()
 		{
-			MeshFilter component = base.GetComponent<MeshFilter>();
+			MeshFilter meshFilter = base.GetComponent<MeshFilter>();
 			// World-space size of the unrotated mesh bounds, scaled by lossyScale.
-			return Vector3.Scale(base.transform.lossyScale, component.sharedMesh.bounds.size);
+			return Vector3.Scale(base.transform.lossyScale, meshFilter.sharedMesh.bounds.size);
 		}
 
 		private static bool IsUnit(float side)
 		{
 			// True when side is within 0.001 of a whole number, on either side. For example,
 			// 2.9995 and 3.0004 both count as unit.
-			float num = Mathf.Repeat(side, 1f);
-			return num < 0.001f || 1f - num < 0.001f;
+			float fraction = Mathf.Repeat(side, 1f);
+			return fraction < Destructable.UnitEps || 1f - fraction < Destructable.UnitEps;
 		}
 
 		private static bool HasSquareTiles(Vector3 sz)
 		{
-			int num = 0;
+			int unitSides = 0;
 			for (int i = 0; i < 3; i++)
 			{
 				if (Destructable.IsUnit(sz[i]))
 				{
-					num++;
+					unitSides++;
 				}
 			}
 			// Square tiles need exactly two whole-meter sides. A 3 x 0.2 x 4 floor qualifies,
 			// while a 3 x 4 x 5 block does not.
-			return num == 2;
+			return unitSides == 2;
 		}
 
 		private static Vector2Int WorldToGridVec(float tileHeight, int[] axes, Vector3 vec)
@@ -82,27 +82,27 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 
 		private static Vector3 GridToWorldVec(float tileHeight, int[] axes, Vector3 gridMin, Vector3 gridSize, Vector2Int vec)
 		{
-			float num = (float)vec[0];
-			float num2 = (float)vec[1] * tileHeight;
-			Vector3 zero = Vector3.zero;
-			zero[axes[0]] = num;
-			zero[axes[1]] = num2;
-			zero[axes[2]] = 0f;
-			return zero;
+			float firstAxisOffset = (float)vec[0];
+			float secondAxisOffset = vec[1] * tileHeight;
+			Vector3 offset = Vector3.zero;
+			offset[axes[0]] = firstAxisOffset;
+			offset[axes[1]] = secondAxisOffset;
+			offset[axes[2]] = 0f;
+			return offset;
 		}
 
 		private static Vector3 GridToWorld(float tileHeight, int[] axes, Vector3 gridMin, Vector3 gridSize, Vector2Int pos)
 		{
-			float num = (float)pos[0];
-			float num2 = (float)pos[1] * tileHeight;
-			Vector3 zero = Vector3.zero;
-			zero[axes[0]] = num + gridMin[axes[0]] + 0.5f;
+			float firstAxisOffset = (float)pos[0];
+			float secondAxisOffset = pos[1] * tileHeight;
+			Vector3 tileCentre = Vector3.zero;
+			tileCentre[axes[0]] = firstAxisOffset + gridMin[axes[0]] + 0.5f;
 			// Returns the tile centre: half a tile along each grid axis, and the middle of the
 			// depth axis. The result is in world space only because gridMin is the world-space
 			// bounds minimum.
-			zero[axes[1]] = num2 + gridMin[axes[1]] + 0.5f * tileHeight;
-			zero[axes[2]] = 0f + gridMin[axes[2]] + gridSize[axes[2]] / 2f;
-			return zero;
+			tileCentre[axes[1]] = secondAxisOffset + gridMin[axes[1]] + 0.5f * tileHeight;
+			tileCentre[axes[2]] = 0f + gridMin[axes[2]] + gridSize[axes[2]] / 2f;
+			return tileCentre;
 		}
 
 		public static Vector3 ClampToBox(Vector3 v, Vector3 min, Vector3 max)
@@ -126,58 +126,58 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 
 		private GameObject PlaceDecor(GameObject[] decorTemplates, Vector2Int pos, Vector2Int dir, Vector3 gridNormal)
 		{
-			Vector3 zero = Vector3.zero;
-			Vector3 zero2 = Vector3.zero;
+			Vector3 edgeOffset = Vector3.zero;
+			Vector3 facing = Vector3.zero;
 			// Moves the decor half a tile back from the neighbour's centre toward the removed
 			// tile, so it sits on the shared edge.
-			zero[this._axes[0]] -= 0.5f * (float)dir[0];
-			zero[this._axes[1]] -= 0.5f * (float)dir[1] * this._tileHeight;
-			zero2[this._axes[0]] = (float)dir[0];
-			zero2[this._axes[1]] = (float)dir[1];
-			int num = UnityEngine.Random.Range(0, decorTemplates.Length);
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(decorTemplates[num]);
-			gameObject.transform.SetParent(base.transform);
-			gameObject.transform.position = zero + this.GridToWorld(pos);
+			edgeOffset[this._axes[0]] -= 0.5f * dir[0];
+			edgeOffset[this._axes[1]] -= 0.5f * dir[1] * this._tileHeight;
+			facing[this._axes[0]] = (float)dir[0];
+			facing[this._axes[1]] = (float)dir[1];
+			int templateIndex = UnityEngine.Random.Range(0, decorTemplates.Length);
+			GameObject decor = UnityEngine.Object.Instantiate<GameObject>(decorTemplates[templateIndex]);
+			decor.transform.SetParent(base.transform);
+			decor.transform.position = edgeOffset + this.GridToWorld(pos);
 			// The decor faces away from the hole, with the grid normal as up.
-			gameObject.transform.rotation = Quaternion.LookRotation(zero2, gridNormal);
-			gameObject.layer = base.gameObject.layer;
-			gameObject.SetActive(true);
-			return gameObject;
+			decor.transform.rotation = Quaternion.LookRotation(facing, gridNormal);
+			decor.layer = base.gameObject.layer;
+			decor.SetActive(true);
+			return decor;
 		}
 
 		private void TryPlaceDecor(GameObject[] decorTemplates, Vector2Int pos, Vector3 gridNormal, int nbrIdx)
 		{
-			Vector2Int vector2Int = Destructable._nbrDirs[nbrIdx];
-			Vector2Int vector2Int2 = pos + vector2Int;
-			if (!this.IsInsideGrid(vector2Int2))
+			Vector2Int dir = Destructable._nbrDirs[nbrIdx];
+			Vector2Int nbrPos = pos + dir;
+			if (!this.IsInsideGrid(nbrPos))
 			{
 				return;
 			}
-			Destructable.Tile tile = this.GetTile(vector2Int2);
+			Destructable.Tile tile = this.GetTile(nbrPos);
 			// Decor is only attached to surviving neighbours. The slot index equals nbrIdx, so
 			// each edge of a tile holds at most one decor, which is destroyed with that tile.
 			if (!this.IsTileIntact(tile))
 			{
 				return;
 			}
-			GameObject gameObject = this.PlaceDecor(decorTemplates, vector2Int2, vector2Int, gridNormal);
+			GameObject decor = this.PlaceDecor(decorTemplates, nbrPos, dir, gridNormal);
 			switch (nbrIdx)
 			{
 			case 0:
-				tile.Decor0 = gameObject;
+				tile.Decor0 = decor;
 				break;
 			case 1:
-				tile.Decor1 = gameObject;
+				tile.Decor1 = decor;
 				break;
 			case 2:
-				tile.Decor2 = gameObject;
+				tile.Decor2 = decor;
 				break;
 			case 3:
-				tile.Decor3 = gameObject;
+				tile.Decor3 = decor;
 				break;
 			}
 			// Tile is a struct, so the edited copy must be written back.
-			this.SetTile(vector2Int2, tile);
+			this.SetTile(nbrPos, tile);
 		}
 
 		private static bool IsInsideGrid(Vector2Int pos, Vector2Int gridSize)
@@ -225,12 +225,12 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 
 		private void DestroyRendererAndFader(Renderer rend)
 		{
-			ObstructFader component = rend.GetComponent<ObstructFader>();
-			if (component)
+			ObstructFader fader = rend.GetComponent<ObstructFader>();
+			if (fader)
 			{
-				component.Show(false);
-				component.enabled = false;
-				UnityEngine.Object.Destroy(component);
+				fader.Show(false);
+				fader.enabled = false;
+				UnityEngine.Object.Destroy(fader);
 			}
 			rend.enabled = false;
 			UnityEngine.Object.Destroy(rend);
@@ -254,28 +254,28 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 				int[] triangles = sharedMesh.GetTriangles(i);
 				foreach (Vector2Int gridPos in this._doomedTiles)
 				{
-					List<int>[] triangles2 = this.GetTile(gridPos).Triangles;
-					foreach (int num in triangles2[i])
+					List<int>[] tileTriangles = this.GetTile(gridPos).Triangles;
+					foreach (int firstIndex in tileTriangles[i])
 					{
 						// Setting all three indices to 0 collapses the triangle into a point. This
 						// keeps indices stable, so the offsets stored in other tiles stay valid.
-						triangles[num] = 0;
-						triangles[num + 1] = 0;
-						triangles[num + 2] = 0;
+						triangles[firstIndex] = 0;
+						triangles[firstIndex + 1] = 0;
+						triangles[firstIndex + 2] = 0;
 					}
 				}
 				sharedMesh.SetTriangles(triangles, i);
 			}
-			MeshCollider component = base.GetComponent<MeshCollider>();
+			MeshCollider meshCollider = base.GetComponent<MeshCollider>();
 			// The collider must be non-convex to match the holed mesh. Reassigning sharedMesh
 			// makes it re-read the edited mesh.
-			component.convex = false;
-			component.sharedMesh = sharedMesh;
+			meshCollider.convex = false;
+			meshCollider.sharedMesh = sharedMesh;
 			Vector3 impactDirection = Vector3.zero;
 			impactDirection[this._axes[2]] = 1f;
-			foreach (Vector2Int gridPos2 in this._doomedTiles)
+			foreach (Vector2Int doomedPos in this._doomedTiles)
 			{
-				Destructable.Tile tile = this.GetTile(gridPos2);
+				Destructable.Tile tile = this.GetTile(doomedPos);
 				// Clearing Triangles marks the tile removed, and it is also the guard that stops
 				// DoomTile from removing a tile twice.
 				tile.Triangles = null;
@@ -296,26 +296,26 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 					}
 					tile.NearbyRends = null;
 				}
-				this.SetTile(gridPos2, tile);
+				this.SetTile(doomedPos, tile);
 			}
 			DestructableMaterialDef materialDef = this.MaterialDef;
 			if (spawnFx && materialDef)
 			{
-				IList<Vector2Int> list = this._doomedTiles.ToList<Vector2Int>().Shuffle<Vector2Int>().ToList();
+				IList<Vector2Int> shuffledTiles = this._doomedTiles.ToList<Vector2Int>().Shuffle<Vector2Int>().ToList();
 				// The number of debris effects is one per 16 tiles, but at least 2 and never more
 				// than the tile count. For example, 40 tiles give 2, 64 give 4, and 1 gives 1.
-				int num2 = Mathf.Min(Mathf.Max(list.Count / 16, 2), list.Count);
-				Transform[] obj_xforms = new Transform[num2];
-				for (int j = 0; j < num2; j++)
+				int effectCount = Mathf.Min(Mathf.Max(shuffledTiles.Count / 16, 2), shuffledTiles.Count);
+				Transform[] obj_xforms = new Transform[effectCount];
+				for (int j = 0; j < effectCount; j++)
 				{
-					Vector2Int pos = list[j];
-					GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(materialDef.Effects[UnityEngine.Random.Range(0, materialDef.Effects.Length)], base.transform);
-					gameObject.transform.position = this.GridToWorld(pos);
-					gameObject.transform.forward = impactDirection;
-					gameObject.SetActive(true);
-					Transform transform = gameObject.transform;
-					DebrisChunks.MakeChild(transform);
-					obj_xforms[j] = transform;
+					Vector2Int pos = shuffledTiles[j];
+					GameObject effect = UnityEngine.Object.Instantiate<GameObject>(materialDef.Effects[UnityEngine.Random.Range(0, materialDef.Effects.Length)], base.transform);
+					effect.transform.position = this.GridToWorld(pos);
+					effect.transform.forward = impactDirection;
+					effect.SetActive(true);
+					Transform effectTransform = effect.transform;
+					DebrisChunks.MakeChild(effectTransform);
+					obj_xforms[j] = effectTransform;
 				}
 				DebrisChunks.RegisterTrash(obj_xforms, 1f, 5f);
 				if (materialDef.DestructionEvent != null)
@@ -336,30 +336,30 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 				// Floors put the same decor on all four edges. Walls use vertical pieces on the
 				// left/right edges (neighbours 0 and 1) and horizontal pieces on the up/down
 				// edges.
-				bool flag = Destructable.HasSquareTiles(this.GetFilterSize());
+				bool squareTiles = Destructable.HasSquareTiles(this.GetFilterSize());
 				GameObject[] horizontalWallEdgeDecorations = materialDef.HorizontalWallEdgeDecorations;
 				GameObject[] verticalWallEdgeDecorations = materialDef.VerticalWallEdgeDecorations;
-				if (flag)
+				if (squareTiles)
 				{
-					foreach (Vector2Int pos2 in this._doomedTiles)
+					foreach (Vector2Int doomedPos in this._doomedTiles)
 					{
 						for (int k = 0; k < 4; k++)
 						{
-							this.TryPlaceDecor(horizontalWallEdgeDecorations, pos2, impactDirection, k);
+							this.TryPlaceDecor(horizontalWallEdgeDecorations, doomedPos, impactDirection, k);
 						}
 					}
 				}
 				else
 				{
-					foreach (Vector2Int pos3 in this._doomedTiles)
+					foreach (Vector2Int doomedPos in this._doomedTiles)
 					{
 						for (int l = 0; l < 2; l++)
 						{
-							this.TryPlaceDecor(verticalWallEdgeDecorations, pos3, impactDirection, l);
+							this.TryPlaceDecor(verticalWallEdgeDecorations, doomedPos, impactDirection, l);
 						}
 						for (int m = 2; m < 4; m++)
 						{
-							this.TryPlaceDecor(horizontalWallEdgeDecorations, pos3, impactDirection, m);
+							this.TryPlaceDecor(horizontalWallEdgeDecorations, doomedPos, impactDirection, m);
 						}
 					}
 				}
@@ -411,18 +411,17 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 			// Hit points on or slightly outside the surface are pulled inside so they map to a
 			// valid tile.
 			Vector3 pos = Destructable.ClampToBox(impactHit.Point, this._gridRendBounds.min, this._gridRendBounds.max);
-			Vector2Int gridPos = this.WorldToGrid(pos);
-			this.DoomTile(gridPos);
+			this.DoomTile(this.WorldToGrid(pos));
 		}
 
 		private static void GetTriangle(float tileHeight, int[] axes, Transform rendTransform, int i, int[] tris, Vector3[] verts, Vector3 rendMin, Vector3 rendMax, out Vector3 A, out Vector3 B, out Vector3 C)
 		{
-			int num = tris[i];
-			int num2 = tris[i + 1];
-			int num3 = tris[i + 2];
-			A = rendTransform.TransformPoint(verts[num]);
-			B = rendTransform.TransformPoint(verts[num2]);
-			C = rendTransform.TransformPoint(verts[num3]);
+			int indexA = tris[i];
+			int indexB = tris[i + 1];
+			int indexC = tris[i + 2];
+			A = rendTransform.TransformPoint(verts[indexA]);
+			B = rendTransform.TransformPoint(verts[indexB]);
+			C = rendTransform.TransformPoint(verts[indexC]);
 			// Vertices become grid-local coordinates, with the second axis in tile units. Clamping
 			// keeps vertices on the max face inside the last tile.
 			A = Destructable.ClampToBox(A, rendMin, rendMax) - rendMin;
@@ -435,19 +434,19 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 
 		private void WorldToGridMinMax(Vector3 inMin, Vector3 inMax, out Vector2Int min, out Vector2Int max)
 		{
-			Vector2 a = this.WorldToGrid(inMin);
-			Vector2 b = this.WorldToGrid(inMax);
-			min = Vector2Int.FloorToInt(a);
-			max = Vector2Int.FloorToInt(b);
+			Vector2 minCorner = this.WorldToGrid(inMin);
+			Vector2 maxCorner = this.WorldToGrid(inMax);
+			min = Vector2Int.FloorToInt(minCorner);
+			max = Vector2Int.FloorToInt(maxCorner);
 			// Both corners are clamped, so a query box partly outside still yields valid in-grid
 			// ranges.
 			min.Clamp(Vector2Int.zero, this._gridSize - Vector2Int.one);
 			max.Clamp(Vector2Int.zero, this._gridSize - Vector2Int.one);
 		}
 
-		private void WorldToGridBounds(Bounds b, out Vector2Int min, out Vector2Int max)
+		private void WorldToGridBounds(Bounds bounds, out Vector2Int min, out Vector2Int max)
 		{
-			this.WorldToGridMinMax(b.min, b.max, out min, out max);
+			this.WorldToGridMinMax(bounds.min, bounds.max, out min, out max);
 		}
 
 		public override void RegisterNearbyDecor(Renderer rend, Bounds testBounds)
@@ -484,27 +483,27 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 		public static bool IsProperGeometry(Vector3 sz, out int brokenSide)
 		{
 			brokenSide = -1;
-			int num = 0;
+			int properSides = 0;
 			for (int i = 0; i < 3; i++)
 			{
-				float num2 = sz[i];
-				float num3 = Mathf.Repeat(num2, 1f);
-				float num4 = 1f - num3;
-				float num5 = Mathf.Repeat(num2, 0.6f);
-				float num6 = 0.6f - num5;
+				float side = sz[i];
+				float unitRemainder = Mathf.Repeat(side, 1f);
+				float unitShortfall = 1f - unitRemainder;
+				float tileRemainder = Mathf.Repeat(side, 0.6f);
+				float tileShortfall = 0.6f - tileRemainder;
 				// A side counts as proper if it is a multiple of 1 or of 0.6, within 0.001. At
 				// least two proper sides are required. brokenSide is set to the largest improper
 				// side, or stays -1.
-				if (num3 < 0.001f || num4 < 0.001f || num5 < 0.001f || num6 < 0.001f)
+				if (unitRemainder < Destructable.UnitEps || unitShortfall < Destructable.UnitEps || tileRemainder < Destructable.UnitEps || tileShortfall < Destructable.UnitEps)
 				{
-					num++;
+					properSides++;
 				}
-				else if (brokenSide == -1 || num2 > sz[brokenSide])
+				else if (brokenSide == -1 || side > sz[brokenSide])
 				{
 					brokenSide = i;
 				}
 			}
-			return num > 1;
+			return properSides > 1;
 		}
 
 		public void FullDestroy()
@@ -525,7 +524,7 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 
 		private void ParseStorage()
 		{
-			bool flag = false;
+			bool restored = false;
 			// Saved removals are replayed without effects or a nav update. A saved array whose
 			// size differs from the grid is thrown away and replaced with an empty one.
 			if (this._gridStorage != null)
@@ -548,24 +547,24 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 						gridPos.y++;
 					}
 					this.RemoveDoomedTiles(false, false);
-					flag = true;
+					restored = true;
 				}
 				else
 				{
 					Debug.LogWarning("Destructable: different size storage than it's grid", this);
 				}
 			}
-			if (!flag)
+			if (!restored)
 			{
 				this._gridStorage = new Destructable.Storage[this._grid.Length];
 			}
 		}
 
-		private void ExtFail(Action<Renderer, string> a, string msg)
+		private void ExtFail(Action<Renderer, string> onFail, string msg)
 		{
-			if (a != null)
+			if (onFail != null)
 			{
-				a(base.GetComponent<Renderer>(), msg);
+				onFail(base.GetComponent<Renderer>(), msg);
 			}
 		}
 
@@ -589,31 +588,31 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 				this.ExtFail(onFail, "Zero size grid");
 				return false;
 			}
-			Collider component = base.GetComponent<Collider>();
-			if (!component)
+			Collider collider = base.GetComponent<Collider>();
+			if (!collider)
 			{
 				Debug.LogWarning("Destructable: Destructable has no collider:" + this + ". Is this component needed?", this);
 				this.ExtFail(onFail, "No collider");
 				return false;
 			}
-			if (!(component as MeshCollider))
+			if (!(collider as MeshCollider))
 			{
 				Debug.LogWarning("Destructable: Destructable has wrong collider type:" + this + ". We support only mesh colliders.", this);
 				this.ExtFail(onFail, "Wrong collider type");
 				return false;
 			}
 			base.GetComponent<MeshRenderer>();
-			int num;
-			if (!Destructable.IsProperGeometry(rendSize, out num))
+			int brokenSide;
+			if (!Destructable.IsProperGeometry(rendSize, out brokenSide))
 			{
 				Debug.LogWarning(string.Concat(new object[]
 				{
 					"Destructable: Destructible/Mesh cut with broken geometry: ",
 					this,
 					" broken side: ",
-					num,
+					brokenSide,
 					" size: ",
-					rendSize[num],
+					rendSize[brokenSide],
 					". Is this object scaled/rotated?"
 				}), this);
 				this.ExtFail(onFail, "Broken geometry (scaled/rotated?)");
@@ -624,21 +623,21 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 
 		public bool Validate(Action<Renderer, string> onFail = null)
 		{
-			MeshRenderer component = base.GetComponent<MeshRenderer>();
-			if (!component)
+			MeshRenderer meshRenderer = base.GetComponent<MeshRenderer>();
+			if (!meshRenderer)
 			{
 				Debug.LogError("Destructable: No mesh renderer on this destructable " + this, this);
 				return false;
 			}
-			Bounds bounds = component.bounds;
+			Bounds bounds = meshRenderer.bounds;
 			bool squareTiles;
-			float num;
-			int[] array;
-			this.GetParams(bounds, out squareTiles, out num, out array);
+			float tileHeight;
+			int[] axes;
+			this.GetParams(bounds, out squareTiles, out tileHeight, out axes);
 			// The 0.1 pad absorbs float shortfall. For example, a 3.0 m side measured as 2.9999
 			// still gives 3 tiles.
-			Vector2Int gridSz = Destructable.WorldToGridVec(num, array, bounds.size + Vector3.one * 0.1f);
-			return this.ValidateIntern(bounds.size, gridSz, num, onFail);
+			Vector2Int gridSz = Destructable.WorldToGridVec(tileHeight, axes, bounds.size + Vector3.one * 0.1f);
+			return this.ValidateIntern(bounds.size, gridSz, tileHeight, onFail);
 		}
 
 		public void GetParams(Bounds rendBounds, out bool squareTiles, out float tileHeight, out int[] axes)
@@ -681,95 +680,95 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 
 		public override void Init()
 		{
-			MeshRenderer component = base.GetComponent<MeshRenderer>();
-			if (!component)
+			MeshRenderer meshRenderer = base.GetComponent<MeshRenderer>();
+			if (!meshRenderer)
 			{
 				Debug.LogError("Destructable: No mesh renderer on this destructable " + this, this);
 				return;
 			}
-			Bounds bounds = component.bounds;
+			Bounds bounds = meshRenderer.bounds;
 			bool squareTiles;
-			float num;
-			int[] array;
-			this.GetParams(bounds, out squareTiles, out num, out array);
-			Vector2Int vector2Int = Destructable.WorldToGridVec(num, array, bounds.size + Vector3.one * 0.1f);
-			if (!this.ValidateIntern(bounds.size, vector2Int, num, null))
+			float tileHeight;
+			int[] axes;
+			this.GetParams(bounds, out squareTiles, out tileHeight, out axes);
+			Vector2Int gridSize = Destructable.WorldToGridVec(tileHeight, axes, bounds.size + Vector3.one * 0.1f);
+			if (!this.ValidateIntern(bounds.size, gridSize, tileHeight, null))
 			{
-				Collider component2 = base.GetComponent<Collider>();
-				if (component2)
+				Collider collider = base.GetComponent<Collider>();
+				if (collider)
 				{
-					component2.enabled = false;
+					collider.enabled = false;
 				}
 				base.enabled = false;
 				return;
 			}
-			this._grid = new Destructable.Tile[vector2Int.x * vector2Int.y];
-			Mesh mesh = component.GetComponent<MeshFilter>().sharedMesh;
+			this._grid = new Destructable.Tile[gridSize.x * gridSize.y];
+			Mesh mesh = meshRenderer.GetComponent<MeshFilter>().sharedMesh;
 			if (mesh)
 			{
 				int subMeshCount = mesh.subMeshCount;
 				for (int i = 0; i < subMeshCount; i++)
 				{
 					int[] triangles = mesh.GetTriangles(i);
-					int num2 = triangles.Length;
+					int indexCount = triangles.Length;
 					Vector3[] vertices = mesh.vertices;
-					for (int j = 0; j < num2; j += 3)
+					for (int j = 0; j < indexCount; j += 3)
 					{
 						Vector3 A;
 						Vector3 B;
 						Vector3 C;
-						Destructable.GetTriangle(num, array, component.transform, j, triangles, vertices, bounds.min, bounds.max, out A, out B, out C);
-						Vector3 a = A - B;
-						Vector3 b = A - C;
+						Destructable.GetTriangle(tileHeight, axes, meshRenderer.transform, j, triangles, vertices, bounds.min, bounds.max, out A, out B, out C);
+						Vector3 sideAB = A - B;
+						Vector3 sideAC = A - C;
 						// Each triangle is nudged 0.001 inward along its normal, away from the
 						// faces. This keeps boundary triangles from flooring into a tile index one
 						// past the edge.
-						Vector3 normalized = Vector3.Cross(a, b).normalized;
-						A -= normalized * 0.001f;
-						B -= normalized * 0.001f;
-						C -= normalized * 0.001f;
-						Vector3 vector;
-						vector.x = Mathf.Min(A.x, Mathf.Min(B.x, C.x));
-						vector.y = Mathf.Min(A.y, Mathf.Min(B.y, C.y));
-						vector.z = Mathf.Min(A.z, Mathf.Min(B.z, C.z));
-						Vector3 vector2;
-						vector2.x = Mathf.Max(A.x, Mathf.Max(B.x, C.x));
-						vector2.y = Mathf.Max(A.y, Mathf.Max(B.y, C.y));
-						vector2.z = Mathf.Max(A.z, Mathf.Max(B.z, C.z));
-						Vector3 a2 = (vector + vector2) / 2f;
+						Vector3 normal = Vector3.Cross(sideAB, sideAC).normalized;
+						A -= normal * 0.001f;
+						B -= normal * 0.001f;
+						C -= normal * 0.001f;
+						Vector3 triMin;
+						triMin.x = Mathf.Min(A.x, Mathf.Min(B.x, C.x));
+						triMin.y = Mathf.Min(A.y, Mathf.Min(B.y, C.y));
+						triMin.z = Mathf.Min(A.z, Mathf.Min(B.z, C.z));
+						Vector3 triMax;
+						triMax.x = Mathf.Max(A.x, Mathf.Max(B.x, C.x));
+						triMax.y = Mathf.Max(A.y, Mathf.Max(B.y, C.y));
+						triMax.z = Mathf.Max(A.z, Mathf.Max(B.z, C.z));
+						Vector3 triCentre = (triMin + triMax) / 2f;
 						// Each triangle is assigned to the tile that holds the centre of its
 						// bounding box. Only starting index offsets are stored, and they are later
 						// used to zero that triangle.
-						Vector2Int vector2Int2 = Vector2Int.FloorToInt(new Vector2(a2[array[0]], a2[array[1]]));
-						int num3 = vector2Int2.x + vector2Int2.y * vector2Int.x;
-						List<int>[] array2 = this._grid[num3].Triangles;
-						if (array2 == null)
+						Vector2Int tilePos = Vector2Int.FloorToInt(new Vector2(triCentre[axes[0]], triCentre[axes[1]]));
+						int tileIndex = tilePos.x + tilePos.y * gridSize.x;
+						List<int>[] tileTriangles = this._grid[tileIndex].Triangles;
+						if (tileTriangles == null)
 						{
-							array2 = new List<int>[mesh.subMeshCount];
+							tileTriangles = new List<int>[mesh.subMeshCount];
 							for (int k = 0; k < subMeshCount; k++)
 							{
-								array2[k] = new List<int>();
+								tileTriangles[k] = new List<int>();
 							}
 						}
-						array2[i].Add(j);
-						this._grid[num3].Triangles = array2;
+						tileTriangles[i].Add(j);
+						this._grid[tileIndex].Triangles = tileTriangles;
 					}
 				}
 			}
-			for (int l = 0; l < vector2Int.y; l++)
+			for (int l = 0; l < gridSize.y; l++)
 			{
-				for (int m = 0; m < vector2Int.x; m++)
+				for (int m = 0; m < gridSize.x; m++)
 				{
-					int num4 = m + l * vector2Int.x;
-					if (this.IsTileIntact(this._grid[num4]))
+					int tileIndex = m + l * gridSize.x;
+					if (this.IsTileIntact(this._grid[tileIndex]))
 					{
-						GameObject gameObject = new GameObject();
-						gameObject.transform.parent = base.transform;
-						Vector3 position = Destructable.GridToWorld(num, array, bounds.min, bounds.size, new Vector2Int(m, l));
-						gameObject.transform.position = position;
+						GameObject aimPoint = new GameObject();
+						aimPoint.transform.parent = base.transform;
+						Vector3 position = Destructable.GridToWorld(tileHeight, axes, bounds.min, bounds.size, new Vector2Int(m, l));
+						aimPoint.transform.position = position;
 						// Only tiles that received geometry get an aim-point object and a damage
 						// receiver.
-						this._grid[num4].DamageReceiver = new DestructableDamageReceiver(this, gameObject.transform, new DestructableDamageReceiver.DestroyHandler(this.DestroyHandler));
+						this._grid[tileIndex].DamageReceiver = new DestructableDamageReceiver(this, aimPoint.transform, new DestructableDamageReceiver.DestroyHandler(this.DestroyHandler));
 					}
 				}
 			}
@@ -778,9 +777,9 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 			base.GetComponent<MeshCollider>().cookingOptions = MeshColliderCookingOptions.None;
 			this._gridOrigin = bounds.min;
 			this._gridRendBounds = bounds;
-			this._axes = array;
-			this._tileHeight = num;
-			this._gridSize = vector2Int;
+			this._axes = axes;
+			this._tileHeight = tileHeight;
+			this._gridSize = gridSize;
 			// Storage is parsed last because removal needs the grid, axes and size fields set
 			// above.
 			this.ParseStorage();
@@ -797,14 +796,14 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 
 		public override void ApplyDamage(Vector3 origin, float radius, float force)
 		{
-			Vector3 b = radius * Vector3.one;
-			Vector3 inMin = origin - b;
-			Vector3 inMax = origin + b;
+			Vector3 halfExtent = radius * Vector3.one;
+			Vector3 inMin = origin - halfExtent;
+			Vector3 inMax = origin + halfExtent;
 			Vector2Int gridMin;
 			Vector2Int gridMax;
 			this.WorldToGridMinMax(inMin, inMax, out gridMin, out gridMax);
 			Vector2Int gridPos = Vector2Int.zero;
-			float num = radius * radius;
+			float radiusSqr = radius * radius;
 			for (gridPos.x = gridMin.x; gridPos.x <= gridMax.x; gridPos.x++)
 			{
 				for (gridPos.y = gridMin.y; gridPos.y <= gridMax.y; gridPos.y++)
@@ -812,7 +811,7 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 					float sqrMagnitude = (this.GridToWorld(gridPos) - origin).sqrMagnitude;
 					// This is a distance test from tile centre to origin inside the clamped box,
 					// so it approximates a sphere.
-					if (sqrMagnitude <= num)
+					if (sqrMagnitude <= radiusSqr)
 					{
 						this.DoomTile(gridPos);
 					}
@@ -822,23 +821,23 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 
 		public override IEnumerable<IDamageReceiver> GetDamageReceiversInBounds(Bounds bounds)
 		{
-			List<DestructableDamageReceiver> list = new List<DestructableDamageReceiver>();
-			Vector2Int vector2Int;
-			Vector2Int vector2Int2;
-			this.WorldToGridBounds(bounds, out vector2Int, out vector2Int2);
+			List<DestructableDamageReceiver> receivers = new List<DestructableDamageReceiver>();
+			Vector2Int gridMin;
+			Vector2Int gridMax;
+			this.WorldToGridBounds(bounds, out gridMin, out gridMax);
 			Vector2Int gridPos = Vector2Int.zero;
-			for (gridPos.x = vector2Int.x; gridPos.x <= vector2Int2.x; gridPos.x++)
+			for (gridPos.x = gridMin.x; gridPos.x <= gridMax.x; gridPos.x++)
 			{
-				for (gridPos.y = vector2Int.y; gridPos.y <= vector2Int2.y; gridPos.y++)
+				for (gridPos.y = gridMin.y; gridPos.y <= gridMax.y; gridPos.y++)
 				{
 					Destructable.Tile tile = this.GetTile(gridPos);
 					if (tile.DamageReceiver != null)
 					{
-						list.Add(tile.DamageReceiver);
+						receivers.Add(tile.DamageReceiver);
 					}
 				}
 			}
-			return list;
+			return receivers;
 		}
 
 		private Vector3 GridToWorldVec(Vector2Int vec)
@@ -853,15 +852,14 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 
 		private Vector2Int WorldToGrid(Vector3 origin)
 		{
-			Vector3 vector = origin - this._gridOrigin;
-			return Destructable.WorldToGridVec(this._tileHeight, this._axes, vector);
+			return Destructable.WorldToGridVec(this._tileHeight, this._axes, origin - this._gridOrigin);
 		}
 
 		public override IEnumerable<IDamageReceiver> GetDamageReceiversInSphere(Vector3 origin, float radius)
 		{
 			Vector2Int gridPos = Vector2Int.zero;
-			List<DestructableDamageReceiver> list = new List<DestructableDamageReceiver>();
-			float num = radius * radius;
+			List<DestructableDamageReceiver> receivers = new List<DestructableDamageReceiver>();
+			float radiusSqr = radius * radius;
 			gridPos.y = 0;
 			while (gridPos.y < this._gridSize.y)
 			{
@@ -869,26 +867,26 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 				while (gridPos.x < this._gridSize.x)
 				{
 					float sqrMagnitude = (this.GridToWorld(gridPos) - origin).sqrMagnitude;
-					if (sqrMagnitude <= num)
+					if (sqrMagnitude <= radiusSqr)
 					{
 						Destructable.Tile tile = this.GetTile(gridPos);
 						if (tile.DamageReceiver != null)
 						{
-							list.Add(tile.DamageReceiver);
+							receivers.Add(tile.DamageReceiver);
 						}
 					}
 					gridPos.x++;
 				}
 				gridPos.y++;
 			}
-			return list;
+			return receivers;
 		}
 
 		public override IDamageReceiver GetDamageReceiverForHit(Vector3 origin, Vector3 direction)
 		{
 			origin = Destructable.ClampToBox(origin, this._gridRendBounds.min, this._gridRendBounds.max);
-			Vector2Int vector2Int = this.WorldToGrid(origin);
-			return this._grid[vector2Int.x + vector2Int.y * this._gridSize.x].DamageReceiver;
+			Vector2Int gridPos = this.WorldToGrid(origin);
+			return this._grid[gridPos.x + gridPos.y * this._gridSize.x].DamageReceiver;
 		}
 
 		public override Bounds GetBounds()
