@@ -64,11 +64,11 @@ public class TacticalFactionVision : IDebugInfoWriter
 		/// </summary>
 		public bool IncrementCounterTo(KnownState type, int counter)
 		{
-			int num = _counters[type];
-			if (num < counter)
+			int previous = _counters[type];
+			if (previous < counter)
 			{
 				_counters[type] = counter;
-				if (num == 0)
+				if (previous == 0)
 				{
 					return true;
 				}
@@ -225,12 +225,12 @@ public class TacticalFactionVision : IDebugInfoWriter
 		if (!KnownActors.Where((KeyValuePair<TacticalActorBase, KnownCounters> pair) => pair.Key.TacticalFaction.GetRelationTo(Faction) == FactionRelation.Enemy).Where((KeyValuePair<TacticalActorBase, KnownCounters> pair) => !IsAlwaysRevealedForThisFaction(pair.Key)).Where((KeyValuePair<TacticalActorBase, KnownCounters> pair) => !GetPermanentReveal(pair.Key))
 			.Any())
 		{
-			List<TacticalActor> source = (from a in _tacticalLevel.Map.GetTacActors<TacticalActor>(Faction, FactionRelation.Enemy)
-				where !KnownActors.ContainsKey(a) && a.IsActive
-				select a).ToList();
-			if (source.Count > 0)
+			List<TacticalActor> unknownEnemies = (from enemy in _tacticalLevel.Map.GetTacActors<TacticalActor>(Faction, FactionRelation.Enemy)
+				where !KnownActors.ContainsKey(enemy) && enemy.IsActive
+				select enemy).ToList();
+			if (unknownEnemies.Count > 0)
 			{
-				TacticalActor actor = Base.UnityUtil.GetRandomElement(source, null);
+				TacticalActor actor = Base.UnityUtil.GetRandomElement(unknownEnemies, null);
 				IncrementKnownCounter(actor, KnownState.Located, 1, notifyChange: true);
 			}
 		}
@@ -238,9 +238,9 @@ public class TacticalFactionVision : IDebugInfoWriter
 
 	public bool IsKnownPositive(TacticalActorBase actor, KnownState type)
 	{
-		if (KnownActors.TryGetValue(actor, out var value))
+		if (KnownActors.TryGetValue(actor, out var counters))
 		{
-			return value.IsPositive(type);
+			return counters.IsPositive(type);
 		}
 		return false;
 	}
@@ -306,27 +306,27 @@ public class TacticalFactionVision : IDebugInfoWriter
 			}
 			return;
 		}
-		bool flag = false;
-		bool flag2 = false;
-		bool flag3 = false;
+		bool visibilityChanged = false;
+		bool revealReset = false;
+		bool hearingChanged = false;
 		// A mist-owner actor touching mist loses its Revealed state first. The re-check below then
 		// runs with notify off, so a reveal-then-hide within one move does not fire a camera
 		// chase.
 		if (movedActor.TacticalFaction.TacticalFactionDef == _tacticalLevel.VoxelMatrix.VoxelMatrixData.MistOwnerFactionDef && movedActor.TacticalPerceptionBase != null && movedActor.TacticalPerceptionBase.IsTouchingVoxel(TacticalVoxelType.Mist))
 		{
-			flag2 = ResetKnownCounterImpl(movedActor, KnownState.Revealed, notifyChange: false);
+			revealReset = ResetKnownCounterImpl(movedActor, KnownState.Revealed, notifyChange: false);
 		}
 		foreach (TacticalActorBase actor in Faction.Actors)
 		{
 			if (!(actor.TacticalPerceptionBase == null) && (_tacticalLevel.CurrentFaction == Faction || actor.TacticalPerceptionBase.TacticalPerceptionBaseDef.UpdateOnOthersTurn))
 			{
-				flag |= ReUpdateVisibilityTowardsActorImpl(actor, movedActor, !flag2);
-				flag3 |= ReUpdateHearingImpl(actor, movedActor);
+				visibilityChanged |= ReUpdateVisibilityTowardsActorImpl(actor, movedActor, !revealReset);
+				hearingChanged |= ReUpdateHearingImpl(actor, movedActor);
 			}
 		}
 		// The XOR means a reset followed by a re-reveal is treated as no visible change, unless
 		// hearing changed.
-		if (flag ^ flag2 || flag3)
+		if (visibilityChanged ^ revealReset || hearingChanged)
 		{
 			_tacticalLevel.FactionKnowledgeChanged(Faction);
 		}
@@ -338,55 +338,55 @@ public class TacticalFactionVision : IDebugInfoWriter
 		{
 			return;
 		}
-		bool flag = false;
+		bool changed = false;
 		foreach (TacticalActorBase actor in Faction.Actors)
 		{
 			if (!(actor.TacticalPerceptionBase == null) && actor.Interactable)
 			{
-				flag |= UpdateVisibilityForImpl(actor);
+				changed |= UpdateVisibilityForImpl(actor);
 			}
 		}
-		if (flag)
+		if (changed)
 		{
 			_tacticalLevel.FactionKnowledgeChanged(Faction);
 		}
 	}
 
-	private void OnActorEnteredPlay(TacticalActorBase tacticalActorBase)
+	private void OnActorEnteredPlay(TacticalActorBase actor)
 	{
-		if (IsAlwaysRevealedForThisFaction(tacticalActorBase) && !KnownActors.ContainsKey(tacticalActorBase))
+		if (IsAlwaysRevealedForThisFaction(actor) && !KnownActors.ContainsKey(actor))
 		{
 			KnownCounters knownCounters = new KnownCounters();
 			knownCounters.IncrementCounterTo(KnownState.Revealed, 1);
-			KnownActors.Add(tacticalActorBase, knownCounters);
+			KnownActors.Add(actor, knownCounters);
 			_tacticalLevel.FactionKnowledgeChanged(Faction);
 			// The check comes after the add and the notify, so the actor is already recorded when
 			// this throws.
-			if (tacticalActorBase.TacticalFaction == null)
+			if (actor.TacticalFaction == null)
 			{
-				throw new ArgumentException($"TacticalFactionVision.OnActorEnteredPlay() for actor \"{Base.UnityUtil.GetFindPath(null, tacticalActorBase.transform)} that has null faction. {tacticalActorBase.InPlay}\"");
+				throw new ArgumentException($"TacticalFactionVision.OnActorEnteredPlay() for actor \"{Base.UnityUtil.GetFindPath(null, actor.transform)} that has null faction. {actor.InPlay}\"");
 			}
 		}
-		if ((bool)tacticalActorBase.TacticalPerceptionBase)
+		if ((bool)actor.TacticalPerceptionBase)
 		{
-			OnActorMoved(tacticalActorBase);
+			OnActorMoved(actor);
 		}
 	}
 
-	private void OnActorExitedPlay(TacticalActorBase tacticalActorBase)
+	private void OnActorExitedPlay(TacticalActorBase actor)
 	{
-		if (KnownActors.Remove(tacticalActorBase))
+		if (KnownActors.Remove(actor))
 		{
 			_tacticalLevel.FactionKnowledgeChanged(Faction);
 		}
 	}
 
-	private void OnActorFactionChanged(TacticalActorBase tacticalActorBase, TacticalFaction oldFaction)
+	private void OnActorFactionChanged(TacticalActorBase actor, TacticalFaction oldFaction)
 	{
-		if (IsAlwaysRevealedForThisFaction(tacticalActorBase) && tacticalActorBase.InPlay)
+		if (IsAlwaysRevealedForThisFaction(actor) && actor.InPlay)
 		{
-			KnownActors.Remove(tacticalActorBase);
-			OnActorEnteredPlay(tacticalActorBase);
+			KnownActors.Remove(actor);
+			OnActorEnteredPlay(actor);
 		}
 	}
 
@@ -419,17 +419,17 @@ public class TacticalFactionVision : IDebugInfoWriter
 		{
 			return false;
 		}
-		bool num = false;
-		if (!KnownActors.TryGetValue(actor, out var value))
+		bool changed = false;
+		if (!KnownActors.TryGetValue(actor, out var counters))
 		{
-			value = new KnownCounters();
-			KnownActors.Add(actor, value);
+			counters = new KnownCounters();
+			KnownActors.Add(actor, counters);
 		}
 		if (type == KnownState.Revealed)
 		{
 			if (actor.IsMounted && revealedPassenger == null)
 			{
-				num |= IncrementKnownCounterImpl(actor.Mount.TacticalActorBase, type, counterValue, notifyChange, actor);
+				changed |= IncrementKnownCounterImpl(actor.Mount.TacticalActorBase, type, counterValue, notifyChange, actor);
 			}
 			if ((bool)actor.Vehicle && !actor.Vehicle.VehicleComponentDef.PassengersHidden)
 			{
@@ -437,19 +437,19 @@ public class TacticalFactionVision : IDebugInfoWriter
 				{
 					if (passenger != revealedPassenger)
 					{
-						num |= IncrementKnownCounterImpl(passenger, type, counterValue, notifyChange, passenger);
+						changed |= IncrementKnownCounterImpl(passenger, type, counterValue, notifyChange, passenger);
 					}
 				}
 			}
 		}
-		// num is combined with |=, so a change on a linked mount or passenger also reports a
+		// changed is combined with |=, so a change on a linked mount or passenger also reports a
 		// change here.
-		num |= value.IncrementCounterTo(type, counterValue);
-		if (num && notifyChange)
+		changed |= counters.IncrementCounterTo(type, counterValue);
+		if (changed && notifyChange)
 		{
 			NotifyActorVisibilityChanged(actor, type);
 		}
-		return num;
+		return changed;
 	}
 
 	private void NotifyActorVisibilityChanged(TacticalActorBase actor, KnownState type)
@@ -477,12 +477,12 @@ public class TacticalFactionVision : IDebugInfoWriter
 
 	public bool IncrementKnownCounter(TacticalActorBase actor, KnownState type, int counterValue, bool notifyChange)
 	{
-		bool flag = IncrementKnownCounterImpl(actor, type, counterValue, notifyChange);
-		if (flag)
+		bool changed = IncrementKnownCounterImpl(actor, type, counterValue, notifyChange);
+		if (changed)
 		{
 			_tacticalLevel.FactionKnowledgeChanged(Faction);
 		}
-		return flag;
+		return changed;
 	}
 
 	/// <summary>
@@ -495,16 +495,16 @@ public class TacticalFactionVision : IDebugInfoWriter
 		{
 			return false;
 		}
-		if (!KnownActors.TryGetValue(actor, out var value))
+		if (!KnownActors.TryGetValue(actor, out var counters))
 		{
 			return false;
 		}
-		bool num = false;
+		bool changed = false;
 		if (type == KnownState.Revealed)
 		{
 			if (actor.IsMounted && revealedPassenger == null)
 			{
-				num |= ResetKnownCounterImpl(actor.Mount.TacticalActorBase, type, notifyChange, actor);
+				changed |= ResetKnownCounterImpl(actor.Mount.TacticalActorBase, type, notifyChange, actor);
 			}
 			if ((bool)actor.Vehicle && !actor.Vehicle.VehicleComponentDef.PassengersHidden)
 			{
@@ -512,29 +512,29 @@ public class TacticalFactionVision : IDebugInfoWriter
 				{
 					if (passenger != revealedPassenger)
 					{
-						num |= ResetKnownCounterImpl(passenger, type, notifyChange, passenger);
+						changed |= ResetKnownCounterImpl(passenger, type, notifyChange, passenger);
 					}
 				}
 			}
 		}
-		num |= value.ResetCounter(type);
-		if (value.AreCountersZero)
+		changed |= counters.ResetCounter(type);
+		if (counters.AreCountersZero)
 		{
 			KnownActors.Remove(actor);
 		}
-		if (num && notifyChange)
+		if (changed && notifyChange)
 		{
 			NotifyActorVisibilityChanged(actor, type);
 		}
-		return num;
+		return changed;
 	}
 
 	public void DecrementKnownCounters(TacticalActorBase actor)
 	{
-		if (KnownActors.TryGetValue(actor, out var value))
+		if (KnownActors.TryGetValue(actor, out var counters))
 		{
-			value.DecrementAllCounters();
-			if (value.AreCountersZero)
+			counters.DecrementAllCounters();
+			if (counters.AreCountersZero)
 			{
 				KnownActors.Remove(actor);
 			}
@@ -572,12 +572,12 @@ public class TacticalFactionVision : IDebugInfoWriter
 
 	public void UpdateVisibilityAll(bool notifyChange = true)
 	{
-		bool flag = false;
+		bool changed = false;
 		foreach (TacticalActorBase actor in Faction.Actors)
 		{
-			flag |= UpdateVisibilityForImpl(actor, notifyChange);
+			changed |= UpdateVisibilityForImpl(actor, notifyChange);
 		}
-		if (flag)
+		if (changed)
 		{
 			_tacticalLevel.FactionKnowledgeChanged(Faction);
 		}
@@ -593,30 +593,30 @@ public class TacticalFactionVision : IDebugInfoWriter
 		{
 			return false;
 		}
-		List<TacticalActorBase> list = new List<TacticalActorBase>();
-		GatherVisibleActors(actor, actor.Pos, list);
-		List<TacticalActorBase> list2 = new List<TacticalActorBase>();
-		foreach (TacticalActorBase item in list)
+		List<TacticalActorBase> visibleActors = new List<TacticalActorBase>();
+		GatherVisibleActors(actor, actor.Pos, visibleActors);
+		List<TacticalActorBase> newlyRevealed = new List<TacticalActorBase>();
+		foreach (TacticalActorBase visibleActor in visibleActors)
 		{
-			if (item.TacticalFaction != Faction)
+			if (visibleActor.TacticalFaction != Faction)
 			{
 				// AI sightings last 2 turn starts and player sightings last 1, see
 				// AiFactionVisibilityMemoryInTurns.
-				int counterValue = (Faction.IsControlledByAI ? 2 : 1);
-				if (IncrementKnownCounterImpl(item, KnownState.Revealed, counterValue, notifyChange))
+				int counterValue = (Faction.IsControlledByAI ? AiFactionVisibilityMemoryInTurns : 1);
+				if (IncrementKnownCounterImpl(visibleActor, KnownState.Revealed, counterValue, notifyChange))
 				{
-					list2.Add(item);
+					newlyRevealed.Add(visibleActor);
 				}
 			}
 		}
 		// Spotted notifications appear only during this faction's own turn.
 		if (Faction != _tacticalLevel.CurrentFaction)
 		{
-			return list2.Count > 0;
+			return newlyRevealed.Count > 0;
 		}
 		if (notifyChange)
 		{
-			foreach (TacticalActorBase tarActor in list2)
+			foreach (TacticalActorBase tarActor in newlyRevealed)
 			{
 				if (tarActor.IsDead || actor.RelationTo(tarActor) != FactionRelation.Enemy)
 				{
@@ -640,7 +640,7 @@ public class TacticalFactionVision : IDebugInfoWriter
 				}
 			}
 		}
-		return list2.Count > 0;
+		return newlyRevealed.Count > 0;
 	}
 
 	private static void GatherVisibleActors(TacticalActorBase fromActor, Vector3 fromActorPos, ICollection<TacticalActorBase> visible)
@@ -709,35 +709,34 @@ public class TacticalFactionVision : IDebugInfoWriter
 		Vector3 visionPointAt = fromActor.TacticalPerceptionBase.GetVisionPointAt(fromActorPos);
 		TacticalPerception tacticalPerception = fromActor.TacticalPerceptionBase as TacticalPerception;
 		float mistBlobPerceptionRangeCost = fromActor.TacticalPerceptionBase.MistBlobPerceptionRangeCost;
-		float num = 0f;
+		float minRange = 0f;
 		if (fromActor.IsFromViewerFaction)
 		{
-			num = TacticalNavigationComponent.ExtendRangeWithNavAgentRadius(1.45f, fromActor);
+			minRange = TacticalNavigationComponent.ExtendRangeWithNavAgentRadius(1.45f, fromActor);
 		}
-		float num2 = ((fromActor is TacticalActor tacticalActor) ? ((float)tacticalActor.CharacterStats.Perception) : fromActor.TacticalPerceptionBase.TacticalPerceptionBaseDef.PerceptionRange);
-		num2 *= rangeMultiplier;
-		num2 = Mathf.Max(num2, num);
+		float range = ((fromActor is TacticalActor tacticalActor) ? ((float)tacticalActor.CharacterStats.Perception) : fromActor.TacticalPerceptionBase.TacticalPerceptionBaseDef.PerceptionRange);
+		range *= rangeMultiplier;
+		range = Mathf.Max(range, minRange);
 		if (!peek || tacticalPerception == null || !tacticalPerception.UsesCovers)
 		{
-			return CastVisiblilityLineCheck(num2, visionPointAt, dst, mistBlobPerceptionRangeCost);
+			return CastVisiblilityLineCheck(range, visionPointAt, dst, mistBlobPerceptionRangeCost);
 		}
-		Vector3 vector = dst - fromActorPos;
-		Vector3 coverDirection = tacticalPerception.GetCoverDirection(fromActorPos, vector);
+		Vector3 coverDirection = tacticalPerception.GetCoverDirection(fromActorPos, dst - fromActorPos);
 		if (fromActor.Map.GetCoverInfoInDirection(fromActorPos, coverDirection, tacticalPerception.Height).CoverType != CoverType.High)
 		{
-			return CastVisiblilityLineCheck(num2, visionPointAt, dst, mistBlobPerceptionRangeCost);
+			return CastVisiblilityLineCheck(range, visionPointAt, dst, mistBlobPerceptionRangeCost);
 		}
 		// The perpendicular in the horizontal plane gives the left and right peek directions.
-		Vector3 normalized = Vector3.Cross(Vector3.up, coverDirection).normalized;
-		CoverInfo coverInfoInDirection = fromActor.Map.GetCoverInfoInDirection(fromActorPos, normalized, tacticalPerception.Height);
-		CoverInfo coverInfoInDirection2 = fromActor.Map.GetCoverInfoInDirection(fromActorPos, -normalized, tacticalPerception.Height);
-		Vector3 fromActorPos2 = fromActorPos + normalized * tacticalPerception.TacticalPerceptionDef.VisionPeekDistance;
-		Vector3 fromActorPos3 = fromActorPos - normalized * tacticalPerception.TacticalPerceptionDef.VisionPeekDistance;
-		if (coverInfoInDirection.CoverType != CoverType.High && CastVisiblilityLineCheck(num2, tacticalPerception.GetVisionPointAt(fromActorPos2), dst, mistBlobPerceptionRangeCost))
+		Vector3 sideDirection = Vector3.Cross(Vector3.up, coverDirection).normalized;
+		CoverInfo sideCover = fromActor.Map.GetCoverInfoInDirection(fromActorPos, sideDirection, tacticalPerception.Height);
+		CoverInfo otherSideCover = fromActor.Map.GetCoverInfoInDirection(fromActorPos, -sideDirection, tacticalPerception.Height);
+		Vector3 peekPos = fromActorPos + sideDirection * tacticalPerception.TacticalPerceptionDef.VisionPeekDistance;
+		Vector3 otherPeekPos = fromActorPos - sideDirection * tacticalPerception.TacticalPerceptionDef.VisionPeekDistance;
+		if (sideCover.CoverType != CoverType.High && CastVisiblilityLineCheck(range, tacticalPerception.GetVisionPointAt(peekPos), dst, mistBlobPerceptionRangeCost))
 		{
 			return true;
 		}
-		if (coverInfoInDirection2.CoverType != CoverType.High && CastVisiblilityLineCheck(num2, tacticalPerception.GetVisionPointAt(fromActorPos3), dst, mistBlobPerceptionRangeCost))
+		if (otherSideCover.CoverType != CoverType.High && CastVisiblilityLineCheck(range, tacticalPerception.GetVisionPointAt(otherPeekPos), dst, mistBlobPerceptionRangeCost))
 		{
 			return true;
 		}
@@ -752,8 +751,8 @@ public class TacticalFactionVision : IDebugInfoWriter
 		}
 		if (!fromActor.InPlay || !toActor.InPlay)
 		{
-			TacticalActorBase tacticalActorBase = (fromActor.InPlay ? toActor : fromActor);
-			Debug.LogError("Trying to get visible line between actors " + fromActor.name + " and " + toActor.name + ", but " + tacticalActorBase.name + " is not in play yet! Returned data will be invalid.", tacticalActorBase);
+			TacticalActorBase notInPlayActor = (fromActor.InPlay ? toActor : fromActor);
+			Debug.LogError("Trying to get visible line between actors " + fromActor.name + " and " + toActor.name + ", but " + notInPlayActor.name + " is not in play yet! Returned data will be invalid.", notInPlayActor);
 		}
 		Vector3 dst = ((!otherPos.HasValue) ? toActor.VisionPoint : toActor.TacticalPerceptionBase.GetVisionPointAt(otherPos.Value));
 		float nightVisionValue = GetNightVisionValue(fromActor);
@@ -769,10 +768,10 @@ public class TacticalFactionVision : IDebugInfoWriter
 		{
 			return false;
 		}
-		List<Vector3> list;
+		List<Vector3> aimPositions;
 		if (!otherPos.HasValue)
 		{
-			list = (from aimPoint in tacticalActor.GetAimPoints()
+			aimPositions = (from aimPoint in tacticalActor.GetAimPoints()
 				select aimPoint.position).ToList();
 		}
 		else
@@ -780,13 +779,13 @@ public class TacticalFactionVision : IDebugInfoWriter
 			// The dummy is placed and then deactivated, so aim points at the hypothetical position
 			// are read without moving the real actor.
 			tacticalActor.TargetDummy.PlaceForIdle(otherPos.Value);
-			list = (from aimPoint in tacticalActor.TargetDummy.GetAimPoints()
+			aimPositions = (from aimPoint in tacticalActor.TargetDummy.GetAimPoints()
 				select aimPoint.position).ToList();
 			tacticalActor.TargetDummy.Deactivate();
 		}
-		foreach (Vector3 item in list)
+		foreach (Vector3 aimPosition in aimPositions)
 		{
-			if (CheckVisibleLine(fromActor, fromActorPos, item, rangeMultiplier))
+			if (CheckVisibleLine(fromActor, fromActorPos, aimPosition, rangeMultiplier))
 			{
 				return true;
 			}
@@ -822,8 +821,8 @@ public class TacticalFactionVision : IDebugInfoWriter
 	/// </summary>
 	private static bool CastVisiblilityLineCheck(float perceptionRange, Vector3 visionPoint, Vector3 dst, float mistPerceptionCost)
 	{
-		float num = (dst - visionPoint).magnitude;
-		if (num > perceptionRange)
+		float lineLength = (dst - visionPoint).magnitude;
+		if (lineLength > perceptionRange)
 		{
 			return false;
 		}
@@ -834,35 +833,35 @@ public class TacticalFactionVision : IDebugInfoWriter
 		{
 			return true;
 		}
-		int num2 = 0;
-		CastResult? castResult = null;
-		float num3 = 1f;
+		int passThroughHits = 0;
+		CastResult? nearestHit = null;
+		float maxCostFactor = 1f;
 		foreach (CastResult result in _visibilityCast.Results)
 		{
-			GameObject gameObject = result.Collider.gameObject;
-			if (gameObject.layer != UnityLayers.Mist.Index && !gameObject.CompareTag("WindowPane"))
+			GameObject hitObject = result.Collider.gameObject;
+			if (hitObject.layer != UnityLayers.Mist.Index && !hitObject.CompareTag("WindowPane"))
 			{
 				return false;
 			}
-			TacticalLevelLights.VisibilityCostFactor component = gameObject.GetComponent<TacticalLevelLights.VisibilityCostFactor>();
-			if ((bool)component)
+			TacticalLevelLights.VisibilityCostFactor visibilityCostFactor = hitObject.GetComponent<TacticalLevelLights.VisibilityCostFactor>();
+			if ((bool)visibilityCostFactor)
 			{
-				num3 = Mathf.Max(component.Factor, num3);
+				maxCostFactor = Mathf.Max(visibilityCostFactor.Factor, maxCostFactor);
 			}
-			num2++;
-			if (!castResult.HasValue)
+			passThroughHits++;
+			if (!nearestHit.HasValue)
 			{
-				castResult = result;
+				nearestHit = result;
 			}
 		}
 		// The cast is ordered by distance in Init, so the first result kept is the nearest hit.
-		float distance = castResult.Value.Distance;
-		float num4 = perceptionRange - distance;
+		float distance = nearestHit.Value.Distance;
+		float rangeLeft = perceptionRange - distance;
 		// The remaining range is clamped at zero, so heavy mist shrinks sight to the first hit
 		// distance and never below it.
-		num4 = (num4 - (float)num2 * mistPerceptionCost * num3).ClampLow(0f);
-		float num5 = distance + num4;
-		if (num > num5)
+		rangeLeft = (rangeLeft - passThroughHits * mistPerceptionCost * maxCostFactor).ClampLow(0f);
+		float reach = distance + rangeLeft;
+		if (lineLength > reach)
 		{
 			return false;
 		}
@@ -872,8 +871,8 @@ public class TacticalFactionVision : IDebugInfoWriter
 	public static float GetSizeAndStealthVisibilityMultiplier(TacticalActorBase actor)
 	{
 		float sizeSpottingMultiplier = actor.TacticalPerceptionBase.TacticalPerceptionBaseDef.SizeSpottingMultiplier;
-		float num = ((actor is TacticalActor tacticalActor) ? (1f - tacticalActor.CharacterStats.Stealth) : 1f);
-		return sizeSpottingMultiplier * num;
+		float stealthMultiplier = ((actor is TacticalActor tacticalActor) ? (1f - tacticalActor.CharacterStats.Stealth) : 1f);
+		return sizeSpottingMultiplier * stealthMultiplier;
 	}
 
 	/// <summary>
