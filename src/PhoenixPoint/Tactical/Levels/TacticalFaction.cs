@@ -163,14 +163,14 @@ namespace PhoenixPoint.Tactical.Levels
 		{
 			this.BaseDef = def;
 			this.Repo = repo;
-			SharedData component = repo.GetComponent<SharedData>();
-			this.Faction = component.GetPPFaction(this.TacticalFactionDef.FactionDef);
+			SharedData sharedData = repo.GetComponent<SharedData>();
+			this.Faction = sharedData.GetPPFaction(this.TacticalFactionDef.FactionDef);
 			this.ControlType = this.TacticalFactionDef.ControlType;
 			this.Objectives.SetFaction(this);
 			this.Vision.Init(this);
 			// The AI gets a small time budget per evaluation step, so its work is spread across
 			// frames.
-			this._aiFaction = new AIFaction(repo, component.AISettingsDef)
+			this._aiFaction = new AIFaction(repo, sharedData.AISettingsDef)
 			{
 				TimeBudget = 0.01f
 			};
@@ -258,8 +258,8 @@ namespace PhoenixPoint.Tactical.Levels
 			// Objectives must be evaluated before their states are read, or Achieved would be
 			// stale.
 			this.Objectives.Evaluate();
-			int num = 0;
-			int num2 = 0;
+			int earnedSkillpoints = 0;
+			int experience = 0;
 			using (IEnumerator<FactionObjective> enumerator = this.Objectives.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
@@ -267,59 +267,56 @@ namespace PhoenixPoint.Tactical.Levels
 					FactionObjective factionObjective = enumerator.Current;
 					if (factionObjective.State == FactionObjectiveState.Achieved)
 					{
-						int actualExperienceReward = factionObjective.GetActualExperienceReward();
-						num2 += actualExperienceReward;
-						int actualSkillPointsReward = factionObjective.GetActualSkillPointsReward();
-						num += actualSkillPointsReward;
+						experience += factionObjective.GetActualExperienceReward();
+						earnedSkillpoints += factionObjective.GetActualSkillPointsReward();
 					}
 				}
 			}
 			// Part of the experience is also turned into faction skill points. Example: 200 XP at
 			// a rate of 0.1 adds 20 points.
-			if (num2 > 0)
+			if (experience > 0)
 			{
 				float expConvertedToSkillpoints = this.TacticalLevel.SharedData.ExpConvertedToSkillpoints;
-				int value = Mathf.RoundToInt((float)num2 * expConvertedToSkillpoints);
-				num += value;
+				earnedSkillpoints += Mathf.RoundToInt(experience * expConvertedToSkillpoints);
 			}
 			// Skill points are replaced, not added to, so a second call overwrites the earlier
 			// result.
-			this.Skillpoints = num;
+			this.Skillpoints = earnedSkillpoints;
 			// Only living soldiers with a level progression take part, sorted by contribution,
 			// highest first. This order decides who gets the rounding leftovers below.
-			IEnumerable<TacticalActor> source = from p in this.TacticalActors
+			IEnumerable<TacticalActor> soldiers = from p in this.TacticalActors
 			where p.LevelProgression != null && p.IsAlive
 			orderby p.Contribution.Contribution descending
 			select p;
-			if (source.Any<TacticalActor>() && num2 > 0)
+			if (soldiers.Any<TacticalActor>() && experience > 0)
 			{
-				int contributionSum = source.Sum((TacticalActor p) => p.Contribution.Contribution);
-				int num3 = num2;
+				int contributionSum = soldiers.Sum((TacticalActor p) => p.Contribution.Contribution);
+				int undistributed = experience;
 				// A fixed share of the experience is split evenly first. Example: 100 XP with an
-				// equal part of 0.5 over 3 soldiers gives 50/3 = 16 each, so 48 goes out and num3
+				// equal part of 0.5 over 3 soldiers gives 50/3 = 16 each, so 48 goes out and undistributed
 				// keeps 52 as the remainder tracker.
-				int num4 = Mathf.RoundToInt((float)num2 * this.TacticalLevel.SharedData.ExpEqualDistributionPart) / source.Count<TacticalActor>();
-				foreach (TacticalActor tacticalActor in source)
+				int equalShare = Mathf.RoundToInt(experience * this.TacticalLevel.SharedData.ExpEqualDistributionPart) / soldiers.Count<TacticalActor>();
+				foreach (TacticalActor soldier in soldiers)
 				{
-					num3 -= num4;
-					if (num4 > 0)
+					undistributed -= equalShare;
+					if (equalShare > 0)
 					{
-						tacticalActor.LevelProgression.AddExperience(num4);
+						soldier.LevelProgression.AddExperience(equalShare);
 					}
 				}
-				num2 = num3;
+				experience = undistributed;
 				// The rest is split by contribution share, rounded down. Example: 52 left with
 				// contributions 6, 3 and 1 gives 31, 15 and 5, and 1 point stays unassigned.
 				if (contributionSum > 0)
 				{
-					foreach (TacticalActor tacticalActor2 in source)
+					foreach (TacticalActor soldier in soldiers)
 					{
-						float num5 = (float)tacticalActor2.Contribution.Contribution / (float)contributionSum;
-						int num6 = Mathf.FloorToInt((float)num2 * num5);
-						num3 -= num6;
-						if (num6 > 0)
+						float contributionShare = (float)soldier.Contribution.Contribution / (float)contributionSum;
+						int contributionExperience = Mathf.FloorToInt(experience * contributionShare);
+						undistributed -= contributionExperience;
+						if (contributionExperience > 0)
 						{
-							tacticalActor2.LevelProgression.AddExperience(num6);
+							soldier.LevelProgression.AddExperience(contributionExperience);
 						}
 					}
 				}
@@ -327,22 +324,22 @@ namespace PhoenixPoint.Tactical.Levels
 				{
 					// When nobody contributed, the rest is split evenly, with integer division
 					// leaving up to count-1 points over.
-					int num7 = num2 / source.Count<TacticalActor>();
-					if (num7 > 0)
+					int evenShare = experience / soldiers.Count<TacticalActor>();
+					if (evenShare > 0)
 					{
-						foreach (TacticalActor tacticalActor3 in source)
+						foreach (TacticalActor soldier in soldiers)
 						{
-							num3 -= num7;
-							tacticalActor3.LevelProgression.AddExperience(num7);
+							undistributed -= evenShare;
+							soldier.LevelProgression.AddExperience(evenShare);
 						}
 					}
 				}
 				// The points lost to rounding go out one at a time, starting from the highest
 				// contributor because of the descending sort. This assumes the leftover is below
 				// the soldier count, and ElementAt re-runs the query each time.
-				for (int i = 0; i < num3; i++)
+				for (int i = 0; i < undistributed; i++)
 				{
-					source.ElementAt(i).LevelProgression.AddExperience(1);
+					soldiers.ElementAt(i).LevelProgression.AddExperience(1);
 				}
 			}
 		}
@@ -454,8 +451,7 @@ namespace PhoenixPoint.Tactical.Levels
 			// The flag is cleared, so a request left from an earlier turn does not end this one
 			// straight away.
 			this._endTurnRequested = false;
-			int num = this.TurnNumber;
-			this.TurnNumber = num + 1;
+			this.TurnNumber++;
 			TacticalFaction.FactionTurnEvent startTurnEvent = this.StartTurnEvent;
 			if (startTurnEvent != null)
 			{
@@ -653,15 +649,15 @@ namespace PhoenixPoint.Tactical.Levels
 			}
 			float deploymentPointsTotal = participantSpawn.DeploymentPointsTotal;
 			float deploymentPointsLeft = participantSpawn.DeploymentPointsLeft;
-			float num = 0f;
-			foreach (TacticalActorBase tacticalActorBase in this.Actors.Where((TacticalActorBase a) => a.IsAlive && a.Source is TacticalDeployZone))
+			float aliveZoneActorsCost = 0f;
+			foreach (TacticalActorBase zoneActor in this.Actors.Where((TacticalActorBase a) => a.IsAlive && a.Source is TacticalDeployZone))
 			{
-				num += tacticalActorBase.DeploymentCost;
+				aliveZoneActorsCost += zoneActor.DeploymentCost;
 			}
 			// A faction counts as losing when its deploy-zone budget is under 34% of its total.
 			// That budget is the points it has not used plus the cost of its living zone-spawned
 			// actors. Example: total 100, 10 left and 20 still alive gives 0.30, so it is losing.
-			return (deploymentPointsLeft + num) / deploymentPointsTotal < 0.34f;
+			return (deploymentPointsLeft + aliveZoneActorsCost) / deploymentPointsTotal < 0.34f;
 		}
 
 		private bool ShouldBecomeEnemyToEnvironment()
@@ -895,13 +891,13 @@ namespace PhoenixPoint.Tactical.Levels
 		[ConsoleCommand(Command = "is_faction_losing", Description = "(faction) - the faction which will be tested")]
 		public static void IsFactionLosing(IConsole console, params string[] args)
 		{
-			TacticalLevelController component = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>();
+			TacticalLevelController level = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>();
 			if (args.Length == 0)
 			{
 				console.WriteLine("No faction specified", Array.Empty<object>());
 				return;
 			}
-			TacticalFaction factionByCommandName = component.GetFactionByCommandName(args[0]);
+			TacticalFaction factionByCommandName = level.GetFactionByCommandName(args[0]);
 			// An unknown faction name leaves factionByCommandName null and throws here.
 			console.WriteLine(string.Format("{0}", factionByCommandName.IsFactionLosing()), Array.Empty<object>());
 		}
