@@ -191,13 +191,12 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
             {
                 while (enumerator.MoveNext())
                 {
-                    IntervalSet intervalSet2 = intervalSet;
                     // The 0.6 padding turns each whole-turn range into an interval that overlaps
                     // its neighbours, so conditions covering turns 2-3 and 4-5 merge into one
                     // span, and an exclusion of turn 3 alone (2.4 to 3.6) removes turn 3 without
                     // touching turns 2 or 4.
-                    Interval item = new Interval((float)Mathf.Max(enumerator.Current.ActivateOnTurn, turnNumber) - 0.6f, (float)enumerator.Current.DeactivateAfterTurn + 0.6f);
-                    intervalSet2.Add(item);
+                    Interval inclusion = new Interval(Mathf.Max(enumerator.Current.ActivateOnTurn, turnNumber) - 0.6f, enumerator.Current.DeactivateAfterTurn + 0.6f);
+                    intervalSet.Add(inclusion);
                 }
             }
             using (IEnumerator<MissionDeployCondition> enumerator = (from m in zone.GetDeployConditions<MissionDeployCondition>()
@@ -206,9 +205,8 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
             {
                 while (enumerator.MoveNext())
                 {
-                    IntervalSet intervalSet3 = intervalSet;
-                    Interval exclusion = new Interval((float)Mathf.Max(enumerator.Current.ActivateOnTurn, turnNumber) - 0.6f, (float)enumerator.Current.DeactivateAfterTurn + 0.6f);
-                    intervalSet3.Subtract(exclusion);
+                    Interval exclusion = new Interval(Mathf.Max(enumerator.Current.ActivateOnTurn, turnNumber) - 0.6f, enumerator.Current.DeactivateAfterTurn + 0.6f);
+                    intervalSet.Subtract(exclusion);
                 }
             }
             return !intervalSet.IsEmpty;
@@ -326,14 +324,14 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
                 {
                     // Counts every actor of the faction on the map whose tags overlap the cap, so
                     // living and previously spawned units both count toward it.
-                    int num = Enumerable.Count<TacticalActorBase>(tacActors, (TacticalActorBase a) => {
+                    int matchingActors = Enumerable.Count<TacticalActorBase>(tacActors, (TacticalActorBase a) => {
                         return Enumerable.Any<GameTagDef>(Enumerable.Intersect<GameTagDef>(a.GameTags, cap.ActorTags));
                     });
-                    if (num >= cap.Cap)
+                    if (matchingActors >= cap.Cap)
                     {
                         eligibleActors.RemoveAt(i);
                         i--;
-                        Debug.LogError(string.Format("Active actors deployment cap hit, will not spawn actor: {0}. Matched count: {1}; Faction: {2}", eligibleActor, num, this.TacticalFaction));
+                        Debug.LogError(string.Format("Active actors deployment cap hit, will not spawn actor: {0}. Matched count: {1}; Faction: {2}", eligibleActor, matchingActors, this.TacticalFaction));
                         break;
                     }
                 }
@@ -342,37 +340,37 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
 
         private ActorDeployData GenerateNextActorToDeploy(List<ActorDeployData> ignoreActors, bool isReinforcement)
         {
-            List<ActorDeployData> list = Enumerable.ToList<ActorDeployData>(this.GetEligibleActorDeployments());
+            List<ActorDeployData> candidates = Enumerable.ToList<ActorDeployData>(this.GetEligibleActorDeployments());
             // Actors that already failed this turn are excluded so the loop does not pick them
             // again and spin.
             if (ignoreActors != null)
             {
-                Global.Filter<ActorDeployData>(list, (ActorDeployData a) => {
+                Global.Filter<ActorDeployData>(candidates, (ActorDeployData a) => {
                     return !ignoreActors.Contains(a);
                 });
             }
-            this.ApplyDeploymentCapFilter(list);
+            this.ApplyDeploymentCapFilter(candidates);
             // Priority actors bypass the deployment limits filter entirely; this is why the
             // constructor removes priority actors that are neither unique nor limited, since
             // otherwise they could be picked without end.
-            if (Enumerable.Any<ActorDeployData>(list, (ActorDeployData a) => {
+            if (Enumerable.Any<ActorDeployData>(candidates, (ActorDeployData a) => {
                 return a.DeployWithPriority;
             }))
             {
-                Global.Filter<ActorDeployData>(list, (ActorDeployData a) => {
+                Global.Filter<ActorDeployData>(candidates, (ActorDeployData a) => {
                     return a.DeployWithPriority;
                 });
             }
             else
             {
-                this.ApplyDeploymentLimitsFilter(list, isReinforcement);
+                this.ApplyDeploymentLimitsFilter(candidates, isReinforcement);
             }
-            if (list.Count == 0)
+            if (candidates.Count == 0)
             {
                 return null;
             }
             // Null only when nothing is left; the caller treats that as the end of deployment.
-            return Global.WeightedRandomElement<ActorDeployData>(list, (ActorDeployData a) => {
+            return Global.WeightedRandomElement<ActorDeployData>(candidates, (ActorDeployData a) => {
                 return a.ChanceWeight;
             }, this.SharedData.Random);
         }
@@ -400,15 +398,15 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
 
         private Dictionary<TacticalDeployZone, List<Vector3>> TryGetAllowedZonePositionsByRules(List<TacticalDeployZone> zones, int turnNumber, bool reinforcements, bool logErrors = true)
         {
-            float num = reinforcements ? this.Rules.ReinforcementsEnemyClearanceRange : this.Rules.InitialEnemyClearanceRange;
-            Dictionary<TacticalDeployZone, List<Vector3>> dictionary = this.GetAllowedZonePositions(zones, num, reinforcements);
+            float enemyClearanceRange = reinforcements ? this.Rules.ReinforcementsEnemyClearanceRange : this.Rules.InitialEnemyClearanceRange;
+            Dictionary<TacticalDeployZone, List<Vector3>> zonePositions = this.GetAllowedZonePositions(zones, enemyClearanceRange, reinforcements);
             // For reinforcements, if every zone keeps fewer than 3 positions after clearance,
             // clearance is dropped to 0 so reinforcements can still appear near enemies.
-            if (reinforcements && Enumerable.All<KeyValuePair<TacticalDeployZone, List<Vector3>>>(dictionary, (KeyValuePair<TacticalDeployZone, List<Vector3>> p) => {
+            if (reinforcements && Enumerable.All<KeyValuePair<TacticalDeployZone, List<Vector3>>>(zonePositions, (KeyValuePair<TacticalDeployZone, List<Vector3>> p) => {
                 return p.Value.Count < 3;
             }))
             {
-                dictionary = this.GetAllowedZonePositions(zones, 0f, reinforcements);
+                zonePositions = this.GetAllowedZonePositions(zones, 0f, reinforcements);
                 if (logErrors && Enumerable.Any<TacticalDeployZone>(zones, (TacticalDeployZone z) => {
                     return z.IsReinforcementZone;
                 }))
@@ -419,25 +417,25 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
                         Enumerable.Count<TacticalDeployZone>(zones, (TacticalDeployZone z) => {
                             return z.IsReinforcementZone;
                         }),
-                        num,
+                        enemyClearanceRange,
                         turnNumber
                     }));
                 }
             }
             if (logErrors && Enumerable.Any<TacticalDeployZone>(zones, (TacticalDeployZone z) => {
                 return z.IsReinforcementZone == reinforcements;
-            }) && Enumerable.Count<KeyValuePair<TacticalDeployZone, List<Vector3>>>(dictionary, (KeyValuePair<TacticalDeployZone, List<Vector3>> p) => {
+            }) && Enumerable.Count<KeyValuePair<TacticalDeployZone, List<Vector3>>>(zonePositions, (KeyValuePair<TacticalDeployZone, List<Vector3>> p) => {
                 return Enumerable.Any<Vector3>(p.Value);
             }) == 0)
             {
-                Debug.LogError(string.Format("{0} had no possible spawning positions. Check your clearance range {1} on turn {2}. Nothing will be spawn!", this.TacticalFaction, num, turnNumber));
+                Debug.LogError(string.Format("{0} had no possible spawning positions. Check your clearance range {1} on turn {2}. Nothing will be spawn!", this.TacticalFaction, enemyClearanceRange, turnNumber));
             }
-            return dictionary;
+            return zonePositions;
         }
 
         private Dictionary<TacticalDeployZone, List<Vector3>> GetAllowedZonePositions(List<TacticalDeployZone> zones, float clearanceRange, bool reinforecementsZone)
         {
-            Dictionary<TacticalDeployZone, List<Vector3>> dictionary = new Dictionary<TacticalDeployZone, List<Vector3>>();
+            Dictionary<TacticalDeployZone, List<Vector3>> zonePositions = new Dictionary<TacticalDeployZone, List<Vector3>>();
             List<TacticalActorBase> enemies = Enumerable.ToList<TacticalActorBase>(Enumerable.Where<TacticalActorBase>(Enumerable.Where<TacticalActorBase>(this.TacMission.TacticalLevel.Map.GetTacActors<TacticalActorBase>(this.TacticalFaction, FactionRelation.Enemy), delegate (TacticalActorBase e)
             {
                 TacticalActor tacticalActor = e as TacticalActor;
@@ -478,10 +476,10 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
                             return false;
                         });
                     }
-                    dictionary.Add(zone, orderedSpawnPositions);
+                    zonePositions.Add(zone, orderedSpawnPositions);
                 }
             }
-            return dictionary;
+            return zonePositions;
         }
 
         public void DeployForTurn(int turnNumber)
@@ -489,21 +487,21 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Restart();
             // Turn 0 is the initial deployment; any other turn is treated as reinforcement.
-            bool flag = turnNumber != 0;
+            bool isReinforcement = turnNumber != 0;
             List<TacticalDeployZone> missionSpawnZones = this.GetMissionSpawnZones();
-            TacticalDeployZone tacticalDeployZone = null;
-            List<ActorDeployData> list = new List<ActorDeployData>();
-            Dictionary<TacticalDeployZone, List<Vector3>> zonePositions = this.TryGetAllowedZonePositionsByRules(missionSpawnZones, turnNumber, flag, true);
-            TacticalActorBase tacticalActorBase = null;
-            int num = 0;
+            TacticalDeployZone prevSpawnZone = null;
+            List<ActorDeployData> failedActors = new List<ActorDeployData>();
+            Dictionary<TacticalDeployZone, List<Vector3>> zonePositions = this.TryGetAllowedZonePositionsByRules(missionSpawnZones, turnNumber, isReinforcement, true);
+            TacticalActorBase squadLeader = null;
+            int squadMembersLeft = 0;
             // Squads form only on the initial turn, and only when the rules allow at least one
             // member and name squad tags.
-            bool flag2 = !flag && this.Rules.SquadMembersCount.Max > 0 && Enumerable.Any<ActorDeploymentTagDef>(this.Rules.SquadTags);
+            bool formSquads = !isReinforcement && this.Rules.SquadMembersCount.Max > 0 && Enumerable.Any<ActorDeploymentTagDef>(this.Rules.SquadTags);
             while (true)
             {
                 if (this._nextDeployment == null)
                 {
-                    this._nextDeployment = this.GenerateNextActorToDeploy(list, flag);
+                    this._nextDeployment = this.GenerateNextActorToDeploy(failedActors, isReinforcement);
                 }
                 if (this._nextDeployment == null)
                 {
@@ -514,12 +512,12 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
                     }
                     break;
                 }
-                List<TacticalDeployZone> list2 = Enumerable.ToList<TacticalDeployZone>(this.GetEligibleDeployZones(zonePositions.Keys, this._nextDeployment, turnNumber, false));
+                List<TacticalDeployZone> eligibleZones = Enumerable.ToList<TacticalDeployZone>(this.GetEligibleDeployZones(zonePositions.Keys, this._nextDeployment, turnNumber, false));
                 // No zone accepts the actor this turn, so it goes on the ignore list and selection
                 // continues with others.
-                if (list2.Count == 0)
+                if (eligibleZones.Count == 0)
                 {
-                    list.Add(this._nextDeployment);
+                    failedActors.Add(this._nextDeployment);
                     this._nextDeployment = null;
                 }
                 else
@@ -534,61 +532,61 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
                     // deployable set is expected to have both.
                     TacticalActorBaseDef actorDef = Enumerable.First(this._nextDeployment.ComponentSetDef.Components.OfType<TacticalActorBaseDef>());
                     TacticalPerceptionBaseDef perceptionDef = Enumerable.First(this._nextDeployment.ComponentSetDef.Components.OfType<TacticalPerceptionBaseDef>());
-                    bool squadMember = flag2 && Enumerable.Any<ActorDeploymentTagDef>(Enumerable.Intersect<ActorDeploymentTagDef>(this.Rules.SquadTags, this._nextDeployment.DeploymentTags));
+                    bool squadMember = formSquads && Enumerable.Any<ActorDeploymentTagDef>(Enumerable.Intersect<ActorDeploymentTagDef>(this.Rules.SquadTags, this._nextDeployment.DeploymentTags));
                     float alliesClearanceRange = squadMember ? this.Rules.AlliesClearanceRange : 0f;
-                    TacticalActorBase tacticalActorBase2 = null;
+                    TacticalActorBase spawnedActor = null;
                     // Members are placed near the current leader only if the leader's zone accepts
                     // this actor this turn; otherwise the normal placement below is used.
-                    if (squadMember && tacticalActorBase)
+                    if (squadMember && squadLeader)
                     {
-                        TacticalDeployZone tacticalDeployZone2 = (TacticalDeployZone)tacticalActorBase.Source;
-                        if (Enumerable.Any<TacticalDeployZone>(this.GetEligibleDeployZones(Global.AsEnumerable<TacticalDeployZone>(tacticalDeployZone2), this._nextDeployment, turnNumber, false)))
+                        TacticalDeployZone leaderZone = (TacticalDeployZone)squadLeader.Source;
+                        if (Enumerable.Any<TacticalDeployZone>(this.GetEligibleDeployZones(Global.AsEnumerable<TacticalDeployZone>(leaderZone), this._nextDeployment, turnNumber, false)))
                         {
-                            tacticalActorBase2 = this.TrySpawnActorNearLeader(turnNumber, tacticalActorBase, this._nextDeployment, this.Rules.SquadMembersRange, zonePositions, this.Rules.InitialLOSChecksTries, actorDef, this.Rules.DoInitialLOSChecks ? perceptionDef : null);
+                            spawnedActor = this.TrySpawnActorNearLeader(turnNumber, squadLeader, this._nextDeployment, this.Rules.SquadMembersRange, zonePositions, this.Rules.InitialLOSChecksTries, actorDef, this.Rules.DoInitialLOSChecks ? perceptionDef : null);
                         }
                     }
-                    if (tacticalActorBase2 == null && !flag)
+                    if (spawnedActor == null && !isReinforcement)
                     {
                         if (this.Rules.DoInitialLOSChecks && perceptionDef)
                         {
-                            tacticalActorBase2 = this.TrySpawnActorAccordingToRules(turnNumber, this._nextDeployment, tacticalDeployZone, list2, zonePositions, this.Rules.InitialLOSChecksTries, alliesClearanceRange, actorDef, perceptionDef);
+                            spawnedActor = this.TrySpawnActorAccordingToRules(turnNumber, this._nextDeployment, prevSpawnZone, eligibleZones, zonePositions, this.Rules.InitialLOSChecksTries, alliesClearanceRange, actorDef, perceptionDef);
                             // Second try without ally clearance, so squad spacing is given up
                             // before line-of-sight hiding is.
-                            if (tacticalActorBase2 == null && Utl.GreaterThan(alliesClearanceRange, 0f, 1E-05f))
+                            if (spawnedActor == null && Utl.GreaterThan(alliesClearanceRange, 0f, 1E-05f))
                             {
-                                tacticalActorBase2 = this.TrySpawnActorAccordingToRules(turnNumber, this._nextDeployment, tacticalDeployZone, list2, zonePositions, this.Rules.InitialLOSChecksTries, 0f, actorDef, perceptionDef);
+                                spawnedActor = this.TrySpawnActorAccordingToRules(turnNumber, this._nextDeployment, prevSpawnZone, eligibleZones, zonePositions, this.Rules.InitialLOSChecksTries, 0f, actorDef, perceptionDef);
                             }
                         }
                         // Runs only if the line-of-sight pass found nothing; it passes no
                         // perception def, so it places without sight checks while still filtering
                         // to building interiors for tagged actors.
-                        if (tacticalActorBase2 == null && this.Rules.ActorsInsideBuildings.Length != 0 && this.Rules.InsideBuildingsTries > 0)
+                        if (spawnedActor == null && this.Rules.ActorsInsideBuildings.Length != 0 && this.Rules.InsideBuildingsTries > 0)
                         {
-                            tacticalActorBase2 = this.TrySpawnActorAccordingToRules(turnNumber, this._nextDeployment, tacticalDeployZone, list2, zonePositions, this.Rules.InsideBuildingsTries, alliesClearanceRange, actorDef, null);
-                            if (tacticalActorBase2 == null && Utl.GreaterThan(alliesClearanceRange, 0f, 1E-05f))
+                            spawnedActor = this.TrySpawnActorAccordingToRules(turnNumber, this._nextDeployment, prevSpawnZone, eligibleZones, zonePositions, this.Rules.InsideBuildingsTries, alliesClearanceRange, actorDef, null);
+                            if (spawnedActor == null && Utl.GreaterThan(alliesClearanceRange, 0f, 1E-05f))
                             {
-                                tacticalActorBase2 = this.TrySpawnActorAccordingToRules(turnNumber, this._nextDeployment, tacticalDeployZone, list2, zonePositions, this.Rules.InitialLOSChecksTries, 0f, actorDef, perceptionDef);
+                                spawnedActor = this.TrySpawnActorAccordingToRules(turnNumber, this._nextDeployment, prevSpawnZone, eligibleZones, zonePositions, this.Rules.InitialLOSChecksTries, 0f, actorDef, perceptionDef);
                             }
-                            if (tacticalActorBase2 == null)
+                            if (spawnedActor == null)
                             {
                                 Debug.LogWarning(string.Format("{0} couldn't find any good place inside building to spawn {1}. Spawning anywhere I can.", this.TacticalFaction, this._nextDeployment.ComponentSetDef.name));
                             }
                         }
                     }
-                    if (tacticalActorBase2 == null)
+                    if (spawnedActor == null)
                     {
                         // Zones are shuffled, then the previous zone is swapped to the end so it
                         // is tried last, spreading consecutive spawns when
                         // AvoidSameDeployZoneTwiceInARow is set.
-                        Global.Shuffle<TacticalDeployZone>(list2, this.SharedData.Random);
-                        if (tacticalDeployZone)
+                        Global.Shuffle<TacticalDeployZone>(eligibleZones, this.SharedData.Random);
+                        if (prevSpawnZone)
                         {
-                            int num2 = list2.IndexOf(tacticalDeployZone);
-                            TacticalDeployZone value = Enumerable.Last<TacticalDeployZone>(list2);
-                            if (num2 != -1)
+                            int prevZoneIndex = eligibleZones.IndexOf(prevSpawnZone);
+                            TacticalDeployZone lastZone = Enumerable.Last<TacticalDeployZone>(eligibleZones);
+                            if (prevZoneIndex != -1)
                             {
-                                list2[list2.Count - 1] = tacticalDeployZone;
-                                list2[num2] = value;
+                                eligibleZones[eligibleZones.Count - 1] = prevSpawnZone;
+                                eligibleZones[prevZoneIndex] = lastZone;
                             }
                         }
                         // Fallback order: first a position away from squad allies, then any valid
@@ -596,29 +594,29 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
                         if (Utl.GreaterThan(alliesClearanceRange, 0f, 1E-05f))
                         {
                             IReadOnlyCollection<TacticalActor> squadAllies = Utl.GreaterThan(alliesClearanceRange, 0f, 1E-05f) ? Enumerable.ToList<TacticalActor>(this.GatherSquadAllies()) : new List<TacticalActor>();
-                            foreach (TacticalDeployZone tacticalDeployZone3 in list2)
+                            foreach (TacticalDeployZone zone in eligibleZones)
                             {
-                                IReadOnlyCollection<Vector3> validSpawnPosition = tacticalDeployZone3.GetValidSpawnPosition(this._nextDeployment.ComponentSetDef, this._nextDeployment.DeploymentTags, zonePositions[tacticalDeployZone3]);
+                                IReadOnlyCollection<Vector3> validSpawnPosition = zone.GetValidSpawnPosition(this._nextDeployment.ComponentSetDef, this._nextDeployment.DeploymentTags, zonePositions[zone]);
                                 validSpawnPosition = this.GatherPositionsAwayFromAllies(validSpawnPosition, squadAllies, alliesClearanceRange);
                                 if (Enumerable.Any<Vector3>(validSpawnPosition))
                                 {
-                                    tacticalActorBase2 = this.DoSpawnActor(turnNumber, this._nextDeployment, tacticalDeployZone3, Enumerable.First<Vector3>(validSpawnPosition));
+                                    spawnedActor = this.DoSpawnActor(turnNumber, this._nextDeployment, zone, Enumerable.First<Vector3>(validSpawnPosition));
                                     break;
                                 }
                             }
-                            if (tacticalActorBase2 == null)
+                            if (spawnedActor == null)
                             {
                                 Debug.LogWarning(string.Format("{0} couldn't find any good place away {1} from allies to spawn {2}. Spawning anywhere I can.", this.TacticalFaction, alliesClearanceRange, this._nextDeployment.ComponentSetDef.name));
                             }
                         }
-                        if (tacticalActorBase2 == null)
+                        if (spawnedActor == null)
                         {
-                            foreach (TacticalDeployZone tacticalDeployZone4 in list2)
+                            foreach (TacticalDeployZone zone in eligibleZones)
                             {
-                                IReadOnlyCollection<Vector3> validSpawnPosition2 = tacticalDeployZone4.GetValidSpawnPosition(this._nextDeployment.ComponentSetDef, this._nextDeployment.DeploymentTags, zonePositions[tacticalDeployZone4]);
-                                if (Enumerable.Any<Vector3>(validSpawnPosition2))
+                                IReadOnlyCollection<Vector3> validSpawnPosition = zone.GetValidSpawnPosition(this._nextDeployment.ComponentSetDef, this._nextDeployment.DeploymentTags, zonePositions[zone]);
+                                if (Enumerable.Any<Vector3>(validSpawnPosition))
                                 {
-                                    tacticalActorBase2 = this.DoSpawnActor(turnNumber, this._nextDeployment, tacticalDeployZone4, Enumerable.First<Vector3>(validSpawnPosition2));
+                                    spawnedActor = this.DoSpawnActor(turnNumber, this._nextDeployment, zone, Enumerable.First<Vector3>(validSpawnPosition));
                                     break;
                                 }
                             }
@@ -626,64 +624,64 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
                     }
                     // Failed actors are added to the ignore list whether or not a problem is
                     // reported, so the loop always moves on.
-                    if (tacticalActorBase2 == null)
+                    if (spawnedActor == null)
                     {
                         if (!this._nextDeployment.CanFailToSpawn)
                         {
-                            string text = string.Format("Faction {0} failed to spawn \"{1}\" at any zone; ", this.MissionFactionData.FactionDef, this._nextDeployment.ComponentSetDef);
+                            string report = string.Format("Faction {0} failed to spawn \"{1}\" at any zone; ", this.MissionFactionData.FactionDef, this._nextDeployment.ComponentSetDef);
                             if (Enumerable.Count<KeyValuePair<TacticalDeployZone, List<Vector3>>>(zonePositions, (KeyValuePair<TacticalDeployZone, List<Vector3>> p) => {
                                 return Enumerable.Any<Vector3>(p.Value);
                             }) == 0)
                             {
-                                text += "No possible positions to spawn => clearance range maybe to big; ";
+                                report += "No possible positions to spawn => clearance range maybe to big; ";
                             }
-                            text += string.Format("Allowed zones {0}; Allowed positions: {1}; ", zonePositions.Count, Enumerable.Count<KeyValuePair<TacticalDeployZone, List<Vector3>>>(zonePositions, (KeyValuePair<TacticalDeployZone, List<Vector3>> p) => {
+                            report += string.Format("Allowed zones {0}; Allowed positions: {1}; ", zonePositions.Count, Enumerable.Count<KeyValuePair<TacticalDeployZone, List<Vector3>>>(zonePositions, (KeyValuePair<TacticalDeployZone, List<Vector3>> p) => {
                                 return Enumerable.Any<Vector3>(p.Value);
                             }));
-                            text += string.Format("Eligable zones {0}; Eligable positions: {1}; ", list2.Count, Enumerable.Sum<TacticalDeployZone>(list2, (TacticalDeployZone z) => {
+                            report += string.Format("Eligable zones {0}; Eligable positions: {1}; ", eligibleZones.Count, Enumerable.Sum<TacticalDeployZone>(eligibleZones, (TacticalDeployZone z) => {
                                 return z.GetValidSpawnPosition(this._nextDeployment.ComponentSetDef, this._nextDeployment.DeploymentTags, zonePositions[z]).Count;
                             }));
-                            text += string.Format("Squad leader: {0}; ", tacticalActorBase);
-                            TacMission.ReportProblem(text, null);
+                            report += string.Format("Squad leader: {0}; ", squadLeader);
+                            TacMission.ReportProblem(report, null);
                         }
-                        list.Add(this._nextDeployment);
+                        failedActors.Add(this._nextDeployment);
                     }
                     else
                     {
                         // The cost is rounded to an integer on the actor, while the float cost is
                         // what was charged against the budget.
-                        tacticalActorBase2.DeploymentCost = Mathf.RoundToInt(this._nextDeployment.DeployCost);
+                        spawnedActor.DeploymentCost = Mathf.RoundToInt(this._nextDeployment.DeployCost);
                         if (this.Rules.AvoidSameDeployZoneTwiceInARow)
                         {
-                            tacticalDeployZone = (TacticalDeployZone)tacticalActorBase2.Source;
+                            prevSpawnZone = (TacticalDeployZone)spawnedActor.Source;
                         }
-                        if (flag2 && squadMember)
+                        if (formSquads && squadMember)
                         {
-                            if (tacticalActorBase == null)
+                            if (squadLeader == null)
                             {
-                                tacticalActorBase = tacticalActorBase2;
-                                // num counts members still to place: RandomValue minus one for the
+                                squadLeader = spawnedActor;
+                                // squadMembersLeft counts members still to place: RandomValue minus one for the
                                 // leader. When it reaches 0 the next squad-tagged spawn starts a
                                 // new squad.
-                                num = this.Rules.SquadMembersCount.RandomValue() - 1;
-                                this._initialSquads.Add(tacticalActorBase2, new List<TacticalActorBase>(num));
+                                squadMembersLeft = this.Rules.SquadMembersCount.RandomValue() - 1;
+                                this._initialSquads.Add(spawnedActor, new List<TacticalActorBase>(squadMembersLeft));
                                 Debug.Log(string.Format("Spawn squad leader {0} at {1}. Squad size: {2}. Squad range: {3}", new object[]
                                 {
-                                    tacticalActorBase2.name,
-                                    tacticalActorBase2.Pos,
-                                    num + 1,
+                                    spawnedActor.name,
+                                    spawnedActor.Pos,
+                                    squadMembersLeft + 1,
                                     this.Rules.SquadMembersRange
-                                }), tacticalActorBase2);
+                                }), spawnedActor);
                             }
                             else
                             {
-                                num--;
-                                this._initialSquads[tacticalActorBase].Add(tacticalActorBase2);
-                                Debug.Log(string.Format("Spawn squad member actor {0} at {1}.", tacticalActorBase2.name, tacticalActorBase2.Pos), tacticalActorBase2);
+                                squadMembersLeft--;
+                                this._initialSquads[squadLeader].Add(spawnedActor);
+                                Debug.Log(string.Format("Spawn squad member actor {0} at {1}.", spawnedActor.name, spawnedActor.Pos), spawnedActor);
                             }
-                            if (num <= 0)
+                            if (squadMembersLeft <= 0)
                             {
-                                tacticalActorBase = null;
+                                squadLeader = null;
                             }
                         }
                     }
@@ -693,11 +691,11 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
                 }
             }
             stopwatch.Stop();
-            string text2 = string.Format("Deployment at turn {0} for {1} took {2}s; Allowed zones {3}; Allowed positions: {4}; Pending next deployment: {5}", new object[]
+            string summary = string.Format("Deployment at turn {0} for {1} took {2}s; Allowed zones {3}; Allowed positions: {4}; Pending next deployment: {5}", new object[]
             {
                 turnNumber,
                 this.TacticalFaction,
-                (double)stopwatch.ElapsedMilliseconds / 1000.0,
+                stopwatch.ElapsedMilliseconds / 1000.0,
                 zonePositions.Count,
                 Enumerable.Count<KeyValuePair<TacticalDeployZone, List<Vector3>>>(zonePositions, (KeyValuePair<TacticalDeployZone, List<Vector3>> p) => {
                     return Enumerable.Any<Vector3>(p.Value);
@@ -706,41 +704,41 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
             });
             // Slow deployments are raised to errors: above 1 second on reinforcement turns and 7.5
             // seconds on the initial turn.
-            if ((flag && stopwatch.ElapsedMilliseconds < 1000L) || (!flag && stopwatch.ElapsedMilliseconds < 7500L))
+            if ((isReinforcement && stopwatch.ElapsedMilliseconds < 1000L) || (!isReinforcement && stopwatch.ElapsedMilliseconds < 7500L))
             {
-                Debug.Log(text2);
+                Debug.Log(summary);
                 return;
             }
-            Debug.LogError(text2);
+            Debug.LogError(summary);
         }
 
         private TacticalActorBase DoSpawnActor(int turnNumber, ActorDeployData deploymentData, TacticalDeployZone zone, Vector3 pos)
         {
             // Spawning faces along the zone's rotation; the effect, point accounting and tag merge
             // follow spawning in this order.
-            TacticalActorBase tacticalActorBase = TacticalDeployZone.SpawnActor(deploymentData.ComponentSetDef, deploymentData.InstanceData, this.TacticalFaction.TacticalFactionDef, this.MissionFactionData.ParticipantKind, pos, zone.transform.rotation, zone);
-            this.AdjustSpawned(tacticalActorBase, turnNumber);
+            TacticalActorBase spawnedActor = TacticalDeployZone.SpawnActor(deploymentData.ComponentSetDef, deploymentData.InstanceData, this.TacticalFaction.TacticalFactionDef, this.MissionFactionData.ParticipantKind, pos, zone.transform.rotation, zone);
+            this.AdjustSpawned(spawnedActor, turnNumber);
             this.ActorSpawned(deploymentData);
-            tacticalActorBase.GameTags.MergeRange(deploymentData.DeploymentTags, GameTagAddMode.ReplaceExistingExclusive);
-            return tacticalActorBase;
+            spawnedActor.GameTags.MergeRange(deploymentData.DeploymentTags, GameTagAddMode.ReplaceExistingExclusive);
+            return spawnedActor;
         }
 
         private TacticalActorBase TrySpawnActorNearLeader(int turnNumber, TacticalActorBase squadLeader, ActorDeployData deploymentData, float maxLeaderDistance, Dictionary<TacticalDeployZone, List<Vector3>> zonePositions, int tries, TacticalActorBaseDef actorDef, TacticalPerceptionBaseDef perceptionDef)
         {
-            TacticalDeployZone tacticalDeployZone = (TacticalDeployZone)squadLeader.Source;
-            IReadOnlyCollection<Vector3> readOnlyCollection = tacticalDeployZone.GetValidSpawnPosition(deploymentData.ComponentSetDef, deploymentData.DeploymentTags, zonePositions[tacticalDeployZone]);
+            TacticalDeployZone leaderZone = (TacticalDeployZone)squadLeader.Source;
+            IReadOnlyCollection<Vector3> spawnPositions = leaderZone.GetValidSpawnPosition(deploymentData.ComponentSetDef, deploymentData.DeploymentTags, zonePositions[leaderZone]);
             if (Enumerable.Any<ClassTagDef>(this.Rules.ActorsInsideBuildings, (ClassTagDef t) => {
                 return actorDef.GameTags.Contains(t);
             }))
             {
-                readOnlyCollection = Enumerable.ToList<Vector3>(Enumerable.Where<Vector3>(readOnlyCollection, new Func<Vector3, bool>(this.IsPositionInsideBuilding)));
+                spawnPositions = Enumerable.ToList<Vector3>(Enumerable.Where<Vector3>(spawnPositions, new Func<Vector3, bool>(this.IsPositionInsideBuilding)));
             }
             // Squared once to match sqrMagnitude below.
             maxLeaderDistance *= maxLeaderDistance;
-            List<Vector3> list = Enumerable.ToList<Vector3>(Enumerable.Where<Vector3>(readOnlyCollection, (Vector3 p) => {
+            List<Vector3> positionsNearLeader = Enumerable.ToList<Vector3>(Enumerable.Where<Vector3>(spawnPositions, (Vector3 p) => {
                 return (p - squadLeader.Pos).sqrMagnitude < maxLeaderDistance;
             }));
-            if (list.Count == 0)
+            if (positionsNearLeader.Count == 0)
             {
                 return null;
             }
@@ -748,25 +746,25 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
             // perception def the first pick is accepted.
             for (int i = 0; i < tries; i++)
             {
-                Vector3 randomElementReadOnly = UnityUtil.GetRandomElementReadOnly<Vector3>(list, this.SharedData.Random);
-                if (!perceptionDef || !this.SeenByEnemies(deploymentData.ComponentSetDef, this.Rules, randomElementReadOnly, actorDef, perceptionDef))
+                Vector3 candidatePos = UnityUtil.GetRandomElementReadOnly<Vector3>(positionsNearLeader, this.SharedData.Random);
+                if (!perceptionDef || !this.SeenByEnemies(deploymentData.ComponentSetDef, this.Rules, candidatePos, actorDef, perceptionDef))
                 {
-                    return this.DoSpawnActor(turnNumber, deploymentData, tacticalDeployZone, randomElementReadOnly);
+                    return this.DoSpawnActor(turnNumber, deploymentData, leaderZone, candidatePos);
                 }
             }
             // If every try was seen, a random position is still used, so a squad member always
             // spawns once a position in range exists.
-            Vector3 randomElementReadOnly2 = UnityUtil.GetRandomElementReadOnly<Vector3>(list, this.SharedData.Random);
+            Vector3 fallbackPos = UnityUtil.GetRandomElementReadOnly<Vector3>(positionsNearLeader, this.SharedData.Random);
             Debug.LogWarning(string.Format("{0} couldn't find good hidden place to spawn {1} after {2} tries, near {3} leader. Spawning anywhere I can. Chosen: {4} - {5}", new object[]
             {
                 this.TacticalFaction,
                 deploymentData.ComponentSetDef.name,
                 tries,
                 squadLeader.name,
-                tacticalDeployZone.name,
-                randomElementReadOnly2
+                leaderZone.name,
+                fallbackPos
             }));
-            return this.DoSpawnActor(turnNumber, deploymentData, tacticalDeployZone, randomElementReadOnly2);
+            return this.DoSpawnActor(turnNumber, deploymentData, leaderZone, fallbackPos);
         }
 
         private TacticalActorBase TrySpawnActorAccordingToRules(int turnNumber, ActorDeployData deploymentData, TacticalDeployZone prevSpawnZone, List<TacticalDeployZone> possibleZones, Dictionary<TacticalDeployZone, List<Vector3>> zonePositions, int tries, float alliesClearanceRange, TacticalActorBaseDef actorDef, TacticalPerceptionBaseDef perceptionDef)
@@ -780,63 +778,63 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
             {
                 squadAllies = Enumerable.ToList<TacticalActor>(this.GatherSquadAllies());
             }
-            List<KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>>> list = Enumerable.ToList<KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>>>(Enumerable.Where<KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>>>(Enumerable.Select<KeyValuePair<TacticalDeployZone, List<Vector3>>, KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>>>(Enumerable.Where<KeyValuePair<TacticalDeployZone, List<Vector3>>>(zonePositions, (KeyValuePair<TacticalDeployZone, List<Vector3>> p) => {
+            List<KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>>> zoneSpawnPositions = Enumerable.ToList<KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>>>(Enumerable.Where<KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>>>(Enumerable.Select<KeyValuePair<TacticalDeployZone, List<Vector3>>, KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>>>(Enumerable.Where<KeyValuePair<TacticalDeployZone, List<Vector3>>>(zonePositions, (KeyValuePair<TacticalDeployZone, List<Vector3>> p) => {
                 return possibleZones.Contains(p.Key);
             }), delegate (KeyValuePair<TacticalDeployZone, List<Vector3>> p)
             {
-                IReadOnlyCollection<Vector3> source = p.Key.GetValidSpawnPosition(deploymentData.ComponentSetDef, deploymentData.DeploymentTags, p.Value);
+                IReadOnlyCollection<Vector3> positions = p.Key.GetValidSpawnPosition(deploymentData.ComponentSetDef, deploymentData.DeploymentTags, p.Value);
                 if (Enumerable.Any<ClassTagDef>(this.Rules.ActorsInsideBuildings, (ClassTagDef t) => {
                     return actorDef.GameTags.Contains(t);
                 }))
                 {
-                    source = Enumerable.ToList<Vector3>(Enumerable.Where<Vector3>(source, new Func<Vector3, bool>(this.IsPositionInsideBuilding)));
+                    positions = Enumerable.ToList<Vector3>(Enumerable.Where<Vector3>(positions, new Func<Vector3, bool>(this.IsPositionInsideBuilding)));
                 }
                 if (Utl.GreaterThan(alliesClearanceRange, 0f, 1E-05f))
                 {
-                    source = this.GatherPositionsAwayFromAllies(source, squadAllies, alliesClearanceRange);
+                    positions = this.GatherPositionsAwayFromAllies(positions, squadAllies, alliesClearanceRange);
                 }
-                return new KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>>(p.Key, Enumerable.ToList<Vector3>(source));
+                return new KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>>(p.Key, Enumerable.ToList<Vector3>(positions));
             }), (KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>> p) => {
                 return p.Value.Count > 0;
             }));
-            if (list.Count == 0)
+            if (zoneSpawnPositions.Count == 0)
             {
                 return null;
             }
-            List<KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>>> preditFasteryCopy = list;
+            List<KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>>> zonesAvoidingPrev = zoneSpawnPositions;
             // For the first half of the tries, the previous zone is left out when another exists;
             // the second half and the final fallback may use any zone. With tries of 1, tries / 2
             // is 0, so the previous zone is never left out.
-            if (prevSpawnZone != null && list.Count >= 2)
+            if (prevSpawnZone != null && zoneSpawnPositions.Count >= 2)
             {
-                preditFasteryCopy = new List<KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>>>(Enumerable.Where<KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>>>(list, (KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>> p) => {
+                zonesAvoidingPrev = new List<KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>>>(Enumerable.Where<KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>>>(zoneSpawnPositions, (KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>> p) => {
                     return p.Key != prevSpawnZone;
                 }));
             }
             for (int i = 0; i < tries; i++)
             {
-                KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>> randomElement = UnityUtil.GetRandomElement<KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>>>((i < tries / 2) ? preditFasteryCopy : list, this.SharedData.Random);
-                TacticalDeployZone key = randomElement.Key;
-                Vector3 randomElementReadOnly = UnityUtil.GetRandomElementReadOnly<Vector3>(randomElement.Value, this.SharedData.Random);
-                if (!perceptionDef || !this.SeenByEnemies(deploymentData.ComponentSetDef, this.Rules, randomElementReadOnly, actorDef, perceptionDef))
+                KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>> entry = UnityUtil.GetRandomElement<KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>>>((i < tries / 2) ? zonesAvoidingPrev : zoneSpawnPositions, this.SharedData.Random);
+                TacticalDeployZone zone = entry.Key;
+                Vector3 spawnPos = UnityUtil.GetRandomElementReadOnly<Vector3>(entry.Value, this.SharedData.Random);
+                if (!perceptionDef || !this.SeenByEnemies(deploymentData.ComponentSetDef, this.Rules, spawnPos, actorDef, perceptionDef))
                 {
-                    return this.DoSpawnActor(turnNumber, deploymentData, key, randomElementReadOnly);
+                    return this.DoSpawnActor(turnNumber, deploymentData, zone, spawnPos);
                 }
             }
             // Like the leader variant, this spawns at a random position even after every try was
             // seen, returning null only when no zone has a position.
-            KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>> randomElement2 = UnityUtil.GetRandomElement<KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>>>(list, this.SharedData.Random);
-            TacticalDeployZone key2 = randomElement2.Key;
-            Vector3 randomElementReadOnly2 = UnityUtil.GetRandomElementReadOnly<Vector3>(randomElement2.Value, this.SharedData.Random);
+            KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>> fallbackEntry = UnityUtil.GetRandomElement<KeyValuePair<TacticalDeployZone, IReadOnlyCollection<Vector3>>>(zoneSpawnPositions, this.SharedData.Random);
+            TacticalDeployZone fallbackZone = fallbackEntry.Key;
+            Vector3 fallbackPos = UnityUtil.GetRandomElementReadOnly<Vector3>(fallbackEntry.Value, this.SharedData.Random);
             Debug.LogWarning(string.Format("{0} couldn't find good hidden place to spawn {1} after {2} tries. Spawning anywhere I can. Chosen: {3} - {4}", new object[]
             {
                 this.TacticalFaction,
                 deploymentData.ComponentSetDef.name,
                 tries,
-                key2.name,
-                randomElementReadOnly2
+                fallbackZone.name,
+                fallbackPos
             }));
-            return this.DoSpawnActor(turnNumber, deploymentData, key2, randomElementReadOnly2);
+            return this.DoSpawnActor(turnNumber, deploymentData, fallbackZone, fallbackPos);
         }
 
         private bool SeenByEnemies(ComponentSetDef actorSetDef, TacDeploymentRulesDef.ParticipantDeploymentRule rules, Vector3 position, TacticalActorBaseDef actorDef, TacticalPerceptionBaseDef perceptionDef)
@@ -853,12 +851,12 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
             {
                 return false;
             }
-            foreach (TacticalActorBase tacticalActorBase in Enumerable.Where<TacticalActorBase>(this.TacMission.TacticalLevel.Map.GetTacActors<TacticalActorBase>(this.TacticalFaction, FactionRelation.Enemy), (TacticalActorBase e) => {
+            foreach (TacticalActorBase enemy in Enumerable.Where<TacticalActorBase>(this.TacMission.TacticalLevel.Map.GetTacActors<TacticalActorBase>(this.TacticalFaction, FactionRelation.Enemy), (TacticalActorBase e) => {
                 return e.IsActive;
             }))
             {
                 // Enemies without perception cannot see and are skipped.
-                if (!(tacticalActorBase.TacticalPerceptionBase == null) && TacticalFactionVision.CheckVisibleLineBetweenActorsInTheory(tacticalActorBase, tacticalActorBase.Pos, actorSetDef, position, 1f))
+                if (!(enemy.TacticalPerceptionBase == null) && TacticalFactionVision.CheckVisibleLineBetweenActorsInTheory(enemy, enemy.Pos, actorSetDef, position, 1f))
                 {
                     return true;
                 }
@@ -892,20 +890,20 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
                 return positions;
             }
             alliesClearanceRange *= alliesClearanceRange;
-            foreach (Vector3 vector in positions)
+            foreach (Vector3 position in positions)
             {
-                bool flag = false;
-                foreach (TacticalActor tacticalActor in squadAllies)
+                bool nearAlly = false;
+                foreach (TacticalActor ally in squadAllies)
                 {
-                    if (Vector3.SqrMagnitude(tacticalActor.Pos - vector) < alliesClearanceRange)
+                    if (Vector3.SqrMagnitude(ally.Pos - position) < alliesClearanceRange)
                     {
-                        flag = true;
+                        nearAlly = true;
                         break;
                     }
                 }
-                if (!flag)
+                if (!nearAlly)
                 {
-                    this.__alliesAwayPositionsCache.Add(vector);
+                    this.__alliesAwayPositionsCache.Add(position);
                 }
             }
             return this.__alliesAwayPositionsCache.AsReadOnly();
@@ -967,18 +965,18 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
             Color color = Color.yellow;
             // Mirrors DeployForTurn's zone selection but without logging, and returns the number
             // of candidate positions drawn.
-            bool flag = turnNumber != 0;
+            bool reinforcements = turnNumber != 0;
             List<TacticalDeployZone> missionSpawnZones = this.GetMissionSpawnZones();
-            Dictionary<TacticalDeployZone, List<Vector3>> dictionary = this.TryGetAllowedZonePositionsByRules(missionSpawnZones, turnNumber, flag, false);
-            foreach (KeyValuePair<TacticalDeployZone, List<Vector3>> keyValuePair in dictionary)
+            Dictionary<TacticalDeployZone, List<Vector3>> zonePositions = this.TryGetAllowedZonePositionsByRules(missionSpawnZones, turnNumber, reinforcements, false);
+            foreach (KeyValuePair<TacticalDeployZone, List<Vector3>> keyValuePair in zonePositions)
             {
-                foreach (Vector3 vector in keyValuePair.Value)
+                foreach (Vector3 position in keyValuePair.Value)
                 {
-                    Debug.DrawLine(vector + Vector3.left * 0.25f, vector + Vector3.right * 0.25f, color, 5f);
-                    Debug.DrawLine(vector + Vector3.back * 0.25f, vector + Vector3.forward * 0.25f, color, 5f);
+                    Debug.DrawLine(position + Vector3.left * 0.25f, position + Vector3.right * 0.25f, color, 5f);
+                    Debug.DrawLine(position + Vector3.back * 0.25f, position + Vector3.forward * 0.25f, color, 5f);
                 }
             }
-            return Enumerable.Sum<KeyValuePair<TacticalDeployZone, List<Vector3>>>(dictionary, (KeyValuePair<TacticalDeployZone, List<Vector3>> p) => {
+            return Enumerable.Sum<KeyValuePair<TacticalDeployZone, List<Vector3>>>(zonePositions, (KeyValuePair<TacticalDeployZone, List<Vector3>> p) => {
                 return p.Value.Count;
             });
         }
@@ -993,15 +991,15 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
                 while (enumerator.MoveNext())
                 {
                     KeyValuePair<TacticalActorBase, List<TacticalActorBase>> keyValuePair = enumerator.Current;
-                    TacticalActorBase key = keyValuePair.Key;
-                    List<TacticalActorBase> value = keyValuePair.Value;
-                    Debug.DrawLine(key.Pos, key.Pos + Vector3.up * 3f, Color.green, 60f, false);
-                    using (List<TacticalActorBase>.Enumerator enumerator2 = value.GetEnumerator())
+                    TacticalActorBase leader = keyValuePair.Key;
+                    List<TacticalActorBase> members = keyValuePair.Value;
+                    Debug.DrawLine(leader.Pos, leader.Pos + Vector3.up * 3f, Color.green, 60f, false);
+                    using (List<TacticalActorBase>.Enumerator enumerator2 = members.GetEnumerator())
                     {
                         while (enumerator2.MoveNext())
                         {
-                            TacticalActorBase tacticalActorBase = enumerator2.Current;
-                            Debug.DrawLine(key.Pos, tacticalActorBase.Pos, new Color(1f, 0.6f, 0.14f, 0.65f), 60f, false);
+                            TacticalActorBase member = enumerator2.Current;
+                            Debug.DrawLine(leader.Pos, member.Pos, new Color(1f, 0.6f, 0.14f, 0.65f), 60f, false);
                         }
                     }
                 }
@@ -1021,7 +1019,7 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
             writer.WriteLine(prefix + "  NextDeployment: " + ((this._nextDeployment != null) ? this._nextDeployment.GetName() : "null"));
             // Booleans are written as 0 or 1 to keep the bracketed flags short.
             Func<bool, int> convert = new Func<bool, int>(Convert.ToInt32);
-            IEnumerable<string> arg = from ad in this._actorDeployData
+            IEnumerable<string> deployDataInfo = from ad in this._actorDeployData
                                       select string.Format("{0} [C{1:0},DC{2:0},U{3},P{4},I{5},R{6}]", new object[]
                                       {
                                           ad.GetName(),
@@ -1032,7 +1030,7 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
                                           convert(ad.CanBeInitialDeployment),
                                           convert(ad.CanBeReinforcement)
                                       });
-            IEnumerable<string> arg2 = from l in this._actorDeployLimit
+            IEnumerable<string> deployLimitInfo = from l in this._actorDeployLimit
                                        select string.Format("{0} {1} [{2},{3}]", new object[]
                                        {
                                            l.ActorTag?.name,
@@ -1040,13 +1038,13 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
                                            l.ActorLimit.Min,
                                            l.ActorLimit.Max
                                        });
-            IEnumerable<string> arg3 = (this.MissionFactionData.ActorModifierEffects != null)
+            IEnumerable<string> modifierEffectNames = (this.MissionFactionData.ActorModifierEffects != null)
                 ? (from ef in this.MissionFactionData.ActorModifierEffects
                    select (ef != null) ? ef.name : null)
                 : Enumerable.Empty<string>();
-            writer.WriteLine(prefix + "  ActorDeployData: " + string.Join(",", arg));
-            writer.WriteLine(prefix + "  ActorDeployLimit: " + string.Join(",", arg2));
-            writer.WriteLine(prefix + "  ActorModifierEffects: " + string.Join(",", arg3));
+            writer.WriteLine(prefix + "  ActorDeployData: " + string.Join(",", deployDataInfo));
+            writer.WriteLine(prefix + "  ActorDeployLimit: " + string.Join(",", deployLimitInfo));
+            writer.WriteLine(prefix + "  ActorModifierEffects: " + string.Join(",", modifierEffectNames));
             writer.WriteLine(prefix + "  ExperienceMultiplier: " + this.MissionFactionData.ExperienceMultiplier);
             if (this.TacticalFaction != null && this.TacticalFaction.Objectives.Count > 0)
             {
