@@ -70,89 +70,89 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 			{
 				return false;
 			}
-			string upperInvariant = tested.name.ToUpperInvariant();
+			string testedName = tested.name.ToUpperInvariant();
 			Material[] sharedMaterials = tested.sharedMaterials;
-			string[] array = new string[sharedMaterials.Length];
+			string[] materialNames = new string[sharedMaterials.Length];
 			for (int i = 0; i < sharedMaterials.Length; i++)
 			{
 				Material material = sharedMaterials[i];
 				if (material)
 				{
-					array[i] = material.name.ToUpperInvariant();
+					materialNames[i] = material.name.ToUpperInvariant();
 				}
 				else
 				{
 					// An empty entry keeps the array aligned with sharedMaterials and avoids a
 					// null in the Contains checks below.
-					array[i] = "";
+					materialNames[i] = "";
 					Debug.LogError(tested + " has some missing materials. Fix the materials array.", tested);
 				}
 			}
 			string meshName;
-			Vector3 vector;
-			float num8;
-			float num9;
-			ThicknessMatch thicknessAndMeshName = DestructionTemplateMatching.GetThicknessAndMeshName(tested, out meshName, out vector, out num8, out num9, isHulk);
+			Vector3 sz;
+			float minEdge;
+			float maxEdge;
+			ThicknessMatch thickness = DestructionTemplateMatching.GetThicknessAndMeshName(tested, out meshName, out sz, out minEdge, out maxEdge, isHulk);
 			meshName = meshName.ToUpperInvariant();
-			int num3 = 0;
+			int bestScore = 0;
 			foreach (Breakable breakable in DestructablesManager.Instance.BreakableTemplates)
 			{
-				DestructionTemplateMatching component = breakable.GetComponent<DestructionTemplateMatching>();
-				if (component)
+				DestructionTemplateMatching templateMatching = breakable.GetComponent<DestructionTemplateMatching>();
+				if (templateMatching)
 				{
-					int num4 = 0;
-					int num5 = 0;
-					if (component.Material != MaterialMatch.Ignored)
+					int tokenHits = 0;
+					int thicknessScore = 0;
+					if (templateMatching.Material != MaterialMatch.Ignored)
 					{
-						foreach (string text in DestructionTemplateMatching.MaterialTokens[component.Material])
+						foreach (string token in DestructionTemplateMatching.MaterialTokens[templateMatching.Material])
 						{
-							string text2 = text;
+							string bareToken = token;
 							// A token starting with '!' is negative: each hit subtracts one
 							// instead of adding one.
-							int num = 1;
-							if (text[0] == '!')
+							int tokenWeight = 1;
+							if (token[0] == '!')
 							{
-								text2 = text.TrimStart(new char[]
+								bareToken = token.TrimStart(new char[]
 								{
 									'!'
 								});
-								num = -1;
+								tokenWeight = -1;
 							}
 							// One token can score several times: once for the object name, once
 							// for the mesh name and once per material name.
-							if (upperInvariant.Contains(text2))
+							if (testedName.Contains(bareToken))
 							{
-								num4 += num;
+								tokenHits += tokenWeight;
 							}
-							if (meshName.Contains(text2))
+							if (meshName.Contains(bareToken))
 							{
-								num4 += num;
+								tokenHits += tokenWeight;
 							}
-							foreach (string substring in array)
+							foreach (string materialName in materialNames)
 							{
-								if (substring.Contains(text2))
+								if (materialName.Contains(bareToken))
 								{
-									num4 += num;
+									tokenHits += tokenWeight;
 								}
 							}
 						}
 					}
 					// Thickness only adds a point when the template asks for a specific thickness.
-					if (component.Thickness != ThicknessMatch.Ignored)
+					if (templateMatching.Thickness != ThicknessMatch.Ignored)
 					{
-						num5 += ((thicknessAndMeshName == component.Thickness) ? 1 : 0);
+						thicknessScore += ((thickness == templateMatching.Thickness) ? 1 : 0);
 					}
-					int num6 = num4 * 2 + num5;
+					int score = tokenHits * 2 + thicknessScore;
 					// Strictly greater, so ties keep the earlier template and a score of zero or
 					// less never matches.
-					if (num6 > num3)
+					if (score > bestScore)
 					{
 						matchingTemplate = breakable.gameObject;
-						num3 = num6;
+						bestScore = score;
 					}
 				}
 			}
-			return num3 > 0;
+			return bestScore > 0;
 		}
 
 		public static void CheckComponents(LODGroup lg, out bool hasDestructable, out bool hasTacObj, out bool hasValidTacObj, out bool hasBreakable, out bool hasValidBreakable)
@@ -168,17 +168,17 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 		private static void CheckComponentsInObject(Component c, out bool hasDestructable, out bool hasTacObj, out bool hasValidTacObj, out bool hasBreakable, out bool hasValidBreakable)
 		{
 			hasDestructable = c.gameObject.GetComponent<Destructable>();
-			TacObjectSetup component = c.gameObject.GetComponent<TacObjectSetup>();
-			Breakable component2 = c.gameObject.GetComponent<Breakable>();
-			hasTacObj = component;
+			TacObjectSetup tacObjectSetup = c.gameObject.GetComponent<TacObjectSetup>();
+			Breakable breakable = c.gameObject.GetComponent<Breakable>();
+			hasTacObj = tacObjectSetup;
 			// A TacObjectSetup alone is valid. When a Breakable is also present, that Breakable
 			// must have a TacObjectDef.
-			hasValidTacObj = (component && (!component2 || component2.TacObjectDef));
-			hasBreakable = component2;
-			if (component2)
+			hasValidTacObj = (tacObjectSetup && (!breakable || breakable.TacObjectDef));
+			hasBreakable = breakable;
+			if (breakable)
 			{
 				// A Breakable counts as valid only when at least one override def is set.
-				hasValidBreakable = (component2.OverrideMaterialDef != null || component2.OverrideDamagableGameplayDef != null || component2.OverrideFlammableGameplayDef != null);
+				hasValidBreakable = (breakable.OverrideMaterialDef != null || breakable.OverrideDamagableGameplayDef != null || breakable.OverrideFlammableGameplayDef != null);
 				return;
 			}
 			hasValidBreakable = false;
@@ -197,18 +197,18 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 			}
 			if (!keepBreakable)
 			{
-				Breakable[] components2 = go.GetComponents<Breakable>();
-				for (int i = 0; i < components2.Length; i++)
+				Breakable[] breakables = go.GetComponents<Breakable>();
+				for (int i = 0; i < breakables.Length; i++)
 				{
-					UnityEngine.Object.DestroyImmediate(components2[i]);
+					UnityEngine.Object.DestroyImmediate(breakables[i]);
 				}
 			}
 			if (!keepTags)
 			{
-				GameTagComponent[] components3 = go.GetComponents<GameTagComponent>();
-				for (int i = 0; i < components3.Length; i++)
+				GameTagComponent[] tagComponents = go.GetComponents<GameTagComponent>();
+				for (int i = 0; i < tagComponents.Length; i++)
 				{
-					UnityEngine.Object.DestroyImmediate(components3[i]);
+					UnityEngine.Object.DestroyImmediate(tagComponents[i]);
 				}
 			}
 			foreach (Collider collider in go.GetComponentsInChildren<Collider>())
@@ -222,10 +222,10 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 		/// </summary>
 		public static void CopyTag(GameObject go, GameObject template)
 		{
-			GameTagComponent component = template.GetComponent<Breakable>().GetComponent<GameTagComponent>();
-			if (component)
+			GameTagComponent tagComponent = template.GetComponent<Breakable>().GetComponent<GameTagComponent>();
+			if (tagComponent)
 			{
-				go.AddComponent<GameTagComponent>().Tags = component.Tags;
+				go.AddComponent<GameTagComponent>().Tags = tagComponent.Tags;
 				return;
 			}
 			Debug.LogWarning("Breakable: EMT " + template + " has no GameTagComponent.", go);
@@ -250,14 +250,14 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 			{
 				breakable = go.AddComponent<Breakable>();
 			}
-			Breakable component = template.GetComponent<Breakable>();
-			if (component)
+			Breakable templateBreakable = template.GetComponent<Breakable>();
+			if (templateBreakable)
 			{
-				breakable.TacObjectDef = component.TacObjectDef;
-				breakable.OverrideMaterialDef = component.OverrideMaterialDef;
-				breakable.OverrideDamagableGameplayDef = component.OverrideDamagableGameplayDef;
-				breakable.OverrideFlammableGameplayDef = component.OverrideFlammableGameplayDef;
-				breakable.ExplodeEffectDef = component.ExplodeEffectDef;
+				breakable.TacObjectDef = templateBreakable.TacObjectDef;
+				breakable.OverrideMaterialDef = templateBreakable.OverrideMaterialDef;
+				breakable.OverrideDamagableGameplayDef = templateBreakable.OverrideDamagableGameplayDef;
+				breakable.OverrideFlammableGameplayDef = templateBreakable.OverrideFlammableGameplayDef;
+				breakable.ExplodeEffectDef = templateBreakable.ExplodeEffectDef;
 			}
 			else
 			{
@@ -305,39 +305,39 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 				if (renderer && renderer.gameObject)
 				{
 					Breakable.DisableFaders(renderer.gameObject);
-					Renderer[] componentsInChildren = renderer.GetComponentsInChildren<Renderer>();
-					for (int i = 0; i < componentsInChildren.Length; i++)
+					Renderer[] decorRenderers = renderer.GetComponentsInChildren<Renderer>();
+					for (int i = 0; i < decorRenderers.Length; i++)
 					{
-						componentsInChildren[i].enabled = false;
+						decorRenderers[i].enabled = false;
 					}
-					foreach (Renderer obj in componentsInChildren)
+					foreach (Renderer decorRenderer in decorRenderers)
 					{
-						UnityEngine.Object.Destroy(obj);
+						UnityEngine.Object.Destroy(decorRenderer);
 					}
 					renderer.gameObject.SetActive(false);
 				}
 			}
 			this._nearbyDecors.Clear();
 			Breakable.DisableFaders(base.gameObject);
-			Renderer[] componentsInChildren2 = base.GetComponentsInChildren<Renderer>();
+			Renderer[] renderers = base.GetComponentsInChildren<Renderer>();
 			// More than one renderer means child renderers exist besides this object's own, and
 			// only the renderer on this transform is kept.
-			if (1 < componentsInChildren2.Length)
+			if (1 < renderers.Length)
 			{
 				Debug.LogWarning("Breakable " + base.name + " has non-decoration child renderers.", this);
-				foreach (Renderer renderer2 in componentsInChildren2)
+				foreach (Renderer childRenderer in renderers)
 				{
-					if (renderer2.transform != base.transform)
+					if (childRenderer.transform != base.transform)
 					{
-						UnityEngine.Object.Destroy(renderer2);
+						UnityEngine.Object.Destroy(childRenderer);
 					}
 				}
 			}
 			this.DisableColliders();
-			NavMeshLink component = base.GetComponent<NavMeshLink>();
-			if (component != null)
+			NavMeshLink navMeshLink = base.GetComponent<NavMeshLink>();
+			if (navMeshLink != null)
 			{
-				component.enabled = false;
+				navMeshLink.enabled = false;
 			}
 			base.enabled = false;
 		}
@@ -401,25 +401,25 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 			if (this.OptionalReplacementPrefab)
 			{
 				this.DisableRenderers();
-				GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.OptionalReplacementPrefab);
-				gameObject.name = "__DMG__" + base.gameObject.name;
-				gameObject.transform.parent = base.gameObject.transform.parent;
-				gameObject.transform.position = base.gameObject.transform.position;
-				gameObject.transform.rotation = base.gameObject.transform.rotation;
+				GameObject replacement = UnityEngine.Object.Instantiate<GameObject>(this.OptionalReplacementPrefab);
+				replacement.name = "__DMG__" + base.gameObject.name;
+				replacement.transform.parent = base.gameObject.transform.parent;
+				replacement.transform.position = base.gameObject.transform.position;
+				replacement.transform.rotation = base.gameObject.transform.rotation;
 			}
 			else if (turnIsPlaying)
 			{
 				// Debris uses mesh renderers on this object. When there are none, the renderers
 				// under an LODGroup are used instead.
-				MeshRenderer[] array = base.GetComponents<MeshRenderer>();
-				if (array.Length != 0)
+				MeshRenderer[] meshRenderers = base.GetComponents<MeshRenderer>();
+				if (meshRenderers.Length != 0)
 				{
-					DebrisChunks.RegisterForDestruction(array, position, magnitude);
+					DebrisChunks.RegisterForDestruction(meshRenderers, position, magnitude);
 				}
 				else if (base.GetComponent<LODGroup>())
 				{
-					array = base.GetComponentsInChildren<MeshRenderer>();
-					DebrisChunks.RegisterForDestruction(array, position, magnitude);
+					meshRenderers = base.GetComponentsInChildren<MeshRenderer>();
+					DebrisChunks.RegisterForDestruction(meshRenderers, position, magnitude);
 				}
 				else
 				{
@@ -433,15 +433,15 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 					}
 					else
 					{
-						List<Transform> list = new List<Transform>();
+						List<Transform> effectTransforms = new List<Transform>();
 						foreach (GameObject original in materialDef._Effects)
 						{
-							GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(original);
-							gameObject2.transform.position = center;
-							DebrisChunks.MakeChild(gameObject2.transform);
-							list.Add(gameObject2.transform);
+							GameObject effect = UnityEngine.Object.Instantiate<GameObject>(original);
+							effect.transform.position = center;
+							DebrisChunks.MakeChild(effect.transform);
+							effectTransforms.Add(effect.transform);
 						}
-						DebrisChunks.RegisterTrash(list.ToArray(), 5f, 10f);
+						DebrisChunks.RegisterTrash(effectTransforms.ToArray(), 5f, 10f);
 					}
 				}
 			}
@@ -460,9 +460,9 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 				}
 				if (materialDef.DebrisSound.IsValid())
 				{
-					GameObject gameObject3 = UnityEngine.Object.Instantiate<GameObject>(materialDef.AudioTemplate);
-					gameObject3.transform.position = center;
-					gameObject3.GetComponent<AkSpatialAudioEmitter>().StartCoroutine(this.PlayAudio(materialDef, gameObject3));
+					GameObject audioObject = UnityEngine.Object.Instantiate<GameObject>(materialDef.AudioTemplate);
+					audioObject.transform.position = center;
+					audioObject.GetComponent<AkSpatialAudioEmitter>().StartCoroutine(this.PlayAudio(materialDef, audioObject));
 				}
 			}
 			// The structure change and map update run whether or not a turn is playing.
@@ -530,30 +530,30 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 		{
 			if (this._damageReceiver == null)
 			{
-				Transform transform = UnityUtil.FindOrCreateTransform(base.gameObject, "center");
+				Transform centreTransform = UnityUtil.FindOrCreateTransform(base.gameObject, "center");
 				DestructableDamageReceiver.DestroyHandler onImpact = delegate(Vector3 damageOrigin, Vector3 impactForce, CastHit impactHit, bool chainedExplosion)
 				{
 					this.Explode(damageOrigin, impactForce.magnitude, chainedExplosion);
 				};
-				Collider componentInChildren = base.GetComponentInChildren<Collider>();
-				if (componentInChildren)
+				Collider childCollider = base.GetComponentInChildren<Collider>();
+				if (childCollider)
 				{
-					transform.position = componentInChildren.bounds.center;
+					centreTransform.position = childCollider.bounds.center;
 				}
 				else
 				{
 					Debug.LogWarning("Breakable: There is a breakable with no colliders in it's children: " + this, this);
-					Renderer componentInChildren2 = base.GetComponentInChildren<Renderer>();
-					if (componentInChildren2)
+					Renderer childRenderer = base.GetComponentInChildren<Renderer>();
+					if (childRenderer)
 					{
-						transform.position = componentInChildren2.bounds.center;
+						centreTransform.position = childRenderer.bounds.center;
 					}
 					else
 					{
 						Debug.LogWarning("Breakable: There is a breakable with no renderer in it's children: " + this, this);
 					}
 				}
-				this._damageReceiver = new DestructableDamageReceiver(this, transform, onImpact);
+				this._damageReceiver = new DestructableDamageReceiver(this, centreTransform, onImpact);
 			}
 		}
 
@@ -590,10 +590,10 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 			foreach (MeshRenderer meshRenderer in rends)
 			{
 				Breakable breakable = meshRenderer.GetComponent<Breakable>();
-				GameObject obj;
-				if (!breakable && Breakable.MatchesTemplate(meshRenderer, out obj, true))
+				GameObject template;
+				if (!breakable && Breakable.MatchesTemplate(meshRenderer, out template, true))
 				{
-					Breakable.CopyComponents(meshRenderer.gameObject, obj);
+					Breakable.CopyComponents(meshRenderer.gameObject, template);
 					breakable = meshRenderer.GetComponent<Breakable>();
 				}
 				if (breakable)
