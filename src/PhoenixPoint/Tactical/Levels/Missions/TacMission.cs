@@ -99,32 +99,32 @@ namespace PhoenixPoint.Tactical.Levels.Missions
 		/// </summary>
 		private void SetParticipantKindsAndEffects()
 		{
-			TacticalFaction tacticalFaction = this.TacticalLevel.GetTacticalFaction(this.TacticalLevel.TacticalLevelControllerDef.EnvironmentFaction);
-			tacticalFaction.ParticipantKind = TacMissionParticipant.Environment;
-			foreach (TacticalFaction tacticalFaction2 in this.TacticalLevel.Factions)
+			TacticalFaction environmentFaction = this.TacticalLevel.GetTacticalFaction(this.TacticalLevel.TacticalLevelControllerDef.EnvironmentFaction);
+			environmentFaction.ParticipantKind = TacMissionParticipant.Environment;
+			foreach (TacticalFaction faction in this.TacticalLevel.Factions)
 			{
-				TacMissionFactionData tacMissionFactionData = this.TacMissionData.MissionParticipants.FirstOrDefault((TacMissionFactionData f) => f.FactionDef == tacticalFaction2.Faction.FactionDef);
+				TacMissionFactionData tacMissionFactionData = this.TacMissionData.MissionParticipants.FirstOrDefault((TacMissionFactionData f) => f.FactionDef == faction.Faction.FactionDef);
 				if (tacMissionFactionData != null)
 				{
-					tacticalFaction2.ParticipantKind = tacMissionFactionData.ParticipantKind;
-					tacticalFaction2.ExperienceMutliplier = tacMissionFactionData.ExperienceMultiplier;
+					faction.ParticipantKind = tacMissionFactionData.ParticipantKind;
+					faction.ExperienceMutliplier = tacMissionFactionData.ExperienceMultiplier;
 					// Only the level's environment faction may be the Environment participant, and
 					// it may be nothing else; a mismatch is logged but still applied.
-					if (tacticalFaction2 != tacticalFaction && tacticalFaction2.ParticipantKind == TacMissionParticipant.Environment)
+					if (faction != environmentFaction && faction.ParticipantKind == TacMissionParticipant.Environment)
 					{
-						Debug.LogError(string.Format("Environment participant should always be Environment faction, not {0}, {1}", tacticalFaction2, TacMissionDef.name), TacMissionDef);
+						Debug.LogError(string.Format("Environment participant should always be Environment faction, not {0}, {1}", faction, TacMissionDef.name), TacMissionDef);
 					}
-					if (tacticalFaction2 == tacticalFaction && tacticalFaction2.ParticipantKind != TacMissionParticipant.Environment)
+					if (faction == environmentFaction && faction.ParticipantKind != TacMissionParticipant.Environment)
 					{
-						Debug.LogError(string.Format("Environment faction should always be Environment participant, not {0}, {1}", tacticalFaction2.ParticipantKind, TacMissionDef.name), TacMissionDef);
+						Debug.LogError(string.Format("Environment faction should always be Environment participant, not {0}, {1}", faction.ParticipantKind, TacMissionDef.name), TacMissionDef);
 					}
 					if (tacMissionFactionData.ActorModifierEffects != null && tacMissionFactionData.ActorModifierEffects.Count != 0)
 					{
 						foreach (TacticalFactionEffectDef factionEffectDef in tacMissionFactionData.ActorModifierEffects.OfType<TacticalFactionEffectDef>())
 						{
-							if (!tacticalFaction2.HasFactionEffect((TacticalFactionEffect e) => e.TacticalFactionEffectDef == factionEffectDef))
+							if (!faction.HasFactionEffect((TacticalFactionEffect e) => e.TacticalFactionEffectDef == factionEffectDef))
 							{
-								TacticalFactionEffect.ApplyToFaction(tacticalFaction2.Repo, factionEffectDef, tacticalFaction2);
+								TacticalFactionEffect.ApplyToFaction(faction.Repo, factionEffectDef, faction);
 							}
 						}
 					}
@@ -163,19 +163,19 @@ namespace PhoenixPoint.Tactical.Levels.Missions
 			for (int i = 0; i < participantsRelations.Length; i++)
 			{
 				MutualParticipantsRelations relation = participantsRelations[i];
-				TacticalFaction tacticalFaction = this.TacticalLevel.Factions.FirstOrDefault((TacticalFaction f) => f.ParticipantKind == relation.FirstParticipant);
-				TacticalFaction tacticalFaction2 = this.TacticalLevel.Factions.FirstOrDefault((TacticalFaction f) => f.ParticipantKind == relation.SecondParticipant);
-				if (tacticalFaction == null)
+				TacticalFaction firstFaction = this.TacticalLevel.Factions.FirstOrDefault((TacticalFaction f) => f.ParticipantKind == relation.FirstParticipant);
+				TacticalFaction secondFaction = this.TacticalLevel.Factions.FirstOrDefault((TacticalFaction f) => f.ParticipantKind == relation.SecondParticipant);
+				if (firstFaction == null)
 				{
 					Debug.LogError(string.Format("No faction for relation participant {0}", relation.FirstParticipant));
 				}
-				else if (tacticalFaction2 == null)
+				else if (secondFaction == null)
 				{
 					Debug.LogError(string.Format("No faction for relation participant {0}", relation.SecondParticipant));
 				}
 				else
 				{
-					TacticalFaction.SetMutualRelation(tacticalFaction, tacticalFaction2, relation.MutualRelation);
+					TacticalFaction.SetMutualRelation(firstFaction, secondFaction, relation.MutualRelation);
 				}
 			}
 		}
@@ -206,9 +206,9 @@ namespace PhoenixPoint.Tactical.Levels.Missions
 
 		private void RunMissionActivators()
 		{
-			List<TacMissionDeploymentSetActivator> list = new List<TacMissionDeploymentSetActivator>();
-			List<TacMissionDeploymentSetActivator> list2 = new List<TacMissionDeploymentSetActivator>();
-			Action<Transform> action = delegate (Transform transform)
+			List<TacMissionDeploymentSetActivator> deploymentSets = new List<TacMissionDeploymentSetActivator>();
+			List<TacMissionDeploymentSetActivator> matchingSets = new List<TacMissionDeploymentSetActivator>();
+			Action<Transform> takeOutOfPlay = delegate (Transform transform)
 			{
 				foreach (TacticalActorBase tacticalActorBase in transform.GetComponentsInChildren<TacticalActorBase>())
 				{
@@ -225,56 +225,55 @@ namespace PhoenixPoint.Tactical.Levels.Missions
 				{
 					foreach (GameObject rootObject in sceneAt.GetRootGameObjects())
 					{
-						foreach (Transform transform2 in UnityUtil.GetTransformsInChildrenStable(rootObject))
+						foreach (Transform child in UnityUtil.GetTransformsInChildrenStable(rootObject))
 						{
-							Component component = transform2;
-							TacMissionObjectActivator component2 = component.GetComponent<TacMissionObjectActivator>();
-							TacMissionDeploymentSetActivator component3;
-							if (component2 != null)
+							TacMissionObjectActivator objectActivator = child.GetComponent<TacMissionObjectActivator>();
+							TacMissionDeploymentSetActivator setActivator;
+							if (objectActivator != null)
 							{
-								bool flag = component2.Missions.Contains(this.TacMissionData.MissionType);
-								if (!flag)
+								bool active = objectActivator.Missions.Contains(this.TacMissionData.MissionType);
+								if (!active)
 								{
 									// Actors leave play before their object is deactivated,
 									// matching the deployment set handling below.
-									action(component2.transform);
+									takeOutOfPlay(objectActivator.transform);
 								}
-								Debug.Log(string.Format("Applying activator {0} to {1}", component2.name, flag), component2);
-								component2.gameObject.SetActive(flag);
+								Debug.Log(string.Format("Applying activator {0} to {1}", objectActivator.name, active), objectActivator);
+								objectActivator.gameObject.SetActive(active);
 							}
-							component3 = component.GetComponent<TacMissionDeploymentSetActivator>();
-							if (component3 != null)
+							setActivator = child.GetComponent<TacMissionDeploymentSetActivator>();
+							if (setActivator != null)
 							{
-								list.Add(component3);
-								if (component3.Missions.Contains(this.TacMissionData.MissionType))
+								deploymentSets.Add(setActivator);
+								if (setActivator.Missions.Contains(this.TacMissionData.MissionType))
 								{
-									list2.Add(component3);
+									matchingSets.Add(setActivator);
 								}
 							}
 						}
 					}
 				}
 			}
-			if (list.Count > 0)
+			if (deploymentSets.Count > 0)
 			{
 				// With no activator matching the mission type, -1 is the marker that no deployment
 				// set is chosen; a random pick is then overwritten when a saved set id is present.
-				int num = (list2.Count > 0) ? (this.SharedData.Random.Next() % list2.Count) : -1;
+				int chosenIndex = (matchingSets.Count > 0) ? (this.SharedData.Random.Next() % matchingSets.Count) : -1;
 				if (this.DeploymentSetId.IsValid)
 				{
-					TacMissionDeploymentSetActivator tacMissionDeploymentSetActivator = SceneObjectIdsComponent.GetObjectById(this.DeploymentSetId, SceneManager.GetActiveScene(), true)?.GetComponent<TacMissionDeploymentSetActivator>();
-					if (tacMissionDeploymentSetActivator != null)
+					TacMissionDeploymentSetActivator savedSet = SceneObjectIdsComponent.GetObjectById(this.DeploymentSetId, SceneManager.GetActiveScene(), true)?.GetComponent<TacMissionDeploymentSetActivator>();
+					if (savedSet != null)
 					{
 						// A saved set restores the choice made before saving, so a reloaded game
 						// keeps the same deployment set instead of rolling a new one.
-						num = list2.IndexOf(tacMissionDeploymentSetActivator);
-						if (num == -1)
+						chosenIndex = matchingSets.IndexOf(savedSet);
+						if (chosenIndex == -1)
 						{
-							Debug.LogError("Loaded game with " + tacMissionDeploymentSetActivator.name + " deployment set, but it doesn't match the currently loaded mission type " + this.TacMissionData.MissionType.name, tacMissionDeploymentSetActivator);
-							// Falls back to the first matching set; if no set matches, list2 is
+							Debug.LogError("Loaded game with " + savedSet.name + " deployment set, but it doesn't match the currently loaded mission type " + this.TacMissionData.MissionType.name, savedSet);
+							// Falls back to the first matching set; if no set matches, matchingSets is
 							// empty and the index is not used because the selection below checks
 							// the count first.
-							num = 0;
+							chosenIndex = 0;
 						}
 					}
 					else
@@ -284,24 +283,24 @@ namespace PhoenixPoint.Tactical.Levels.Missions
 				}
 				// When nothing matches the mission, every deployment set activator below is
 				// switched off.
-				TacMissionDeploymentSetActivator tacMissionDeploymentSetActivator2 = (list2.Count > 0) ? list2[num] : null;
-				foreach (TacMissionDeploymentSetActivator tacMissionDeploymentSetActivator3 in list)
+				TacMissionDeploymentSetActivator chosenSet = (matchingSets.Count > 0) ? matchingSets[chosenIndex] : null;
+				foreach (TacMissionDeploymentSetActivator deploymentSet in deploymentSets)
 				{
-					bool flag2 = tacMissionDeploymentSetActivator3 == tacMissionDeploymentSetActivator2;
-					if (!flag2)
+					bool isChosen = deploymentSet == chosenSet;
+					if (!isChosen)
 					{
 						// Actors under a set being disabled are taken out of play first, so no
 						// in-play actor stays registered on an inactive object.
-						action(tacMissionDeploymentSetActivator3.transform);
+						takeOutOfPlay(deploymentSet.transform);
 					}
-					Debug.Log(string.Format("Applying deployment set activator {0} to {1}", tacMissionDeploymentSetActivator3.name, flag2), tacMissionDeploymentSetActivator3);
-					tacMissionDeploymentSetActivator3.gameObject.SetActive(flag2);
+					Debug.Log(string.Format("Applying deployment set activator {0} to {1}", deploymentSet.name, isChosen), deploymentSet);
+					deploymentSet.gameObject.SetActive(isChosen);
 				}
-				if (tacMissionDeploymentSetActivator2)
+				if (chosenSet)
 				{
 					// The chosen set's id is stored so a saved game reloads the same set; it is
 					// only updated when a set was actually chosen.
-					this.DeploymentSetId = SceneObjectIdsComponent.GetIdInScene(tacMissionDeploymentSetActivator2.gameObject, tacMissionDeploymentSetActivator2.gameObject.scene, false);
+					this.DeploymentSetId = SceneObjectIdsComponent.GetIdInScene(chosenSet.gameObject, chosenSet.gameObject.scene, false);
 					return;
 				}
 			}
@@ -453,13 +452,13 @@ namespace PhoenixPoint.Tactical.Levels.Missions
 		[ConsoleCommand(Command = "mission_details", Description = "displays mission details.")]
 		public static void MissionDetails(IConsole console)
 		{
-			TacticalLevelController component = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>();
-			if (component == null)
+			TacticalLevelController level = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>();
+			if (level == null)
 			{
 				return;
 			}
 			StringWriter stringWriter = new StringWriter();
-			component.TacMission.WriteDebugInfo(stringWriter, "");
+			level.TacMission.WriteDebugInfo(stringWriter, "");
 			console.WriteLine(stringWriter.ToString(), Array.Empty<object>());
 		}
 
