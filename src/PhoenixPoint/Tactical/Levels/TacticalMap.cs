@@ -48,13 +48,13 @@ namespace PhoenixPoint.Tactical.Levels
 
 			public override string ToString()
 			{
-				string text = $"[Done: {Done}";
+				string description = $"[Done: {Done}";
 				if (AreaBounds.HasValue)
 				{
-					text += $", Bounds: {AreaBounds.Value}";
+					description += $", Bounds: {AreaBounds.Value}";
 				}
-				text = text + ", RequestSource: " + RequestSource + "]";
-				return text;
+				description = description + ", RequestSource: " + RequestSource + "]";
+				return description;
 			}
 		}
 
@@ -156,10 +156,10 @@ namespace PhoenixPoint.Tactical.Levels
 			ActorLayers = UnityLayers.Characters.Mask;
 			FloorLayers = UnityLayers.FloorAllMask;
 			InitBounds();
-			TimeSource component = GetComponent<TimeSource>();
+			TimeSource timeSource = GetComponent<TimeSource>();
 			// The request loop runs on this object's TimeSource, so it follows that source's
 			// timing.
-			_mapUpdateCrt = component.Timing.Start(HandleMapUpdateRequests(component));
+			_mapUpdateCrt = timeSource.Timing.Start(HandleMapUpdateRequests(timeSource));
 			_tacActorTransforms = null;
 		}
 
@@ -198,27 +198,27 @@ namespace PhoenixPoint.Tactical.Levels
 					// marked done nor removed before their own pass has run.
 					List<MapUpdateRequest> currentRequests = new List<MapUpdateRequest>();
 					currentRequests.AddRange(_mapUpdateRequests);
-					Bounds? value = null;
+					Bounds? updateBounds = null;
 					// A single request without bounds forces a full-map rebuild. Otherwise the
 					// bounds of all requests are merged. For example, boxes spanning x 0..2 and x
 					// 5..6 become one box spanning x 0..6.
 					if (!currentRequests.Any((MapUpdateRequest r) => !r.AreaBounds.HasValue))
 					{
-						Bounds value2 = currentRequests[0].AreaBounds.Value;
+						Bounds mergedBounds = currentRequests[0].AreaBounds.Value;
 						for (int i = 1; i < currentRequests.Count; i++)
 						{
-							value2.Encapsulate(currentRequests[i].AreaBounds.Value);
+							mergedBounds.Encapsulate(currentRequests[i].AreaBounds.Value);
 						}
-						value = value2;
+						updateBounds = mergedBounds;
 					}
-					yield return ts.Timing.Call(UpdateMapCoroutine(value));
+					yield return ts.Timing.Call(UpdateMapCoroutine(updateBounds));
 					// Done is set only after the rebuild coroutine has finished, so
 					// WaitForMapUpdate callers resume only after the nav mesh, nav links, voxel
 					// matrix and handlers are all current.
-					foreach (MapUpdateRequest item in currentRequests)
+					foreach (MapUpdateRequest currentRequest in currentRequests)
 					{
-						item.Done = true;
-						_mapUpdateRequests.Remove(item);
+						currentRequest.Done = true;
+						_mapUpdateRequests.Remove(currentRequest);
 					}
 					this.OnMapUpdated?.Invoke();
 				}
@@ -261,14 +261,14 @@ namespace PhoenixPoint.Tactical.Levels
 		/// </summary>
 		private bool GetMapUpdateStatusAndForceMapUpdate()
 		{
-			bool flag = _mapUpdateRequests.Count > 0;
+			bool updatePending = _mapUpdateRequests.Count > 0;
 			if (!_updatingMap)
 			{
 				// The restart is skipped while a rebuild is running, because restarting then would
 				// abandon it partway.
 				_mapUpdateCrt?.Restart(NextUpdate.ThisFrame);
 			}
-			return flag;
+			return updatePending;
 		}
 
 		/// <summary>
@@ -297,12 +297,12 @@ namespace PhoenixPoint.Tactical.Levels
 			GetComponent<TacticalVoxelMatrix>().UpdateVoxelMatrix();
 			foreach (MapUpdateHandler mapUpdateHandler in _mapUpdateHandlers)
 			{
-				IEnumerator<NextUpdate> enumerator2 = mapUpdateHandler(bounds.Value);
+				IEnumerator<NextUpdate> handlerCrt = mapUpdateHandler(bounds.Value);
 				// A handler may return null when it has no work to do, and it is then skipped
 				// without yielding.
-				if (enumerator2 != null)
+				if (handlerCrt != null)
 				{
-					yield return Timing.Current.Call(enumerator2);
+					yield return Timing.Current.Call(handlerCrt);
 				}
 			}
 			// If the coroutine is stopped partway, this line is not reached. CleanupMap resets the
@@ -312,23 +312,23 @@ namespace PhoenixPoint.Tactical.Levels
 
 		public IEnumerable<T> GetTacActors<T>(TacticalFaction faction) where T : TacticalActorBase
 		{
-			foreach (T item in GetActors<T>())
+			foreach (T actor in GetActors<T>())
 			{
 				// A null faction means no filtering, and every actor of type T is returned.
-				if (faction == null || item.TacticalFaction == faction)
+				if (faction == null || actor.TacticalFaction == faction)
 				{
-					yield return item;
+					yield return actor;
 				}
 			}
 		}
 
 		public IEnumerable<T> GetTacActors<T>(TacticalFactionDef faction) where T : TacticalActorBase
 		{
-			foreach (T item in GetActors<T>())
+			foreach (T actor in GetActors<T>())
 			{
-				if (faction == null || item.TacticalFaction.TacticalFactionDef == faction)
+				if (faction == null || actor.TacticalFaction.TacticalFactionDef == faction)
 				{
-					yield return item;
+					yield return actor;
 				}
 			}
 		}
@@ -339,22 +339,22 @@ namespace PhoenixPoint.Tactical.Levels
 		/// </summary>
 		public IEnumerable<T> GetTacActors<T>(TacticalActorBase relatedActor, FactionRelation relation) where T : TacticalActorBase
 		{
-			foreach (T item in GetActors<T>())
+			foreach (T actor in GetActors<T>())
 			{
-				if ((relatedActor.RelationTo(item) & relation) != 0)
+				if ((relatedActor.RelationTo(actor) & relation) != 0)
 				{
-					yield return item;
+					yield return actor;
 				}
 			}
 		}
 
 		public IEnumerable<T> GetTacActors<T>(TacticalFaction relatedFaction, FactionRelation relation) where T : TacticalActorBase
 		{
-			foreach (T item in GetActors<T>())
+			foreach (T actor in GetActors<T>())
 			{
-				if ((relatedFaction.GetRelationTo(item.TacticalFaction) & relation) != 0)
+				if ((relatedFaction.GetRelationTo(actor.TacticalFaction) & relation) != 0)
 				{
-					yield return item;
+					yield return actor;
 				}
 			}
 		}
@@ -390,14 +390,14 @@ namespace PhoenixPoint.Tactical.Levels
 		public static Vector3 SnapToDirection(Vector3 direction, List<Vector3> snapDirections)
 		{
 			direction.Normalize();
-			float num = float.NegativeInfinity;
+			float bestDot = float.NegativeInfinity;
 			Vector3 result = direction;
 			foreach (Vector3 snapDirection in snapDirections)
 			{
-				float num2 = Vector3.Dot(direction, snapDirection);
-				if (!(num2 <= num))
+				float dot = Vector3.Dot(direction, snapDirection);
+				if (!(dot <= bestDot))
 				{
-					num = num2;
+					bestDot = dot;
 					result = snapDirection;
 				}
 			}
@@ -425,21 +425,21 @@ namespace PhoenixPoint.Tactical.Levels
 
 		public static IEnumerable<Vector3> GetPositionsInRange(Vector3 gridPos, float minRange, float maxRange)
 		{
-			IEnumerable<Vector3> enumerable = PointsOnXZGrid(new Rect
+			IEnumerable<Vector3> gridPoints = PointsOnXZGrid(new Rect
 			{
 				xMin = gridPos.x - maxRange,
 				xMax = gridPos.x + maxRange,
 				yMin = gridPos.z - maxRange,
 				yMax = gridPos.z + maxRange
 			}, gridPos.y);
-			foreach (Vector3 item in enumerable)
+			foreach (Vector3 point in gridPoints)
 			{
-				// Despite the variable's name, this is the plain distance rather than its square,
+				// This is the plain distance rather than its square,
 				// and it is compared against the ranges with a tolerance of 0.01.
-				float sqrMagnitude = (gridPos - item).magnitude;
-				if (Utl.GreaterThanOrEqualTo(sqrMagnitude, minRange, 0.01f) && Utl.LesserThanOrEqualTo(sqrMagnitude, maxRange, 0.01f))
+				float distance = (gridPos - point).magnitude;
+				if (Utl.GreaterThanOrEqualTo(distance, minRange, 0.01f) && Utl.LesserThanOrEqualTo(distance, maxRange, 0.01f))
 				{
-					yield return item;
+					yield return point;
 				}
 			}
 		}
@@ -479,17 +479,17 @@ namespace PhoenixPoint.Tactical.Levels
 		/// </summary>
 		public static float RoundToGridDown(float a)
 		{
-			float num = Mathf.Floor(a);
-			if (!(a - num >= 0.5f))
+			float cellFloor = Mathf.Floor(a);
+			if (!(a - cellFloor >= 0.5f))
 			{
-				return num - 0.5f;
+				return cellFloor - 0.5f;
 			}
-			return num + 0.5f;
+			return cellFloor + 0.5f;
 		}
 
 		public static IEnumerable<Vector3> PointsOnXZGrid(Rect rectXZ, float yPos, Base.Utils.ByRef<int> numberOfPoints = null)
 		{
-			Rect r = new Rect
+			Rect snapped = new Rect
 			{
 				xMin = RoundToGridUp(rectXZ.xMin),
 				yMin = RoundToGridUp(rectXZ.yMin),
@@ -498,12 +498,12 @@ namespace PhoenixPoint.Tactical.Levels
 			};
 			if (numberOfPoints != null)
 			{
-				Vector2 size = r.size;
+				Vector2 size = snapped.size;
 				// Counts cell centers per axis. For example, x from 0.5 to 3.5 has a size of about
 				// 3, which gives 4 columns.
 				numberOfPoints.Value = Mathf.FloorToInt(size.x + 1f) * Mathf.FloorToInt(size.y + 1f);
 			}
-			return PointsOnXZGridSnapped(r, yPos);
+			return PointsOnXZGridSnapped(snapped, yPos);
 		}
 
 		private static IEnumerable<Vector3> PointsOnXZGridSnapped(Rect snapped, float yPos)
@@ -534,15 +534,15 @@ namespace PhoenixPoint.Tactical.Levels
 
 		public Vector3 SnapXYZGranular(Vector3 pos, LayerMask floorLayers, int divisor = 1, float deltaUp = 0.5f)
 		{
-			Vector3 vector = SnapXYZ(pos, floorLayers, deltaUp);
+			Vector3 snapped = SnapXYZ(pos, floorLayers, deltaUp);
 			if (divisor <= 1)
 			{
-				return vector;
+				return snapped;
 			}
-			float num = 1f / (float)divisor;
-			float x = SnapToStepSize(pos.x, vector.x, num);
-			float z = SnapToStepSize(pos.z, vector.z, num);
-			return new Vector3(x, vector.y, z);
+			float stepSize = 1f / divisor;
+			float x = SnapToStepSize(pos.x, snapped.x, stepSize);
+			float z = SnapToStepSize(pos.z, snapped.z, stepSize);
+			return new Vector3(x, snapped.y, z);
 		}
 
 		/// <summary>
@@ -553,13 +553,13 @@ namespace PhoenixPoint.Tactical.Levels
 		/// </summary>
 		private static float SnapToStepSize(float f, float snappedF, float stepSize)
 		{
-			float num = Mathf.Sign(f);
+			float sign = Mathf.Sign(f);
 			snappedF = Mathf.Abs(snappedF);
 			snappedF = Mathf.Floor(snappedF);
 			f = Mathf.Abs(f);
-			float num2 = Mathf.Floor((f - Mathf.Floor(f)) / stepSize) * stepSize + stepSize / 2f;
-			float num3 = snappedF + (1f - stepSize / 2f);
-			return Mathf.Min(snappedF + num2, num3) * num;
+			float subCentre = Mathf.Floor((f - Mathf.Floor(f)) / stepSize) * stepSize + stepSize / 2f;
+			float lastSubCentre = snappedF + (1f - stepSize / 2f);
+			return Mathf.Min(snappedF + subCentre, lastSubCentre) * sign;
 		}
 
 		public static Func<CastResult, bool> IgnoreChildrenOf(params Transform[] parents)
@@ -569,10 +569,10 @@ namespace PhoenixPoint.Tactical.Levels
 
 		public static bool IgnoreNonVisibleActors(TacticalActorBase viewerActor, Collider c)
 		{
-			TacticalActorBase componentInParent = c.GetComponentInParent<TacticalActorBase>();
-			if (!(componentInParent == null))
+			TacticalActorBase actor = c.GetComponentInParent<TacticalActorBase>();
+			if (!(actor == null))
 			{
-				return viewerActor.TacticalFaction.Vision.IsRevealed(componentInParent);
+				return viewerActor.TacticalFaction.Vision.IsRevealed(actor);
 			}
 			return true;
 		}
@@ -593,16 +593,16 @@ namespace PhoenixPoint.Tactical.Levels
 
 		public List<CoverInfo> GetCoversAround(Vector3 pos, float actorHeight, bool existingOnly)
 		{
-			List<CoverInfo> list = new List<CoverInfo>();
+			List<CoverInfo> covers = new List<CoverInfo>();
 			foreach (Vector3 orthogonalGridDirection in OrthogonalGridDirections)
 			{
 				CoverInfo coverInfoInDirection = GetCoverInfoInDirection(pos, orthogonalGridDirection, actorHeight);
 				if (!existingOnly || coverInfoInDirection.CoverType != CoverType.None)
 				{
-					list.Add(coverInfoInDirection);
+					covers.Add(coverInfoInDirection);
 				}
 			}
-			return list;
+			return covers;
 		}
 
 		private bool ClipsWithCover(Vector3 center, Vector3 extents)
@@ -654,23 +654,23 @@ namespace PhoenixPoint.Tactical.Levels
 		{
 			float aABBThickness = AABBThickness;
 			float aABBProtrude = AABBProtrude;
-			float num = 1.2f;
-			float y = num / 2f - aABBThickness / 2f;
-			float y2 = num - aABBThickness / 2f;
-			Bounds[] array = new Bounds[6]
+			float probeHeight = 1.2f;
+			float lowY = probeHeight / 2f - aABBThickness / 2f;
+			float highY = probeHeight - aABBThickness / 2f;
+			Bounds[] probeBoxes = new Bounds[6]
 			{
-				new Bounds(new Vector3(0.5f, y, aABBThickness / 2f - 0.5f), new Vector3(aABBProtrude * 2f, aABBThickness, aABBThickness)),
-				new Bounds(new Vector3(0.5f, y, 0f), new Vector3(aABBProtrude * 2f, aABBThickness, aABBThickness)),
-				new Bounds(new Vector3(0.5f, y, (0f - aABBThickness) / 2f + 0.5f), new Vector3(aABBProtrude * 2f, aABBThickness, aABBThickness)),
-				new Bounds(new Vector3(0.5f, y2, aABBThickness / 2f - 0.5f), new Vector3(aABBProtrude * 2f, aABBThickness, aABBThickness)),
-				new Bounds(new Vector3(0.5f, y2, 0f), new Vector3(aABBProtrude * 2f, aABBThickness, aABBThickness)),
-				new Bounds(new Vector3(0.5f, y2, (0f - aABBThickness) / 2f + 0.5f), new Vector3(aABBProtrude * 2f, aABBThickness, aABBThickness))
+				new Bounds(new Vector3(0.5f, lowY, aABBThickness / 2f - 0.5f), new Vector3(aABBProtrude * 2f, aABBThickness, aABBThickness)),
+				new Bounds(new Vector3(0.5f, lowY, 0f), new Vector3(aABBProtrude * 2f, aABBThickness, aABBThickness)),
+				new Bounds(new Vector3(0.5f, lowY, (0f - aABBThickness) / 2f + 0.5f), new Vector3(aABBProtrude * 2f, aABBThickness, aABBThickness)),
+				new Bounds(new Vector3(0.5f, highY, aABBThickness / 2f - 0.5f), new Vector3(aABBProtrude * 2f, aABBThickness, aABBThickness)),
+				new Bounds(new Vector3(0.5f, highY, 0f), new Vector3(aABBProtrude * 2f, aABBThickness, aABBThickness)),
+				new Bounds(new Vector3(0.5f, highY, (0f - aABBThickness) / 2f + 0.5f), new Vector3(aABBProtrude * 2f, aABBThickness, aABBThickness))
 			};
 			RaycastHit hit = default(RaycastHit);
 			for (int i = 0; i < 3; i++)
 			{
-				Vector3 center = groundPos + OrientCenter(array[i].center, normalizedDir);
-				Vector3 extents = OrientExtents(array[i].extents, normalizedDir);
+				Vector3 center = groundPos + OrientCenter(probeBoxes[i].center, normalizedDir);
+				Vector3 extents = OrientExtents(probeBoxes[i].extents, normalizedDir);
 				if (!ClipsWithCover(center, extents))
 				{
 					return new CoverInfo
@@ -695,9 +695,9 @@ namespace PhoenixPoint.Tactical.Levels
 			};
 			for (int j = 3; j < 6; j++)
 			{
-				Vector3 center2 = groundPos + OrientCenter(array[j].center, normalizedDir);
-				Vector3 extents2 = OrientExtents(array[j].extents, normalizedDir);
-				if (!ClipsWithCover(center2, extents2))
+				Vector3 center = groundPos + OrientCenter(probeBoxes[j].center, normalizedDir);
+				Vector3 extents = OrientExtents(probeBoxes[j].extents, normalizedDir);
+				if (!ClipsWithCover(center, extents))
 				{
 					return result;
 				}
@@ -799,12 +799,12 @@ namespace PhoenixPoint.Tactical.Levels
 
 		private string DebugMapRequestsInfo()
 		{
-			string text = "";
+			string info = "";
 			foreach (MapUpdateRequest mapUpdateRequest in _mapUpdateRequests)
 			{
-				text = text + mapUpdateRequest + ", ";
+				info = info + mapUpdateRequest + ", ";
 			}
-			return text;
+			return info;
 		}
 
 		public override void WriteDebugInfo(TextWriter writer, string prefix)
