@@ -51,14 +51,14 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 			// PathRequest is only set for the duration of one call, so members that read it must
 			// not be used outside Process.
 			PathRequest = pathRequest;
-			int num = segment;
-			bool flag = Process(ref segment);
+			int startSegment = segment;
+			bool processed = Process(ref segment);
 			PathRequest = null;
-			if (flag != !(num == segment))
+			if (processed != !(startSegment == segment))
 			{
 				Debug.LogError("Inconsistent processor " + GetType().Name);
 			}
-			return flag;
+			return processed;
 		}
 
 		protected void RegisterProblem(BaseDef animationsDef, string hint = "")
@@ -89,9 +89,9 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 		/// </summary>
 		protected bool IsSprintStart(int segment)
 		{
-			int segment2 = segment - 1;
-			bool flag = Actor.TacticalNav.TacticalNavDef.StopStartRunOnJump && (PathRequest.IsClimbDownLowObjectLink(segment2) || PathRequest.IsClimbUpLowObjectLink(segment2) || PathRequest.IsJumpOverLowWall(segment2));
-			return (segment == 0 || PathRequest.IsClimbDownLink(segment2) || PathRequest.IsClimbUpLink(segment2)) | flag;
+			int prevSegment = segment - 1;
+			bool afterLowObstacle = Actor.TacticalNav.TacticalNavDef.StopStartRunOnJump && (PathRequest.IsClimbDownLowObjectLink(prevSegment) || PathRequest.IsClimbUpLowObjectLink(prevSegment) || PathRequest.IsJumpOverLowWall(prevSegment));
+			return (segment == 0 || PathRequest.IsClimbDownLink(prevSegment) || PathRequest.IsClimbUpLink(prevSegment)) | afterLowObstacle;
 		}
 
 		/// <summary>
@@ -108,10 +108,10 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 			{
 				return 0;
 			}
-			Vector3 normalized = (Path[segment + 1].Position - Path[segment].Position).normalized;
-			Vector3 normalized2 = (Path[segment + 2].Position - Path[segment + 1].Position).normalized;
+			Vector3 dirIn = (Path[segment + 1].Position - Path[segment].Position).normalized;
+			Vector3 dirOut = (Path[segment + 2].Position - Path[segment + 1].Position).normalized;
 			float angleBehind = 65f;
-			return PathProcessorUtils.RequiresTurn(normalized, normalized2, angleBehind);
+			return PathProcessorUtils.RequiresTurn(dirIn, dirOut, angleBehind);
 		}
 
 		/// <summary>
@@ -119,9 +119,9 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 		/// </summary>
 		protected bool IsSprintStop(int segment)
 		{
-			int segment2 = segment + 1;
-			bool flag = Actor.TacticalNav.TacticalNavDef.StopStartRunOnJump && (PathRequest.IsClimbDownLowObjectLink(segment2) || PathRequest.IsClimbUpLowObjectLink(segment2) || PathRequest.IsJumpOverLowWall(segment2));
-			return (segment == Path.Count - 2 || PathRequest.IsClimbDownLink(segment2) || PathRequest.IsClimbUpLink(segment2)) | flag;
+			int nextSegment = segment + 1;
+			bool beforeLowObstacle = Actor.TacticalNav.TacticalNavDef.StopStartRunOnJump && (PathRequest.IsClimbDownLowObjectLink(nextSegment) || PathRequest.IsClimbUpLowObjectLink(nextSegment) || PathRequest.IsJumpOverLowWall(nextSegment));
+			return (segment == Path.Count - 2 || PathRequest.IsClimbDownLink(nextSegment) || PathRequest.IsClimbUpLink(nextSegment)) | beforeLowObstacle;
 		}
 
 		protected bool IsSprintStopOrSkid(int segment, bool hasSkids, out int skid)
@@ -145,16 +145,16 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 		protected PathPointInfo FitRunStart(AnimInfo info, int segment, Vector3 initialFacing, AnimationClip clip, StopReason stopReason, SprintSegmentType segType, out Vector3 introducedPoint)
 		{
 			Vector3 position = Path[segment].Position;
-			Vector3 vector = Path[segment + 1].Position - position;
-			float magnitude = vector.magnitude;
+			Vector3 toNext = Path[segment + 1].Position - position;
+			float magnitude = toNext.magnitude;
 			if (magnitude <= 0.0001f)
 			{
 				introducedPoint = position;
 			}
 			else
 			{
-				float num = Mathf.Min(info.OffsetMagnitude, Mathf.Min(magnitude, 0.5f));
-				introducedPoint = position + vector / magnitude * num;
+				float offset = Mathf.Min(info.OffsetMagnitude, Mathf.Min(magnitude, 0.5f));
+				introducedPoint = position + toNext / magnitude * offset;
 			}
 			// NaN facing means no turn was chosen; take the previous leg or, on segment 0, the
 			// actor's forward.
@@ -171,16 +171,16 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 		/// </summary>
 		protected void GetRunStopCommonParams(AnimInfo info, Vector3 p0, Vector3 p1, out Vector3 introducedPoint, out Vector3 facing, out Vector3 normal, out float yAdjustment)
 		{
-			Vector3 vector = p1 - p0;
-			float magnitude = vector.magnitude;
+			Vector3 leg = p1 - p0;
+			float magnitude = leg.magnitude;
 			if (magnitude <= 0.0001f)
 			{
 				introducedPoint = p1;
 			}
 			else
 			{
-				float num = Mathf.Min(info.OffsetMagnitude, Mathf.Min(magnitude, 0.5f));
-				introducedPoint = p1 - vector / magnitude * num;
+				float offset = Mathf.Min(info.OffsetMagnitude, Mathf.Min(magnitude, 0.5f));
+				introducedPoint = p1 - leg / magnitude * offset;
 			}
 			normal = Vector3.zero;
 			yAdjustment = 0f;
@@ -261,7 +261,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 
 		public PathPointInfo[] GetSprintSegmentPoints(int segment, bool addCap = true, StopReason stopReason = StopReason.All, ClipSequence runAnims = null, SprintSegmentType segStart = SprintSegmentType.RunStart, SprintSegmentType segLoop = SprintSegmentType.RunLoop, SprintSegmentType segStop = SprintSegmentType.RunStop)
 		{
-			List<PathPointInfo> list = new List<PathPointInfo>();
+			List<PathPointInfo> segmentPoints = new List<PathPointInfo>();
 			runAnims = ((runAnims == null) ? _clips.Run : runAnims);
 			// Without offset handling or full clip info, emit one plain loop point with a copy of
 			// the null travel params.
@@ -269,7 +269,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 			{
 				PathPointInfo sprintLoopPoint = PathProcessorUtils.GetSprintLoopPoint(Path[segment].Position, segment, Actor, runAnims.Loop, stopReason, segLoop);
 				sprintLoopPoint.IntParams = (PathIntParam[])PathProcessorUtils.NullTravelParams.Clone();
-				list.Add(sprintLoopPoint);
+				segmentPoints.Add(sprintLoopPoint);
 			}
 			else if (addCap && segment == Path.Count - 1)
 			{
@@ -284,7 +284,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 						facingDir = faceDir;
 					}
 				}
-				list.Add(new PathPointInfo
+				segmentPoints.Add(new PathPointInfo
 				{
 					Position = Path[segment].Position,
 					IntParams = PathProcessorUtils.NullTravelParams,
@@ -294,30 +294,30 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 			}
 			else
 			{
-				AnimInfo animInfo;
-				AnimInfo info = (animInfo = default(AnimInfo));
-				bool flag = _clips.Skids.HasAllAnimations && _clips.Skids.GetAllInfosFromAnimator(Actor, out animInfo, out info);
+				AnimInfo skidLeftInfo;
+				AnimInfo skidRightInfo = (skidLeftInfo = default(AnimInfo));
+				bool hasSkids = _clips.Skids.HasAllAnimations && _clips.Skids.GetAllInfosFromAnimator(Actor, out skidLeftInfo, out skidRightInfo);
 				// With DontSteerBeforeSkid, loop points before a coming skid skip their first
 				// point.
-				bool num = Actor.TacticalNav.TacticalNavDef.DontSteerBeforeSkid && flag && IsSkidAtEnd(segment + 1) != 0;
-				if (IsSprintStart(segment) && IsSprintStopOrSkid(segment, flag, out var skid))
+				bool noSteerBeforeSkid = Actor.TacticalNav.TacticalNavDef.DontSteerBeforeSkid && hasSkids && IsSkidAtEnd(segment + 1) != 0;
+				if (IsSprintStart(segment) && IsSprintStopOrSkid(segment, hasSkids, out var skid))
 				{
 					Vector3 initialFacing = Utl.Vector3NaN;
-					PathPointInfo pathPointInfo = FitRunStart(start, segment, initialFacing, runAnims.Start, stopReason, segStart, out var introducedPoint);
-					PathPointInfo pathPointInfo2 = FitRunStopOrSkid(stop, animInfo, info, skid, introducedPoint, Path[segment + 1].Position, segment, runAnims.Stop, stopReason, segStop);
+					PathPointInfo startPoint = FitRunStart(start, segment, initialFacing, runAnims.Start, stopReason, segStart, out var introducedPoint);
+					PathPointInfo stopPoint = FitRunStopOrSkid(stop, skidLeftInfo, skidRightInfo, skid, introducedPoint, Path[segment + 1].Position, segment, runAnims.Stop, stopReason, segStop);
 					// Legs shorter than 1.5 units (2.25 squared) go straight from start to stop
 					// with no loop between.
 					if ((Path[segment + 1].Position - Path[segment].Position).sqrMagnitude < 2.25f)
 					{
-						list.Add(pathPointInfo);
-						list.Add(pathPointInfo2);
+						segmentPoints.Add(startPoint);
+						segmentPoints.Add(stopPoint);
 					}
 					else
 					{
-						PathPointInfo sprintLoopPoint2 = PathProcessorUtils.GetSprintLoopPoint(introducedPoint, segment, Actor, runAnims.Loop, stopReason, segLoop, !num);
-						list.Add(pathPointInfo);
-						list.Add(sprintLoopPoint2);
-						list.Add(pathPointInfo2);
+						PathPointInfo loopPoint = PathProcessorUtils.GetSprintLoopPoint(introducedPoint, segment, Actor, runAnims.Loop, stopReason, segLoop, !noSteerBeforeSkid);
+						segmentPoints.Add(startPoint);
+						segmentPoints.Add(loopPoint);
+						segmentPoints.Add(stopPoint);
 					}
 				}
 				else if (IsSprintStart(segment))
@@ -325,27 +325,27 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 					Vector3 newFacing = Utl.Vector3NaN;
 					if (PathRequest.NavigationSettings.AccountForInplaceTurns && PathProcessorUtils.ShouldTurnInPlaceBeforeSprint(Actor) && TryTurnInPlace(segment, out newFacing, out var points))
 					{
-						list.AddRange(points);
+						segmentPoints.AddRange(points);
 					}
-					PathPointInfo pathPointInfo3 = FitRunStart(start, segment, newFacing, runAnims.Start, stopReason, segStart, out var introducedPoint2);
-					list.Add(pathPointInfo3);
-					PathPointInfo sprintLoopPoint3 = PathProcessorUtils.GetSprintLoopPoint(introducedPoint2, segment, Actor, runAnims.Loop, stopReason, segLoop, !num);
-					list.Add(sprintLoopPoint3);
+					PathPointInfo startPoint = FitRunStart(start, segment, newFacing, runAnims.Start, stopReason, segStart, out var introducedPoint);
+					segmentPoints.Add(startPoint);
+					PathPointInfo loopPoint = PathProcessorUtils.GetSprintLoopPoint(introducedPoint, segment, Actor, runAnims.Loop, stopReason, segLoop, !noSteerBeforeSkid);
+					segmentPoints.Add(loopPoint);
 				}
-				else if (IsSprintStopOrSkid(segment, flag, out var skid2))
+				else if (IsSprintStopOrSkid(segment, hasSkids, out var skidAtEnd))
 				{
-					PathPointInfo sprintLoopPoint4 = PathProcessorUtils.GetSprintLoopPoint(Path[segment].Position, segment, Actor, runAnims.Loop, stopReason, segLoop);
-					list.Add(sprintLoopPoint4);
-					PathPointInfo pathPointInfo4 = FitRunStopOrSkid(stop, animInfo, info, skid2, Path[segment].Position, Path[segment + 1].Position, segment, runAnims.Stop, stopReason, segStop);
-					list.Add(pathPointInfo4);
+					PathPointInfo loopPoint = PathProcessorUtils.GetSprintLoopPoint(Path[segment].Position, segment, Actor, runAnims.Loop, stopReason, segLoop);
+					segmentPoints.Add(loopPoint);
+					PathPointInfo stopPoint = FitRunStopOrSkid(stop, skidLeftInfo, skidRightInfo, skidAtEnd, Path[segment].Position, Path[segment + 1].Position, segment, runAnims.Stop, stopReason, segStop);
+					segmentPoints.Add(stopPoint);
 				}
 				else
 				{
-					PathPointInfo sprintLoopPoint5 = PathProcessorUtils.GetSprintLoopPoint(Path[segment].Position, segment, Actor, runAnims.Loop, stopReason, segLoop, !num);
-					list.Add(sprintLoopPoint5);
+					PathPointInfo loopPoint = PathProcessorUtils.GetSprintLoopPoint(Path[segment].Position, segment, Actor, runAnims.Loop, stopReason, segLoop, !noSteerBeforeSkid);
+					segmentPoints.Add(loopPoint);
 				}
 			}
-			return list.ToArray();
+			return segmentPoints.ToArray();
 		}
 	}
 }
