@@ -54,41 +54,39 @@ namespace PhoenixPoint.Tactical.Levels.TacticalLevelLights
 			{
 				_revealedPositions[_plot.MapPlotDef.name] = new List<Vector3>();
 			}
-			DarkVolumeParcelPos[] array = FindObjectsOfType<DarkVolumeParcelPos>();
+			DarkVolumeParcelPos[] parcelPositions = FindObjectsOfType<DarkVolumeParcelPos>();
 			// Only a DarkVolume-type prefab is scaled and placed on the parcel; other types keep
 			// the prefab transform.
-			bool flag = DarkVolumePrefab.GetComponent<DarknessComponent>().DarknessObjectType == DarknessObjectType.DarkVolume;
-			DarkVolumeParcelPos[] array2 = array;
-			foreach (DarkVolumeParcelPos darkVolumeParcelPos in array2)
+			bool scaleToParcel = DarkVolumePrefab.GetComponent<DarknessComponent>().DarknessObjectType == DarknessObjectType.DarkVolume;
+			foreach (DarkVolumeParcelPos darkVolumeParcelPos in parcelPositions)
 			{
-				MapParcelPositionComponent component = darkVolumeParcelPos.gameObject.GetComponent<MapParcelPositionComponent>();
-				Vector3 position = component.ParcelPosition.Position;
-				Vector3 vector = new Vector3(position.x, position.y + _plot.MapPlotDef.DarkVolumesHeight / 2f, position.z);
+				MapParcelPositionComponent parcelComponent = darkVolumeParcelPos.gameObject.GetComponent<MapParcelPositionComponent>();
+				Vector3 position = parcelComponent.ParcelPosition.Position;
+				Vector3 volumeCentre = new Vector3(position.x, position.y + _plot.MapPlotDef.DarkVolumesHeight / 2f, position.z);
 				// The key is the centred position; it must equal the transform position recorded
 				// on reveal, or revealed volumes respawn after a load.
-				if (!_revealedPositions[_plot.MapPlotDef.name].Contains(vector))
+				if (!_revealedPositions[_plot.MapPlotDef.name].Contains(volumeCentre))
 				{
-					GameObject gameObject = UnityEngine.Object.Instantiate(DarkVolumePrefab);
-					if (flag)
+					GameObject volume = UnityEngine.Object.Instantiate(DarkVolumePrefab);
+					if (scaleToParcel)
 					{
-						Vector3 size = component.ParcelPosition.GetBounds().size;
-						Vector3 localScale = new Vector3(size.x, _plot.MapPlotDef.DarkVolumesHeight, size.z);
-						gameObject.transform.localScale = localScale;
-						gameObject.transform.position = vector;
+						Vector3 size = parcelComponent.ParcelPosition.GetBounds().size;
+						volume.transform.localScale = new Vector3(size.x, _plot.MapPlotDef.DarkVolumesHeight, size.z);
+						volume.transform.position = volumeCentre;
 					}
-					_volumes.Add(gameObject.GetComponent<Collider>());
+					_volumes.Add(volume.GetComponent<Collider>());
 				}
 			}
 			// Actors already in play get an initial reveal because their enter-play events have
 			// already fired.
-			if (array.Length != 0)
+			if (parcelPositions.Length != 0)
 			{
 				_tacLevel.ActorMovedInNewTileEvent += PlayerControlledActorMoved;
 				_tacLevel.ActorEnteredPlayEvent += OnActorEnteredPlay;
 				TacticalActorBase[] actors = _tacLevel.Map.GetActors<TacticalActorBase>().ToArray();
-				foreach (TacticalActorBase tacticalActorBase in actors)
+				foreach (TacticalActorBase actor in actors)
 				{
-					OnActorEnteredPlay(tacticalActorBase);
+					OnActorEnteredPlay(actor);
 				}
 			}
 		}
@@ -112,23 +110,23 @@ namespace PhoenixPoint.Tactical.Levels.TacticalLevelLights
 			Vector3 actorCastPos = actor.TacticalPerceptionBase.VisionPoint;
 			// Sorted farthest first.
 			_volumes.Sort((Collider l, Collider r) => (r.bounds.center - actorCastPos).sqrMagnitude.CompareTo((l.bounds.center - actorCastPos).sqrMagnitude));
-			int num = 0;
+			int volumeIndex = 0;
 			// The index advances only when nothing was removed, because RemoveAt shifts the next
 			// volume into the current slot.
-			while (num < _volumes.Count)
+			while (volumeIndex < _volumes.Count)
 			{
-				Collider collider = _volumes[num];
-				bool flag = collider.bounds.Contains(actorCastPos);
-				if (!flag)
+				Collider collider = _volumes[volumeIndex];
+				bool revealed = collider.bounds.Contains(actorCastPos);
+				if (!revealed)
 				{
 					// Aims at a point above the centre and stops just short (0.999) of the box
 					// surface, so the vision line is not blocked by the volume's own collider.
-					Vector3 normalized = (collider.bounds.center + new Vector3(0f, collider.bounds.extents.y * 0.5f, 0f) - actorCastPos).normalized;
-					collider.bounds.IntersectRay(new Ray(actorCastPos, normalized), out var distance);
-					Vector3 vector = actorCastPos + normalized * distance * 0.999f;
-					flag = TacticalFactionVision.CheckVisibleLine(actor, actorCastPos, vector);
+					Vector3 aimDir = (collider.bounds.center + new Vector3(0f, collider.bounds.extents.y * 0.5f, 0f) - actorCastPos).normalized;
+					collider.bounds.IntersectRay(new Ray(actorCastPos, aimDir), out var distance);
+					Vector3 aimPoint = actorCastPos + aimDir * distance * 0.999f;
+					revealed = TacticalFactionVision.CheckVisibleLine(actor, actorCastPos, aimPoint);
 				}
-				if (flag)
+				if (revealed)
 				{
 					// At initial reveal the volume is hidden at once; a reveal from movement
 					// disables the collider and fades it out.
@@ -141,12 +139,12 @@ namespace PhoenixPoint.Tactical.Levels.TacticalLevelLights
 						collider.enabled = false;
 						_tacLevel.Timing.Start(collider.gameObject.GetComponent<DarknessComponent>().FadeOutCrt());
 					}
-					_volumes.RemoveAt(num);
+					_volumes.RemoveAt(volumeIndex);
 					_revealedPositions[_plot.MapPlotDef.name].Add(collider.gameObject.transform.position);
 				}
 				else
 				{
-					num++;
+					volumeIndex++;
 				}
 			}
 		}
