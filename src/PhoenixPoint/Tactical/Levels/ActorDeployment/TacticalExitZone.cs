@@ -146,50 +146,50 @@ namespace PhoenixPoint.Tactical.Levels.ActorDeployment
 				Debug.LogError(base.name + " did not find any floor inside it!!! It is probably in the air! Call the Level design police!!!", this);
 			}
 			Vector3 point = castResult.Point;
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.TacticalExitZoneDef.ExitZoneBounds, this._visualsRoot);
-			gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
-			gameObject.transform.position = point;
+			GameObject boundsVisual = UnityEngine.Object.Instantiate<GameObject>(this.TacticalExitZoneDef.ExitZoneBounds, this._visualsRoot);
+			boundsVisual.transform.localScale = new Vector3(1f, 1f, 1f);
+			boundsVisual.transform.position = point;
 			// The offset is added after the world position is set, so it applies in the visuals
 			// root's local space.
-			gameObject.transform.localPosition += this.TacticalExitZoneDef.VisualsOffset;
-			GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(this.TacticalExitZoneDef.ExitZoneIcon, this._visualsRoot);
-			gameObject2.transform.position = point;
-			gameObject2.transform.localPosition += this.TacticalExitZoneDef.VisualsOffset;
+			boundsVisual.transform.localPosition += this.TacticalExitZoneDef.VisualsOffset;
+			GameObject icon = UnityEngine.Object.Instantiate<GameObject>(this.TacticalExitZoneDef.ExitZoneIcon, this._visualsRoot);
+			icon.transform.position = point;
+			icon.transform.localPosition += this.TacticalExitZoneDef.VisualsOffset;
 			// The icon is squashed along the longer axis so it keeps its proportions; for scale
 			// x=2, z=4 this gives (1, 1, 0.5).
-			Vector3 vector = new Vector3(1f, 1f, 1f);
+			Vector3 iconScale = new Vector3(1f, 1f, 1f);
 			if (base.transform.localScale.x < base.transform.localScale.z)
 			{
-				vector = new Vector3(1f, 1f, base.transform.localScale.x / base.transform.localScale.z);
+				iconScale = new Vector3(1f, 1f, base.transform.localScale.x / base.transform.localScale.z);
 			}
 			else
 			{
-				vector = new Vector3(base.transform.localScale.z / base.transform.localScale.x, 1f, 1f);
+				iconScale = new Vector3(base.transform.localScale.z / base.transform.localScale.x, 1f, 1f);
 			}
-			gameObject2.transform.localScale = vector;
+			icon.transform.localScale = iconScale;
 			// One edge marker at the middle of each side of the unit box: left, right, back,
 			// front.
-			Vector3[] array = new Vector3[]
+			Vector3[] edgeOffsets = new Vector3[]
 			{
 				new Vector3(-this.BoxCollider.size.x / 2f, 0f, 0f),
 				new Vector3(this.BoxCollider.size.x / 2f, 0f, 0f),
 				new Vector3(0f, 0f, -this.BoxCollider.size.z / 2f),
 				new Vector3(0f, 0f, this.BoxCollider.size.z / 2f)
 			};
-			Vector3 zero = Vector3.zero;
-			foreach (Vector3 vector2 in array)
+			Vector3 centre = Vector3.zero;
+			foreach (Vector3 edgeOffset in edgeOffsets)
 			{
-				GameObject gameObject3 = UnityEngine.Object.Instantiate<GameObject>(this.TacticalExitZoneDef.ExitZoneMarkers, this._visualsRoot);
-				gameObject3.transform.position = point;
-				gameObject3.transform.localPosition += this.TacticalExitZoneDef.VisualsOffset + vector2;
+				GameObject marker = UnityEngine.Object.Instantiate<GameObject>(this.TacticalExitZoneDef.ExitZoneMarkers, this._visualsRoot);
+				marker.transform.position = point;
+				marker.transform.localPosition += this.TacticalExitZoneDef.VisualsOffset + edgeOffset;
 				// Each marker faces the zone center.
-				Quaternion localRotation = Quaternion.LookRotation(zero - vector2);
-				gameObject3.transform.localRotation = localRotation;
-				Vector3 vector3 = localRotation * vector;
+				Quaternion localRotation = Quaternion.LookRotation(centre - edgeOffset);
+				marker.transform.localRotation = localRotation;
+				Vector3 markerScale = localRotation * iconScale;
 				// Rotating the scale vector can flip its signs, so absolute values keep the marker
 				// scale positive.
-				vector3 = new Vector3(Mathf.Abs(vector3.x), Mathf.Abs(vector3.y), Mathf.Abs(vector3.z));
-				gameObject3.transform.localScale = vector3;
+				markerScale = new Vector3(Mathf.Abs(markerScale.x), Mathf.Abs(markerScale.y), Mathf.Abs(markerScale.z));
+				marker.transform.localScale = markerScale;
 			}
 		}
 
