@@ -30,49 +30,49 @@ namespace PhoenixPoint.Tactical.Levels.Nav
 		{
 			if (Utl.IsZero(_plane.normal, 1E-05f))
 			{
-				Vector3 vector = NodeSize * 0.375f;
-				Vector3[] array = new Vector3[5]
+				Vector3 cornerOffset = NodeSize * 0.375f;
+				Vector3[] sampleOffsets = new Vector3[5]
 				{
 					Vector3.zero,
-					new Vector3(0f - vector.x, 0f, 0f - vector.z),
-					new Vector3(0f - vector.x, 0f, vector.z),
-					new Vector3(vector.x, 0f, 0f - vector.z),
-					new Vector3(vector.x, 0f, vector.z)
+					new Vector3(0f - cornerOffset.x, 0f, 0f - cornerOffset.z),
+					new Vector3(0f - cornerOffset.x, 0f, cornerOffset.z),
+					new Vector3(cornerOffset.x, 0f, 0f - cornerOffset.z),
+					new Vector3(cornerOffset.x, 0f, cornerOffset.z)
 				};
-				Matrix matrix = new Matrix(array.Length, 1);
-				Matrix matrix2 = new Matrix(array.Length, 3);
-				Matrix matrix3 = new Matrix(3, 1);
+				Matrix heights = new Matrix(sampleOffsets.Length, 1);
+				Matrix regressors = new Matrix(sampleOffsets.Length, 3);
+				Matrix coefficients = new Matrix(3, 1);
 				Base.Levels.Nav.NavAreas navAreas = new Base.Levels.Nav.NavAreas(_originalAreas.AreaMask);
 				float slope = TacticalMap.MaxSlopeForNavAreas(navAreas);
 				LayerMask mask = TacticalMap.LayersForNavAreas(navAreas) & (int)UnityLayers.FloorAllMask;
 				// Casts start this far above each sample: half node height times tan of the max
 				// slope.
-				float num = NodeSize.y / 2f * Mathf.Tan(Mathf.Deg2Rad * slope);
-				Vector3 vector2 = new Vector3(0f, num, 0f);
-				for (int i = 0; i < array.Length; i++)
+				float castHeight = NodeSize.y / 2f * Mathf.Tan(Mathf.Deg2Rad * slope);
+				Vector3 castOffset = new Vector3(0f, castHeight, 0f);
+				for (int i = 0; i < sampleOffsets.Length; i++)
 				{
-					Vector3 start = Center + array[i] + vector2;
+					Vector3 start = Center + sampleOffsets[i] + castOffset;
 					CastResult castResult = TacticalMap.CastFirstFloorAt(start, mask);
 					// Misses or hits too far below fall back to the centre height, keeping the fit
 					// near level.
-					Vector3 vector3 = ((!castResult.IsValid || castResult.Point.y < Center.y - num) ? new Vector3(start.x, Center.y, start.z) : castResult.Point);
-					matrix[i, 0] = vector3.y;
-					matrix2[i, 0] = 1f;
-					matrix2[i, 1] = vector3.x;
-					matrix2[i, 2] = vector3.z;
+					Vector3 sample = ((!castResult.IsValid || castResult.Point.y < Center.y - castHeight) ? new Vector3(start.x, Center.y, start.z) : castResult.Point);
+					heights[i, 0] = sample.y;
+					regressors[i, 0] = 1f;
+					regressors[i, 1] = sample.x;
+					regressors[i, 2] = sample.z;
 				}
 				// Least squares y = d + a x + b z; the plane normal is then (a, -1, b) and
 				// distance d, both normalised.
-				Matrix.RegressLinear(matrix2, matrix, matrix3);
-				float x = matrix3[1, 0];
+				Matrix.RegressLinear(regressors, heights, coefficients);
+				float x = coefficients[1, 0];
 				float y = -1f;
-				float z = matrix3[2, 0];
-				float d = matrix3[0, 0];
-				Vector3 vector4 = new Vector3(x, y, z);
-				float magnitude = vector4.magnitude;
-				vector4 /= magnitude;
+				float z = coefficients[2, 0];
+				float d = coefficients[0, 0];
+				Vector3 planeNormal = new Vector3(x, y, z);
+				float magnitude = planeNormal.magnitude;
+				planeNormal /= magnitude;
 				d /= magnitude;
-				_plane.normal = vector4;
+				_plane.normal = planeNormal;
 				_plane.distance = d;
 			}
 			return _plane;
