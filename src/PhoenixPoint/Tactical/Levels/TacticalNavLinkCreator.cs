@@ -72,9 +72,9 @@ public class TacticalNavLinkCreator : MonoBehaviour, ILevelStateListener
 
 		public bool IsInRange(float value, bool isMinInclusive = true, bool isMaxInclusive = false)
 		{
-			bool num = ((!isMinInclusive) ? (value > Min) : (value >= Min));
-			bool flag = (isMaxInclusive ? (value <= Max) : (value < Max));
-			return num && flag;
+			bool aboveMin = ((!isMinInclusive) ? (value > Min) : (value >= Min));
+			bool belowMax = (isMaxInclusive ? (value <= Max) : (value < Max));
+			return aboveMin && belowMax;
 		}
 	}
 
@@ -227,9 +227,9 @@ public class TacticalNavLinkCreator : MonoBehaviour, ILevelStateListener
 		// Cosine of the maximum slope; 30 degrees gives about 0.866 as the minimum normal Y.
 		float minTileNormalYComponent = Mathf.Cos(navLinksOfAgent.MaximumFloorInclination * ((float)Math.PI / 180f));
 		// Casts down from the top of the bounds at every XZ grid point.
-		foreach (Vector3 item in TacticalMap.PointsOnXZGrid(xZGridRange, bounds.max.y))
+		foreach (Vector3 gridPoint in TacticalMap.PointsOnXZGrid(xZGridRange, bounds.max.y))
 		{
-			_tileCast.Ray.origin = item;
+			_tileCast.Ray.origin = gridPoint;
 			_tileCast.Ray.direction = Vector3.down;
 			if (!_tileCast.Cast())
 			{
@@ -251,47 +251,47 @@ public class TacticalNavLinkCreator : MonoBehaviour, ILevelStateListener
 						{
 							continue;
 						}
-						Vector3 point2 = _adjacentTileCast.Results[0].Point;
+						Vector3 adjacentPoint = _adjacentTileCast.Results[0].Point;
 						// Positive when the start tile is above its neighbour; range checks use
 						// this sign.
-						float value = point.y - point2.y;
+						float tileHeightDifference = point.y - adjacentPoint.y;
 						foreach (NavLinkType linkType in navLinksOfAgent.NavLinks)
 						{
-							if (!linkType.Range.IsInRange(value) || IsAdjacentTileBlocked(point, tilePosition, value, linkType, navLinksOfAgent.NavAgentName) || NavLinkExists(point, point2, linkType))
+							if (!linkType.Range.IsInRange(tileHeightDifference) || IsAdjacentTileBlocked(point, tilePosition, tileHeightDifference, linkType, navLinksOfAgent.NavAgentName) || NavLinkExists(point, adjacentPoint, linkType))
 							{
 								continue;
 							}
 							string name = NavMeshMap.NavigableRootPath + "/ProceduralNavLinks/ProceduralNavLink" + _navLinksCount++;
-							Vector3 vector = point;
-							Vector3 vector2 = point2;
+							Vector3 linkStart = point;
+							Vector3 linkEnd = adjacentPoint;
 							// Links run high to low unless LowToHigh swaps the ends.
 							if (linkType.Data.LinkDirection == LinkDirection.LowToHigh)
 							{
-								Global.Swap(ref vector, ref vector2);
+								Global.Swap(ref linkStart, ref linkEnd);
 							}
 							float cost = linkType.Data.Cost;
 							if (linkType.Data.FlatCost)
 							{
 								// FlatCost divides the cost by the link length, so a link of
 								// length 2 and cost 4 gets 2.
-								cost /= (vector2 - vector).magnitude;
+								cost /= (linkEnd - linkStart).magnitude;
 							}
 							// Reuses the object if one of the same name is left over.
-							GameObject gameObject = UnityUtil.FindOrCreate(name);
-							gameObject.transform.position = tileHit.Transform.position;
+							GameObject navLink = UnityUtil.FindOrCreate(name);
+							navLink.transform.position = tileHit.Transform.position;
 							// Debug markers only show the ends and area name.
 							if (AddDebugComponentsToTheNavLinks)
 							{
-								if (!gameObject.GetComponent<TacticalNavLinkDebug>())
+								if (!navLink.GetComponent<TacticalNavLinkDebug>())
 								{
-									gameObject.AddComponent<TacticalNavLinkDebug>();
+									navLink.AddComponent<TacticalNavLinkDebug>();
 								}
-								TacticalNavLinkDebug component = gameObject.GetComponent<TacticalNavLinkDebug>();
-								component.StartLink.transform.position = vector;
-								component.EndLink.transform.position = vector2;
-								component.NavAreaName = linkType.Data.AreaName;
+								TacticalNavLinkDebug linkDebug = navLink.GetComponent<TacticalNavLinkDebug>();
+								linkDebug.StartLink.transform.position = linkStart;
+								linkDebug.EndLink.transform.position = linkEnd;
+								linkDebug.NavAreaName = linkType.Data.AreaName;
 							}
-							INavMesh.CreateNavLink(gameObject, vector, vector2, linkType.Data.LinkDirection == LinkDirection.Bidirectional, linkType.Data.Width, cost, linkType.Data.GetNavAreas(INavMesh), INavMesh.GetNavSettings(navLinksOfAgent.NavAgentName));
+							INavMesh.CreateNavLink(navLink, linkStart, linkEnd, linkType.Data.LinkDirection == LinkDirection.Bidirectional, linkType.Data.Width, cost, linkType.Data.GetNavAreas(INavMesh), INavMesh.GetNavSettings(navLinksOfAgent.NavAgentName));
 						}
 					}
 				}
@@ -339,8 +339,8 @@ public class TacticalNavLinkCreator : MonoBehaviour, ILevelStateListener
 		_capsuleCast.Ray.origin = tilePos;
 		_capsuleCast.Ray.direction = (adjacentTilePos - tilePos).normalized;
 		// Raises the capsule so its bottom sits at about 0.7 above the tile.
-		float num = 0.700000048f - (_capsuleCast.Capsule.Value.p0.y - _capsuleCast.Capsule.Value.r);
-		Vector3 vector = Vector3.up * num;
+		float lift = 0.700000048f - (_capsuleCast.Capsule.Value.p0.y - _capsuleCast.Capsule.Value.r);
+		Vector3 liftOffset = Vector3.up * lift;
 		if (_capsuleCast.Cast())
 		{
 			// Without low cover any blocking hit makes the link impossible.
@@ -348,15 +348,15 @@ public class TacticalNavLinkCreator : MonoBehaviour, ILevelStateListener
 			{
 				return true;
 			}
-			_capsuleCast.Ray.origin = tilePos + vector;
+			_capsuleCast.Ray.origin = tilePos + liftOffset;
 			Capsule capsule = _capsuleCast.Capsule.Value;
 			// A positive override sets the capsule height only for this cast; the old capsule is
 			// put back afterwards.
 			if (linkType.Data.LowCoverAgentHeightOverride > 0f)
 			{
-				Vector3 p = capsule.p1;
-				p.y = capsule.p0.y + linkType.Data.LowCoverAgentHeightOverride;
-				_capsuleCast.Capsule = new Capsule(capsule.p0, p, capsule.r);
+				Vector3 raisedTop = capsule.p1;
+				raisedTop.y = capsule.p0.y + linkType.Data.LowCoverAgentHeightOverride;
+				_capsuleCast.Capsule = new Capsule(capsule.p0, raisedTop, capsule.r);
 				_capsuleCast.Cast();
 				_capsuleCast.Capsule = capsule;
 			}
@@ -375,7 +375,7 @@ public class TacticalNavLinkCreator : MonoBehaviour, ILevelStateListener
 		}
 		// Checks the drop onto the neighbour over its height difference.
 		_capsuleCast.MaxDistance = tileHeightDifference;
-		_capsuleCast.Ray.origin = adjacentTilePos + (linkType.Data.RequireLowCover ? vector : Vector3.zero);
+		_capsuleCast.Ray.origin = adjacentTilePos + (linkType.Data.RequireLowCover ? liftOffset : Vector3.zero);
 		_capsuleCast.Ray.direction = Vector3.down;
 		return _capsuleCast.Cast();
 	}
