@@ -30,47 +30,47 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 			{
 				int mask = UnityLayers.FloorWallsAll | UnityLayers.Default;
 				Vector3 position = base.transform.position;
-				Collider[] array = Physics.OverlapCapsule(position, position + new Vector3(0f, this.Height, 0f), this.Radius, mask);
+				Collider[] overlaps = Physics.OverlapCapsule(position, position + new Vector3(0f, this.Height, 0f), this.Radius, mask);
 				// Units are hurt only during the owning actor's own turn. With no owning actor
 				// they are hurt on every turn.
-				bool flag = this._selfActor == null || this._selfActor.DuringOwnTurn;
-				foreach (Collider collider in array)
+				bool hurtUnits = this._selfActor == null || this._selfActor.DuringOwnTurn;
+				foreach (Collider collider in overlaps)
 				{
-					IDamagableObject component = collider.gameObject.GetComponent<IDamagableObject>();
+					IDamagableObject damagable = collider.gameObject.GetComponent<IDamagableObject>();
 					// Only objects whose toughness is strictly below Force break.
-					if (component != null && component.GetToughness() < this.Force)
+					if (damagable != null && damagable.GetToughness() < this.Force)
 					{
 						// One hit per Radius step up the capsule. Height 10 and Radius 1 give 10
 						// hits, 0 to 9 m above the base. A Height below Radius gives no hits.
-						int num = (int)(this.Height / this.Radius);
-						for (int j = 0; j < num; j++)
+						int hitCount = (int)(this.Height / this.Radius);
+						for (int j = 0; j < hitCount; j++)
 						{
-							component.ApplyDamage(position + new Vector3(0f, this.Radius * (float)j, 0f), this.Radius, this.Force);
+							damagable.ApplyDamage(position + new Vector3(0f, this.Radius * j, 0f), this.Radius, this.Force);
 						}
 					}
-					if (flag)
+					if (hurtUnits)
 					{
-						TacticalActor component2 = collider.gameObject.GetComponent<TacticalActor>();
+						TacticalActor actor = collider.gameObject.GetComponent<TacticalActor>();
 						// The unit's origin must lie from the base up to ActorsHeight above it.
 						// The distance check below is a full 3D distance. The body's own actor is
 						// skipped.
-						if (!(component2 == null) && !(component2 == this._selfActor) && component2.transform.position.y <= position.y + this.ActorsHeight && component2.transform.position.y >= position.y)
+						if (!(actor == null) && !(actor == this._selfActor) && actor.transform.position.y <= position.y + this.ActorsHeight && actor.transform.position.y >= position.y)
 						{
-							float sqrMagnitude = (component2.transform.position - position).sqrMagnitude;
+							float sqrMagnitude = (actor.transform.position - position).sqrMagnitude;
 							float actorsRadius = this.ActorsRadius;
 							if (sqrMagnitude < actorsRadius * actorsRadius)
 							{
 								// Force is applied as both armour and health damage, pushing the
 								// unit away from the body.
-								component2.ApplyDamage(new DamageResult
+								actor.ApplyDamage(new DamageResult
 								{
 									ArmorDamage = this.Force,
 									HealthDamage = this.Force,
-									ImpactForce = (component2.transform.position - position).normalized * this.Force,
+									ImpactForce = (actor.transform.position - position).normalized * this.Force,
 									ImpactHit = new CastHit
 									{
 										Collider = collider,
-										Normal = (position - component2.transform.position).normalized,
+										Normal = (position - actor.transform.position).normalized,
 										Point = collider.transform.position
 									},
 									DamageOrigin = position,
