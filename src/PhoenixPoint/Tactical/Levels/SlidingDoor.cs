@@ -67,31 +67,31 @@ namespace PhoenixPoint.Tactical.Levels
 				boxMax += new Vector3(0.1f, -0.2f, 0.1f);
 				boxCentre = (boxMin + boxMax) / 2f;
 				Vector3 boxExtents = (boxMax - boxMin) / 2f;
-				Collider[] source = Physics.OverlapBox(boxCentre, boxExtents, Quaternion.identity, (int)UnityLayers.BlockingAll, QueryTriggerInteraction.Ignore);
-				List<Collider> list = new List<Collider>();
-				foreach (Collider collider in source)
+				Collider[] overlaps = Physics.OverlapBox(boxCentre, boxExtents, Quaternion.identity, (int)UnityLayers.BlockingAll, QueryTriggerInteraction.Ignore);
+				List<Collider> supports = new List<Collider>();
+				foreach (Collider collider in overlaps)
 				{
 					// Colliders of this or any other sliding door are excluded, so doors never
 					// count as support for each other.
 					if (!(collider.gameObject == base.gameObject) && !collider.GetComponentInParent<SlidingDoor>())
 					{
-						list.Add(collider);
+						supports.Add(collider);
 					}
 				}
-				if (list.Count == 0)
+				if (supports.Count == 0)
 				{
-					Breakable componentInChildren = base.GetComponentInChildren<Breakable>();
+					Breakable doorBreakable = base.GetComponentInChildren<Breakable>();
 					// A closed door with a Breakable is broken by damage; an open or unbreakable
 					// one is stripped of colliders and renderers and deactivated.
-					if (componentInChildren && !this.IsOpen)
+					if (doorBreakable && !this.IsOpen)
 					{
-						componentInChildren.ApplyDamage(boxCentre, 0.5f, 1000f);
+						doorBreakable.ApplyDamage(boxCentre, 0.5f, 1000f);
 					}
 					else
 					{
-						foreach (Collider collider2 in base.GetComponentsInChildren<Collider>())
+						foreach (Collider childCollider in base.GetComponentsInChildren<Collider>())
 						{
-							UnityEngine.Object.Destroy(collider2);
+							UnityEngine.Object.Destroy(childCollider);
 						}
 						foreach (Renderer renderer in base.GetComponentsInChildren<Renderer>())
 						{
@@ -232,22 +232,22 @@ namespace PhoenixPoint.Tactical.Levels
 				this.Close();
 				return;
 			}
-			Vector3 vector;
-			Vector3 vector2;
-			Vector3 a;
-			Vector3 vector3;
-			Vector3 vector4;
+			Vector3 doorCentre;
+			Vector3 doorMin;
+			Vector3 doorMax;
+			Vector3 actorCentre;
+			Vector3 actorMin;
 			Vector3 actorMax;
-			if (this.GetAABB(out vector, out vector2, out a) && this._navigatingActor.TacticalNav.GetAABB(out vector3, out vector4, out actorMax))
+			if (this.GetAABB(out doorCentre, out doorMin, out doorMax) && this._navigatingActor.TacticalNav.GetAABB(out actorCentre, out actorMin, out actorMax))
 			{
 				// Door half-size widened by 1.75. Example: half-size (0.5,1,0.1) becomes
 				// (0.875,1.75,0.175).
-				Vector3 vector5 = (a - vector2) / 2f * 1.75f;
-				Vector3 doorsTestBoxExtents = TacticalNavigationComponent.GetDoorsTestBoxExtents(vector4, actorMax);
-				Vector3 vector6 = vector - vector3;
+				Vector3 doorHalfSize = (doorMax - doorMin) / 2f * 1.75f;
+				Vector3 doorsTestBoxExtents = TacticalNavigationComponent.GetDoorsTestBoxExtents(actorMin, actorMax);
+				Vector3 centreOffset = doorCentre - actorCentre;
 				// Per-axis gap between the boxes; any positive component means they are apart.
-				Vector3 a2 = new Vector3(Mathf.Abs(vector6.x), Mathf.Abs(vector6.y), Mathf.Abs(vector6.z)) - (vector5 + doorsTestBoxExtents);
-				if (a2.y > 0f || a2.x > 0f || a2.z > 0f)
+				Vector3 gap = new Vector3(Mathf.Abs(centreOffset.x), Mathf.Abs(centreOffset.y), Mathf.Abs(centreOffset.z)) - (doorHalfSize + doorsTestBoxExtents);
+				if (gap.y > 0f || gap.x > 0f || gap.z > 0f)
 				{
 					this.Close();
 					return;
