@@ -33,16 +33,16 @@ public class ShootingTest : MonoBehaviour, ILevelStateListener
 		{
 			return;
 		}
-		TacticalMap component = GetComponent<TacticalMap>();
-		TacticalLevelController component2 = GetComponent<TacticalLevelController>();
+		TacticalMap map = GetComponent<TacticalMap>();
+		TacticalLevelController levelController = GetComponent<TacticalLevelController>();
 		// Uses the first actor of the first faction; this throws if there is none.
-		_actor = component.GetTacActors<TacticalActor>(component2.Factions.First()).First();
+		_actor = map.GetTacActors<TacticalActor>(levelController.Factions.First()).First();
 		_cameraMgr.Hint(CameraHint.SwitchCamera, "FixedCamera");
 		// The camera is only used to copy its field of view.
-		Camera component3 = CameraTransform?.GetComponent<Camera>();
-		if (component3 != null)
+		Camera camera = CameraTransform?.GetComponent<Camera>();
+		if (camera != null)
 		{
-			_cameraMgr.Hint(CameraHint.FieldOfView, component3.fieldOfView);
+			_cameraMgr.Hint(CameraHint.FieldOfView, camera.fieldOfView);
 		}
 	}
 
@@ -67,10 +67,10 @@ public class ShootingTest : MonoBehaviour, ILevelStateListener
 		}
 		if (Input.GetKeyDown(KeyCode.W))
 		{
-			int num = _actor.Equipments.Equipments.IndexOf(_actor.Equipments.SelectedWeapon);
+			int weaponIndex = _actor.Equipments.Equipments.IndexOf(_actor.Equipments.SelectedWeapon);
 			// Wraps around, so from the last item it returns to the first.
-			num = (num + 1) % _actor.Equipments.Equipments.Count;
-			_actor.Equipments.SetSelectedEquipment(_actor.Equipments.Equipments[num]);
+			weaponIndex = (weaponIndex + 1) % _actor.Equipments.Equipments.Count;
+			_actor.Equipments.SetSelectedEquipment(_actor.Equipments.Equipments[weaponIndex]);
 		}
 		if (Input.GetMouseButtonDown(0) && Physics.Raycast(_cameraMgr.Camera.ScreenPointToRay(Input.mousePosition), out var hitInfo) && hitInfo.transform.gameObject.tag == "Target")
 		{
