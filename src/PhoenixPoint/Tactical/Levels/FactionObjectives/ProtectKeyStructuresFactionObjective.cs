@@ -19,24 +19,24 @@ namespace PhoenixPoint.Tactical.Levels.FactionObjectives
 		}
 		protected override FactionObjectiveState EvaluateObjective()
 		{
-			List<StructuralTarget> list = ProtectKeyStructuresFactionObjective.GetKeyStructures(base.Level.GetTacticalFaction(this._keyStructuresFactionDef)).ToList<StructuralTarget>();
-			int num = 0;
-			float num2 = 0f;
-			foreach (StructuralTarget structuralTarget in list)
+			List<StructuralTarget> keyStructures = ProtectKeyStructuresFactionObjective.GetKeyStructures(base.Level.GetTacticalFaction(this._keyStructuresFactionDef)).ToList<StructuralTarget>();
+			int totalValue = 0;
+			float weightedHealth = 0f;
+			foreach (StructuralTarget structuralTarget in keyStructures)
 			{
-				num += structuralTarget.StructuralValue;
+				totalValue += structuralTarget.StructuralValue;
 				// Health weighted by StructuralValue. Example: values 2 and 1 at ratios 0.5 and 1
 				// give 2 of 3, so integrity is 66.
-				num2 += structuralTarget.Health.Ratio * (float)structuralTarget.StructuralValue;
+				weightedHealth += structuralTarget.Health.Ratio * structuralTarget.StructuralValue;
 			}
 			this.StartingIngerity = (int)(base.Level.TacMission.TacMissionDef.MissionData.StructuralTargetsIntegrity * 100f);
 			// All destroyed means the weighted health is near zero; with no key structures the
 			// objective cannot fail.
-			bool flag = num > 0 && Base.Utils.Maths.Utl.Equals(num2, 0f, 1E-05f);
-			this.CurrentIntegrity = ((num == 0) ? -1 : ((int)(num2 * 100f / (float)num)));
+			bool allDestroyed = totalValue > 0 && Base.Utils.Maths.Utl.Equals(weightedHealth, 0f, 1E-05f);
+			this.CurrentIntegrity = ((totalValue == 0) ? -1 : ((int)(weightedHealth * 100f / totalValue)));
 			if (base.Faction.State == TacFactionState.Won)
 			{
-				if (!flag)
+				if (!allDestroyed)
 				{
 					return FactionObjectiveState.Achieved;
 				}
@@ -44,7 +44,7 @@ namespace PhoenixPoint.Tactical.Levels.FactionObjectives
 			}
 			else
 			{
-				if (!flag)
+				if (!allDestroyed)
 				{
 					return FactionObjectiveState.InProgress;
 				}
