@@ -95,19 +95,18 @@ namespace PhoenixPoint.Tactical.Levels.TacticalLevelLights
 			Gizmos.DrawWireSphere(position, this.Range);
 			Transform visionPoint = this.VisionPoint ? this.VisionPoint : base.transform;
 			Gizmos.DrawSphere(visionPoint.position + visionPoint.rotation * this.VisionPointOffset, 0.1f);
-			Vector3 vector = position;
 			// Draws the falloff as 10 grey bands, bright near the light and fading toward Range.
 			for (int i = 0; i < 10; i++)
 			{
-				float num = (float)i / 10f;
-				float num2 = (float)(i + 1) / 10f;
-				float num3 = this.LightContribution.Evaluate(num);
-				Gizmos.color = new Color(num3, num3, num3);
+				float bandStart = i / 10f;
+				float bandEnd = (i + 1) / 10f;
+				float brightness = this.LightContribution.Evaluate(bandStart);
+				Gizmos.color = new Color(brightness, brightness, brightness);
 				foreach (Vector3 direction in TacticalMap.AllGridDirections)
 				{
-					Vector3 vector2 = direction * this.Range;
-					Vector3 from = vector + vector2 * (1f - num);
-					Vector3 to = vector + vector2 * (1f - num2);
+					Vector3 reach = direction * this.Range;
+					Vector3 from = position + reach * (1f - bandStart);
+					Vector3 to = position + reach * (1f - bandEnd);
 					Gizmos.DrawLine(from, to);
 				}
 			}
