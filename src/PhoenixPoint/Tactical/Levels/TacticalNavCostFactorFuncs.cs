@@ -40,20 +40,19 @@ namespace PhoenixPoint.Tactical.Levels
 			if (voxel?.GetVoxelType() == TacticalVoxelType.Fire)
 			{
 				float currentDamage = ((FireVoxelManager)voxel.VoxelManager).CurrentDamage;
-				float num = currentDamage * this._fireDamageMultiplier;
+				float cost = currentDamage * this._fireDamageMultiplier;
 				// A negative, NaN or infinite product would corrupt path costs, so it is logged
 				// and the raw fire damage is used instead.
-				if (num < 0f || float.IsNaN(num) || float.IsInfinity(num))
+				if (cost < 0f || float.IsNaN(cost) || float.IsInfinity(cost))
 				{
-					Debug.LogError(string.Format("The cost between nodes {0} and {1} is illegal: {2}.\n", srcPos, dstPos, num) + string.Format("FireVoxelDamage: {0} | FireDamageMultiplier: {1}", currentDamage, this._fireDamageMultiplier));
-					num = currentDamage;
+					Debug.LogError(string.Format("The cost between nodes {0} and {1} is illegal: {2}.\n", srcPos, dstPos, cost) + string.Format("FireVoxelDamage: {0} | FireDamageMultiplier: {1}", currentDamage, this._fireDamageMultiplier));
+					cost = currentDamage;
 				}
 				float maximumDamage = this._actor.TacticalLevel.VoxelMatrix.VoxelMatrixData.FireDamageEffectDef.MaximumDamage;
 				// Clamped so the result never drops below the base cost of 1 and never exceeds
 				// MaxCostFactorFunc. Example: damage 10 with multiplier 0.5 gives 5; with
 				// multiplier 0 it gives 1.
-				num = Mathf.Clamp(num, 1f, maximumDamage);
-				return num;
+				return Mathf.Clamp(cost, 1f, maximumDamage);
 			}
 			return 1f;
 		}
