@@ -63,28 +63,28 @@ namespace PhoenixPoint.Tactical.Levels
 				"SkipFacingLerp: " + this.SkipFacingLerp,
 				"SkipPosLerp: " + this.SkipPosLerp
 			});
-			foreach (PathFloatParam item in this.FloatParams)
+			foreach (PathFloatParam floatParam in this.FloatParams)
 			{
 				msg = string.Join(Environment.NewLine, new string[]
 				{
 					msg,
-					"  >" + item.Name + ": " + item.Value
+					"  >" + floatParam.Name + ": " + floatParam.Value
 				});
 			}
-			foreach (PathIntParam item2 in this.IntParams)
+			foreach (PathIntParam intParam in this.IntParams)
 			{
 				msg = string.Join(Environment.NewLine, new string[]
 				{
 					msg,
-					"  >" + item2.Name + ": " + item2.Value
+					"  >" + intParam.Name + ": " + intParam.Value
 				});
 			}
-			foreach (string item3 in this.Triggers)
+			foreach (string trigger in this.Triggers)
 			{
 				msg = string.Join(Environment.NewLine, new string[]
 				{
 					msg,
-					"  > Trigger " + item3
+					"  > Trigger " + trigger
 				});
 			}
 			Dbg.Diag.LogMessage(msg, null);
