@@ -233,12 +233,12 @@ namespace PhoenixPoint.Tactical.Levels
             this.LoadingTips = base.GetComponent<LoadingTipsController>();
             this.AssetsLoader = new AssetsReferencesLoader();
             this.AssetsLoader.SetAllowedTypes(TacticalAssetsUtils.SearchedTypes);
-            TimeComponent component = GameUtl.Game().GetComponent<TimeComponent>();
+            TimeComponent timeComponent = GameUtl.Game().GetComponent<TimeComponent>();
             // Without a TimeComponent the local Timing has no parent, and GameTiming then returns
             // that missing parent.
-            if (component != null)
+            if (timeComponent != null)
             {
-                this.Timing.ParentTime = component.Timing;
+                this.Timing.ParentTime = timeComponent.Timing;
             }
         }
 
@@ -311,13 +311,13 @@ namespace PhoenixPoint.Tactical.Levels
             {
                 // Fake parcel positions and parcels whose def has empty bounds are skipped. A
                 // parcel with no def is skipped too, because null is not equal to false.
-                IEnumerable<MapParcelPositionComponent> source = from pos in this.Map.NavigableRoot.transform.GetChildren().SelectMany((Transform c) => c.GetComponents<MapParcelPositionComponent>())
+                IEnumerable<MapParcelPositionComponent> parcelPositions = from pos in this.Map.NavigableRoot.transform.GetChildren().SelectMany((Transform c) => c.GetComponents<MapParcelPositionComponent>())
                                                                  where !pos.ParcelPosition.Fake && pos.MapParcelDef?.EmptyBounds == false
                                                                  select pos;
                 sceneDataSources = new List<NavMeshSceneDataSource>();
                 List<Type> expectedSceneDataTypes = this.Map.INavMesh.GetExpectedSceneDataTypes().ToList<Type>();
                 List<Type> actualSceneDataTypes = new List<Type>();
-                foreach (MapParcelPositionComponent pos in source)
+                foreach (MapParcelPositionComponent pos in parcelPositions)
                 {
                     // Remembers where this parcel's entries begin, so that only its own data is
                     // checked against the expected types.
@@ -445,12 +445,12 @@ namespace PhoenixPoint.Tactical.Levels
                                                       })
                                                   select c.SetDef;
             yield return Timing.Current.Call(this.AssetsLoader.LoadRoots(setDefs, this), null);
-            IEnumerable<ActorInstanceData> enumerable = (from a in actors
+            IEnumerable<ActorInstanceData> actorInstanceData = (from a in actors
                                                          select InstanceDataComponent.GetInstanceData<ActorInstanceData>(a.gameObject)).Where(delegate (ActorInstanceData d)
                                                          {
                                                              return d != null;
                                                          });
-            yield return Timing.Current.Call(this.AssetsLoader.LoadRoots(enumerable, this), null);
+            yield return Timing.Current.Call(this.AssetsLoader.LoadRoots(actorInstanceData, this), null);
             yield break;
         }
 
@@ -575,12 +575,12 @@ namespace PhoenixPoint.Tactical.Levels
             this.Map.CleanupMap();
             this.SituationCache.Done();
             this.LightsManager.OnLevelEnd();
-            DefRepository component = GameUtl.GameComponent<DefRepository>();
-            if (component != null)
+            DefRepository defRepository = GameUtl.GameComponent<DefRepository>();
+            if (defRepository != null)
             {
                 _clearRuntimeDefs.ForEach(delegate (Type type)
                 {
-                    component.ClearRuntimeDefs(type, true);
+                    defRepository.ClearRuntimeDefs(type, true);
                 });
             }
         }
@@ -1530,13 +1530,13 @@ namespace PhoenixPoint.Tactical.Levels
                     }
                     // Waits for the next shot event, for up to 10 seconds.
                     yield return timing.Call(shotQueue.WaitEventPresent(10f), null);
-                    string[] array = AnimEventReceiver.GetEventStringParams(shotQueue.Events.Last<AnimationEvent>());
+                    string[] eventParams = AnimEventReceiver.GetEventStringParams(shotQueue.Events.Last<AnimationEvent>());
                     string projectileOrigin = weaponPayload.ProjectileOrigin;
                     // A shot event with exactly one parameter overrides the payload's projectile
                     // origin.
-                    if (array.Length == 1)
+                    if (eventParams.Length == 1)
                     {
-                        projectileOrigin = array[0];
+                        projectileOrigin = eventParams[0];
                     }
                     shotQueue.PopEvent();
                     for (int i = 0; i < weapon.ProjectilesPerShot; i++)
@@ -1544,8 +1544,7 @@ namespace PhoenixPoint.Tactical.Levels
                         projectilesFired.Add(weapon.FireProjectile(tacticalActor, subTarget, shootAbility, projectileOrigin, i));
                     }
                     yield return NextUpdate.NextFrame;
-                    int num = shotsFired;
-                    shotsFired = num + 1;
+                    shotsFired++;
                 }
             }
             tacticalActor.SetDebugInfoState("FireWeaponAtTargetCrt() finished [SHOOTING]", true);
@@ -1642,30 +1641,27 @@ namespace PhoenixPoint.Tactical.Levels
                     MapPlotInstanceData mapPlotInstanceData = tacticalGameParams.MapPlotInstanceData;
                     mapPlotDef = ((mapPlotInstanceData != null) ? mapPlotInstanceData.MapPlotDef : null);
                 }
-                MapPlotDef mapPlotDef2 = mapPlotDef;
-                if (mapPlotDef2 != null)
+                if (mapPlotDef != null)
                 {
-                    writer.WriteLine(prefix + "  Plot: " + mapPlotDef2);
-                    writer.WriteLine(prefix + "  Plot Scene: " + mapPlotDef2.Scene.ScenePath);
-                    PhoenixPoint.Common.Levels.Params.TacticalGameParams tacticalGameParams2 = tacticalGameParams;
-                    List<MapParcelInstance> list;
-                    if (tacticalGameParams2 == null)
+                    writer.WriteLine(prefix + "  Plot: " + mapPlotDef);
+                    writer.WriteLine(prefix + "  Plot Scene: " + mapPlotDef.Scene.ScenePath);
+                    List<MapParcelInstance> parcelInstances;
+                    if (tacticalGameParams == null)
                     {
-                        list = null;
+                        parcelInstances = null;
                     }
                     else
                     {
-                        MapPlotInstanceData mapPlotInstanceData2 = tacticalGameParams2.MapPlotInstanceData;
-                        list = ((mapPlotInstanceData2 != null) ? mapPlotInstanceData2.ParcelInstances : null);
+                        MapPlotInstanceData mapPlotInstanceData = tacticalGameParams.MapPlotInstanceData;
+                        parcelInstances = ((mapPlotInstanceData != null) ? mapPlotInstanceData.ParcelInstances : null);
                     }
-                    List<MapParcelInstance> list2 = list;
-                    if (list2 != null && list2.Count > 0)
+                    if (parcelInstances != null && parcelInstances.Count > 0)
                     {
-                        IEnumerable<string> enumerable = from p in list2
+                        IEnumerable<string> parcelSceneNames = from p in parcelInstances
                                                          select p.MapParcelDef?.Scene.SceneName ?? "<invalid>" into nm
                                                          orderby nm
                                                          select nm;
-                        writer.WriteLine(prefix + "  Parcels and PCPs: " + string.Join(", ", enumerable));
+                        writer.WriteLine(prefix + "  Parcels and PCPs: " + string.Join(", ", parcelSceneNames));
                         MapPlotGenerationData mapPlotGenerationData = tacticalGameParams.MapPlotGenerationData;
                         if (mapPlotGenerationData != null)
                         {
