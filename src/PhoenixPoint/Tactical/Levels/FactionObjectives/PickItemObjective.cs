@@ -30,7 +30,7 @@ namespace PhoenixPoint.Tactical.Levels.FactionObjectives
 		}
 		protected override FactionObjectiveState EvaluateObjective()
 		{
-			bool flag = false;
+			bool itemPicked = false;
 			// Once the effect exists the objective stays Achieved, even if the item is later
 			// dropped.
 			if (this._pickItemEffect != null)
@@ -41,21 +41,21 @@ namespace PhoenixPoint.Tactical.Levels.FactionObjectives
 			{
 				if (tacticalActor.Inventory.Items.Any((Item i) => i.ItemDef == this.ItemDef))
 				{
-					flag = true;
+					itemPicked = true;
 					break;
 				}
 				if (tacticalActor.Equipments.Items.Any((Item i) => i.ItemDef == this.ItemDef))
 				{
-					flag = true;
+					itemPicked = true;
 					break;
 				}
 			}
-			if (flag)
+			if (itemPicked)
 			{
 				// Applied once; later evaluations return through the check above.
 				this._pickItemEffect = TacticalFactionEffect.ApplyToFaction(base.Faction.Repo, this.PickItemObjectiveEffectDef, base.Faction);
 			}
-			if (!flag)
+			if (!itemPicked)
 			{
 				return FactionObjectiveState.InProgress;
 			}
