@@ -30,18 +30,18 @@ namespace PhoenixPoint.Tactical.Levels.FactionObjectives
 		}
 		protected override FactionObjectiveState EvaluateObjective()
 		{
-			int num = 0;
+			int totalContribution = 0;
 			foreach (TacticalActor tacticalActor in base.Faction.TacticalActors)
 			{
-				num += tacticalActor.Contribution.Contribution;
+				totalContribution += tacticalActor.Contribution.Contribution;
 			}
-			bool flag = num >= this.MinContributionPoints;
+			bool reached = totalContribution >= this.MinContributionPoints;
 			// While the faction is still playing a shortfall stays InProgress; once it is not
 			// playing, a shortfall becomes Failed. Example: threshold 100, total 80 gives
 			// InProgress during play and Failed afterwards.
 			if (base.Faction.State == TacFactionState.Playing)
 			{
-				if (!flag)
+				if (!reached)
 				{
 					return FactionObjectiveState.InProgress;
 				}
@@ -49,7 +49,7 @@ namespace PhoenixPoint.Tactical.Levels.FactionObjectives
 			}
 			else
 			{
-				if (!flag)
+				if (!reached)
 				{
 					return FactionObjectiveState.Failed;
 				}
