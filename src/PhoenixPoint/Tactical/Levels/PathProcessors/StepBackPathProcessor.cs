@@ -23,17 +23,17 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 
 		protected override bool Process(ref int segment)
 		{
-			Vector3 normalized = Vector3.Normalize(Path[Path.Count - 1].Position - Path[0].Position);
-			Vector3 lhs = Vector3.Cross(Vector3.up, _shootData.CoverDirection);
+			Vector3 pathDir = Vector3.Normalize(Path[Path.Count - 1].Position - Path[0].Position);
+			Vector3 coverSide = Vector3.Cross(Vector3.up, _shootData.CoverDirection);
 			// The sign of the path direction against the cover's sideways axis picks the left or
 			// right step-in clip.
-			bool flag = Vector3.Dot(normalized, lhs) < 0f;
+			bool stepLeft = Vector3.Dot(pathDir, coverSide) < 0f;
 			TacActorStepInOutClips weaponStepInOutAnimations = Actor.ActorAnimActions.GetWeaponStepInOutAnimations(_equipment);
-			AnimationClip animationClip = (flag ? weaponStepInOutAnimations.StepInLeft : weaponStepInOutAnimations.StepInRight);
+			AnimationClip animationClip = (stepLeft ? weaponStepInOutAnimations.StepInLeft : weaponStepInOutAnimations.StepInRight);
 			// A missing clip is only reported; the point is still added with a null clip.
 			if (!animationClip)
 			{
-				RegisterProblem(_equipment.EquipmentDef, flag.ToString());
+				RegisterProblem(_equipment.EquipmentDef, stepLeft.ToString());
 			}
 			// Only the first and last segments get points; middle segments are consumed without
 			// output.
@@ -44,7 +44,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 					Animation = animationClip,
 					Facing = PathProcessorUtils.GetFacingAtShootPoint(Actor, Path[segment].Position, _shootData),
 					Position = Path[segment].Position,
-					IntParams = PathProcessorUtils.GetShootParams(flag ? ShootSegmentType.StepBackLeft : ShootSegmentType.StepBackRight),
+					IntParams = PathProcessorUtils.GetShootParams(stepLeft ? ShootSegmentType.StepBackLeft : ShootSegmentType.StepBackRight),
 					OriginalSegmentIndex = segment
 				});
 			}
@@ -53,7 +53,7 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 				PathRequest.AddPathPointInfo(new PathPointInfo
 				{
 					Animation = null,
-					Facing = -normalized,
+					Facing = -pathDir,
 					Position = Path[segment].Position,
 					OriginalSegmentIndex = segment
 				});
