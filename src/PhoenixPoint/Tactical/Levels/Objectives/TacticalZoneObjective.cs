@@ -47,17 +47,17 @@ namespace PhoenixPoint.Tactical.Levels.Objectives
 			{
 				return;
 			}
-			bool flag = _boxTrigger.bounds.Contains(newTilePos);
-			bool flag2 = _actorsInContact.Contains(actor);
+			bool inside = _boxTrigger.bounds.Contains(newTilePos);
+			bool wasInside = _actorsInContact.Contains(actor);
 			// Only the entering transition fires; the set stops repeat triggers while the actor
 			// stays inside.
-			if (flag && !flag2)
+			if (inside && !wasInside)
 			{
 				_actorsInContact.Add(actor);
 				// Deferred one frame, and rechecked for IsActive then.
 				TacticalLevel.Timing.Start(TriggerForActor(actor), NextUpdate.NextFrame, false, null);
 			}
-			else if (!flag && flag2)
+			else if (!inside && wasInside)
 			{
 				_actorsInContact.Remove(actor);
 			}
