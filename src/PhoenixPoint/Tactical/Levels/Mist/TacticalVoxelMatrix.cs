@@ -514,8 +514,8 @@ namespace PhoenixPoint.Tactical.Levels.Mist
         {
             var tempEntity = new TacticalVoxelEntity();
 
-            HashSet<TacticalVoxel> temp = null;
-            HashSet<TacticalVoxel> temp2 = null;
+            HashSet<TacticalVoxel> lastAdded = null;
+            HashSet<TacticalVoxel> mistFront = null;
             var addedNeighbors = new HashSet<TacticalVoxel>();
 
             var origin = GetVoxel(originPos);
@@ -527,16 +527,16 @@ namespace PhoenixPoint.Tactical.Levels.Mist
             if (originIsAlreadyInEntity)
             {
                 tempEntity.Voxels = new List<TacticalVoxel>(originAlreadyInEntity.Voxels);
-                temp = new HashSet<TacticalVoxel>(originAlreadyInEntity.Voxels);
-                temp2 = new HashSet<TacticalVoxel>(originAlreadyInEntity.Voxels);
+                lastAdded = new HashSet<TacticalVoxel>(originAlreadyInEntity.Voxels);
+                mistFront = new HashSet<TacticalVoxel>(originAlreadyInEntity.Voxels);
             }
             else
             {
                 tempEntity.Voxels = new List<TacticalVoxel> { origin };
                 PopulateEntityMetaData(ref tempEntity);
 
-                temp = new HashSet<TacticalVoxel> { origin };
-                temp2 = new HashSet<TacticalVoxel> { origin };
+                lastAdded = new HashSet<TacticalVoxel> { origin };
+                mistFront = new HashSet<TacticalVoxel> { origin };
             }
 
             // The loop runs iterationsCount + 1 times, because <= is used.
@@ -549,20 +549,20 @@ namespace PhoenixPoint.Tactical.Levels.Mist
 
                 addedNeighbors.Clear();
 
-                foreach (var voxel in temp)
+                foreach (var voxel in lastAdded)
                 {
-                    // temp2 keeps every voxel reached so far, so none is added twice. addedNeighbors
+                    // mistFront keeps every voxel reached so far, so none is added twice. addedNeighbors
                     // is cleared each pass, so it holds only this pass's additions.
-                    AddNeighborsToMistFront(temp2, tempEntity, voxel, addedNeighbors);
+                    AddNeighborsToMistFront(mistFront, tempEntity, voxel, addedNeighbors);
                 }
 
                 tempEntity.Voxels.AddRange(addedNeighbors);
                 PopulateEntityMetaData(ref tempEntity);
 
-                temp.Clear();
-                temp.AddRange(addedNeighbors);
+                lastAdded.Clear();
+                lastAdded.AddRange(addedNeighbors);
 
-                temp2.AddRange(addedNeighbors);
+                mistFront.AddRange(addedNeighbors);
             }
 
             // The distance check is in world units against iterationsCount - 1. Example:
