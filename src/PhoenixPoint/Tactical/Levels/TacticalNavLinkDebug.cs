@@ -19,11 +19,11 @@ public class TacticalNavLinkDebug : MonoBehaviour
 	/// </summary>
 	private void Awake()
 	{
-		GameObject gameObject = new GameObject("StartLink");
-		GameObject gameObject2 = new GameObject("EndLink");
-		gameObject.transform.SetParent(base.transform);
-		gameObject2.transform.SetParent(base.transform);
-		StartLink = gameObject.transform;
-		EndLink = gameObject2.transform;
+		GameObject startLink = new GameObject("StartLink");
+		GameObject endLink = new GameObject("EndLink");
+		startLink.transform.SetParent(base.transform);
+		endLink.transform.SetParent(base.transform);
+		StartLink = startLink.transform;
+		EndLink = endLink.transform;
 	}
 }
