@@ -26,8 +26,8 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 		{
 			Weapon selectedWeapon = actor.Equipments.SelectedWeapon;
 			Vector3 shotOrigin = actor.TacticalPerception.GetShotOrigin(selectedWeapon, pos, shootData, null);
-			Vector3 vector = selectedWeapon.TargetPosition(shootData, shotOrigin) - pos;
-			return new Vector3(vector.x, 0f, vector.z).normalized;
+			Vector3 toTarget = selectedWeapon.TargetPosition(shootData, shotOrigin) - pos;
+			return new Vector3(toTarget.x, 0f, toTarget.z).normalized;
 		}
 
 		protected override bool Process(ref int segment)
@@ -48,15 +48,15 @@ namespace PhoenixPoint.Tactical.Levels.PathProcessors
 					normal = Actor.Map.GetAverageNavNormalInArea(Actor.Pos, Actor.TacticalNav.AgentNavSettings.AgentRadius, Actor.TacticalNav.NavAreas, out yAdjustment);
 					targetDir = Base.Utils.Maths.Utl.Get3dDirectionForSurface(targetDir, normal);
 				}
-				bool flag = false;
+				bool turnAdded = false;
 				// Preferred: full turn-in-place clips, only when the angle passes the 10 degree
 				// check and points could be built.
 				if (PathProcessorUtils.UsesFullTurnSequenceAnims(Actor) && PathProcessorUtils.AngleAllowsTurnInPlace(Actor.transform.forward, targetDir, 10f) && PathProcessorUtils.GetTurnInPlacePoints(Actor, position, Actor.transform.forward, targetDir, segment, out var points))
 				{
 					PathRequest.AddPathPointInfos(points);
-					flag = true;
+					turnAdded = true;
 				}
-				if (!flag)
+				if (!turnAdded)
 				{
 					// Fallback when no animated face points exist: two points at the same spot,
 					// current facing then target facing, so the turn is interpolated.
