@@ -29,12 +29,12 @@ namespace PhoenixPoint.Tactical.Levels.FactionObjectives
 			this.TotalActors = this._actors.Count;
 			this.SurvivingActors = this._actors.Count((TacticalActorBase c) => c.IsAlive);
 			// With no tagged actors SurvivingActors is 0, so the objective fails.
-			bool flag = this.SurvivingActors == 0;
+			bool allDead = this.SurvivingActors == 0;
 			// Achieved only when the faction has won with at least one survivor; otherwise it
 			// stays InProgress until all are dead.
 			if (base.Faction.State == TacFactionState.Won)
 			{
-				if (!flag)
+				if (!allDead)
 				{
 					return FactionObjectiveState.Achieved;
 				}
@@ -42,7 +42,7 @@ namespace PhoenixPoint.Tactical.Levels.FactionObjectives
 			}
 			else
 			{
-				if (!flag)
+				if (!allDead)
 				{
 					return FactionObjectiveState.InProgress;
 				}
