@@ -93,9 +93,9 @@ namespace PhoenixPoint.Tactical.Levels.FactionObjectives
 					// Percent of the total, subtracted from used points, so a positive percent
 					// frees points. Example: total 200 at 25 percent gives 50, and used falls by
 					// 50.
-					float num = (float)participantSpawn.DeploymentPointsTotal * deploymentPointsModifier.PointsToAddPercent / 100f;
-					participantSpawn.DeploymentPointsUsed -= num;
-					Debug.Log(string.Format("Modifying deployment points of {0} with {1} resulting in {2} used points.", tacticalFaction.TacticalFactionDef.GetName(), num, participantSpawn.DeploymentPointsUsed));
+					float freedPoints = participantSpawn.DeploymentPointsTotal * deploymentPointsModifier.PointsToAddPercent / 100f;
+					participantSpawn.DeploymentPointsUsed -= freedPoints;
+					Debug.Log(string.Format("Modifying deployment points of {0} with {1} resulting in {2} used points.", tacticalFaction.TacticalFactionDef.GetName(), freedPoints, participantSpawn.DeploymentPointsUsed));
 				}
 			}
 		}
