@@ -38,16 +38,16 @@ namespace PhoenixPoint.Tactical.Levels.FactionObjectives
 			{
 				return FactionObjectiveState.Failed;
 			}
-			bool flag = true;
-			foreach (TacticalActorBase tacticalActorBase in this.GetTargets())
+			bool allDead = true;
+			foreach (TacticalActorBase target in this.GetTargets())
 			{
-				if (tacticalActorBase.IsAlive)
+				if (target.IsAlive)
 				{
-					flag = false;
+					allDead = false;
 					break;
 				}
 			}
-			if (!flag)
+			if (!allDead)
 			{
 				return FactionObjectiveState.InProgress;
 			}
