@@ -79,8 +79,8 @@ namespace PhoenixPoint.Tactical.Levels
 			DamagePrediction result = null;
 			// Built before the lookup because both branches simulate.
 			DamagePredictor predictor = new DamagePredictor(weapon, projectilesSpreadMultiplier, shooterPosition, target, false);
-			object obj;
-			if (!this.Cache.TryGetValue(key, out obj))
+			object cached;
+			if (!this.Cache.TryGetValue(key, out cached))
 			{
 				predictor.Simulate(delegate
 				{
@@ -97,7 +97,7 @@ namespace PhoenixPoint.Tactical.Levels
 			}
 			else
 			{
-				result = (DamagePrediction)obj;
+				result = (DamagePrediction)cached;
 				predictor.Simulate(delegate
 				{
 					DamageTracker damageTracker;
@@ -114,7 +114,7 @@ namespace PhoenixPoint.Tactical.Levels
 		public DamagePrediction GetPredictionForTargetActor(Weapon weapon, float projectilesSpreadMultiplier, Vector3 shooterPosition, TacticalAbilityTarget target, bool simulation, int simulations = -1, TacticalAbility ability = null)
 		{
 			// If an ability is given, it takes precedence and the key omits weapon and spread.
-			bool flag = ability != null;
+			bool hasAbility = ability != null;
 			PredictionCacheKey key;
 			if (ability != null)
 			{
@@ -138,26 +138,26 @@ namespace PhoenixPoint.Tactical.Levels
 				};
 			}
 			DamagePrediction result = null;
-			object obj;
-			DamagePredictor damagePredictor = flag ? new DamagePredictor(ability, shooterPosition, target) : new DamagePredictor(weapon, projectilesSpreadMultiplier, shooterPosition, target, false);
+			object cached;
+			DamagePredictor damagePredictor = hasAbility ? new DamagePredictor(ability, shooterPosition, target) : new DamagePredictor(weapon, projectilesSpreadMultiplier, shooterPosition, target, false);
 			// Actor is preferred; ShootTargetActor is the fallback.
-			TacticalActorBase tacticalActorBase = target.Actor != null ? target.Actor : target.ShootTargetActor;
-			if (!this.Cache.TryGetValue(key, out obj))
+			TacticalActorBase targetActor = target.Actor != null ? target.Actor : target.ShootTargetActor;
+			if (!this.Cache.TryGetValue(key, out cached))
 			{
 				// On a miss, only TacticalActor and StructuralTarget targets are simulated; others
 				// return null and nothing is cached.
-				if (tacticalActorBase is TacticalActor || tacticalActorBase is StructuralTarget)
+				if (targetActor is TacticalActor || targetActor is StructuralTarget)
 				{
-					result = damagePredictor.Simulate(tacticalActorBase, new DamagePrediction(), simulation, this.TacLevel.View.DamageSimulationsLimit, this.TacLevel.View.ProjectileSimulationsPerFrame, this.TacLevel.View.MillisecondsForSimulationsPerFrame, simulations);
+					result = damagePredictor.Simulate(targetActor, new DamagePrediction(), simulation, this.TacLevel.View.DamageSimulationsLimit, this.TacLevel.View.ProjectileSimulationsPerFrame, this.TacLevel.View.MillisecondsForSimulationsPerFrame, simulations);
 					this.Cache.Add(key, result);
 				}
 			}
 			else
 			{
-				DamagePrediction damagePrediction = (DamagePrediction)obj;
+				DamagePrediction cachedPrediction = (DamagePrediction)cached;
 				// On a hit, the simulation runs whatever the target type, building on the cached
 				// prediction.
-				result = damagePredictor.Simulate(tacticalActorBase, damagePrediction, simulation, this.TacLevel.View.DamageSimulationsLimit, this.TacLevel.View.ProjectileSimulationsPerFrame, this.TacLevel.View.MillisecondsForSimulationsPerFrame, simulations);
+				result = damagePredictor.Simulate(targetActor, cachedPrediction, simulation, this.TacLevel.View.DamageSimulationsLimit, this.TacLevel.View.ProjectileSimulationsPerFrame, this.TacLevel.View.MillisecondsForSimulationsPerFrame, simulations);
 				this.Cache[key] = result;
 			}
 			return result;
@@ -177,34 +177,34 @@ namespace PhoenixPoint.Tactical.Levels
 			}
 			// Snapping to the granular floor grid lets nearby aim points share one entry.
 			// SimulationMode is left out of this key, so both modes share it.
-			TacticalAbilityTarget target2 = new TacticalAbilityTarget(this.TacLevel.Map.SnapXYZGranular(workingPosition, UnityLayers.FloorAllMask, this.TacLevel.View.TileDivisionFactorForSimulation, 0.5f));
+			TacticalAbilityTarget snappedTarget = new TacticalAbilityTarget(this.TacLevel.Map.SnapXYZGranular(workingPosition, UnityLayers.FloorAllMask, this.TacLevel.View.TileDivisionFactorForSimulation, 0.5f));
 			PredictionCacheKey key = new PredictionCacheKey
 			{
 				Weapon = weapon,
 				ShooterPos = shooterPosition,
-				Target = target2,
+				Target = snappedTarget,
 				ProjectilesSpreadMultiplier = projectilesSpreadMultiplier
 			};
-			object obj;
-			if (!this.Cache.TryGetValue(key, out obj))
+			object cached;
+			if (!this.Cache.TryGetValue(key, out cached))
 			{
-				DamagePredictor damagePredictor2 = new DamagePredictor(weapon, projectilesSpreadMultiplier, shooterPosition, target2, true);
+				DamagePredictor newPredictor = new DamagePredictor(weapon, projectilesSpreadMultiplier, shooterPosition, snappedTarget, true);
 				actorPredictions = new List<DamagePrediction>();
-				damagePredictor2.Simulate(actorPredictions, new List<DamagePrediction>(), simulation, this.TacLevel.View.DamageSimulationsLimit, this.TacLevel.View.ProjectileSimulationsPerFrame, this.TacLevel.View.MillisecondsForSimulationsPerFrame, simulations);
+				newPredictor.Simulate(actorPredictions, new List<DamagePrediction>(), simulation, this.TacLevel.View.DamageSimulationsLimit, this.TacLevel.View.ProjectileSimulationsPerFrame, this.TacLevel.View.MillisecondsForSimulationsPerFrame, simulations);
 				this.Cache.Add(key, actorPredictions);
 				return;
 			}
 			if (simulations == 1)
 			{
 				// Returns the cached list itself with no new simulation.
-				actorPredictions = (obj as List<DamagePrediction>);
+				actorPredictions = (cached as List<DamagePrediction>);
 				return;
 			}
-			DamagePredictor damagePredictor3 = new DamagePredictor(weapon, projectilesSpreadMultiplier, shooterPosition, target2, true);
+			DamagePredictor rerunPredictor = new DamagePredictor(weapon, projectilesSpreadMultiplier, shooterPosition, snappedTarget, true);
 			actorPredictions = new List<DamagePrediction>();
 			// Runs again on top of the cached list and replaces the entry with the new list;
 			// simulations is passed as -1 here.
-			damagePredictor3.Simulate(actorPredictions, (List<DamagePrediction>)obj, simulation, this.TacLevel.View.DamageSimulationsLimit, this.TacLevel.View.ProjectileSimulationsPerFrame, this.TacLevel.View.MillisecondsForSimulationsPerFrame, -1);
+			rerunPredictor.Simulate(actorPredictions, (List<DamagePrediction>)cached, simulation, this.TacLevel.View.DamageSimulationsLimit, this.TacLevel.View.ProjectileSimulationsPerFrame, this.TacLevel.View.MillisecondsForSimulationsPerFrame, -1);
 			this.Cache[key] = actorPredictions;
 		}
 	}
