@@ -217,26 +217,26 @@ namespace PhoenixPoint.Tactical.Levels.Mist
 
         public GameObject GetObjectPerQualityLevel(OptionsManager.GraphicLevel graphicLevel)
         {
-            GameObject obj = null;
+            GameObject qualitySetup = null;
             switch (graphicLevel)
             {
                 case OptionsManager.GraphicLevel.VeryLow:
                 case OptionsManager.GraphicLevel.Low:
-                    obj = LowQualitySetup;
+                    qualitySetup = LowQualitySetup;
                     break;
                 case OptionsManager.GraphicLevel.Medium:
                 case OptionsManager.GraphicLevel.High:
-                    obj = MidQualitySetup;
+                    qualitySetup = MidQualitySetup;
                     break;
                 case OptionsManager.GraphicLevel.VeryHigh:
                 case OptionsManager.GraphicLevel.Ultra:
-                    obj = HighQualitySetup;
+                    qualitySetup = HighQualitySetup;
                     break;
 
                 default:
                     break;
             }
-            return obj;
+            return qualitySetup;
         }
     }
 }
