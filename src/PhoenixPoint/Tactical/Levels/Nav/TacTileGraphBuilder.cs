@@ -155,8 +155,8 @@ namespace PhoenixPoint.Tactical.Levels.Nav
 				this.NodeGraph.ActivateLinks(true);
 				this.NodeGraph.ActivateObstacles(true);
 				watch.Stop();
-				uint num = TimingScheduler.CurrentScheduler.UpdateNumber - startUpdateNumber;
-				Dbg.Diag.LogMessage(string.Format("Tile graph building took {0}ms and {1} frames", watch.ElapsedMilliseconds, num), null);
+				uint frameCount = TimingScheduler.CurrentScheduler.UpdateNumber - startUpdateNumber;
+				Dbg.Diag.LogMessage(string.Format("Tile graph building took {0}ms and {1} frames", watch.ElapsedMilliseconds, frameCount), null);
 			}
 			yield break;
 		}
