@@ -138,17 +138,17 @@ namespace PhoenixPoint.Tactical.Levels.Missions
 		/// </summary>
 		private void SetDefaultFactionRelations()
 		{
-			TacticalFaction tacticalFaction = this.TacticalLevel.GetTacticalFaction(this.TacticalLevel.TacticalLevelControllerDef.EnvironmentFaction);
-			TacticalFaction tacticalFaction2 = this.TacticalLevel.GetTacticalFaction(this.TacticalLevel.TacticalLevelControllerDef.WildBeastFaction);
-			TacticalFaction.SetMutualRelation(tacticalFaction, tacticalFaction, FactionRelation.Neutral);
-			TacticalFaction.SetMutualRelation(tacticalFaction2, tacticalFaction2, FactionRelation.Enemy);
-			foreach (TacticalFaction tacticalFaction3 in this.TacticalLevel.Factions)
+			TacticalFaction environmentFaction = this.TacticalLevel.GetTacticalFaction(this.TacticalLevel.TacticalLevelControllerDef.EnvironmentFaction);
+			TacticalFaction wildBeastFaction = this.TacticalLevel.GetTacticalFaction(this.TacticalLevel.TacticalLevelControllerDef.WildBeastFaction);
+			TacticalFaction.SetMutualRelation(environmentFaction, environmentFaction, FactionRelation.Neutral);
+			TacticalFaction.SetMutualRelation(wildBeastFaction, wildBeastFaction, FactionRelation.Enemy);
+			foreach (TacticalFaction faction in this.TacticalLevel.Factions)
 			{
-				if (tacticalFaction3 != tacticalFaction && tacticalFaction3 != tacticalFaction2)
+				if (faction != environmentFaction && faction != wildBeastFaction)
 				{
-					TacticalFaction.SetMutualRelation(tacticalFaction3, tacticalFaction3, FactionRelation.Friend);
-					TacticalFaction.SetMutualRelation(tacticalFaction, tacticalFaction3, FactionRelation.Neutral);
-					TacticalFaction.SetMutualRelation(tacticalFaction2, tacticalFaction3, FactionRelation.Enemy);
+					TacticalFaction.SetMutualRelation(faction, faction, FactionRelation.Friend);
+					TacticalFaction.SetMutualRelation(environmentFaction, faction, FactionRelation.Neutral);
+					TacticalFaction.SetMutualRelation(wildBeastFaction, faction, FactionRelation.Enemy);
 				}
 			}
 		}
@@ -318,35 +318,35 @@ namespace PhoenixPoint.Tactical.Levels.Missions
 			if (this.ParticipantSpawns == null)
 			{
 				this.ParticipantSpawns = new List<TacParticipantSpawn>();
-				HashSet<TacMissionFactionData> hashSet = new HashSet<TacMissionFactionData>(from mp in this.TacMissionData.MissionParticipants
+				HashSet<TacMissionFactionData> remainingParticipants = new HashSet<TacMissionFactionData>(from mp in this.TacMissionData.MissionParticipants
 				where mp.ParticipantKind != TacMissionParticipant.None
 				select mp);
 				// Participants named in OrderOfDeployment are spawned first, in that order; the
 				// rest follow in set order. Participants of kind None never get a spawn.
 				foreach (TacMissionParticipant participantKind in this.DeploymentRules.OrderOfDeployment)
 				{
-					TacMissionFactionData tacMissionFactionData = hashSet.FirstOrDefault((TacMissionFactionData mp) => mp.ParticipantKind == participantKind);
+					TacMissionFactionData tacMissionFactionData = remainingParticipants.FirstOrDefault((TacMissionFactionData mp) => mp.ParticipantKind == participantKind);
 					if (tacMissionFactionData != null)
 					{
-						hashSet.Remove(tacMissionFactionData);
+						remainingParticipants.Remove(tacMissionFactionData);
 						this.ParticipantSpawns.Add(new TacParticipantSpawn(tacMissionFactionData, this));
 					}
 				}
-				this.ParticipantSpawns.AddRange(hashSet.Select((TacMissionFactionData mp) => new TacParticipantSpawn(mp, this)));
+				this.ParticipantSpawns.AddRange(remainingParticipants.Select((TacMissionFactionData mp) => new TacParticipantSpawn(mp, this)));
 				using (List<TacParticipantSpawn>.Enumerator enumerator2 = this.ParticipantSpawns.GetEnumerator())
 				{
 					while (enumerator2.MoveNext())
 					{
-						TacParticipantSpawn tacParticipantSpawn = enumerator2.Current;
-						tacParticipantSpawn.Initialize();
-						tacParticipantSpawn.DeployForTurn(0);
+						TacParticipantSpawn participantSpawn = enumerator2.Current;
+						participantSpawn.Initialize();
+						participantSpawn.DeployForTurn(0);
 					}
 					return;
 				}
 			}
-			foreach (TacParticipantSpawn tacParticipantSpawn2 in this.ParticipantSpawns)
+			foreach (TacParticipantSpawn participantSpawn in this.ParticipantSpawns)
 			{
-				tacParticipantSpawn2.Initialize();
+				participantSpawn.Initialize();
 			}
 		}
 
