@@ -516,9 +516,9 @@ namespace PhoenixPoint.Tactical.Levels
 			{
 				yield return NextUpdate.NextFrame;
 			}
-			foreach (TacticalActor tacticalActor2 in this.TacticalLevel.Map.GetActors<TacticalActor>(null))
+			foreach (TacticalActor actor in this.TacticalLevel.Map.GetActors<TacticalActor>(null))
 			{
-				yield return Timing.Current.Call(tacticalActor2.TacticalNav.EnsureNavObstacleInProperState(), null);
+				yield return Timing.Current.Call(actor.TacticalNav.EnsureNavObstacleInProperState(), null);
 			}
 			// IsPlayingTurn is only set after all start-of-turn work is done. turnStartAction runs
 			// after that point.
@@ -662,11 +662,11 @@ namespace PhoenixPoint.Tactical.Levels
 
 		private bool ShouldBecomeEnemyToEnvironment()
 		{
-			TacticalFaction tacticalFaction = this.TacticalLevel.GetTacticalFaction(TacMissionParticipant.Player);
-			TacticalFaction tacticalFaction2 = this.TacticalLevel.GetTacticalFaction(TacMissionParticipant.Environment);
+			TacticalFaction playerFaction = this.TacticalLevel.GetTacticalFaction(TacMissionParticipant.Player);
+			TacticalFaction environmentFaction = this.TacticalLevel.GetTacticalFaction(TacMissionParticipant.Environment);
 			// This is true only if the player is not an enemy of the environment, this faction is
 			// an enemy of the player but not of the environment, and it is losing.
-			return tacticalFaction.GetRelationTo(tacticalFaction2) != FactionRelation.Enemy && this.GetRelationTo(tacticalFaction) == FactionRelation.Enemy && this.GetRelationTo(tacticalFaction2) != FactionRelation.Enemy && this.IsFactionLosing();
+			return playerFaction.GetRelationTo(environmentFaction) != FactionRelation.Enemy && this.GetRelationTo(playerFaction) == FactionRelation.Enemy && this.GetRelationTo(environmentFaction) != FactionRelation.Enemy && this.IsFactionLosing();
 		}
 
 		private IEnumerator<NextUpdate> AIUpdateCrt()
@@ -850,12 +850,12 @@ namespace PhoenixPoint.Tactical.Levels
 		[ConsoleCommand(Command = "end_turn_current_faction")]
 		public static void ConsoleRequestEndTurn(IConsole console)
 		{
-			TacticalFaction tacticalFaction2 = GameUtl.CurrentLevel()?.GetComponent<TacticalLevelController>().CurrentFaction;
-			if (tacticalFaction2 == null)
+			TacticalFaction currentFaction = GameUtl.CurrentLevel()?.GetComponent<TacticalLevelController>().CurrentFaction;
+			if (currentFaction == null)
 			{
 				throw new ConsoleCommandException("No tactical faction found at current level!");
 			}
-			tacticalFaction2.RequestEndTurn();
+			currentFaction.RequestEndTurn();
 		}
 
 		[ConsoleCommand(Command = "faction_relations")]
@@ -874,13 +874,13 @@ namespace PhoenixPoint.Tactical.Levels
 				{
 					if (i != j)
 					{
-						TacticalFaction tacticalFaction = factions[i];
-						TacticalFaction tacticalFaction2 = factions[j];
+						TacticalFaction faction = factions[i];
+						TacticalFaction otherFaction = factions[j];
 						// Each pair is printed once, unless the two sides disagree, and then both
 						// directions are listed.
-						if (i >= j || tacticalFaction.GetRelationTo(tacticalFaction2) != tacticalFaction2.GetRelationTo(tacticalFaction))
+						if (i >= j || faction.GetRelationTo(otherFaction) != otherFaction.GetRelationTo(faction))
 						{
-							stringBuilder.AppendLine(string.Format("\t{0}, {1} - {2}", tacticalFaction.TacticalFactionDef.GetName(), tacticalFaction2.TacticalFactionDef.GetName(), tacticalFaction.GetRelationTo(tacticalFaction2)));
+							stringBuilder.AppendLine(string.Format("\t{0}, {1} - {2}", faction.TacticalFactionDef.GetName(), otherFaction.TacticalFactionDef.GetName(), faction.GetRelationTo(otherFaction)));
 						}
 					}
 				}
