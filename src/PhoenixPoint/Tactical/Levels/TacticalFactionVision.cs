@@ -106,9 +106,9 @@ public class TacticalFactionVision : IDebugInfoWriter
 		/// </summary>
 		public void DecrementAllCounters()
 		{
-			foreach (KeyValuePair<KnownState, int> item in _counters.ToList())
+			foreach (KeyValuePair<KnownState, int> counter in _counters.ToList())
 			{
-				_counters[item.Key] = Mathf.Max(item.Value - 1, 0);
+				_counters[counter.Key] = Mathf.Max(counter.Value - 1, 0);
 			}
 		}
 
