@@ -29,17 +29,17 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 			{
 				// The per-object override wins. Otherwise the material comes from TacObjectDef,
 				// and null means no debris effects, sounds or edge decor.
-				DestructableMaterialDef destructableMaterialDef = this.OverrideMaterialDef;
-				if (object.ReferenceEquals(destructableMaterialDef, null))
+				DestructableMaterialDef materialDef = this.OverrideMaterialDef;
+				if (object.ReferenceEquals(materialDef, null))
 				{
 					TacObjectDef tacObjectDef = this.TacObjectDef;
 					if (object.ReferenceEquals(tacObjectDef, null))
 					{
 						return null;
 					}
-					destructableMaterialDef = tacObjectDef.DestructableMaterial;
+					materialDef = tacObjectDef.DestructableMaterial;
 				}
-				return destructableMaterialDef;
+				return materialDef;
 			}
 		}
 
@@ -320,8 +320,8 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 				DebrisChunks.RegisterTrash(obj_xforms, 1f, 5f);
 				if (materialDef.DestructionEvent != null)
 				{
-					TacImpactEventContext tacImpactEventContext = new TacImpactEventContext(base.gameObject, base.transform, base.transform.position);
-					Base.Core.GameUtl.Game().GetComponent<EventusManager>().PlayEventDirect(materialDef.DestructionEvent, tacImpactEventContext);
+					TacImpactEventContext context = new TacImpactEventContext(base.gameObject, base.transform, base.transform.position);
+					Base.Core.GameUtl.Game().GetComponent<EventusManager>().PlayEventDirect(materialDef.DestructionEvent, context);
 				}
 			}
 			this.OnStructureChange(this.GetBounds());
