@@ -62,7 +62,7 @@ namespace PhoenixPoint.Tactical.Levels.Mist
         #region Properties
 
         public bool IsDirty { get; set; }
-        public float BlobHeight => 2.4f / VoxelMatrixData.VerticalBlobsPerFloor;
+        public float BlobHeight => TacticalMap.FloorHeight / VoxelMatrixData.VerticalBlobsPerFloor;
         public Bounds Bounds { get; private set; }
         public int LevelListenerPriority => 0;
         public int TurnNumber => TacticalLevel.CurrentFaction.TurnNumber;
@@ -317,11 +317,11 @@ namespace PhoenixPoint.Tactical.Levels.Mist
             {
                 min = new Vector3(
                     Mathf.CeilToInt(bounds.min.x - 0.5f),
-                    Mathf.FloorToInt(bounds.min.y / 2.4f) * 2.4f,
+                    Mathf.FloorToInt(bounds.min.y / TacticalMap.FloorHeight) * TacticalMap.FloorHeight,
                     Mathf.CeilToInt(bounds.min.z - 0.5f)),
                 max = new Vector3(
                     Mathf.FloorToInt(bounds.max.x + 0.5f),
-                    Mathf.CeilToInt(bounds.max.y / 2.4f) * 2.4f,
+                    Mathf.CeilToInt(bounds.max.y / TacticalMap.FloorHeight) * TacticalMap.FloorHeight,
                     Mathf.FloorToInt(bounds.max.z + 0.5f))
             };
 
@@ -329,7 +329,7 @@ namespace PhoenixPoint.Tactical.Levels.Mist
             _dimensions.z = Mathf.FloorToInt(Bounds.size.z);
             // The vertical count is measured in blobs, not in world units. Example: a height of
             // 4.8 with 3 blobs per floor gives 4.8 / 2.4 * 3 = 6 layers.
-            _dimensions.y = Mathf.FloorToInt(Bounds.size.y / 2.4f *
+            _dimensions.y = Mathf.FloorToInt(Bounds.size.y / TacticalMap.FloorHeight *
                                              VoxelMatrixData.VerticalBlobsPerFloor);
 
             var scale = new Vector3(1, BlobHeight, 1);
@@ -348,7 +348,7 @@ namespace PhoenixPoint.Tactical.Levels.Mist
 
                 // The cast reaches the full map height, so a point high above the floor still
                 // registers geometry below it. Without that, upper layers would get no voxels.
-                _floorsWallsCast.MaxDistance = Mathf.CeilToInt(_map.Bounds.size.y / 2.4f) * 2.4f;
+                _floorsWallsCast.MaxDistance = Mathf.CeilToInt(_map.Bounds.size.y / TacticalMap.FloorHeight) * TacticalMap.FloorHeight;
 
                 for (var y = 0; y < _dimensions.y; y++)
                 {
