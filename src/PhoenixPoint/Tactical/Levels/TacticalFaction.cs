@@ -803,10 +803,10 @@ namespace PhoenixPoint.Tactical.Levels
 			{
 				while (enumerator.MoveNext())
 				{
-					KeyValuePair<TacticalFaction, FactionRelation> keyValuePair = enumerator.Current;
+					KeyValuePair<TacticalFaction, FactionRelation> relation = enumerator.Current;
 					// Relations are saved by def, so two factions sharing one def would overwrite
 					// each other here.
-					tacFactionData.Relations[keyValuePair.Key.TacticalFactionDef] = keyValuePair.Value;
+					tacFactionData.Relations[relation.Key.TacticalFactionDef] = relation.Value;
 				}
 			}
 			this.Vision.RecordInstanceData(tacFactionData);
