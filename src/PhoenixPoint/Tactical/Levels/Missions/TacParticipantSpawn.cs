@@ -968,9 +968,9 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
             bool reinforcements = turnNumber != 0;
             List<TacticalDeployZone> missionSpawnZones = this.GetMissionSpawnZones();
             Dictionary<TacticalDeployZone, List<Vector3>> zonePositions = this.TryGetAllowedZonePositionsByRules(missionSpawnZones, turnNumber, reinforcements, false);
-            foreach (KeyValuePair<TacticalDeployZone, List<Vector3>> keyValuePair in zonePositions)
+            foreach (KeyValuePair<TacticalDeployZone, List<Vector3>> zoneEntry in zonePositions)
             {
-                foreach (Vector3 position in keyValuePair.Value)
+                foreach (Vector3 position in zoneEntry.Value)
                 {
                     Debug.DrawLine(position + Vector3.left * 0.25f, position + Vector3.right * 0.25f, color, 5f);
                     Debug.DrawLine(position + Vector3.back * 0.25f, position + Vector3.forward * 0.25f, color, 5f);
@@ -990,9 +990,9 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
             {
                 while (enumerator.MoveNext())
                 {
-                    KeyValuePair<TacticalActorBase, List<TacticalActorBase>> keyValuePair = enumerator.Current;
-                    TacticalActorBase leader = keyValuePair.Key;
-                    List<TacticalActorBase> members = keyValuePair.Value;
+                    KeyValuePair<TacticalActorBase, List<TacticalActorBase>> squad = enumerator.Current;
+                    TacticalActorBase leader = squad.Key;
+                    List<TacticalActorBase> members = squad.Value;
                     Debug.DrawLine(leader.Pos, leader.Pos + Vector3.up * 3f, Color.green, 60f, false);
                     using (List<TacticalActorBase>.Enumerator enumerator2 = members.GetEnumerator())
                     {
