@@ -343,9 +343,9 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 				{
 					foreach (Vector2Int doomedPos in this._doomedTiles)
 					{
-						for (int k = 0; k < 4; k++)
+						for (int nbrIdx = 0; nbrIdx < 4; nbrIdx++)
 						{
-							this.TryPlaceDecor(horizontalWallEdgeDecorations, doomedPos, impactDirection, k);
+							this.TryPlaceDecor(horizontalWallEdgeDecorations, doomedPos, impactDirection, nbrIdx);
 						}
 					}
 				}
@@ -353,13 +353,13 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 				{
 					foreach (Vector2Int doomedPos in this._doomedTiles)
 					{
-						for (int l = 0; l < 2; l++)
+						for (int nbrIdx = 0; nbrIdx < 2; nbrIdx++)
 						{
-							this.TryPlaceDecor(verticalWallEdgeDecorations, doomedPos, impactDirection, l);
+							this.TryPlaceDecor(verticalWallEdgeDecorations, doomedPos, impactDirection, nbrIdx);
 						}
-						for (int m = 2; m < 4; m++)
+						for (int nbrIdx = 2; nbrIdx < 4; nbrIdx++)
 						{
-							this.TryPlaceDecor(horizontalWallEdgeDecorations, doomedPos, impactDirection, m);
+							this.TryPlaceDecor(horizontalWallEdgeDecorations, doomedPos, impactDirection, nbrIdx);
 						}
 					}
 				}
@@ -755,16 +755,16 @@ namespace PhoenixPoint.Tactical.Levels.Destruction
 					}
 				}
 			}
-			for (int l = 0; l < gridSize.y; l++)
+			for (int gridY = 0; gridY < gridSize.y; gridY++)
 			{
-				for (int m = 0; m < gridSize.x; m++)
+				for (int gridX = 0; gridX < gridSize.x; gridX++)
 				{
-					int tileIndex = m + l * gridSize.x;
+					int tileIndex = gridX + gridY * gridSize.x;
 					if (this.IsTileIntact(this._grid[tileIndex]))
 					{
 						GameObject aimPoint = new GameObject();
 						aimPoint.transform.parent = base.transform;
-						Vector3 position = Destructable.GridToWorld(tileHeight, axes, bounds.min, bounds.size, new Vector2Int(m, l));
+						Vector3 position = Destructable.GridToWorld(tileHeight, axes, bounds.min, bounds.size, new Vector2Int(gridX, gridY));
 						aimPoint.transform.position = position;
 						// Only tiles that received geometry get an aim-point object and a damage
 						// receiver.
