@@ -123,23 +123,23 @@ namespace PhoenixPoint.Tactical.View
 			// column and pip lists are then filled row by row in that order. UpdateHealth assumes
 			// every row has the same number of pips and every column the same number of rows.
 			this.HealthBarRows = this.HealthBarRows.Reverse<GameObject>().ToArray<GameObject>();
-			foreach (GameObject gameObject in this.HealthBarRows)
+			foreach (GameObject row in this.HealthBarRows)
 			{
-				foreach (object obj in gameObject.transform)
+				foreach (object columnEntry in row.transform)
 				{
-					Transform transform = (Transform)obj;
-					this._columns.Add(transform.gameObject);
-					foreach (object obj2 in transform)
+					Transform column = (Transform)columnEntry;
+					this._columns.Add(column.gameObject);
+					foreach (object pipEntry in column)
 					{
-						Transform transform2 = (Transform)obj2;
-						this._hitPoints.Add(transform2.gameObject.GetComponent<Image>());
+						Transform pip = (Transform)pipEntry;
+						this._hitPoints.Add(pip.gameObject.GetComponent<Image>());
 					}
 				}
 			}
 			this.ArmorBar.SetActive(false);
-			foreach (TacActorHealthbarBodyParts tacActorHealthbarBodyParts in this.BodyPartsGroup)
+			foreach (TacActorHealthbarBodyParts bodyParts in this.BodyPartsGroup)
 			{
-				tacActorHealthbarBodyParts.gameObject.SetActive(true);
+				bodyParts.gameObject.SetActive(true);
 			}
 			this.BleedStatusGroup.SetActive(false);
 			this.BleedStackStatus.SetActive(false);
@@ -257,14 +257,14 @@ namespace PhoenixPoint.Tactical.View
 			// Selection is forced on while the popup is added, then put back to its earlier value.
 			bool selected = this._selected;
 			base.SetSelected(true);
-			TacActorHealthbarPopupInfo tacActorHealthbarPopupInfo = this.PopupsDef.PopupInfos.FirstOrDefault((TacActorHealthbarPopupInfo ppi) => ppi.MessageId == messageId);
-			if (tacActorHealthbarPopupInfo == null)
+			TacActorHealthbarPopupInfo popupInfo = this.PopupsDef.PopupInfos.FirstOrDefault((TacActorHealthbarPopupInfo ppi) => ppi.MessageId == messageId);
+			if (popupInfo == null)
 			{
 				Debug.LogError("Cannot find status popup message named " + messageId + " in def " + this.PopupsDef);
 			}
 			else
 			{
-				this.StatusPopup.AddEntry(tacActorHealthbarPopupInfo, icon, text, val);
+				this.StatusPopup.AddEntry(popupInfo, icon, text, val);
 			}
 			base.SetSelected(selected);
 		}
@@ -297,15 +297,15 @@ namespace PhoenixPoint.Tactical.View
 			IList<Status> statuses = this._status.Statuses;
 			for (int i = 0; i < this.StaticStatusIcons.Length; i++)
 			{
-				GameObject gameObject = this.StaticStatusIcons[i];
-				gameObject.SetActive(false);
+				GameObject statusIcon = this.StaticStatusIcons[i];
+				statusIcon.SetActive(false);
 				for (int j = 0; j < statuses.Count; j++)
 				{
 					// A static icon shows when any status's effect name matches the icon object's
 					// name.
-					if (statuses[j].Def.EffectName == gameObject.name)
+					if (statuses[j].Def.EffectName == statusIcon.name)
 					{
-						gameObject.SetActive(true);
+						statusIcon.SetActive(true);
 					}
 				}
 			}
@@ -367,51 +367,51 @@ namespace PhoenixPoint.Tactical.View
 			{
 				// Pips that would flash are limited to both current health and the number of pip
 				// images.
-				int num = Global.ClampHigh((this.Health != null) ? this.Health.IntValue : 0, this._hitPoints.Count);
-				int num2 = Global.ClampHigh(this._maxDamagePrediction, num);
+				int healthPips = Global.ClampHigh((this.Health != null) ? this.Health.IntValue : 0, this._hitPoints.Count);
+				int predictedPips = Global.ClampHigh(this._maxDamagePrediction, healthPips);
 				// A triangle wave between 0 and 1 with a half-second period: 4 × time mod 2,
 				// folded back above 1.
-				float num3 = Time.time * 4f % 2f;
-				if (num3 > 1f)
+				float blink = Time.time * 4f % 2f;
+				if (blink > 1f)
 				{
-					num3 = 1f - (num3 - 1f);
+					blink = 1f - (blink - 1f);
 				}
-				int i = num - num2;
-				int num4 = num;
-				while (i < num4)
+				int i = healthPips - predictedPips;
+				int pipEnd = healthPips;
+				while (i < pipEnd)
 				{
 					// Pips between the maximum and the average predicted loss only pulse the alpha
 					// of their child overlay. The rest of the predicted range blends toward white.
-					if (num - this._maxDamagePrediction <= i && i < num - this._averageDamagePrediction)
+					if (healthPips - this._maxDamagePrediction <= i && i < healthPips - this._averageDamagePrediction)
 					{
 						this._hitPoints[i].color = this._factionColor;
-						Image component = this._hitPoints[i].gameObject.transform.GetChild(0).gameObject.GetComponent<Image>();
-						Color color = component.color;
-						color = new Color(color.r, color.g, color.b, num3);
-						component.color = color;
+						Image overlay = this._hitPoints[i].gameObject.transform.GetChild(0).gameObject.GetComponent<Image>();
+						Color overlayColor = overlay.color;
+						overlayColor = new Color(overlayColor.r, overlayColor.g, overlayColor.b, blink);
+						overlay.color = overlayColor;
 					}
 					else
 					{
-						this._hitPoints[i].color = Color.Lerp(this._factionColor, Color.white, num3);
+						this._hitPoints[i].color = Color.Lerp(this._factionColor, Color.white, blink);
 					}
 					i++;
 				}
 			}
 			if (this._armorShredPrediction > 0)
 			{
-				int num5;
-				int num6;
-				this.GetTotalArmor(out num5, out num6);
-				num5 = Global.ClampHigh(num5, this.ArmorBarGroup.Length);
-				int num7 = Global.ClampHigh(this._armorShredPrediction, num5);
-				float num8 = Time.time * 4f % 2f;
-				if (num8 > 1f)
+				int armorPips;
+				int maxArmorPips;
+				this.GetTotalArmor(out armorPips, out maxArmorPips);
+				armorPips = Global.ClampHigh(armorPips, this.ArmorBarGroup.Length);
+				int predictedArmorPips = Global.ClampHigh(this._armorShredPrediction, armorPips);
+				float armorBlink = Time.time * 4f % 2f;
+				if (armorBlink > 1f)
 				{
-					num8 = 1f - (num8 - 1f);
+					armorBlink = 1f - (armorBlink - 1f);
 				}
-				for (int j = num5 - num7; j < num5; j++)
+				for (int j = armorPips - predictedArmorPips; j < armorPips; j++)
 				{
-					this.ArmorBarGroup[j].color = Color.Lerp(this.ArmourPointTakenColor, Color.white, num8);
+					this.ArmorBarGroup[j].color = Color.Lerp(this.ArmourPointTakenColor, Color.white, armorBlink);
 				}
 			}
 			if (this._killChancePrediction > 0 && this.SkullIndicator.isActiveAndEnabled)
@@ -419,18 +419,18 @@ namespace PhoenixPoint.Tactical.View
 				this.TestKillChancePercentage = this._killChancePrediction;
 				// A nonzero test value overrides the curve. The alpha is time × speed mod
 				// intensity, folded above 1, so an intensity above 2 can give negative values.
-				float num9 = (float)((this.TestSpeedCoef == 0) ? this.SkullIndicatorSpeedCoef.Evaluate((float)this._killChancePrediction) : this.TestSpeedCoef);
-				float num10 = (float)((this.TestIntensityCoef == 0) ? this.SkullIndicatorIntensityCoef.Evaluate((float)this._killChancePrediction) : this.TestIntensityCoef);
-				float num11 = Time.time * num9 % num10;
-				this.TestSpeedEvaluate = num9;
-				this.TestSpeedIntensity = num10;
-				if (num11 > 1f)
+				float skullSpeed = (this.TestSpeedCoef == 0) ? this.SkullIndicatorSpeedCoef.Evaluate((float)this._killChancePrediction) : this.TestSpeedCoef;
+				float skullIntensity = (this.TestIntensityCoef == 0) ? this.SkullIndicatorIntensityCoef.Evaluate((float)this._killChancePrediction) : this.TestIntensityCoef;
+				float skullAlpha = Time.time * skullSpeed % skullIntensity;
+				this.TestSpeedEvaluate = skullSpeed;
+				this.TestSpeedIntensity = skullIntensity;
+				if (skullAlpha > 1f)
 				{
-					num11 = 1f - (num11 - 1f);
+					skullAlpha = 1f - (skullAlpha - 1f);
 				}
-				Color color2 = this.SkullIndicator.color;
-				color2 = new Color(color2.r, color2.g, color2.b, num11);
-				this.SkullIndicator.color = color2;
+				Color skullColor = this.SkullIndicator.color;
+				skullColor = new Color(skullColor.r, skullColor.g, skullColor.b, skullAlpha);
+				this.SkullIndicator.color = skullColor;
 			}
 			// With no statuses, the cached levels are reset so icons refresh when statuses return.
 			if (this._status == null || this._status.Statuses.Count <= 0)
@@ -497,9 +497,9 @@ namespace PhoenixPoint.Tactical.View
 			{
 				stackStatus.gameObject.SetActive(false);
 				statusGroup.gameObject.SetActive(true);
-				for (byte b = 0; b < statusGroup.transform.childCount; b += 1)
+				for (byte childIndex = 0; childIndex < statusGroup.transform.childCount; childIndex += 1)
 				{
-					statusGroup.transform.GetChild((int)b).gameObject.SetActive(b <= statusLevel - 1);
+					statusGroup.transform.GetChild((int)childIndex).gameObject.SetActive(childIndex <= statusLevel - 1);
 				}
 				return;
 			}
@@ -509,46 +509,46 @@ namespace PhoenixPoint.Tactical.View
 		}
 		private void UpdateHealth(int maxDamagePrediction, int minDamagePrediction)
 		{
-			int num = (this.Health != null) ? this.Health.IntValue : 0;
-			int num2 = (this.Health != null) ? this.Health.IntMax : 0;
+			int currentHealth = (this.Health != null) ? this.Health.IntValue : 0;
+			int maxHealth = (this.Health != null) ? this.Health.IntMax : 0;
 			// Pips per row and pips per column. Row 0 and column 0 show whenever max health is
 			// nonzero. Any later one shows only if its first pip index is below max health.
-			int num3 = this._hitPoints.Count / this.HealthBarRows.Length;
-			int num4 = this._hitPoints.Count / this._columns.Count;
+			int pipsPerRow = this._hitPoints.Count / this.HealthBarRows.Length;
+			int pipsPerColumn = this._hitPoints.Count / this._columns.Count;
 			int i = 0;
-			int num5 = this.HealthBarRows.Length;
-			while (i < num5)
+			int rowCount = this.HealthBarRows.Length;
+			while (i < rowCount)
 			{
-				this.HealthBarRows[i].SetActive((i == 0) ? (num2 != 0) : (i * num3 < num2));
+				this.HealthBarRows[i].SetActive((i == 0) ? (maxHealth != 0) : (i * pipsPerRow < maxHealth));
 				i++;
 			}
 			int j = 0;
-			int num6 = this._columns.Count;
-			while (j < num6)
+			int columnCount = this._columns.Count;
+			while (j < columnCount)
 			{
-				this._columns[j].SetActive((j == 0) ? (num2 != 0) : (j * num4 < num2));
+				this._columns[j].SetActive((j == 0) ? (maxHealth != 0) : (j * pipsPerColumn < maxHealth));
 				j++;
 			}
 			int k = 0;
-			int num7 = this._hitPoints.Count;
-			while (k < num7)
+			int pipCount = this._hitPoints.Count;
+			while (k < pipCount)
 			{
 				this._hitPoints[k].gameObject.transform.GetChild(0).gameObject.SetActive(false);
-				bool flag = k < num2;
-				this._hitPoints[k].gameObject.SetActive(flag);
-				if (flag)
+				bool pipShown = k < maxHealth;
+				this._hitPoints[k].gameObject.SetActive(pipShown);
+				if (pipShown)
 				{
 					Color color;
-					if (k < num)
+					if (k < currentHealth)
 					{
 						// The top maxDamagePrediction pips below current health use the prediction
 						// colour. The lowest of them, down to the average, also show the flashing
 						// child overlay. For example, health 10, max 4 and average 2 colour pips 6
 						// to 9 and overlay pips 6 and 7.
-						if (k >= num - maxDamagePrediction)
+						if (k >= currentHealth - maxDamagePrediction)
 						{
 							color = this.HitPointPredictionColor;
-							if (num - maxDamagePrediction <= k && k < num - minDamagePrediction)
+							if (currentHealth - maxDamagePrediction <= k && k < currentHealth - minDamagePrediction)
 							{
 								this._hitPoints[k].gameObject.transform.GetChild(0).gameObject.SetActive(true);
 							}
@@ -576,19 +576,19 @@ namespace PhoenixPoint.Tactical.View
 			armorPoints = (maxArmorPoints = 0);
 			if (this._bodyState != null)
 			{
-				int num = 0;
+				int slotCount = 0;
 				foreach (ItemSlot itemSlot in this._bodyState.GetHealthSlots())
 				{
 					StatusStat armor = itemSlot.GetArmor();
 					armorPoints += armor.IntValue;
 					maxArmorPoints += armor.IntMax;
-					num++;
+					slotCount++;
 				}
 				// Armour is averaged across body parts and rounded. Current armour is capped at
 				// that average maximum. This divides by zero if the body state has no health
 				// slots.
-				maxArmorPoints = Mathf.RoundToInt((float)maxArmorPoints / (float)num);
-				armorPoints = Mathf.RoundToInt((float)armorPoints / (float)num);
+				maxArmorPoints = Mathf.RoundToInt((float)maxArmorPoints / slotCount);
+				armorPoints = Mathf.RoundToInt((float)armorPoints / slotCount);
 				armorPoints = Global.ClampHigh(armorPoints, maxArmorPoints);
 				return;
 			}
@@ -600,30 +600,30 @@ namespace PhoenixPoint.Tactical.View
 		}
 		private void UpdateArmor(int armorShredPrediction)
 		{
-			int num;
-			int num2;
-			this.GetTotalArmor(out num, out num2);
+			int armorPoints;
+			int maxArmorPoints;
+			this.GetTotalArmor(out armorPoints, out maxArmorPoints);
 			// A maximum of zero or below hides the armour bar entirely.
-			if (num2 <= 0)
+			if (maxArmorPoints <= 0)
 			{
 				this.ArmorBar.SetActive(false);
 				return;
 			}
 			this.ArmorBar.SetActive(true);
 			int i = 0;
-			int num3 = this.ArmorBarGroup.Length;
-			while (i < num3)
+			int barCount = this.ArmorBarGroup.Length;
+			while (i < barCount)
 			{
-				bool flag = i < num2;
-				this.ArmorBarGroup[i].gameObject.SetActive(flag);
-				if (flag)
+				bool pipShown = i < maxArmorPoints;
+				this.ArmorBarGroup[i].gameObject.SetActive(pipShown);
+				if (pipShown)
 				{
 					Color color;
-					if (i < num)
+					if (i < armorPoints)
 					{
 						// The top armorShredPrediction pips below current armour are coloured as
 						// predicted loss.
-						if (i >= num - armorShredPrediction)
+						if (i >= armorPoints - armorShredPrediction)
 						{
 							color = this.ArmourPointPredictionColor;
 						}
@@ -643,8 +643,8 @@ namespace PhoenixPoint.Tactical.View
 		}
 		private void UpdateWillPoints()
 		{
-			int num = (this.WillPoints != null) ? this.WillPoints.IntValue : 0;
-			this.WillPowerText.text = num.ToString();
+			int willPower = (this.WillPoints != null) ? this.WillPoints.IntValue : 0;
+			this.WillPowerText.text = willPower.ToString();
 		}
 		private void UpdateBodyPartsDisplay()
 		{
@@ -652,10 +652,10 @@ namespace PhoenixPoint.Tactical.View
 			{
 				return;
 			}
-			TacActorHealthbarBodyParts tacActorHealthbarBodyParts = this.BodyPartsGroup.FirstOrDefault((TacActorHealthbarBodyParts bpp) => bpp.CharacterAddonsManagerDef == this._bodyState.CharacterAddonsManagerDef);
-			if (tacActorHealthbarBodyParts != null)
+			TacActorHealthbarBodyParts bodyParts = this.BodyPartsGroup.FirstOrDefault((TacActorHealthbarBodyParts bpp) => bpp.CharacterAddonsManagerDef == this._bodyState.CharacterAddonsManagerDef);
+			if (bodyParts != null)
 			{
-				tacActorHealthbarBodyParts.SetBodyParts(this._bodyState.GetHealthSlots());
+				bodyParts.SetBodyParts(this._bodyState.GetHealthSlots());
 			}
 		}
 		public override void SetUITrackerVisible(bool visible)
