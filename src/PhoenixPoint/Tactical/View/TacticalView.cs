@@ -157,9 +157,9 @@ namespace PhoenixPoint.Tactical.View
 			// The countdown is post-decremented, so a request made with a value of 1 skips one
 			// Update and refreshes on the next; the request flag stays set until the refresh
 			// actually runs.
-			int num = this._updateSquadMembersWillAndActionPointsIn;
-			this._updateSquadMembersWillAndActionPointsIn = num - 1;
-			if (num > 0)
+			int countdown = this._updateSquadMembersWillAndActionPointsIn;
+			this._updateSquadMembersWillAndActionPointsIn = countdown - 1;
+			if (countdown > 0)
 			{
 				return;
 			}
@@ -184,7 +184,7 @@ namespace PhoenixPoint.Tactical.View
 					StatusStat willpower = characterStats.Willpower;
 					// Will points can exceed their current maximum; the bar then shows the maximum
 					// instead of the raw value, so it never overfills.
-					bool flag = willPoints.Value > willPoints.Max;
+					bool willPointsOverMax = willPoints.Value > willPoints.Max;
 					using (List<ValueBarElement>.Enumerator enumerator2 = squadMemberScrollerElement.WillPointsBar.GetEnumerator())
 					{
 						while (enumerator2.MoveNext())
@@ -201,7 +201,7 @@ namespace PhoenixPoint.Tactical.View
 								// the current will-point cap inside it.
 								valueBarElement.MaxValue = willpower.Max;
 								valueBarElement.LimitValue = willPoints.Max;
-								valueBarElement.CurrentValue = (float)(flag ? willPoints.Max : willPoints.Value);
+								valueBarElement.CurrentValue = (float)(willPointsOverMax ? willPoints.Max : willPoints.Value);
 								valueBarElement.UpdateValue(false);
 							}
 						}
@@ -272,8 +272,8 @@ namespace PhoenixPoint.Tactical.View
 				{
 					return;
 				}
-				GameObject gameObject = GameObject.Instantiate<GameObject>(this.FirstPersonAimLightPrefab, position, Quaternion.LookRotation(dir), this.Markers.SpecialMarkersRoot);
-				this._fpsSpotLight = gameObject.GetComponentInChildren<Light>();
+				GameObject lightObject = GameObject.Instantiate<GameObject>(this.FirstPersonAimLightPrefab, position, Quaternion.LookRotation(dir), this.Markers.SpecialMarkersRoot);
+				this._fpsSpotLight = lightObject.GetComponentInChildren<Light>();
 			}
 			else
 			{
@@ -298,11 +298,11 @@ namespace PhoenixPoint.Tactical.View
 			{
 				// Hostile or neutral factions' cones are hidden when only friendly ones are
 				// requested, and in all cases unrevealed actors never show cones.
-				bool flag = !onlyFriendly || tacticalFaction.GetRelationTo(this.ViewerFaction).HasFlag(FactionRelation.Friend);
+				bool factionShown = !onlyFriendly || tacticalFaction.GetRelationTo(this.ViewerFaction).HasFlag(FactionRelation.Friend);
 				foreach (TacticalActor tacticalActor in tacticalFaction.TacticalActors)
 				{
-					bool flag2 = flag && tacticalActor.IsRevealedToViewer;
-					tacticalActor.TacticalActorView.SetOverwatchVisuals(flag2 && showFullCones, flag2 && showShortCones);
+					bool conesShown = factionShown && tacticalActor.IsRevealedToViewer;
+					tacticalActor.TacticalActorView.SetOverwatchVisuals(conesShown && showFullCones, conesShown && showShortCones);
 				}
 			}
 		}
@@ -322,23 +322,23 @@ namespace PhoenixPoint.Tactical.View
 					}
 				}
 			}
-			TacticalFaction viewerFaction = this.ViewerFaction;
+			TacticalFaction previousViewerFaction = this.ViewerFaction;
 			this.ViewerFaction = playerFaction;
 			// Handlers receive the previous and new faction after ViewerFaction has already been
 			// updated.
 			TacticalView.ViewerFactionChangedHandler viewerFactionChangedEvent = this.ViewerFactionChangedEvent;
 			if (viewerFactionChangedEvent != null)
 			{
-				viewerFactionChangedEvent(viewerFaction, playerFaction);
+				viewerFactionChangedEvent(previousViewerFaction, playerFaction);
 			}
-			foreach (TacticalActorBase tacticalActorBase2 in this.ViewerFaction.Actors)
+			foreach (TacticalActorBase viewerActor in this.ViewerFaction.Actors)
 			{
-				if (!tacticalActorBase2.IsDead && !(tacticalActorBase2.TacticalActorViewBase == null) && !tacticalActorBase2.TacticalActorViewBase.ForceHidden)
+				if (!viewerActor.IsDead && !(viewerActor.TacticalActorViewBase == null) && !viewerActor.TacticalActorViewBase.ForceHidden)
 				{
-					tacticalActorBase2.TacticalActorViewBase.SetLineOfSightLight(LightingSettingsCharacters.Instance.ActiveCharacterLights);
-					if (tacticalActorBase2 is TacticalActor)
+					viewerActor.TacticalActorViewBase.SetLineOfSightLight(LightingSettingsCharacters.Instance.ActiveCharacterLights);
+					if (viewerActor is TacticalActor)
 					{
-						((TacticalActor)tacticalActorBase2).TacticalActorView.SetOverwatchVisuals(false, true);
+						((TacticalActor)viewerActor).TacticalActorView.SetOverwatchVisuals(false, true);
 					}
 				}
 			}
@@ -465,30 +465,30 @@ namespace PhoenixPoint.Tactical.View
 
 		private static List<Vector3> GetLoopedPath(IList<Vector3> path, float bevel)
 		{
-			int i = 0;
+			int rotateBy = 0;
 			// The first and last segment directions are compared; a non-zero cross product means
 			// the path does not end heading the same way it started, so it is split at the first
 			// segment longer than two bevels.
-			Vector3 rhs = path[1] - path.First<Vector3>();
-			Vector3 rhs2 = path.Last<Vector3>() - path[path.Count - 2];
-			if (Vector3.Cross(rhs, rhs2) != Vector3.zero)
+			Vector3 firstSegment = path[1] - path.First<Vector3>();
+			Vector3 lastSegment = path.Last<Vector3>() - path[path.Count - 2];
+			if (Vector3.Cross(firstSegment, lastSegment) != Vector3.zero)
 			{
 				for (int j = 0; j < path.Count - 1; j++)
 				{
-					Vector3 vector = path[j + 1] - path[j];
-					if (vector.magnitude > bevel * 2f)
+					Vector3 segment = path[j + 1] - path[j];
+					if (segment.magnitude > bevel * 2f)
 					{
 						// That point is moved to the middle of the segment and duplicated, and the
 						// list is rotated so the line starts and ends at this midpoint. This
 						// mutates the caller's list in place.
-						path[j] += vector * 0.5f;
+						path[j] += segment * 0.5f;
 						path.Insert(j, path[j]);
-						i = j + 1;
+						rotateBy = j + 1;
 						break;
 					}
 				}
 			}
-			return path.RotateRight(i).ToList<Vector3>();
+			return path.RotateRight(rotateBy).ToList<Vector3>();
 		}
 
 		public static void CreatePathLine(LineTesselator lineObj, IList<Vector3> path, Color? color = null, float bevel = 0.1f, bool forceUnloop = false)
@@ -505,24 +505,24 @@ namespace PhoenixPoint.Tactical.View
 			}
 			// Each interior corner becomes two points pulled back along its segments by the bevel,
 			// so a path of N points yields 2*(N-1) points; for example, 4 points give 6.
-			Vector3[] array = new Vector3[(path.Count - 1) * 2];
-			array[0] = path[0];
-			array[array.Length - 1] = path[path.Count - 1];
+			Vector3[] points = new Vector3[(path.Count - 1) * 2];
+			points[0] = path[0];
+			points[points.Length - 1] = path[path.Count - 1];
 			for (int i = 1; i < path.Count - 1; i++)
 			{
-				Vector3 vector = path[i];
-				Vector3 normalized = (path[i - 1] - vector).normalized;
-				Vector3 normalized2 = (path[i + 1] - vector).normalized;
-				array[i * 2 - 1] = vector + normalized * bevel;
-				array[i * 2] = vector + normalized2 * bevel;
+				Vector3 corner = path[i];
+				Vector3 toPrevious = (path[i - 1] - corner).normalized;
+				Vector3 toNext = (path[i + 1] - corner).normalized;
+				points[i * 2 - 1] = corner + toPrevious * bevel;
+				points[i * 2] = corner + toNext * bevel;
 			}
-			GameObject gameObject = lineObj.gameObject;
+			GameObject lineGameObject = lineObj.gameObject;
 			if (color != null)
 			{
-				gameObject.GetComponent<MeshRenderer>().material.SetColor(TacticalView.TintColorShaderPropId, color.Value);
+				lineGameObject.GetComponent<MeshRenderer>().material.SetColor(TacticalView.TintColorShaderPropId, color.Value);
 			}
-			lineObj.Tesselate(array, forceUnloop);
-			gameObject.SetActive(true);
+			lineObj.Tesselate(points, forceUnloop);
+			lineGameObject.SetActive(true);
 		}
 
 		public TActor SelectActorAtCursor<TActor>() where TActor : TacticalActorBase
@@ -579,19 +579,19 @@ namespace PhoenixPoint.Tactical.View
 				if (actorFromTransform && !actorFromTransform.IsDead)
 				{
 					StructuralTarget structuralTarget = actorFromTransform as StructuralTarget;
-					bool flag = false;
+					bool hiddenStructure = false;
 					if (structuralTarget)
 					{
 						foreach (Collider collider in structuralTarget.GetColliders())
 						{
 							if (MapObstructions.IsHidden(collider))
 							{
-								flag = true;
+								hiddenStructure = true;
 								break;
 							}
 						}
 					}
-					if (!flag)
+					if (!hiddenStructure)
 					{
 						tacticalActorBase = actorFromTransform;
 						ItemSlot itemSlot = castResult.Collider.gameObject.GetComponentInParent<IDamageable>().GetDamageReceiverForHit(castResult.Point, selectionInfo.Ray.direction) as ItemSlot;
@@ -608,10 +608,10 @@ namespace PhoenixPoint.Tactical.View
 					float height = selectionInfo.Actor.TacticalPerceptionBase.Height;
 					// The grid position is found by casting down from the actor's mid-height, so
 					// an actor standing on a floor snaps to that floor's cell.
-					CastResult castResult2 = this.Map.CastFirstFloorAt(selectionInfo.Actor.Pos + Vector3.up * height / 2f, UnityLayers.FloorAllMask, null);
-					if (castResult2.IsValid)
+					CastResult floorHit = this.Map.CastFirstFloorAt(selectionInfo.Actor.Pos + Vector3.up * height / 2f, UnityLayers.FloorAllMask, null);
+					if (floorHit.IsValid)
 					{
-						selectionInfo.ActionGridPos = TacticalMap.SnapXZToGrid(castResult2.Point);
+						selectionInfo.ActionGridPos = TacticalMap.SnapXZToGrid(floorHit.Point);
 					}
 				}
 				selectionInfo.RawHit = castResult.Hit;
@@ -624,8 +624,8 @@ namespace PhoenixPoint.Tactical.View
 						while (enumerator2.MoveNext())
 						{
 							RaycastHit hit = enumerator2.Current.Hit;
-							int num = 1 << hit.transform.gameObject.layer;
-							if ((num & UnityLayers.FloorAllMask) != 0 && (num & (UnityLayers.WallsAllMask | UnityLayers.Objects.Mask)) == 0)
+							int layerBit = 1 << hit.transform.gameObject.layer;
+							if ((layerBit & UnityLayers.FloorAllMask) != 0 && (layerBit & (UnityLayers.WallsAllMask | UnityLayers.Objects.Mask)) == 0)
 							{
 								selectionInfo.ActionGridPos = this.Map.SnapXYZ(hit.point, UnityLayers.FloorAllMask, 0.5f);
 								selectionInfo.Actor = this.Map.GetTacActorAt(selectionInfo.ActionGridPos, 1.2f);
@@ -661,21 +661,21 @@ namespace PhoenixPoint.Tactical.View
 			float floorHeight = TacticalView.FloorHeight;
 			// The floor band is found from the cursor height. With 2.4 floors and 0.1 tolerance, y
 			// = 3.0 gives floor((3.1)/2.4)*2.4 - 0.1 = 2.3, and the band runs from 2.3 to 4.6.
-			float num = Mathf.Floor((currPos.y + TacticalView.FloorHeightTolerance) / floorHeight) * floorHeight - TacticalView.FloorHeightTolerance;
-			float num2 = num + floorHeight - TacticalView.FloorHeightTolerance;
+			float bandBottom = Mathf.Floor((currPos.y + TacticalView.FloorHeightTolerance) / floorHeight) * floorHeight - TacticalView.FloorHeightTolerance;
+			float bandTop = bandBottom + floorHeight - TacticalView.FloorHeightTolerance;
 			// This result is left with NaN in x when no valid move lies on the cursor's floor, so
 			// callers can detect that no snap happened. With an empty or null list, the position
 			// is returned unchanged instead.
 			result.x = float.NaN;
-			float num3 = float.PositiveInfinity;
+			float closestSqrDistance = float.PositiveInfinity;
 			foreach (MoveAbilityTargetData moveAbilityTargetData in validMoves)
 			{
-				if (moveAbilityTargetData.Position.y >= num && moveAbilityTargetData.Position.y <= num2)
+				if (moveAbilityTargetData.Position.y >= bandBottom && moveAbilityTargetData.Position.y <= bandTop)
 				{
-					Vector3 vector = moveAbilityTargetData.Position - currPos;
-					if (vector.sqrMagnitude < num3)
+					Vector3 offset = moveAbilityTargetData.Position - currPos;
+					if (offset.sqrMagnitude < closestSqrDistance)
 					{
-						num3 = vector.sqrMagnitude;
+						closestSqrDistance = offset.sqrMagnitude;
 						result = moveAbilityTargetData.Position;
 					}
 				}
@@ -687,10 +687,10 @@ namespace PhoenixPoint.Tactical.View
 		{
 			// The unlock time only ever moves later, so a shorter wait never cuts short a longer
 			// pending one.
-			float num = this._context.LevelController.Timing.Now + howLong;
-			if (num > this._viewUnlockTime)
+			float unlockTime = this._context.LevelController.Timing.Now + howLong;
+			if (unlockTime > this._viewUnlockTime)
 			{
-				this._viewUnlockTime = num;
+				this._viewUnlockTime = unlockTime;
 			}
 			if (!(this._statesStack.CurrentState is UIStateWaiting))
 			{
@@ -711,9 +711,9 @@ namespace PhoenixPoint.Tactical.View
 			// entries are skipped when binding.
 			if (this._topLevelCanvasesCache == null)
 			{
-				Canvas[] array = UnityEngine.Object.FindObjectsOfType<Canvas>();
+				Canvas[] canvases = UnityEngine.Object.FindObjectsOfType<Canvas>();
 				this._topLevelCanvasesCache = new List<Canvas>();
-				foreach (Canvas canvas in array)
+				foreach (Canvas canvas in canvases)
 				{
 					if (canvas.isRootCanvas && canvas.GetComponentInChildren<UIModuleBehavior>() != null)
 					{
@@ -765,7 +765,7 @@ namespace PhoenixPoint.Tactical.View
 				this._promptForAutoEndTurn = false;
 			}
 			int maxSimulations = 0;
-			float num = 0f;
+			float timeSinceLastExplosion = 0f;
 			float smoothTime;
 			float maxSmoothTime;
 			int maxRefresh;
@@ -784,14 +784,14 @@ namespace PhoenixPoint.Tactical.View
 				maxSmoothTime = 3f;
 			}
 			SupportStruct.Tick();
-			DebrisChunks.Tick(out maxSimulations, out num, maxRefresh, smoothTime, maxSmoothTime);
+			DebrisChunks.Tick(out maxSimulations, out timeSinceLastExplosion, maxRefresh, smoothTime, maxSmoothTime);
 			// Picking runs every frame to feed the cursor position to shaders; with no hit this is
 			// NaN.
 			Shader.SetGlobalVector(TacShadersInfo.TacticalCursorPosition, this.SelectAtCursor().ActionGridPos);
 			if (this._statesStack != null)
 			{
 				this._statesStack.Update();
-				this.Obstructions.Tick(maxSimulations, num, this._context.Map.GetActors<TacticalActorBase>(null), this._context.LevelController.CurrentFaction, this._statesStack.CurrentState);
+				this.Obstructions.Tick(maxSimulations, timeSinceLastExplosion, this._context.Map.GetActors<TacticalActorBase>(null), this._context.LevelController.CurrentFaction, this._statesStack.CurrentState);
 			}
 			this.UpdateSquadMembersActionAndWillPointsImpl();
 		}
@@ -812,10 +812,10 @@ namespace PhoenixPoint.Tactical.View
 			this.CameraDirector.Hint(CameraHint.SwitchCamera, this.InitialCamera);
 			this.CameraDirector.Hint(CameraHint.Bounds, this.Map.Bounds);
 			this.CameraDirector.Hint(CameraHint.FloorHeight, TacticalView.FloorHeight);
-			GameObject ingameInstance = this.MainUILayerDef.TacticalModulesUsed.GetIngameInstance(false);
-			this.TacticalModules = ingameInstance.GetComponent<TacticalModulesData>();
-			GameObject ingameInstance2 = this.MainUILayerDef.CommonModulesUsed.GetIngameInstance(false);
-			this.CommonModules = ingameInstance2.GetComponent<CommonModulesData>();
+			GameObject tacticalModulesInstance = this.MainUILayerDef.TacticalModulesUsed.GetIngameInstance(false);
+			this.TacticalModules = tacticalModulesInstance.GetComponent<TacticalModulesData>();
+			GameObject commonModulesInstance = this.MainUILayerDef.CommonModulesUsed.GetIngameInstance(false);
+			this.CommonModules = commonModulesInstance.GetComponent<CommonModulesData>();
 			this.Obstructions.Init();
 			SupportStruct.Reset();
 			TacticalView.UpdateErrorReporting();
@@ -888,30 +888,30 @@ namespace PhoenixPoint.Tactical.View
 				GameUtl.GameComponent<PhoenixGame>().GetComponent<PhoenixGame>().FinishLevelAndGoToLobby(MenuEnterReason.None);
 			};
 			TacticalFaction viewerFaction = this._context.View.ViewerFaction;
-			IEnumerable<TacticalFaction> enumerable = from x in this._context.LevelController.Factions
+			IEnumerable<TacticalFaction> otherFactions = from x in this._context.LevelController.Factions
 			where x != viewerFaction
 			select x;
-			bool flag = false;
+			bool viewerWon = false;
 			// A win by the viewer picks the win cutscene; defeat, another faction's win, or no
 			// decided result picks the lose cutscene. Without a matching cutscene the battle
 			// summary is shown.
 			if (viewerFaction.State == TacFactionState.Won)
 			{
-				flag = true;
+				viewerWon = true;
 			}
 			else if (viewerFaction.State == TacFactionState.Defeated)
 			{
-				flag = false;
+				viewerWon = false;
 			}
-			else if (enumerable.Any((TacticalFaction x) => x.State == TacFactionState.Won))
+			else if (otherFactions.Any((TacticalFaction x) => x.State == TacFactionState.Won))
 			{
-				flag = false;
+				viewerWon = false;
 			}
-			if (flag && this._context.LevelController.TacticalGameParams.ExitMissionWinCutscene != null)
+			if (viewerWon && this._context.LevelController.TacticalGameParams.ExitMissionWinCutscene != null)
 			{
 				tacticalViewState = new UIStateTacticalCutscene(this._context.LevelController.TacticalGameParams.ExitMissionWinCutscene, endOfCutsceneCallback);
 			}
-			if (!flag && this._context.LevelController.TacticalGameParams.ExitMissionLoseCutscene != null)
+			if (!viewerWon && this._context.LevelController.TacticalGameParams.ExitMissionLoseCutscene != null)
 			{
 				tacticalViewState = new UIStateTacticalCutscene(this._context.LevelController.TacticalGameParams.ExitMissionLoseCutscene, endOfCutsceneCallback);
 			}
@@ -1002,8 +1002,8 @@ namespace PhoenixPoint.Tactical.View
 		[ConsoleCommand(Command = "locate_all", Description = "sets located status to all.")]
 		public static void LocateAll(IConsole console)
 		{
-			TacticalView component = GameUtl.CurrentLevel().GetComponent<TacticalView>();
-			using (IEnumerator<TacticalActorBase> enumerator = (from a in component.Map.GetActors<TacticalActorBase>(null)
+			TacticalView view = GameUtl.CurrentLevel().GetComponent<TacticalView>();
+			using (IEnumerator<TacticalActorBase> enumerator = (from a in view.Map.GetActors<TacticalActorBase>(null)
 			where a.TacticalPerceptionBase
 			select a).GetEnumerator())
 			{
@@ -1012,7 +1012,7 @@ namespace PhoenixPoint.Tactical.View
 					TacticalActorBase actorBase = enumerator.Current;
 					// Each actor with perception gets its located counter raised by 2 for the
 					// viewer faction.
-					component.ViewerFaction.Vision.IncrementKnownCounter(actorBase, KnownState.Located, 2, false);
+					view.ViewerFaction.Vision.IncrementKnownCounter(actorBase, KnownState.Located, 2, false);
 				}
 			}
 		}
@@ -1044,13 +1044,13 @@ namespace PhoenixPoint.Tactical.View
 			{
 				return string.Empty;
 			}
-			RaycastHit[] array = Physics.RaycastAll(Camera.main.ScreenPointToRay(Input.mousePosition), float.PositiveInfinity, -1, QueryTriggerInteraction.Collide);
-			if (array.Length == 0)
+			RaycastHit[] hits = Physics.RaycastAll(Camera.main.ScreenPointToRay(Input.mousePosition), float.PositiveInfinity, -1, QueryTriggerInteraction.Collide);
+			if (hits.Length == 0)
 			{
 				return string.Empty;
 			}
-			Array.Sort<RaycastHit>(array, (RaycastHit h1, RaycastHit h2) => h1.distance.CompareTo(h2.distance));
-			return string.Join(",", from h in array
+			Array.Sort<RaycastHit>(hits, (RaycastHit h1, RaycastHit h2) => h1.distance.CompareTo(h2.distance));
+			return string.Join(",", from h in hits
 			select "\"" + h.collider.name + "\"");
 		}
 
@@ -1088,9 +1088,9 @@ namespace PhoenixPoint.Tactical.View
 			select canvas.GetComponentInChildren<UIModuleErrorMessageDisplay>(true)).First((UIModuleErrorMessageDisplay comp) => comp != null);
 			NamedValueStore options = GameUtl.GameComponent<OptionsComponent>().Options;
 			// The banner is shown when the console variable or the saved option is set.
-			bool flag = TacticalView.ReportDeploymentProblems || options.Get<int>("ReportErrorsDeployment", 0) == 1;
-			uimoduleErrorMessageDisplay.SetEnabled(flag);
-			if (flag && TacMission.Problems.Count > 0)
+			bool reportProblems = TacticalView.ReportDeploymentProblems || options.Get<int>("ReportErrorsDeployment", 0) == 1;
+			uimoduleErrorMessageDisplay.SetEnabled(reportProblems);
+			if (reportProblems && TacMission.Problems.Count > 0)
 			{
 				uimoduleErrorMessageDisplay.SetMessage("THERE ARE DEPLOYMENT PROBLEMS IN THIS MAP! DO NOT TRY TO PLAY IT! CHECK YOUR CONSOLE FOR ERRORS AND REPORT THEM IN #ZCOM-ENVIRONMENT!");
 				return;
@@ -1118,15 +1118,15 @@ namespace PhoenixPoint.Tactical.View
 		[ConsoleCommand(Command = "play_tactical_cutscene", Description = "Plays cutscene in the tactical game.")]
 		public static void PlayCutscene(IConsole console, string videoNameDef)
 		{
-			List<VideoPlaybackSourceDef> list = GameUtl.GameComponent<DefRepository>().GetAllDefs<VideoPlaybackSourceDef>().ToList<VideoPlaybackSourceDef>();
-			if (list.Count == 0)
+			List<VideoPlaybackSourceDef> videoDefs = GameUtl.GameComponent<DefRepository>().GetAllDefs<VideoPlaybackSourceDef>().ToList<VideoPlaybackSourceDef>();
+			if (videoDefs.Count == 0)
 			{
 				console.WriteLine("No video playback defs found.", Array.Empty<object>());
 				return;
 			}
 			// Matching uses a prefix against lower-cased def names, so the argument must be given
 			// in lower case and the first match wins.
-			VideoPlaybackSourceDef videoPlaybackSourceDef = list.FirstOrDefault((VideoPlaybackSourceDef p) => p.name.ToLower().StartsWith(videoNameDef));
+			VideoPlaybackSourceDef videoPlaybackSourceDef = videoDefs.FirstOrDefault((VideoPlaybackSourceDef p) => p.name.ToLower().StartsWith(videoNameDef));
 			if (videoPlaybackSourceDef == null)
 			{
 				console.WriteLine("Video def not found: " + videoNameDef, Array.Empty<object>());
