@@ -181,7 +181,7 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 			TacticalAbilityTarget shootTarget = new TacticalAbilityTarget(actor, this._shootAbility.AttackType);
 			TacticalAbilityTarget tacticalAbilityTarget = this._controlledActor.Equipments.SelectedWeapon.GetShootTarget(shootTarget, null, null);
 			this._stepoutOffset = Vector3.zero;
-			bool flag = tacticalAbilityTarget != null;
+			bool hasShootTarget = tacticalAbilityTarget != null;
 			if (tacticalAbilityTarget != null)
 			{
 				Vector3 stepoutPos;
@@ -195,7 +195,7 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 			}
 			// When a shoot target was resolved, its damage receiver's aim point is framed.
 			// Otherwise the actor's own aim point is used.
-			Vector3 position = flag ? tacticalAbilityTarget.DamageReceiver.GetAimPoint().position : actor.GetAimPoint().position;
+			Vector3 position = hasShootTarget ? tacticalAbilityTarget.DamageReceiver.GetAimPoint().position : actor.GetAimPoint().position;
 			Vector3 cameraPosByCameraTarget = this.GetCameraPosByCameraTarget(position);
 			float verticalFOVNeededForActor = this.GetVerticalFOVNeededForActor(cameraPosByCameraTarget, actor);
 			this.TurnFPSCamToPos(animate, position, verticalFOVNeededForActor);
@@ -205,21 +205,21 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 		{
 			// This takes the highest aim point of the target relative to the view point, against
 			// the target's base position.
-			Vector3 a = (from v in (from aimPoint in targetActor.GetAimPoints()
+			Vector3 highestAimOffset = (from v in (from aimPoint in targetActor.GetAimPoints()
 			select aimPoint.position).ToList<Vector3>()
 			orderby v.y
 			select v).Last<Vector3>() - viewPoint;
-			Vector3 b = targetActor.Pos - viewPoint;
-			float num = a.y - b.y;
+			Vector3 baseOffset = targetActor.Pos - viewPoint;
+			float heightSpan = highestAimOffset.y - baseOffset.y;
 			// The height span is stretched to 1.3 times, leaving headroom. A 2 unit span becomes
 			// 2.6.
-			a.y += num * 1.3f - num;
-			float num2 = Vector3.Angle(a, b);
+			highestAimOffset.y += heightSpan * UIStateFreeCam.InitialFramingZoomOutFactor - heightSpan;
+			float verticalFov = Vector3.Angle(highestAimOffset, baseOffset);
 			Weapon selectedWeapon = this._controlledActor.Equipments.SelectedWeapon;
 			// The FOV is never narrower than the projectile spread cone, doubled and padded by 5%,
 			// so the whole spread stays on screen.
-			num2 = Mathf.Max(TacticalActor.ConsoleVar_WeaponSpread * selectedWeapon.GetWeaponSpread(this._shootAbility.AttackType, selectedWeapon.GetAllSpreadMultipliers(this._controlledActor), (float)this._controlledActor.CharacterStats.Accuracy, -1f) * (2f * this._shootAbility.ShootAbilityDef.ProjectileSpreadMultiplier) * 1.05f, num2);
-			return num2;
+			verticalFov = Mathf.Max(TacticalActor.ConsoleVar_WeaponSpread * selectedWeapon.GetWeaponSpread(this._shootAbility.AttackType, selectedWeapon.GetAllSpreadMultipliers(this._controlledActor), (float)this._controlledActor.CharacterStats.Accuracy, -1f) * (2f * this._shootAbility.ShootAbilityDef.ProjectileSpreadMultiplier) * 1.05f, verticalFov);
+			return verticalFov;
 		}
 
 		private void TurnFPSCamToPos(bool animate, Vector3 pos, float fov)
@@ -308,11 +308,11 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 			Camera camera = base.Context.CameraDirector.Camera;
 			// Half the height of the near-plane rectangle, from the vertical FOV clamped to at
 			// least 50 degrees. For a 60 degree FOV and a near plane of 0.3, this is tan(30°)·0.3
-			// ≈ 0.173. The x below scales it by the aspect ratio. Both are padded by 10% to form
+			// ≈ 0.173. The halfWidth below scales it by the aspect ratio. Both are padded by 10% to form
 			// the box.
-			float num = Mathf.Tan(0.017453292f * Mathf.Max(50f, camera.fieldOfView) / 2f) * camera.nearClipPlane;
-			float x = camera.aspect * num;
-			Vector3 size = new Vector3(x * 1.1f, num * 1.1f, 0.01f);
+			float halfHeight = Mathf.Tan(Mathf.Deg2Rad * Mathf.Max(50f, camera.fieldOfView) / 2f) * camera.nearClipPlane;
+			float halfWidth = camera.aspect * halfHeight;
+			Vector3 size = new Vector3(halfWidth * 1.1f, halfHeight * 1.1f, 0.01f);
 			Box box = Box.FromCenterExtents(shotOrigin + camera.nearClipPlane * shotDirection, size, camera.transform.rotation);
 			this._charCast.Box = new Box?(box);
 			return this._charCast.CastAndReset();
@@ -334,12 +334,12 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 				Vector3 point = ray.GetPoint(1000f);
 				this.TurnFPSCamToPos(true, point, base.Context.CameraDirector.Manager.Camera.fieldOfView);
 			}
-			Vector3 position2;
+			Vector3 wallHitPos;
 			// The weapon clip check runs from the shot origin back toward the eye position plus
 			// the step-out offset. When it hits, shooting is blocked and the confirm button shows
 			// the clipping state.
-			bool flag = this._controlledActor.TacticalPerception.IsWeaponClippingThroughWall(position, this._controlledActor.VisionPoint + this._stepoutOffset, out position2, false);
-			this._shootingDisabled = flag;
+			bool clipsWall = this._controlledActor.TacticalPerception.IsWeaponClippingThroughWall(position, this._controlledActor.VisionPoint + this._stepoutOffset, out wallHitPos, false);
+			this._shootingDisabled = clipsWall;
 			this._freeFirstPersonShootingModule.UpdateCrosshairStatus(!this._shootingDisabled);
 			if (this._shootingDisabled)
 			{
@@ -349,26 +349,26 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 			{
 				this._abilityConfirmationButtonModule.SetOverrideState(AbilityDisabledState.NotDisabled, this.CanEnterFreeCam());
 			}
-			Vector3 vector = cameraTarget - position;
-			vector.Normalize();
-			Vector3 a;
-			bool flag2 = this._controlledActor.TacticalPerception.IsWeaponClippingthroughCharacter(position, position - vector, out a);
+			Vector3 aimDirection = cameraTarget - position;
+			aimDirection.Normalize();
+			Vector3 characterHitPos;
+			bool clipsCharacter = this._controlledActor.TacticalPerception.IsWeaponClippingthroughCharacter(position, position - aimDirection, out characterHitPos);
 			// Wall clipping is checked before character clipping. In each case the camera is
 			// pulled back 0.3 units along the aim direction from the blocking point so the view
 			// does not start inside geometry.
-			if (flag)
+			if (clipsWall)
 			{
-				return position2 - vector * 0.3f;
+				return wallHitPos - aimDirection * 0.3f;
 			}
-			if (flag2)
+			if (clipsCharacter)
 			{
-				return a - vector * 0.3f;
+				return characterHitPos - aimDirection * 0.3f;
 			}
 			// This last check covers the camera's near-plane box overlapping a character even when
 			// the weapon line itself is clear.
-			if (this.IsCameraClippingThroughCharacter(position, vector))
+			if (this.IsCameraClippingThroughCharacter(position, aimDirection))
 			{
-				return position - vector * 0.3f;
+				return position - aimDirection * 0.3f;
 			}
 			return position;
 		}
@@ -432,11 +432,11 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 			faceDirection.y = 0f;
 			stepoutOffset.Normalize();
 			faceDirection.Normalize();
-			float num = Vector3.Dot(stepoutOffset, faceDirection);
+			float dot = Vector3.Dot(stepoutOffset, faceDirection);
 			// Both signs count, so facing toward or away from the step-out side cancels it. With a
 			// step-out to the right (1,0,0) and facing (0.8,0,0.6), the dot is 0.8, above 0.707,
 			// so the step-out is cancelled. Facing straight ahead (0,0,1) gives 0 and keeps it.
-			return num > this._disableStepoutThreshold || num < -this._disableStepoutThreshold;
+			return dot > this._disableStepoutThreshold || dot < -this._disableStepoutThreshold;
 		}
 
 		protected override void ExitState()
@@ -519,8 +519,8 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 			}
 			// Fallback when there is no valid target: a point 100 units straight ahead of the
 			// shooter's aim point.
-			Vector3 vector = this._controlledActor.GetAimPoint().position + 100f * this._controlledActor.transform.forward;
-			tacticalAbilityTarget = this.GetAbilityTarget(vector);
+			Vector3 aheadPos = this._controlledActor.GetAimPoint().position + 100f * this._controlledActor.transform.forward;
+			tacticalAbilityTarget = this.GetAbilityTarget(aheadPos);
 			return tacticalAbilityTarget;
 		}
 
@@ -596,10 +596,10 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 
 		private void DestroyAimPointHealthbars()
 		{
-			UIObjectTrackersController component = base.Context.LevelController.GetComponent<UIObjectTrackersController>();
+			UIObjectTrackersController trackersController = base.Context.LevelController.GetComponent<UIObjectTrackersController>();
 			foreach (KeyValuePair<IDamageReceiver, GameObject> keyValuePair in this._aimPointHealthbars)
 			{
-				component.DestroyTracker(keyValuePair.Value.GetComponent<UIObjectTracker>());
+				trackersController.DestroyTracker(keyValuePair.Value.GetComponent<UIObjectTracker>());
 			}
 			this._aimPointHealthbars.Clear();
 		}
@@ -646,59 +646,59 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 			{
 				return;
 			}
-			bool flag = targetReceiver == highlightedReceiver;
-			bool flag2 = !flag;
-			bool flag3 = flag2;
+			bool highlighted = targetReceiver == highlightedReceiver;
+			bool obstructed = !highlighted;
+			bool hidden = obstructed;
 			// Bars for other parts trace line of effect from the shot origin. A bar is marked
 			// blocked when the first hit belongs to another actor, and as not the direct hit when
 			// it is not this exact receiver.
-			if (!flag)
+			if (!highlighted)
 			{
 				CastResult? castResult = this._shootAbility.Weapon.TraceLineOfEffect(shotOrigin, aimPoint.position, false);
 				IDamageReceiver damageReceiver = (castResult != null) ? castResult.GetValueOrDefault().Transform.GetComponentInChildren<IDamageable>(AddonPhysicsCrashHackFix.HierarchyCouldBeDisabled)?.GetDamageReceiverForHit(shotOrigin, castResult.Value.Transform.position - shotOrigin) : null;
-				flag3 = ((damageReceiver != null) ? damageReceiver.GetActor() : null) != targetReceiver.GetActor();
-				flag2 = (targetReceiver != damageReceiver);
+				hidden = ((damageReceiver != null) ? damageReceiver.GetActor() : null) != targetReceiver.GetActor();
+				obstructed = (targetReceiver != damageReceiver);
 			}
-			GameObject gameObject;
-			if (!this._aimPointHealthbars.TryGetValue(targetReceiver, out gameObject))
+			GameObject healthbarObject;
+			if (!this._aimPointHealthbars.TryGetValue(targetReceiver, out healthbarObject))
 			{
 				// New bars are spawned far off screen at (-1000,-1000,-1000) until their tracker
 				// places them.
-				gameObject = UnityEngine.Object.Instantiate<UnityEngine.GameObject>(base.Context.View.UICommonDef.TargetBodypartHealthbarPrefab, Vector3.one * -1000f, base.Context.View.UICommonDef.TargetCrosshairPrefab.transform.rotation);
-				this._aimPointHealthbars.Add(targetReceiver, gameObject);
+				healthbarObject = UnityEngine.Object.Instantiate<UnityEngine.GameObject>(base.Context.View.UICommonDef.TargetBodypartHealthbarPrefab, Vector3.one * -1000f, base.Context.View.UICommonDef.TargetCrosshairPrefab.transform.rotation);
+				this._aimPointHealthbars.Add(targetReceiver, healthbarObject);
 			}
-			FreeAimTargetHealthbarUIActorElement component = gameObject.GetComponent<FreeAimTargetHealthbarUIActorElement>();
-			component.Init(targetReceiver, flag3, flag2, flag, this._freeFirstPersonShootingModule.HealthbarLeashTransform);
-			component.SetLevelOfDetailHidden(this._isOverBarsLOD);
-			if (flag)
+			FreeAimTargetHealthbarUIActorElement healthbar = healthbarObject.GetComponent<FreeAimTargetHealthbarUIActorElement>();
+			healthbar.Init(targetReceiver, hidden, obstructed, highlighted, this._freeFirstPersonShootingModule.HealthbarLeashTransform);
+			healthbar.SetLevelOfDetailHidden(this._isOverBarsLOD);
+			if (highlighted)
 			{
 				UIEventDef bodyPartPopup = base.Context.LevelController.SharedData.SharedSoundEvents.BodyPartPopup;
-				base.Context.Eventus.PlayEventDirect(bodyPartPopup, component.gameObject);
+				base.Context.Eventus.PlayEventDirect(bodyPartPopup, healthbar.gameObject);
 			}
 		}
 
 		private void UpdateAimPointHealthbarDamagePrediction(IDamageReceiver targetReceiver, DamagePrediction prediction)
 		{
-			GameObject gameObject;
-			if (!this._aimPointHealthbars.TryGetValue(targetReceiver, out gameObject))
+			GameObject healthbarObject;
+			if (!this._aimPointHealthbars.TryGetValue(targetReceiver, out healthbarObject))
 			{
 				return;
 			}
-			gameObject.GetComponent<FreeAimTargetHealthbarUIActorElement>().DamagePrediction = prediction;
+			healthbarObject.GetComponent<FreeAimTargetHealthbarUIActorElement>().DamagePrediction = prediction;
 		}
 
 		private bool IsTargetInRange(Vector3 hitPosition)
 		{
 			// An infinite range is always in range. Otherwise squared distances are compared to
 			// avoid a square root. Range 10 means hits closer than 100 squared units count.
-			bool flag = float.IsPositiveInfinity(this._shootAbility.OriginTargetData.Range);
-			if (!flag)
+			bool inRange = float.IsPositiveInfinity(this._shootAbility.OriginTargetData.Range);
+			if (!inRange)
 			{
 				float sqrMagnitude = (hitPosition - this.ShootPosition).sqrMagnitude;
 				float range = this._shootAbility.OriginTargetData.Range;
-				flag = (range * range > sqrMagnitude);
+				inRange = (range * range > sqrMagnitude);
 			}
-			return flag;
+			return inRange;
 		}
 
 		public void UpdateInfoAtRay(Ray ray, float fov)
@@ -707,25 +707,25 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 			{
 				return;
 			}
-			Vector3 vector;
-			IDamageReceiver damageReceiverUnderCursor = this.GetDamageReceiverUnderCursor(ray, out vector);
-			TacticalActorBase tacticalActorBase = (damageReceiverUnderCursor != null) ? damageReceiverUnderCursor.GetActor() : null;
+			Vector3 hitPosition;
+			IDamageReceiver damageReceiverUnderCursor = this.GetDamageReceiverUnderCursor(ray, out hitPosition);
+			TacticalActorBase hitActor = (damageReceiverUnderCursor != null) ? damageReceiverUnderCursor.GetActor() : null;
 			// Dead actors and anything that is neither a character nor a structural target cannot
 			// be selected.
-			if (tacticalActorBase != null && tacticalActorBase.IsDead)
+			if (hitActor != null && hitActor.IsDead)
 			{
 				damageReceiverUnderCursor = null;
 			}
-			if (!(tacticalActorBase is TacticalActor) && !(tacticalActorBase is StructuralTarget))
+			if (!(hitActor is TacticalActor) && !(hitActor is StructuralTarget))
 			{
 				damageReceiverUnderCursor = null;
 			}
-			bool flag = damageReceiverUnderCursor != null && this.IsTargetInRange(vector);
+			bool inRange = damageReceiverUnderCursor != null && this.IsTargetInRange(hitPosition);
 			if (this.SelectedDamageReceiver != damageReceiverUnderCursor)
 			{
 				if (!this._cameraMoving && damageReceiverUnderCursor != null)
 				{
-					if (flag)
+					if (inRange)
 					{
 						TacticalActorBase actor = damageReceiverUnderCursor.GetActor();
 						this.CreateOrUpdateTargetActorHealthbars(actor, damageReceiverUnderCursor, ray.origin);
@@ -734,15 +734,15 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 							TacticalAbilityTarget tacticalAbilityTarget = this._selectedValidShoots.Find((TacticalAbilityTarget e) => e.Actor == actor);
 							if (tacticalAbilityTarget == null)
 							{
-								tacticalAbilityTarget = this._shootAbility.Weapon.GetShootTarget(damageReceiverUnderCursor, vector, null, null);
+								tacticalAbilityTarget = this._shootAbility.Weapon.GetShootTarget(damageReceiverUnderCursor, hitPosition, null, null);
 								if (tacticalAbilityTarget == null)
 								{
 									Debug.LogError(string.Format("FPS camera raycast hit {0}, but failed to get ability target at {1}. Ray: {2}, hit position: {3}.", new object[]
 									{
 										damageReceiverUnderCursor,
-										vector,
+										hitPosition,
 										ray,
-										vector
+										hitPosition
 									}), actor);
 								}
 								else
@@ -765,9 +765,9 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 						this.CreateOrUpdateAimPointHealthbar(this.SelectedDamageReceiver, ray.origin, null);
 					}
 				}
-				this._freeFirstPersonShootingModule.OnNewDamageReceiverSelected(damageReceiverUnderCursor, flag);
+				this._freeFirstPersonShootingModule.OnNewDamageReceiverSelected(damageReceiverUnderCursor, inRange);
 			}
-			else if (this.AbilityTarget != null && !this._cameraMoving && damageReceiverUnderCursor != null && flag && !(damageReceiverUnderCursor is DestructableDamageReceiver))
+			else if (this.AbilityTarget != null && !this._cameraMoving && damageReceiverUnderCursor != null && inRange && !(damageReceiverUnderCursor is DestructableDamageReceiver))
 			{
 				this.AbilityTarget = new TacticalAbilityTarget(this.AbilityTarget);
 				this.AbilityTarget.PositionToApply = this.GetTargetPos();
@@ -794,27 +794,27 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 			// The bars switch to their low-detail state once the FOV reaches the needed framing
 			// plus 10 degrees, within a tolerance of 1. The bars are only updated when this state
 			// changes.
-			float b = this.GetVerticalFOVNeededForActor(ray.origin, this._lastHighlightedActor) + 10f;
-			bool flag2 = Utl.GreaterThanOrEqualTo(fov, b, 1f);
-			if (this._isOverBarsLOD == flag2)
+			float lodFov = this.GetVerticalFOVNeededForActor(ray.origin, this._lastHighlightedActor) + 10f;
+			bool overLod = Utl.GreaterThanOrEqualTo(fov, lodFov, 1f);
+			if (this._isOverBarsLOD == overLod)
 			{
 				return;
 			}
 			foreach (KeyValuePair<IDamageReceiver, GameObject> keyValuePair in this._aimPointHealthbars)
 			{
-				keyValuePair.Value.GetComponent<FreeAimTargetHealthbarUIActorElement>().SetLevelOfDetailHidden(flag2);
+				keyValuePair.Value.GetComponent<FreeAimTargetHealthbarUIActorElement>().SetLevelOfDetailHidden(overLod);
 			}
-			this._isOverBarsLOD = flag2;
+			this._isOverBarsLOD = overLod;
 		}
 
 		private bool IsInCameraView(Ray ray, Vector3 targetPos)
 		{
 			Camera camera = base.Context.CameraDirector.Camera;
-			float num = camera.fieldOfView / 2f;
+			float halfVerticalFov = camera.fieldOfView / 2f;
 			// Half of the horizontal FOV, worked out from the vertical FOV and aspect. The larger
 			// half-angle is used as the view cone.
-			float num2 = Mathf.Atan(Mathf.Tan(0.017453292f * num) * camera.aspect) * 57.29578f;
-			return Utl.LesserThanOrEqualTo(Vector3.Angle(targetPos - ray.origin, ray.direction), Mathf.Max(num, num2), 1E-05f);
+			float halfHorizontalFov = Mathf.Atan(Mathf.Tan(Mathf.Deg2Rad * halfVerticalFov) * camera.aspect) * 57.29578f;
+			return Utl.LesserThanOrEqualTo(Vector3.Angle(targetPos - ray.origin, ray.direction), Mathf.Max(halfVerticalFov, halfHorizontalFov), 1E-05f);
 		}
 
 		private IDamageReceiver GetDamageReceiverUnderCursor(Ray ray, out Vector3 hitPosition)
@@ -836,15 +836,15 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 			}
 			CastResult castResult = this._cast.Results[0];
 			hitPosition = castResult.Point;
-			Transform transform = castResult.Collider.transform;
-			IDamageable componentInParent = transform.GetComponentInParent<IDamageable>();
-			if (componentInParent == null)
+			Transform hitTransform = castResult.Collider.transform;
+			IDamageable damageable = hitTransform.GetComponentInParent<IDamageable>();
+			if (damageable == null)
 			{
 				return null;
 			}
 			// The receiver is chosen using the hit collider's own position and forward direction,
 			// not the ray itself.
-			return componentInParent.GetDamageReceiverForHit(transform.position, transform.rotation * Vector3.forward);
+			return damageable.GetDamageReceiverForHit(hitTransform.position, hitTransform.rotation * Vector3.forward);
 		}
 
 		private const float DegreesToDisableStepout = 45f;
