@@ -100,8 +100,8 @@ namespace PhoenixPoint.Tactical.View
                 IDamageDealer damageDealer = _damagePrediction?.DamageDealer;
                 // With no weapon, charges count as unlimited, so the cap at line 115 never lowers
                 // the pip count.
-                int num = int.MaxValue;
-                int num2 = 1;
+                int chargesLeft = int.MaxValue;
+                int predictedPips = 1;
                 Weapon weapon = null;
                 if (damageDealer != null)
                 {
@@ -109,25 +109,25 @@ namespace PhoenixPoint.Tactical.View
                 }
                 if (weapon != null)
                 {
-                    num = weapon.CommonItemData.CurrentCharges;
-                    num2 = weapon.AutoFireShotsCount * weapon.ProjectilesPerShot;
+                    chargesLeft = weapon.CommonItemData.CurrentCharges;
+                    predictedPips = weapon.AutoFireShotsCount * weapon.ProjectilesPerShot;
                 }
                 // Shots this attack can actually fire, capped by the charges left and never below
                 // 1. Example: 3-round burst × 2 projectiles = 6, with 4 charges left gives 4 pips;
                 // a weapon with 0 charges still shows 1.
-                num2 = Mathf.Max(Mathf.Min(num2, num), 1);
-                float num3 = _damagePrediction?.HealthDamageMax ?? 0f;
-                float num4 = _damagePrediction?.HitChancePerBullet ?? 1f;
+                predictedPips = Mathf.Max(Mathf.Min(predictedPips, chargesLeft), 1);
+                float predictedDamage = _damagePrediction?.HealthDamageMax ?? 0f;
+                float hitChance = _damagePrediction?.HitChancePerBullet ?? 1f;
                 // Redraw only when a predicted value really changes. Floats are compared with a
                 // 1e-05 tolerance so rounding noise does not mark the bar dirty every frame.
-                if (!Utl.Equals(HealthBar.PredictedValue, num3, 1e-05f) || HealthBar.PredictedPipsCount != num2 || !Utl.Equals(HealthBar.PredictedChance, num4, 1e-05f))
+                if (!Utl.Equals(HealthBar.PredictedValue, predictedDamage, 1e-05f) || HealthBar.PredictedPipsCount != predictedPips || !Utl.Equals(HealthBar.PredictedChance, hitChance, 1e-05f))
                 {
                     // Armor is dirtied too because UpdateArmor reads AverageArmorDamage from the
                     // same prediction.
                     _dirtyFlags |= DirtyFlags.Health | DirtyFlags.Armor;
-                    HealthBar.PredictedValue = num3;
-                    HealthBar.PredictedPipsCount = num2;
-                    HealthBar.PredictedChance = num4;
+                    HealthBar.PredictedValue = predictedDamage;
+                    HealthBar.PredictedPipsCount = predictedPips;
+                    HealthBar.PredictedChance = hitChance;
                 }
             }
         }
@@ -327,8 +327,8 @@ namespace PhoenixPoint.Tactical.View
         {
             if (HideWhenHealthIsZero)
             {
-                float num = _healthStat?.Value.EndValue ?? 0f;
-                visible = visible && num > 0f;
+                float currentHealth = _healthStat?.Value.EndValue ?? 0f;
+                visible = visible && currentHealth > 0f;
             }
             // Animator parameters are set only while the object is active. OnEnable reapplies the
             // selected and highlighted states when the object comes back.
@@ -342,7 +342,7 @@ namespace PhoenixPoint.Tactical.View
         {
             base.UpdateSelected(selected);
             Animator componentAnimator = GetComponent<Animator>();
-            Action action = delegate
+            Action applySelected = delegate
             {
                 if (componentAnimator != null && base.gameObject.activeInHierarchy)
                 {
@@ -355,17 +355,17 @@ namespace PhoenixPoint.Tactical.View
             {
                 if (StatusPopups != null)
                 {
-                    StatusPopups.WaitForClear(action);
+                    StatusPopups.WaitForClear(applySelected);
                 }
                 else
                 {
-                    action();
+                    applySelected();
                 }
                 ResetMoveToForeground();
             }
             else
             {
-                action();
+                applySelected();
                 MoveToForeground();
             }
         }
@@ -418,25 +418,25 @@ namespace PhoenixPoint.Tactical.View
         {
             // The bar's full length is the endurance max scaled by the actor's multiplier. Health
             // max is used only when there is no endurance stat, and 0 when there is neither.
-            float num = (_enduranceStat?.Max.EndValue * _enduranceToHealthMultiplier) ?? (_healthStat?.Max.EndValue ?? 0f);
+            float barLength = (_enduranceStat?.Max.EndValue * _enduranceToHealthMultiplier) ?? (_healthStat?.Max.EndValue ?? 0f);
             // Health max is capped at the endurance-derived length, and current health is capped
             // at that limit. Example: endurance 20 × 2 = 40 length, health max 50 gives limit 40,
             // health 45 gives current 40.
-            float num2 = Global.ClampHigh(_healthStat?.Max.EndValue ?? 0f, num);
-            float num3 = Global.ClampHigh(_healthStat?.Value.EndValue ?? 0f, num2);
-            HealthBar.MaxValue = num;
-            HealthBar.LimitValue = num2;
-            HealthBar.CurrentValue = num3;
+            float healthLimit = Global.ClampHigh(_healthStat?.Max.EndValue ?? 0f, barLength);
+            float currentHealth = Global.ClampHigh(_healthStat?.Value.EndValue ?? 0f, healthLimit);
+            HealthBar.MaxValue = barLength;
+            HealthBar.LimitValue = healthLimit;
+            HealthBar.CurrentValue = currentHealth;
             HealthBar.UpdateValue(showChangeOnHealthbar);
             // Rounded up, so a unit with 0.3 health reads 1, not 0, while it is still alive.
-            HealthAmountText.text = Mathf.CeilToInt(num3).ToString();
+            HealthAmountText.text = Mathf.CeilToInt(currentHealth).ToString();
             if (!(FlashingSkull == null))
             {
                 if (DamagePrediction != null)
                 {
                     // The skull warns when average predicted damage meets or exceeds current
                     // health, meaning an average hit would be lethal.
-                    FlashingSkull.gameObject.SetActive(DamagePrediction.AverageHealthDamage >= num3);
+                    FlashingSkull.gameObject.SetActive(DamagePrediction.AverageHealthDamage >= currentHealth);
                 }
                 else
                 {
@@ -449,11 +449,11 @@ namespace PhoenixPoint.Tactical.View
         {
             if (FlashingSkull != null && FlashingSkull.gameObject.activeSelf)
             {
-                Color color = FlashingSkullImage.color;
+                Color skullColor = FlashingSkullImage.color;
                 // The skull fades in step with the health bar's flashing so the two pulse
                 // together.
-                color.a = 1f - HealthBar.FlashingValue;
-                FlashingSkullImage.color = color;
+                skullColor.a = 1f - HealthBar.FlashingValue;
+                FlashingSkullImage.color = skullColor;
             }
             // The armor prediction flashes in sync with the health bar, but only while that
             // prediction is shown.
@@ -568,17 +568,17 @@ namespace PhoenixPoint.Tactical.View
                     // The shared counter walks the list in step with the instances the helper
                     // fills. It is reset before the second container so each list starts from
                     // index 0.
-                    int num = 0;
+                    int statusIndex = 0;
                     UIUtil.EnsureActiveComponentsInContainer(StatusesList, StatusElementPrefab, selectedOnlyShownStatuses.Count, delegate (HealthbarStatusElement instance)
                     {
-                        instance.SetStatus(selectedOnlyShownStatuses[num].Def, selectedOnlyShownStatuses[num].Value, selectedOnlyShownStatuses[num].Limit);
-                        num++;
+                        instance.SetStatus(selectedOnlyShownStatuses[statusIndex].Def, selectedOnlyShownStatuses[statusIndex].Value, selectedOnlyShownStatuses[statusIndex].Limit);
+                        statusIndex++;
                     });
-                    num = 0;
+                    statusIndex = 0;
                     UIUtil.EnsureActiveComponentsInContainer(StatusesListAlwaysVisible, StatusElementPrefab, alwaysShownStatuses.Count, delegate (HealthbarStatusElement instance)
                     {
-                        instance.SetStatus(alwaysShownStatuses[num].Def, alwaysShownStatuses[num].Value, alwaysShownStatuses[num].Limit);
-                        num++;
+                        instance.SetStatus(alwaysShownStatuses[statusIndex].Def, alwaysShownStatuses[statusIndex].Value, alwaysShownStatuses[statusIndex].Limit);
+                        statusIndex++;
                     });
                     LayoutRebuilder.ForceRebuildLayoutImmediate(StatusesList);
                     LayoutRebuilder.ForceRebuildLayoutImmediate(StatusesListAlwaysVisible);
@@ -592,7 +592,7 @@ namespace PhoenixPoint.Tactical.View
             averageArmor = (maxArmor = 0f);
             if (_bodyState != null)
             {
-                int num = 0;
+                int armoredParts = 0;
                 ItemSlot[] healthSlots = _bodyState.GetHealthSlots().ToArray();
                 foreach (ItemSlot itemSlot in healthSlots)
                 {
@@ -604,15 +604,15 @@ namespace PhoenixPoint.Tactical.View
                     {
                         averageArmor += (float)armor.Value;
                         maxArmor += (float)armor.Max;
-                        num++;
+                        armoredParts++;
                     }
                 }
-                if (num > 0)
+                if (armoredParts > 0)
                 {
                     // Example: parts at 10/20 and 30/40 plus one part at 0 give average 20 of max
                     // 30.
-                    maxArmor /= (float)num;
-                    averageArmor /= (float)num;
+                    maxArmor /= armoredParts;
+                    averageArmor /= armoredParts;
                 }
                 // Keeps the average from exceeding the average max, so the bar does not overflow.
                 averageArmor = Global.ClampHigh(averageArmor, maxArmor);
@@ -655,10 +655,10 @@ namespace PhoenixPoint.Tactical.View
                 }
                 // The layout whose addons definition matches this body is used. If none matches,
                 // nothing is drawn.
-                TacActorHealthbarBodyParts tacActorHealthbarBodyParts = _bodyPartsGroup.FirstOrDefault((TacActorHealthbarBodyParts bpp) => bpp.CharacterAddonsManagerDef == _bodyState.CharacterAddonsManagerDef);
-                if (tacActorHealthbarBodyParts != null)
+                TacActorHealthbarBodyParts bodyParts = _bodyPartsGroup.FirstOrDefault((TacActorHealthbarBodyParts bpp) => bpp.CharacterAddonsManagerDef == _bodyState.CharacterAddonsManagerDef);
+                if (bodyParts != null)
                 {
-                    tacActorHealthbarBodyParts.SetBodyParts(_bodyState.GetHealthSlots());
+                    bodyParts.SetBodyParts(_bodyState.GetHealthSlots());
                 }
             }
         }
@@ -693,12 +693,12 @@ namespace PhoenixPoint.Tactical.View
         /// </summary>
         protected virtual void UpdateActionPoints(TacticalFaction currentFaction = null)
         {
-            UIActionPoints componentInChildren = GetComponentInChildren<UIActionPoints>();
-            if (componentInChildren == null)
+            UIActionPoints actionPoints = GetComponentInChildren<UIActionPoints>();
+            if (actionPoints == null)
             {
                 return;
             }
-            componentInChildren.ClearVisuals();
+            actionPoints.ClearVisuals();
             TacticalActor tacticalActor = Actor as TacticalActor;
             if (tacticalActor == null)
             {
@@ -712,7 +712,7 @@ namespace PhoenixPoint.Tactical.View
             }
             if ((object)currentFaction == tacticalActor.TacticalFaction && tacticalActor.TacticalFaction.IsControlledByPlayer)
             {
-                componentInChildren.SetActionPoints(tacticalActor, -1f);
+                actionPoints.SetActionPoints(tacticalActor, -1f);
             }
         }
     }
