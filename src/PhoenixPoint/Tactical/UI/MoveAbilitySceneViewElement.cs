@@ -223,8 +223,7 @@ namespace PhoenixPoint.Tactical.UI
 				{
 					// Zones are numbered from 1; the lambda captures the loop variable, which is
 					// read immediately by ToList inside the same iteration.
-					bool flag = move.IsPositionInActionZoneRange(maxMoveRange, maxActionPoints, i, actionZoneDivision);
-					return flag;
+					return move.IsPositionInActionZoneRange(maxMoveRange, maxActionPoints, i, actionZoneDivision);
 				}).Select((MoveAbilityTargetData move) => move.Position).ToList<Vector3>();
 				// The zone's tint comes from its last listed position only; an empty zone counts
 				// as out of action range.
@@ -262,17 +261,17 @@ namespace PhoenixPoint.Tactical.UI
 				return;
 			}
 			moves.Add(SelectedCharacter.Pos);
-			List<List<Vector3>> list = new List<List<Vector3>>();
-			Vector3[] array = new Vector3[moves.Count];
+			List<List<Vector3>> areas = new List<List<Vector3>>();
+			Vector3[] normals = new Vector3[moves.Count];
 			for (int i = 0; i < moves.Count; i++)
 			{
 				// Each tile needs a surface normal so the outline follows slopes.
 				Vector3 normalAt = Context.Map.GetNavNormalAt(moves[i], SelectedCharacter.TacticalNav.NavAreas);
-				array[i] = normalAt;
+				normals[i] = normalAt;
 			}
-			TiledAreaOutline.GetAreasFromTiles(moves.ToArray(), array, list);
-			TiledAreaOutline.MergeAreas(list, CaveIn, true);
-			using (List<List<Vector3>>.Enumerator enumerator = list.GetEnumerator())
+			TiledAreaOutline.GetAreasFromTiles(moves.ToArray(), normals, areas);
+			TiledAreaOutline.MergeAreas(areas, CaveIn, true);
+			using (List<List<Vector3>>.Enumerator enumerator = areas.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -291,11 +290,11 @@ namespace PhoenixPoint.Tactical.UI
 			// visibility decides when it appears.
 			GroundMarker groundMarker = new GroundMarker(areaType, Vector3.one * -1000f, 0f);
 			Context.View.Markers.AddGroundMarker(GroundMarkerGroup.Selection, groundMarker, false);
-			LineTesselator component = groundMarker.VisualObject.GetComponent<LineTesselator>();
+			LineTesselator outline = groundMarker.VisualObject.GetComponent<LineTesselator>();
 			Vector3 a = points.First<Vector3>() - points.Last<Vector3>();
-			TacticalView.CreatePathLine(component, points, null, 0.1f, false);
+			TacticalView.CreatePathLine(outline, points, null, 0.1f, false);
 			// Lifted by the view's vertical offset so the line is not hidden inside the ground.
-			component.transform.position += Vector3.up * Context.View.GroundMarkerVerticalOffset;
+			outline.transform.position += Vector3.up * Context.View.GroundMarkerVerticalOffset;
 			groundMarker.SetVisualObjectActive(false);
 			_selectedMoveMarkers.Add(new MoveAbilitySceneViewElement.MoveGroundMarker
 			{
@@ -315,7 +314,7 @@ namespace PhoenixPoint.Tactical.UI
 			float y = Context.CameraDirector.Manager.FinalTarget.y;
 			// Shader height limit: the camera target's height plus one 2.4 storey plus 0.1, e.g. a
 			// target at 4.8 gives 7.3.
-			float num = y + 2.4f + 0.1f;
+			float yRange = y + TacticalView.FloorHeight + 0.1f;
 			// Hover refreshes only redraw when the cursor resolves to a move target, unless every
 			// zone is forced.
 			if (moveTarget == null && !drawAll)
@@ -326,21 +325,21 @@ namespace PhoenixPoint.Tactical.UI
 			{
 				drawAll = true;
 			}
-			int num2 = 0;
+			int hoveredZone = 0;
 			if (moveTarget != null)
 			{
 				// Zone 0 means the hovered position needs no action points; results above the
 				// count are clamped to count + 1 as "out of range".
-				num2 = moveTarget.GetActorActionZoneNumber(SelectedCharacter, ActionZonesCount);
-				if (num2 > ActionZonesCount)
+				hoveredZone = moveTarget.GetActorActionZoneNumber(SelectedCharacter, ActionZonesCount);
+				if (hoveredZone > ActionZonesCount)
 				{
-					num2 = ActionZonesCount + 1;
+					hoveredZone = ActionZonesCount + 1;
 					if (DrawAllWhenOutsideOfMoveRange)
 					{
 						drawAll = true;
 					}
 				}
-				if (num2 == 0 && !MoveAbilitySceneViewDef.DrawActionMovementOnHoveringActor)
+				if (hoveredZone == 0 && !MoveAbilitySceneViewDef.DrawActionMovementOnHoveringActor)
 				{
 					drawAll = true;
 				}
@@ -350,22 +349,22 @@ namespace PhoenixPoint.Tactical.UI
 				if (!(moveGroundMarker.OutlineMarker.VisualObject == null))
 				{
 					Material material = moveGroundMarker.OutlineMarker.VisualObject.GetComponent<MeshRenderer>().material;
-					material.SetFloat("_YRange", num);
-					bool flag = drawAll && !MoveAbilitySceneViewDef.DrawActionMovementOnHoveringActor;
-					if (!flag)
+					material.SetFloat("_YRange", yRange);
+					bool zoneShown = drawAll && !MoveAbilitySceneViewDef.DrawActionMovementOnHoveringActor;
+					if (!zoneShown)
 					{
 						// Otherwise only the hovered zone and the one inside it are shown, e.g.
 						// hovering zone 3 shows zones 2 and 3.
-						flag = (moveGroundMarker.ActionZoneNumber == num2 || moveGroundMarker.ActionZoneNumber == num2 - 1);
+						zoneShown = (moveGroundMarker.ActionZoneNumber == hoveredZone || moveGroundMarker.ActionZoneNumber == hoveredZone - 1);
 					}
-					moveGroundMarker.OutlineMarker.SetVisualObjectActive(flag);
-					if (flag)
+					moveGroundMarker.OutlineMarker.SetVisualObjectActive(zoneShown);
+					if (zoneShown)
 					{
 						// The hovered zone, the outermost zone and zone-free areas (-1) are drawn
 						// without a texture, as solid edges.
-						bool flag2 = moveGroundMarker.ActionZoneNumber == num2 || moveGroundMarker.ActionZoneNumber == ActionZonesCount || moveGroundMarker.ActionZoneNumber == -1;
+						bool solidEdges = moveGroundMarker.ActionZoneNumber == hoveredZone || moveGroundMarker.ActionZoneNumber == ActionZonesCount || moveGroundMarker.ActionZoneNumber == -1;
 						material.SetFloat("_UseTint", (float)((UseZoneTint && moveGroundMarker.InActionRange) ? 1 : 0));
-						material.SetFloat("_UseTexture", (float)(flag2 ? 0 : 1));
+						material.SetFloat("_UseTexture", (float)(solidEdges ? 0 : 1));
 						material.SetFloat("_ActionMovement", (float)(moveGroundMarker.InActionRange ? 0 : 1));
 					}
 				}
@@ -391,7 +390,7 @@ namespace PhoenixPoint.Tactical.UI
 			}
 			// Target lines are greyed out once the path length exceeds the range at which the unit
 			// can still act afterwards.
-			bool flag = Utl.LesserThanOrEqualTo(moveTarget.PathLength, SelectedCharacter.MaxMoveAndActRange, 1E-05f);
+			bool canActAfterMove = Utl.LesserThanOrEqualTo(moveTarget.PathLength, SelectedCharacter.MaxMoveAndActRange, 1E-05f);
 			TacticalTargetData tacticalTargetData = defaultShootAbility.OriginTargetData.Clone();
 			// Targets are found as if from the hovered tile, limited to actors already in sight.
 			tacticalTargetData.FactionVisibility = LineOfSightType.InSight;
@@ -400,7 +399,7 @@ namespace PhoenixPoint.Tactical.UI
 				TacticalActorBase actor = tacticalAbilityTarget.Actor;
 				if (!(actor == null) && !(position == tacticalAbilityTarget.GetActorPosition()) && actor.IsRevealedToViewer)
 				{
-					GroundMarkerType groundMarkerType = flag ? GroundMarkerType.TargetLineCover : GroundMarkerType.TargetLineDisabled;
+					GroundMarkerType groundMarkerType = canActAfterMove ? GroundMarkerType.TargetLineCover : GroundMarkerType.TargetLineDisabled;
 					Utils.AddParableMarker(Context, groundMarkerType, position, actor.Pos, null);
 				}
 			}
@@ -436,8 +435,8 @@ namespace PhoenixPoint.Tactical.UI
 				// The lower end of each ladder link is the marker origin and the vector to its
 				// upper end is its direction, so the climb marker always points upward.
 				Vector3 position = Context.Map.SnapXYZ((start.y < end.y) ? start : end, SelectedCharacter.TacticalNav.FloorLayers, 0.5f);
-				Vector3 b = Context.Map.SnapXYZ((start.y < end.y) ? end : start, SelectedCharacter.TacticalNav.FloorLayers, 0.5f);
-				GroundMarker marker = new GroundMarker(GroundMarkerType.Climb, position, b - position);
+				Vector3 upperEnd = Context.Map.SnapXYZ((start.y < end.y) ? end : start, SelectedCharacter.TacticalNav.FloorLayers, 0.5f);
+				GroundMarker marker = new GroundMarker(GroundMarkerType.Climb, position, upperEnd - position);
 				Context.View.Markers.AddGroundMarker(GroundMarkerGroup.HoverContext, marker, false);
 			});
 		}
@@ -505,27 +504,27 @@ namespace PhoenixPoint.Tactical.UI
 
 		private TacticalActorBase GetActorAt(Vector3 position)
 		{
-			Vector3 vector = position;
-			float num = Vector3.Dot(vector, Vector3.up);
+			Vector3 floorPosition = position;
+			float height = Vector3.Dot(floorPosition, Vector3.up);
 			// Snaps down to the floor of the 2.4-unit storey, e.g. a height of 5.0 becomes 4.8.
-			float num2 = Mathf.Floor(num / 2.4f) * 2.4f;
-			vector += (num2 - num) * Vector3.up;
-			return Context.Map.GetTacActorBaseAt(vector, 2.4f);
+			float floorY = Mathf.Floor(height / TacticalView.FloorHeight) * TacticalView.FloorHeight;
+			floorPosition += (floorY - height) * Vector3.up;
+			return Context.Map.GetTacActorBaseAt(floorPosition, TacticalView.FloorHeight);
 		}
 
 		private void SetupInvalidHoverMarker(Vector3 invalidPosition, MoveAbilityTargetData moveData, TacticalViewContext context)
 		{
-			bool flag = GetActorAt(invalidPosition) != null;
+			bool occupiedByActor = GetActorAt(invalidPosition) != null;
 			if (moveData == null)
 			{
-				HoverMarker.VisualObject.GetComponent<Animator>().SetBool("IsHidden", flag);
-				HoverMarker.VisualObject.GetComponent<Animator>().SetBool("OutOfRange", !flag);
-				HoverMarker.VisualObject.GetComponent<Animator>().SetBool("Invalid", !flag);
+				HoverMarker.VisualObject.GetComponent<Animator>().SetBool("IsHidden", occupiedByActor);
+				HoverMarker.VisualObject.GetComponent<Animator>().SetBool("OutOfRange", !occupiedByActor);
+				HoverMarker.VisualObject.GetComponent<Animator>().SetBool("Invalid", !occupiedByActor);
 			}
 			else
 			{
-				HoverMarker.VisualObject.GetComponent<Animator>().SetBool("IsHidden", flag);
-				HoverMarker.VisualObject.GetComponent<Animator>().SetBool("OutOfRange", !flag);
+				HoverMarker.VisualObject.GetComponent<Animator>().SetBool("IsHidden", occupiedByActor);
+				HoverMarker.VisualObject.GetComponent<Animator>().SetBool("OutOfRange", !occupiedByActor);
 				HoverMarker.VisualObject.GetComponent<Animator>().SetBool("Invalid", false);
 				if (Def.DrawCoverAtHoverMarker && Def.DrawCoverAtHoverMarker)
 				{
