@@ -28,22 +28,22 @@ namespace PhoenixPoint.Tactical.UI
 			tacticalPathRequest.Src = actor.Pos;
 			tacticalPathRequest.Dst = destination;
 			tacticalPathRequest.Calculate();
-			List<Vector3> list = (from p in tacticalPathRequest.Path
+			List<Vector3> pathPoints = (from p in tacticalPathRequest.Path
 			select p.Position).ToList<Vector3>();
-			int count = list.Count;
+			int count = pathPoints.Count;
 			// Walks backwards so removals do not shift the indices still to be checked; each point
 			// is compared with the next one, and the last point is never compared with the first.
 			for (int i = count - 2; i >= 0; i--)
 			{
-				int index = (i + 1) % count;
-				int index2 = i;
-				if ((list[index] - list[index2]).sqrMagnitude < 0.001f)
+				int nextIndex = (i + 1) % count;
+				int pointIndex = i;
+				if ((pathPoints[nextIndex] - pathPoints[pointIndex]).sqrMagnitude < 0.001f)
 				{
-					list.RemoveAt(index2);
+					pathPoints.RemoveAt(pointIndex);
 				}
 			}
 			// With an empty path count is 0 and the loop never runs.
-			TacticalView.CreatePathLine(groundMarker.VisualObject.GetComponent<LineTesselator>(), list, null, 0.1f, false);
+			TacticalView.CreatePathLine(groundMarker.VisualObject.GetComponent<LineTesselator>(), pathPoints, null, 0.1f, false);
 			Utils.FadeMaterialEndPoints(groundMarker.VisualObject, actor.Pos, destination);
 		}
 
@@ -75,13 +75,13 @@ namespace PhoenixPoint.Tactical.UI
 
 		public static void UpdateMultipointMarker(GroundMarker parableMarker, List<Vector3> points)
 		{
-			LineTesselator component = parableMarker.VisualObject.GetComponent<LineTesselator>();
-			if (null == component)
+			LineTesselator lineTesselator = parableMarker.VisualObject.GetComponent<LineTesselator>();
+			if (null == lineTesselator)
 			{
 				return;
 			}
 			Vector3[] path = points.ToArray();
-			component.Tesselate(path, false);
+			lineTesselator.Tesselate(path, false);
 			// Throws on an empty point list once a LineTesselator is found.
 			Utils.FadeMaterialEndPoints(parableMarker.VisualObject, points[0], points[points.Count - 1]);
 		}
@@ -92,19 +92,19 @@ namespace PhoenixPoint.Tactical.UI
 		/// </summary>
 		public static void FadeMaterialEndPoints(GameObject obj, Vector3 start, Vector3 end)
 		{
-			Vector3 vector = Vector3.zero;
-			Vector3 vector2 = Vector3.zero;
-			ParableTesselator component = obj.GetComponent<ParableTesselator>();
-			if (component != null)
+			Vector3 startOffset = Vector3.zero;
+			Vector3 endOffset = Vector3.zero;
+			ParableTesselator parableTesselator = obj.GetComponent<ParableTesselator>();
+			if (parableTesselator != null)
 			{
-				vector = Vector3.up * component.GroundOffsetAtStartPosition;
-				vector2 = Vector3.up * component.GroundOffsetAtEndPosition;
+				startOffset = Vector3.up * parableTesselator.GroundOffsetAtStartPosition;
+				endOffset = Vector3.up * parableTesselator.GroundOffsetAtEndPosition;
 			}
 			// Reading .material gives this renderer its own material instance, so other markers
 			// are not changed.
 			Material material = obj.GetComponent<MeshRenderer>().material;
-			material.SetVector("_Start", start + vector);
-			material.SetVector("_End", end + vector2);
+			material.SetVector("_Start", start + startOffset);
+			material.SetVector("_End", end + endOffset);
 		}
 
 		public static void AddCoverMarker(TacticalViewContext context, GroundMarker marker, IList<CoverInfo> covers)
@@ -129,37 +129,37 @@ namespace PhoenixPoint.Tactical.UI
 		/// </summary>
 		public static void TiltForTerrain(TacticalViewContext context, GroundMarker marker, LayerMask mask)
 		{
-			float num = 1.5f;
-			float num2 = 0.5f;
-			float num3 = 0.95f;
+			float castReach = 1.5f;
+			float halfTileSize = 0.5f;
+			float cornerInset = 0.95f;
 			PhysicsCast physicsCast = new PhysicsCast
 			{
 				LayerMask = mask
 			};
-			physicsCast.SetLine(marker.VisualObject.transform.position + Vector3.up * num, marker.VisualObject.transform.position - Vector3.up * num);
+			physicsCast.SetLine(marker.VisualObject.transform.position + Vector3.up * castReach, marker.VisualObject.transform.position - Vector3.up * castReach);
 			if (!physicsCast.CastAndReset() || !physicsCast.Results[0].HitIsValid)
 			{
 				return;
 			}
 			Vector3 point = physicsCast.Results[0].Point;
 			NavAreas areas = marker.Areas;
-			Vector3 center = point + (Vector3.left + Vector3.forward) * num3 * num2;
-			float num4 = Utils.GetNavHeightAt(context, center, mask, areas) - point.y;
-			Vector3 center2 = point + (Vector3.right + Vector3.forward) * num3 * num2;
-			float num5 = Utils.GetNavHeightAt(context, center2, mask, areas) - point.y;
-			Vector3 center3 = point + (Vector3.left + Vector3.back) * num3 * num2;
-			float num6 = Utils.GetNavHeightAt(context, center3, mask, areas) - point.y;
-			Vector3 center4 = point + (Vector3.right + Vector3.back) * num3 * num2;
-			float num7 = Utils.GetNavHeightAt(context, center4, mask, areas) - point.y;
+			Vector3 leftFrontSample = point + (Vector3.left + Vector3.forward) * cornerInset * halfTileSize;
+			float leftFrontHeight = Utils.GetNavHeightAt(context, leftFrontSample, mask, areas) - point.y;
+			Vector3 rightFrontSample = point + (Vector3.right + Vector3.forward) * cornerInset * halfTileSize;
+			float rightFrontHeight = Utils.GetNavHeightAt(context, rightFrontSample, mask, areas) - point.y;
+			Vector3 leftBackSample = point + (Vector3.left + Vector3.back) * cornerInset * halfTileSize;
+			float leftBackHeight = Utils.GetNavHeightAt(context, leftBackSample, mask, areas) - point.y;
+			Vector3 rightBackSample = point + (Vector3.right + Vector3.back) * cornerInset * halfTileSize;
+			float rightBackHeight = Utils.GetNavHeightAt(context, rightBackSample, mask, areas) - point.y;
 			// Order center, rightFront, rightBack, leftBack, leftFront; a mesh with exactly five
 			// vertices must use this same vertex order.
 			float[] heights = new float[]
 			{
 				0f,
-				num5,
-				num7,
-				num6,
-				num4
+				rightFrontHeight,
+				rightBackHeight,
+				leftBackHeight,
+				leftFrontHeight
 			};
 			Utils.SegmentObject(marker.VisualObject.transform, heights);
 		}
@@ -176,12 +176,12 @@ namespace PhoenixPoint.Tactical.UI
 				return navHeightAt;
 			}
 			Vector3 result = center;
-			float num = 1.5f;
+			float castReach = 1.5f;
 			PhysicsCast physicsCast = new PhysicsCast
 			{
 				LayerMask = mask
 			};
-			physicsCast.SetLine(center + Vector3.up * num, center - Vector3.up * num);
+			physicsCast.SetLine(center + Vector3.up * castReach, center - Vector3.up * castReach);
 			if (physicsCast.CastAndReset() && physicsCast.Results[0].HitIsValid)
 			{
 				result = physicsCast.Results[0].Point;
@@ -191,16 +191,16 @@ namespace PhoenixPoint.Tactical.UI
 
 		private static void SegmentObject(Transform objectTransform, float[] heights)
 		{
-			foreach (object obj in objectTransform)
+			foreach (object child in objectTransform)
 			{
-				Utils.SegmentObject((Transform)obj, heights);
+				Utils.SegmentObject((Transform)child, heights);
 			}
-			MeshFilter component = objectTransform.GetComponent<MeshFilter>();
-			if (null == component)
+			MeshFilter meshFilter = objectTransform.GetComponent<MeshFilter>();
+			if (null == meshFilter)
 			{
 				return;
 			}
-			Mesh sharedMesh = component.sharedMesh;
+			Mesh sharedMesh = meshFilter.sharedMesh;
 			int vertexCount = sharedMesh.vertexCount;
 			// A mesh without exactly five vertices is tilted through shader parameters instead of
 			// moving its vertices.
@@ -218,7 +218,7 @@ namespace PhoenixPoint.Tactical.UI
 			}
 			// Writing through .mesh gives this object its own mesh copy, leaving the shared mesh
 			// as it was.
-			component.mesh.vertices = vertices;
+			meshFilter.mesh.vertices = vertices;
 		}
 
 		private static void SkewObject(Transform objectTransform, float[] heights)
@@ -233,10 +233,10 @@ namespace PhoenixPoint.Tactical.UI
 			}
 			// Front minus back and right minus left, each averaged over two corners; e.g. front
 			// corners at 0.2 and back corners at 0 give _TiltZ 0.2.
-			float num = (heights[1] + heights[2] - heights[4] - heights[3]) / 2f;
-			float num2 = (heights[1] - heights[2] + heights[4] - heights[3]) / 2f;
-			objectTransform.GetComponent<MeshRenderer>().material.SetFloat("_TiltX", num2);
-			objectTransform.GetComponent<MeshRenderer>().material.SetFloat("_TiltZ", num);
+			float tiltZ = (heights[1] + heights[2] - heights[4] - heights[3]) / 2f;
+			float tiltX = (heights[1] - heights[2] + heights[4] - heights[3]) / 2f;
+			objectTransform.GetComponent<MeshRenderer>().material.SetFloat("_TiltX", tiltX);
+			objectTransform.GetComponent<MeshRenderer>().material.SetFloat("_TiltZ", tiltZ);
 		}
 
 		public static bool ShouldUseNextAnimatorState(Animator animator)
@@ -264,20 +264,20 @@ namespace PhoenixPoint.Tactical.UI
 
 		public static AnimationClip GetCurrentAnim(Animator animator)
 		{
-			AnimatorClipInfo[] array;
+			AnimatorClipInfo[] clipInfos;
 			if (Utils.ShouldUseNextAnimatorState(animator))
 			{
-				array = animator.GetNextAnimatorClipInfo(0);
+				clipInfos = animator.GetNextAnimatorClipInfo(0);
 			}
 			else
 			{
-				array = animator.GetCurrentAnimatorClipInfo(0);
+				clipInfos = animator.GetCurrentAnimatorClipInfo(0);
 			}
-			if (array.Length == 0)
+			if (clipInfos.Length == 0)
 			{
 				return null;
 			}
-			return array[0].clip;
+			return clipInfos[0].clip;
 		}
 
 		private enum RaycastPoints
