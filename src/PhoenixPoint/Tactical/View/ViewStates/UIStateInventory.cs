@@ -71,12 +71,12 @@ namespace PhoenixPoint.Tactical.View.ViewStates
       this._groundInventory = (UnityEngine.Object) mount == (UnityEngine.Object) null ? null : mount.TacticalActorBase.Inventory;
       // The base carry weight minus everything carried gives the share the module treats as armor
       // weight. For example, 30 carry weight with 8 in the backpack and 12 ready passes 10.
-      int num1 = this.PrimaryActor.CharacterStats.CarryWeight.IntValue;
+      int armorWeight = this.PrimaryActor.CharacterStats.CarryWeight.IntValue;
       foreach (TacticalItem soldierBackpackItem in this.GetSoldierBackpackItems(this.PrimaryActor))
-        num1 -= soldierBackpackItem.Weight;
+        armorWeight -= soldierBackpackItem.Weight;
       foreach (TacticalItem soldierReadyItem in this.GetSoldierReadyItems(this.PrimaryActor))
-        num1 -= soldierReadyItem.Weight;
-      this._soldierEquipModule.SetPrimaryCharacterArmorWeight(num1);
+        armorWeight -= soldierReadyItem.Weight;
+      this._soldierEquipModule.SetPrimaryCharacterArmorWeight(armorWeight);
       this._soldierEquipModule.PrimarySoldierSlot.SetSoldierData((ICommonActor) this.PrimaryActor);
       this._soldierEquipModule.InventoryList.InventoryListFilter = this.PrimaryActor.Inventory.InventoryComponentDef.Filter;
       this._soldierEquipModule.ReadyList.InventoryListFilter = this.PrimaryActor.Equipments.EquipmentComponentDef.Filter;
@@ -85,42 +85,42 @@ namespace PhoenixPoint.Tactical.View.ViewStates
       // These are friendly, living soldiers who are reachable through the inventory ability and
       // are not terminal. The primary soldier and the vehicle they ride are left out. The first
       // one becomes the default partner.
-      List<TacticalActor> list = this.GetTacticalActors().ToList<TacticalActor>();
-      if (list.Any<TacticalActor>())
+      List<TacticalActor> partners = this.GetTacticalActors().ToList<TacticalActor>();
+      if (partners.Any<TacticalActor>())
       {
-        this.OnSelectedSecondarySoldier((ICommonActor) list.First<TacticalActor>());
+        this.OnSelectedSecondarySoldier((ICommonActor) partners.First<TacticalActor>());
         this._soldierEquipModule.SecondarySoldierPanel.SetActive(true);
         this._soldierEquipModule.SecondaryWeightSlider.gameObject.SetActive(true);
         ((Component) this._soldierEquipModule.SecondaryWeightLimit).gameObject.SetActive(true);
         this._soldierEquipModule.SecondarySoldierSlot.SetSoldierData((ICommonActor) this._secondaryActor);
-        int num2 = 0;
+        int slotIndex = 0;
         // There is one child slot per candidate partner. Extra slots are hidden, and if there are
         // more candidates than slots, the extra candidates get no slot.
-        foreach (Transform transform in this._soldierEquipModule.SoldiersContainer.transform)
+        foreach (Transform slot in this._soldierEquipModule.SoldiersContainer.transform)
         {
-          if (num2 >= list.Count)
+          if (slotIndex >= partners.Count)
           {
-            transform.gameObject.SetActive(false);
+            slot.gameObject.SetActive(false);
           }
           else
           {
-            transform.gameObject.SetActive(true);
-            TacticalActor tacticalActor = list[num2];
-            SoldierSlotController component1 = ((Component) transform).GetComponent<SoldierSlotController>();
-            component1.SetSoldierData((ICommonActor) tacticalActor);
+            slot.gameObject.SetActive(true);
+            TacticalActor tacticalActor = partners[slotIndex];
+            SoldierSlotController slotController = ((Component) slot).GetComponent<SoldierSlotController>();
+            slotController.SetSoldierData((ICommonActor) tacticalActor);
             // The handler is removed before it is added, so entering the state again does not
             // subscribe it a second time. Delegate.Remove matches on target and method, so the new
             // delegate instance still removes the old one.
-            component1.ActorSelected = (Action<ICommonActor>) Delegate.Remove((Delegate) component1.ActorSelected, (Delegate) new Action<ICommonActor>(this.OnSelectedSecondarySoldier));
-            component1.ActorSelected = (Action<ICommonActor>) Delegate.Combine((Delegate) component1.ActorSelected, (Delegate) new Action<ICommonActor>(this.OnSelectedSecondarySoldier));
+            slotController.ActorSelected = (Action<ICommonActor>) Delegate.Remove((Delegate) slotController.ActorSelected, (Delegate) new Action<ICommonActor>(this.OnSelectedSecondarySoldier));
+            slotController.ActorSelected = (Action<ICommonActor>) Delegate.Combine((Delegate) slotController.ActorSelected, (Delegate) new Action<ICommonActor>(this.OnSelectedSecondarySoldier));
             // Tab focus starts on the first partner, which is the one already selected above.
-            if (num2 == 0)
+            if (slotIndex == 0)
             {
-              PhoenixGeneralButton component2 = ((Component) transform).GetComponent<PhoenixGeneralButton>();
-              if ((UnityEngine.Object) component2 != (UnityEngine.Object) null && (UnityEngine.Object) component2.TabbingControl != (UnityEngine.Object) null)
-                component2.TabbingControl.SelectedButton = (PhoenixGeneralButton) component2;
+              PhoenixGeneralButton slotButton = ((Component) slot).GetComponent<PhoenixGeneralButton>();
+              if ((UnityEngine.Object) slotButton != (UnityEngine.Object) null && (UnityEngine.Object) slotButton.TabbingControl != (UnityEngine.Object) null)
+                slotButton.TabbingControl.SelectedButton = (PhoenixGeneralButton) slotButton;
             }
-            ++num2;
+            ++slotIndex;
           }
         }
       }
@@ -331,8 +331,8 @@ namespace PhoenixPoint.Tactical.View.ViewStates
     {
       foreach (ItemContainer itemContainer in itemContainers)
       {
-        foreach (Item obj in itemContainer.Inventory.Items)
-          yield return obj;
+        foreach (Item item in itemContainer.Inventory.Items)
+          yield return item;
       }
     }
 
@@ -344,63 +344,63 @@ namespace PhoenixPoint.Tactical.View.ViewStates
     /// </summary>
     private void AttemptMoveItems()
     {
-      foreach (Item obj in this._soldierEquipModule.InventoryList.GetRemovedItems().OfType<Item>())
+      foreach (Item item in this._soldierEquipModule.InventoryList.GetRemovedItems().OfType<Item>())
       {
-        Debug.Log((object) string.Format("Removing {0} from backpack of actor {1} from inventory menu.", (object) obj, (object) this.PrimaryActor));
-        this.PrimaryActor.Inventory.RemoveItem(obj);
+        Debug.Log((object) string.Format("Removing {0} from backpack of actor {1} from inventory menu.", (object) item, (object) this.PrimaryActor));
+        this.PrimaryActor.Inventory.RemoveItem(item);
       }
-      foreach (Item obj in this._soldierEquipModule.ReadyList.GetRemovedItems().OfType<Item>())
+      foreach (Item item in this._soldierEquipModule.ReadyList.GetRemovedItems().OfType<Item>())
       {
-        Debug.Log((object) string.Format("Removing {0} from ready list of actor {1} from inventory menu.", (object) obj, (object) this.PrimaryActor));
-        this.PrimaryActor.Equipments.RemoveItem(obj);
+        Debug.Log((object) string.Format("Removing {0} from ready list of actor {1} from inventory menu.", (object) item, (object) this.PrimaryActor));
+        this.PrimaryActor.Equipments.RemoveItem(item);
       }
-      foreach (Item obj in this._soldierEquipModule.StorageList.GetRemovedItems().OfType<Item>())
+      foreach (Item item in this._soldierEquipModule.StorageList.GetRemovedItems().OfType<Item>())
       {
-        Debug.Log((object) string.Format("Picking {0} from ground from inventory menu.", (object) obj));
-        obj.InventoryComponent.RemoveItem(obj);
+        Debug.Log((object) string.Format("Picking {0} from ground from inventory menu.", (object) item));
+        item.InventoryComponent.RemoveItem(item);
       }
       if ((UnityEngine.Object) this._secondaryActor != (UnityEngine.Object) null)
       {
-        foreach (Item obj in this._soldierEquipModule.SecondaryInventoryList.GetRemovedItems().OfType<Item>())
+        foreach (Item item in this._soldierEquipModule.SecondaryInventoryList.GetRemovedItems().OfType<Item>())
         {
-          Debug.Log((object) string.Format("Removing {0} from backpack of actor {1} from inventory menu.", (object) obj, (object) this._secondaryActor));
-          this._secondaryActor.Inventory.RemoveItem(obj);
+          Debug.Log((object) string.Format("Removing {0} from backpack of actor {1} from inventory menu.", (object) item, (object) this._secondaryActor));
+          this._secondaryActor.Inventory.RemoveItem(item);
         }
-        foreach (Item obj in this._soldierEquipModule.SecondaryReadyList.GetRemovedItems().OfType<Item>())
+        foreach (Item item in this._soldierEquipModule.SecondaryReadyList.GetRemovedItems().OfType<Item>())
         {
-          Debug.Log((object) string.Format("Removing {0} from ready list of actor {1} from inventory menu.", (object) obj, (object) this._secondaryActor));
-          this._secondaryActor.Equipments.RemoveItem(obj);
+          Debug.Log((object) string.Format("Removing {0} from ready list of actor {1} from inventory menu.", (object) item, (object) this._secondaryActor));
+          this._secondaryActor.Equipments.RemoveItem(item);
         }
-        foreach (Item obj in this._soldierEquipModule.SecondaryInventoryList.GetAddedItems().OfType<Item>())
+        foreach (Item item in this._soldierEquipModule.SecondaryInventoryList.GetAddedItems().OfType<Item>())
         {
-          Debug.Log((object) string.Format("Adding {0} to backpack of actor {1} from inventory menu.", (object) obj, (object) this._secondaryActor));
-          this._secondaryActor.Inventory.AddItem(obj, null);
+          Debug.Log((object) string.Format("Adding {0} to backpack of actor {1} from inventory menu.", (object) item, (object) this._secondaryActor));
+          this._secondaryActor.Inventory.AddItem(item, null);
         }
-        foreach (Item obj in this._soldierEquipModule.SecondaryReadyList.GetAddedItems().OfType<Item>())
+        foreach (Item item in this._soldierEquipModule.SecondaryReadyList.GetAddedItems().OfType<Item>())
         {
-          Debug.Log((object) string.Format("Adding {0} to ready list of actor {1} from inventory menu.", (object) obj, (object) this._secondaryActor));
-          this._secondaryActor.Equipments.AddItem(obj, null);
+          Debug.Log((object) string.Format("Adding {0} to ready list of actor {1} from inventory menu.", (object) item, (object) this._secondaryActor));
+          this._secondaryActor.Equipments.AddItem(item, null);
         }
       }
-      foreach (Item obj in this._soldierEquipModule.InventoryList.GetAddedItems().OfType<Item>())
+      foreach (Item item in this._soldierEquipModule.InventoryList.GetAddedItems().OfType<Item>())
       {
-        Debug.Log((object) string.Format("Adding {0} to backpack of actor {1} from inventory menu.", (object) obj, (object) this.PrimaryActor));
-        this.PrimaryActor.Inventory.AddItem(obj, null);
+        Debug.Log((object) string.Format("Adding {0} to backpack of actor {1} from inventory menu.", (object) item, (object) this.PrimaryActor));
+        this.PrimaryActor.Inventory.AddItem(item, null);
       }
-      foreach (Item obj in this._soldierEquipModule.ReadyList.GetAddedItems().OfType<Item>())
+      foreach (Item item in this._soldierEquipModule.ReadyList.GetAddedItems().OfType<Item>())
       {
-        Debug.Log((object) string.Format("Adding {0} to ready list of actor {1} from inventory menu.", (object) obj, (object) this.PrimaryActor));
-        this.PrimaryActor.Equipments.AddItem(obj, null);
+        Debug.Log((object) string.Format("Adding {0} to ready list of actor {1} from inventory menu.", (object) item, (object) this.PrimaryActor));
+        this.PrimaryActor.Equipments.AddItem(item, null);
       }
       // When the soldier is mounted, dropped items go into the vehicle's inventory. Otherwise each
       // item is dropped into a new container built from the level's DropDownItemContainerDef.
-      foreach (TacticalItem obj in this._soldierEquipModule.StorageList.GetAddedItems().OfType<TacticalItem>())
+      foreach (TacticalItem item in this._soldierEquipModule.StorageList.GetAddedItems().OfType<TacticalItem>())
       {
-        Debug.Log((object) string.Format("Dropping {0} to ground from inventory menu.", (object) obj));
+        Debug.Log((object) string.Format("Dropping {0} to ground from inventory menu.", (object) item));
         if ((UnityEngine.Object) this._groundInventory != (UnityEngine.Object) null)
-          this._groundInventory.AddItem((Item) obj, null);
+          this._groundInventory.AddItem((Item) item, null);
         else
-          obj.Drop(this.PrimaryActor.TacticalLevel.SharedData.DropDownItemContainerDef, this.PrimaryActor);
+          item.Drop(this.PrimaryActor.TacticalLevel.SharedData.DropDownItemContainerDef, this.PrimaryActor);
       }
     }
 
@@ -428,12 +428,12 @@ namespace PhoenixPoint.Tactical.View.ViewStates
         // The weights for the secondary panel come from the newly picked soldier (tacticalActor),
         // not from _secondaryActor, which still holds the previous partner until it is reassigned
         // below.
-        int num = tacticalActor.CharacterStats.CarryWeight.IntValue;
+        int armorWeight = tacticalActor.CharacterStats.CarryWeight.IntValue;
         foreach (TacticalItem soldierBackpackItem in this.GetSoldierBackpackItems(tacticalActor))
-          num -= soldierBackpackItem.Weight;
+          armorWeight -= soldierBackpackItem.Weight;
         foreach (TacticalItem soldierReadyItem in this.GetSoldierReadyItems(tacticalActor))
-          num -= soldierReadyItem.Weight;
-        this._soldierEquipModule.SetSecondaryCharacterArmorWeight(num);
+          armorWeight -= soldierReadyItem.Weight;
+        this._soldierEquipModule.SetSecondaryCharacterArmorWeight(armorWeight);
         this._soldierEquipModule.SecondaryInventoryList.InventoryListFilter = tacticalActor.Inventory.InventoryComponentDef.Filter;
         this._soldierEquipModule.SecondaryReadyList.InventoryListFilter = tacticalActor.Equipments.EquipmentComponentDef.Filter;
         this._soldierEquipModule.SecondaryReadyList.ActorHasLostHand = tacticalActor.HasLostHandStatus();
@@ -462,16 +462,16 @@ namespace PhoenixPoint.Tactical.View.ViewStates
     private void RefreshCostMessage()
     {
       InventoryAbility ability = this.PrimaryActor.GetAbility<InventoryAbility>();
-      Localize component = ((Component) this._soldierEquipModule.ActionCostMessage).GetComponent<Localize>();
+      Localize costLocalize = ((Component) this._soldierEquipModule.ActionCostMessage).GetComponent<Localize>();
       // "No cost" is shown when the ability would not charge or its fractional action point cost
       // is zero within 1e-5. Otherwise the label depends on whether the pending moves would be
       // charged.
       if (!ability.ShouldApplyCosts((object) true) || Base.Utils.Maths.Utl.IsZero(ability.FractActionPointCost, 1E-05f))
-        component.SetTerm(this._soldierEquipModule.NoActioncostString.LocalizationKey);
+        costLocalize.SetTerm(this._soldierEquipModule.NoActioncostString.LocalizationKey);
       else if (this.ShouldApplyCosts())
-        component.SetTerm(this._soldierEquipModule.StandardActioncostString.LocalizationKey);
+        costLocalize.SetTerm(this._soldierEquipModule.StandardActioncostString.LocalizationKey);
       else
-        component.SetTerm(this._soldierEquipModule.NoActioncostString.LocalizationKey);
+        costLocalize.SetTerm(this._soldierEquipModule.NoActioncostString.LocalizationKey);
     }
   }
 }
