@@ -72,22 +72,22 @@ namespace PhoenixPoint.Tactical.View.ViewModules
       this._abilitiesBar = new List<AbilityButtonController>();
       foreach (GameObject abilitiesBar in this.AbilitiesBars)
       {
-        foreach (Component component in abilitiesBar.transform)
+        foreach (Component child in abilitiesBar.transform)
         {
-          if ((UnityEngine.Object) component.GetComponent<LayoutElement>() == (UnityEngine.Object) null)
-            UnityEngine.Object.Destroy((UnityEngine.Object) component.gameObject);
+          if ((UnityEngine.Object) child.GetComponent<LayoutElement>() == (UnityEngine.Object) null)
+            UnityEngine.Object.Destroy((UnityEngine.Object) child.gameObject);
         }
         for (int index = 0; index < this.AbilitiesBarMaxElements; ++index)
         {
-          AbilityButtonController component = UnityEngine.Object.Instantiate<GameObject>(this.AbilityButtonPrefab, abilitiesBar.transform).GetComponent<AbilityButtonController>();
-          this._abilitiesBar.Add(component);
+          AbilityButtonController abilityButton = UnityEngine.Object.Instantiate<GameObject>(this.AbilityButtonPrefab, abilitiesBar.transform).GetComponent<AbilityButtonController>();
+          this._abilitiesBar.Add(abilityButton);
         }
       }
       foreach (AbilityButtonController abilityButtonController in this._abilitiesBar)
         abilityButtonController.OnAbilityButtonHover += new Action<Ability, bool>(this.OnAbilityButtonHoverHandler);
       this._lastEquipmentAbilitiesState = new List<TacticalAbility>();
-      foreach (Component component in (Transform) this.InventoryAbilityContainer)
-        UnityEngine.Object.Destroy((UnityEngine.Object) component.gameObject);
+      foreach (Component child in (Transform) this.InventoryAbilityContainer)
+        UnityEngine.Object.Destroy((UnityEngine.Object) child.gameObject);
       // The inventory button is created once and reused. SetAbilites only toggles and updates it.
       this._inventoryAbilityButton = UnityEngine.Object.Instantiate<GameObject>(this.InventoryAbilityButtonPrefab, (Transform) this.InventoryAbilityContainer).GetComponent<AbilityButtonController>();
     }
@@ -100,24 +100,24 @@ namespace PhoenixPoint.Tactical.View.ViewModules
             // Only active, displayable abilities enter the bars. Abilities that require equipment
             // tags go to the equipment group, and everything else is split into character and
             // selected-equipment abilities below.
-            IEnumerable<TacticalAbility> source1 = (actor.GetAbilities<TacticalAbility>().Where<TacticalAbility>((Func<TacticalAbility, bool>)(a => { return a.TacticalAbilityDef.Active && a.ShouldDisplay; })));
-            IEnumerable<TacticalAbility> tacticalAbilities = source1.Where<TacticalAbility>((Func<TacticalAbility, bool>)(a => a.HasEquipmentTagsRequirement));
-            IEnumerable<TacticalAbility> source2 = source1.Where<TacticalAbility>((Func<TacticalAbility, bool>)(a => !a.HasEquipmentTagsRequirement));
-            List<TacticalAbility> characterAbilities = source2.Where<TacticalAbility>((Func<TacticalAbility, bool>)(a => a.Source is TacticalActor || (a.Source is TacticalItem && !(a.Source is Equipment) && ((TacticalItem)a.Source).IsBodyPart) || a.Source is TacStatus)).ToList<TacticalAbility>();
+            IEnumerable<TacticalAbility> displayedAbilities = (actor.GetAbilities<TacticalAbility>().Where<TacticalAbility>((Func<TacticalAbility, bool>)(a => { return a.TacticalAbilityDef.Active && a.ShouldDisplay; })));
+            IEnumerable<TacticalAbility> taggedAbilities = displayedAbilities.Where<TacticalAbility>((Func<TacticalAbility, bool>)(a => a.HasEquipmentTagsRequirement));
+            IEnumerable<TacticalAbility> untaggedAbilities = displayedAbilities.Where<TacticalAbility>((Func<TacticalAbility, bool>)(a => !a.HasEquipmentTagsRequirement));
+            List<TacticalAbility> characterAbilities = untaggedAbilities.Where<TacticalAbility>((Func<TacticalAbility, bool>)(a => a.Source is TacticalActor || (a.Source is TacticalItem && !(a.Source is Equipment) && ((TacticalItem)a.Source).IsBodyPart) || a.Source is TacStatus)).ToList<TacticalAbility>();
             // Abilities usable on non-selected equipment join the character group whatever their
             // source. The Contains check keeps an ability that already matched by source from
             // being listed twice.
-            characterAbilities.AddRange(source2.Where<TacticalAbility>((Func<TacticalAbility, bool>)(a => a.UsableOnNonSelectedEquipment && !characterAbilities.Contains(a))));
+            characterAbilities.AddRange(untaggedAbilities.Where<TacticalAbility>((Func<TacticalAbility, bool>)(a => a.UsableOnNonSelectedEquipment && !characterAbilities.Contains(a))));
             // Character abilities sort by ascending DisplayPriority, and equipment abilities sort
             // in the reverse order.
             characterAbilities.Sort((Comparison<TacticalAbility>)((x, y) => x.DisplayPriority - y.DisplayPriority));
             // Equipment abilities come only from the selected item and skip those incompatible
             // with the actor. The no-valid-targets state is ignored here, so a weapon with no
             // target in reach still shows its abilities.
-            List<TacticalAbility> equipmentAbilities = source2.Where<TacticalAbility>((Func<TacticalAbility, bool>)(a => a.Source == (object)actor.Equipments.SelectedEquipment && !a.UsableOnNonSelectedEquipment && a.GetDisabledState(IgnoredAbilityDisabledStatesFilter.IgnoreNoValidTargetsFilter) != AbilityDisabledState.IncompatibleWithActor)).ToList<TacticalAbility>();
+            List<TacticalAbility> equipmentAbilities = untaggedAbilities.Where<TacticalAbility>((Func<TacticalAbility, bool>)(a => a.Source == (object)actor.Equipments.SelectedEquipment && !a.UsableOnNonSelectedEquipment && a.GetDisabledState(IgnoredAbilityDisabledStatesFilter.IgnoreNoValidTargetsFilter) != AbilityDisabledState.IncompatibleWithActor)).ToList<TacticalAbility>();
             // Tag-requirement abilities are shown only while some equipment is selected.
             if (actor.Equipments.SelectedEquipment != null)
-                equipmentAbilities.AddRange((IEnumerable<TacticalAbility>)tacticalAbilities);
+                equipmentAbilities.AddRange((IEnumerable<TacticalAbility>)taggedAbilities);
             equipmentAbilities.Sort((Comparison<TacticalAbility>)((x, y) => y.DisplayPriority - x.DisplayPriority));
             // This records which equipment abilities were not present on the previous call. The
             // snapshot is replaced afterwards, so every call compares against the call before it.
@@ -142,10 +142,10 @@ namespace PhoenixPoint.Tactical.View.ViewModules
             {
                 while (enumerator.MoveNext())
                 {
-                    TacticalAbilityDef tacticalAbility = enumerator.Current;
-                    TacticalAbility tacticalAbility2 = allAbilities.Find((Predicate<TacticalAbility>)(a => a.TacticalAbilityDef == (UnityEngine.Object)tacticalAbility));
-                    if (tacticalAbility2 != null && !tacticalAbility2.IsEnabled(null))
-                        allAbilities.Remove(tacticalAbility2);
+                    TacticalAbilityDef abilityDef = enumerator.Current;
+                    TacticalAbility matchingAbility = allAbilities.Find((Predicate<TacticalAbility>)(a => a.TacticalAbilityDef == (UnityEngine.Object)abilityDef));
+                    if (matchingAbility != null && !matchingAbility.IsEnabled(null))
+                        allAbilities.Remove(matchingAbility);
                 }
             }
 
@@ -159,7 +159,7 @@ namespace PhoenixPoint.Tactical.View.ViewModules
       // The inventory ability never takes a bar slot. Only the first one found goes to the
       // separate inventory button.
       InventoryAbility inventoryAbility = allAbilities.OfType<InventoryAbility>().FirstOrDefault<InventoryAbility>();
-      List<TacticalAbility> list = allAbilities.Where<TacticalAbility>((Func<TacticalAbility, bool>) (x => !(x is InventoryAbility))).ToList<TacticalAbility>();
+      List<TacticalAbility> barAbilities = allAbilities.Where<TacticalAbility>((Func<TacticalAbility, bool>) (x => !(x is InventoryAbility))).ToList<TacticalAbility>();
       // Backgrounds are hidden for every bar first, so bars left unused by a shorter list do not
       // keep a stale background.
       foreach (GameObject abilitiesBar in this.AbilitiesBars)
@@ -169,11 +169,11 @@ namespace PhoenixPoint.Tactical.View.ViewModules
       }
       // Abilities beyond the pooled button count are silently dropped. The pool holds
       // AbilitiesBarMaxElements times the number of bars.
-      int num1 = Math.Min(this._abilitiesBar.Count, list.Count);
+      int shownCount = Math.Min(this._abilitiesBar.Count, barAbilities.Count);
       // This gives the number of bars needed, rounded up. For example, 15 abilities with a maximum
       // of 14 need 2 bars. Zero abilities give zero bars, so no background is shown.
-      int num2 = Mathf.CeilToInt((float) num1 / (float) this.AbilitiesBarMaxElements);
-      for (int index = 0; index < num2; ++index)
+      int barCount = Mathf.CeilToInt((float) shownCount / this.AbilitiesBarMaxElements);
+      for (int index = 0; index < barCount; ++index)
       {
         foreach (LayoutElement backgroundElement in this.GetAbilitiesBarBackgroundElements(this.AbilitiesBars[index]))
           backgroundElement.gameObject.SetActive(true);
@@ -181,23 +181,23 @@ namespace PhoenixPoint.Tactical.View.ViewModules
       int stepSize = this.AbilitiesBarMaxElements;
       // Above one bar's capacity, abilities are balanced across the bars instead of filling the
       // first bar to 14. With 20 abilities, each bar gets 10 rather than 14 and 6.
-      if (num1 > stepSize)
-        stepSize = Mathf.CeilToInt((float) num1 / (float) num2);
+      if (shownCount > stepSize)
+        stepSize = Mathf.CeilToInt((float) shownCount / barCount);
       // All pooled buttons are hidden before the used ones are reactivated. Leftover buttons from
       // a longer previous list stay hidden.
       foreach (MonoBehaviour monoBehaviour in this._abilitiesBar)
         monoBehaviour.gameObject.SetActive(false);
-      for (int index = 0; index < num1; ++index)
+      for (int index = 0; index < shownCount; ++index)
       {
         // Buttons sit in fixed blocks of AbilitiesBarMaxElements per bar, and stepSize spreads the
         // shown abilities evenly across the used bars. Example: max 14, 20 abilities, 2 bars,
         // stepSize 10; index 12 maps to 1 * 14 + 2 = 16, the third button of the second bar.
-        int index1 = index / stepSize * this.AbilitiesBarMaxElements + index % stepSize;
-        AbilityButtonController abilityButton = this._abilitiesBar[index1];
+        int buttonIndex = index / stepSize * this.AbilitiesBarMaxElements + index % stepSize;
+        AbilityButtonController abilityButton = this._abilitiesBar[buttonIndex];
         abilityButton.gameObject.SetActive(true);
-        abilityButton.FlashTween.enabled = list[index].TacticalAbilityDef.ViewElementDef.ShouldFlash;
-        string keyForAbility = input.GetKeyForAbility(list[index].TacticalAbilityDef.ViewElementDef.Name);
-        this.UpdateButton(actor, abilityButton, list[index], keyForAbility);
+        abilityButton.FlashTween.enabled = barAbilities[index].TacticalAbilityDef.ViewElementDef.ShouldFlash;
+        string keyForAbility = input.GetKeyForAbility(barAbilities[index].TacticalAbilityDef.ViewElementDef.Name);
+        this.UpdateButton(actor, abilityButton, barAbilities[index], keyForAbility);
         if (input.InputType == InputType.KeyboardMouse)
           abilityButton.ShowKeyboardHotkeys();
         else
@@ -231,13 +231,13 @@ namespace PhoenixPoint.Tactical.View.ViewModules
       // The flag is set even when the container has no UIObjectTracker, so a missing tracker is
       // not retried.
       this._inventoryButtonAttachedToTrackerController = true;
-      UIObjectTracker component1 = ((Component) this.InventoryAbilityContainer).GetComponent<UIObjectTracker>();
-      if ((UnityEngine.Object) component1 != (UnityEngine.Object) null)
+      UIObjectTracker tracker = ((Component) this.InventoryAbilityContainer).GetComponent<UIObjectTracker>();
+      if ((UnityEngine.Object) tracker != (UnityEngine.Object) null)
       {
-        UIObjectTrackersController component2 = ((Component) levelController).GetComponent<UIObjectTrackersController>();
-        component1.LeashToTransform = this.InventoryLeashTransform;
-        component1.LeashStrength = 1f;
-        component2.AddTracker(component1);
+        UIObjectTrackersController trackersController = ((Component) levelController).GetComponent<UIObjectTrackersController>();
+        tracker.LeashToTransform = this.InventoryLeashTransform;
+        tracker.LeashStrength = 1f;
+        trackersController.AddTracker(tracker);
       }
       this._inventoryButtonAttachedToTrackerController = true;
     }
@@ -260,56 +260,56 @@ namespace PhoenixPoint.Tactical.View.ViewModules
       // Cycling only walks the visible buttons in pool order and does nothing when no button is
       // marked pressed. Selection is made by invoking the target button's click, which raises
       // OnAbilitySelected.
-      AbilityButtonController[] array = (this._abilitiesBar.Where<AbilityButtonController>((Func<AbilityButtonController, bool>) (a => ((Component) a).gameObject.activeSelf))).ToArray<AbilityButtonController>();
-      AbilityButtonController abilityButtonController = (AbilityButtonController) null;
-      foreach (AbilityButtonController abilityButton in array)
+      AbilityButtonController[] visibleButtons = (this._abilitiesBar.Where<AbilityButtonController>((Func<AbilityButtonController, bool>) (a => ((Component) a).gameObject.activeSelf))).ToArray<AbilityButtonController>();
+      AbilityButtonController pressedButton = (AbilityButtonController) null;
+      foreach (AbilityButtonController abilityButton in visibleButtons)
       {
         if (abilityButton.IsPressedButton)
-          abilityButtonController = abilityButton;
+          pressedButton = abilityButton;
       }
-      if ((UnityEngine.Object) abilityButtonController == (UnityEngine.Object) null)
+      if ((UnityEngine.Object) pressedButton == (UnityEngine.Object) null)
         return;
-      int index = Array.IndexOf<AbilityButtonController>(array, abilityButtonController);
+      int index = Array.IndexOf<AbilityButtonController>(visibleButtons, pressedButton);
       // From the last button, cycling wraps to the first. An array that is non-empty here always
       // holds the pressed button.
-      if (index == array.Length - 1)
+      if (index == visibleButtons.Length - 1)
       {
-        if (array.Length != 0)
-          ((UnityEvent) array[0].Button.BaseButton.onClick)?.Invoke();
+        if (visibleButtons.Length != 0)
+          ((UnityEvent) visibleButtons[0].Button.BaseButton.onClick)?.Invoke();
         else
-          ((UnityEvent) array[0].Button.BaseButton.onClick)?.Invoke();
+          ((UnityEvent) visibleButtons[0].Button.BaseButton.onClick)?.Invoke();
       }
       else
       {
-        int num = Global.IncRotate(index, array.Length);
-        ((UnityEvent) array[num].Button.BaseButton.onClick)?.Invoke();
+        int nextIndex = Global.IncRotate(index, visibleButtons.Length);
+        ((UnityEvent) visibleButtons[nextIndex].Button.BaseButton.onClick)?.Invoke();
       }
     }
 
     public void CyclePrevAbility()
     {
-      AbilityButtonController[] array = (this._abilitiesBar.Where<AbilityButtonController>((Func<AbilityButtonController, bool>) (a => ((Component) a).gameObject.activeSelf))).ToArray<AbilityButtonController>();
-      AbilityButtonController abilityButtonController = (AbilityButtonController) null;
-      foreach (AbilityButtonController abilityButton in array)
+      AbilityButtonController[] visibleButtons = (this._abilitiesBar.Where<AbilityButtonController>((Func<AbilityButtonController, bool>) (a => ((Component) a).gameObject.activeSelf))).ToArray<AbilityButtonController>();
+      AbilityButtonController pressedButton = (AbilityButtonController) null;
+      foreach (AbilityButtonController abilityButton in visibleButtons)
       {
         if (abilityButton.IsPressedButton)
-          abilityButtonController = abilityButton;
+          pressedButton = abilityButton;
       }
-      if ((UnityEngine.Object) abilityButtonController == (UnityEngine.Object) null)
+      if ((UnityEngine.Object) pressedButton == (UnityEngine.Object) null)
         return;
-      int index = Array.IndexOf<AbilityButtonController>(array, abilityButtonController);
+      int index = Array.IndexOf<AbilityButtonController>(visibleButtons, pressedButton);
       // From the first button, cycling wraps to the last.
       if (index == 0)
       {
-        if (array.Length != 0)
-          ((UnityEvent) array[array.Length - 1].Button.BaseButton.onClick)?.Invoke();
+        if (visibleButtons.Length != 0)
+          ((UnityEvent) visibleButtons[visibleButtons.Length - 1].Button.BaseButton.onClick)?.Invoke();
         else
-          ((UnityEvent) array[array.Length - 1].Button.BaseButton.onClick)?.Invoke();
+          ((UnityEvent) visibleButtons[visibleButtons.Length - 1].Button.BaseButton.onClick)?.Invoke();
       }
       else
       {
-        int num = Global.DecRotate(index, array.Length);
-        ((UnityEvent) array[num].Button.BaseButton.onClick)?.Invoke();
+        int prevIndex = Global.DecRotate(index, visibleButtons.Length);
+        ((UnityEvent) visibleButtons[prevIndex].Button.BaseButton.onClick)?.Invoke();
       }
     }
 
@@ -398,11 +398,11 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 
     private IEnumerable<LayoutElement> GetAbilitiesBarBackgroundElements(GameObject abilitiesBar)
     {
-      foreach (Transform transform in abilitiesBar.transform)
+      foreach (Transform child in abilitiesBar.transform)
       {
-        LayoutElement component = transform.GetComponent<LayoutElement>();
-        if ((UnityEngine.Object) component != (UnityEngine.Object) null)
-          yield return component;
+        LayoutElement layoutElement = child.GetComponent<LayoutElement>();
+        if ((UnityEngine.Object) layoutElement != (UnityEngine.Object) null)
+          yield return layoutElement;
       }
     }
 
@@ -422,7 +422,7 @@ namespace PhoenixPoint.Tactical.View.ViewModules
     {
       // The pressed look is shown only for the ability matching SelectedAbility, which callers
       // must set before SetAbilities.
-      bool flag = ability == this.SelectedAbility;
+      bool isSelected = ability == this.SelectedAbility;
       IgnoredAbilityDisabledStatesFilter disabledStatesFilter = (IgnoredAbilityDisabledStatesFilter) null;
       // Shooters with a first-person camera stay enabled without a valid target. End turn ignores
       // the off-map state.
@@ -431,7 +431,7 @@ namespace PhoenixPoint.Tactical.View.ViewModules
       if (ability is EndTurnAbility)
         disabledStatesFilter = IgnoredAbilityDisabledStatesFilter.IgnoreOffMapFilter;
       bool enabled = ability.IsEnabled(disabledStatesFilter);
-      if (flag)
+      if (isSelected)
         abilityButton.IsPressedButton = true;
       else
         abilityButton.IsPressedButton = false;
