@@ -105,12 +105,12 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 			// later. A new lambda would not match on removal.
 			this._startProgressBarAnimations = delegate(AnimationEvent e)
 			{
-				IUpdateable updateable = this.StartCrt(this.SoldierResultsCrt(soldierResultElements));
-				IUpdateable updateable2 = this.StartCrt(this.ObjectiveResultsCrt(objectiveResults));
+				IUpdateable soldierReveal = this.StartCrt(this.SoldierResultsCrt(soldierResultElements));
+				IUpdateable objectiveReveal = this.StartCrt(this.ObjectiveResultsCrt(objectiveResults));
 				this.StartCrt(this.RevealResults(Global.Enumerate(new IUpdateable[]
 				{
-					updateable,
-					updateable2
+					soldierReveal,
+					objectiveReveal
 				})));
 				// The handler unregisters itself after the first trigger, so a repeated animation
 				// event cannot start a second set of coroutines.
@@ -165,8 +165,7 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 			{
 				this.StartCrt(this.CurveAnimation<ObjectiveResultElement>(this.RevealAnimationCurve, ore, delegate(ObjectiveResultElement element, float value)
 				{
-					float num = Mathf.Clamp01(value);
-					element.GetComponent<CanvasGroup>().alpha = num;
+					element.GetComponent<CanvasGroup>().alpha = Mathf.Clamp01(value);
 				}, null, null));
 				yield return NextUpdate.Seconds(this.RevealDelay);
 			}
@@ -183,14 +182,12 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 			}
 			this.StartCrt(this.CurveAnimation<Transform>(this.RevealAnimationCurve, this.TotalExperienceRow, delegate(Transform row, float value)
 			{
-				float num = Mathf.Clamp01(value);
-				row.GetComponent<CanvasGroup>().alpha = num;
+				row.GetComponent<CanvasGroup>().alpha = Mathf.Clamp01(value);
 			}, null, null));
 			yield return NextUpdate.Seconds(this.RevealDelay);
 			this.StartCrt(this.CurveAnimation<Transform>(this.RevealAnimationCurve, this.TotalSkillPointRow, delegate(Transform row, float value)
 			{
-				float num = Mathf.Clamp01(value);
-				row.GetComponent<CanvasGroup>().alpha = num;
+				row.GetComponent<CanvasGroup>().alpha = Mathf.Clamp01(value);
 			}, null, null));
 			yield break;
 		}
@@ -211,19 +208,19 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 		private void SetProgressSlider(SoldierResultElement soldierResultElement, float sliderValue, Color color)
 		{
 			LevelProgression levelProgression = soldierResultElement.Actor.LevelProgression;
-			int num = levelProgression.Def.GetLevel(Mathf.FloorToInt(sliderValue));
-			int num2 = num + 1;
+			int level = levelProgression.Def.GetLevel(Mathf.FloorToInt(sliderValue));
+			int nextLevel = level + 1;
 			// At the maximum level there is no next level to fill toward. Both bounds step back
 			// one level, so the bar shows the last full span instead of one past the cap.
-			if (num == levelProgression.Def.MaxLevel)
+			if (level == levelProgression.Def.MaxLevel)
 			{
-				num--;
-				num2--;
+				level--;
+				nextLevel--;
 			}
-			soldierResultElement.SetCurrentExperience(levelProgression.Def.GetXpForCurrentLevel(Mathf.FloorToInt(sliderValue)), levelProgression.Def.GetXpForLevel(num2));
+			soldierResultElement.SetCurrentExperience(levelProgression.Def.GetXpForCurrentLevel(Mathf.FloorToInt(sliderValue)), levelProgression.Def.GetXpForLevel(nextLevel));
 			soldierResultElement.SetCurrentExperienceColor(color);
-			soldierResultElement.LevelProgress.minValue = (float)levelProgression.Def.GetTotalXpForLevel(num);
-			soldierResultElement.LevelProgress.maxValue = (float)levelProgression.Def.GetTotalXpForLevel(num2);
+			soldierResultElement.LevelProgress.minValue = (float)levelProgression.Def.GetTotalXpForLevel(level);
+			soldierResultElement.LevelProgress.maxValue = (float)levelProgression.Def.GetTotalXpForLevel(nextLevel);
 			soldierResultElement.LevelProgress.value = sliderValue;
 			soldierResultElement.LevelProgress.fillRect.GetComponent<Image>().color = color;
 			// The "+N" label is the amount animated so far above ExperienceReference. For example,
@@ -263,11 +260,11 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 				IUpdateable levelUpUpdateable = null;
 				yield return timing.Call(this.CurveAnimation<SoldierResultElement>(this.ProgressBarAnimationCurve, soldierResultElement, delegate(SoldierResultElement element, float value)
 				{
-					float value2 = Mathf.Clamp01(value);
+					float blend = Mathf.Clamp01(value);
 					// Linear blend from ExperienceReference to Experience. For example, with 1200
 					// and 1500 at value 0.5, the bar shows 1350.
-					float num = (1f - value2) * levelProgression.ExperienceReference + value2 * levelProgression.Experience;
-					int level = levelProgression.Def.GetLevel(Mathf.FloorToInt(num));
+					float experience = (1f - blend) * levelProgression.ExperienceReference + blend * levelProgression.Experience;
+					int level = levelProgression.Def.GetLevel(Mathf.FloorToInt(experience));
 					// Fires once per level crossed. Any level-up pop still running is stopped
 					// first, so that two scale animations never fight over the same transform.
 					if (lastLevel < level)
@@ -285,8 +282,8 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 							elem.Level.transform.localScale = val * Vector3.one;
 						}, null, null));
 					}
-					Color color = (1f - value2) * this.ProgressBarColorsDef.SecondaryUIColor + value2 * this.ProgressBarColorsDef.PrimaryUIColor;
-					this.SetProgressSlider(soldierResultElement, num, color);
+					Color color = (1f - blend) * this.ProgressBarColorsDef.SecondaryUIColor + blend * this.ProgressBarColorsDef.PrimaryUIColor;
+					this.SetProgressSlider(soldierResultElement, experience, color);
 				}, delegate
 				{
 					if (this.ProgressBarStart.IsValid())
@@ -309,8 +306,8 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 					}, null, null));
 					this.StartCrt(this.CurveAnimation<SoldierResultElement>(this.BackgroundBlinkCurve, soldierResultElement, delegate(SoldierResultElement element, float value)
 					{
-						float value2 = Mathf.Clamp01(value);
-						Color backgroundColor = (1f - value2) * this.SoldierSummaryBackgroundColorsDef.PrimaryUIColor + value2 * this.SoldierSummaryBackgroundColorsDef.SecondaryUIColor;
+						float blend = Mathf.Clamp01(value);
+						Color backgroundColor = (1f - blend) * this.SoldierSummaryBackgroundColorsDef.PrimaryUIColor + blend * this.SoldierSummaryBackgroundColorsDef.SecondaryUIColor;
 						soldierResultElement.SetBackgroundColor(backgroundColor);
 					}, null, null));
 				}
@@ -386,13 +383,13 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 				updateable.Stop(null);
 			}
 			this._runningCoroutines.Clear();
-			foreach (SoldierResultElement component in this.SoldierResultContainer.GetComponentsInChildren<SoldierResultElement>())
+			foreach (SoldierResultElement soldierResult in this.SoldierResultContainer.GetComponentsInChildren<SoldierResultElement>())
 			{
-				this.SetSoldierRowToFinalState(component);
+				this.SetSoldierRowToFinalState(soldierResult);
 			}
-			foreach (ObjectiveResultElement component2 in this.ObjectivesResultContainer.GetComponentsInChildren<ObjectiveResultElement>())
+			foreach (ObjectiveResultElement objectiveResult in this.ObjectivesResultContainer.GetComponentsInChildren<ObjectiveResultElement>())
 			{
-				this.SetObjectiveRowToFinalState(component2);
+				this.SetObjectiveRowToFinalState(objectiveResult);
 			}
 			this.TotalExperienceRow.GetComponent<CanvasGroup>().alpha = 1f;
 			this.TotalSkillPointRow.GetComponent<CanvasGroup>().alpha = 1f;
