@@ -246,23 +246,23 @@ namespace PhoenixPoint.Tactical.View.ViewStates
             using (new MultiForceDummyTargetableLock(
                 shootAbility.TacticalActorBase.Map.GetActors<TacticalActor>(null)))
             {
-                foreach (TacticalAbilityTarget tacticalAbilityTarget2 in shootAbility.Weapon.GetShootTargets(
+                foreach (TacticalAbilityTarget partTarget in shootAbility.Weapon.GetShootTargets(
                              tacticalAbilityTarget, null, null))
                 {
-                    float num = shootAbility.Weapon.GetDamage() -
-                                tacticalAbilityTarget2.TacticalItem.GetDamageReceiverForHit(
-                                    tacticalAbilityTarget2.TacticalItem.GetAimPoint().position, Vector3.up).GetArmor();
-                    if (num > maxPossibleDamage)
+                    float partDamage = shootAbility.Weapon.GetDamage() -
+                                partTarget.TacticalItem.GetDamageReceiverForHit(
+                                    partTarget.TacticalItem.GetAimPoint().position, Vector3.up).GetArmor();
+                    if (partDamage > maxPossibleDamage)
                     {
-                        maxPossibleDamage = num;
+                        maxPossibleDamage = partDamage;
                     }
 
-                    if (num < minPossibleDamage)
+                    if (partDamage < minPossibleDamage)
                     {
                         // The minimum is clamped at zero but the maximum is not. A part whose
                         // armor exceeds the weapon damage therefore lowers the minimum to 0 and
                         // leaves the maximum untouched.
-                        minPossibleDamage = Mathf.Max(num, 0);
+                        minPossibleDamage = Mathf.Max(partDamage, 0);
                     }
                 }
             }
@@ -467,13 +467,13 @@ namespace PhoenixPoint.Tactical.View.ViewStates
             // If there is no live current target, the first entry wins, and that entry is the
             // nearest after SortTargets. A live current target is kept only while it is still in
             // the list. Otherwise the error below is logged and null is returned.
-            bool flag = _abilityTargetActor != null && !_abilityTargetActor.IsDead;
-            if (!flag && _selectedValidShoots.Count > 0)
+            bool hasLiveTarget = _abilityTargetActor != null && !_abilityTargetActor.IsDead;
+            if (!hasLiveTarget && _selectedValidShoots.Count > 0)
             {
                 return _selectedValidShoots[0];
             }
 
-            if (flag && _selectedValidShoots.Contains(AbilityTarget))
+            if (hasLiveTarget && _selectedValidShoots.Contains(AbilityTarget))
             {
                 return AbilityTarget;
             }
@@ -655,16 +655,16 @@ namespace PhoenixPoint.Tactical.View.ViewStates
                 return;
             }
 
-            List<ReturnFireAbility> list = Context.LevelController.GetReturnFireAbilities(_shootAbility.TacticalActor,
+            List<ReturnFireAbility> returnFireAbilities = Context.LevelController.GetReturnFireAbilities(_shootAbility.TacticalActor,
                 _shootAbility.Weapon.WeaponDef, AbilityTarget);
-            if (list == null)
+            if (returnFireAbilities == null)
             {
                 return;
             }
 
-            List<TacticalActorBase> list2 =
-                list.Select(ab => ab.TacticalActor).OfType<TacticalActorBase>().ToList();
-            _spottedEnemiesModule.SetReturnFirePredictions(list2);
+            List<TacticalActorBase> returnFireActors =
+                returnFireAbilities.Select(ab => ab.TacticalActor).OfType<TacticalActorBase>().ToList();
+            _spottedEnemiesModule.SetReturnFirePredictions(returnFireActors);
         }
 
         private void EnterFpsCamera()
@@ -869,16 +869,16 @@ namespace PhoenixPoint.Tactical.View.ViewStates
             // point.
             _targetCrosshair = UnityEngine.Object.Instantiate(Context.View.UICommonDef.TargetCrosshairPrefab,
                 Vector3.one * -1000, Context.View.UICommonDef.TargetCrosshairPrefab.transform.rotation);
-            UIObjectTrackersController component = Context.LevelController.GetComponent<UIObjectTrackersController>();
-            UIObjectTracker component2 = _targetCrosshair.GetComponent<UIObjectTracker>();
-            component.AddTracker(component2);
+            UIObjectTrackersController trackersController = Context.LevelController.GetComponent<UIObjectTrackersController>();
+            UIObjectTracker crosshairTracker = _targetCrosshair.GetComponent<UIObjectTracker>();
+            trackersController.AddTracker(crosshairTracker);
             if (aimPoint == null)
             {
                 // Without an aim point, the actor's root transform is tracked instead.
                 aimPoint = actor.transform;
             }
 
-            component2.ObjectToTrack = aimPoint.gameObject;
+            crosshairTracker.ObjectToTrack = aimPoint.gameObject;
             if (_aimCone != null)
             {
                 UICrosshairResizer crosshairResizer = _targetCrosshair.GetComponent<UICrosshairResizer>();
@@ -904,9 +904,9 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 
             _targetChanceToHitText = UnityEngine.Object.Instantiate(Context.View.UICommonDef.TargetChanceToHitTextPrefab,
                 Vector3.one * -1000, Context.View.UICommonDef.TargetChanceToHitTextPrefab.transform.rotation);
-            UIObjectTrackersController component = Context.LevelController.GetComponent<UIObjectTrackersController>();
-            UIObjectTracker component2 = _targetChanceToHitText.GetComponent<UIObjectTracker>();
-            component.AddTracker(component2);
+            UIObjectTrackersController trackersController = Context.LevelController.GetComponent<UIObjectTrackersController>();
+            UIObjectTracker textTracker = _targetChanceToHitText.GetComponent<UIObjectTracker>();
+            trackersController.AddTracker(textTracker);
             // Rounds the hit chance to the nearest multiple of five percent. For example, 0.437
             // becomes 43.7, then 8.74 after dividing by 5, rounds to 9, and shows as "45%".
             int roundedChanceToHit = Mathf.RoundToInt(chanceToHit * 100 / 5) * 5;
@@ -916,7 +916,7 @@ namespace PhoenixPoint.Tactical.View.ViewStates
                 aimPoint = actor.transform;
             }
 
-            component2.ObjectToTrack = aimPoint.gameObject;
+            textTracker.ObjectToTrack = aimPoint.gameObject;
         }
 
         private void DestroyChanceToHitText()
@@ -1073,8 +1073,8 @@ namespace PhoenixPoint.Tactical.View.ViewStates
         {
             if (_selectedValidShoots != null && _selectedValidShoots.Count > 1)
             {
-                List<TacticalActorBase> list = _selectedValidShoots.Select(a => a.Actor).ToList();
-                int index = list.IndexOf(_spottedEnemiesModule.SelectedTarget);
+                List<TacticalActorBase> targetActors = _selectedValidShoots.Select(a => a.Actor).ToList();
+                int index = targetActors.IndexOf(_spottedEnemiesModule.SelectedTarget);
                 // If the selected target is missing from the list (-1), stepping forward lands on
                 // the first entry, assuming IncRotate and DecRotate wrap within Count. Cycling
                 // needs at least two targets.
@@ -1428,9 +1428,9 @@ namespace PhoenixPoint.Tactical.View.ViewStates
                 Context.LevelController.Timing.Scale = 1f;
                 // The target actor is captured before the state is replaced, so the finish handler
                 // still knows who was shot.
-                TacticalActorBase target2 = _abilityTargetActor;
+                TacticalActorBase shotActor = _abilityTargetActor;
                 ActivateAbility(_ability, target, StateStackAction.ReplaceTop, (ability) =>
-                    ShootAbilityFinishedExecutionHandler(ability, target2, false));
+                    ShootAbilityFinishedExecutionHandler(ability, shotActor, false));
             }
         }
 
@@ -1620,10 +1620,10 @@ namespace PhoenixPoint.Tactical.View.ViewStates
             }
 
             Weapon weapon = _shootAbility.Weapon;
-            Context.LevelController.SituationCache.GetPredictionForAffectedActors(out List<DamagePrediction> list,
+            Context.LevelController.SituationCache.GetPredictionForAffectedActors(out List<DamagePrediction> affectedPredictions,
                 weapon,
                 _shootAbility.ShootAbilityDef.ProjectileSpreadMultiplier, _shootOrigin.Pos, AbilityTarget, true, 1);
-            foreach (DamagePrediction damagePrediction in list)
+            foreach (DamagePrediction damagePrediction in affectedPredictions)
             {
                 TacticalActorBase tacticalActorBase = damagePrediction.TacticalActorBase;
                 // Dead actors get no prediction and are not tracked.
