@@ -70,51 +70,51 @@ namespace PhoenixPoint.Tactical.View
 		}
 		public void UpdateValue()
 		{
-			float num = this.CurrentValue * this.ValueMultiplier;
-			float num2 = this.MaxValue * this.ValueMultiplier;
-			float num3 = this.PredictedChange * this.ValueMultiplier;
+			float scaledValue = this.CurrentValue * this.ValueMultiplier;
+			float scaledMax = this.MaxValue * this.ValueMultiplier;
+			float scaledChange = this.PredictedChange * this.ValueMultiplier;
 			// A zero maximum hides the whole bar. This also avoids drawing a bar of zero width.
-			if (num2.IsZero(1E-05f))
+			if (scaledMax.IsZero(1E-05f))
 			{
 				this.BarContainer.gameObject.SetActive(false);
 				return;
 			}
 			this.BarContainer.gameObject.SetActive(true);
-			int num4 = this.ValuePipWidth;
-			if (num4 < 0)
+			int pipWidth = this.ValuePipWidth;
+			if (pipWidth < 0)
 			{
-				num4 = (int)this.PipImage.sprite.rect.width;
+				pipWidth = (int)this.PipImage.sprite.rect.width;
 			}
 			if (this.FillDirection == MaskValueBarElement.Direction.Left)
 			{
-				this.BarContainer.anchoredPosition = Utl.SetX(this.BarContainer.anchoredPosition, -num2 * (float)num4);
+				this.BarContainer.anchoredPosition = Utl.SetX(this.BarContainer.anchoredPosition, -scaledMax * pipWidth);
 			}
-			this.BarEmpty.sizeDelta = Utl.SetX(this.BarEmpty.sizeDelta, num2 * (float)num4);
-			this.BarValue.sizeDelta = Utl.SetX(this.BarValue.sizeDelta, num * (float)num4);
+			this.BarEmpty.sizeDelta = Utl.SetX(this.BarEmpty.sizeDelta, scaledMax * pipWidth);
+			this.BarValue.sizeDelta = Utl.SetX(this.BarValue.sizeDelta, scaledValue * pipWidth);
 			// The mask is kept the same size as the filled part, so whatever it clips ends where
 			// the current value ends.
 			this.BarMask.sizeDelta = this.BarValue.sizeDelta;
 			if (this.SendWidthToLayoutElement && this._layoutElement != null)
 			{
-				this._layoutElement.minWidth = num2 * (float)num4;
+				this._layoutElement.minWidth = scaledMax * pipWidth;
 			}
 			// Only a positive change shows the prediction. The active state is set only when it
 			// differs from the current one.
-			bool flag = num3 > 0f;
-			if (flag != this.BarPrediction.gameObject.activeSelf)
+			bool showPrediction = scaledChange > 0f;
+			if (showPrediction != this.BarPrediction.gameObject.activeSelf)
 			{
-				this.BarPrediction.gameObject.SetActive(flag);
+				this.BarPrediction.gameObject.SetActive(showPrediction);
 			}
-			if (flag)
+			if (showPrediction)
 			{
 				// The predicted part is clamped to the current value and sits at the filled end.
 				// For example, with value 5, prediction 2 and pip width 10, it starts at 30 and is
 				// 20 wide.
-				float num5 = Global.Clamp(num3, 0f, num);
-				float x = (num - num5) * (float)num4;
-				float x2 = num5 * (float)num4;
-				this.BarPrediction.offsetMin = Utl.SetX(this.BarPrediction.offsetMin, x);
-				this.BarPrediction.sizeDelta = Utl.SetX(this.BarPrediction.sizeDelta, x2);
+				float predictedPart = Global.Clamp(scaledChange, 0f, scaledValue);
+				float predictionStart = (scaledValue - predictedPart) * pipWidth;
+				float predictionWidth = predictedPart * pipWidth;
+				this.BarPrediction.offsetMin = Utl.SetX(this.BarPrediction.offsetMin, predictionStart);
+				this.BarPrediction.sizeDelta = Utl.SetX(this.BarPrediction.sizeDelta, predictionWidth);
 			}
 		}
 		public enum Direction
