@@ -68,9 +68,9 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 			Transform[] targetsRows = this.TargetsRows;
 			for (int i = 0; i < targetsRows.Length; i++)
 			{
-				foreach (Transform transform in targetsRows[i])
+				foreach (Transform child in targetsRows[i])
 				{
-					UnityEngine.Object.Destroy(transform.gameObject);
+					UnityEngine.Object.Destroy(child.gameObject);
 				}
 			}
 		}
@@ -83,16 +83,16 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 		{
 			if (this.OnSpottedTargetSelected != null)
 			{
-				foreach (Delegate @delegate in this.OnSpottedTargetSelected.GetInvocationList())
+				foreach (Delegate handler in this.OnSpottedTargetSelected.GetInvocationList())
 				{
-					this.OnSpottedTargetSelected -= (Action<TacticalActorBase, Button>)@delegate;
+					this.OnSpottedTargetSelected -= (Action<TacticalActorBase, Button>)handler;
 				}
 			}
 			if (this.OnEnemyHighlighted != null)
 			{
-				foreach (Delegate delegate2 in this.OnEnemyHighlighted.GetInvocationList())
+				foreach (Delegate handler in this.OnEnemyHighlighted.GetInvocationList())
 				{
-					this.OnEnemyHighlighted -= (Action<TacticalActorBase, bool>)delegate2;
+					this.OnEnemyHighlighted -= (Action<TacticalActorBase, bool>)handler;
 				}
 			}
 		}
@@ -108,15 +108,15 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 			TacticalAbilityTarget selectedTarget = null)
 		{
 			this.ResetTargetButtons();
-			int num = allSortedKnownTargets.Count((TacticalAbilityTarget t) => t.Actor != null);
+			int actorCount = allSortedKnownTargets.Count((TacticalAbilityTarget t) => t.Actor != null);
 			// With no actors the bar stays empty, because ResetTargetButtons has already cleared
 			// it.
-			if (num == 0)
+			if (actorCount == 0)
 			{
 				return;
 			}
 			this.ClearTargets();
-			this.CreateEnemyObjects(num);
+			this.CreateEnemyObjects(actorCount);
 			if (selectedTarget != null)
 			{
 				this.SelectedTarget = selectedTarget.Actor;
@@ -159,44 +159,44 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 			// The new actors must be added to _targets before their elements are created, because
 			// each element's handler index is taken from the length of _targetElements.
 			this._targets = Enumerable.ToList<TacticalActorBase>(Enumerable.Concat<TacticalActorBase>(this._targets, targetObjects));
-			List<SpottedTargetsElement> list = new List<SpottedTargetsElement>();
+			List<SpottedTargetsElement> newElements = new List<SpottedTargetsElement>();
 			// The split into rows is worked out for the new batch alone, and its rows are filled
 			// from the first row onward.
-			this.DisplayEnemiesInTargetsBar(targetObjects.Count, list);
-			for (int i = 0; i < list.Count; i++)
+			this.DisplayEnemiesInTargetsBar(targetObjects.Count, newElements);
+			for (int i = 0; i < newElements.Count; i++)
 			{
-				SpottedTargetsElement spottedTargetsElement = list[i];
+				SpottedTargetsElement spottedTargetsElement = newElements[i];
 				this._targetElements.Add(spottedTargetsElement);
 				this.SetButtonEventHandlers(spottedTargetsElement.gameObject, this._targetElements.Count - 1);
 			}
-			return list;
+			return newElements;
 		}
 
 		public void AddCrateObjects(List<TacticalActorBase> crateObjects)
 		{
-			List<SpottedTargetsElement> list = this.AddValidTargetObjects(crateObjects);
+			List<SpottedTargetsElement> crateElements = this.AddValidTargetObjects(crateObjects);
 			for (int i = 0; i < crateObjects.Count; i++)
 			{
 				// Throws if the actor has no CrateComponent.
 				if (crateObjects[i].GetComponent<CrateComponent>().IsOpen())
 				{
-					list[i].SetOpenedCrateElement();
+					crateElements[i].SetOpenedCrateElement();
 				}
 				else
 				{
-					list[i].SetClosedCrateElement();
+					crateElements[i].SetClosedCrateElement();
 				}
 			}
 		}
 
 		public void AddHealingObjects(List<TacticalActorBase> environmentsObjects)
 		{
-			List<SpottedTargetsElement> list = this.AddValidTargetObjects(environmentsObjects);
+			List<SpottedTargetsElement> healingElements = this.AddValidTargetObjects(environmentsObjects);
 			// A byte counter wraps after 255, so lists longer than 255 entries would never end
 			// this loop.
-			for (byte b = 0; b < environmentsObjects.Count; b += 1)
+			for (byte objectIndex = 0; objectIndex < environmentsObjects.Count; objectIndex += 1)
 			{
-				list[(int)b].SetHealingTargetElement(environmentsObjects[(int)b]);
+				healingElements[(int)objectIndex].SetHealingTargetElement(environmentsObjects[(int)objectIndex]);
 			}
 		}
 
@@ -247,8 +247,8 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 				{
 					// IndexOf returns the first match, so an actor listed twice marks only its
 					// first element.
-					int num = this._targets.IndexOf(tacticalActorBase);
-					this._targetElements[num].ShowReturnFireIcon();
+					int targetIndex = this._targets.IndexOf(tacticalActorBase);
+					this._targetElements[targetIndex].ShowReturnFireIcon();
 				}
 			}
 		}
@@ -266,25 +266,25 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 		/// </summary>
 		private void DisplayEnemiesInTargetsBar(int targetsCount, List<SpottedTargetsElement> elements)
 		{
-			int num = this.TargetsRows.Length;
-			int num2 = Mathf.CeilToInt(targetsCount / (float)MaxTargetsBeforeSplitting);
-			num2 = Mathf.Min(num2, num);
-			int num3 = Mathf.Max(Mathf.CeilToInt(targetsCount / (float)num2), MinTargetsOnRow);
-			int num4 = 0;
-			int num5 = 0;
-			// If the row cap forces more targets than the rows can hold, num5 runs past
+			int rowCount = this.TargetsRows.Length;
+			int usedRows = Mathf.CeilToInt(targetsCount / (float)MaxTargetsBeforeSplitting);
+			usedRows = Mathf.Min(usedRows, rowCount);
+			int rowSize = Mathf.Max(Mathf.CeilToInt(targetsCount / (float)usedRows), MinTargetsOnRow);
+			int placedCount = 0;
+			int rowIndex = 0;
+			// If the row cap forces more targets than the rows can hold, rowIndex runs past
 			// TargetsRows and indexing throws.
-			while (num4 < targetsCount)
+			while (placedCount < targetsCount)
 			{
-				int randomerValue = Mathf.Min(num3, targetsCount - num4);
+				int rowFill = Mathf.Min(rowSize, targetsCount - placedCount);
 				UIUtil.EnsureActiveComponentsInContainer<SpottedTargetsElement>(
-					this.TargetsRows[num5], 
+					this.TargetsRows[rowIndex], 
 					this.SpottedEnemyElementPrefab,
-					randomerValue, 
+					rowFill, 
 					elements
 				);
-				num4 += randomerValue;
-				num5++;
+				placedCount += rowFill;
+				rowIndex++;
 			}
 		}
 
@@ -309,13 +309,13 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 
 		private void SetSpottedTargetContainerEventHandlers()
 		{
-			foreach (Transform transform in this.TargetsRows)
+			foreach (Transform row in this.TargetsRows)
 			{
-				GameObject gameObject = transform.gameObject;
-				EventTrigger eventTrigger = gameObject.GetComponent<EventTrigger>();
+				GameObject rowObject = row.gameObject;
+				EventTrigger eventTrigger = rowObject.GetComponent<EventTrigger>();
 				if (eventTrigger == null)
 				{
-					eventTrigger = gameObject.AddComponent<EventTrigger>();
+					eventTrigger = rowObject.AddComponent<EventTrigger>();
 				}
 				// Triggers are cleared before entries are added, so calling this again does not
 				// stack hover handlers.
@@ -341,12 +341,12 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 			}
 		}
 
-		private void SetButtonEventHandlers(GameObject obj, int ordinal)
+		private void SetButtonEventHandlers(GameObject elementObject, int ordinal)
 		{
-			Button[] componentsInChildren = obj.GetComponentsInChildren<Button>(true);
-			for (int i = 0; i < componentsInChildren.Length; i++)
+			Button[] buttons = elementObject.GetComponentsInChildren<Button>(true);
+			for (int i = 0; i < buttons.Length; i++)
 			{
-				Button button = componentsInChildren[i];
+				Button button = buttons[i];
 				// Listeners are removed first so that a pooled element reused for another index
 				// does not fire for its old index too.
 				button.onClick.RemoveAllListeners();
@@ -418,10 +418,10 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 		{
 			foreach (SpottedTargetsElement spottedTargetsElement in this._targetElements)
 			{
-				Button[] componentsInChildren = spottedTargetsElement.gameObject.GetComponentsInChildren<Button>(true);
-				for (int i = 0; i < componentsInChildren.Length; i++)
+				Button[] buttons = spottedTargetsElement.gameObject.GetComponentsInChildren<Button>(true);
+				for (int i = 0; i < buttons.Length; i++)
 				{
-					Button button = componentsInChildren[i];
+					Button button = buttons[i];
 					button.onClick.RemoveAllListeners();
 					EventTrigger eventTrigger = button.GetComponent<EventTrigger>();
 					if (!(eventTrigger == null))
