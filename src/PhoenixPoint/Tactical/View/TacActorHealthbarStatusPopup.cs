@@ -26,27 +26,27 @@ namespace PhoenixPoint.Tactical.View
             }
 
             PopupInfo = info;
-            Image component = UnityUtil.FindTransformInChildren(base.transform, "Icon").GetComponent<Image>();
-            component.sprite = ((info.Icon == null) ? icon : info.Icon);
-            component.color = info.Color;
-            Text text2 = UnityUtil.FindTransformInChildren(base.transform, "Value").GetComponent<Text>();
-            Text text3 = UnityUtil.FindTransformInChildren(base.transform, "Label").GetComponent<Text>();
-            text2.gameObject.SetActive(val != null);
+            Image iconImage = UnityUtil.FindTransformInChildren(base.transform, "Icon").GetComponent<Image>();
+            iconImage.sprite = ((info.Icon == null) ? icon : info.Icon);
+            iconImage.color = info.Color;
+            Text valueText = UnityUtil.FindTransformInChildren(base.transform, "Value").GetComponent<Text>();
+            Text labelText = UnityUtil.FindTransformInChildren(base.transform, "Label").GetComponent<Text>();
+            valueText.gameObject.SetActive(val != null);
             if (val != null)
             {
-                text2.color = info.Color;
+                valueText.color = info.Color;
                 // A zero value gets no sign, so with ShowPlusSign 4 becomes "+4" and 0 stays "0".
                 if (info.ShowPlusSign && val > 0)
                 {
-                    text2.text = "+" + val;
+                    valueText.text = "+" + val;
                 }
                 else
                 {
-                    text2.text = val.ToString();
+                    valueText.text = val.ToString();
                 }
             }
 
-            text3.color = info.Color;
+            labelText.color = info.Color;
             if (info.AppendValue || info.AppendValueIfNotFound)
             {
                 // The first text becomes the base; later texts are already prepended by
@@ -57,21 +57,21 @@ namespace PhoenixPoint.Tactical.View
                     _appendedText = text;
                 }
 
-                string text4 = "";
+                string suffixKey = "";
                 if (info.MessageId == "BodyPartDisabled")
                 {
-                    text4 = "KEY_DISABLED_BODYPART_SUFFIX";
+                    suffixKey = "KEY_DISABLED_BODYPART_SUFFIX";
                 }
                 else if (info.MessageId == "BodyPartEnabled")
                 {
-                    text4 = "KEY_ENABLED_BODYPART_SUFFIX";
+                    suffixKey = "KEY_ENABLED_BODYPART_SUFFIX";
                 }
 
-                if (!string.IsNullOrEmpty(text4))
+                if (!string.IsNullOrEmpty(suffixKey))
                 {
                     // Wraps the joined part names in a localized suffix each time SetData runs,
                     // always starting from the unwrapped names.
-                    _currentText = text4.LocalizeWithParams(new string[] { _appendedText });
+                    _currentText = suffixKey.LocalizeWithParams(new string[] { _appendedText });
                 }
             }
             else
@@ -82,7 +82,7 @@ namespace PhoenixPoint.Tactical.View
                     !string.IsNullOrEmpty(info.LocalizationKey.Localize() ) ? info.LocalizationKey.Localize() : (text ?? "");
             }
 
-            text3.text = _currentText;
+            labelText.text = _currentText;
             base.gameObject.SetActive(true);
             // Restarting the timer lets a stacked or appended popup stay up a full Duration from
             // its latest update.
@@ -107,8 +107,8 @@ namespace PhoenixPoint.Tactical.View
         {
             // Before _startTime the factor exceeds 1 and is clamped, so the popup stays at the
             // clamped alpha until fading begins.
-            float num = _initialAlpha * (1f - (Time.time - _startTime) / FadeDuration);
-            GetComponent<CanvasGroup>().alpha = Mathf.Clamp01(num);
+            float fadedAlpha = _initialAlpha * (1f - (Time.time - _startTime) / FadeDuration);
+            GetComponent<CanvasGroup>().alpha = Mathf.Clamp01(fadedAlpha);
         }
 
         // Token: 0x06007DFD RID: 32253 RVA: 0x0048AE14 File Offset: 0x00489014
@@ -120,10 +120,10 @@ namespace PhoenixPoint.Tactical.View
         // Token: 0x06007DFE RID: 32254 RVA: 0x0048AE24 File Offset: 0x00489024
         public bool StacksWith(TacActorHealthbarPopupInfo info, Sprite icon, string text, int? val)
         {
-            string text2 = !string.IsNullOrEmpty(info.LocalizationKey.Localize()) ? info.LocalizationKey.Localize() : (text ?? "");
+            string resolvedText = !string.IsNullOrEmpty(info.LocalizationKey.Localize()) ? info.LocalizationKey.Localize() : (text ?? "");
             // Compares by reference to the info object and by the resolved text, so the same
             // message with different text opens a separate popup.
-            return _currentPopupInfo == info && _currentText == text2;
+            return _currentPopupInfo == info && _currentText == resolvedText;
         }
 
         // Token: 0x06007DFF RID: 32255 RVA: 0x0048AE80 File Offset: 0x00489080
