@@ -112,8 +112,8 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 			ShowModule();
 			ResetAbilityInfoPanel();
 			_ability = ability;
-			string text = _ability.TacticalAbilityDef.ViewElementDef.DisplayName1.Localize();
-			ShootingText.text = text;
+			string abilityName = _ability.TacticalAbilityDef.ViewElementDef.DisplayName1.Localize();
+			ShootingText.text = abilityName;
 			AbilityDescriptionText.text = _ability.TacticalAbilityDef.ViewElementDef.GetInterpolatedDescription(_ability);
 			AbilityDescriptionText.gameObject.SetActive(visibleDescription);
 			// The plain label stands in for the confirm button whenever the button is hidden.
@@ -129,7 +129,7 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 			{
 				ConfirmationAbilityButton.gameObject.SetActive(value: false);
 				AlternateAbilityButton.gameObject.SetActive(value: false);
-				AlternativeText.text = text;
+				AlternativeText.text = abilityName;
 			}
 			IgnoredAbilityDisabledStatesFilter filter = null;
 			ShootAbility shootAbility = _ability as ShootAbility;
@@ -167,48 +167,47 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 		/// </summary>
 		public void SetDescriptionApAndWpValues(TacticalAbility ability, float overrideCost = float.NegativeInfinity)
 		{
-			bool flag = true;
-			string text = LocalizationManager.GetTranslation(ActionCostTextKey.LocalizationKey);
+			bool showCost = true;
+			string apText = LocalizationManager.GetTranslation(ActionCostTextKey.LocalizationKey);
 			// Turn-ending abilities other than overwatch, limited to end turn and entering a
 			// vehicle, show a cost of zero.
 			if (ability.TacticalAbilityDef.EndsTurn && !ability.TraitsToApply.Contains("overwatch") && (ability is EndTurnAbility || ability is EnterVehicleAbility))
 			{
-				text = LocalizationsTools.LocalizeWithParams(ActionCostTextKey.LocalizationKey, "0");
-				flag = false;
+				apText = LocalizationsTools.LocalizeWithParams(ActionCostTextKey.LocalizationKey, "0");
+				showCost = false;
 			}
-			if (flag)
+			if (showCost)
 			{
 				if (ability.UsesActionPoints && ability.FractActionPointCost > 0f || overrideCost != float.NegativeInfinity)
 				{
-					float num;
-					float num2;
+					float apRatio;
+					float costPercent;
 					if (overrideCost == float.NegativeInfinity)
 					{
-						num = ability.FractActionPointCost;
-						num2 = num * 100f;
+						apRatio = ability.FractActionPointCost;
+						costPercent = apRatio * 100f;
 					}
 					else
 					{
 						// With an override the cost is a share of max AP. For example, max 8 and
-						// cost 4 give num 2 and num2 50.
-						num = ability.TacticalActor.MaxActionPoints / overrideCost;
-						num2 = 100f / num;
+						// cost 4 give apRatio 2 and costPercent 50.
+						apRatio = ability.TacticalActor.MaxActionPoints / overrideCost;
+						costPercent = 100f / apRatio;
 					}
 					// Shown in quarters of the bar: 50 percent becomes 2 and 100 percent becomes
-					// 4. Zero overrideCost gives an infinite num, so num2 is 0.
-					float num3 = Mathf.RoundToInt(num2 / 25f);
-					text = LocalizationsTools.LocalizeWithParams(ActionCostTextKey.LocalizationKey, num3.ToString());
+					// 4. Zero overrideCost gives an infinite apRatio, so costPercent is 0.
+					float costQuarters = Mathf.RoundToInt(costPercent / 25f);
+					apText = LocalizationsTools.LocalizeWithParams(ActionCostTextKey.LocalizationKey, costQuarters.ToString());
 				}
 				else if (!ability.UsesActionPoints || ability.PredictionActionPointCost == 0f)
 				{
-					text = LocalizationsTools.LocalizeWithParams(ActionCostTextKey.LocalizationKey, "0");
+					apText = LocalizationsTools.LocalizeWithParams(ActionCostTextKey.LocalizationKey, "0");
 				}
 			}
-			ApValue.text = text;
+			ApValue.text = apText;
 			if (ability.WillPointCost > 0f)
 			{
-				string text2 = ability.WillPointCost.ToString();
-				WpValue.text = LocalizationsTools.LocalizeWithParams(WillPointsTextKey.LocalizationKey, text2);
+				WpValue.text = LocalizationsTools.LocalizeWithParams(WillPointsTextKey.LocalizationKey, ability.WillPointCost.ToString());
 			}
 			else
 			{
