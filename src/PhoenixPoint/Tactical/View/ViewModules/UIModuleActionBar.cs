@@ -71,13 +71,13 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 			{
 				// The fraction of the full move range being spent, clamped to 0..1. For example,
 				// spending 3 of 12 gives 0.25 of the combined bar width.
-				float num = Mathf.Clamp01(spendableActionPoints / (_maxMoveAndActAP + _dashAP));
-				float num2 = MoveAndShootSpendable.sizeDelta.x + DashSpendable.sizeDelta.x;
-				SpendPrediction.sizeDelta = new Vector2(num2 * num, _rectSize.y);
+				float spendFraction = Mathf.Clamp01(spendableActionPoints / (_maxMoveAndActAP + _dashAP));
+				float barWidth = MoveAndShootSpendable.sizeDelta.x + DashSpendable.sizeDelta.x;
+				SpendPrediction.sizeDelta = new Vector2(barWidth * spendFraction, _rectSize.y);
 				// Remaining range as a percentage of max AP. For example, a range of 12 with max
 				// 16 gives 75, and after spending 0.25 about 56 is left.
-				float num3 = (_maxMoveAndActAP + _dashAP) / _maxAP * 100f;
-				_apLeft = Mathf.RoundToInt(num3 - num3 * num);
+				float rangePercent = (_maxMoveAndActAP + _dashAP) / _maxAP * 100f;
+				_apLeft = Mathf.RoundToInt(rangePercent - rangePercent * spendFraction);
 			}
 
 			public void SetMaxPrediction()
@@ -109,8 +109,8 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 
 			private void SetActionZoneBar(float value, float maxValue, RectTransform actionBar)
 			{
-				float num = value / maxValue;
-				actionBar.sizeDelta = new Vector2(_rectSize.x * num, _rectSize.y);
+				float fillFraction = value / maxValue;
+				actionBar.sizeDelta = new Vector2(_rectSize.x * fillFraction, _rectSize.y);
 			}
 		}
 
@@ -169,13 +169,13 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 					{
 						// The camera axes flattened onto the ground plane, so TileOffset x and z
 						// stay horizontal whatever the camera pitch.
-						Vector3 vector = planarScrollCamera.VirtualCamera.State.FinalOrientation * Vector3.forward;
-						Vector3 vector2 = planarScrollCamera.VirtualCamera.State.FinalOrientation * Vector3.right;
-						vector -= Vector3.Dot(vector, Vector3.up) * Vector3.up;
-						vector2 -= Vector3.Dot(vector2, Vector3.up) * Vector3.up;
-						vector.Normalize();
-						vector2.Normalize();
-						ObjectTracker.WorldPosition += TileOffset.x * vector2 + TileOffset.y * Vector3.up + TileOffset.z * vector;
+						Vector3 flatForward = planarScrollCamera.VirtualCamera.State.FinalOrientation * Vector3.forward;
+						Vector3 flatRight = planarScrollCamera.VirtualCamera.State.FinalOrientation * Vector3.right;
+						flatForward -= Vector3.Dot(flatForward, Vector3.up) * Vector3.up;
+						flatRight -= Vector3.Dot(flatRight, Vector3.up) * Vector3.up;
+						flatForward.Normalize();
+						flatRight.Normalize();
+						ObjectTracker.WorldPosition += TileOffset.x * flatRight + TileOffset.y * Vector3.up + TileOffset.z * flatForward;
 					}
 					ObjectTracker.UpdateScreenPosition(cameraManager.Camera);
 				}
