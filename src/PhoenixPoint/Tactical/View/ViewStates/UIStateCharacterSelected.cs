@@ -630,8 +630,7 @@ namespace PhoenixPoint.Tactical.View.ViewStates
                     }
 
                     SelectedCharacter.TacticalActorViewBase.DoCameraChase();
-                    var state2 = new UIStateAbilitySelected(ability);
-                    this.SwitchToState(state2, StateStackAction.PushOnTop);
+                    this.SwitchToState(new UIStateAbilitySelected(ability), StateStackAction.PushOnTop);
                 }
                 else
                 {
@@ -664,8 +663,7 @@ namespace PhoenixPoint.Tactical.View.ViewStates
                 return;
             }
 
-            UIStateAbilitySelected state3 = new UIStateAbilitySelected(ability);
-            this.SwitchToState(state3, StateStackAction.PushOnTop);
+            this.SwitchToState(new UIStateAbilitySelected(ability), StateStackAction.PushOnTop);
         }
 
         private void OnEquipmentSwitched()
@@ -677,15 +675,15 @@ namespace PhoenixPoint.Tactical.View.ViewStates
                 return;
             }
             
-            int num = SelectedCharacter.Equipments.Equipments.IndexOf(SelectedCharacter.Equipments.SelectedEquipment);
+            int equipmentIndex = SelectedCharacter.Equipments.Equipments.IndexOf(SelectedCharacter.Equipments.SelectedEquipment);
             // The selected equipment is not in the equipment list, so there is nothing to rotate
             // from.
-            if (num < 0)
+            if (equipmentIndex < 0)
             {
                 return;
             }
-            num = num.IncRotate(SelectedCharacter.Equipments.Equipments.Count);
-            SetSelectedEquipment(SelectedCharacter.Equipments.Equipments[num]);
+            equipmentIndex = equipmentIndex.IncRotate(SelectedCharacter.Equipments.Equipments.Count);
+            SetSelectedEquipment(SelectedCharacter.Equipments.Equipments[equipmentIndex]);
             _weaponSelectionModule.PlayPointerClickSound();
         }
 
@@ -1104,13 +1102,13 @@ namespace PhoenixPoint.Tactical.View.ViewStates
                     Context.View.Markers.AddGroundMarker(GroundMarkerGroup.Selection, _selectedCharacterMarker);
                 }
                 Vector3 position = SelectedCharacter.Pos + Vector3.up * Context.View.GroundMarkerVerticalOffset;
-                Transform transform = _selectedCharacterMarker.VisualObject.transform;
+                Transform markerTransform = _selectedCharacterMarker.VisualObject.transform;
                 // A squared distance of 0.0001 is a movement of 0.01 units. Below that the marker
                 // is not moved or re-tilted, which avoids re-tilting it every frame while the
                 // character stands still.
-                if ((transform.position - position).sqrMagnitude > 0.0001f)
+                if ((markerTransform.position - position).sqrMagnitude > 0.0001f)
                 {
-                    transform.position = position;
+                    markerTransform.position = position;
                     UI.Utils.TiltForTerrain(Context, _selectedCharacterMarker, SelectedCharacter.TacticalNav.FloorLayers);
                 }
             }
@@ -1253,10 +1251,10 @@ namespace PhoenixPoint.Tactical.View.ViewStates
                 }
                 else if (ev.Name.Contains("NumKey") && ev.InputType == InputType.KeyboardMouse)
                 {
-                    int num = -1;
-                    if (int.TryParse(ev.Name.Last().ToString(), out num))
+                    int keyNumber = -1;
+                    if (int.TryParse(ev.Name.Last().ToString(), out keyNumber))
                     {
-                        if (num <= 0)
+                        if (keyNumber <= 0)
                         {
                             // The digit is the last character of the event name. "NumKey1" selects
                             // equipment index 0, and a zero key is rejected without being
@@ -1264,7 +1262,7 @@ namespace PhoenixPoint.Tactical.View.ViewStates
                             // ignored.
                             return false;
                         }
-                        _weaponSelectionModule.SetWeaponByIndex(SelectedCharacter.Equipments, num - 1);
+                        _weaponSelectionModule.SetWeaponByIndex(SelectedCharacter.Equipments, keyNumber - 1);
                     }
                 }
                 else if (ev.Name == "SetEndTurnAbility")
