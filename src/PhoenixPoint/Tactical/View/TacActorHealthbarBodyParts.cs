@@ -36,13 +36,13 @@ namespace PhoenixPoint.Tactical.View
                 o.SetActive(false);
             }
 
-            bool flag = false;
+            bool anyDamaged = false;
             foreach (ItemSlot slot in actorSlots)
             {
                 // Matches by name suffix, so a child named for one slot can also match a longer
                 // slot name that ends the same way; the first match wins.
-                GameObject gameObject = _partsGroups.FirstOrDefault((GameObject go) => go.name.EndsWith(slot.GetSlotName()));
-                if (gameObject == null)
+                GameObject partIcon = _partsGroups.FirstOrDefault((GameObject go) => go.name.EndsWith(slot.GetSlotName()));
+                if (partIcon == null)
                 {
                     Debug.LogError("Couldn't find health bar body part icon for slot " + slot.GetSlotName() + " in group " + base.name, this);
                 }
@@ -53,29 +53,29 @@ namespace PhoenixPoint.Tactical.View
                     // disabled one.
                     if (health.Max < 1E-05f)
                     {
-                        gameObject.SetActive(false);
+                        partIcon.SetActive(false);
                     }
                     else
                     {
-                        gameObject.SetActive(true);
-                        bool flag2 = health.Value < health.Max;
-                        bool flag3 = health.Value < 1E-05f;
-                        if (flag2)
+                        partIcon.SetActive(true);
+                        bool damaged = health.Value < health.Max;
+                        bool disabled = health.Value < 1E-05f;
+                        if (damaged)
                         {
-                            flag = true;
+                            anyDamaged = true;
                         }
 
                         // Damaged and Disabled are exclusive: a part at zero health shows only
                         // Disabled.
-                        UnityUtil.FindTransformInChildren(gameObject.transform, "Damaged").gameObject.SetActive(flag2 && !flag3);
-                        UnityUtil.FindTransformInChildren(gameObject.transform, "Disabled").gameObject.SetActive(flag3);
+                        UnityUtil.FindTransformInChildren(partIcon.transform, "Damaged").gameObject.SetActive(damaged && !disabled);
+                        UnityUtil.FindTransformInChildren(partIcon.transform, "Disabled").gameObject.SetActive(disabled);
                     }
                 }
             }
 
             // The whole group is hidden unless at least one shown part is below its maximum, so an
             // unharmed soldier shows no icons.
-            base.gameObject.SetActive(flag);
+            base.gameObject.SetActive(anyDamaged);
         }
 
         // Token: 0x04006424 RID: 25636
