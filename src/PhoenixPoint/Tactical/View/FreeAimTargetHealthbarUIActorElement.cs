@@ -168,36 +168,36 @@ namespace PhoenixPoint.Tactical.View
         {            
             // A receiver without stats shows an empty bar reading 0.
             float maxValue = this._healthStat?.Max.EndValue ?? 0.0f;
-            float num2 = this._healthStat?.Value.EndValue ?? 0.0f;
+            float currentValue = this._healthStat?.Value.EndValue ?? 0.0f;
             this.HealthBar.MaxValue = maxValue;
             this.HealthBar.LimitValue = maxValue;
-            this.HealthBar.CurrentValue = num2;
+            this.HealthBar.CurrentValue = currentValue;
             this.HealthBar.UpdateValue(showChangeOnHealthbar);
 
             // Rounded up so a target near death never reads 0; 0.2 health shows as 1.
-            this.HealthAmountText.text = Mathf.CeilToInt(num2).ToString();
+            this.HealthAmountText.text = Mathf.CeilToInt(currentValue).ToString();
         }
 
         protected override void UpdateArmor()
         {
             float maxValue = this._armorStat?.Max.EndValue ?? 0.0f;
-            float num2 = this._armorStat?.Value.EndValue ?? 0.0f;
+            float currentValue = this._armorStat?.Value.EndValue ?? 0.0f;
 
             // applies to predicted damage armor values
             ArmorBarAlternate.MaxValue = maxValue;
-            ArmorBarAlternate.CurrentValue = num2;
+            ArmorBarAlternate.CurrentValue = currentValue;
             ArmorBarAlternate.UpdateValue();
 
             // applies to predicted damage values
             this.ArmorBar.MaxValue = maxValue;
-            this.ArmorBar.CurrentValue = num2;
+            this.ArmorBar.CurrentValue = currentValue;
             // Predicted armor loss from the current damage prediction, or 0 when there is none.
             this.ArmorBar.PredictedChange = this.DamagePrediction?.AverageArmorDamage ?? 0.0f;
             this.ArmorBar.UpdateValue();
             
             if (this.ArmorAmountText)
             {
-                this.ArmorAmountText.text = Mathf.CeilToInt(num2).ToString();
+                this.ArmorAmountText.text = Mathf.CeilToInt(currentValue).ToString();
             }
         }
     }
