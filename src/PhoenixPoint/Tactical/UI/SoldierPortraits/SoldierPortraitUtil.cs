@@ -33,26 +33,26 @@ namespace PhoenixPoint.Tactical.UI.SoldierPortraits {
         RenderingEnvironmentOption.NoBackground, default, usedCamera);
       // Falls back to the root when no bone with that name exists, so a missing bone does not stop
       // the render.
-      var transform = UnityUtil.FindTransformInChildren(soldierToRender.transform, renderParams.TargetBoneName);
-      if (transform == null) {
-        transform = soldierToRender.transform;
+      var targetBone = UnityUtil.FindTransformInChildren(soldierToRender.transform, renderParams.TargetBoneName);
+      if (targetBone == null) {
+        targetBone = soldierToRender.transform;
       }
 
       // The pose is saved here and restored after the texture is written, so the caller's object
       // ends where it started.
-      var transform2 = soldierToRender.transform;
-      var position = transform2.position;
-      var rotation = transform2.rotation;
-      transform2.position = renderingEnvironment.OriginPosition;
-      transform2.rotation = renderingEnvironment.OriginRotation;
-      var cameraFrameLogic = new SoldierFrame(transform, renderParams.CameraFoV, renderParams.CameraDistance,
+      var soldierTransform = soldierToRender.transform;
+      var position = soldierTransform.position;
+      var rotation = soldierTransform.rotation;
+      soldierTransform.position = renderingEnvironment.OriginPosition;
+      soldierTransform.rotation = renderingEnvironment.OriginRotation;
+      var cameraFrameLogic = new SoldierFrame(targetBone, renderParams.CameraFoV, renderParams.CameraDistance,
         renderParams.CameraHeight, renderParams.CameraSide);
       // The restore below is skipped if Render or the write throws, which leaves the object at the
       // origin.
       renderingEnvironment.Render(cameraFrameLogic, false);
       renderingEnvironment.WriteResultsToTexture(result);
-      transform2.position = position;
-      transform2.rotation = rotation;
+      soldierTransform.position = position;
+      soldierTransform.rotation = rotation;
       return result;
     }
   }
