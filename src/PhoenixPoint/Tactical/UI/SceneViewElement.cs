@@ -87,20 +87,20 @@ namespace PhoenixPoint.Tactical.UI
 		{
 			// Shared across all moves so a position reached by several moves gets only one marker.
 			HashSet<Vector3> markedPositions = new HashSet<Vector3>(Vector3EqualityComparer.Default);
-			List<GroundMarker> list = new List<GroundMarker>();
+			List<GroundMarker> markers = new List<GroundMarker>();
 			// Goes through Ability.SceneViewElement, so an override on the ability's own element
 			// decides which markers appear.
-			bool flag = Ability.SceneViewElement.GetPositionMarkers(validMoves, list, markedPositions);
-			if (flag)
+			bool hasMarkers = Ability.SceneViewElement.GetPositionMarkers(validMoves, markers, markedPositions);
+			if (hasMarkers)
 			{
-				context.View.Markers.SetGroundMarkers(GroundMarkerGroup.Action, list);
+				context.View.Markers.SetGroundMarkers(GroundMarkerGroup.Action, markers);
 				IsDrawing = true;
 			}
-			foreach (GroundMarker marker in list)
+			foreach (GroundMarker marker in markers)
 			{
 				Utils.TiltForTerrain(context, marker, Ability.TacticalActor.TacticalNav.FloorLayers);
 			}
-			return flag;
+			return hasMarkers;
 		}
 
 		protected virtual GroundMarkerType GetHoverMarkerType(TacticalAbilityTarget target)
@@ -173,18 +173,18 @@ namespace PhoenixPoint.Tactical.UI
 				{
 					if (Def.TargetPositionMarker != GroundMarkerType.None && !markedPositions.Contains(tacticalAbilityTarget.GetWorkingPosition()))
 					{
-						GroundMarker groundMarker = new GroundMarker(Def.TargetPositionMarker, tacticalAbilityTarget.GetWorkingPosition(), 0f);
-						groundMarker.Areas = Ability.TacticalActor.TacticalNav.NavAreas;
-						markers.Add(groundMarker);
+						GroundMarker targetMarker = new GroundMarker(Def.TargetPositionMarker, tacticalAbilityTarget.GetWorkingPosition(), 0f);
+						targetMarker.Areas = Ability.TacticalActor.TacticalNav.NavAreas;
+						markers.Add(targetMarker);
 						markedPositions.Add(tacticalAbilityTarget.GetWorkingPosition());
 					}
 					// A movement marker is placed only for targets that are not the acting actor
 					// itself, and at most once per position.
 					if (Def.MovementPositionMarker != GroundMarkerType.None && tacticalAbilityTarget.Actor != Ability.TacticalActor && !markedPositions.Contains(moveAbilityTargetData.Position))
 					{
-						GroundMarker groundMarker2 = new GroundMarker(Def.MovementPositionMarker, moveAbilityTargetData.Position, 0f);
-						groundMarker2.Areas = Ability.TacticalActor.TacticalNav.NavAreas;
-						markers.Add(groundMarker2);
+						GroundMarker movementMarker = new GroundMarker(Def.MovementPositionMarker, moveAbilityTargetData.Position, 0f);
+						movementMarker.Areas = Ability.TacticalActor.TacticalNav.NavAreas;
+						markers.Add(movementMarker);
 						markedPositions.Add(moveAbilityTargetData.Position);
 					}
 				}
@@ -235,12 +235,12 @@ namespace PhoenixPoint.Tactical.UI
 			// state flag to the valid look.
 			if (!(((HoverMarker != null) ? HoverMarker.VisualObject.GetComponent<Animator>() : null) == null))
 			{
-				Animator component = HoverMarker.VisualObject.GetComponent<Animator>();
-				component.SetBool("IsHidden", false);
-				component.SetBool("OutOfRange", false);
-				component.SetBool("Invalid", false);
-				component.SetBool("IsMoveAndShoot", false);
-				component.SetTrigger("ConsumeAnimation");
+				Animator hoverAnimator = HoverMarker.VisualObject.GetComponent<Animator>();
+				hoverAnimator.SetBool("IsHidden", false);
+				hoverAnimator.SetBool("OutOfRange", false);
+				hoverAnimator.SetBool("Invalid", false);
+				hoverAnimator.SetBool("IsMoveAndShoot", false);
+				hoverAnimator.SetTrigger("ConsumeAnimation");
 			}
 		}
 
@@ -250,12 +250,12 @@ namespace PhoenixPoint.Tactical.UI
 			{
 				return;
 			}
-			Animator component = HoverMarker.VisualObject.GetComponent<Animator>();
+			Animator hoverAnimator = HoverMarker.VisualObject.GetComponent<Animator>();
 			// A tactical actor within 1.2 units of the position sets IsHidden on the cursor.
-			bool flag = context.Map.GetTacActorAt(invalidPosition, 1.2f) != null;
-			component.SetBool("IsHidden", flag);
-			component.SetBool("OutOfRange", true);
-			component.SetBool("Invalid", false);
+			bool occupiedByActor = context.Map.GetTacActorAt(invalidPosition, 1.2f) != null;
+			hoverAnimator.SetBool("IsHidden", occupiedByActor);
+			hoverAnimator.SetBool("OutOfRange", true);
+			hoverAnimator.SetBool("Invalid", false);
 			if (Def.DrawCoverAtHoverMarker && Def.DrawCoverAtHoverMarker)
 			{
 				UpdateCoverMarkers(context);
