@@ -140,12 +140,12 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 					}
 				}
 			}
-			foreach (TacticalAbilityTarget tacticalAbilityTarget2 in from t in allSortedKnownTargets
+			foreach (TacticalAbilityTarget losTarget in from t in allSortedKnownTargets
 				where t.Actor != null && (abilityTargets == null || !abilityTargets.Any((TacticalAbilityTarget at) => at.Actor == t.Actor))
 				select t)
 			{
-				this._targets.Add(tacticalAbilityTarget2.Actor);
-				this._targetElements[i].SetLosEnemyElement(tacticalAbilityTarget2.Actor);
+				this._targets.Add(losTarget.Actor);
+				this._targetElements[i].SetLosEnemyElement(losTarget.Actor);
 				i++;
 			}
 		}
