@@ -1608,18 +1608,18 @@ namespace PhoenixPoint.Tactical.View.ViewStates
             // Only crates that the acting faction has revealed, that belong to the environment
             // faction, and that still hold items get icons.
             IEnumerable<TacticalActorBase> actorsInRevealedState = actor.TacticalFaction.Vision.GetKnownActors(KnownState.Revealed, FactionRelation.All, false).Where(a => a.TacticalFaction.TacticalFactionDef == actor.TacticalLevel.TacticalLevelControllerDef.EnvironmentFaction);
-            List<TacticalActorBase> validCrateActors2 = new List<TacticalActorBase>();
+            List<TacticalActorBase> validCrateActors = new List<TacticalActorBase>();
             foreach(TacticalActorBase tacticalActorBase in actorsInRevealedState)
             {
                 if(tacticalActorBase != null && tacticalActorBase.GetComponent<CrateComponent>() != null)
                 {
                     if(tacticalActorBase.GetComponent<ItemContainer>().Inventory.Items.Count > 0)
                     {
-                        validCrateActors2.Add(tacticalActorBase);
+                        validCrateActors.Add(tacticalActorBase);
                     }
                 }
             }
-            _spottedEnemiesModule.AddCrateObjects(validCrateActors2);
+            _spottedEnemiesModule.AddCrateObjects(validCrateActors);
         }
 
         private void UpdateHealingTargetIcons(TacticalActor actor)
