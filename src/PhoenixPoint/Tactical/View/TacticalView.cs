@@ -721,11 +721,11 @@ namespace PhoenixPoint.Tactical.View
 					}
 				}
 			}
-			foreach (Canvas canvas2 in this._topLevelCanvasesCache)
+			foreach (Canvas cachedCanvas in this._topLevelCanvasesCache)
 			{
-				if (canvas2 != null)
+				if (cachedCanvas != null)
 				{
-					Binder.BindFields(viewState, canvas2.gameObject);
+					Binder.BindFields(viewState, cachedCanvas.gameObject);
 				}
 			}
 		}
