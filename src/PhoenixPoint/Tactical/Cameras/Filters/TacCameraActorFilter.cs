@@ -64,10 +64,9 @@ namespace PhoenixPoint.Tactical.Cameras.Filters
       // Items, structures and null actors never match.
       if (!(actor is TacticalActor))
         return false;
-      bool? nullable1 = tacticalActor.Equipments.SelectedWeapon?.GameTags.Contains(this.WeaponTag);
-      bool flag = true;
+      bool? weaponHasTag = tacticalActor.Equipments.SelectedWeapon?.GameTags.Contains(this.WeaponTag);
       // Only a definite true counts; no selected weapon gives null and fails.
-      return nullable1.GetValueOrDefault() == flag & nullable1.HasValue;
+      return weaponHasTag.GetValueOrDefault() == true & weaponHasTag.HasValue;
     }
 
     public string GetName() => string.Join<CameraDirectorHint>("/", (IEnumerable<CameraDirectorHint>) this.FilterFrom) + " " + this.ActorMatchSource.ToString() + " weapon has " + this.WeaponTag.name;
@@ -83,20 +82,20 @@ namespace PhoenixPoint.Tactical.Cameras.Filters
 
     public override bool Filter(CameraDirectorState state)
     {
-      bool flag = false;
+      bool matched = false;
       // Params of another type become null, and MatchActor then receives null.
       TacCamDirectorParams @params = state.GetParams(this.FilterFrom) as TacCamDirectorParams;
       // Any source other than Actor or Target leaves the result false.
       switch (this.ActorMatchSource)
       {
         case ActorMatchSource.Actor:
-          flag = this.MatchActor(@params?.ActorBase);
+          matched = this.MatchActor(@params?.ActorBase);
           break;
         case ActorMatchSource.Target:
-          flag = this.MatchActor(@params?.TargetActor);
+          matched = this.MatchActor(@params?.TargetActor);
           break;
       }
-      return flag;
+      return matched;
     }
 
     public abstract bool MatchActor(TacticalActorBase actor);
