@@ -214,9 +214,9 @@ public class UIModuleCharacterStatus : UIModuleBehavior
       // Overcharge, when positive, replaces both the current value and the bracketed figure. For
       // example, current 30, limit 40, max 50, no overcharge gives "30/40 (50)"; with max 40 the
       // text is just "30/40". Values round up, so 29.1 shows as 30.
-      float num1 = data.Overcharge > 0.0f ? data.Overcharge : data.Current;
-      float num2 = data.Overcharge > 0.0f ? data.Overcharge : data.Max;
-      text.text = data.Max <= data.Limit ? $"{Mathf.CeilToInt(num1)}/{Mathf.CeilToInt(limit)}" : $"{Mathf.CeilToInt(num1)}/{Mathf.CeilToInt(limit)} ({Mathf.CeilToInt(num2)})";
+      float shownCurrent = data.Overcharge > 0.0f ? data.Overcharge : data.Current;
+      float shownMax = data.Overcharge > 0.0f ? data.Overcharge : data.Max;
+      text.text = data.Max <= data.Limit ? $"{Mathf.CeilToInt(shownCurrent)}/{Mathf.CeilToInt(limit)}" : $"{Mathf.CeilToInt(shownCurrent)}/{Mathf.CeilToInt(limit)} ({Mathf.CeilToInt(shownMax)})";
     }
     else
     {
@@ -243,8 +243,8 @@ public class UIModuleCharacterStatus : UIModuleBehavior
     bar.CurrentValue = data.Current;
     bar.PredictedChange = 0.0f;
     bar.UpdateValue();
-    float num = data.Overcharge > 0.0f ? data.Overcharge : data.Limit;
-    text.text = $"{Mathf.CeilToInt(data.Current)}/{Mathf.CeilToInt(num)}";
+    float shownLimit = data.Overcharge > 0.0f ? data.Overcharge : data.Limit;
+    text.text = $"{Mathf.CeilToInt(data.Current)}/{Mathf.CeilToInt(shownLimit)}";
   }
 
   public class CharacterData
