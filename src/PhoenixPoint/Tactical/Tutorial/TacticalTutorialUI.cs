@@ -216,28 +216,28 @@ namespace PhoenixPoint.Tactical.Tutorial
 
         private Vector2 GetPopupOpenedPosition(PopupScreenPosition popupScreenPosition)
         {
-            Rect rect = (base.transform as RectTransform).rect;
-            Rect rect2 = this._popupRect.rect;
+            Rect overlayRect = (base.transform as RectTransform).rect;
+            Rect popupRect = this._popupRect.rect;
             if (popupScreenPosition == PopupScreenPosition.Left)
             {
                 // Example: a 1920-wide overlay and a 400-wide popup give 760 px left of centre, so
                 // the popup sits flush with the left edge.
-                return 0.5f * (rect.size.x - rect2.size.x) * Vector2.left;
+                return 0.5f * (overlayRect.size.x - popupRect.size.x) * Vector2.left;
             }
-            return 0.5f * (rect.size.x - rect2.size.x) * Vector2.right;
+            return 0.5f * (overlayRect.size.x - popupRect.size.x) * Vector2.right;
         }
 
         private Vector2 GetPopupClosedPosition(PopupScreenPosition popupScreenPosition)
         {
-            Rect rect = (base.transform as RectTransform).rect;
-            Rect rect2 = this._popupRect.rect;
+            Rect overlayRect = (base.transform as RectTransform).rect;
+            Rect popupRect = this._popupRect.rect;
             if (popupScreenPosition == PopupScreenPosition.Left)
             {
                 // Example: a 1920-wide overlay and a 400-wide popup give 1160 px, which puts the
                 // popup just past the edge and out of view.
-                return 0.5f * (rect.size.x + rect2.size.x) * Vector2.left;
+                return 0.5f * (overlayRect.size.x + popupRect.size.x) * Vector2.left;
             }
-            return 0.5f * (rect.size.x + rect2.size.x) * Vector2.right;
+            return 0.5f * (overlayRect.size.x + popupRect.size.x) * Vector2.right;
         }
 
         private void StartPopupSlideCoroutine(Vector2 startPos, Vector2 endPos, Action callback = null, float delay = 0f)
