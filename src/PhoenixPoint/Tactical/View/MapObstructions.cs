@@ -46,12 +46,12 @@ namespace PhoenixPoint.Tactical.View
             set
             {
                 MapObstructions._useFactions = value;
-                TacticalLevelController component = GameUtl.CurrentLevel()?.GetComponent<TacticalLevelController>();
-                foreach (TacticalActorBase tacticalActorBase in component.Map.GetActors<TacticalActorBase>(null))
+                TacticalLevelController levelController = GameUtl.CurrentLevel()?.GetComponent<TacticalLevelController>();
+                foreach (TacticalActorBase tacticalActorBase in levelController.Map.GetActors<TacticalActorBase>(null))
                 {
                     foreach (ObstructFader obstructFader in tacticalActorBase.GetComponentsInChildren<ObstructFader>())
                     {
-                        FactionRelation relation = tacticalActorBase.RelationTo(component.View.ViewerFaction);
+                        FactionRelation relation = tacticalActorBase.RelationTo(levelController.View.ViewerFaction);
                         obstructFader.UpdateReplacementMaterials(relation == FactionRelation.Enemy, MapObstructions._useFactions);
                     }
                 }
@@ -293,14 +293,14 @@ namespace PhoenixPoint.Tactical.View
         private static Transform[] GetAllBuildingsSlow(Transform anyParent)
         {
             HashSet<Transform> buildings = new HashSet<Transform>();
-            foreach (Transform transform in anyParent.transform)
+            foreach (Transform child in anyParent.transform)
             {
-                foreach (Renderer renderer in transform.GetComponentsInChildren<Renderer>())
+                foreach (Renderer renderer in child.GetComponentsInChildren<Renderer>())
                 {
-                    Transform item;
-                    if (renderer && MapObstructions.GetBuildingFromChildSlow(renderer.transform, out item))
+                    Transform building;
+                    if (renderer && MapObstructions.GetBuildingFromChildSlow(renderer.transform, out building))
                     {
-                        buildings.Add(item);
+                        buildings.Add(building);
                     }
                 }
             }
@@ -343,20 +343,20 @@ namespace PhoenixPoint.Tactical.View
 
         public static bool GetBuildingFromChildSlow(Transform child, out Transform wallsBuilding)
         {
-            Transform transform = child.parent;
+            Transform ancestor = child.parent;
             wallsBuilding = null;
-            while (transform != null)
+            while (ancestor != null)
             {
-                if (MapObstructions.IsBuilding(transform) || MapObstructions.IsCave(transform) || MapObstructions.IsPhoenixPCP(transform) || MapObstructions.IsPhoenixTunnel(transform) || MapObstructions.IsPhoenixFacility(transform))
+                if (MapObstructions.IsBuilding(ancestor) || MapObstructions.IsCave(ancestor) || MapObstructions.IsPhoenixPCP(ancestor) || MapObstructions.IsPhoenixTunnel(ancestor) || MapObstructions.IsPhoenixFacility(ancestor))
                 {
-                    if (!transform.GetComponent<DestructableBase>())
+                    if (!ancestor.GetComponent<DestructableBase>())
                     {
-                        wallsBuilding = transform;
+                        wallsBuilding = ancestor;
                         return true;
                     }
-                    Debug.LogWarning("MapObstructions: There is a building with destructable component: " + transform.ToString(), transform);
+                    Debug.LogWarning("MapObstructions: There is a building with destructable component: " + ancestor.ToString(), ancestor);
                 }
-                transform = transform.parent;
+                ancestor = ancestor.parent;
             }
             return false;
         }
@@ -435,8 +435,8 @@ namespace PhoenixPoint.Tactical.View
         {
             Transform building;
             int visibleLevel;
-            Transform transform;
-            return (!this.GetBuildingFromChildCached(fader, out building, true) || !MapObstructions.GetNamedLevelAndLevelGroupCached(building, fader, out visibleLevel, out transform)) ? (r.bounds.center.y > floorY) : (visibleLevel >= this.GetVisibleLevel(floorY));
+            Transform levelGroup;
+            return (!this.GetBuildingFromChildCached(fader, out building, true) || !MapObstructions.GetNamedLevelAndLevelGroupCached(building, fader, out visibleLevel, out levelGroup)) ? (r.bounds.center.y > floorY) : (visibleLevel >= this.GetVisibleLevel(floorY));
         }
 
         private bool HideSingleObstructOnTargetFloor(Renderer r, ObstructFader fader, float floorY)
@@ -496,13 +496,13 @@ namespace PhoenixPoint.Tactical.View
             float result;
             if (r is ParticleSystemRenderer)
             {
-                Transform transform = r.transform.parent;
-                if (transform != null)
+                Transform parent = r.transform.parent;
+                if (parent != null)
                 {
-                    MeshRenderer component = transform.GetComponent<MeshRenderer>();
-                    if (component)
+                    MeshRenderer parentRenderer = parent.GetComponent<MeshRenderer>();
+                    if (parentRenderer)
                     {
-                        result = component.bounds.min.y - floorY;
+                        result = parentRenderer.bounds.min.y - floorY;
                     }
                     else
                     {
@@ -554,11 +554,11 @@ namespace PhoenixPoint.Tactical.View
 
         private LevelGroupFade ParseGroupFade(Transform group)
         {
-            string text = group.name.ToUpperInvariant();
+            string upperName = group.name.ToUpperInvariant();
             LevelGroupFade result = LevelGroupFade.None;
-            if (text.Contains("TRANSLUCENT"))
+            if (upperName.Contains("TRANSLUCENT"))
             {
-                if (text.Contains("UPPERFLOOR"))
+                if (upperName.Contains("UPPERFLOOR"))
                 {
                     result = LevelGroupFade.OnlyWhenImmediatelyAbove;
                 }
@@ -634,10 +634,10 @@ namespace PhoenixPoint.Tactical.View
                 return obstructFader.Privates.LevelFadeMode;
             }
             LevelGroupFade levelGroupFade = LevelGroupFade.None;
-            Transform transform = buildingElement.transform;
-            while (transform != building && (levelGroupFade = this.ParseGroupFade(transform)) == LevelGroupFade.None)
+            Transform ancestor = buildingElement.transform;
+            while (ancestor != building && (levelGroupFade = this.ParseGroupFade(ancestor)) == LevelGroupFade.None)
             {
-                transform = transform.parent;
+                ancestor = ancestor.parent;
             }
             if (obstructFader != null)
             {
@@ -744,8 +744,8 @@ namespace PhoenixPoint.Tactical.View
 
         public static bool IsHidden(GameObject go)
         {
-            ObstructFader component = go.GetComponent<ObstructFader>();
-            return component != null && component.IsHidden();
+            ObstructFader fader = go.GetComponent<ObstructFader>();
+            return fader != null && fader.IsHidden();
         }
 
         private static bool HasDigitSuffix(string s)
@@ -778,20 +778,20 @@ namespace PhoenixPoint.Tactical.View
             {
                 return false;
             }
-            string text = t.name.ToUpperInvariant();
+            string upperName = t.name.ToUpperInvariant();
             // Accepted names start with "VIZ" and are either exactly "VIZ" or end in a digit, ')',
             // 'X' or 'Z', for example "VIZ_3" or "VIZ (1)".
-            return text.StartsWith("VIZ") && (text.Length == 3 || MapObstructions.HasDigitSuffix(text) || text[text.Length - 1] == ')' || text[text.Length - 1] == 'X' || text[text.Length - 1] == 'Z');
+            return upperName.StartsWith("VIZ") && (upperName.Length == 3 || MapObstructions.HasDigitSuffix(upperName) || upperName[upperName.Length - 1] == ')' || upperName[upperName.Length - 1] == 'X' || upperName[upperName.Length - 1] == 'Z');
         }
 
         public static List<Transform> GetBuildingVizGroups(Transform building)
         {
             List<Transform> vizGroups = new List<Transform>();
-            foreach (Transform transform in building.GetComponentsInChildren<Transform>())
+            foreach (Transform candidate in building.GetComponentsInChildren<Transform>())
             {
-                if (MapObstructions.IsValidVizGroup(transform) && transform.GetComponentInChildren<BoxCollider>())
+                if (MapObstructions.IsValidVizGroup(candidate) && candidate.GetComponentInChildren<BoxCollider>())
                 {
-                    vizGroups.Add(transform);
+                    vizGroups.Add(candidate);
                 }
             }
             return vizGroups;
@@ -830,11 +830,11 @@ namespace PhoenixPoint.Tactical.View
             {
                 return false;
             }
-            LODGroup component = r.transform.parent?.GetComponent<LODGroup>();
+            LODGroup lodGroup = r.transform.parent?.GetComponent<LODGroup>();
             StructureElementType t;
-            if (component)
+            if (lodGroup)
             {
-                t = ObstructFader.GetElementType(component);
+                t = ObstructFader.GetElementType(lodGroup);
             }
             else if (!MapObstructions.GetElementType(r, out t))
             {
@@ -932,9 +932,9 @@ namespace PhoenixPoint.Tactical.View
             Debug.Log("Update VIZ groups for building '" + building.ToString() + "'...", building);
             List<Transform> buildingVizGroups = MapObstructions.GetBuildingVizGroups(building);
             Collider[] results = new Collider[512];
-            foreach (Transform transform in buildingVizGroups)
+            foreach (Transform vizGroupTransform in buildingVizGroups)
             {
-                foreach (BoxCollider boxCollider in transform.GetComponentsInChildren<BoxCollider>())
+                foreach (BoxCollider boxCollider in vizGroupTransform.GetComponentsInChildren<BoxCollider>())
                 {
                     boxCollider.isTrigger = true;
                     boxCollider.gameObject.layer = UnityLayers.Default.Index;
@@ -945,7 +945,7 @@ namespace PhoenixPoint.Tactical.View
                         Renderer renderer;
                         if (MapObstructions.GetFader(results[j], out renderer, out obstructFader) && this.CanBeIncludedInVizGroup(obstructFader.gameObject, renderer) && obstructFader.Privates.Building == building)
                         {
-                            obstructFader.RegisterVizGroup(transform);
+                            obstructFader.RegisterVizGroup(vizGroupTransform);
                         }
                     }
                 }
@@ -1064,10 +1064,10 @@ namespace PhoenixPoint.Tactical.View
                                 Renderer wallRenderer;
                                 if (MapObstructions.GetValidRenderer(wallCollider, out wallRenderer))
                                 {
-                                    ObstructFader component = wallRenderer.GetComponent<ObstructFader>();
-                                    if (component)
+                                    ObstructFader wallFader = wallRenderer.GetComponent<ObstructFader>();
+                                    if (wallFader)
                                     {
-                                        component.RegisterNearbyDecor(renderer);
+                                        wallFader.RegisterNearbyDecor(renderer);
                                         registered++;
                                     }
                                 }
@@ -1089,9 +1089,9 @@ namespace PhoenixPoint.Tactical.View
             {
                 return true;
             }
-            for (Transform transform = fader.transform.parent; transform; transform = transform.parent)
+            for (Transform ancestor = fader.transform.parent; ancestor; ancestor = ancestor.parent)
             {
-                fader = transform.GetComponent<ObstructFader>();
+                fader = ancestor.GetComponent<ObstructFader>();
                 if (fader && fader.IsInAVizGroup())
                 {
                     return true;
@@ -1129,8 +1129,8 @@ namespace PhoenixPoint.Tactical.View
                     GameObject go = meshRenderer.gameObject;
                     if (MapObstructions.IsFitForBatching(go.GetComponent<ObstructFader>()))
                     {
-                        MeshFilter component = go.GetComponent<MeshFilter>();
-                        if (component && component.sharedMesh && component.sharedMesh.isReadable)
+                        MeshFilter meshFilter = go.GetComponent<MeshFilter>();
+                        if (meshFilter && meshFilter.sharedMesh && meshFilter.sharedMesh.isReadable)
                         {
                             Material sharedMaterial = meshRenderer.sharedMaterial;
                             if (sharedMaterial && sharedMaterial.GetTag("DisableBatching", true, "Nothing") == "Nothing")
@@ -1186,9 +1186,9 @@ namespace PhoenixPoint.Tactical.View
                 }
                 else
                 {
-                    foreach (Transform transform in structuralTargetDeployment.GetRootObjects())
+                    foreach (Transform rootObject in structuralTargetDeployment.GetRootObjects())
                     {
-                        colliders.UnionWith(transform.GetComponentsInChildren<Collider>());
+                        colliders.UnionWith(rootObject.GetComponentsInChildren<Collider>());
                     }
                 }
             }
@@ -1214,9 +1214,9 @@ namespace PhoenixPoint.Tactical.View
 
         private static bool CanBeValidatedInBuildings(Transform building, Renderer r)
         {
-            for (Transform transform = r.transform; transform && transform != building; transform = transform.parent)
+            for (Transform ancestor = r.transform; ancestor && ancestor != building; ancestor = ancestor.parent)
             {
-                if (transform.GetComponent<TacticalActorBase>() || transform.GetComponent<TacticalObjective>() || transform.GetComponent<TacticalExitZone>())
+                if (ancestor.GetComponent<TacticalActorBase>() || ancestor.GetComponent<TacticalObjective>() || ancestor.GetComponent<TacticalExitZone>())
                 {
                     return false;
                 }
@@ -1290,14 +1290,14 @@ namespace PhoenixPoint.Tactical.View
             }
             foreach (Renderer renderer in rendsWithColliders)
             {
-                Breakable component = renderer.GetComponent<Breakable>();
-                if (component)
+                Breakable rendererBreakable = renderer.GetComponent<Breakable>();
+                if (rendererBreakable)
                 {
-                    Transform parent = component.transform.parent;
+                    Transform parent = rendererBreakable.transform.parent;
                     // This assumes every Breakable renderer here has a parent.
                     if (parent.GetComponent<Renderer>() && parent.GetComponent<Breakable>())
                     {
-                        component.transform.parent = parent.parent;
+                        rendererBreakable.transform.parent = parent.parent;
                     }
                 }
             }
@@ -1337,8 +1337,8 @@ namespace PhoenixPoint.Tactical.View
             {
                 return true;
             }
-            Renderer component = c.GetComponent<Renderer>();
-            return component || parentLayer == c.transform.gameObject.layer;
+            Renderer ownRenderer = c.GetComponent<Renderer>();
+            return ownRenderer || parentLayer == c.transform.gameObject.layer;
         }
 
         private static void CheckFaderRenderers(Transform root, bool eraseRedundantFaders = false)
@@ -1369,13 +1369,13 @@ namespace PhoenixPoint.Tactical.View
 
         private static void DisableRedundantCameras()
         {
-            foreach (GameObject gameObject in GameObject.FindGameObjectsWithTag("MainCamera"))
+            foreach (GameObject cameraObject in GameObject.FindGameObjectsWithTag("MainCamera"))
             {
-                Camera component = gameObject.GetComponent<Camera>();
-                if (component && component != Camera.main)
+                Camera taggedCamera = cameraObject.GetComponent<Camera>();
+                if (taggedCamera && taggedCamera != Camera.main)
                 {
-                    component.gameObject.SetActive(false);
-                    Debug.LogError("There are redundant cameras. Disabling camera " + component.ToString(), component);
+                    taggedCamera.gameObject.SetActive(false);
+                    Debug.LogError("There are redundant cameras. Disabling camera " + taggedCamera.ToString(), taggedCamera);
                 }
             }
         }
@@ -1386,21 +1386,21 @@ namespace PhoenixPoint.Tactical.View
         /// </summary>
         private void PlaceAlienFog()
         {
-            TacticalMap component = base.GetComponent<TacticalMap>();
+            TacticalMap map = base.GetComponent<TacticalMap>();
             if (!this.AlienGroundFog)
             {
                 Debug.LogWarning("MapObstructions: The alien fog prefab is missing from the behaviour.");
                 return;
             }
-            GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.AlienGroundFog);
+            GameObject fog = UnityEngine.Object.Instantiate<GameObject>(this.AlienGroundFog);
             float padding = 100f;
-            gameObject.transform.position = new Vector3(component.Bounds.max.x + padding / 2f, -0.5f, component.Bounds.min.z - padding / 2f);
-            gameObject.transform.localScale = component.Bounds.size + Vector3.one * padding;
-            gameObject = UnityEngine.Object.Instantiate<GameObject>(this.AlienGroundFog);
+            fog.transform.position = new Vector3(map.Bounds.max.x + padding / 2f, -0.5f, map.Bounds.min.z - padding / 2f);
+            fog.transform.localScale = map.Bounds.size + Vector3.one * padding;
+            fog = UnityEngine.Object.Instantiate<GameObject>(this.AlienGroundFog);
             padding = 100f;
-            gameObject.transform.position = new Vector3(component.Bounds.max.x + padding / 2f, component.Bounds.max.y, component.Bounds.min.z - padding / 2f);
-            gameObject.transform.localScale = component.Bounds.size + Vector3.one * padding;
-            this._alienFogCeiling = gameObject;
+            fog.transform.position = new Vector3(map.Bounds.max.x + padding / 2f, map.Bounds.max.y, map.Bounds.min.z - padding / 2f);
+            fog.transform.localScale = map.Bounds.size + Vector3.one * padding;
+            this._alienFogCeiling = fog;
         }
 
         /// <summary>
@@ -1448,16 +1448,16 @@ namespace PhoenixPoint.Tactical.View
                             renderer.gameObject.layer = UnityLayers.WallsHumanoid.Index;
                         }
                         // Joints are destroyed before the rigidbodies they reference.
-                        foreach (CharacterJoint obj in renderer.GetComponentsInChildren<CharacterJoint>())
+                        foreach (CharacterJoint joint in renderer.GetComponentsInChildren<CharacterJoint>())
                         {
-                            UnityEngine.Object.Destroy(obj);
+                            UnityEngine.Object.Destroy(joint);
                         }
                         Rigidbody[] rigidbodies = renderer.GetComponentsInChildren<Rigidbody>();
                         if (rigidbodies.Length != 0)
                         {
-                            foreach (Rigidbody obj2 in rigidbodies)
+                            foreach (Rigidbody body in rigidbodies)
                             {
-                                UnityEngine.Object.Destroy(obj2);
+                                UnityEngine.Object.Destroy(body);
                             }
                         }
                     }
@@ -1584,9 +1584,9 @@ namespace PhoenixPoint.Tactical.View
                 {
                     fakeFader.Fake = true;
                 }
-                foreach (DestructableBase obj3 in fakeRenderer.GetComponentsInChildren<DestructableBase>())
+                foreach (DestructableBase destructable in fakeRenderer.GetComponentsInChildren<DestructableBase>())
                 {
-                    UnityEngine.Object.Destroy(obj3);
+                    UnityEngine.Object.Destroy(destructable);
                 }
             }
             // LOD groups get the same breakable classification as plain renderers, but use their
@@ -1905,12 +1905,12 @@ namespace PhoenixPoint.Tactical.View
                     for (int j = 0; j < Mathf.Min(512, volumeContentsNonAlloc); j++)
                     {
                         ObstructFader contentFader;
-                        Transform transform;
+                        Transform contentBuilding;
                         Renderer renderer;
                         // Contents are accepted only if they resolve to the same building as the
                         // box. This keeps a VIZ box that overlaps a neighbour from hiding the
                         // neighbour's walls.
-                        if (MapObstructions.GetFader(results[j], out renderer, out contentFader) && this.CanBeIncludedInVizGroup(contentFader.gameObject, renderer) && this.GetBuildingFromChildCached(contentFader, out transform, true) && transform == keyValuePair.Key)
+                        if (MapObstructions.GetFader(results[j], out renderer, out contentFader) && this.CanBeIncludedInVizGroup(contentFader.gameObject, renderer) && this.GetBuildingFromChildCached(contentFader, out contentBuilding, true) && contentBuilding == keyValuePair.Key)
                         {
                             Renderer[] componentsInChildren;
                             // Destructable walls with several child renderers are hidden piece by
@@ -1968,7 +1968,7 @@ namespace PhoenixPoint.Tactical.View
         /// </summary>
         private void HideActorsOnUpperFloors(IEnumerable<TacticalActorBase> actors, float floorY)
         {
-            TacticalLevelController component = base.GetComponent<TacticalLevelController>();
+            TacticalLevelController levelController = base.GetComponent<TacticalLevelController>();
             foreach (TacticalActorBase tacticalActorBase in actors)
             {
                 Vector3 position = tacticalActorBase.transform.position;
@@ -2019,7 +2019,7 @@ namespace PhoenixPoint.Tactical.View
                             // hidden. Actors above an intact floor stay visible.
                             if (this.ClipsInvisibleFloor(pos, extents))
                             {
-                                bool isEnemyObstruct = tacticalActorBase.RelationTo(component.View.ViewerFaction) == FactionRelation.Enemy;
+                                bool isEnemyObstruct = tacticalActorBase.RelationTo(levelController.View.ViewerFaction) == FactionRelation.Enemy;
                                 foreach (Renderer renderer in componentsInChildren)
                                 {
                                     if (renderer.enabled)
