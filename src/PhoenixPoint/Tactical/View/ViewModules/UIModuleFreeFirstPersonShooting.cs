@@ -262,9 +262,9 @@ namespace PhoenixPoint.Tactical.View.ViewModules
         /// under the same parent survive. Destroy is deferred until the end of the frame, so
         /// childCount still counts these children in the same frame.
         /// </summary>
-        public void CleanEffectEntries(Transform transform)
+        public void CleanEffectEntries(Transform parent)
         {
-            foreach (Transform child in transform)
+            foreach (Transform child in parent)
                 if (child.GetComponent<FreeCamTargetingInfoEntry>() != null)
                     Destroy(child.gameObject);
         }
@@ -326,11 +326,11 @@ namespace PhoenixPoint.Tactical.View.ViewModules
             // Example: a spread of 5 degrees with a 60 degree FOV gives tan 5 / tan 30 = 0.0875 /
             // 0.577, about 0.15.
             var scale = Mathf.Tan(Mathf.Deg2Rad * spread) / Mathf.Tan(Mathf.Deg2Rad * (cam.fieldOfView / 2f));
-            var vector = new Vector3(scale, scale, 1);
-            AccuracyIndicator100.transform.localScale = vector;
+            var indicatorScale = new Vector3(scale, scale, 1);
+            AccuracyIndicator100.transform.localScale = indicatorScale;
             if (AimingPanel != null)
             {
-                AimingPanel.transform.localScale = vector;
+                AimingPanel.transform.localScale = indicatorScale;
                 // The lines are counter-scaled on Y so that they keep their length inside the
                 // scaled panel.
                 var linesScale = new Vector3(1, 1/scale, 1);
@@ -359,13 +359,13 @@ namespace PhoenixPoint.Tactical.View.ViewModules
             // points straight up because sin is used for x.
             var angleStep = 360f / AccuracyDotsCount;
 
-            var vector3 = new Vector3();
+            var dotPosition = new Vector3();
             for (var i = 0; i < AccuracyDotsCount; i++)
             {
                 var angle = i * angleStep * Mathf.Deg2Rad;
-                vector3.x = R * Mathf.Sin(angle);
-                vector3.y = R * Mathf.Cos(angle);
-                _accuracyDots[i].transform.localPosition = vector3;
+                dotPosition.x = R * Mathf.Sin(angle);
+                dotPosition.y = R * Mathf.Cos(angle);
+                _accuracyDots[i].transform.localPosition = dotPosition;
             }
 
             AccuracyText50.transform.position = AccuracyText50Pos.transform.position;
@@ -479,9 +479,9 @@ namespace PhoenixPoint.Tactical.View.ViewModules
                 if (string.IsNullOrEmpty(name))
                     name = "[" + abilityDef.name + "]";
 
-                var text = LocalizationManager.GetTranslation(RemoveAbilityTextKey.LocalizationKey);
+                var label = LocalizationManager.GetTranslation(RemoveAbilityTextKey.LocalizationKey);
                 var entry = CreateInfoEntry(DisableEffectsParent.transform);
-                entry.SetTextEntry(text, name);
+                entry.SetTextEntry(label, name);
             }
 
             // Entries are counted right after their creation, so entries being destroyed this
@@ -610,25 +610,25 @@ namespace PhoenixPoint.Tactical.View.ViewModules
         {
             if (speed > 0)
             {
-                var text = LocalizationManager.GetTranslation(MoveRangeTextKey.LocalizationKey);
+                var label = LocalizationManager.GetTranslation(MoveRangeTextKey.LocalizationKey);
                 var entry = CreateInfoEntry(DisableEffectsParent.transform);
                 // Values are shown with a leading minus because they are losses if the part is
                 // destroyed.
-                entry.SetTextEntry(text, string.Format($"-{speed}"));
+                entry.SetTextEntry(label, string.Format($"-{speed}"));
             }
 
             if (willpower > 0)
             {
-                var text = LocalizationManager.GetTranslation(WillpowerTextKey.LocalizationKey);
+                var label = LocalizationManager.GetTranslation(WillpowerTextKey.LocalizationKey);
                 var entry = CreateInfoEntry(DisableEffectsParent.transform);
-                entry.SetTextEntry(text, string.Format($"-{willpower}"));
+                entry.SetTextEntry(label, string.Format($"-{willpower}"));
             }
 
             if (endurance > 0)
             {
-                var text = LocalizationManager.GetTranslation(MaxHitPointsTextKey.LocalizationKey);
+                var label = LocalizationManager.GetTranslation(MaxHitPointsTextKey.LocalizationKey);
                 var entry = CreateInfoEntry(DisableEffectsParent.transform);
-                entry.SetTextEntry(text.ToUpper(), string.Format($"-{endurance}"));
+                entry.SetTextEntry(label.ToUpper(), string.Format($"-{endurance}"));
             }
         }
 
@@ -654,10 +654,10 @@ namespace PhoenixPoint.Tactical.View.ViewModules
         /// <summary>
         /// Weapon stat rows use a separate prefab from body-part effect rows.
         /// </summary>
-        private FreeCamTargetingInfoEntry CreateInfoEntry(Transform transform, bool useWeaponPrefab = false)
+        private FreeCamTargetingInfoEntry CreateInfoEntry(Transform parent, bool useWeaponPrefab = false)
         {
             var prefab = useWeaponPrefab ? DisableWeaponEffectEntryPrefab: DisableEffectEntryPrefab;
-            var entry = Object.Instantiate(prefab, transform);
+            var entry = Object.Instantiate(prefab, parent);
             return entry.GetComponent<FreeCamTargetingInfoEntry>();
         }
     }
