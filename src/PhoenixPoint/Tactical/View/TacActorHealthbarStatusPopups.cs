@@ -47,7 +47,7 @@ namespace PhoenixPoint.Tactical.View
                 return;
             }
 
-            Transform transform = null;
+            Transform popup = null;
             if (info.CumulativeValue)
             {
                 // Stops at index 1 because child 0 is the inactive template, not a popup.
@@ -56,7 +56,7 @@ namespace PhoenixPoint.Tactical.View
                     Transform entry = base.transform.GetChild(i);
                     if (entry.GetComponent<TacActorHealthbarStatusPopup>().StacksWith(info, icon, text, val))
                     {
-                        transform = entry;
+                        popup = entry;
                         // Moves the matched popup to the end of the sibling order so the refreshed
                         // entry is drawn as the newest.
                         UnityUtil.SortSiblings(base.transform, (a, b) => b == entry);
@@ -71,23 +71,23 @@ namespace PhoenixPoint.Tactical.View
                 // set.
                 for (int j = base.transform.childCount - 1; j > 0; j--)
                 {
-                    Transform transform2 = base.transform.GetChild(j);
-                    if (transform2.GetComponent<TacActorHealthbarStatusPopup>().AppendsWith(info, icon, text, val))
+                    Transform candidate = base.transform.GetChild(j);
+                    if (candidate.GetComponent<TacActorHealthbarStatusPopup>().AppendsWith(info, icon, text, val))
                     {
-                        transform = transform2;
+                        popup = candidate;
                         break;
                     }
                 }
             }
 
-            if (transform == null)
+            if (popup == null)
             {
                 // Clones the template, which starts inactive; SetData activates it.
-                transform = Instantiate(_entryPrefab).transform;
-                transform.SetParent(_entryPrefab.transform.parent, false);
+                popup = Instantiate(_entryPrefab).transform;
+                popup.SetParent(_entryPrefab.transform.parent, false);
             }
 
-            transform.GetComponent<TacActorHealthbarStatusPopup>().SetData(info, icon, text, val);
+            popup.GetComponent<TacActorHealthbarStatusPopup>().SetData(info, icon, text, val);
         }
 
         // Token: 0x06007E07 RID: 32263 RVA: 0x0048B288 File Offset: 0x00489488
