@@ -49,8 +49,8 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 
             // Waits for the current faction's turn or game over, so the camera and save act on a
             // settled level.
-            bool flag = Context.LevelController.CurrentFaction.IsPlayingTurn || Context.LevelController.IsGameOver;
-            if (!flag)
+            bool levelSettled = Context.LevelController.CurrentFaction.IsPlayingTurn || Context.LevelController.IsGameOver;
+            if (!levelSettled)
             {
                 return;
             }
