@@ -151,8 +151,8 @@ namespace PhoenixPoint.Tactical.View.ViewStates
                 // full tilt and a slight tilt change the angle equally per event.
                 if (ev.Name == "OverwatchSpreadAxis" && !Utl.Equals(ev.AxisValue, 0f))
                 {
-                    float num = _coneSpreadAngleStep * Mathf.Sign(ev.AxisValue);
-                    this._coneSpreadAngle = Mathf.Clamp(this._coneSpreadAngle + num, _minConeSpreadAngle,
+                    float angleChange = _coneSpreadAngleStep * Mathf.Sign(ev.AxisValue);
+                    this._coneSpreadAngle = Mathf.Clamp(this._coneSpreadAngle + angleChange, _minConeSpreadAngle,
                         _maxConeSpreadAngle);
                     return true;
                 }
