@@ -28,9 +28,9 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 		{
 			EquipmentComponent equipmentComponent = actor.Equipments;
 			// With more equipment than buttons, the items past the last button are not shown.
-			int num = Math.Min(this._weaponButtons.Length, equipmentComponent.Equipments.Count);
+			int shownCount = Math.Min(this._weaponButtons.Length, equipmentComponent.Equipments.Count);
 			int i = 0;
-			while (i < num)
+			while (i < shownCount)
 			{
 				// This cast throws if an equipment entry is not a Weapon.
 				Weapon weapon = (Weapon)equipmentComponent.Equipments[i];
