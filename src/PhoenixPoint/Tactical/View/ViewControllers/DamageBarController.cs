@@ -25,8 +25,8 @@ namespace PhoenixPoint.Tactical.View.ViewControllers
             // remains. A total of zero would give a non-finite width.
             _inflicted.SetActive(value: false);
             float width = base.gameObject.GetComponent<RectTransform>().rect.width;
-            RectTransform component = _current.GetComponent<RectTransform>();
-            component.sizeDelta = new Vector2(current / total * width, component.rect.height);
+            RectTransform currentRect = _current.GetComponent<RectTransform>();
+            currentRect.sizeDelta = new Vector2(current / total * width, currentRect.rect.height);
         }
 
         public void SetDamagePrediction(float current, float damage, float total)
@@ -36,10 +36,10 @@ namespace PhoenixPoint.Tactical.View.ViewControllers
             // total 10, current 8 and damage 3, the widths are 80 and 50.
             _inflicted.SetActive(value: true);
             float width = base.gameObject.GetComponent<RectTransform>().rect.width;
-            RectTransform component = _inflicted.GetComponent<RectTransform>();
-            component.sizeDelta = new Vector2(current / total * width, component.rect.height);
-            RectTransform component2 = _current.GetComponent<RectTransform>();
-            component2.sizeDelta = new Vector2((current - damage) / total * width, component2.rect.height);
+            RectTransform inflictedRect = _inflicted.GetComponent<RectTransform>();
+            inflictedRect.sizeDelta = new Vector2(current / total * width, inflictedRect.rect.height);
+            RectTransform currentRect = _current.GetComponent<RectTransform>();
+            currentRect.sizeDelta = new Vector2((current - damage) / total * width, currentRect.rect.height);
         }
     }
 }
