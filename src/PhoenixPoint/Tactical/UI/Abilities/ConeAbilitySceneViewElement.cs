@@ -58,7 +58,7 @@ namespace PhoenixPoint.Tactical.UI.Abilities {
       var radius = cone.Value.Radius;
       // Full apex angle in degrees, twice the half-angle. Example: radius 5, height 5 gives
       // atan(1) = 45 degrees, so the spot angle is 90.
-      var num = Mathf.Atan(radius / height) * 57.29578f * 2f;
+      var spotAngle = Mathf.Atan(radius / height) * 57.29578f * 2f;
       // An infinite height or radius leaves that axis at zero scale rather than scaling the marker
       // to infinity.
       var localScale = Vector3.zero;
@@ -75,12 +75,12 @@ namespace PhoenixPoint.Tactical.UI.Abilities {
       visualObject.transform.position = cone.Value.Tip;
       visualObject.transform.localScale = localScale;
       visualObject.transform.rotation = Quaternion.LookRotation(cone.Value.Forward);
-      var componentInChildren = visualObject.GetComponentInChildren<Light>();
-      if (componentInChildren != null) {
+      var spotLight = visualObject.GetComponentInChildren<Light>();
+      if (spotLight != null) {
         // The range is 10% past the cone height so the light still reaches the base. Example:
         // height 10 gives range 11.
-        componentInChildren.range = height + height / 10f;
-        componentInChildren.spotAngle = num;
+        spotLight.range = height + height / 10f;
+        spotLight.spotAngle = spotAngle;
       }
 
       return true;
