@@ -27,12 +27,12 @@ namespace PhoenixPoint.Tactical.Cameras
     public override Vector3 GetMidPoint(CameraDirectorParams directorParams)
     {
       List<Vector3> allPoints = this.GetAllPoints(directorParams);
-      Vector3 zero = Vector3.zero;
-      foreach (Vector3 vector3 in allPoints)
-        zero += vector3;
+      Vector3 sum = Vector3.zero;
+      foreach (Vector3 point in allPoints)
+        sum += point;
       // Plain average of every focus point, e.g. (0,0,0) and (4,2,0) give (2,1,0). With no points
       // the count is zero and each component comes out NaN.
-      return zero / (float) allPoints.Count;
+      return sum / (float) allPoints.Count;
     }
   }
 
@@ -86,12 +86,12 @@ namespace PhoenixPoint.Tactical.Cameras
                     points.Add(actor.Pos);
                     break;
                 case FocusType.RootAimPoint:
-                    Transform aimPoint1 = actor.GetAimPoint();
+                    Transform rootAimPoint = actor.GetAimPoint();
                     // A missing aim point is logged and the actor then adds no point.
-                    if ((UnityEngine.Object)aimPoint1 == (UnityEngine.Object)null)
+                    if ((UnityEngine.Object)rootAimPoint == (UnityEngine.Object)null)
                         Debug.LogError((object)string.Format("No aimpoint for actor {0}", (object)actor), (UnityEngine.Object)actor);
                     else
-                        points.Add(aimPoint1.position);
+                        points.Add(rootAimPoint.position);
                     break;
                 case FocusType.AllAimPoints:
                     // Yields one point per aim point, so an actor with none adds nothing.
