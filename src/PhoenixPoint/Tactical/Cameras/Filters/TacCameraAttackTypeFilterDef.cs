@@ -12,11 +12,10 @@ namespace PhoenixPoint.Tactical.Cameras.Filters
     public override bool Filter(CameraDirectorState state)
     {
       // Missing params or ability target gives null, which never equals the configured type.
-      AttackType? attackType1 = (state.GetParams() as TacCamDirectorParams)?.AbilityTarget?.AttackType;
-      AttackType attackType2 = this.AttackType;
-      int num = attackType1.GetValueOrDefault() == attackType2 & attackType1.HasValue ? 1 : 0;
+      AttackType? targetAttackType = (state.GetParams() as TacCamDirectorParams)?.AbilityTarget?.AttackType;
+      int isMatch = targetAttackType.GetValueOrDefault() == this.AttackType & targetAttackType.HasValue ? 1 : 0;
       // With ShouldMatch false, a missing attack type passes, since only an actual match fails.
-      return this.ShouldMatch && num != 0 || !this.ShouldMatch && num == 0;
+      return this.ShouldMatch && isMatch != 0 || !this.ShouldMatch && isMatch == 0;
     }
 
     public string GetName() => "Attack is " + (this.ShouldMatch ? "" : "not ") + this.AttackType.ToString();
