@@ -265,8 +265,8 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 			// sets the menu order.
 			foreach (object item in MenuButtonsContainer.transform)
 			{
-				var transform = (Transform)item;
-				var menuItem = transform.GetComponent<TacticalContextualMenuItem>();
+				var child = (Transform)item;
+				var menuItem = child.GetComponent<TacticalContextualMenuItem>();
 				if (menuItem != null)
 				{
 					_menuItems.Add(menuItem);
