@@ -30,15 +30,14 @@ namespace PhoenixPoint.Tactical.View.ViewControllers
 		public void SetActor(TacticalActor actor)
 		{
 			this.SelectedSoldierSlot.SetSoldierData(actor);
-			List<string> list = new List<string>();
+			List<string> classNames = new List<string>();
 			foreach (ViewElementDef viewElementDef in actor.ClassViewElementDefs)
 			{
-				list.Add(viewElementDef.DisplayName2.Localize(null));
+				classNames.Add(viewElementDef.DisplayName2.Localize(null));
 			}
 			// Class names are joined with a backslash, e.g. two classes give "A\B"; an actor with
 			// no classes gets an empty tooltip.
-			string text = string.Join("\\", list);
-			this.SelectedSoldierClassTooltip.TipText = text;
+			this.SelectedSoldierClassTooltip.TipText = string.Join("\\", classNames);
 			this.SetPassiveAbilitiesBar(actor);
 		}
 
@@ -54,41 +53,41 @@ namespace PhoenixPoint.Tactical.View.ViewControllers
 			}
 			this.UpdatePortrait(portraitSprites);
 			UnityEngine.UI.Image[] foreground = this.SoldierPortraitImages.Foreground;
-			foreach (UnityEngine.UI.Image image2 in foreground)
+			foreach (UnityEngine.UI.Image foregroundImage in foreground)
 			{
-				BasicTween component = image2.GetComponent<BasicTween>();
+				BasicTween tween = foregroundImage.GetComponent<BasicTween>();
 				// Each foreground image is cleared first, so a living actor above the threshold,
 				// or one without a tween, shows no overlay.
-				image2.sprite = null;
-				image2.color = Color.clear;
+				foregroundImage.sprite = null;
+				foregroundImage.color = Color.clear;
 				if (this.Actor.IsAlive)
 				{
-					if (!(component == null))
+					if (!(tween == null))
 					{
 						// Low-health overlay appears when Health.Ratio is below LowHealthRatio by
 						// more than the 1E-05 tolerance; with the default 0.5, a ratio of exactly
 						// 0.5 shows nothing.
 						if (Utl.LesserThan(this.Actor.Health.Ratio, this.LowHealthRatio, 1E-05f))
 						{
-							image2.sprite = this.LowHealthSprite;
-							component.StartTween();
+							foregroundImage.sprite = this.LowHealthSprite;
+							tween.StartTween();
 						}
 						else
 						{
-							component.StopTween();
+							tween.StopTween();
 						}
 					}
 				}
 				else
 				{
-					if (component != null)
+					if (tween != null)
 					{
-						component.StopTween();
+						tween.StopTween();
 					}
 					// Dead actors always get the death sprite and colour, whether or not a tween
 					// is present.
-					image2.sprite = this.DeathSprite;
-					image2.color = this.DeathColor;
+					foregroundImage.sprite = this.DeathSprite;
+					foregroundImage.color = this.DeathColor;
 				}
 			}
 		}
@@ -110,21 +109,21 @@ namespace PhoenixPoint.Tactical.View.ViewControllers
 				}
 				return;
 			}
-			foreach (UnityEngine.UI.RawImage rawImage2 in this.SoldierPortraitImages.RenderedPortrait)
+			foreach (UnityEngine.UI.RawImage portraitRawImage in this.SoldierPortraitImages.RenderedPortrait)
 			{
-				rawImage2.gameObject.SetActive(false);
+				portraitRawImage.gameObject.SetActive(false);
 			}
-			foreach (UnityEngine.UI.Image image2 in this.SoldierPortraitImages.Portrait)
+			foreach (UnityEngine.UI.Image portraitImage in this.SoldierPortraitImages.Portrait)
 			{
 				if (portraitSprites.Portrait != null)
 				{
-					image2.sprite = portraitSprites.Portrait;
+					portraitImage.sprite = portraitSprites.Portrait;
 				}
 				else
 				{
-					image2.sprite = portraitSprites.Static;
+					portraitImage.sprite = portraitSprites.Static;
 				}
-				image2.gameObject.SetActive(true);
+				portraitImage.gameObject.SetActive(true);
 			}
 		}
 
