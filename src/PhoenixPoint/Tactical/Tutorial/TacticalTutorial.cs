@@ -510,9 +510,9 @@ namespace PhoenixPoint.Tactical.Tutorial
 			{
 				tacticalItem.GetHealth().SetMin(minHealth, true);
 			}
-			foreach (TacticalItem tacticalItem2 in actor.Inventory.Items.OfType<TacticalItem>())
+			foreach (TacticalItem inventoryItem in actor.Inventory.Items.OfType<TacticalItem>())
 			{
-				tacticalItem2.GetHealth().SetMin(minHealth, true);
+				inventoryItem.GetHealth().SetMin(minHealth, true);
 			}
 		}
 
@@ -1808,19 +1808,19 @@ namespace PhoenixPoint.Tactical.Tutorial
 		/// </summary>
 		protected bool TakeAwayAbilitiesWithDef(TacticalActor actor, TacticalAbilityDef abilityDef)
 		{
-			List<TacticalAbility> list;
+			List<TacticalAbility> removedAbilities;
 			// The list is created even when nothing matches, so an actor can have an empty entry.
-			if (!this._removedAbilitiesByActor.TryGetValue(actor, out list))
+			if (!this._removedAbilitiesByActor.TryGetValue(actor, out removedAbilities))
 			{
-				list = new List<TacticalAbility>();
-				this._removedAbilitiesByActor.Add(actor, list);
+				removedAbilities = new List<TacticalAbility>();
+				this._removedAbilitiesByActor.Add(actor, removedAbilities);
 			}
 			bool result = false;
 			foreach (TacticalAbility tacticalAbility in (from ta in actor.GetAbilitiesFiltered<TacticalAbility>((Ability ta) => ta.AbilityDef == abilityDef)
 			select ta).ToList<TacticalAbility>())
 			{
 				actor.RemoveAbility(tacticalAbility);
-				list.Add(tacticalAbility);
+				removedAbilities.Add(tacticalAbility);
 				result = true;
 			}
 			return result;
@@ -1833,18 +1833,18 @@ namespace PhoenixPoint.Tactical.Tutorial
 		/// </summary>
 		protected bool ReturnAbilitiesByDef(TacticalActor actor, TacticalAbilityDef abilityDef)
 		{
-			List<TacticalAbility> list;
-			if (!this._removedAbilitiesByActor.TryGetValue(actor, out list))
+			List<TacticalAbility> removedAbilities;
+			if (!this._removedAbilitiesByActor.TryGetValue(actor, out removedAbilities))
 			{
 				return false;
 			}
 			bool result = false;
 			// Matches on TacticalAbilityDef, while removal matched on AbilityDef.
-			foreach (TacticalAbility tacticalAbility in (from ta in list.Where((TacticalAbility ta) => ta.TacticalAbilityDef == abilityDef)
+			foreach (TacticalAbility tacticalAbility in (from ta in removedAbilities.Where((TacticalAbility ta) => ta.TacticalAbilityDef == abilityDef)
 			select ta).ToList<TacticalAbility>())
 			{
 				actor.AddAbility(tacticalAbility, tacticalAbility.Source);
-				list.Remove(tacticalAbility);
+				removedAbilities.Remove(tacticalAbility);
 				result = true;
 			}
 			return result;
