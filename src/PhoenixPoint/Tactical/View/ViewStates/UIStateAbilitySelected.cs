@@ -380,16 +380,16 @@ public class UIStateAbilitySelected : TacticalViewState
 		}
 		else if (ability is ShootAbility shootAbility)
 		{
-			UIStateShoot state2 = null;
+			UIStateShoot shootState = null;
 			if (IsTargetingGround(shootAbility))
 			{
-				state2 = new UIStateShoot(ability, Context.View.SelectedActor, null);
+				shootState = new UIStateShoot(ability, Context.View.SelectedActor, null);
 			}
 			else
 			{
-				state2 = new UIStateShoot(ability, Context.View.SelectedActor, ability.GetTargets().ToList());
+				shootState = new UIStateShoot(ability, Context.View.SelectedActor, ability.GetTargets().ToList());
 			}
-			SwitchToState(state2, StateStackAction.ReplaceTop);
+			SwitchToState(shootState, StateStackAction.ReplaceTop);
 		}
 		else if (ability is InventoryAbility)
 		{
@@ -397,13 +397,11 @@ public class UIStateAbilitySelected : TacticalViewState
 		}
 		else if (ability is OverwatchAbility overwatchAbility)
 		{
-			UIStateOverwatchAbilitySelected state3 = new UIStateOverwatchAbilitySelected(overwatchAbility);
-			SwitchToState(state3, StateStackAction.ReplaceTop);
+			SwitchToState(new UIStateOverwatchAbilitySelected(overwatchAbility), StateStackAction.ReplaceTop);
 		}
 		else
 		{
-			UIStateAbilitySelected state4 = new UIStateAbilitySelected(ability);
-			SwitchToState(state4, StateStackAction.ReplaceTop);
+			SwitchToState(new UIStateAbilitySelected(ability), StateStackAction.ReplaceTop);
 		}
 	}
 
