@@ -28,7 +28,7 @@ namespace PhoenixPoint.Tactical.View.ViewControllers
 
         public void SetEquipment(Equipment equipment, bool isSelected, bool setDisabledStatus)
         {
-            Image componentInChildren = GetComponent<Image>();
+            Image iconImage = GetComponent<Image>();
             // A null equipment hides the entry and leaves the previous _equipment in place.
             if (equipment == null)
             {
@@ -49,7 +49,7 @@ namespace PhoenixPoint.Tactical.View.ViewControllers
             {
                 if (equipment != null)
                 {
-                    componentInChildren.sprite = equipment.EquipmentDef.ViewElementDef.LargeIcon;
+                    iconImage.sprite = equipment.EquipmentDef.ViewElementDef.LargeIcon;
                     WeaponNameText.gameObject.SetActive(true);
                     WeaponNameText.text = equipment.DisplayName;
                 }
@@ -57,7 +57,7 @@ namespace PhoenixPoint.Tactical.View.ViewControllers
             else
             {
                 // Deselected entries use the smaller deselect icon and keep the name text hidden.
-                componentInChildren.sprite = equipment.EquipmentDef.ViewElementDef.DeselectIcon;
+                iconImage.sprite = equipment.EquipmentDef.ViewElementDef.DeselectIcon;
             }
             if (setDisabledStatus && equipment != null)
             {
