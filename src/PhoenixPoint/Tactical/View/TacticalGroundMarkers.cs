@@ -71,8 +71,8 @@ namespace PhoenixPoint.Tactical.View
         // Token: 0x06008008 RID: 32776 RVA: 0x00735D14 File Offset: 0x00733F14
         public void ClearGroundMarkers(GroundMarkerGroup group)
         {
-            IList<GroundMarker> list = _groupMarkers[group];
-            foreach (GroundMarker groundMarker in list)
+            IList<GroundMarker> markers = _groupMarkers[group];
+            foreach (GroundMarker groundMarker in markers)
             {
                 // Returns the visual object to its type's pool and detaches it, so the marker
                 // itself no longer owns a scene object.
@@ -80,7 +80,7 @@ namespace PhoenixPoint.Tactical.View
                 groundMarker.SetVisualObject(null);
             }
 
-            list.Clear();
+            markers.Clear();
         }
 
         // Token: 0x06008009 RID: 32777 RVA: 0x00735DAC File Offset: 0x00733FAC
@@ -90,9 +90,9 @@ namespace PhoenixPoint.Tactical.View
             // them during Update.
             foreach (KeyValuePair<GroundMarkerType, Queue<GameObject>> keyValuePair in _markersPools)
             {
-                foreach (GameObject gameObject in keyValuePair.Value)
+                foreach (GameObject pooledObject in keyValuePair.Value)
                 {
-                    gameObject.SetActive(false);
+                    pooledObject.SetActive(false);
                 }
             }
         }
