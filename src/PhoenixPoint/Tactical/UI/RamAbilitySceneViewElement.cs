@@ -28,21 +28,21 @@ namespace PhoenixPoint.Tactical.UI
 			NavAreas navAreas = this.Ability.TacticalActor.TacticalNav.NavAreas;
 			// When the cursor is within 0.3 units of the actor the direction is undefined, so the
 			// actor's facing is used.
-			Vector3 vector = Utl.Equals(to, from, 0.3f) ? this.Ability.Actor.transform.forward : (to - from).normalized;
+			Vector3 direction = Utl.Equals(to, from, 0.3f) ? this.Ability.Actor.transform.forward : (to - from).normalized;
 			Vector3 up = this.Ability.Actor.transform.up;
-			vector = Utl.Get3dDirectionForSurface(Utl.GetYFlatDirection(vector), up);
+			direction = Utl.Get3dDirectionForSurface(Utl.GetYFlatDirection(direction), up);
 			float y = 1f;
-			Vector3 from2 = from + vector * agentRadius + new Vector3(0f, y, 0f);
-			CastResult castResult = map.CastFirstFloorAt(from2, map.LayersForNavAreas(navAreas), null);
+			Vector3 lineStart = from + direction * agentRadius + new Vector3(0f, y, 0f);
+			CastResult castResult = map.CastFirstFloorAt(lineStart, map.LayersForNavAreas(navAreas), null);
 			// The surface normal is sampled half a radius further out than the line start, so the
 			// marker tilts with the ground ahead.
-			Vector3 from3 = from + vector * agentRadius * 1.5f + new Vector3(0f, y, 0f);
-			CastResult castResult2 = map.CastFirstFloorAt(from3, map.LayersForNavAreas(navAreas), null);
-			Vector3 normal = castResult2.Normal;
+			Vector3 normalSample = from + direction * agentRadius * 1.5f + new Vector3(0f, y, 0f);
+			CastResult normalHit = map.CastFirstFloorAt(normalSample, map.LayersForNavAreas(navAreas), null);
+			Vector3 normal = normalHit.Normal;
 			// Raised 0.1 along the normal so the marker is not buried in the floor.
 			Vector3 position = castResult.Point + normal * 0.1f;
-			vector = Utl.Get3dDirectionForSurface(Utl.GetYFlatDirection(vector), normal);
-			this.LineToTarget = new GroundMarker(this.Def.LineToCursor, position, vector, normal);
+			direction = Utl.Get3dDirectionForSurface(Utl.GetYFlatDirection(direction), normal);
+			this.LineToTarget = new GroundMarker(this.Def.LineToCursor, position, direction, normal);
 			context.View.Markers.AddGroundMarker(GroundMarkerGroup.HoverSelection, this.LineToTarget, false);
 		}
 	}
