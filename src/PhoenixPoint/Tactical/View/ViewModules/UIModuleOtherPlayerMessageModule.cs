@@ -52,18 +52,18 @@ namespace PhoenixPoint.Tactical.View.ViewModules
 
         private void SetAnimation(TacticalFactionDef factionDef, bool goToIdleState)
         {
-            var componentInChildren = GetComponentInChildren<UnityEngine.Animator>();
+            var animator = GetComponentInChildren<UnityEngine.Animator>();
             // The animator is left untouched while inactive, so turn banners are dropped when the
             // object is hidden.
-            if (componentInChildren && componentInChildren.gameObject.activeInHierarchy)
+            if (animator && animator.gameObject.activeInHierarchy)
             {
-                componentInChildren.SetInteger("ButtonAnimState", GetFactionStateId(factionDef));
+                animator.SetInteger("ButtonAnimState", GetFactionStateId(factionDef));
                 // The state integer must be set before the trigger, so the transition reads the
                 // new faction.
-                componentInChildren.SetTrigger("ConsumeAnimation");
+                animator.SetTrigger("ConsumeAnimation");
                 if (goToIdleState)
                 {
-                    componentInChildren.SetTrigger("GoToIdle");
+                    animator.SetTrigger("GoToIdle");
                 }
             }
         }
