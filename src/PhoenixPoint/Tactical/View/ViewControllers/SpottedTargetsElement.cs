@@ -88,22 +88,22 @@ namespace PhoenixPoint.Tactical.View.ViewControllers
         /// </summary>
         public void SetSelectedButton()
         {
-            GameObject gameObject;
+            GameObject selectedButton;
             if (UiSpottedEnemyFlankedButton.gameObject.activeSelf)
             {
-                gameObject = UiSpottedEnemyFlankedButton.gameObject;
+                selectedButton = UiSpottedEnemyFlankedButton.gameObject;
             }
             else if (UiSpottedEnemyNoLosButton.gameObject.activeSelf)
             {
-                gameObject = UiSpottedEnemyNoLosButton.gameObject;
+                selectedButton = UiSpottedEnemyNoLosButton.gameObject;
             }
             else if (UiClosedCrateTargetButton.gameObject.activeSelf)
             {
-                gameObject = UiClosedCrateTargetButton.gameObject;
+                selectedButton = UiClosedCrateTargetButton.gameObject;
             }
             else if (UiOpenedCrateTargetButton.gameObject.activeSelf)
             {
-                gameObject = UiOpenedCrateTargetButton.gameObject;
+                selectedButton = UiOpenedCrateTargetButton.gameObject;
             }
             else
             {
@@ -113,11 +113,11 @@ namespace PhoenixPoint.Tactical.View.ViewControllers
                 {
                     throw new Exception("Trying to select invalid enemy.");
                 }
-                gameObject = UiHealingTargetButton.gameObject;
+                selectedButton = UiHealingTargetButton.gameObject;
             }
             // Unlike ResetSelectionIcon, this assumes every button has a Selected_Icon child and
             // throws a null reference otherwise.
-            gameObject.transform.Find("Selected_Icon").gameObject.SetActive(true);
+            selectedButton.transform.Find("Selected_Icon").gameObject.SetActive(true);
         }
 
         /// <summary>
@@ -141,10 +141,10 @@ namespace PhoenixPoint.Tactical.View.ViewControllers
         private void ResetSelectionIcon(GameObject button)
         {
             // Buttons without a Selected_Icon child are skipped rather than failing.
-            Transform transform = button.gameObject.transform.Find("Selected_Icon");
-            if (transform != null)
+            Transform selectedIcon = button.gameObject.transform.Find("Selected_Icon");
+            if (selectedIcon != null)
             {
-                transform.gameObject.SetActive(false);
+                selectedIcon.gameObject.SetActive(false);
             }
         }
 
