@@ -42,10 +42,10 @@ namespace PhoenixPoint.Tactical.UI
 			{
 				throw new Exception("Gradient object is not set in the TacticalUICanvas.");
 			}
-			Animator component = TacticalUIOverlayController.Gradient.GetComponent<Animator>();
-			if (component.gameObject.activeInHierarchy)
+			Animator gradientAnimator = TacticalUIOverlayController.Gradient.GetComponent<Animator>();
+			if (gradientAnimator.gameObject.activeInHierarchy)
 			{
-				component.SetInteger("GradientAnimationState", animationState);
+				gradientAnimator.SetInteger("GradientAnimationState", animationState);
 			}
 		}
 
@@ -74,14 +74,14 @@ namespace PhoenixPoint.Tactical.UI
 			TacticalUIOverlayController._cursorHandle.CursorVisible = new bool?(cursorVisible);
 			Component currentLevel = Base.Core.GameUtl.CurrentLevel();
 			TacticalLevelController levelController = (currentLevel != null) ? currentLevel.GetComponent<TacticalLevelController>() : null;
-			TacticalGroundMarkers component = (levelController != null) ? levelController.GetComponent<TacticalGroundMarkers>() : null;
+			TacticalGroundMarkers groundMarkers = (levelController != null) ? levelController.GetComponent<TacticalGroundMarkers>() : null;
 			// Outside a tactical level there are no ground markers to switch, so only the UI and
 			// cursor change.
-			if (component == null)
+			if (groundMarkers == null)
 			{
 				return;
 			}
-			component.SetEnabled(cursorVisible);
+			groundMarkers.SetEnabled(cursorVisible);
 		}
 
 		private void OnBugReportClick()
