@@ -163,11 +163,11 @@ namespace PhoenixPoint.Tactical.View
 			{
 				return;
 			}
-			SquadMemberScrollerElement[] componentsInChildren = this.TacticalModules.SquadManagementModule.SquadMemberScroller.PrimaryPortraitsContainer.GetComponentsInChildren<SquadMemberScrollerElement>();
+			SquadMemberScrollerElement[] squadElements = this.TacticalModules.SquadManagementModule.SquadMemberScroller.PrimaryPortraitsContainer.GetComponentsInChildren<SquadMemberScrollerElement>();
 			int i = 0;
-			while (i < componentsInChildren.Length)
+			while (i < squadElements.Length)
 			{
-				SquadMemberScrollerElement squadMemberScrollerElement = componentsInChildren[i];
+				SquadMemberScrollerElement squadMemberScrollerElement = squadElements[i];
 				TacticalActor actor = squadMemberScrollerElement.Actor;
 				if (!(actor == null))
 				{
