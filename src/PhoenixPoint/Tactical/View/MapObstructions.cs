@@ -1053,9 +1053,9 @@ namespace PhoenixPoint.Tactical.View
                             verticalMargin = Mathf.Min(-0.05f, -renderer.bounds.size.y / 10f) / 2f;
                         }
                         float y = verticalMargin;
-                        Vector3 b = new Vector3(margin, y, margin);
-                        wallBounds.min -= b;
-                        wallBounds.max += b;
+                        Vector3 margins = new Vector3(margin, y, margin);
+                        wallBounds.min -= margins;
+                        wallBounds.max += margins;
                         // Decor that ends at or below 0.2 m is not linked to walls.
                         if (renderer.bounds.max.y > 0.2f)
                         {
@@ -1599,24 +1599,24 @@ namespace PhoenixPoint.Tactical.View
                 bool setupFlag;
                 bool chunkFlag;
                 Breakable.CheckComponents(lodgroup, out destructibleFlag, out brokenLinkFlag, out breakableFlag, out setupFlag, out chunkFlag);
-                Renderer componentInChildren = lodgroup.GetComponentInChildren<Renderer>();
+                Renderer lodRenderer = lodgroup.GetComponentInChildren<Renderer>();
                 GameObject lodObject = lodgroup.gameObject;
-                if (componentInChildren)
+                if (lodRenderer)
                 {
                     if (!destructibleFlag && !setupFlag)
                     {
-                        MapObstructions.MakeUndestructible(lodObject, componentInChildren);
+                        MapObstructions.MakeUndestructible(lodObject, lodRenderer);
                     }
-                    else if (chunkFlag && !MapObstructions.CanBreakIntoChunks(componentInChildren, false))
+                    else if (chunkFlag && !MapObstructions.CanBreakIntoChunks(lodRenderer, false))
                     {
-                        MapObstructions.MakeUndestructible(lodObject, componentInChildren);
+                        MapObstructions.MakeUndestructible(lodObject, lodRenderer);
                     }
                     else if (!destructibleFlag && !breakableFlag && !chunkFlag)
                     {
                         GameObject template;
-                        if (Breakable.MatchesTemplate(componentInChildren, out template, false))
+                        if (Breakable.MatchesTemplate(lodRenderer, out template, false))
                         {
-                            if (MapObstructions.CanBreakIntoChunks(componentInChildren, false))
+                            if (MapObstructions.CanBreakIntoChunks(lodRenderer, false))
                             {
                                 if (setupFlag)
                                 {
@@ -1640,7 +1640,7 @@ namespace PhoenixPoint.Tactical.View
                         }
                         else
                         {
-                            Debug.LogWarning("MapObstructions: Breakable " + componentInChildren.ToString() + " doesn't match any breakable templates.", componentInChildren);
+                            Debug.LogWarning("MapObstructions: Breakable " + lodRenderer.ToString() + " doesn't match any breakable templates.", lodRenderer);
                         }
                     }
                 }
@@ -1912,13 +1912,13 @@ namespace PhoenixPoint.Tactical.View
                         // neighbour's walls.
                         if (MapObstructions.GetFader(results[j], out renderer, out contentFader) && this.CanBeIncludedInVizGroup(contentFader.gameObject, renderer) && this.GetBuildingFromChildCached(contentFader, out contentBuilding, true) && contentBuilding == keyValuePair.Key)
                         {
-                            Renderer[] componentsInChildren;
+                            Renderer[] childRenderers;
                             // Destructable walls with several child renderers are hidden piece by
                             // piece. This lets each chunk pass its own floor test instead of
                             // inheriting the parent's.
-                            if (contentFader.transform.childCount > 1 && (contentFader.GetComponent<Destructable>() && (componentsInChildren = renderer.GetComponentsInChildren<Renderer>()).Length > 1))
+                            if (contentFader.transform.childCount > 1 && (contentFader.GetComponent<Destructable>() && (childRenderers = renderer.GetComponentsInChildren<Renderer>()).Length > 1))
                             {
-                                foreach (Renderer childRenderer in componentsInChildren)
+                                foreach (Renderer childRenderer in childRenderers)
                                 {
                                     ObstructFader childFader;
                                     if (MapObstructions.GetFader(childRenderer, out childFader) && this.HideSingleObstructOnTargetFloor(childRenderer, childFader, floorY))
@@ -1996,9 +1996,9 @@ namespace PhoenixPoint.Tactical.View
                     }
                     if (tacticalActorBase.IsAlive || isCrate || isExitZone || isContainer || isActor)
                     {
-                        Renderer[] componentsInChildren = tacticalActorBase.GetComponentsInChildren<Renderer>();
+                        Renderer[] actorRenderers = tacticalActorBase.GetComponentsInChildren<Renderer>();
                         int enabledCount = 0;
-                        foreach (Renderer renderer in componentsInChildren)
+                        foreach (Renderer renderer in actorRenderers)
                         {
                             enabledCount += (renderer.enabled ? 1 : 0);
                         }
@@ -2007,7 +2007,7 @@ namespace PhoenixPoint.Tactical.View
                             if (isExitZone)
                             {
                                 Bounds bounds;
-                                if (Boxify.GetBoundsOfRenderers(componentsInChildren, out bounds))
+                                if (Boxify.GetBoundsOfRenderers(actorRenderers, out bounds))
                                 {
                                     // Exit zones are probed across their whole rendered footprint,
                                     // but only 0.2 m tall at their lowest point.
@@ -2020,7 +2020,7 @@ namespace PhoenixPoint.Tactical.View
                             if (this.ClipsInvisibleFloor(pos, extents))
                             {
                                 bool isEnemyObstruct = tacticalActorBase.RelationTo(levelController.View.ViewerFaction) == FactionRelation.Enemy;
-                                foreach (Renderer renderer in componentsInChildren)
+                                foreach (Renderer renderer in actorRenderers)
                                 {
                                     if (renderer.enabled)
                                     {
@@ -2046,8 +2046,8 @@ namespace PhoenixPoint.Tactical.View
                                             bool canHide = renderer.shadowCastingMode != ShadowCastingMode.Off || renderer is SkinnedMeshRenderer;
                                             if (!canHide)
                                             {
-                                                Collider componentInChildren = renderer.GetComponentInChildren<Collider>();
-                                                canHide = (componentInChildren && !componentInChildren.isTrigger);
+                                                Collider childCollider = renderer.GetComponentInChildren<Collider>();
+                                                canHide = (childCollider && !childCollider.isTrigger);
                                             }
                                             if (canHide)
                                             {
