@@ -78,9 +78,9 @@ namespace PhoenixPoint.Tactical.View.ViewControllers
             // The clone is activated because the prototype itself may be hidden. If the row lacks
             // TRow, GetComponent returns null.
             UnityEngine.Object instance = UnityEngine.Object.Instantiate(prototype, _container);
-            var transform = GetTransform(instance);
-            transform.gameObject.SetActive(true);
-            return transform.GetComponent<TRow>();
+            var rowTransform = GetTransform(instance);
+            rowTransform.gameObject.SetActive(true);
+            return rowTransform.GetComponent<TRow>();
         }
         
         private Transform GetTransform(UnityEngine.Object obj)
