@@ -87,15 +87,15 @@ namespace PhoenixPoint.Tactical.View.ViewStates
                         yield break;
                     }
 
-                    var list = Context.View.GetSelectableActors().ToList();
-                    if (list.Any())
+                    var selectableActors = Context.View.GetSelectableActors().ToList();
+                    if (selectableActors.Any())
                     {
                         // The second argument tells the selected state whether any selectable
                         // actor exists; the cursor is snapped to the first one only when the list
                         // is non-empty.
                         newState = new UIStateCharacterSelected(_initForNewTurn, true);
                         Context.CameraDirector.Manager.GetCameraOfType<PlanarScrollCamera>()
-                            .SnapWorldCursorToPosition(list[0].Pos);
+                            .SnapWorldCursorToPosition(selectableActors[0].Pos);
                     }
                     else
                         newState = new UIStateCharacterSelected(_initForNewTurn, false);
