@@ -29,10 +29,10 @@ namespace PhoenixPoint.Tactical.UI.SoldierPortraits {
     /// Also deactivates the child light objects, so a later PickLights has to turn them back on.
     /// </summary>
     public void DisableAllControlledLights() {
-      foreach (var gameObject in LightSet) {
-        gameObject.SetActive(false);
-        foreach (var componentsInChild in gameObject.GetComponentsInChildren<Light>(true)) {
-          componentsInChild.gameObject.SetActive(false);
+      foreach (var lightObject in LightSet) {
+        lightObject.SetActive(false);
+        foreach (var childLight in lightObject.GetComponentsInChildren<Light>(true)) {
+          childLight.gameObject.SetActive(false);
         }
       }
     }
