@@ -29,10 +29,10 @@ namespace PhoenixPoint.Tactical.Cameras.Filters
 
     public string GetName()
     {
-      string str1 = "";
+      string typeNames = "";
       foreach (DamageDeliveryType damageDeliveryType in this.DamageDeliveryTypes)
-        str1 = str1 + Global.GetName((Enum) damageDeliveryType) + " or ";
-      return "Damage Delivery Type is one of " + str1;
+        typeNames = typeNames + Global.GetName((Enum) damageDeliveryType) + " or ";
+      return "Damage Delivery Type is one of " + typeNames;
     }
   }
 }
