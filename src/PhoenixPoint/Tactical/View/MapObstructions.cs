@@ -160,7 +160,7 @@ namespace PhoenixPoint.Tactical.View
         /// </summary>
         private static bool CanHideDecorWithNearbyWall(Renderer r, ObstructFader fader)
         {
-            return (fader.Privates.ElementType & StructureElementType.Vegetation) <= StructureElementType.None && r.bounds.size.y >= 0.001f && (r.bounds.size.y >= 0.2f || Mathf.Repeat(r.bounds.min.y, 2.4f) >= 0.05f);
+            return (fader.Privates.ElementType & StructureElementType.Vegetation) <= StructureElementType.None && r.bounds.size.y >= 0.001f && (r.bounds.size.y >= 0.2f || Mathf.Repeat(r.bounds.min.y, TacticalView.FloorHeight) >= 0.05f);
         }
 
         /// <summary>
@@ -186,7 +186,7 @@ namespace PhoenixPoint.Tactical.View
                 // face. It is then raised a further 2.4 m, so it covers the one storey of voxels
                 // standing on this floor.
                 bounds.center += new Vector3(0f, bounds.extents.y, 0f);
-                bounds.max += new Vector3(0f, 2.4f, 0f);
+                bounds.max += new Vector3(0f, TacticalView.FloorHeight, 0f);
                 foreach (TacticalVoxel voxel in GameUtl.CurrentLevel().GetComponent<TacticalVoxelMatrix>().GetVoxels(bounds))
                 {
                     if (!voxel.IsEmpty())
@@ -655,7 +655,7 @@ namespace PhoenixPoint.Tactical.View
         private int GetVisibleLevel(float floorY)
         {
             // The +0.5 makes the cast round to the nearest storey rather than floor.
-            return (int)(floorY / 2.4f + 0.5f);
+            return (int)(floorY / TacticalView.FloorHeight + 0.5f);
         }
 
         /// <summary>
