@@ -149,7 +149,7 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 		protected Vector3 GetTargetPos()
 		{
 			Camera camera = base.Context.CameraDirector.Camera;
-			return camera.ScreenPointToRay(new Vector3((float)camera.pixelWidth / 2f, (float)camera.pixelHeight / 2f)).GetPoint(1000f);
+			return camera.ScreenPointToRay(new Vector3(camera.pixelWidth / 2f, camera.pixelHeight / 2f)).GetPoint(1000f);
 		}
 
 		private TacticalAbilityTarget GetAbilityTarget()
@@ -321,7 +321,7 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 		private Vector3 GetCameraPosByCameraTarget(Vector3 cameraTarget)
 		{
 			Camera camera = base.Context.CameraDirector.Camera;
-			Ray ray = camera.ScreenPointToRay(new Vector3((float)camera.pixelWidth / 2f, (float)camera.pixelHeight / 2f));
+			Ray ray = camera.ScreenPointToRay(new Vector3(camera.pixelWidth / 2f, camera.pixelHeight / 2f));
 			TacticalAbilityTarget abilityTarget = this.GetAbilityTarget(cameraTarget);
 			Weapon selectedWeapon = this._controlledActor.Equipments.SelectedWeapon;
 			Vector3 position = this._controlledActor.TacticalPerception.GetShotOrigin(selectedWeapon, this.ShootPosition, abilityTarget, null, 0);
@@ -504,7 +504,7 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 				else
 				{
 					Camera camera = base.Context.CameraDirector.Camera;
-					Ray centerRay = camera.ScreenPointToRay(new Vector3((float)camera.pixelWidth / 2f, (float)camera.pixelHeight / 2f));
+					Ray centerRay = camera.ScreenPointToRay(new Vector3(camera.pixelWidth / 2f, camera.pixelHeight / 2f));
 					// This picks the valid target whose direction from the shooter is closest to
 					// the centre of the screen. The dot product is negated so that the largest
 					// value comes first in ascending order.
