@@ -216,7 +216,7 @@ namespace PhoenixPoint.Tactical.UI
 			float maxActionPoints = SelectedCharacter.MaxActionPoints;
 			float maxMoveRange = SelectedCharacter.MaxMoveRange;
 			// Each zone spans an equal share of the action points, e.g. 4 zones give 0.25 each.
-			float actionZoneDivision = 1f / (float)ActionZonesCount;
+			float actionZoneDivision = 1f / ActionZonesCount;
 			for (int i = 1; i <= ActionZonesCount; i++)
 			{
 				moves = ValidMoves.Where(delegate(MoveAbilityTargetData move)
