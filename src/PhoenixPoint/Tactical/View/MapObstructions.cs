@@ -274,14 +274,14 @@ namespace PhoenixPoint.Tactical.View
         private void ShowAllNotHiddenThisFrame()
         {
             List<int> shownKeys = new List<int>();
-            foreach (KeyValuePair<int, MapObstructions.TimeFaderPair> keyValuePair in this._hiddenObstructs)
+            foreach (KeyValuePair<int, MapObstructions.TimeFaderPair> hiddenEntry in this._hiddenObstructs)
             {
                 // Entries stamped in the current frame survive. Anything not re-hidden by this
                 // Tick pass is shown again and forgotten.
-                if (Time.time > keyValuePair.Value.Time)
+                if (Time.time > hiddenEntry.Value.Time)
                 {
-                    this.ShowObstruct(keyValuePair.Value.Fader);
-                    shownKeys.Add(keyValuePair.Key);
+                    this.ShowObstruct(hiddenEntry.Value.Fader);
+                    shownKeys.Add(hiddenEntry.Key);
                 }
             }
             foreach (int key in shownKeys)
@@ -1895,9 +1895,9 @@ namespace PhoenixPoint.Tactical.View
                 }
             }
             Collider[] results = new Collider[512];
-            foreach (KeyValuePair<Transform, HashSet<BoxCollider>> keyValuePair in volumesByBuilding)
+            foreach (KeyValuePair<Transform, HashSet<BoxCollider>> buildingEntry in volumesByBuilding)
             {
-                foreach (BoxCollider volume in keyValuePair.Value)
+                foreach (BoxCollider volume in buildingEntry.Value)
                 {
                     int volumeContentsNonAlloc = MapObstructions.GetVolumeContentsNonAlloc(volume, UnityLayers.BlockingAll, results, QueryTriggerInteraction.Collide);
                     // The loop is capped at the 512-slot buffer. Any overlaps past that are
@@ -1910,7 +1910,7 @@ namespace PhoenixPoint.Tactical.View
                         // Contents are accepted only if they resolve to the same building as the
                         // box. This keeps a VIZ box that overlaps a neighbour from hiding the
                         // neighbour's walls.
-                        if (MapObstructions.GetFader(results[j], out renderer, out contentFader) && this.CanBeIncludedInVizGroup(contentFader.gameObject, renderer) && this.GetBuildingFromChildCached(contentFader, out contentBuilding, true) && contentBuilding == keyValuePair.Key)
+                        if (MapObstructions.GetFader(results[j], out renderer, out contentFader) && this.CanBeIncludedInVizGroup(contentFader.gameObject, renderer) && this.GetBuildingFromChildCached(contentFader, out contentBuilding, true) && contentBuilding == buildingEntry.Key)
                         {
                             Renderer[] childRenderers;
                             // Destructable walls with several child renderers are hidden piece by
@@ -1940,9 +1940,9 @@ namespace PhoenixPoint.Tactical.View
 
         private void RevealAllInstant()
         {
-            foreach (KeyValuePair<int, MapObstructions.TimeFaderPair> keyValuePair in this._hiddenObstructs)
+            foreach (KeyValuePair<int, MapObstructions.TimeFaderPair> hiddenEntry in this._hiddenObstructs)
             {
-                this.ShowObstruct(keyValuePair.Value.Fader);
+                this.ShowObstruct(hiddenEntry.Value.Fader);
             }
             this._hiddenObstructs.Clear();
             this.DisableSobelCam();
