@@ -43,9 +43,9 @@ namespace PhoenixPoint.Tactical.View
         public void SetEnabled(bool isEnabled)
         {
             IsEnabled = isEnabled;
-            foreach (KeyValuePair<GroundMarkerGroup, IList<GroundMarker>> keyValuePair in _groupMarkers)
+            foreach (KeyValuePair<GroundMarkerGroup, IList<GroundMarker>> groupEntry in _groupMarkers)
             {
-                foreach (GroundMarker groundMarker in keyValuePair.Value)
+                foreach (GroundMarker groundMarker in groupEntry.Value)
                 {
                     // Only updates markers already placed; AddGroundMarker applies IsEnabled to
                     // new ones itself.
@@ -57,13 +57,13 @@ namespace PhoenixPoint.Tactical.View
         // Token: 0x06008007 RID: 32775 RVA: 0x00735CB4 File Offset: 0x00733EB4
         public void ClearGroundMarkers()
         {
-            foreach (KeyValuePair<GroundMarkerGroup, IList<GroundMarker>> keyValuePair in _groupMarkers)
+            foreach (KeyValuePair<GroundMarkerGroup, IList<GroundMarker>> groupEntry in _groupMarkers)
             {
                 // Tutorial markers survive a general clear and need an explicit call for their
                 // group.
-                if (keyValuePair.Key != GroundMarkerGroup.Tutorial)
+                if (groupEntry.Key != GroundMarkerGroup.Tutorial)
                 {
-                    ClearGroundMarkers(keyValuePair.Key);
+                    ClearGroundMarkers(groupEntry.Key);
                 }
             }
         }
@@ -88,9 +88,9 @@ namespace PhoenixPoint.Tactical.View
         {
             // Pooled objects are hidden once per frame, after markers may have taken or returned
             // them during Update.
-            foreach (KeyValuePair<GroundMarkerType, Queue<GameObject>> keyValuePair in _markersPools)
+            foreach (KeyValuePair<GroundMarkerType, Queue<GameObject>> poolEntry in _markersPools)
             {
-                foreach (GameObject pooledObject in keyValuePair.Value)
+                foreach (GameObject pooledObject in poolEntry.Value)
                 {
                     pooledObject.SetActive(false);
                 }
