@@ -175,8 +175,8 @@ namespace PhoenixPoint.Tactical.View
 					{
 						while (enumerator.MoveNext())
 						{
-							UIActionPoints uiactionPoints = enumerator.Current;
-							uiactionPoints.SetActionPoints(actor, -1f);
+							UIActionPoints actionPoints = enumerator.Current;
+							actionPoints.SetActionPoints(actor, -1f);
 						}
 					}
 					CharacterStats characterStats = actor.CharacterStats;
@@ -1023,16 +1023,16 @@ namespace PhoenixPoint.Tactical.View
 			string name = (args.Length >= 1) ? args[0] : null;
 			TacticalFaction factionByCommandName = GameUtl.CurrentLevel()?.GetComponent<TacticalLevelController>().GetFactionByCommandName(name);
 			console.WriteLine("Faction Knowledge for " + factionByCommandName.TacticalFactionDef.GetName() + " (Hidden, Located, Revealed):", Array.Empty<object>());
-			foreach (KeyValuePair<TacticalActorBase, TacticalFactionVision.KnownCounters> keyValuePair in factionByCommandName.Vision.KnownActors)
+			foreach (KeyValuePair<TacticalActorBase, TacticalFactionVision.KnownCounters> knownEntry in factionByCommandName.Vision.KnownActors)
 			{
-				if (keyValuePair.Key.TacticalFaction != factionByCommandName)
+				if (knownEntry.Key.TacticalFaction != factionByCommandName)
 				{
 					console.WriteLine(string.Format("  - {0} ({1},{2},{3})", new object[]
 					{
-						keyValuePair.Key.name,
-						keyValuePair.Value[KnownState.Hidden],
-						keyValuePair.Value[KnownState.Located],
-						keyValuePair.Value[KnownState.Revealed]
+						knownEntry.Key.name,
+						knownEntry.Value[KnownState.Hidden],
+						knownEntry.Value[KnownState.Located],
+						knownEntry.Value[KnownState.Revealed]
 					}), Array.Empty<object>());
 				}
 			}
