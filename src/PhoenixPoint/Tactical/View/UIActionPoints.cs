@@ -70,20 +70,20 @@ namespace PhoenixPoint.Tactical.View
             }
 
             float scaledValue = ActionPointsCount * _actionPointsValue;
-            int i2;
+            int fullPips;
             // With the value 0.6, scaledValue is 2.4, so pips 0 and 1 are drawn full and 0.4 of a
             // pip remains for the partial check.
-            for (i2 = 0; i2 + 1 <= scaledValue; i2++)
+            for (fullPips = 0; fullPips + 1 <= scaledValue; fullPips++)
             {
-                ActionPoints[i2].Visualize(UIActionPointVisuals.DisplayMode.Full, DisableActionPointGameObject);
+                ActionPoints[fullPips].Visualize(UIActionPointVisuals.DisplayMode.Full, DisableActionPointGameObject);
             }
 
             // A partial pip is drawn only in Partial mode and never over a disabled pip.
-            if (i2 < ActionPointsCount - _disabledActionPoints && scaledValue - i2 > 0
+            if (fullPips < ActionPointsCount - _disabledActionPoints && scaledValue - fullPips > 0
                                                                && _actionPointsDisplayMode ==
                                                                UIActionPointVisuals.DisplayMode.Partial)
             {
-                ActionPoints[i2].Visualize(UIActionPointVisuals.DisplayMode.Partial, DisableActionPointGameObject, scaledValue - i2);
+                ActionPoints[fullPips].Visualize(UIActionPointVisuals.DisplayMode.Partial, DisableActionPointGameObject, scaledValue - fullPips);
             }
         }
 
