@@ -597,9 +597,9 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 		private void DestroyAimPointHealthbars()
 		{
 			UIObjectTrackersController trackersController = base.Context.LevelController.GetComponent<UIObjectTrackersController>();
-			foreach (KeyValuePair<IDamageReceiver, GameObject> keyValuePair in this._aimPointHealthbars)
+			foreach (KeyValuePair<IDamageReceiver, GameObject> healthbarEntry in this._aimPointHealthbars)
 			{
-				trackersController.DestroyTracker(keyValuePair.Value.GetComponent<UIObjectTracker>());
+				trackersController.DestroyTracker(healthbarEntry.Value.GetComponent<UIObjectTracker>());
 			}
 			this._aimPointHealthbars.Clear();
 		}
@@ -800,9 +800,9 @@ namespace PhoenixPoint.Tactical.View.ViewStates
 			{
 				return;
 			}
-			foreach (KeyValuePair<IDamageReceiver, GameObject> keyValuePair in this._aimPointHealthbars)
+			foreach (KeyValuePair<IDamageReceiver, GameObject> healthbarEntry in this._aimPointHealthbars)
 			{
-				keyValuePair.Value.GetComponent<FreeAimTargetHealthbarUIActorElement>().SetLevelOfDetailHidden(overLod);
+				healthbarEntry.Value.GetComponent<FreeAimTargetHealthbarUIActorElement>().SetLevelOfDetailHidden(overLod);
 			}
 			this._isOverBarsLOD = overLod;
 		}
