@@ -1818,12 +1818,12 @@ namespace PhoenixPoint.Tactical.View
         {
             foreach (Collider c in colliders)
             {
-                Transform item;
+                Transform building;
                 ObstructFader fader;
                 Renderer validRenderer = MapObstructions.GetValidRenderer(c);
-                if (validRenderer && MapObstructions.GetFader(validRenderer, out fader) && this.GetBuildingFromChildCached(fader, out item, true))
+                if (validRenderer && MapObstructions.GetFader(validRenderer, out fader) && this.GetBuildingFromChildCached(fader, out building, true))
                 {
-                    ioBuildings.Add(item);
+                    ioBuildings.Add(building);
                 }
             }
         }
