@@ -292,8 +292,7 @@ namespace PhoenixPoint.Tactical.Tutorial
 			ActorDeployData actorDeployData = new ActorDeployData(ScarabActorDef);
 			actorDeployData.InitializeInstanceData();
 			// The scarab spawns into the first soldier's faction, so it belongs to the player.
-			TacticalActorBase tacticalActorBase = TacticalDeployZone.SpawnActor(actorDeployData.ComponentSetDef, actorDeployData.InstanceData, _pxAssault0.TacticalFaction.TacticalFactionDef, _pxAssault0.TacticalFaction.ParticipantKind, position, rotation, null);
-			return tacticalActorBase;
+			return TacticalDeployZone.SpawnActor(actorDeployData.ComponentSetDef, actorDeployData.InstanceData, _pxAssault0.TacticalFaction.TacticalFactionDef, _pxAssault0.TacticalFaction.ParticipantKind, position, rotation, null);
 		}
 	}
 }
