@@ -28,11 +28,11 @@ namespace PhoenixPoint.Tactical.View.ViewControllers
             UiOpenedCrateTargetButton.gameObject.SetActive(value: false);
             ReturnFire.gameObject.SetActive(value: false);
             UiSpottedEnemyFlankedButton.gameObject.SetActive(value: true);
-            GameObject gameObject = UiSpottedEnemyFlankedButton.gameObject;
+            GameObject flankedButton = UiSpottedEnemyFlankedButton.gameObject;
             // Only this variant sets the selection icon on entry; the others leave their
             // Selected_Icon as it was, so callers rely on ResetSelection or SetSelectedButton.
-            gameObject.transform.Find("Selected_Icon").gameObject.SetActive(isSelected);
-            SetActorClassIcon(gameObject, target);
+            flankedButton.transform.Find("Selected_Icon").gameObject.SetActive(isSelected);
+            SetActorClassIcon(flankedButton, target);
         }
 
         /// <summary>
