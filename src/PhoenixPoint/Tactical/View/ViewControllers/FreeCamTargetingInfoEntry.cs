@@ -68,9 +68,9 @@ namespace PhoenixPoint.Tactical.View.ViewControllers
             // count.
             for (byte i = 0; i < value; i = (byte)(i + 1))
             {
-                Component component = StatusEntryValueGroup.transform.GetChild(i);
-                component.gameObject.SetActive(true);
-                component.GetComponent<Image>().sprite = icon;
+                Component pip = StatusEntryValueGroup.transform.GetChild(i);
+                pip.gameObject.SetActive(true);
+                pip.GetComponent<Image>().sprite = icon;
             }
         }
     }
