@@ -149,13 +149,13 @@ namespace PhoenixPoint.Tactical.View
                 prefab = Instantiate(_markerPrefabs[marker.Type], MarkersRoot);
             }
 
-            Transform transform = prefab.transform;
-            transform.position = marker.StartPos;
-            transform.rotation = marker.StartRot;
+            Transform markerTransform = prefab.transform;
+            markerTransform.position = marker.StartPos;
+            markerTransform.rotation = marker.StartRot;
             // A NaN scale means leave the prefab's own scale in place.
             if (!marker.StartScale.IsNaN())
             {
-                transform.localScale = marker.StartScale;
+                markerTransform.localScale = marker.StartScale;
             }
 
             _groupMarkers[group].Add(marker);
