@@ -309,10 +309,10 @@ namespace PhoenixPoint.Tactical.Tutorial
 		{
 			if (!this._actorsByZone.ContainsKey(zone))
 			{
-				TacticalActor value = (from a in this._level.Map.GetActors<TacticalActor>(null)
+				TacticalActor zoneActor = (from a in this._level.Map.GetActors<TacticalActor>(null)
 				where (TacticalDeployZone)a.Source == zone
 				select a).FirstOrDefault<TacticalActor>();
-				this._actorsByZone[zone] = value;
+				this._actorsByZone[zone] = zoneActor;
 			}
 			return this._actorsByZone[zone];
 		}
