@@ -642,8 +642,8 @@ namespace PhoenixPoint.Tactical.View.ViewModules
             }
             else if (damageReceiver is IHighlightable)
             {
-                var item = damageReceiver as IHighlightable;
-                item.Highlight(highlight, friendly, false);
+                var highlightable = damageReceiver as IHighlightable;
+                highlightable.Highlight(highlight, friendly, false);
             }
             else
             {
