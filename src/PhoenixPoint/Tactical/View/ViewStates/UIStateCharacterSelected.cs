@@ -340,7 +340,7 @@ namespace PhoenixPoint.Tactical.View.ViewStates
         {
             // The visibility cut for action markers is the camera target height plus 2.4. For a
             // target at y = 3.0, markers are filtered against 5.4.
-            var height = (Context.View.CameraDirector.Manager.FinalTarget.y + 2.4f);
+            var height = (Context.View.CameraDirector.Manager.FinalTarget.y + TacticalView.FloorHeight);
             Context.View.Markers.UpdateGroundMarkersVisibility(GroundMarkerGroup.Action, height);
         }
 
