@@ -442,7 +442,7 @@ public class UIStateAbilitySelected : TacticalViewState
 	{
 		// The 2.4 offset above the camera focus height is the cutoff given to
 		// UpdateGroundMarkersVisibility for the Selection marker group.
-		float levelOffset = Context.View.CameraDirector.Manager.FinalTarget.y + 2.4f;
+		float levelOffset = Context.View.CameraDirector.Manager.FinalTarget.y + TacticalView.FloorHeight;
 		Context.View.Markers.UpdateGroundMarkersVisibility(GroundMarkerGroup.Selection, levelOffset);
 	}
 
