@@ -59,12 +59,12 @@ namespace PhoenixPoint.Common.View.ViewModules
 		{
 			get
 			{
-				UIInventoryList[] array2;
+				UIInventoryList[] allLists;
 				// The six lists are gathered into an array once and cached. Later reassigning one
 				// of the list fields will not update this array.
-				if ((array2 = this._allLists) == null)
+				if ((allLists = this._allLists) == null)
 				{
-					UIInventoryList[] array = new UIInventoryList[]
+					allLists = (this._allLists = new UIInventoryList[]
 					{
 						this.InventoryList,
 						this.ReadyList,
@@ -72,10 +72,9 @@ namespace PhoenixPoint.Common.View.ViewModules
 						this.StorageList,
 						this.SecondaryInventoryList,
 						this.SecondaryReadyList
-					};
-					array2 = (this._allLists = array);
+					});
 				}
-				return array2;
+				return allLists;
 			}
 		}
 
@@ -100,8 +99,8 @@ namespace PhoenixPoint.Common.View.ViewModules
 				{
 					while (enumerator.MoveNext())
 					{
-						UIInventorySlot uiinventorySlot = enumerator.Current;
-						uiinventorySlot.SideButton.SetSideButtonState(false, uiinventorySlot, this, null);
+						UIInventorySlot sideButtonSlot = enumerator.Current;
+						sideButtonSlot.SideButton.SetSideButtonState(false, sideButtonSlot, this, null);
 					}
 					this._sideButtonSlots = null;
 					return;
@@ -110,23 +109,23 @@ namespace PhoenixPoint.Common.View.ViewModules
 			// This path also runs when manufacturableItems is null but no side buttons exist yet.
 			// In that case the buttons are enabled anyway.
 			this._sideButtonSlots = new List<UIInventorySlot>();
-			foreach (UIInventorySlot uiinventorySlot2 in this.ReadyList.Slots)
+			foreach (UIInventorySlot readySlot in this.ReadyList.Slots)
 			{
-				uiinventorySlot2.SideButton.SetSideButtonState(true, uiinventorySlot2, this, this._wallet);
-				this._sideButtonSlots.Add(uiinventorySlot2);
+				readySlot.SideButton.SetSideButtonState(true, readySlot, this, this._wallet);
+				this._sideButtonSlots.Add(readySlot);
 				// The handler is removed before it is added, so calling this method again does not
 				// subscribe the same handler twice to storage changes.
-				this.StorageList.OnSlotItemChanged -= uiinventorySlot2.SideButton.StorageChanged;
-				this.StorageList.OnSlotItemChanged += uiinventorySlot2.SideButton.StorageChanged;
+				this.StorageList.OnSlotItemChanged -= readySlot.SideButton.StorageChanged;
+				this.StorageList.OnSlotItemChanged += readySlot.SideButton.StorageChanged;
 			}
-			foreach (UIInventorySlot uiinventorySlot3 in this.ArmorList.Slots)
+			foreach (UIInventorySlot armorSlot in this.ArmorList.Slots)
 			{
-				if (!(uiinventorySlot3.GetComponent<UIInventoryLink>() == null))
+				if (!(armorSlot.GetComponent<UIInventoryLink>() == null))
 				{
-					uiinventorySlot3.SideButton.SetSideButtonState(true, uiinventorySlot3, this, this._wallet);
-					this._sideButtonSlots.Add(uiinventorySlot3);
-					this.StorageList.OnSlotItemChanged -= uiinventorySlot3.SideButton.StorageChanged;
-					this.StorageList.OnSlotItemChanged += uiinventorySlot3.SideButton.StorageChanged;
+					armorSlot.SideButton.SetSideButtonState(true, armorSlot, this, this._wallet);
+					this._sideButtonSlots.Add(armorSlot);
+					this.StorageList.OnSlotItemChanged -= armorSlot.SideButton.StorageChanged;
+					this.StorageList.OnSlotItemChanged += armorSlot.SideButton.StorageChanged;
 				}
 			}
 		}
@@ -147,12 +146,12 @@ namespace PhoenixPoint.Common.View.ViewModules
 		/// </summary>
 		private void OnDisable()
 		{
-			foreach (UIInventorySlot item in UIInventoryUtils.AllSlots(this.AllLists))
+			foreach (UIInventorySlot slot in UIInventoryUtils.AllSlots(this.AllLists))
 			{
-				item.OnSelectedHandlers.Remove(new UIInventorySlot.SlotEventHandler(this.SlotSelectedHandler));
-				item.OnDoubleclickHandlers.Remove(new UIInventorySlot.SlotEventHandler(this.SlotDoubleclickHandler));
-				item.OnBeginDragHandlers.Remove(new UIInventorySlot.EventDataHandler(this.SlotBeginDragHandler));
-				item.OnEndDragHandlers.Remove(new UIInventorySlot.EventDataHandler(this.SlotEndDragHandler));
+				slot.OnSelectedHandlers.Remove(new UIInventorySlot.SlotEventHandler(this.SlotSelectedHandler));
+				slot.OnDoubleclickHandlers.Remove(new UIInventorySlot.SlotEventHandler(this.SlotDoubleclickHandler));
+				slot.OnBeginDragHandlers.Remove(new UIInventorySlot.EventDataHandler(this.SlotBeginDragHandler));
+				slot.OnEndDragHandlers.Remove(new UIInventorySlot.EventDataHandler(this.SlotEndDragHandler));
 			}
 			if (this.InventoryList != null)
 			{
@@ -232,8 +231,8 @@ namespace PhoenixPoint.Common.View.ViewModules
 			{
 				while (enumerator.MoveNext())
 				{
-					KeyValuePair<ToggleButton, UnityAction> keyValuePair = enumerator.Current;
-					keyValuePair.Key.BaseButton.onClick.RemoveListener(keyValuePair.Value);
+					KeyValuePair<ToggleButton, UnityAction> buttonAction = enumerator.Current;
+					buttonAction.Key.BaseButton.onClick.RemoveListener(buttonAction.Value);
 				}
 			}
 			this._buttonToActionDictionary.Clear();
@@ -249,13 +248,13 @@ namespace PhoenixPoint.Common.View.ViewModules
 			{
 				this._primarySoldierSlider = this.WeightSlider;
 			}
-			foreach (GameObject gameObject in this.ItemsShownWhenCompact)
+			foreach (GameObject compactItem in this.ItemsShownWhenCompact)
 			{
-				gameObject.SetActive(useCompactMode);
+				compactItem.SetActive(useCompactMode);
 			}
-			foreach (GameObject gameObject2 in this.ItemsShownWhenNotCompact)
+			foreach (GameObject nonCompactItem in this.ItemsShownWhenNotCompact)
 			{
-				gameObject2.SetActive(!useCompactMode);
+				nonCompactItem.SetActive(!useCompactMode);
 			}
 			this._primarySoldierSlider.gameObject.SetActive(true);
 		}
@@ -329,20 +328,20 @@ namespace PhoenixPoint.Common.View.ViewModules
 				// Armour is copied into a list and sorted so that body-mounted items come after
 				// the other armour. Items in the same group compare as equal, so List.Sort, which
 				// is unstable, may reorder them among themselves.
-				List<ICommonItem> list = new List<ICommonItem>(armour);
-				list.Sort(delegate(ICommonItem x, ICommonItem y)
+				List<ICommonItem> sortedArmour = new List<ICommonItem>(armour);
+				sortedArmour.Sort(delegate(ICommonItem x, ICommonItem y)
 				{
-					bool flag = this.IsMount(x.ItemDef);
-					bool flag2 = this.IsMount(y.ItemDef);
-					if (flag && flag2)
+					bool xIsMount = this.IsMount(x.ItemDef);
+					bool yIsMount = this.IsMount(y.ItemDef);
+					if (xIsMount && yIsMount)
 					{
 						return 0;
 					}
-					if (!flag && !flag2)
+					if (!xIsMount && !yIsMount)
 					{
 						return 0;
 					}
-					if (flag && !flag2)
+					if (xIsMount && !yIsMount)
 					{
 						return 1;
 					}
@@ -351,7 +350,7 @@ namespace PhoenixPoint.Common.View.ViewModules
 				UIInventoryList armorList2 = this.ArmorList;
 				if (armorList2 != null)
 				{
-					armorList2.Init(list, this._animator);
+					armorList2.Init(sortedArmour, this._animator);
 				}
 			}
 			if (storage != null)
@@ -418,29 +417,29 @@ namespace PhoenixPoint.Common.View.ViewModules
 		public void RefreshProficiencies(GameTagsList actorTags)
 		{
 			this._characterProficiencies = new GameTagsList(actorTags);
-			foreach (UIInventorySlot uiinventorySlot in this.InventoryList.Slots)
+			foreach (UIInventorySlot slot in this.InventoryList.Slots)
 			{
-				uiinventorySlot.RefreshProficiencies(this._characterProficiencies, this.AllClassesTag);
+				slot.RefreshProficiencies(this._characterProficiencies, this.AllClassesTag);
 			}
-			foreach (UIInventorySlot uiinventorySlot2 in this.ReadyList.Slots)
+			foreach (UIInventorySlot slot in this.ReadyList.Slots)
 			{
-				uiinventorySlot2.RefreshProficiencies(this._characterProficiencies, this.AllClassesTag);
+				slot.RefreshProficiencies(this._characterProficiencies, this.AllClassesTag);
 			}
-			foreach (UIInventorySlot uiinventorySlot3 in this.ArmorList.Slots)
+			foreach (UIInventorySlot slot in this.ArmorList.Slots)
 			{
-				uiinventorySlot3.RefreshProficiencies(this._characterProficiencies, this.AllClassesTag);
+				slot.RefreshProficiencies(this._characterProficiencies, this.AllClassesTag);
 			}
-			foreach (UIInventorySlot uiinventorySlot4 in this.SecondaryInventoryList.Slots)
+			foreach (UIInventorySlot slot in this.SecondaryInventoryList.Slots)
 			{
-				uiinventorySlot4.RefreshProficiencies(this._characterProficiencies, this.AllClassesTag);
+				slot.RefreshProficiencies(this._characterProficiencies, this.AllClassesTag);
 			}
-			foreach (UIInventorySlot uiinventorySlot5 in this.SecondaryReadyList.Slots)
+			foreach (UIInventorySlot slot in this.SecondaryReadyList.Slots)
 			{
-				uiinventorySlot5.RefreshProficiencies(this._characterProficiencies, this.AllClassesTag);
+				slot.RefreshProficiencies(this._characterProficiencies, this.AllClassesTag);
 			}
-			foreach (UIInventorySlot uiinventorySlot6 in this.StorageList.Slots)
+			foreach (UIInventorySlot slot in this.StorageList.Slots)
 			{
-				uiinventorySlot6.RefreshProficiencies(this._characterProficiencies, this.AllClassesTag);
+				slot.RefreshProficiencies(this._characterProficiencies, this.AllClassesTag);
 			}
 		}
 
@@ -458,24 +457,24 @@ namespace PhoenixPoint.Common.View.ViewModules
 		/// </summary>
 		private void RefreshWeightSlider(Text weightText, Slider weightSlider, int currentWeight, int maxWeight)
 		{
-			bool flag = currentWeight > maxWeight;
-			float num = (float)currentWeight / (float)maxWeight;
-			if (flag)
+			bool overweight = currentWeight > maxWeight;
+			float fill = (float)currentWeight / maxWeight;
+			if (overweight)
 			{
-				num = 1f;
+				fill = 1f;
 			}
 			if (weightText != null)
 			{
-				UIColorController component = weightText.GetComponent<UIColorController>();
+				UIColorController textColor = weightText.GetComponent<UIColorController>();
 				// The text format is "<label> current/max", for example "Weight 18/25".
 				weightText.text = string.Format("{0} {1}/{2}", this.WeightString.Localize(null), currentWeight, maxWeight);
-				component.SetWarningActive(flag, false);
+				textColor.SetWarningActive(overweight, false);
 			}
 			if (weightSlider != null)
 			{
-				UIColorController component2 = weightSlider.fillRect.GetComponent<UIColorController>();
-				weightSlider.value = num;
-				component2.SetWarningActive(flag, false);
+				UIColorController fillColor = weightSlider.fillRect.GetComponent<UIColorController>();
+				weightSlider.value = fill;
+				fillColor.SetWarningActive(overweight, false);
 			}
 		}
 
@@ -492,10 +491,10 @@ namespace PhoenixPoint.Common.View.ViewModules
 		public void SetStorage(int used, int total)
 		{
 			this.RefreshWeightSlider(this.StorageLimitTextComp, this.StoresWeightSlider, used, total);
-			string text = this.StorageString.Localize(null);
-			text = text.Replace("{used}", used.ToString());
-			text = text.Replace("{total}", total.ToString());
-			this.StorageLimitTextComp.text = text;
+			string storageText = this.StorageString.Localize(null);
+			storageText = storageText.Replace("{used}", used.ToString());
+			storageText = storageText.Replace("{total}", total.ToString());
+			this.StorageLimitTextComp.text = storageText;
 			this.StorageRestriction.SetStorageLimit(total);
 			this.StorageList.InventoryListFilter = this.StorageRestriction;
 		}
@@ -542,8 +541,7 @@ namespace PhoenixPoint.Common.View.ViewModules
 			// state is not active. When every class is already selected, that selection is kept.
 			if (this._filterCharacterSpecializations.Count != this._classFilter.Count && this._selectedCharacter != null)
 			{
-				GameTagsList gameTags = this._selectedCharacter.GameTags;
-				this._classFilter = gameTags.OfType<ClassTagDef>().ToList<ClassTagDef>();
+				this._classFilter = this._selectedCharacter.GameTags.OfType<ClassTagDef>().ToList<ClassTagDef>();
 				this.SetClassFilterButtons();
 				this.DoFilter();
 			}
@@ -563,17 +561,17 @@ namespace PhoenixPoint.Common.View.ViewModules
 		/// </summary>
 		private int GetPrimaryWeight()
 		{
-			int num = this.InventoryList.GetTotalItemWeight();
-			num += this.ReadyList.GetTotalItemWeight();
+			int weight = this.InventoryList.GetTotalItemWeight();
+			weight += this.ReadyList.GetTotalItemWeight();
 			if (this.ArmorList.UnfilteredItems != null)
 			{
-				num += this.ArmorList.GetTotalItemWeight();
+				weight += this.ArmorList.GetTotalItemWeight();
 			}
 			else
 			{
-				num += this._primaryCharacterArmorWeight;
+				weight += this._primaryCharacterArmorWeight;
 			}
-			return num;
+			return weight;
 		}
 
 		private int GetSecondaryWeight()
@@ -671,12 +669,12 @@ namespace PhoenixPoint.Common.View.ViewModules
 
 		public UIInventorySlot FindFirstCompatibleSlotOnSoldier(ItemDef itemDef)
 		{
-			UIInventorySlot uiinventorySlot = this.InventoryList.GetFirstAvailableSlot(itemDef, false);
-			if (uiinventorySlot == null)
+			UIInventorySlot compatibleSlot = this.InventoryList.GetFirstAvailableSlot(itemDef, false);
+			if (compatibleSlot == null)
 			{
-				uiinventorySlot = this.ReadyList.GetFirstAvailableSlot(itemDef, false);
+				compatibleSlot = this.ReadyList.GetFirstAvailableSlot(itemDef, false);
 			}
-			return uiinventorySlot;
+			return compatibleSlot;
 		}
 
 		/// <summary>
@@ -730,13 +728,13 @@ namespace PhoenixPoint.Common.View.ViewModules
 
 		private void TryMoveItem(UIInventorySlot source, UIInventorySlot destinationSlot)
 		{
-			bool flag = false;
+			bool swapped = false;
 			if (source != null && destinationSlot != null)
 			{
 				// this.SelectedSlot is used here, not source. The two are the same when this is
 				// called from a slot click.
-				flag = this.AttemptSlotSwap(this.SelectedSlot, destinationSlot);
-				if (!flag)
+				swapped = this.AttemptSlotSwap(this.SelectedSlot, destinationSlot);
+				if (!swapped)
 				{
 					source.UpdateItem();
 				}
@@ -747,7 +745,7 @@ namespace PhoenixPoint.Common.View.ViewModules
 				// an item and is enabled.
 				this.SelectedSlot = ((destinationSlot == null || destinationSlot.Disabled || destinationSlot.Empty) ? null : destinationSlot);
 			}
-			if (flag)
+			if (swapped)
 			{
 				this.SelectedSlot = null;
 				Action onItemsSwapped = this.OnItemsSwapped;
@@ -794,30 +792,30 @@ namespace PhoenixPoint.Common.View.ViewModules
 		/// </summary>
 		private bool AttemptSlotSwap(UIInventorySlot sourceSlot, UIInventorySlot destinationSlot)
 		{
-			UIInventoryList parentList = sourceSlot.ParentList;
-			UIInventoryList parentList2 = destinationSlot.ParentList;
-			ICommonItem commonItem = sourceSlot.Item;
+			UIInventoryList sourceList = sourceSlot.ParentList;
+			UIInventoryList destinationList = destinationSlot.ParentList;
+			ICommonItem movedItem = sourceSlot.Item;
 			// A non-stacking list gets a new single-unit item of the same def rather than the
 			// stack, so CanAddItem judges the one unit that will actually be placed.
-			if (!parentList2.AllowStacking && !commonItem.CommonItemData.IsSingle())
+			if (!destinationList.AllowStacking && !movedItem.CommonItemData.IsSingle())
 			{
-				commonItem = new GeoItem(commonItem.ItemDef, 1, -1, null);
+				movedItem = new GeoItem(movedItem.ItemDef, 1, -1, null);
 			}
-			if (!parentList2.CanAddItem(commonItem, destinationSlot))
+			if (!destinationList.CanAddItem(movedItem, destinationSlot))
 			{
 				this.DeselectSlot();
 				return false;
 			}
-			ICommonItem commonItem2 = destinationSlot.Item;
+			ICommonItem displacedItem = destinationSlot.Item;
 			// When a stacking list already holds the same def, the source merges into that stack,
 			// so nothing has to come back to the source slot.
-			if (commonItem2 != null && parentList2.AllowStacking && commonItem2.ItemDef == commonItem.ItemDef)
+			if (displacedItem != null && destinationList.AllowStacking && displacedItem.ItemDef == movedItem.ItemDef)
 			{
-				commonItem2 = null;
+				displacedItem = null;
 			}
-			else if (commonItem2 != null && !parentList2.AllowStacking && commonItem2.ItemDef == commonItem.ItemDef)
+			else if (displacedItem != null && !destinationList.AllowStacking && displacedItem.ItemDef == movedItem.ItemDef)
 			{
-				UIInventorySlot firstAvailableSlot = parentList2.GetFirstAvailableSlot(commonItem2, false);
+				UIInventorySlot firstAvailableSlot = destinationList.GetFirstAvailableSlot(displacedItem, false);
 				if (firstAvailableSlot != null)
 				{
 					if (destinationSlot == firstAvailableSlot || !firstAvailableSlot.Empty)
@@ -826,52 +824,52 @@ namespace PhoenixPoint.Common.View.ViewModules
 						return false;
 					}
 					destinationSlot = firstAvailableSlot;
-					commonItem2 = null;
+					displacedItem = null;
 				}
 			}
 			// The displaced item coming back to a non-stacking source list is also cut down to one
 			// unit before the source list checks whether it fits.
-			if (commonItem2 != null && !parentList.AllowStacking && !commonItem2.CommonItemData.IsSingle())
+			if (displacedItem != null && !sourceList.AllowStacking && !displacedItem.CommonItemData.IsSingle())
 			{
-				commonItem2 = commonItem2.GetSingleItem();
+				displacedItem = displacedItem.GetSingleItem();
 			}
 			// Both CanAddItem checks run before any RemoveItem call, so a refused swap leaves both
 			// lists unchanged.
-			if (commonItem2 != null && !parentList.CanAddItem(commonItem2, sourceSlot))
+			if (displacedItem != null && !sourceList.CanAddItem(displacedItem, sourceSlot))
 			{
 				this.DeselectSlot();
 				return false;
 			}
-			parentList.RemoveItem(commonItem, sourceSlot);
-			if (commonItem2 != null)
+			sourceList.RemoveItem(movedItem, sourceSlot);
+			if (displacedItem != null)
 			{
-				parentList2.RemoveItem(commonItem2, destinationSlot);
+				destinationList.RemoveItem(displacedItem, destinationSlot);
 				// RemoveItem may leave another item in a slot. A null slot is passed to AddItem so
 				// that the list chooses where the item goes rather than writing over an item of a
 				// different def.
-				if (destinationSlot.Item != null && destinationSlot.Item.ItemDef != commonItem.ItemDef)
+				if (destinationSlot.Item != null && destinationSlot.Item.ItemDef != movedItem.ItemDef)
 				{
 					destinationSlot = null;
 				}
-				if (sourceSlot.Item != null && sourceSlot.Item.ItemDef != commonItem2.ItemDef)
+				if (sourceSlot.Item != null && sourceSlot.Item.ItemDef != displacedItem.ItemDef)
 				{
 					sourceSlot = null;
 				}
 				// A stacking source list prefers a slot that can take the returned item, which
 				// lets it join an existing stack of the same def.
-				if (parentList.AllowStacking)
+				if (sourceList.AllowStacking)
 				{
-					UIInventorySlot firstAvailableSlot2 = parentList.GetFirstAvailableSlot(commonItem2, true);
-					if (firstAvailableSlot2 != null)
+					UIInventorySlot stackSlot = sourceList.GetFirstAvailableSlot(displacedItem, true);
+					if (stackSlot != null)
 					{
-						sourceSlot = firstAvailableSlot2;
+						sourceSlot = stackSlot;
 					}
 				}
-				parentList.AddItem(commonItem2, sourceSlot, parentList2);
+				sourceList.AddItem(displacedItem, sourceSlot, destinationList);
 			}
 			// The source item is always added last, after the displaced item has been settled back
 			// into the source list.
-			parentList2.AddItem(commonItem, destinationSlot, parentList);
+			destinationList.AddItem(movedItem, destinationSlot, sourceList);
 			return true;
 		}
 
@@ -893,34 +891,34 @@ namespace PhoenixPoint.Common.View.ViewModules
 			// ready, armour if shown, inventory, and last the second soldier.
 			if (parentList == this.ReadyList || parentList == this.ArmorList || parentList == this.InventoryList)
 			{
-				UIInventorySlot uiinventorySlot = this.FindSecondActorAvailableSlot(clickedSlot);
-				if (uiinventorySlot == null)
+				UIInventorySlot targetSlot = this.FindSecondActorAvailableSlot(clickedSlot);
+				if (targetSlot == null)
 				{
-					uiinventorySlot = this.StorageList.GetFirstAvailableSlot(clickedSlot.Item, false);
+					targetSlot = this.StorageList.GetFirstAvailableSlot(clickedSlot.Item, false);
 				}
-				if (uiinventorySlot != null)
+				if (targetSlot != null)
 				{
-					this.AttemptSlotSwap(clickedSlot, uiinventorySlot);
+					this.AttemptSlotSwap(clickedSlot, targetSlot);
 				}
 			}
 			else
 			{
-				UIInventorySlot uiinventorySlot2 = this.ReadyList.GetFirstAvailableSlot(clickedSlot.Item, false);
-				if (uiinventorySlot2 == null && this.ArmorList.isActiveAndEnabled)
+				UIInventorySlot targetSlot = this.ReadyList.GetFirstAvailableSlot(clickedSlot.Item, false);
+				if (targetSlot == null && this.ArmorList.isActiveAndEnabled)
 				{
-					uiinventorySlot2 = this.ArmorList.GetFirstAvailableSlot(clickedSlot.Item, false);
+					targetSlot = this.ArmorList.GetFirstAvailableSlot(clickedSlot.Item, false);
 				}
-				if (uiinventorySlot2 == null)
+				if (targetSlot == null)
 				{
-					uiinventorySlot2 = this.InventoryList.GetFirstAvailableSlot(clickedSlot.Item, false);
+					targetSlot = this.InventoryList.GetFirstAvailableSlot(clickedSlot.Item, false);
 				}
-				if (uiinventorySlot2 == null)
+				if (targetSlot == null)
 				{
-					uiinventorySlot2 = this.FindSecondActorAvailableSlot(clickedSlot);
+					targetSlot = this.FindSecondActorAvailableSlot(clickedSlot);
 				}
-				if (uiinventorySlot2 != null)
+				if (targetSlot != null)
 				{
-					this.AttemptSlotSwap(clickedSlot, uiinventorySlot2);
+					this.AttemptSlotSwap(clickedSlot, targetSlot);
 				}
 			}
 			return true;
@@ -933,12 +931,12 @@ namespace PhoenixPoint.Common.View.ViewModules
 			{
 				return null;
 			}
-			UIInventorySlot uiinventorySlot = this.SecondaryInventoryList.GetFirstAvailableSlot(clickedSlot.Item, false);
-			if (uiinventorySlot == null)
+			UIInventorySlot availableSlot = this.SecondaryInventoryList.GetFirstAvailableSlot(clickedSlot.Item, false);
+			if (availableSlot == null)
 			{
-				uiinventorySlot = this.SecondaryReadyList.GetFirstAvailableSlot(clickedSlot.Item, false);
+				availableSlot = this.SecondaryReadyList.GetFirstAvailableSlot(clickedSlot.Item, false);
 			}
-			return uiinventorySlot;
+			return availableSlot;
 		}
 
 		private void SlotBeginDragHandler(UIInventorySlot slot, PointerEventData eventData)
@@ -1001,14 +999,13 @@ namespace PhoenixPoint.Common.View.ViewModules
 			}
 			// Drop areas are checked before slots, so a drop on the scrap or manufacture area
 			// never counts as a slot move.
-			UIInventoryDropArea componentUnderCursor = UIUtil.GetComponentUnderCursor<UIInventoryDropArea>(eventData);
-			if (componentUnderCursor != null)
+			UIInventoryDropArea dropArea = UIUtil.GetComponentUnderCursor<UIInventoryDropArea>(eventData);
+			if (dropArea != null)
 			{
-				this.AreaEndDragHandler(slot, componentUnderCursor);
+				this.AreaEndDragHandler(slot, dropArea);
 				return;
 			}
-			UIInventorySlot componentUnderCursor2 = UIUtil.GetComponentUnderCursor<UIInventorySlot>(eventData);
-			this.SlotEndDragHandler(slot, componentUnderCursor2);
+			this.SlotEndDragHandler(slot, UIUtil.GetComponentUnderCursor<UIInventorySlot>(eventData));
 		}
 
 		private void SlotEndDragHandler(UIInventorySlot sourceSlot, UIInventorySlot destinationSlot)
@@ -1082,22 +1079,22 @@ namespace PhoenixPoint.Common.View.ViewModules
 				{
 					while (enumerator.MoveNext())
 					{
-						UIInventorySlot uiinventorySlot = enumerator.Current;
-						uiinventorySlot.OnSelectedHandlers.AddUnique(new UIInventorySlot.SlotEventHandler(this.SlotSelectedHandler), 0);
-						uiinventorySlot.OnDoubleclickHandlers.AddUnique(new UIInventorySlot.SlotEventHandler(this.SlotDoubleclickHandler), 0);
-						uiinventorySlot.OnBeginDragHandlers.AddUnique(new UIInventorySlot.EventDataHandler(this.SlotBeginDragHandler), 0);
-						uiinventorySlot.OnEndDragHandlers.AddUnique(new UIInventorySlot.EventDataHandler(this.SlotEndDragHandler), 0);
-						uiinventorySlot.RefreshProficiencies(this._characterProficiencies, this.AllClassesTag);
+						UIInventorySlot addedSlot = enumerator.Current;
+						addedSlot.OnSelectedHandlers.AddUnique(new UIInventorySlot.SlotEventHandler(this.SlotSelectedHandler), 0);
+						addedSlot.OnDoubleclickHandlers.AddUnique(new UIInventorySlot.SlotEventHandler(this.SlotDoubleclickHandler), 0);
+						addedSlot.OnBeginDragHandlers.AddUnique(new UIInventorySlot.EventDataHandler(this.SlotBeginDragHandler), 0);
+						addedSlot.OnEndDragHandlers.AddUnique(new UIInventorySlot.EventDataHandler(this.SlotEndDragHandler), 0);
+						addedSlot.RefreshProficiencies(this._characterProficiencies, this.AllClassesTag);
 					}
 					return;
 				}
 			}
-			foreach (UIInventorySlot uiinventorySlot2 in delta)
+			foreach (UIInventorySlot removedSlot in delta)
 			{
-				uiinventorySlot2.OnSelectedHandlers.Remove(new UIInventorySlot.SlotEventHandler(this.SlotSelectedHandler));
-				uiinventorySlot2.OnDoubleclickHandlers.Remove(new UIInventorySlot.SlotEventHandler(this.SlotDoubleclickHandler));
-				uiinventorySlot2.OnBeginDragHandlers.Remove(new UIInventorySlot.EventDataHandler(this.SlotBeginDragHandler));
-				uiinventorySlot2.OnEndDragHandlers.Remove(new UIInventorySlot.EventDataHandler(this.SlotEndDragHandler));
+				removedSlot.OnSelectedHandlers.Remove(new UIInventorySlot.SlotEventHandler(this.SlotSelectedHandler));
+				removedSlot.OnDoubleclickHandlers.Remove(new UIInventorySlot.SlotEventHandler(this.SlotDoubleclickHandler));
+				removedSlot.OnBeginDragHandlers.Remove(new UIInventorySlot.EventDataHandler(this.SlotBeginDragHandler));
+				removedSlot.OnEndDragHandlers.Remove(new UIInventorySlot.EventDataHandler(this.SlotEndDragHandler));
 			}
 		}
 
@@ -1165,38 +1162,37 @@ namespace PhoenixPoint.Common.View.ViewModules
 			this._squadCharacterSpecializations = new List<SpecializationDef>(squadCharacterSpecializations);
 			this._filterCharacterSpecializations = new List<SpecializationDef>();
 			this._filterCharacterSpecializations.AddRange(this._availableCharacterSpecializations);
-			foreach (SpecializationDef specializationDef in this._squadCharacterSpecializations)
+			foreach (SpecializationDef squadSpecialization in this._squadCharacterSpecializations)
 			{
-				if (!this._filterCharacterSpecializations.Contains(specializationDef))
+				if (!this._filterCharacterSpecializations.Contains(squadSpecialization))
 				{
-					this._filterCharacterSpecializations.Add(specializationDef);
+					this._filterCharacterSpecializations.Add(squadSpecialization);
 				}
 			}
 			// _inventoryCharacterSpecializations was just replaced with an empty list, so this
 			// loop adds nothing.
-			foreach (SpecializationDef specializationDef2 in this._inventoryCharacterSpecializations)
+			foreach (SpecializationDef inventorySpecialization in this._inventoryCharacterSpecializations)
 			{
-				if (!this._filterCharacterSpecializations.Contains(specializationDef2))
+				if (!this._filterCharacterSpecializations.Contains(inventorySpecialization))
 				{
-					this._filterCharacterSpecializations.Add(specializationDef2);
+					this._filterCharacterSpecializations.Add(inventorySpecialization);
 				}
 			}
-			GameTagsList gameTags = firstCharacter.GameTags;
-			this._classFilter = gameTags.OfType<ClassTagDef>().ToList<ClassTagDef>();
+			this._classFilter = firstCharacter.GameTags.OfType<ClassTagDef>().ToList<ClassTagDef>();
 			this.SetClassFilterButtons();
 			this.DoFilter();
 		}
 
 		private void SetClassFilterButtons()
 		{
-			List<ClassTagDef> list = this._filterCharacterSpecializations.Select((SpecializationDef s) => s.ClassTag).ToList<ClassTagDef>();
+			List<ClassTagDef> classTags = this._filterCharacterSpecializations.Select((SpecializationDef s) => s.ClassTag).ToList<ClassTagDef>();
 			// One more button than there are specializations is requested, to allow for the "all
 			// classes" button.
-			this._classFilterButtons = this.ClassFilterContainer.EnsureActiveComponentsInContainer(this.ClassFilterPrefab, list.Count + 1).ToList<ToggleButton>();
+			this._classFilterButtons = this.ClassFilterContainer.EnsureActiveComponentsInContainer(this.ClassFilterPrefab, classTags.Count + 1).ToList<ToggleButton>();
 			// When every specialization is selected, the "all classes" state is on: all buttons
 			// are shown as on, and ClassFilter lets every item through.
-			bool flag = this._filterCharacterSpecializations.Count == this._classFilter.Count;
-			int num = 0;
+			bool allClassesOn = this._filterCharacterSpecializations.Count == this._classFilter.Count;
+			int classButtonIndex = 0;
 			for (int i = 0; i < this._classFilterButtons.Count; i++)
 			{
 				ToggleButton button = this._classFilterButtons[i];
@@ -1212,16 +1208,16 @@ namespace PhoenixPoint.Common.View.ViewModules
 						};
 						button.BaseButton.onClick.AddListener(this._buttonToActionDictionary[button]);
 					}
-					if (button.IsOn != flag)
+					if (button.IsOn != allClassesOn)
 					{
 						button.Toggle();
 					}
 				}
 				else
 				{
-					// num counts only the class buttons, so it stays aligned with the
+					// classButtonIndex counts only the class buttons, so it stays aligned with the
 					// specialization list even though the "all classes" button is skipped.
-					SpecializationDef specializationDef = this._filterCharacterSpecializations.ElementAt(num);
+					SpecializationDef specializationDef = this._filterCharacterSpecializations.ElementAt(classButtonIndex);
 					button.ButtonSprite.sprite = specializationDef.ViewElementDef.SmallIcon;
 					ClassTagDef classTagDef = specializationDef.ClassTag;
 					this._buttonToClassDictionary[button] = classTagDef;
@@ -1234,19 +1230,19 @@ namespace PhoenixPoint.Common.View.ViewModules
 						};
 						button.BaseButton.onClick.AddListener(this._buttonToActionDictionary[button]);
 					}
-					bool flag2 = this._classFilter.Contains(classTagDef);
-					if (flag)
+					bool classSelected = this._classFilter.Contains(classTagDef);
+					if (allClassesOn)
 					{
 						if (!button.IsOn)
 						{
 							button.Toggle();
 						}
 					}
-					else if ((button.IsOn && !flag2) || (!button.IsOn && flag2))
+					else if ((button.IsOn && !classSelected) || (!button.IsOn && classSelected))
 					{
 						button.Toggle();
 					}
-					num++;
+					classButtonIndex++;
 				}
 			}
 		}
@@ -1322,8 +1318,7 @@ namespace PhoenixPoint.Common.View.ViewModules
 			{
 				if (this._filterCharacterSpecializations.Count == this._classFilter.Count)
 				{
-					GameTagsList gameTags = this._selectedCharacter.GameTags;
-					this._classFilter = gameTags.OfType<ClassTagDef>().ToList<ClassTagDef>();
+					this._classFilter = this._selectedCharacter.GameTags.OfType<ClassTagDef>().ToList<ClassTagDef>();
 				}
 				else
 				{
@@ -1350,9 +1345,9 @@ namespace PhoenixPoint.Common.View.ViewModules
 		{
 			// An item passes when it has one of the selected class tags or the all-classes tag, or
 			// when every class is selected.
-			bool flag = def.Tags.Intersect(this._classFilter).Any<GameTagDef>() || def.Tags.Contains(this.AllClassesTag);
-			bool flag2 = this._filterCharacterSpecializations.Count == this._classFilter.Count;
-			return flag || flag2;
+			bool hasSelectedClass = def.Tags.Intersect(this._classFilter).Any<GameTagDef>() || def.Tags.Contains(this.AllClassesTag);
+			bool allClassesSelected = this._filterCharacterSpecializations.Count == this._classFilter.Count;
+			return hasSelectedClass || allClassesSelected;
 		}
 
 		private bool TypeFilter(TacticalItemDef def)
