@@ -103,34 +103,34 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 
 		public void UpdateCompatibility(UIInventorySlot slot, bool showAllSlots)
 		{
-			foreach (UIInventorySlot uiinventorySlot in this.Slots)
+			foreach (UIInventorySlot listSlot in this.Slots)
 			{
 				if (!(slot == null))
 				{
-					if (uiinventorySlot.EventHandlersEnabled)
+					if (listSlot.EventHandlersEnabled)
 					{
 						bool incompatible;
 						// A target is marked incompatible when a swap with a filled slot is not
 						// allowed, or when an empty slot cannot take the dragged item. A null slot
 						// clears every mark.
-						if (!slot.Empty && !uiinventorySlot.Empty && !UIInventoryUtils.CanSwap(uiinventorySlot, slot))
+						if (!slot.Empty && !listSlot.Empty && !UIInventoryUtils.CanSwap(listSlot, slot))
 						{
 							incompatible = true;
 						}
-						else if (!slot.Empty && !uiinventorySlot.Empty && !this.CanSwapItems(slot.Item, uiinventorySlot.Item))
+						else if (!slot.Empty && !listSlot.Empty && !this.CanSwapItems(slot.Item, listSlot.Item))
 						{
 							incompatible = true;
 						}
 						else
 						{
-							incompatible = (!slot.Empty && uiinventorySlot.Empty && !this.CanAddItem(slot.Item, null));
+							incompatible = (!slot.Empty && listSlot.Empty && !this.CanAddItem(slot.Item, null));
 						}
-						uiinventorySlot.Incompatible = incompatible;
+						listSlot.Incompatible = incompatible;
 					}
 				}
-				else if (uiinventorySlot.EventHandlersEnabled)
+				else if (listSlot.EventHandlersEnabled)
 				{
-					uiinventorySlot.Incompatible = false;
+					listSlot.Incompatible = false;
 				}
 			}
 			this.ShowCompatibilityIndicator(slot, showAllSlots);
@@ -138,9 +138,9 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 
 		public void DisableCompatibilityIndicators()
 		{
-			foreach (UIInventorySlot uiinventorySlot in this.Slots)
+			foreach (UIInventorySlot slot in this.Slots)
 			{
-				uiinventorySlot.ShowCompatibilityIndicator(false);
+				slot.ShowCompatibilityIndicator(false);
 			}
 		}
 
@@ -201,10 +201,10 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 				{
 					while (enumerator.MoveNext())
 					{
-						UIInventorySlot uiinventorySlot = enumerator.Current;
-						if (!uiinventorySlot.Incompatible)
+						UIInventorySlot listSlot = enumerator.Current;
+						if (!listSlot.Incompatible)
 						{
-							uiinventorySlot.ShowCompatibilityIndicator(true);
+							listSlot.ShowCompatibilityIndicator(true);
 						}
 					}
 					return;
@@ -236,12 +236,12 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 			{
 				return;
 			}
-			List<ICommonItem> list = item.CommonItemData.Ammo.UnloadMagazines();
-			foreach (ICommonItem item2 in list)
+			List<ICommonItem> magazines = item.CommonItemData.Ammo.UnloadMagazines();
+			foreach (ICommonItem magazine in magazines)
 			{
-				this.AddItem(item2, null, null);
+				this.AddItem(magazine, null, null);
 			}
-			if (list.Any<ICommonItem>())
+			if (magazines.Any<ICommonItem>())
 			{
 				Action onItemUnloaded = this.OnItemUnloaded;
 				if (onItemUnloaded != null)
@@ -322,9 +322,9 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 		/// </summary>
 		private bool TryLoadItemWithItem(ICommonItem item, ICommonItem ammoItem, UIInventorySlot ammoSlot)
 		{
-			foreach (ICommonItem item2 in item.CommonItemData.Ammo.UnloadMagazines())
+			foreach (ICommonItem magazine in item.CommonItemData.Ammo.UnloadMagazines())
 			{
-				ammoItem.CommonItemData.AddItem(item2);
+				ammoItem.CommonItemData.AddItem(magazine);
 			}
 			// Each pass moves a clone of one unit from the stack and raises OnItemLoaded once per
 			// unit.
@@ -378,29 +378,29 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 
 		public int GetTotalItemWeight()
 		{
-			int num = 0;
+			int totalWeight = 0;
 			using (List<ICommonItem>.Enumerator enumerator = this.UnfilteredItems.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					ICommonItem commonItem = enumerator.Current;
-					num += commonItem.CommonItemData.Weight;
+					totalWeight += commonItem.CommonItemData.Weight;
 				}
-				return num;
+				return totalWeight;
 			}
 		}
 
 		public int GetTotalItemStorage()
 		{
-			int num = 0;
+			int totalStorage = 0;
 			using (List<ICommonItem>.Enumerator enumerator = this.UnfilteredItems.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					ICommonItem commonItem = enumerator.Current;
-					num += commonItem.CommonItemData.StorageUsed;
+					totalStorage += commonItem.CommonItemData.StorageUsed;
 				}
-				return num;
+				return totalStorage;
 			}
 		}
 
@@ -448,8 +448,7 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 		public void EnsureSize()
 		{
 			int count = this.Slots.Count;
-			UIInventoryList.GeoListType listType = this.ListType;
-			switch (listType)
+			switch (this.ListType)
 			{
 			case UIInventoryList.GeoListType.Fixed:
 			{
@@ -460,9 +459,9 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 				if (this.UnfilteredItems.Count < this.FilteredItems.Count)
 				{
 					Debug.LogError(string.Format("There are only {0} unfiltered items and  {1} filtered!", this.UnfilteredItems.Count, this.FilteredItems.Count));
-					foreach (ICommonItem arg in this.FilteredItems.Except(this.UnfilteredItems).ToList<ICommonItem>())
+					foreach (ICommonItem strayItem in this.FilteredItems.Except(this.UnfilteredItems).ToList<ICommonItem>())
 					{
-						Debug.LogError(string.Format("Filtered contains: {0} that is not in unfiltered!", arg));
+						Debug.LogError(string.Format("Filtered contains: {0} that is not in unfiltered!", strayItem));
 					}
 				}
 				this.UpdateSlotCount(this.FixedCount);
@@ -476,13 +475,13 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 				// Rows are rounded up, then one more row is added when the count divides evenly,
 				// so a full last row always has an empty row after it. With LineCount 4: 8 items
 				// give 2+1=3 rows (12 slots), 9 items give 3 rows (12 slots), 0 items give 1 row.
-				int num = Mathf.CeilToInt((float)this.FilteredItems.Count / (float)this.LineCount);
+				int rowCount = Mathf.CeilToInt((float)this.FilteredItems.Count / this.LineCount);
 				if (this.FilteredItems.Count % this.LineCount == 0)
 				{
-					num++;
+					rowCount++;
 				}
-				this.SetupScrollElement(num);
-				this.UpdateSlotCount(Mathf.Max(num * this.LineCount, this.MinCount));
+				this.SetupScrollElement(rowCount);
+				this.UpdateSlotCount(Mathf.Max(rowCount * this.LineCount, this.MinCount));
 				break;
 			}
 			}
@@ -491,17 +490,17 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 				// The slots that were added or removed sit at indexes between the old and new
 				// count among all child slots, inactive ones included. Going from 4 to 6 slots
 				// passes the range starting at 4 with length 2, and added is true.
-				int num2 = Mathf.Min(count, this.Slots.Count);
-				int count2 = Mathf.Abs(this.Slots.Count - count);
+				int firstChangedIndex = Mathf.Min(count, this.Slots.Count);
+				int changedCount = Mathf.Abs(this.Slots.Count - count);
 				// Uses every child slot rather than Slots, because slots that were just removed
 				// are inactive and no longer in Slots.
-				List<UIInventorySlot> list = base.GetComponentsInChildren<UIInventorySlot>(true).ToList<UIInventorySlot>();
+				List<UIInventorySlot> allSlots = base.GetComponentsInChildren<UIInventorySlot>(true).ToList<UIInventorySlot>();
 				UIInventoryList.SlotCountChangedHandler onSlotCountChanged = this.OnSlotCountChanged;
 				if (onSlotCountChanged == null)
 				{
 					return;
 				}
-				onSlotCountChanged(list.GetRange(num2, count2), this.Slots.Count > count);
+				onSlotCountChanged(allSlots.GetRange(firstChangedIndex, changedCount), this.Slots.Count > count);
 			}
 		}
 
@@ -512,9 +511,9 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 				return;
 			}
 			this.ScrollController.VerticalElements = rows;
-			float height = (this.ScrollController.transform as RectTransform).rect.height;
-			float height2 = (this.ItemSlotPrefab.transform as RectTransform).rect.height;
-			this.ScrollController.VisibleElements = Mathf.RoundToInt(height / height2);
+			float viewportHeight = (this.ScrollController.transform as RectTransform).rect.height;
+			float slotHeight = (this.ItemSlotPrefab.transform as RectTransform).rect.height;
+			this.ScrollController.VisibleElements = Mathf.RoundToInt(viewportHeight / slotHeight);
 		}
 
 		/// <summary>
@@ -527,28 +526,28 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 			{
 				return;
 			}
-			List<ICommonItem> list = new List<ICommonItem>();
-			Dictionary<ItemDef, ICommonItem> dictionary = new Dictionary<ItemDef, ICommonItem>();
+			List<ICommonItem> mergedItems = new List<ICommonItem>();
+			Dictionary<ItemDef, ICommonItem> firstOfDef = new Dictionary<ItemDef, ICommonItem>();
 			foreach (ICommonItem commonItem in this.UnfilteredItems)
 			{
-				if (!dictionary.ContainsKey(commonItem.ItemDef))
+				if (!firstOfDef.ContainsKey(commonItem.ItemDef))
 				{
-					dictionary[commonItem.ItemDef] = commonItem;
+					firstOfDef[commonItem.ItemDef] = commonItem;
 				}
 				else
 				{
-					dictionary[commonItem.ItemDef].CommonItemData.AddItem(commonItem);
-					list.Add(commonItem);
+					firstOfDef[commonItem.ItemDef].CommonItemData.AddItem(commonItem);
+					mergedItems.Add(commonItem);
 				}
 			}
-			this.UnfilteredItems = this.UnfilteredItems.Except(list).ToList<ICommonItem>();
+			this.UnfilteredItems = this.UnfilteredItems.Except(mergedItems).ToList<ICommonItem>();
 		}
 
 		private void UpdateList()
 		{
 			this.EnsureSize();
 			List<ICommonItem> filteredItems = this.FilteredItems;
-			List<ICommonItem> list = new List<ICommonItem>();
+			List<ICommonItem> mergedItems = new List<ICommonItem>();
 			foreach (ICommonItem commonItem in filteredItems)
 			{
 				UIInventorySlot firstAvailableSlot = this.GetFirstAvailableSlot(commonItem, true);
@@ -558,7 +557,7 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 					{
 						Debug.LogError("Inventory list trying to stack filtered items, call StackItems instead!");
 						firstAvailableSlot.Item.CommonItemData.AddItem(commonItem);
-						list.Add(commonItem);
+						mergedItems.Add(commonItem);
 					}
 					else
 					{
@@ -566,7 +565,7 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 					}
 				}
 			}
-			this.FilteredItems = this.FilteredItems.Except(list).ToList<ICommonItem>();
+			this.FilteredItems = this.FilteredItems.Except(mergedItems).ToList<ICommonItem>();
 			this.NavigationElementsHolder.RefreshInteractableList();
 		}
 
@@ -636,28 +635,28 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 			// Slots beyond the count are deactivated and emptied rather than destroyed, then
 			// reused later. New ones are named after the number of children at the time they are
 			// made.
-			List<UIInventorySlot> list = base.GetComponentsInChildren<UIInventorySlot>(true).ToList<UIInventorySlot>();
-			int num = count - list.Count;
-			for (int i = 0; i < num; i++)
+			List<UIInventorySlot> allSlots = base.GetComponentsInChildren<UIInventorySlot>(true).ToList<UIInventorySlot>();
+			int missingCount = count - allSlots.Count;
+			for (int i = 0; i < missingCount; i++)
 			{
-				UIInventorySlot uiinventorySlot = UnityEngine.Object.Instantiate<UIInventorySlot>(this.ItemSlotPrefab);
-				uiinventorySlot.name = this.ItemSlotPrefab.name + " " + base.transform.childCount;
-				uiinventorySlot.transform.SetParent(base.transform, false);
-				list.Add(uiinventorySlot);
+				UIInventorySlot newSlot = UnityEngine.Object.Instantiate<UIInventorySlot>(this.ItemSlotPrefab);
+				newSlot.name = this.ItemSlotPrefab.name + " " + base.transform.childCount;
+				newSlot.transform.SetParent(base.transform, false);
+				allSlots.Add(newSlot);
 			}
 			this.Slots.Clear();
-			for (int j = 0; j < list.Count; j++)
+			for (int j = 0; j < allSlots.Count; j++)
 			{
-				UIInventorySlot uiinventorySlot2 = list[j];
+				UIInventorySlot childSlot = allSlots[j];
 				// Slots holds only the active first count slots, in child order.
-				uiinventorySlot2.gameObject.SetActive(j < count);
+				childSlot.gameObject.SetActive(j < count);
 				if (j < count)
 				{
-					this.Slots.Add(uiinventorySlot2);
+					this.Slots.Add(childSlot);
 				}
 				else
 				{
-					uiinventorySlot2.Item = null;
+					childSlot.Item = null;
 				}
 			}
 		}
@@ -677,22 +676,22 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 				}
 				return null;
 			}
-			UIInventorySlot uiinventorySlot = null;
+			UIInventorySlot availableSlot = null;
 			if (this.AllowStacking)
 			{
-				uiinventorySlot = this.GetSlotWithStackOfItems(item, logErrorOnIncompatible);
+				availableSlot = this.GetSlotWithStackOfItems(item, logErrorOnIncompatible);
 			}
-			if (uiinventorySlot == null)
+			if (availableSlot == null)
 			{
 				// With ReplaceByDefault set, the first compatible slot is returned even when it is
 				// filled.
-				uiinventorySlot = this.Slots.FirstOrDefault((UIInventorySlot s) => (this.ReplaceByDefault || s.Empty) && s.CanAcceptItem(item));
+				availableSlot = this.Slots.FirstOrDefault((UIInventorySlot s) => (this.ReplaceByDefault || s.Empty) && s.CanAcceptItem(item));
 			}
-			if (uiinventorySlot == null && logErrorOnIncompatible)
+			if (availableSlot == null && logErrorOnIncompatible)
 			{
 				Debug.LogError(string.Format("GetFirstAvailableSlot:There is no compatible slot for item {0} in list {1}!", item, this));
 			}
-			return uiinventorySlot;
+			return availableSlot;
 		}
 
 		public bool CanAddItem(ICommonItem item, UIInventorySlot slot = null)
@@ -707,11 +706,11 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 
 		private FilterData CreateFilterData(ItemDef addedItem, ICommonItem removedItem = null)
 		{
-			int num = 0;
+			int lostHands = 0;
 			// A lost hand is passed to the filter as a count of 1.
 			if (this.ActorHasLostHand)
 			{
-				num = 1;
+				lostHands = 1;
 			}
 			int totalItemStorage = this.GetTotalItemStorage();
 			FilterData filterData = new FilterData
@@ -719,7 +718,7 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 				AddedItem = addedItem,
 				CurrentItems = (from s in this.UnfilteredItems
 				select s.ItemDef).ToList<ItemDef>(),
-				LostHands = num,
+				LostHands = lostHands,
 				CurrentStorageUsed = totalItemStorage
 			};
 			if (removedItem != null)
@@ -822,22 +821,22 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 			}
 			if (newItem != null)
 			{
-				int num = this.Slots.IndexOf(slot);
-				if (num != -1)
+				int slotIndex = this.Slots.IndexOf(slot);
+				if (slotIndex != -1)
 				{
-					num = Math.Min(num, this.UnfilteredItems.Count);
-					this.UnfilteredItems.Insert(num, newItem);
+					slotIndex = Math.Min(slotIndex, this.UnfilteredItems.Count);
+					this.UnfilteredItems.Insert(slotIndex, newItem);
 				}
 				else
 				{
 					this.UnfilteredItems.Add(newItem);
 				}
-				bool flag = true;
+				bool passesFilter = true;
 				if (this._filter != null)
 				{
-					flag = this._filter(newItem.ItemDef as TacticalItemDef);
+					passesFilter = this._filter(newItem.ItemDef as TacticalItemDef);
 				}
-				if (flag)
+				if (passesFilter)
 				{
 					this.FilteredItems.Add(newItem);
 					return;
@@ -854,17 +853,17 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 
 		private void SlotCountChanged(IEnumerable<UIInventorySlot> delta, bool added)
 		{
-			foreach (UIInventorySlot uiinventorySlot in delta)
+			foreach (UIInventorySlot slot in delta)
 			{
 				if (added)
 				{
-					uiinventorySlot.OnItemChangingHandlers.AddUnique(new UIInventorySlot.ItemChangedHandler(this.ItemChangingHandler), 0);
-					uiinventorySlot.OnItemChangedHandlers.AddUnique(new UIInventorySlot.ItemChangedHandler(this.ItemChangedHandler), 0);
+					slot.OnItemChangingHandlers.AddUnique(new UIInventorySlot.ItemChangedHandler(this.ItemChangingHandler), 0);
+					slot.OnItemChangedHandlers.AddUnique(new UIInventorySlot.ItemChangedHandler(this.ItemChangedHandler), 0);
 				}
 				else
 				{
-					uiinventorySlot.OnItemChangingHandlers.Remove(new UIInventorySlot.ItemChangedHandler(this.ItemChangingHandler));
-					uiinventorySlot.OnItemChangedHandlers.Remove(new UIInventorySlot.ItemChangedHandler(this.ItemChangedHandler));
+					slot.OnItemChangingHandlers.Remove(new UIInventorySlot.ItemChangedHandler(this.ItemChangingHandler));
+					slot.OnItemChangedHandlers.Remove(new UIInventorySlot.ItemChangedHandler(this.ItemChangedHandler));
 				}
 			}
 		}
