@@ -74,17 +74,17 @@ namespace PhoenixPoint.Common.Entities
 
 		/// <summary>
 		/// Throws when no loadout costs between minDeployment and maxDeployment; Random.Range with
-		/// int arguments excludes the maximum, so every index from 0 to num-1 can be drawn.
+		/// int arguments excludes the maximum, so every index from 0 to variationCount-1 can be drawn.
 		/// </summary>
 		public MutationItemVariation GetRandomVariation(int minDeployment, int maxDeployment)
 		{
 			IEnumerable<MutationItemVariation> allVariations = GetAllVariations(minDeployment, maxDeployment);
-			int num = allVariations.Count();
-			if (num == 0)
+			int variationCount = allVariations.Count();
+			if (variationCount == 0)
 			{
 				throw new Exception($"No alien mutation exists with deployment {minDeployment}-{maxDeployment}");
 			}
-			int index = UnityEngine.Random.Range(0, num);
+			int index = UnityEngine.Random.Range(0, variationCount);
 			return allVariations.ElementAt(index);
 		}
 
@@ -92,9 +92,9 @@ namespace PhoenixPoint.Common.Entities
 		{
 			// Materialised once because it is enumerated per loadout and again for the error
 			// message.
-			IEnumerable<TacticalItemDef> enumerable = filterItems as TacticalItemDef[] ?? filterItems.ToArray();
-			List<MutationItemVariation> list = GetAllVariations(enumerable).ToList();
-			int num = 0;
+			IEnumerable<TacticalItemDef> filterItemArray = filterItems as TacticalItemDef[] ?? filterItems.ToArray();
+			List<MutationItemVariation> candidates = GetAllVariations(filterItemArray).ToList();
+			int skippedCount = 0;
 			if (skipMutations != null)
 			{
 				IEnumerable<GeoAlienMutationClass> geoAlienMutationClasses = skipMutations as GeoAlienMutationClass[] ?? skipMutations.ToArray();
@@ -102,17 +102,17 @@ namespace PhoenixPoint.Common.Entities
 				{
 					// Loadouts already in use by a skipped mutation are dropped so the same
 					// combination is not picked again.
-					list.RemoveAll((MutationItemVariation var) => geoAlienMutationClasses.Any((GeoAlienMutationClass skipMutation) => skipMutation.BodyParts.SequenceEqual(var.Items)));
+					candidates.RemoveAll((MutationItemVariation var) => geoAlienMutationClasses.Any((GeoAlienMutationClass skipMutation) => skipMutation.BodyParts.SequenceEqual(var.Items)));
 				}
-				num = geoAlienMutationClasses.Count();
+				skippedCount = geoAlienMutationClasses.Count();
 			}
-			int num2 = list.Count();
-			if (num2 == 0)
+			int variationCount = candidates.Count();
+			if (variationCount == 0)
 			{
-				throw new Exception("No alien mutation for '" + base.name + "' exists," + $"{num} mutation skipped, with items {string.Join(",", enumerable.Select((TacticalItemDef t) => t.name))}");
+				throw new Exception("No alien mutation for '" + base.name + "' exists," + $"{skippedCount} mutation skipped, with items {string.Join(",", filterItemArray.Select((TacticalItemDef t) => t.name))}");
 			}
-			int index = UnityEngine.Random.Range(0, num2);
-			return list.ElementAt(index);
+			int index = UnityEngine.Random.Range(0, variationCount);
+			return candidates.ElementAt(index);
 		}
 
 		/// <summary>
@@ -122,9 +122,9 @@ namespace PhoenixPoint.Common.Entities
 		/// </summary>
 		public int GetWeaponBudget(int cost)
 		{
-			int deploymentCost = MutationBodyPartVariations.First().DeploymentCost;
-			int deploymentCost2 = MutationBodyPartVariations.Last().DeploymentCost;
-			return (int)(Mathf.Pow((float)(cost - deploymentCost) / (float)deploymentCost2, 3f) * 150f + 15f);
+			int cheapestCost = MutationBodyPartVariations.First().DeploymentCost;
+			int dearestCost = MutationBodyPartVariations.Last().DeploymentCost;
+			return (int)(Mathf.Pow((float)(cost - cheapestCost) / dearestCost, 3f) * 150f + 15f);
 		}
 
 		public void SaveAllPossibleCombinations()
@@ -144,55 +144,55 @@ namespace PhoenixPoint.Common.Entities
 			}
 			AddonDef skeletonChassisAddonDef = GetAddonsMangerDef().SkeletonChassisAddonDef;
 			IEnumerable<TacticalItemDef> allItems = GetAllItems();
-			List<MutationItemVariation> list = new List<MutationItemVariation>();
+			List<MutationItemVariation> combinations = new List<MutationItemVariation>();
 			// Result is discarded; the projection has no effect.
 			skeletonChassisAddonDef.ProvidedSlots.Select((AddonDef.ProvidedSlotBind bind) => bind.ProvidedSlot as ItemSlotDef);
 			foreach (KeyValuePair<ItemSlotDef, List<TacticalItemDef>> itemsPerSlot in GetItemsPerSlot(skeletonChassisAddonDef, allItems))
 			{
-				List<MutationItemVariation> list2 = new List<MutationItemVariation>();
+				List<MutationItemVariation> newCombinations = new List<MutationItemVariation>();
 				// Copying the previous loadouts is what makes the slot optional; for a required
 				// slot each loadout must take one of its items.
-				if (itemsPerSlot.Key.Optional && list.Count > 0)
+				if (itemsPerSlot.Key.Optional && combinations.Count > 0)
 				{
-					list2.AddRange(list);
+					newCombinations.AddRange(combinations);
 				}
 				foreach (TacticalItemDef item in itemsPerSlot.Value)
 				{
-					if (list.Count > 0)
+					if (combinations.Count > 0)
 					{
-						foreach (MutationItemVariation item2 in list)
+						foreach (MutationItemVariation combination in combinations)
 						{
-							MutationItemVariation mutationItemVariation = new MutationItemVariation();
-							mutationItemVariation.Items.AddRange(item2.Items);
-							mutationItemVariation.Items.Add(item);
-							list2.Add(mutationItemVariation);
+							MutationItemVariation extended = new MutationItemVariation();
+							extended.Items.AddRange(combination.Items);
+							extended.Items.Add(item);
+							newCombinations.Add(extended);
 						}
 					}
 					else
 					{
-						list2.Add(new MutationItemVariation
+						newCombinations.Add(new MutationItemVariation
 						{
 							Items = new List<TacticalItemDef> { item }
 						});
 					}
 				}
 				// Guards against wiping all loadouts when a slot has no compatible items.
-				if (list2.Count > 0)
+				if (newCombinations.Count > 0)
 				{
-					list = new List<MutationItemVariation>(list2);
+					combinations = new List<MutationItemVariation>(newCombinations);
 				}
 			}
-			foreach (MutationItemVariation item3 in list)
+			foreach (MutationItemVariation combination in combinations)
 			{
-				foreach (TacticalItemDef item4 in item3.Items)
+				foreach (TacticalItemDef part in combination.Items)
 				{
 					// Sums the cost of every item in the loadout into its DeploymentCost,
 					// accumulated across items.
-					item3.DeploymentCost += item4.OfType<TacticalItemDef>().Sum((TacticalItemDef t) => t.DeploymentCost);
+					combination.DeploymentCost += part.OfType<TacticalItemDef>().Sum((TacticalItemDef t) => t.DeploymentCost);
 				}
 			}
-			AlienMutationClassDef.DistinctMutationVariation(list);
-			return list.OrderBy((MutationItemVariation t) => t.DeploymentCost).ToList();
+			AlienMutationClassDef.DistinctMutationVariation(combinations);
+			return combinations.OrderBy((MutationItemVariation t) => t.DeploymentCost).ToList();
 		}
 
 		/// <summary>
@@ -203,24 +203,24 @@ namespace PhoenixPoint.Common.Entities
 		{
 			for (int i = 0; i < variations.Count; i++)
 			{
-				MutationItemVariation mutationItemVariation = variations[i];
+				MutationItemVariation earlier = variations[i];
 				for (int j = i + 1; j < variations.Count; j++)
 				{
-					MutationItemVariation mutationItemVariation2 = variations[j];
-					if (mutationItemVariation.Items.Count != mutationItemVariation2.Items.Count)
+					MutationItemVariation later = variations[j];
+					if (earlier.Items.Count != later.Items.Count)
 					{
 						continue;
 					}
-					bool flag = true;
-					for (int k = 0; k < mutationItemVariation.Items.Count; k++)
+					bool sameItems = true;
+					for (int k = 0; k < earlier.Items.Count; k++)
 					{
-						if (!(mutationItemVariation.Items[k] == mutationItemVariation2.Items[k]))
+						if (!(earlier.Items[k] == later.Items[k]))
 						{
-							flag = false;
+							sameItems = false;
 							break;
 						}
 					}
-					if (flag)
+					if (sameItems)
 					{
 						variations.RemoveAt(j);
 						// Steps back so the element that shifted into slot j is also checked.
@@ -237,27 +237,27 @@ namespace PhoenixPoint.Common.Entities
 		/// </summary>
 		public static Dictionary<ItemSlotDef, List<TacticalItemDef>> GetItemsPerSlot(AddonDef addon, IEnumerable<TacticalItemDef> allParts)
 		{
-			Dictionary<ItemSlotDef, List<TacticalItemDef>> dictionary = new Dictionary<ItemSlotDef, List<TacticalItemDef>>();
+			Dictionary<ItemSlotDef, List<TacticalItemDef>> itemsPerSlot = new Dictionary<ItemSlotDef, List<TacticalItemDef>>();
 			foreach (ItemSlotDef slot in addon.ProvidedSlots.Select((AddonDef.ProvidedSlotBind bind) => bind.ProvidedSlot).OfType<ItemSlotDef>())
 			{
-				List<TacticalItemDef> list = allParts.Where((TacticalItemDef a) => a.IsCompatibleWithSlotFrom(slot, addon)).ToList();
-				if (!dictionary.ContainsKey(slot))
+				List<TacticalItemDef> slotParts = allParts.Where((TacticalItemDef a) => a.IsCompatibleWithSlotFrom(slot, addon)).ToList();
+				if (!itemsPerSlot.ContainsKey(slot))
 				{
-					dictionary.Add(slot, list);
+					itemsPerSlot.Add(slot, slotParts);
 				}
-				foreach (TacticalItemDef item in list)
+				foreach (TacticalItemDef item in slotParts)
 				{
 					foreach (ItemSlotDef subSlot in item.ProvidedSlots.Select((AddonDef.ProvidedSlotBind bind) => bind.ProvidedSlot).OfType<ItemSlotDef>())
 					{
-						List<TacticalItemDef> list2 = allParts.Where((TacticalItemDef a) => a.IsCompatibleWithSlotFrom(subSlot, item)).ToList();
-						if (!dictionary.ContainsKey(subSlot))
+						List<TacticalItemDef> subSlotParts = allParts.Where((TacticalItemDef a) => a.IsCompatibleWithSlotFrom(subSlot, item)).ToList();
+						if (!itemsPerSlot.ContainsKey(subSlot))
 						{
-							dictionary.Add(subSlot, list2);
+							itemsPerSlot.Add(subSlot, subSlotParts);
 						}
 					}
 				}
 			}
-			return dictionary;
+			return itemsPerSlot;
 		}
 
 		/// <summary>
