@@ -109,20 +109,20 @@ namespace PhoenixPoint.Common.View.ViewControllers
                     this.ScrollToClosest();
                 }
             }
-            bool focused = this._focused;
+            bool wasFocused = this._focused;
             if (this._input != null)
             {
                 // Focus is a hit test of the cursor against this rect in local space; hotkeys are
                 // shown only while hovered.
-                Vector2 v = this._rectTransform.InverseTransformPoint(this._input.CursorPosition);
-                this._focused = this._rectTransform.rect.Contains(v);
+                Vector2 localCursor = this._rectTransform.InverseTransformPoint(this._input.CursorPosition);
+                this._focused = this._rectTransform.rect.Contains(localCursor);
             }
             else
             {
                 // Without an input controller the list counts as always focused.
                 this._focused = true;
             }
-            if (focused != this._focused)
+            if (wasFocused != this._focused)
             {
                 this.UpdateHotkeysVisibility();
             }
@@ -142,12 +142,12 @@ namespace PhoenixPoint.Common.View.ViewControllers
 
         public IEnumerable<RectTransform> GetElements()
         {
-            List<RectTransform> list = new List<RectTransform>();
+            List<RectTransform> elements = new List<RectTransform>();
             for (int i = 0; i < this.ScrollRect.content.childCount; i++)
             {
-                list.Add((RectTransform)this.ScrollRect.content.GetChild(i));
+                elements.Add((RectTransform)this.ScrollRect.content.GetChild(i));
             }
-            return list;
+            return elements;
         }
 
         public void ResetPosition()
@@ -157,35 +157,35 @@ namespace PhoenixPoint.Common.View.ViewControllers
 
         public void ScrollToElement(RectTransform element)
         {
-            bool flag;
-            bool flag2;
-            if (this.IsElementInsideViewport(element, out flag, out flag2))
+            bool topOutside;
+            bool bottomOutside;
+            if (this.IsElementInsideViewport(element, out topOutside, out bottomOutside))
             {
                 return;
             }
             // Offsets are measured from the first child's top, so this throws when the content has
             // no children.
-            Bounds rectBounds = UnityUtil.GetRectBounds(this.GetElements().First<RectTransform>());
-            Bounds rectBounds2 = UnityUtil.GetRectBounds(element);
-            Bounds rectBounds3 = UnityUtil.GetRectBounds(this.ScrollRect.viewport);
-            float num = 0f;
-            if (flag)
+            Bounds firstBounds = UnityUtil.GetRectBounds(this.GetElements().First<RectTransform>());
+            Bounds elementBounds = UnityUtil.GetRectBounds(element);
+            Bounds viewportBounds = UnityUtil.GetRectBounds(this.ScrollRect.viewport);
+            float offset = 0f;
+            if (topOutside)
             {
                 // Element above the viewport: scroll so its top lines up with the viewport top.
                 // Example: first top 500, viewport top 300, element top 350 gives an offset of 200
                 // - 50 = 150.
-                num = rectBounds.max.y - rectBounds3.max.y - (rectBounds2.max.y - rectBounds3.max.y);
+                offset = firstBounds.max.y - viewportBounds.max.y - (elementBounds.max.y - viewportBounds.max.y);
             }
             else
             {
                 // Element below the viewport: scroll so its bottom lines up with the viewport
                 // bottom.
-                num = rectBounds.max.y - rectBounds3.max.y + (rectBounds3.min.y - rectBounds2.min.y);
+                offset = firstBounds.max.y - viewportBounds.max.y + (viewportBounds.min.y - elementBounds.min.y);
             }
-            float num2 = this.WorldContentHeight - this.WorldViewportHeight;
+            float scrollRange = this.WorldContentHeight - this.WorldViewportHeight;
             // Offset over the scrollable range, inverted because normalized 1 is the top. Example:
             // offset 150 over range 600 gives 0.75.
-            float num3 = 1f - num / num2;
+            float targetPosition = 1f - offset / scrollRange;
             // Coroutines cannot start on an inactive object, so the position jumps there instead.
             if (base.gameObject.activeInHierarchy)
             {
@@ -193,19 +193,19 @@ namespace PhoenixPoint.Common.View.ViewControllers
                 {
                     base.StopCoroutine(this._scrollRoutine);
                 }
-                this._scrollRoutine = this.ScrollRoutine(num3, this._interpolationDuration, this._interpolationCurve);
+                this._scrollRoutine = this.ScrollRoutine(targetPosition, this._interpolationDuration, this._interpolationCurve);
                 base.StartCoroutine(this._scrollRoutine);
                 return;
             }
-            this.ScrollRect.verticalNormalizedPosition = num3;
+            this.ScrollRect.verticalNormalizedPosition = targetPosition;
         }
 
         public bool IsElementInsideViewport(RectTransform element, out bool elementTopOutside, out bool elementBottomOutside)
         {
-            Bounds rectBounds = UnityUtil.GetRectBounds(element);
-            Bounds rectBounds2 = UnityUtil.GetRectBounds(this.ScrollRect.viewport);
-            elementTopOutside = (rectBounds.max.y > rectBounds2.max.y);
-            elementBottomOutside = (rectBounds.min.y < rectBounds2.min.y);
+            Bounds elementBounds = UnityUtil.GetRectBounds(element);
+            Bounds viewportBounds = UnityUtil.GetRectBounds(this.ScrollRect.viewport);
+            elementTopOutside = (elementBounds.max.y > viewportBounds.max.y);
+            elementBottomOutside = (elementBounds.min.y < viewportBounds.min.y);
             return !elementTopOutside && !elementBottomOutside;
         }
 
@@ -242,18 +242,18 @@ namespace PhoenixPoint.Common.View.ViewControllers
             }
             this._scrollDelay = this._interpolationDelay;
             // Scrollable height in local units; content shorter than the viewport cannot scroll.
-            float num = this.ScrollRect.content.rect.height - this._rectTransform.rect.height;
-            if (num < 0f)
+            float scrollableHeight = this.ScrollRect.content.rect.height - this._rectTransform.rect.height;
+            if (scrollableHeight < 0f)
             {
                 return;
             }
             // Speed scales with screen height and frame time, so one axis value covers the same
             // share of the screen on any resolution and frame rate.
-            float num2 = ev.AxisValue * this.CursorScrollSensitivity * (float)Screen.height;
-            float num3 = Time.deltaTime * num2;
-            float num4 = this.ScrollRect.verticalNormalizedPosition + num3 / num;
-            num4 = Mathf.Clamp01(num4);
-            this.ScrollRect.verticalNormalizedPosition = num4;
+            float speed = ev.AxisValue * this.CursorScrollSensitivity * Screen.height;
+            float delta = Time.deltaTime * speed;
+            float newPosition = this.ScrollRect.verticalNormalizedPosition + delta / scrollableHeight;
+            newPosition = Mathf.Clamp01(newPosition);
+            this.ScrollRect.verticalNormalizedPosition = newPosition;
             LayoutRebuilder.ForceRebuildLayoutImmediate(this._rectTransform);
         }
 
@@ -275,11 +275,11 @@ namespace PhoenixPoint.Common.View.ViewControllers
             this._isDragging = true;
             if (this.ScrollRect != null && this.ScrollRect.verticalScrollbar != null && this.ScrollRect.verticalScrollbar.handleRect != null)
             {
-                UIColorController component = this.ScrollRect.verticalScrollbar.handleRect.GetComponent<UIColorController>();
-                if (component != null)
+                UIColorController handleColor = this.ScrollRect.verticalScrollbar.handleRect.GetComponent<UIColorController>();
+                if (handleColor != null)
                 {
-                    component.UseSecondaryColor = true;
-                    component.UpdateColor();
+                    handleColor.UseSecondaryColor = true;
+                    handleColor.UpdateColor();
                 }
             }
         }
@@ -292,11 +292,11 @@ namespace PhoenixPoint.Common.View.ViewControllers
             this._isDragging = false;
             if (this.ScrollRect != null && this.ScrollRect.verticalScrollbar != null && this.ScrollRect.verticalScrollbar.handleRect != null)
             {
-                UIColorController component = this.ScrollRect.verticalScrollbar.handleRect.GetComponent<UIColorController>();
-                if (component != null)
+                UIColorController handleColor = this.ScrollRect.verticalScrollbar.handleRect.GetComponent<UIColorController>();
+                if (handleColor != null)
                 {
-                    component.UseSecondaryColor = false;
-                    component.UpdateColor();
+                    handleColor.UseSecondaryColor = false;
+                    handleColor.UpdateColor();
                 }
             }
             // Needs VerticalElements and VisibleElements set by the owner; at their default of -1,
@@ -305,16 +305,16 @@ namespace PhoenixPoint.Common.View.ViewControllers
             {
                 return;
             }
-            float num = (float)(this.VerticalElements - this.VisibleElements);
+            float rowSteps = (float)(this.VerticalElements - this.VisibleElements);
             // Rounds to the nearest whole row step. Example: 10 rows with 4 visible gives 6 steps;
             // 0.55 * 6 = 3.3, rounded to 3, so the target is 0.5.
-            float num2 = Mathf.Round(this.ScrollRect.verticalNormalizedPosition * num) / num;
+            float snappedPosition = Mathf.Round(this.ScrollRect.verticalNormalizedPosition * rowSteps) / rowSteps;
             // Tolerance is 1% of one row step, which avoids starting a routine for a negligible
             // move.
-            if (Mathf.Abs(num2 - this.ScrollRect.verticalNormalizedPosition) > 0.01f / num)
+            if (Mathf.Abs(snappedPosition - this.ScrollRect.verticalNormalizedPosition) > 0.01f / rowSteps)
             {
                 // Unlike ScrollToElement, this does not stop a routine already running.
-                this._scrollRoutine = this.ScrollRoutine(num2, this._interpolationDuration, this._interpolationCurve);
+                this._scrollRoutine = this.ScrollRoutine(snappedPosition, this._interpolationDuration, this._interpolationCurve);
                 base.StartCoroutine(this._scrollRoutine);
             }
         }
