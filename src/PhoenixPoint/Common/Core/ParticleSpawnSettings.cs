@@ -33,61 +33,61 @@ namespace PhoenixPoint.Common.Core
       CastHit? hit = null,
       Quaternion? orientation = null)
     {
-      bool flag = this.AttachToTarget && (UnityEngine.Object) targetTransform != (UnityEngine.Object) null;
-      Transform transform1 = flag ? UnityEngine.Object.Instantiate<GameObject>(this.gameObject, targetTransform).transform : UnityEngine.Object.Instantiate<GameObject>(this.gameObject).transform;
+      bool parented = this.AttachToTarget && (UnityEngine.Object) targetTransform != (UnityEngine.Object) null;
+      Transform spawned = parented ? UnityEngine.Object.Instantiate<GameObject>(this.gameObject, targetTransform).transform : UnityEngine.Object.Instantiate<GameObject>(this.gameObject).transform;
       // Still spawns, unparented, so a missing target logs an error instead of dropping the
       // effect.
       if (this.AttachToTarget && (UnityEngine.Object) targetTransform == (UnityEngine.Object) null)
-        UnityEngine.Debug.LogError((object) "Particle tried to attach to parent but no transform found! Instantiating free game object!", (UnityEngine.Object) transform1);
+        UnityEngine.Debug.LogError((object) "Particle tried to attach to parent but no transform found! Instantiating free game object!", (UnityEngine.Object) spawned);
       // A socket name moves the spawn point to the socket even when AttachToTarget is off; without
       // a target transform, targetPosition is kept as passed in.
       if ((UnityEngine.Object) targetTransform != (UnityEngine.Object) null && !Global.IsNullOrEmpty(this.AttachmentSocketName))
       {
-        Transform transform2 = UnityUtil.FindTransformInChildren(targetTransform, this.AttachmentSocketName, true);
-        if ((UnityEngine.Object) transform2 == (UnityEngine.Object) null)
+        Transform socket = UnityUtil.FindTransformInChildren(targetTransform, this.AttachmentSocketName, true);
+        if ((UnityEngine.Object) socket == (UnityEngine.Object) null)
         {
-          UnityEngine.Debug.LogError((object) (string.Format("{0} not found in target transform {1}! ", (object) this.AttachmentSocketName, (object) targetTransform) + string.Format("Particle spawned with to {0} instead!", (object) targetTransform)), (UnityEngine.Object) transform1);
+          UnityEngine.Debug.LogError((object) (string.Format("{0} not found in target transform {1}! ", (object) this.AttachmentSocketName, (object) targetTransform) + string.Format("Particle spawned with to {0} instead!", (object) targetTransform)), (UnityEngine.Object) spawned);
           // Falls back to the target root so the effect still lands on the target.
-          transform2 = targetTransform;
+          socket = targetTransform;
         }
         if (this.AttachToTarget)
-          transform1.parent = transform2;
-        targetPosition = transform2.position;
+          spawned.parent = socket;
+        targetPosition = socket.position;
       }
       // These rotations are overwritten by the hit alignment below whenever UseHitAlignment is set
       // and a hit is supplied.
       if (this.RandomRotationAroundZ)
-        transform1.rotation *= Quaternion.AngleAxis(UnityEngine.Random.Range(0.0f, 360f), Vector3.forward);
-      else if (flag && this.UseParentRotation)
-        transform1.localRotation = Quaternion.identity;
+        spawned.rotation *= Quaternion.AngleAxis(UnityEngine.Random.Range(0.0f, 360f), Vector3.forward);
+      else if (parented && this.UseParentRotation)
+        spawned.localRotation = Quaternion.identity;
       else
-        transform1.rotation = Quaternion.identity;
+        spawned.rotation = Quaternion.identity;
       // Applied in world space, after the socket lookup, so the offset is relative to the socket
       // position.
-      transform1.position = targetPosition + this.PositionOffset;
+      spawned.position = targetPosition + this.PositionOffset;
       if (this.UseHitAlignment && hit.HasValue)
       {
         // Snapping runs before the HitOffset nudge, so the nudge is kept off the snapped cell
         // centre.
         if (this.SnapToGrid)
-          transform1.position = this.SnapXZToGrid(transform1.position);
+          spawned.position = this.SnapXZToGrid(spawned.position);
         switch (this.HitAlignment)
         {
           case HitAlignment.HitDirection:
-            transform1.rotation = orientation.HasValue ? orientation.Value : Quaternion.identity;
+            spawned.rotation = orientation.HasValue ? orientation.Value : Quaternion.identity;
             // The offset is a world axis, not the hit direction, so it ignores the rotation just
             // set.
-            transform1.position += Vector3.back * this.HitOffset;
+            spawned.position += Vector3.back * this.HitOffset;
             break;
           case HitAlignment.SurfaceNormal:
-            transform1.rotation = Quaternion.LookRotation(hit.Value.Normal);
-            transform1.position += Vector3.forward * this.HitOffset;
+            spawned.rotation = Quaternion.LookRotation(hit.Value.Normal);
+            spawned.position += Vector3.forward * this.HitOffset;
             break;
           default:
             throw new NotImplementedException("ProjectileHitVisual.Spawn: unhandled effect alignment");
         }
       }
-      return transform1.gameObject;
+      return spawned.gameObject;
     }
 
     /// <summary>
