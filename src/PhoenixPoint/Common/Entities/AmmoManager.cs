@@ -66,18 +66,18 @@ namespace PhoenixPoint.Common.Entities
 			}
 			while (chargesDelta > 0)
 			{
-				ICommonItem commonItem = LoadedMagazines[0];
-				int num = Math.Min(commonItem.CommonItemData.TotalCharges, chargesDelta);
-				commonItem.CommonItemData.ModifyCharges(-num);
-				if (commonItem.CommonItemData.TotalCharges == 0)
+				ICommonItem magazine = LoadedMagazines[0];
+				int taken = Math.Min(magazine.CommonItemData.TotalCharges, chargesDelta);
+				magazine.CommonItemData.ModifyCharges(-taken);
+				if (magazine.CommonItemData.TotalCharges == 0)
 				{
-					if (!commonItem.ItemDef.DestroyAtZeroCharges)
+					if (!magazine.ItemDef.DestroyAtZeroCharges)
 					{
-						Debug.LogError($"magazine {commonItem.ItemDef} should be destroyed at zero charges but the data says otherwise!");
+						Debug.LogError($"magazine {magazine.ItemDef} should be destroyed at zero charges but the data says otherwise!");
 					}
-					LoadedMagazines.Remove(commonItem);
+					LoadedMagazines.Remove(magazine);
 				}
-				chargesDelta -= num;
+				chargesDelta -= taken;
 			}
 			return true;
 		}
@@ -98,17 +98,17 @@ namespace PhoenixPoint.Common.Entities
 				Debug.LogError("Trying to substract more charges than available!");
 				return false;
 			}
-			int num = chargesDelta;
+			int remaining = chargesDelta;
 			foreach (ICommonItem loadedMagazine in LoadedMagazines)
 			{
-				int num2 = loadedMagazine.CommonItemData.ItemDef.ChargesMax - loadedMagazine.CommonItemData.CurrentCharges;
-				if (num2 > 0)
+				int missing = loadedMagazine.CommonItemData.ItemDef.ChargesMax - loadedMagazine.CommonItemData.CurrentCharges;
+				if (missing > 0)
 				{
-					int num3 = Math.Min(num2, num);
-					num -= num3;
-					loadedMagazine.CommonItemData.ModifyCharges(num3);
+					int added = Math.Min(missing, remaining);
+					remaining -= added;
+					loadedMagazine.CommonItemData.ModifyCharges(added);
 				}
-				if (num <= 0)
+				if (remaining <= 0)
 				{
 					return true;
 				}
@@ -119,28 +119,28 @@ namespace PhoenixPoint.Common.Entities
 			}
 			// New magazines always use the first compatible ammunition; an empty list throws here.
 			TacticalItemDef ammunitionDef = ParentItem.ItemDef.CompatibleAmmunition[0];
-			while (num > 0)
+			while (remaining > 0)
 			{
-				ICommonItem commonItem = ParentItem.Create(ammunitionDef);
+				ICommonItem magazine = ParentItem.Create(ammunitionDef);
 				// Empties the freshly created magazine so it holds only the charges assigned
 				// below.
-				commonItem.CommonItemData.ModifyCharges(-commonItem.CommonItemData.CurrentCharges);
-				int num4 = Math.Min(commonItem.CommonItemData.ItemDef.ChargesMax, num);
-				num -= num4;
-				commonItem.CommonItemData.ModifyCharges(num4);
-				LoadedMagazines.Add(commonItem);
+				magazine.CommonItemData.ModifyCharges(-magazine.CommonItemData.CurrentCharges);
+				int added = Math.Min(magazine.CommonItemData.ItemDef.ChargesMax, remaining);
+				remaining -= added;
+				magazine.CommonItemData.ModifyCharges(added);
+				LoadedMagazines.Add(magazine);
 			}
 			return true;
 		}
 
 		private int GetCurrentCharges()
 		{
-			int num = 0;
+			int total = 0;
 			foreach (ICommonItem loadedMagazine in LoadedMagazines)
 			{
-				num += loadedMagazine.CommonItemData.TotalCharges;
+				total += loadedMagazine.CommonItemData.TotalCharges;
 			}
-			return num;
+			return total;
 		}
 	}
 }
