@@ -121,14 +121,14 @@ namespace PhoenixPoint.Common.View.ViewModules
 		public void Apply()
 		{
 			OptionsManager.GraphicsQualityPreset preset = this.GetPreset();
-			OptionsManager.GraphicsQualityPreset preset2 = this.OptionsManager.OptionsManagerDef.DefinedPresets[this._chosenPresetIndex].Preset;
+			OptionsManager.GraphicsQualityPreset definedPreset = this.OptionsManager.OptionsManagerDef.DefinedPresets[this._chosenPresetIndex].Preset;
 			// Custom values count as needed when the controls differ from the chosen preset's
 			// defined values or from the stored current preset. For example, picking a preset and
 			// then turning Bloom off makes the first comparison differ, so the edited values are
 			// stored over the preset.
-			bool flag = !preset2.Equals(preset) || !this.OptionsManager.CurrentGraphicsPreset.Equals(preset);
-			this.OptionsManager.UsePreset(this._chosenPresetIndex, flag);
-			if (flag)
+			bool hasOverrides = !definedPreset.Equals(preset) || !this.OptionsManager.CurrentGraphicsPreset.Equals(preset);
+			this.OptionsManager.UsePreset(this._chosenPresetIndex, hasOverrides);
+			if (hasOverrides)
 			{
 				this.OptionsManager.CurrentGraphicsPreset = preset;
 			}
@@ -210,10 +210,10 @@ namespace PhoenixPoint.Common.View.ViewModules
 		private void InitGraphicsPresetPicker()
 		{
 			this.GraphicsPresetPicker.gameObject.SetActive(true);
-			int num = this._chosenPresetIndex;
+			int presetIndex = this._chosenPresetIndex;
 			int length = this.OptionsManager.OptionsManagerDef.DefinedPresets.Count;
-			this.GraphicsPresetPicker.Init(length, num, new Action<int>(this.OnGraphicsPresetChanged));
-			this.DisplayGraphicsPreset(num);
+			this.GraphicsPresetPicker.Init(length, presetIndex, new Action<int>(this.OnGraphicsPresetChanged));
+			this.DisplayGraphicsPreset(presetIndex);
 		}
 
 		private void DisplayGraphicsPreset(int index)
@@ -235,10 +235,10 @@ namespace PhoenixPoint.Common.View.ViewModules
 		private void InitTextureQualityPicker()
 		{
 			this.TextureQualityPicker.gameObject.SetActive(true);
-			int num = (int)this._currentPreset.TextureQuality;
+			int currentIndex = (int)this._currentPreset.TextureQuality;
 			int length = Enum.GetNames(typeof(OptionsManager.GraphicLevel)).Length;
-			this.TextureQualityPicker.Init(length, num, new Action<int>(this.OnTextureQualityChanged));
-			this.DisplayTextureQuality(num);
+			this.TextureQualityPicker.Init(length, currentIndex, new Action<int>(this.OnTextureQualityChanged));
+			this.DisplayTextureQuality(currentIndex);
 		}
 
 		private void DisplayTextureQuality(int index)
@@ -256,10 +256,10 @@ namespace PhoenixPoint.Common.View.ViewModules
 		private void InitShaderQualityPicker()
 		{
 			this.ShaderQualityPicker.gameObject.SetActive(true);
-			int num = (int)this._currentPreset.ShaderQuality;
+			int currentIndex = (int)this._currentPreset.ShaderQuality;
 			int length = Enum.GetNames(typeof(ShaderQuality)).Length;
-			this.ShaderQualityPicker.Init(length, num, new Action<int>(this.OnShaderQualityChanged));
-			this.DisplayShaderQuality(num);
+			this.ShaderQualityPicker.Init(length, currentIndex, new Action<int>(this.OnShaderQualityChanged));
+			this.DisplayShaderQuality(currentIndex);
 		}
 
 		private void DisplayShaderQuality(int index)
@@ -277,10 +277,10 @@ namespace PhoenixPoint.Common.View.ViewModules
 		private void InitParticleQualityPicker()
 		{
 			this.ParticleQualityPicker.gameObject.SetActive(true);
-			int num = (int)this._currentPreset.ParticleQuality;
+			int currentIndex = (int)this._currentPreset.ParticleQuality;
 			int length = Enum.GetNames(typeof(OptionsManager.GraphicLevel)).Length;
-			this.ParticleQualityPicker.Init(length, num, new Action<int>(this.OnParticleQualityChanged));
-			this.DisplayParticleQuality(num);
+			this.ParticleQualityPicker.Init(length, currentIndex, new Action<int>(this.OnParticleQualityChanged));
+			this.DisplayParticleQuality(currentIndex);
 		}
 
 		private void DisplayParticleQuality(int index)
