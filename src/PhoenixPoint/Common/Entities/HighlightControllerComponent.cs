@@ -58,34 +58,34 @@ public class HighlightControllerComponent : MonoBehaviour
 			_damagedMaterials = new Dictionary<Renderer, Material[]>();
 		}
 		Renderer[] highlightableRenderers = Highlightable.GetHighlightableRenderers().ToArray();
-		foreach (Renderer val in highlightableRenderers)
+		foreach (Renderer renderer in highlightableRenderers)
 		{
 			// Null and particle renderers are skipped, and a renderer already recorded keeps its
 			// first captured materials, so calling Init again adds only new renderers.
-			if (val != null && !(val is ParticleSystemRenderer) && !_originalMaterials.ContainsKey(val))
+			if (renderer != null && !(renderer is ParticleSystemRenderer) && !_originalMaterials.ContainsKey(renderer))
 			{
-				_originalMaterials[val] = val.sharedMaterials;
-				int num = val.sharedMaterials.Length;
-				_highlightMaterials[val] = new Material[num];
-				_specialMaterials[val] = new Material[num];
-				_abilityHighlightMaterials[val] = new Material[num];
-				_damagedHighlightMaterials[val] = new Material[num];
+				_originalMaterials[renderer] = renderer.sharedMaterials;
+				int materialCount = renderer.sharedMaterials.Length;
+				_highlightMaterials[renderer] = new Material[materialCount];
+				_specialMaterials[renderer] = new Material[materialCount];
+				_abilityHighlightMaterials[renderer] = new Material[materialCount];
+				_damagedHighlightMaterials[renderer] = new Material[materialCount];
 				if (!_initiallyDamaged)
 				{
-					_damagedMaterials[val] = new Material[num];
+					_damagedMaterials[renderer] = new Material[materialCount];
 				}
-				for (int j = 0; j < num; j++)
+				for (int j = 0; j < materialCount; j++)
 				{
-					Material val2 = _originalMaterials[val][j];
+					Material original = _originalMaterials[renderer][j];
 					// Each state gets its own material copies so changing a shader on one set
 					// never alters the shared originals or the other sets.
-					_highlightMaterials[val][j] = Object.Instantiate<Material>(val2);
-					_specialMaterials[val][j] = Object.Instantiate<Material>(val2);
-					_abilityHighlightMaterials[val][j] = Object.Instantiate<Material>(val2);
-					_damagedHighlightMaterials[val][j] = Object.Instantiate<Material>(val2);
+					_highlightMaterials[renderer][j] = Object.Instantiate<Material>(original);
+					_specialMaterials[renderer][j] = Object.Instantiate<Material>(original);
+					_abilityHighlightMaterials[renderer][j] = Object.Instantiate<Material>(original);
+					_damagedHighlightMaterials[renderer][j] = Object.Instantiate<Material>(original);
 					if (!_initiallyDamaged)
 					{
-						_damagedMaterials[val][j] = Object.Instantiate<Material>(val2);
+						_damagedMaterials[renderer][j] = Object.Instantiate<Material>(original);
 					}
 				}
 			}
@@ -98,17 +98,17 @@ public class HighlightControllerComponent : MonoBehaviour
 		// back.
 		LazySetShadersAndParams(forceSet: true);
 		Renderer[] highlightableRenderers = Highlightable.GetHighlightableRenderers().ToArray();
-		foreach (Renderer val in highlightableRenderers)
+		foreach (Renderer renderer in highlightableRenderers)
 		{
-			if (!(val is ParticleSystemRenderer))
+			if (!(renderer is ParticleSystemRenderer))
 			{
-				if (!_propertyBlocks.ContainsKey(val))
+				if (!_propertyBlocks.ContainsKey(renderer))
 				{
-					_propertyBlocks[val] = new MaterialPropertyBlock();
+					_propertyBlocks[renderer] = new MaterialPropertyBlock();
 				}
 				// Reads the renderer's current block so existing overrides are kept and only the
 				// customized parameters change.
-				val.GetPropertyBlock(_propertyBlocks[val]);
+				renderer.GetPropertyBlock(_propertyBlocks[renderer]);
 			}
 		}
 	}
@@ -140,11 +140,11 @@ public class HighlightControllerComponent : MonoBehaviour
 	public void ApplyCustomization()
 	{
 		Renderer[] highlightableRenderers = Highlightable.GetHighlightableRenderers().ToArray();
-		foreach (Renderer val in highlightableRenderers)
+		foreach (Renderer renderer in highlightableRenderers)
 		{
-			if (!(val is ParticleSystemRenderer))
+			if (!(renderer is ParticleSystemRenderer))
 			{
-				val.SetPropertyBlock(_propertyBlocks[val]);
+				renderer.SetPropertyBlock(_propertyBlocks[renderer]);
 			}
 		}
 	}
@@ -176,15 +176,15 @@ public class HighlightControllerComponent : MonoBehaviour
 		LightingSettingsCharacters instance = LightingSettingsCharacters.Instance;
 		if (highlight && !ability)
 		{
-			Color val = (friendly ? instance.FriendlyHighlightColor : instance.EnemyHighlightColor);
+			Color highlightColor = (friendly ? instance.FriendlyHighlightColor : instance.EnemyHighlightColor);
 			// A global shader value, so it affects every material reading this colour, not only
 			// this unit.
-			Shader.SetGlobalColor("BodypartHighlightColor", val);
+			Shader.SetGlobalColor("BodypartHighlightColor", highlightColor);
 		}
 		Renderer[] highlightableRenderers = Highlightable.GetHighlightableRenderers().ToArray();
-		foreach (Renderer val2 in highlightableRenderers)
+		foreach (Renderer renderer in highlightableRenderers)
 		{
-			if (!_originalMaterials.ContainsKey(val2) || val2 is ParticleSystemRenderer)
+			if (!_originalMaterials.ContainsKey(renderer) || renderer is ParticleSystemRenderer)
 			{
 				continue;
 			}
@@ -192,27 +192,27 @@ public class HighlightControllerComponent : MonoBehaviour
 			{
 				if (ability)
 				{
-					val2.materials = _abilityHighlightMaterials[val2];
+					renderer.materials = _abilityHighlightMaterials[renderer];
 				}
 				else
 				{
-					val2.materials = (damaged ? _damagedHighlightMaterials[val2] : _highlightMaterials[val2]);
+					renderer.materials = (damaged ? _damagedHighlightMaterials[renderer] : _highlightMaterials[renderer]);
 				}
 			}
 			else if (damaged)
 			{
 				// A special material outranks the damaged look when not highlighted.
-				val2.materials = (_isSpecialMaterial ? _specialMaterials[val2] : _damagedMaterials[val2]);
+				renderer.materials = (_isSpecialMaterial ? _specialMaterials[renderer] : _damagedMaterials[renderer]);
 			}
 			else if (_isSpecialMaterial)
 			{
-				val2.materials = _specialMaterials[val2];
+				renderer.materials = _specialMaterials[renderer];
 			}
 			else
 			{
 				// sharedMaterials puts back the original assets without making new per-renderer
 				// instances.
-				val2.sharedMaterials = _originalMaterials[val2];
+				renderer.sharedMaterials = _originalMaterials[renderer];
 			}
 		}
 	}
@@ -250,38 +250,38 @@ public class HighlightControllerComponent : MonoBehaviour
 		Color bloodColor = GetBloodColor();
 		LightingSettingsCharacters instance = LightingSettingsCharacters.Instance;
 		Renderer[] highlightableRenderers = Highlightable.GetHighlightableRenderers().ToArray();
-		foreach (Renderer val in highlightableRenderers)
+		foreach (Renderer renderer in highlightableRenderers)
 		{
-			if (!_originalMaterials.ContainsKey(val) || val is ParticleSystemRenderer)
+			if (!_originalMaterials.ContainsKey(renderer) || renderer is ParticleSystemRenderer)
 			{
 				continue;
 			}
-			Material[] array = _highlightMaterials[val];
-			foreach (Material val2 in array)
+			Material[] highlightMaterials = _highlightMaterials[renderer];
+			foreach (Material material in highlightMaterials)
 			{
-				val2.shader = instance.BodypartHighlightShader;
+				material.shader = instance.BodypartHighlightShader;
 			}
-			Material[] array2 = _abilityHighlightMaterials[val];
-			foreach (Material val3 in array2)
+			Material[] abilityMaterials = _abilityHighlightMaterials[renderer];
+			foreach (Material material in abilityMaterials)
 			{
-				val3.shader = instance.AbilityHighlightShader;
+				material.shader = instance.AbilityHighlightShader;
 			}
 			// For initially damaged objects the damaged set is the originals, which keep their own
 			// shaders.
 			if (!_initiallyDamaged)
 			{
-				Material[] array3 = _damagedMaterials[val];
-				foreach (Material val4 in array3)
+				Material[] damagedMaterials = _damagedMaterials[renderer];
+				foreach (Material material in damagedMaterials)
 				{
-					val4.shader = instance.BodypartDamagedShader;
-					val4.SetColor("_Color2", bloodColor);
+					material.shader = instance.BodypartDamagedShader;
+					material.SetColor("_Color2", bloodColor);
 				}
 			}
-			Material[] array4 = _damagedHighlightMaterials[val];
-			foreach (Material val5 in array4)
+			Material[] damagedHighlightMaterials = _damagedHighlightMaterials[renderer];
+			foreach (Material material in damagedHighlightMaterials)
 			{
-				val5.shader = instance.BodypartDamagedHighlightShader;
-				val5.SetColor("_Color2", bloodColor);
+				material.shader = instance.BodypartDamagedHighlightShader;
+				material.SetColor("_Color2", bloodColor);
 			}
 		}
 		_shaderApplied = true;
@@ -292,24 +292,24 @@ public class HighlightControllerComponent : MonoBehaviour
 		// Passing null switches the special state off and restores originals or damaged materials.
 		_isSpecialMaterial = shader != null;
 		Renderer[] highlightableRenderers = Highlightable.GetHighlightableRenderers().ToArray();
-		foreach (Renderer val in highlightableRenderers)
+		foreach (Renderer renderer in highlightableRenderers)
 		{
-			if (!_originalMaterials.ContainsKey(val) || val is ParticleSystemRenderer)
+			if (!_originalMaterials.ContainsKey(renderer) || renderer is ParticleSystemRenderer)
 			{
 				continue;
 			}
-			ObstructFader val3 = val.gameObject.GetComponent<ObstructFader>();
-			if (val3 != null)
+			ObstructFader fader = renderer.gameObject.GetComponent<ObstructFader>();
+			if (fader != null)
 			{
 				// Keeps the fader's restore target in step with the material set now shown.
-				val3.Privates.InitialMaterials = (_isSpecialMaterial ? _specialMaterials[val] : _originalMaterials[val]);
+				fader.Privates.InitialMaterials = (_isSpecialMaterial ? _specialMaterials[renderer] : _originalMaterials[renderer]);
 			}
 			if (_isSpecialMaterial)
 			{
-				Material[] val2 = _specialMaterials[val];
-				foreach (Material val4 in val2)
+				Material[] specialMaterials = _specialMaterials[renderer];
+				foreach (Material material in specialMaterials)
 				{
-					val4.shader = shader;
+					material.shader = shader;
 				}
 			}
 		}
@@ -321,23 +321,23 @@ public class HighlightControllerComponent : MonoBehaviour
 	{
 		foreach (KeyValuePair<Renderer, Material[]> highlightMaterial in _highlightMaterials)
 		{
-			foreach (Material val in highlightMaterial.Value)
+			foreach (Material material in highlightMaterial.Value)
 			{
-				Object.Destroy(val);
+				Object.Destroy(material);
 			}
 		}
 		foreach (KeyValuePair<Renderer, Material[]> abilityHighlightMaterial in _abilityHighlightMaterials)
 		{
-			foreach (Material val2 in abilityHighlightMaterial.Value)
+			foreach (Material material in abilityHighlightMaterial.Value)
 			{
-				Object.Destroy(val2);
+				Object.Destroy(material);
 			}
 		}
 		foreach (KeyValuePair<Renderer, Material[]> specialMaterial in _specialMaterials)
 		{
-			foreach (Material val3 in specialMaterial.Value)
+			foreach (Material material in specialMaterial.Value)
 			{
-				Object.Destroy(val3);
+				Object.Destroy(material);
 			}
 		}
 		// Initially damaged objects share the original materials, which this component does not
@@ -346,18 +346,18 @@ public class HighlightControllerComponent : MonoBehaviour
 		{
 			foreach (KeyValuePair<Renderer, Material[]> damagedMaterial in _damagedMaterials)
 			{
-				Material[] value = damagedMaterial.Value;
-				foreach (Material val4 in value)
+				Material[] damagedMaterials = damagedMaterial.Value;
+				foreach (Material material in damagedMaterials)
 				{
-					Object.Destroy(val4);
+					Object.Destroy(material);
 				}
 			}
 		}
 		foreach (KeyValuePair<Renderer, Material[]> damagedHighlightMaterial in _damagedHighlightMaterials)
 		{
-			foreach (Material val5 in damagedHighlightMaterial.Value)
+			foreach (Material material in damagedHighlightMaterial.Value)
 			{
-				Object.Destroy(val5);
+				Object.Destroy(material);
 			}
 		}
 	}
