@@ -151,48 +151,48 @@ namespace PhoenixPoint.Common.View.ViewModules
                 return;
             }
             this.LanguageSelectionDropdown.ClearOptions();
-            string text = LocalizationManager.CurrentLanguage;
+            string currentLanguage = LocalizationManager.CurrentLanguage;
             // This index stays 0 when the current language has no matching key, so the first entry
             // is shown.
-            int num = 0;
-            int num2 = 0;
+            int selectedIndex = 0;
+            int optionIndex = 0;
             foreach (OptionsManager.LanguageOption languageOption in OptionsManager.OptionsManagerDef.Languages)
             {
                 this.LanguageSelectionDropdown.options.Add(new Dropdown.OptionData(languageOption.Icon));
-                if (languageOption.Key == text)
+                if (languageOption.Key == currentLanguage)
                 {
-                    num = num2;
+                    selectedIndex = optionIndex;
                 }
-                num2++;
+                optionIndex++;
             }
             // The value is assigned before the listener is attached, so this sync does not trigger
             // a language change.
-            this.LanguageSelectionDropdown.value = num;
+            this.LanguageSelectionDropdown.value = selectedIndex;
             this.LanguageSelectionDropdown.onValueChanged.AddListener(this.OnLanguageChanged);
             // Options carry only icons, so the caption image is set by hand. With an empty list it
             // is left untouched.
             if (OptionsManager.OptionsManagerDef.Languages.Count > 0)
             {
-                this.LanguageSelectionDropdown.captionImage.sprite = OptionsManager.OptionsManagerDef.Languages[num].Icon;
+                this.LanguageSelectionDropdown.captionImage.sprite = OptionsManager.OptionsManagerDef.Languages[selectedIndex].Icon;
                 this.LanguageSelectionDropdown.captionImage.enabled = true;
             }
         }
 
         private void OnLanguageChanged(int index)
         {
-            string text = OptionsManager.OptionsManagerDef.Languages[index].Key;
-            string text2 = text;
+            string languageKey = OptionsManager.OptionsManagerDef.Languages[index].Key;
+            string languageName = languageKey;
             // A key that is not a known language name is treated as a language code and resolved
             // to a name.
-            if (!LocalizationManager.HasLanguage(text, true, true, true))
+            if (!LocalizationManager.HasLanguage(languageKey, true, true, true))
             {
-                text2 = LocalizationManager.GetLanguageFromCode(text, true);
-                if (string.IsNullOrWhiteSpace(text2))
+                languageName = LocalizationManager.GetLanguageFromCode(languageKey, true);
+                if (string.IsNullOrWhiteSpace(languageName))
                 {
-                    Debug.LogError("language " + text + " not supported!");
+                    Debug.LogError("language " + languageKey + " not supported!");
                 }
             }
-            LocalizationManager.CurrentLanguage = text2;
+            LocalizationManager.CurrentLanguage = languageName;
         }
 
         private void OnShowGamepadSchemeButtonClicked()
