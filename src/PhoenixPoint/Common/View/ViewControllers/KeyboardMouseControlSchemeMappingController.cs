@@ -41,19 +41,19 @@ namespace PhoenixPoint.Common.View.ViewControllers
 			// Sibling order sets the layout: with 3 tactical bindings, the header is at 0, entries
 			// at 1 to 3 and the geoscape header at index 4.
 			TacticalHeader.transform.SetAsFirstSibling();
-			int num = 0;
+			int entryIndex = 0;
 			for (int i = 0; i < bindings.TacticalBindings.Count; i++)
 			{
-				_bindEntries[num].SetEntry(bindings.TacticalBindings[i].Action, bindings.TacticalBindings[i].Key);
-				_bindEntries[num].gameObject.SetActive(value: true);
-				num++;
+				_bindEntries[entryIndex].SetEntry(bindings.TacticalBindings[i].Action, bindings.TacticalBindings[i].Key);
+				_bindEntries[entryIndex].gameObject.SetActive(value: true);
+				entryIndex++;
 			}
 			GeoscapeHeader.transform.SetSiblingIndex(bindings.TacticalBindings.Count + 1);
 			for (int j = 0; j < bindings.GeoscapeBindings.Count; j++)
 			{
-				_bindEntries[num].SetEntry(bindings.GeoscapeBindings[j].Action, bindings.GeoscapeBindings[j].Key);
-				_bindEntries[num].gameObject.SetActive(value: true);
-				num++;
+				_bindEntries[entryIndex].SetEntry(bindings.GeoscapeBindings[j].Action, bindings.GeoscapeBindings[j].Key);
+				_bindEntries[entryIndex].gameObject.SetActive(value: true);
+				entryIndex++;
 			}
 		}
 
@@ -63,11 +63,11 @@ namespace PhoenixPoint.Common.View.ViewControllers
 		/// </summary>
 		private void AddMissingInputEntries(KeyboardMouseControlSchemeKeysDef bindings)
 		{
-			int num = bindings.TacticalBindings.Count + bindings.GeoscapeBindings.Count;
-			int num2 = _bindEntries.Count - num;
-			if (num2 < 0)
+			int bindingCount = bindings.TacticalBindings.Count + bindings.GeoscapeBindings.Count;
+			int spareEntries = _bindEntries.Count - bindingCount;
+			if (spareEntries < 0)
 			{
-				for (int num3 = 0; num3 < Mathf.Abs(num2); num3++)
+				for (int i = 0; i < Mathf.Abs(spareEntries); i++)
 				{
 					Object.Instantiate(EntryPrefab, EntriesRoot.transform);
 				}
