@@ -81,21 +81,21 @@ namespace PhoenixPoint.Common.Entities.Addons
       GameObject destination,
       List<Component> sourceComponents = null)
     {
-      Rigidbody component1 = source.GetComponent<Rigidbody>();
-      if ((bool) (Object) component1 && (Object) destination.GetComponent<Rigidbody>() == (Object) null)
-        AddonUtil.CopyRigidbody(component1, destination.AddComponent<Rigidbody>());
-      CharacterJoint component2 = source.GetComponent<CharacterJoint>();
+      Rigidbody sourceRigidbody = source.GetComponent<Rigidbody>();
+      if ((bool) (Object) sourceRigidbody && (Object) destination.GetComponent<Rigidbody>() == (Object) null)
+        AddonUtil.CopyRigidbody(sourceRigidbody, destination.AddComponent<Rigidbody>());
+      CharacterJoint sourceJoint = source.GetComponent<CharacterJoint>();
       // The joint is copied even when the source has no Rigidbody.
-      if ((bool) (Object) component2)
+      if ((bool) (Object) sourceJoint)
       {
         if ((Object) destination.GetComponent<CharacterJoint>() == (Object) null)
-          AddonUtil.CopyCharacterJoint(component2, destination.AddComponent<CharacterJoint>());
+          AddonUtil.CopyCharacterJoint(sourceJoint, destination.AddComponent<CharacterJoint>());
         if (sourceComponents != null)
-          sourceComponents.Add((Component) component2);
+          sourceComponents.Add((Component) sourceJoint);
       }
-      if ((bool) (Object) component1 && sourceComponents != null)
-        sourceComponents.Add((Component) component1);
-      return (bool) (Object) component1;
+      if ((bool) (Object) sourceRigidbody && sourceComponents != null)
+        sourceComponents.Add((Component) sourceRigidbody);
+      return (bool) (Object) sourceRigidbody;
     }
   }
 }
