@@ -279,26 +279,26 @@ namespace PhoenixPoint.Common.Entities.Items
 		/// </summary>
 		public int AddProduction(int production, bool propagate = true)
 		{
-			int num = production;
+			int remaining = production;
 			if (!propagate)
 			{
 				if (Current != null)
 				{
-					num = AddProductionToItem(Current, production);
+					remaining = AddProductionToItem(Current, production);
 				}
-				return num;
+				return remaining;
 			}
 			// A copy is iterated because finishing an item removes it from the queue.
-			List<ManufactureQueueItem> list = new List<ManufactureQueueItem>(Queue);
-			foreach (ManufactureQueueItem item in list)
+			List<ManufactureQueueItem> queueCopy = new List<ManufactureQueueItem>(Queue);
+			foreach (ManufactureQueueItem item in queueCopy)
 			{
-				num = AddProductionToItem(item, num);
-				if (num <= 0)
+				remaining = AddProductionToItem(item, remaining);
+				if (remaining <= 0)
 				{
 					break;
 				}
 			}
-			return num;
+			return remaining;
 		}
 
 		/// <summary>
@@ -307,11 +307,11 @@ namespace PhoenixPoint.Common.Entities.Items
 		/// </summary>
 		private int AddProductionToItem(ManufactureQueueItem element, int production)
 		{
-			int num = Mathf.RoundToInt(element.Item.GetCostInManufacturePoints(_faction));
-			int accumulatedPoints = element.AccumulatedPoints;
-			element.AccumulatedPoints = Mathf.Min(num, element.AccumulatedPoints + production);
-			int result = production - (element.AccumulatedPoints - accumulatedPoints);
-			if (element.AccumulatedPoints == num)
+			int cost = Mathf.RoundToInt(element.Item.GetCostInManufacturePoints(_faction));
+			int previousPoints = element.AccumulatedPoints;
+			element.AccumulatedPoints = Mathf.Min(cost, element.AccumulatedPoints + production);
+			int result = production - (element.AccumulatedPoints - previousPoints);
+			if (element.AccumulatedPoints == cost)
 			{
 				FinishManufactureItem(element);
 			}
