@@ -139,28 +139,28 @@ namespace PhoenixPoint.Common.Core
         var endPointVelocity = Vector3.zero;
         var endPointAccel = Vector3.zero;
         var offset = Vector3.zero;
-        Quaternion quaternion1 = Quaternion.identity;
-        Quaternion quaternion2 = Quaternion.identity;
-        float num = 0.0f;
+        Quaternion startRotation = Quaternion.identity;
+        Quaternion endRotation = Quaternion.identity;
+        float angle = 0.0f;
         Transform motionPoint = GetMotionPoint(animatedObj);
         if ((UnityEngine.Object) motionPoint != (UnityEngine.Object) null)
         {
           clip.SampleAnimation(animatedObj, 0.0f);
-          Vector3 localPosition1 = motionPoint.localPosition;
-          quaternion1 = motionPoint.rotation;
+          Vector3 startPosition = motionPoint.localPosition;
+          startRotation = motionPoint.rotation;
           clip.SampleAnimation(animatedObj, clip.length);
-          Vector3 localPosition2 = motionPoint.localPosition;
-          quaternion2 = motionPoint.rotation;
-          offset = localPosition2 - localPosition1;
+          Vector3 endPosition = motionPoint.localPosition;
+          endRotation = motionPoint.rotation;
+          offset = endPosition - startPosition;
           GetEndPointVelocity(animatedObj, clip, out endPointVelocity, out endPointAccel);
-          num = Quaternion.Angle(quaternion1, quaternion2);
+          angle = Quaternion.Angle(startRotation, endRotation);
         }
         float magnitude = offset.magnitude;
         animInfo = new AnimInfo()
         {
           Duration = clip.length,
-          AbsoluteAngleDegrees = num,
-          AngularSpeed = num / clip.length,
+          AbsoluteAngleDegrees = angle,
+          AngularSpeed = angle / clip.length,
           Offset = offset,
           OffsetMagnitude = magnitude,
           Speed = magnitude / clip.length,
@@ -171,10 +171,10 @@ namespace PhoenixPoint.Common.Core
           ClipName = clip.name
 
         };
-        Animator component = animatedObj.GetComponent<Animator>();
+        Animator animator = animatedObj.GetComponent<Animator>();
         // Re-evaluates the animator after sampling has changed the pose.
-        if ((UnityEngine.Object) component != (UnityEngine.Object) null)
-          component.Update(0.0f);
+        if ((UnityEngine.Object) animator != (UnityEngine.Object) null)
+          animator.Update(0.0f);
         this._infos[clip] = animInfo;
         return true;
       }
