@@ -20,36 +20,36 @@ namespace PhoenixPoint.Common.View.ViewControllers
 		{
 			if (SlideActive)
 			{
-				Vector3 vector = TargetPos();
-				Vector3 vector2 = SlidingImage.transform.localPosition;
-				Vector3 vector3 = vector - vector2;
+				Vector3 target = TargetPos();
+				Vector3 current = SlidingImage.transform.localPosition;
+				Vector3 step = target - current;
 				float deltaTime = Time.deltaTime;
 				// Moves a fraction of the gap each frame: at 0.3 and 60 fps, about 0.5% of the
 				// remaining distance.
-				vector3 *= DampeningFactor * deltaTime;
-				SlidingImage.transform.localPosition = vector2 + vector3;
+				step *= DampeningFactor * deltaTime;
+				SlidingImage.transform.localPosition = current + step;
 			}
 		}
 		private Vector3 TargetPos()
 		{
-			Vector3 vector = CursorPos();
+			Vector3 cursor = CursorPos();
 			RectTransform rectTransform = base.transform as RectTransform;
 			Rect rect = rectTransform.rect;
 			// Rebuilds the rect in world space around the transform position, scaled by
 			// lossyScale, so it can be tested against screen cursor coordinates.
-			Vector2 vector2 = rect.center - rect.position;
-			Vector2 vector3 = (Vector2)rectTransform.position - rect.center;
-			rect.position = vector3 - vector2;
+			Vector2 cornerToCentre = rect.center - rect.position;
+			Vector2 worldOffset = (Vector2)rectTransform.position - rect.center;
+			rect.position = worldOffset - cornerToCentre;
 			Vector2 center = rect.center;
 			rect.height *= rectTransform.lossyScale.y;
 			rect.width *= rectTransform.lossyScale.x;
 			rect.center = center;
-			if (!rect.Contains(vector))
+			if (!rect.Contains(cursor))
 			{
 				// Outside the area the target is the origin, so the image drifts back to rest.
 				return Vector2.zero;
 			}
-			return ((Vector3)rect.center - vector) * SlideIntensity;
+			return ((Vector3)rect.center - cursor) * SlideIntensity;
 		}
 		private Vector3 CursorPos()
 		{
