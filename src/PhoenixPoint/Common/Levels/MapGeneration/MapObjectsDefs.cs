@@ -208,17 +208,17 @@ namespace PhoenixPoint.Common.Levels.MapGeneration
 		/// </summary>
 		private static float GetRandomAngle(Rotations rot, Random rng)
 		{
-			var num = Global.CountSetBits((ulong)rot);
-			var a = rng.Next(num);
-			var num2 = 0f;
-			var num3 = 0;
+			var setBitCount = Global.CountSetBits((ulong)rot);
+			var pick = rng.Next(setBitCount);
+			var angle = 0f;
+			var setBitIndex = 0;
 			for (var i = 0; i < 4; i++)
 			{
-				if ((rot & (Rotations)(1 << i)) != 0 && num3++ == a)
+				if ((rot & (Rotations)(1 << i)) != 0 && setBitIndex++ == pick)
 					break;
-				num2 += 90f;
+				angle += 90f;
 			}
-			return num2 % 360f;
+			return angle % 360f;
 		}
 
 		private bool IsValidRotation(float angle, Rotations rot)
