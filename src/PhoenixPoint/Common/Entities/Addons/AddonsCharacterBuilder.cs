@@ -164,10 +164,10 @@ namespace PhoenixPoint.Common.Entities.Addons
 			}
 			// Only items that have not been instantiated yet need loading. With nothing new, the
 			// rebuild runs now unless an earlier load is still pending and will trigger it.
-			HashSet<ItemDef> hashSet = (from a in Addons
+			HashSet<ItemDef> newAddons = (from a in Addons
 				where a != null && !AddonInstances.ContainsKey(a)
 				select a).ToHashSet();
-			if (!hashSet.Any())
+			if (!newAddons.Any())
 			{
 				if (!_assetsLoader.IsLoading)
 				{
@@ -176,7 +176,7 @@ namespace PhoenixPoint.Common.Entities.Addons
 			}
 			else
 			{
-				IEnumerable<AddonSkinDataBase> roots = from s in from a in hashSet.SelectMany((ItemDef a) => a)
+				IEnumerable<AddonSkinDataBase> roots = from s in from a in newAddons.SelectMany((ItemDef a) => a)
 					select a.SkinData
 					where s != null
 					select s;
@@ -194,27 +194,27 @@ namespace PhoenixPoint.Common.Entities.Addons
 			{
 				_repo.Instantiate<Addon>(AddonsManager.AddonsManagerDef.SkeletonChassisAddonDef).TransferToEmpty(AddonsManager);
 			}
-			HashSet<ItemDef> hashSet = (from a in Addons
+			HashSet<ItemDef> toInstantiate = (from a in Addons
 				where a != null && !AddonInstances.ContainsKey(a)
 				select a).ToHashSet();
 			// Instances whose items were taken out of Addons are destroyed before any new ones are
 			// made.
-			foreach (KeyValuePair<ItemDef, Item> item in (from a in AddonInstances
+			foreach (KeyValuePair<ItemDef, Item> removedInstance in (from a in AddonInstances
 				where !Addons.Contains(a.Key)
 				select a).ToList())
 			{
-				item.Value.Destroy();
-				AddonInstances.Remove(item.Key);
+				removedInstance.Value.Destroy();
+				AddonInstances.Remove(removedInstance.Key);
 			}
 			// Instances that are no longer attached are dropped and made again, so each attempt
 			// starts from a fresh object.
-			hashSet.AddRange(from p in AddonInstances
+			toInstantiate.AddRange(from p in AddonInstances
 				where !p.Value.IsAttachedToManager
 				select p.Key);
 			AddonInstances.RemoveWhere((KeyValuePair<ItemDef, Item> p) => !p.Value.IsAttachedToManager);
-			foreach (ItemDef item2 in hashSet)
+			foreach (ItemDef addonDef in toInstantiate)
 			{
-				AddonInstances.Add(item2, _repo.Instantiate<Item>(item2));
+				AddonInstances.Add(addonDef, _repo.Instantiate<Item>(addonDef));
 			}
 			// With no chassis def, the first instance in dictionary order becomes the root.
 			if (AddonsManager.RootAddon == null && AddonInstances.Count > 0)
@@ -228,15 +228,15 @@ namespace PhoenixPoint.Common.Entities.Addons
 				where !a.Value.IsAttachedToManager
 				select a.Value).ToList(), false))
 			{
-				HashSet<Addon> hashSet2 = new HashSet<Addon>();
+				HashSet<Addon> conflictingAddons = new HashSet<Addon>();
 				if (AddonsManager.RootAddon.TestForceBulkAttachAddons((from a in AddonInstances
 					where !a.Value.IsAttachedToManager
-					select a.Value).ToList(), hashSet2))
+					select a.Value).ToList(), conflictingAddons))
 				{
-					foreach (Addon item3 in hashSet2)
+					foreach (Addon conflictingAddon in conflictingAddons)
 					{
-						item3.Destroy();
-						ItemDef key = item3.AddonDef as ItemDef;
+						conflictingAddon.Destroy();
+						ItemDef key = conflictingAddon.AddonDef as ItemDef;
 						if (key != null)
 						{
 							AddonInstances.Remove(key);
@@ -248,9 +248,9 @@ namespace PhoenixPoint.Common.Entities.Addons
 						select a.Value).ToList(), true);
 				}
 			}
-			foreach (Addon item4 in AddonsManager.RootAddon)
+			foreach (Addon addon in AddonsManager.RootAddon)
 			{
-				item4.RefreshTags();
+				addon.RefreshTags();
 			}
 			this.OnCharacterRebuilded?.Invoke();
 		}
