@@ -30,12 +30,12 @@ public class DifficultiesDropdownController : MonoBehaviour
         // Options are sorted by Order so that a dropdown index maps straight to _difficulties; for
         // example Orders 3, 1, 2 become indices 0, 1, 2 for Orders 1, 2, 3.
         _difficulties.Sort((GameDifficultyLevelDef x, GameDifficultyLevelDef y) => x.Order - y.Order);
-        List<string> list = new List<string>();
+        List<string> optionNames = new List<string>();
         foreach (GameDifficultyLevelDef item in _difficulties)
         {
-            list.Add(item.Name.Localize());
+            optionNames.Add(item.Name.Localize());
         }
-        ControlledObject.AddOptions(list);
+        ControlledObject.AddOptions(optionNames);
         // Removing before adding keeps a single listener.
         ControlledObject.onValueChanged.RemoveListener(OnOptionChosen);
         ControlledObject.onValueChanged.AddListener(OnOptionChosen);
@@ -48,16 +48,16 @@ public class DifficultiesDropdownController : MonoBehaviour
     public void Init()
     {
         _controller = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
-        bool flag = _controller != null;
-        if (flag)
+        bool inGeoscape = _controller != null;
+        if (inGeoscape)
         {
-            int num = _difficulties.IndexOf(_controller.CurrentDifficultyLevel);
-            if (num >= 0)
+            int difficultyIndex = _difficulties.IndexOf(_controller.CurrentDifficultyLevel);
+            if (difficultyIndex >= 0)
             {
-                ControlledObject.value = num;
+                ControlledObject.value = difficultyIndex;
             }
         }
-        gameObject.transform.parent.gameObject.SetActive(flag);
+        gameObject.transform.parent.gameObject.SetActive(inGeoscape);
     }
 
     private void OnOptionChosen(int index)
