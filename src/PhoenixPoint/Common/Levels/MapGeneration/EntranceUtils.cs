@@ -57,33 +57,33 @@ namespace PhoenixPoint.Common.Levels.MapGeneration
             // (1,2,1) become (1.5,1.5,1.5), and the center is raised by 0.25.
             entranceBounds.extents += new Vector3(0.5f, -0.5f, 0.5f);
             entranceBounds.center += new Vector3(0f, 0.25f, 0f);
-            MapParcelPositionComponent component = myParcel.GetComponent<MapParcelPositionComponent>();
+            MapParcelPositionComponent myPosition = myParcel.GetComponent<MapParcelPositionComponent>();
             // An entrance on a fake parcel never clips.
-            if (component.ParcelPosition.Fake)
+            if (myPosition.ParcelPosition.Fake)
             {
                 return false;
             }
 
-            Bounds bounds = component.ParcelPosition.GetBounds();
+            Bounds myBounds = myPosition.ParcelPosition.GetBounds();
             foreach (Transform parcel in parcels)
             {
                 if (!(parcel == myParcel))
                 {
-                    MapParcelPositionComponent component2 = parcel.GetComponent<MapParcelPositionComponent>();
-                    if (component2.ParcelPosition.Fake)
+                    MapParcelPositionComponent otherPosition = parcel.GetComponent<MapParcelPositionComponent>();
+                    if (otherPosition.ParcelPosition.Fake)
                     {
                         continue;
                     }
 
-                    Bounds bounds2 = component2.ParcelPosition.GetBounds();
-                    Vector3 vector = bounds.center - bounds2.center;
-                    vector.y = 0f;
-                    Vector3 vector2 = bounds.size - bounds2.size;
-                    vector2.y = 0f;
+                    Bounds otherBounds = otherPosition.ParcelPosition.GetBounds();
+                    Vector3 centreOffset = myBounds.center - otherBounds.center;
+                    centreOffset.y = 0f;
+                    Vector3 sizeDifference = myBounds.size - otherBounds.size;
+                    sizeDifference.y = 0f;
                     // Parcels whose horizontal center and size are both within 0.1 of this
                     // parcel's are skipped as the same footprint, for example another floor
                     // stacked on top.
-                    if ((!(vector.sqrMagnitude > 0.01f) && !(vector2.sqrMagnitude > 0.01f)) || !entranceBounds.Intersects(bounds2))
+                    if ((!(centreOffset.sqrMagnitude > 0.01f) && !(sizeDifference.sqrMagnitude > 0.01f)) || !entranceBounds.Intersects(otherBounds))
                     {
                         continue;
                     }
