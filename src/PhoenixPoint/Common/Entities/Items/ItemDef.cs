@@ -124,22 +124,22 @@ namespace PhoenixPoint.Common.Entities.Items
         /// </summary>
         public float GetCorrectedArmor()
         {
-            float num1 = Armor;
-            if (num1 > 0.0)
-                return num1;
+            float ownArmor = Armor;
+            if (ownArmor > 0.0)
+                return ownArmor;
             foreach (AddonDef.SubaddonBind subAddon in SubAddons)
             {
                 if (subAddon.SubAddon is ItemDef itemDef)
                 {
-                    foreach (AddonDef.RequiredSlotBind requiredSlotBind1 in RequiredSlotBinds)
+                    foreach (AddonDef.RequiredSlotBind ownSlotBind in RequiredSlotBinds)
                     {
-                        foreach (AddonDef.RequiredSlotBind requiredSlotBind2 in itemDef.RequiredSlotBinds)
+                        foreach (AddonDef.RequiredSlotBind subAddonSlotBind in itemDef.RequiredSlotBinds)
                         {
-                            if ((UnityEngine.Object)requiredSlotBind1.RequiredSlot == (UnityEngine.Object)requiredSlotBind2.RequiredSlot)
+                            if ((UnityEngine.Object)ownSlotBind.RequiredSlot == (UnityEngine.Object)subAddonSlotBind.RequiredSlot)
                             {
-                                float num2 = itemDef.GetCorrectedArmor();
-                                if (num2 > 0.0)
-                                    return num2;
+                                float subAddonArmor = itemDef.GetCorrectedArmor();
+                                if (subAddonArmor > 0.0)
+                                    return subAddonArmor;
                             }
                         }
                     }
