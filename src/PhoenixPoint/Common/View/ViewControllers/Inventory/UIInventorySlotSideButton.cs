@@ -226,17 +226,17 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 		/// </summary>
 		private UIInventorySlot GetAmmoSlot(ICommonItem newItem = null)
 		{
-			bool flag = false;
-			ICommonItem commonItem = newItem ?? this._owningSlot.Item;
-			if (this._itemToProduce != commonItem.ItemDef && commonItem.CommonItemData.Ammo.CurrentCharges < commonItem.ItemDef.ChargesMax)
+			bool hasPlaceForItem = false;
+			ICommonItem slotItem = newItem ?? this._owningSlot.Item;
+			if (this._itemToProduce != slotItem.ItemDef && slotItem.CommonItemData.Ammo.CurrentCharges < slotItem.ItemDef.ChargesMax)
 			{
-				flag = true;
+				hasPlaceForItem = true;
 			}
 			else if (this._parentModule.FindFirstCompatibleSlotOnSoldier(this._itemToProduce) != null)
 			{
-				flag = true;
+				hasPlaceForItem = true;
 			}
-			if (!flag)
+			if (!hasPlaceForItem)
 			{
 				return null;
 			}
