@@ -136,13 +136,13 @@ namespace PhoenixPoint.Common.Entities.Characters
 
 		public List<ClassTagDef> GetClassTags()
 		{
-			List<ClassTagDef> list = new List<ClassTagDef>();
-			list.Add(MainSpecDef.ClassTag);
+			List<ClassTagDef> classTags = new List<ClassTagDef>();
+			classTags.Add(MainSpecDef.ClassTag);
 			if (SecondarySpecDef != null)
 			{
-				list.Add(SecondarySpecDef.ClassTag);
+				classTags.Add(SecondarySpecDef.ClassTag);
 			}
-			return list;
+			return classTags;
 		}
 
 		public void AddSecondaryClass(SpecializationDef specDef)
@@ -213,22 +213,21 @@ namespace PhoenixPoint.Common.Entities.Characters
 				return;
 			}
 			int maxAttribute = BaseStatSheet.GetMaxAttribute(stat);
-			int num = _baseStats[(int)stat];
-			int val = num;
-			val += amount;
+			int prevValue = _baseStats[(int)stat];
+			int newValue = prevValue;
+			newValue += amount;
 			// The result is clamped to 0..max, and the callback reports the value actually stored.
 			// For example, if the value is 18, the max is 20 and the amount is 5, the callback
 			// reports 18 to 20.
-			val = Mathf.Clamp(val, 0, maxAttribute);
-			_baseStats[(int)stat] = val;
-			this.StatModifiedCallback?.Invoke(stat, num, val);
+			newValue = Mathf.Clamp(newValue, 0, maxAttribute);
+			_baseStats[(int)stat] = newValue;
+			this.StatModifiedCallback?.Invoke(stat, prevValue, newValue);
 		}
 
 		public bool CanModifyBaseStat(CharacterBaseAttribute stat, int toValue)
 		{
 			int maxAttribute = BaseStatSheet.GetMaxAttribute(stat);
-			int num = toValue;
-			if (num < 0 || num > maxAttribute)
+			if (toValue < 0 || toValue > maxAttribute)
 			{
 				return false;
 			}
@@ -283,13 +282,13 @@ namespace PhoenixPoint.Common.Entities.Characters
 
 		public IEnumerable<SpecializationDef> GetSpecializations()
 		{
-			List<SpecializationDef> list = new List<SpecializationDef>();
-			list.Add(MainSpecDef);
+			List<SpecializationDef> specializations = new List<SpecializationDef>();
+			specializations.Add(MainSpecDef);
 			if (SecondarySpecDef != null)
 			{
-				list.Add(SecondarySpecDef);
+				specializations.Add(SecondarySpecDef);
 			}
-			return list;
+			return specializations;
 		}
 
 		[SerializeCallback(Kind = SerializationCallback.PostRead)]
