@@ -142,10 +142,10 @@ namespace PhoenixPoint.Common.Entities.Items
         public void SwapItems(Item item1, Item item2)
         {
             // Both items must be in the list; IndexOf returns -1 otherwise and the indexer throws.
-            int index = Items.IndexOf(item1);
-            int index2 = Items.IndexOf(item2);
-            Items[index] = item2;
-            Items[index2] = item1;
+            int firstIndex = Items.IndexOf(item1);
+            int secondIndex = Items.IndexOf(item2);
+            Items[firstIndex] = item2;
+            Items[secondIndex] = item1;
         }
 
         protected void OnItemAddedToInventory(Item item)
