@@ -276,9 +276,9 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 			{
 				return false;
 			}
-			Type type = item1.ItemDef.GetType();
-			Type type2 = item2.ItemDef.GetType();
-			return type == type2;
+			Type firstType = item1.ItemDef.GetType();
+			Type secondType = item2.ItemDef.GetType();
+			return firstType == secondType;
 		}
 
 		protected void SetupPanel(ItemDef item, UIInventoryTooltipItemPanel panel, bool isProfficient = false)
@@ -420,11 +420,11 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 			}
 			// OrderBy is a stable sort, so rows with the same DisplayOrder, such as several damage
 			// keywords at -1, keep the order they were inserted in.
-			foreach (object obj in from r in this._orderedStatsDictionary.Cast<DictionaryEntry>()
+			foreach (object row in from r in this._orderedStatsDictionary.Cast<DictionaryEntry>()
 			orderby (r.Value as ComparableData).DisplayOrder
 			select r)
 			{
-				DictionaryEntry dictionaryEntry = (DictionaryEntry)obj;
+				DictionaryEntry dictionaryEntry = (DictionaryEntry)row;
 				data.Add(dictionaryEntry.Value as ComparableData);
 			}
 			return data;
@@ -587,9 +587,9 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 
 		private void ComparePanelStats()
 		{
-			foreach (object obj in this._orderedStatsDictionary.Values)
+			foreach (object row in this._orderedStatsDictionary.Values)
 			{
-				ComparableData comparableData = (ComparableData)obj;
+				ComparableData comparableData = (ComparableData)row;
 				if (comparableData.primaryData != null && comparableData.comparisonData != null)
 				{
 					object primaryVal = comparableData.primaryData.compareValue ?? comparableData.primaryData.value;
