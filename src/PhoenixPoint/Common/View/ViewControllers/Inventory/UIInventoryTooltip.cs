@@ -194,9 +194,9 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 
 		private void ShowStats(UIInventorySlot hoveredItem, UIInventorySlot comparedItem)
 		{
-			ItemDef itemDef = hoveredItem?.Item?.ItemDef;
-			ItemDef itemDef2 = comparedItem?.Item?.ItemDef;
-			List<ComparableData> itemData = this.GetItemData(itemDef, itemDef2);
+			ItemDef hoveredItemDef = hoveredItem?.Item?.ItemDef;
+			ItemDef comparedItemDef = comparedItem?.Item?.ItemDef;
+			List<ComparableData> itemData = this.GetItemData(hoveredItemDef, comparedItemDef);
 			foreach (ComparableData comparableData in itemData)
 			{
 				// For ammo capacity the raw maximum is kept in compareValue for arrow comparison,
@@ -206,27 +206,27 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 					if (comparableData.primaryData != null)
 					{
 						comparableData.primaryData.compareValue = comparableData.primaryData.value;
-						string text = this.XoutOfY.Localize(null);
-						text = text.Replace("{0}", hoveredItem.Item.CommonItemData.CurrentCharges.ToString());
-						text = text.Replace("{1}", comparableData.primaryData.value.ToString());
-						comparableData.primaryData.value = text;
+						string primaryText = this.XoutOfY.Localize(null);
+						primaryText = primaryText.Replace("{0}", hoveredItem.Item.CommonItemData.CurrentCharges.ToString());
+						primaryText = primaryText.Replace("{1}", comparableData.primaryData.value.ToString());
+						comparableData.primaryData.value = primaryText;
 					}
 					if (comparedItem != null && comparableData.comparisonData != null)
 					{
 						comparableData.comparisonData.compareValue = comparableData.comparisonData.value;
-						string text2 = this.XoutOfY.Localize(null);
-						text2 = text2.Replace("{0}", comparedItem.Item.CommonItemData.CurrentCharges.ToString());
-						text2 = text2.Replace("{1}", comparableData.comparisonData.value.ToString());
-						comparableData.comparisonData.value = text2;
+						string comparisonText = this.XoutOfY.Localize(null);
+						comparisonText = comparisonText.Replace("{0}", comparedItem.Item.CommonItemData.CurrentCharges.ToString());
+						comparisonText = comparisonText.Replace("{1}", comparableData.comparisonData.value.ToString());
+						comparableData.comparisonData.value = comparisonText;
 					}
 				}
 			}
-			this.SetupPanel(itemDef, this.InfoPanel, hoveredItem.IsCharacterProfficientWithWeapon);
+			this.SetupPanel(hoveredItemDef, this.InfoPanel, hoveredItem.IsCharacterProfficientWithWeapon);
 			this.InfoPanel.LinkToData(itemData, false);
-			this.ComparisonPanel.SetActive(itemDef2 != null);
-			if (itemDef2 != null)
+			this.ComparisonPanel.SetActive(comparedItemDef != null);
+			if (comparedItemDef != null)
 			{
-				this.SetupPanel(itemDef2, this.ComparisonPanel, comparedItem.IsCharacterProfficientWithWeapon);
+				this.SetupPanel(comparedItemDef, this.ComparisonPanel, comparedItem.IsCharacterProfficientWithWeapon);
 				this.ComparisonPanel.LinkToData(itemData, true);
 			}
 		}
