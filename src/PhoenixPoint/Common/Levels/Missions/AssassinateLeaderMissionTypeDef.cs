@@ -21,9 +21,9 @@ namespace PhoenixPoint.Common.Levels.Missions
 		public override void SetupFactionObjectives(TacticalLevelController tacticalLevel)
 		{
 			List<TacticalFaction> factionsFromParticipants = TacMissionTypeDef.GetFactionsFromParticipants(tacticalLevel, TacMissionParticipant.Player);
-			foreach (TacticalFaction item in factionsFromParticipants)
+			foreach (TacticalFaction playerFaction in factionsFromParticipants)
 			{
-				item.Objectives.Add(new KillActorFactionObjective(this.KillTargetObjective, this.KillTargetGameTag)
+				playerFaction.Objectives.Add(new KillActorFactionObjective(this.KillTargetObjective, this.KillTargetGameTag)
 				{
 					IsDefeatObjective = true,
 					IsVictoryObjective = true
@@ -31,13 +31,13 @@ namespace PhoenixPoint.Common.Levels.Missions
 			}
 			// This runs as a second pass, so on every player faction the kill objective comes
 			// before the reward objective.
-			foreach (TacticalFaction item2 in factionsFromParticipants)
+			foreach (TacticalFaction playerFaction in factionsFromParticipants)
 			{
-				TacMissionTypeDef.AddMinContributionObjective(item2, this.BaseRewardObjective, -1);
+				TacMissionTypeDef.AddMinContributionObjective(playerFaction, this.BaseRewardObjective, -1);
 			}
-			foreach (TacticalFaction item3 in TacMissionTypeDef.GetFactionsFromParticipants(tacticalLevel, TacMissionParticipant.Residents))
+			foreach (TacticalFaction residentFaction in TacMissionTypeDef.GetFactionsFromParticipants(tacticalLevel, TacMissionParticipant.Residents))
 			{
-				item3.Objectives.Add(new WipeEnemyFactionObjective
+				residentFaction.Objectives.Add(new WipeEnemyFactionObjective
 				{
 					IsVictoryObjective = true,
 					IsDefeatObjective = true
