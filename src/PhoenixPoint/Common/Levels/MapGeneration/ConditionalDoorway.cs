@@ -22,26 +22,26 @@ namespace PhoenixPoint.Common.Levels.MapGeneration
         public void OnAllPlotParcelsLoaded(List<Transform> parcels, Transform myParcel, MapPlot plot)
         {
             _navBounds = default(Bounds);
-            Transform transform;
-            Transform transform2;
-            if (EntranceUtils.GetEntranceObject(base.transform, "DOOR", out transform) && EntranceUtils.GetEntranceObject(base.transform, "BLOCK", out transform2))
+            Transform door;
+            Transform block;
+            if (EntranceUtils.GetEntranceObject(base.transform, "DOOR", out door) && EntranceUtils.GetEntranceObject(base.transform, "BLOCK", out block))
             {
-                transform.gameObject.SetActive(value: true);
-                transform2.gameObject.SetActive(value: true);
-                if (EntranceUtils.GetBounds(transform, out var result))
+                door.gameObject.SetActive(value: true);
+                block.gameObject.SetActive(value: true);
+                if (EntranceUtils.GetBounds(door, out var doorBounds))
                 {
                     // The door opens only where it meets another parcel; a doorway facing no
                     // parcel stays blocked.
-                    if (EntranceUtils.ClipsWithOtherParcels(result, parcels, myParcel, debugBoxes: true))
+                    if (EntranceUtils.ClipsWithOtherParcels(doorBounds, parcels, myParcel, debugBoxes: true))
                     {
-                        transform2.gameObject.SetActive(value: false);
+                        block.gameObject.SetActive(value: false);
                     }
                     else
                     {
-                        transform.gameObject.SetActive(value: false);
+                        door.gameObject.SetActive(value: false);
                     }
 
-                    _navBounds = result;
+                    _navBounds = doorBounds;
                 }
                 else
                 {
