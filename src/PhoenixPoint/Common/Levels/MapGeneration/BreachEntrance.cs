@@ -24,36 +24,36 @@ namespace PhoenixPoint.Common.Levels.MapGeneration
         {
             // Reset so a failed lookup leaves zero-size bounds, which UpdatePassability skips.
             _navBounds = default(Bounds);
-            Transform transform;
-            Transform transform2;
-            if (EntranceUtils.GetEntranceObject(base.transform, "TUNNEL", out transform) && EntranceUtils.GetEntranceObject(base.transform, "WALL", out transform2))
+            Transform tunnel;
+            Transform wall;
+            if (EntranceUtils.GetEntranceObject(base.transform, "TUNNEL", out tunnel) && EntranceUtils.GetEntranceObject(base.transform, "WALL", out wall))
             {
                 // Both start active so each branch below only has to hide one of them.
-                transform.gameObject.SetActive(value: true);
-                transform2.gameObject.SetActive(value: true);
+                tunnel.gameObject.SetActive(value: true);
+                wall.gameObject.SetActive(value: true);
                 if (plot.RemainingBreachPoints == 0)
                 {
-                    transform.gameObject.SetActive(value: false);
+                    tunnel.gameObject.SetActive(value: false);
                     Debug.Log("BreachEntrance: out of breach points for '" + this + "'.", this);
                 }
-                else if (EntranceUtils.GetBounds(transform, out var result))
+                else if (EntranceUtils.GetBounds(tunnel, out var tunnelBounds))
                 {
                     // A tunnel that would clip a neighbouring parcel is hidden and does not use a
                     // breach point.
-                    if (EntranceUtils.ClipsWithOtherParcels(result, parcels, myParcel))
+                    if (EntranceUtils.ClipsWithOtherParcels(tunnelBounds, parcels, myParcel))
                     {
-                        transform.gameObject.SetActive(value: false);
+                        tunnel.gameObject.SetActive(value: false);
                     }
                     else
                     {
-                        transform2.gameObject.SetActive(value: false);
+                        wall.gameObject.SetActive(value: false);
                         plot.RemainingBreachPoints--;
                         Debug.Log("BreachEntrance: Placed tunnel on '" + this + "'. Remaining breach points: " + plot.RemainingBreachPoints, this);
                     }
 
                     // Stored whether the tunnel or the wall ended up shown, so pathing is
                     // refreshed over that area either way.
-                    _navBounds = result;
+                    _navBounds = tunnelBounds;
                 }
             }
             else
