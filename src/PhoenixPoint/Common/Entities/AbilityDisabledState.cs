@@ -22,8 +22,7 @@ namespace PhoenixPoint.Common.Entities
         {
             get
             {
-                bool flag = AbilityDisabledState._messagesByKeyDef == null;
-                if (flag)
+                if (AbilityDisabledState._messagesByKeyDef == null)
                 {
                     AbilityDisabledState._messagesByKeyDef = GameUtl.Game().GetComponent<SharedData>().MessagesByKeyDef;
                 }
@@ -51,9 +50,7 @@ namespace PhoenixPoint.Common.Entities
         /// </summary>
         public static bool operator ==(AbilityDisabledState lhs, AbilityDisabledState rhs)
         {
-            string key = lhs.Key;
-            string key2 = rhs.Key;
-            return key == key2;
+            return lhs.Key == rhs.Key;
         }
 
         public static bool operator !=(AbilityDisabledState lhs, AbilityDisabledState rhs)
@@ -68,8 +65,8 @@ namespace PhoenixPoint.Common.Entities
         /// </summary>
         public override bool Equals(object obj)
         {
-            bool flag = ((obj != null) ? obj.GetType() : null) != typeof(AbilityDisabledState);
-            return !flag && this == (AbilityDisabledState)obj;
+            bool otherType = ((obj != null) ? obj.GetType() : null) != typeof(AbilityDisabledState);
+            return !otherType && this == (AbilityDisabledState)obj;
         }
 
         /// <summary>
