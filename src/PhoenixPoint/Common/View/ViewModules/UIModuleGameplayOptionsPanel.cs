@@ -52,12 +52,12 @@ namespace PhoenixPoint.Common.View.ViewModules
 			this.CollectTelemetryDataToggle.onValueChanged.AddListener(new UnityAction<bool>(this.OnCollectTelemetryDataToggle));
 			// Stored as an int: -1 when never set, 0 for declined, above 0 for accepted. Unset is
 			// shown as on.
-			int num = this.OptionsComponent.Options.Get<int>("TelemetryInformationAccepted", -1);
-			if (num == 0)
+			int telemetryAnswer = this.OptionsComponent.Options.Get<int>("TelemetryInformationAccepted", -1);
+			if (telemetryAnswer == 0)
 			{
 				this.CollectTelemetryDataToggle.isOn = false;
 			}
-			else if (num > 0)
+			else if (telemetryAnswer > 0)
 			{
 				this.CollectTelemetryDataToggle.isOn = true;
 			}
