@@ -394,9 +394,9 @@ namespace PhoenixPoint.Common.View.ViewControllers
 			// The invocation list is copied first, so removing entries does not change what is
 			// iterated.
 			Delegate[] invocationList = this.PointerClicked.GetInvocationList();
-			for (int num = 0; num < invocationList.Length; num++)
+			for (int i = 0; i < invocationList.Length; i++)
 			{
-				this.PointerClicked -= invocationList[num] as GeneralButtonPointerClickedEventHandler;
+				this.PointerClicked -= invocationList[i] as GeneralButtonPointerClickedEventHandler;
 			}
 		}
 
