@@ -80,19 +80,19 @@ namespace PhoenixPoint.Common.Entities.Characters
                 return false;
             }
 
-            var level = Level;
+            var previousLevel = Level;
             // Clamped to XPCap so Experience never passes the total of the table.
             Experience = Math.Min(Experience + experience, Def.XPCap);
-            var num = Level - level;
+            var levelsGained = Level - previousLevel;
             // One callback per level gained, so a big award that crosses two levels, e.g. from 1
             // to 3, reports 2 and then 3.
-            for (var i = 1; i <= num; i++)
+            for (var i = 1; i <= levelsGained; i++)
             {
-                LevelUpCallback?.Invoke(i + level);
+                LevelUpCallback?.Invoke(i + previousLevel);
                 HasNewLevel = true;
             }
 
-            return num > 0;
+            return levelsGained > 0;
         }
 
         public void SetExperienceReference()
