@@ -133,11 +133,11 @@ namespace PhoenixPoint.Common.Levels.MapGeneration
 			};
 
 			// generate parcels
-			var list = PlaceParcels(random, parcelsRoot, plot, layout.Facilities, plotBounds, (int)parcelBounds.size.x, false);
-			result.ParcelInstances.AddRange(list);
+			var facilityParcels = PlaceParcels(random, parcelsRoot, plot, layout.Facilities, plotBounds, (int)parcelBounds.size.x, false);
+			result.ParcelInstances.AddRange(facilityParcels);
 
-			var list2 = PlaceParcels(random, fakesRoot, plot, layout.Fakes, plotBounds, (int)parcelBounds.size.x, true);
-			result.ParcelInstances.AddRange(list2);
+			var fakeParcels = PlaceParcels(random, fakesRoot, plot, layout.Fakes, plotBounds, (int)parcelBounds.size.x, true);
+			result.ParcelInstances.AddRange(fakeParcels);
 
 			Debug.Log("GeneratePlot: Done generating Phoenix Base Plot.");
 			return result;
