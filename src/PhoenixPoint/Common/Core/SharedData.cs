@@ -89,9 +89,9 @@ namespace PhoenixPoint.Common.Core
 
     private void InitFactions()
     {
-      DefRepository component = GameUtl.Game().GetComponent<DefRepository>();
+      DefRepository repository = GameUtl.Game().GetComponent<DefRepository>();
       foreach (PPFactionDef factionDef in this.FactionDefs)
-        this.PPFactions.Add(component.Instantiate<PPFaction>(factionDef, (GameObject) null, new Vector3?(), new Quaternion?(), false));
+        this.PPFactions.Add(repository.Instantiate<PPFaction>(factionDef, (GameObject) null, new Vector3?(), new Quaternion?(), false));
     }
 
     /// <summary>
@@ -111,10 +111,10 @@ namespace PhoenixPoint.Common.Core
     private AnimationCurve CreateInverseCurve(AnimationCurve curve, int samplesCount)
     {
       AnimationCurve inverseCurve = new AnimationCurve();
-      float num = 1f / (float) samplesCount;
+      float step = 1f / samplesCount;
       for (int index = 0; index <= samplesCount; ++index)
       {
-        float t = num * (float) index;
+        float t = step * index;
         float time = curve.Evaluate(t);
         inverseCurve.AddKey(new Keyframe(time, t));
       }
