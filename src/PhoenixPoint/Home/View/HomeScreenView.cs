@@ -66,8 +66,8 @@ public class HomeScreenView : GameView
     {
         base.InitView();
         GlobalUIStrings = GameUtl.GameComponent<SharedData>().GlobalUIStrings;
-        MenuLevelController component = GetComponent<MenuLevelController>();
-        MenuLevelParams menuLevelParams = component.GetComponent<Level>().LevelParams as MenuLevelParams;
+        MenuLevelController levelController = GetComponent<MenuLevelController>();
+        MenuLevelParams menuLevelParams = levelController.GetComponent<Level>().LevelParams as MenuLevelParams;
         // With no MenuLevelParams, or no params at all, the reason falls back to the enum's
         // default value.
         MenuEnterReason = (menuLevelParams?.EnterReason).GetValueOrDefault();
@@ -75,17 +75,17 @@ public class HomeScreenView : GameView
         {
             Input = GameUtl.Game().GetComponent<InputController>(),
             View = this,
-            Level = component,
+            Level = levelController,
             CameraManager = CameraManager
         };
-        GameObject ingameInstance = MainUILayerDef.CommonModulesUsed.GetIngameInstance(false);
-        CommonModules = ingameInstance.GetComponent<CommonModulesData>();
-        GameObject ingameInstance2 = MainUILayerDef.HomeScreenModulesUsed.GetIngameInstance(false);
-        HomeScreenModules = ingameInstance2.GetComponent<HomeScreenModulesData>();
+        GameObject commonModulesInstance = MainUILayerDef.CommonModulesUsed.GetIngameInstance(false);
+        CommonModules = commonModulesInstance.GetComponent<CommonModulesData>();
+        GameObject homeScreenModulesInstance = MainUILayerDef.HomeScreenModulesUsed.GetIngameInstance(false);
+        HomeScreenModules = homeScreenModulesInstance.GetComponent<HomeScreenModulesData>();
         // Built once per InitView, so states pushed later bind against this snapshot of the scene.
         _topLevelCanvasesCache = new List<Canvas>();
-        Canvas[] array = UnityEngine.Object.FindObjectsOfType<Canvas>();
-        foreach (Canvas canvas in array)
+        Canvas[] canvases = UnityEngine.Object.FindObjectsOfType<Canvas>();
+        foreach (Canvas canvas in canvases)
         {
             if (canvas.isRootCanvas && canvas.GetComponentInChildren<UIModuleBehavior>() != null)
             {
@@ -119,9 +119,9 @@ public class HomeScreenView : GameView
 
     public void BindFields(HomeScreenViewState viewState)
     {
-        foreach (Canvas item in _topLevelCanvasesCache)
+        foreach (Canvas canvas in _topLevelCanvasesCache)
         {
-            Binder.BindFields(viewState, item.gameObject);
+            Binder.BindFields(viewState, canvas.gameObject);
         }
     }
 
