@@ -68,8 +68,7 @@ namespace PhoenixPoint.Common.Core
 			// Example: with Offset 0.02 and SurfaceNormal alignment, the effect spawns 2 cm out
 			// along the normal.
 			var pos = hit.Point + rot * offsetUnit * this.Offset;
-			var effect = GameObject.Instantiate(this.EffectPrefab, pos, rot);
-			return effect;
+			return GameObject.Instantiate(this.EffectPrefab, pos, rot);
 		}
 	}
 }
