@@ -149,7 +149,7 @@ namespace PhoenixPoint.Common.Levels.Missions
 			{
 				// Spreads the reinforcement budget evenly over the turns, for example 300 points
 				// over 5 turns gives 60 per turn.
-				delta = (float)reinforcements / (float)reinforcementsTurns;
+				delta = (float)reinforcements / reinforcementsTurns;
 			}
 
 			// Initial points are taken from the total before the infinite-reinforcement override,
