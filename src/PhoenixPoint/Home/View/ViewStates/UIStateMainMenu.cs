@@ -104,9 +104,9 @@ namespace PhoenixPoint.Home.View.ViewStates
                 // input is ignored.
                 if (platform.RequireUserManagement())
                 {
-                    string text = Context.View.GlobalUIStrings.YouWillBeSignedOut.Localize();
+                    string signOutMessage = Context.View.GlobalUIStrings.YouWillBeSignedOut.Localize();
 
-                    GameUtl.GetMessageBox().ShowModal(text, MessageBoxIcon.Question, MessageBoxButtons.OKCancel, SwitchProfileResultCallback);
+                    GameUtl.GetMessageBox().ShowModal(signOutMessage, MessageBoxIcon.Question, MessageBoxButtons.OKCancel, SwitchProfileResultCallback);
                 }
 
             }
