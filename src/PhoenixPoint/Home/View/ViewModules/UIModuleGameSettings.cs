@@ -152,8 +152,7 @@ namespace PhoenixPoint.Home.View.ViewModules
         {
             // A null option comes from pointer exit and restores the description of the last
             // clicked main option.
-            var text = option?.Description ?? DefaultDescription;
-            SetDescription(text);
+            SetDescription(option?.Description ?? DefaultDescription);
         }
 
         private void SetDescription(LocalizedTextBind text)
