@@ -274,8 +274,8 @@ namespace PhoenixPoint.Common.View.ViewModules
         private void DisplaySelectedDisplayPicker(int index)
         {
             // The label is one-based: SelectedDisplay 0 shows as display 1.
-            var text = string.Format(ChooseDisplay.Localize(), (_currentOptions.SelectedDisplay + 1).ToString());
-            SelectedDisplayPicker.CurrentItem.GetComponent<Text>().text = text;
+            var labelText = string.Format(ChooseDisplay.Localize(), (_currentOptions.SelectedDisplay + 1).ToString());
+            SelectedDisplayPicker.CurrentItem.GetComponent<Text>().text = labelText;
         }
     }
 }
