@@ -228,9 +228,9 @@ namespace PhoenixPoint.Common.View.ViewModules
 
         private void ShutdownLevel(Level level)
         {
-            TacticalView component = level.GetComponent<TacticalView>();
-            if (component != null)
-                component.ToBlankViewState();
+            TacticalView tacticalView = level.GetComponent<TacticalView>();
+            if (tacticalView != null)
+                tacticalView.ToBlankViewState();
         }
 
         public bool OnCancelInputHandler()
