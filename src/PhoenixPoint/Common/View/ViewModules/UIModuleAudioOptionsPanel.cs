@@ -40,16 +40,16 @@ namespace PhoenixPoint.Common.View.ViewModules
 		{
 			PhoenixGame phoenixGame = GameUtl.GameComponent<PhoenixGame>();
 			this._audioManager = phoenixGame.GetComponent<AudioManager>();
-			float audioLevel = this._audioManager.GetAudioLevel(MixerKey.Master);
-			float audioLevel2 = this._audioManager.GetAudioLevel(MixerKey.Music);
-			float audioLevel3 = this._audioManager.GetAudioLevel(MixerKey.SFX);
-			float audioLevel4 = this._audioManager.GetAudioLevel(MixerKey.Environment);
-			float audioLevel5 = this._audioManager.GetAudioLevel(MixerKey.UI);
-			this.SetSliderValue(this.MasterSlider, audioLevel);
-			this.SetSliderValue(this.MusicSlider, audioLevel2);
-			this.SetSliderValue(this.SoundFXSlider, audioLevel3);
-			this.SetSliderValue(this.EnvironmentSoundSlider, audioLevel4);
-			this.SetSliderValue(this.UISoundSlider, audioLevel5);
+			float masterLevel = this._audioManager.GetAudioLevel(MixerKey.Master);
+			float musicLevel = this._audioManager.GetAudioLevel(MixerKey.Music);
+			float sfxLevel = this._audioManager.GetAudioLevel(MixerKey.SFX);
+			float environmentLevel = this._audioManager.GetAudioLevel(MixerKey.Environment);
+			float uiLevel = this._audioManager.GetAudioLevel(MixerKey.UI);
+			this.SetSliderValue(this.MasterSlider, masterLevel);
+			this.SetSliderValue(this.MusicSlider, musicLevel);
+			this.SetSliderValue(this.SoundFXSlider, sfxLevel);
+			this.SetSliderValue(this.EnvironmentSoundSlider, environmentLevel);
+			this.SetSliderValue(this.UISoundSlider, uiLevel);
 			// The toggle is set before its listener is added, so this first assignment does not
 			// reset the master slider. It shows on whenever the master level is above zero.
 			this.MasterSound.isOn = (this.MasterSlider.value > 0f);
