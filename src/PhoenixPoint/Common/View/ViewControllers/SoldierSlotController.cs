@@ -47,12 +47,12 @@ namespace PhoenixPoint.Common.View.ViewControllers
 			{
 				LevelLabel.text = string.Empty;
 			}
-			string text = soldier.DisplayName;
+			string displayName = soldier.DisplayName;
 			if (CapitalizedName)
 			{
-				text = text.ToUpper();
+				displayName = displayName.ToUpper();
 			}
-			NameLabel.text = text;
+			NameLabel.text = displayName;
 		}
 
 		private void OnClicked()
