@@ -20,18 +20,18 @@ namespace PhoenixPoint.Common.View.ViewControllers
 		protected override void Awake()
 		{
 			base.Awake();
-			Text componentInChildren = GetComponentInChildren<Text>();
-			Transform transform = base.transform.Find("Template");
-			if (transform == null)
+			Text label = GetComponentInChildren<Text>();
+			Transform template = base.transform.Find("Template");
+			if (template == null)
 			{
 				return;
 			}
-			_toggleImage = transform.GetComponent<Image>();
-			if (!(componentInChildren == null) || !(_toggleImage == null))
+			_toggleImage = template.GetComponent<Image>();
+			if (!(label == null) || !(_toggleImage == null))
 			{
-				if (componentInChildren != null)
+				if (label != null)
 				{
-					_colorCont = componentInChildren.GetComponent<UIColorController>();
+					_colorCont = label.GetComponent<UIColorController>();
 				}
 				else
 				{
