@@ -94,8 +94,8 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 			this._lastVisibleObject++;
 			if (this._statObjects.Count <= this._lastVisibleObject)
 			{
-				UIInventoryTooltipItemStat component = UnityEngine.Object.Instantiate<GameObject>(this.StatPrefab.gameObject, this.StatEntries).GetComponent<UIInventoryTooltipItemStat>();
-				this._statObjects.Add(component);
+				UIInventoryTooltipItemStat newStat = UnityEngine.Object.Instantiate<GameObject>(this.StatPrefab.gameObject, this.StatEntries).GetComponent<UIInventoryTooltipItemStat>();
+				this._statObjects.Add(newStat);
 			}
 			this._statObjects[this._lastVisibleObject].gameObject.SetActive(true);
 			return this._statObjects[this._lastVisibleObject];
