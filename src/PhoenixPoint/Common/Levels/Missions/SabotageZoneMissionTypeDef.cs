@@ -20,21 +20,21 @@ namespace PhoenixPoint.Common.Levels.Missions
 		/// </summary>
 		public override void SetupFactionObjectives(TacticalLevelController tacticalLevel)
 		{
-			List<TacticalFaction> factionsFromParticipants = TacMissionTypeDef.GetFactionsFromParticipants(tacticalLevel, TacMissionParticipant.Player);
-			List<TacticalFaction> factionsFromParticipants2 = TacMissionTypeDef.GetFactionsFromParticipants(tacticalLevel, TacMissionParticipant.Residents);
-			TacticalFaction factionFromParticipants = TacMissionTypeDef.GetFactionFromParticipants(tacticalLevel, TacMissionParticipant.Environment);
-			foreach (TacticalFaction tacticalFaction in factionsFromParticipants)
+			List<TacticalFaction> playerFactions = TacMissionTypeDef.GetFactionsFromParticipants(tacticalLevel, TacMissionParticipant.Player);
+			List<TacticalFaction> residentFactions = TacMissionTypeDef.GetFactionsFromParticipants(tacticalLevel, TacMissionParticipant.Residents);
+			TacticalFaction environmentFaction = TacMissionTypeDef.GetFactionFromParticipants(tacticalLevel, TacMissionParticipant.Environment);
+			foreach (TacticalFaction playerFaction in playerFactions)
 			{
-				tacticalFaction.Objectives.Add(new DestroyKeyStructuresObjective(tacticalLevel, this.DestroyKeyStructuresObjective, factionFromParticipants)
+				playerFaction.Objectives.Add(new DestroyKeyStructuresObjective(tacticalLevel, this.DestroyKeyStructuresObjective, environmentFaction)
 				{
 					IsVictoryObjective = true,
 					IsDefeatObjective = true
 				});
-				TacMissionTypeDef.AddMinContributionObjective(tacticalFaction, this.BaseRewardObjective, -1);
+				TacMissionTypeDef.AddMinContributionObjective(playerFaction, this.BaseRewardObjective, -1);
 			}
-			foreach (TacticalFaction tacticalFaction2 in factionsFromParticipants2)
+			foreach (TacticalFaction residentFaction in residentFactions)
 			{
-				tacticalFaction2.Objectives.Add(new WipeEnemyFactionObjective
+				residentFaction.Objectives.Add(new WipeEnemyFactionObjective
 				{
 					IsVictoryObjective = true
 				});
