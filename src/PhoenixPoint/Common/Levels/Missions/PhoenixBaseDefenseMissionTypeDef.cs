@@ -22,22 +22,22 @@ namespace PhoenixPoint.Common.Levels.Missions
 		/// </summary>
 		public override void SetupFactionObjectives(TacticalLevelController tacticalLevel)
 		{
-			List<TacticalFaction> factionsFromParticipants = TacMissionTypeDef.GetFactionsFromParticipants(tacticalLevel, TacMissionParticipant.Player);
-			List<TacticalFaction> factionsFromParticipants2 = TacMissionTypeDef.GetFactionsFromParticipants(tacticalLevel, TacMissionParticipant.Intruder);
-			TacticalFaction factionFromParticipants = TacMissionTypeDef.GetFactionFromParticipants(tacticalLevel, TacMissionParticipant.Environment);
-			foreach (TacticalFaction tacticalFaction in factionsFromParticipants)
+			List<TacticalFaction> playerFactions = TacMissionTypeDef.GetFactionsFromParticipants(tacticalLevel, TacMissionParticipant.Player);
+			List<TacticalFaction> intruderFactions = TacMissionTypeDef.GetFactionsFromParticipants(tacticalLevel, TacMissionParticipant.Intruder);
+			TacticalFaction environmentFaction = TacMissionTypeDef.GetFactionFromParticipants(tacticalLevel, TacMissionParticipant.Environment);
+			foreach (TacticalFaction playerFaction in playerFactions)
 			{
-				tacticalFaction.Objectives.Add(new WipeEnemyFactionObjective(this.KillAllEnemiesObjective)
+				playerFaction.Objectives.Add(new WipeEnemyFactionObjective(this.KillAllEnemiesObjective)
 				{
 					IsVictoryObjective = true,
 					IsDefeatObjective = true
 				});
-				tacticalFaction.Objectives.Add(new ProtectKeyStructuresFactionObjective(tacticalLevel, this.ProtectStructuresObjective, factionFromParticipants));
-				TacMissionTypeDef.AddMinContributionObjective(tacticalFaction, this.BaseRewardObjective, -1);
+				playerFaction.Objectives.Add(new ProtectKeyStructuresFactionObjective(tacticalLevel, this.ProtectStructuresObjective, environmentFaction));
+				TacMissionTypeDef.AddMinContributionObjective(playerFaction, this.BaseRewardObjective, -1);
 			}
-			foreach (TacticalFaction tacticalFaction2 in factionsFromParticipants2)
+			foreach (TacticalFaction intruderFaction in intruderFactions)
 			{
-				tacticalFaction2.Objectives.Add(new WipeEnemyFactionObjective
+				intruderFaction.Objectives.Add(new WipeEnemyFactionObjective
 				{
 					IsVictoryObjective = true,
 					IsDefeatObjective = true
