@@ -30,33 +30,33 @@ namespace PhoenixPoint.Common.Levels.Missions
 		/// </summary>
 		public override void SetupFactionObjectives(TacticalLevelController tacticalLevel)
 		{
-			List<TacticalFaction> factionsFromParticipants = TacMissionTypeDef.GetFactionsFromParticipants(tacticalLevel, TacMissionParticipant.Player);
-			List<TacticalFaction> factionsFromParticipants2 = TacMissionTypeDef.GetFactionsFromParticipants(tacticalLevel, TacMissionParticipant.Intruder);
-			TacticalFaction factionFromParticipants = TacMissionTypeDef.GetFactionFromParticipants(tacticalLevel, TacMissionParticipant.Residents);
-			TacticalFaction factionFromParticipants2 = TacMissionTypeDef.GetFactionFromParticipants(tacticalLevel, TacMissionParticipant.Environment);
-			foreach (TacticalFaction tacticalFaction in factionsFromParticipants)
+			List<TacticalFaction> playerFactions = TacMissionTypeDef.GetFactionsFromParticipants(tacticalLevel, TacMissionParticipant.Player);
+			List<TacticalFaction> intruderFactions = TacMissionTypeDef.GetFactionsFromParticipants(tacticalLevel, TacMissionParticipant.Intruder);
+			TacticalFaction residentFaction = TacMissionTypeDef.GetFactionFromParticipants(tacticalLevel, TacMissionParticipant.Residents);
+			TacticalFaction environmentFaction = TacMissionTypeDef.GetFactionFromParticipants(tacticalLevel, TacMissionParticipant.Environment);
+			foreach (TacticalFaction playerFaction in playerFactions)
 			{
-				tacticalFaction.Objectives.Add(new WipeEnemyFactionObjective(this.DefeatEnemiesObjective)
+				playerFaction.Objectives.Add(new WipeEnemyFactionObjective(this.DefeatEnemiesObjective)
 				{
 					IsVictoryObjective = true,
 					IsDefeatObjective = true
 				});
 				// The tag is fetched inside the loop, once for each player faction.
 				ClassTagDef civilianTag = CommonHelpers.GetSharedGameTags().CivilianTag;
-				if (factionFromParticipants != null && ProtectActorFactionObjective.GetObjectiveActors(tacticalLevel, civilianTag).Any<TacticalActorBase>())
+				if (residentFaction != null && ProtectActorFactionObjective.GetObjectiveActors(tacticalLevel, civilianTag).Any<TacticalActorBase>())
 				{
-					tacticalFaction.Objectives.Add(new ProtectActorFactionObjective(tacticalLevel, this.SaveCiviliansObjective, factionFromParticipants, civilianTag));
+					playerFaction.Objectives.Add(new ProtectActorFactionObjective(tacticalLevel, this.SaveCiviliansObjective, residentFaction, civilianTag));
 				}
-				if (factionFromParticipants2 != null && ProtectKeyStructuresFactionObjective.GetKeyStructures(factionFromParticipants2).Any<StructuralTarget>())
+				if (environmentFaction != null && ProtectKeyStructuresFactionObjective.GetKeyStructures(environmentFaction).Any<StructuralTarget>())
 				{
-					tacticalFaction.Objectives.Add(new ProtectKeyStructuresFactionObjective(tacticalLevel, this.SaveStructuresObjective, factionFromParticipants2));
+					playerFaction.Objectives.Add(new ProtectKeyStructuresFactionObjective(tacticalLevel, this.SaveStructuresObjective, environmentFaction));
 				}
 				// The reward objective is added last, after the optional protect objectives.
-				TacMissionTypeDef.AddMinContributionObjective(tacticalFaction, this.BaseRewardObjective, -1);
+				TacMissionTypeDef.AddMinContributionObjective(playerFaction, this.BaseRewardObjective, -1);
 			}
-			foreach (TacticalFaction tacticalFaction2 in factionsFromParticipants2)
+			foreach (TacticalFaction intruderFaction in intruderFactions)
 			{
-				tacticalFaction2.Objectives.Add(new WipeEnemyFactionObjective
+				intruderFaction.Objectives.Add(new WipeEnemyFactionObjective
 				{
 					IsVictoryObjective = true,
 					IsDefeatObjective = true
