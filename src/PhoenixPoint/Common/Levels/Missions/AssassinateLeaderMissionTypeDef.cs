@@ -20,8 +20,8 @@ namespace PhoenixPoint.Common.Levels.Missions
 		/// </summary>
 		public override void SetupFactionObjectives(TacticalLevelController tacticalLevel)
 		{
-			List<TacticalFaction> factionsFromParticipants = TacMissionTypeDef.GetFactionsFromParticipants(tacticalLevel, TacMissionParticipant.Player);
-			foreach (TacticalFaction playerFaction in factionsFromParticipants)
+			List<TacticalFaction> playerFactions = TacMissionTypeDef.GetFactionsFromParticipants(tacticalLevel, TacMissionParticipant.Player);
+			foreach (TacticalFaction playerFaction in playerFactions)
 			{
 				playerFaction.Objectives.Add(new KillActorFactionObjective(this.KillTargetObjective, this.KillTargetGameTag)
 				{
@@ -31,7 +31,7 @@ namespace PhoenixPoint.Common.Levels.Missions
 			}
 			// This runs as a second pass, so on every player faction the kill objective comes
 			// before the reward objective.
-			foreach (TacticalFaction playerFaction in factionsFromParticipants)
+			foreach (TacticalFaction playerFaction in playerFactions)
 			{
 				TacMissionTypeDef.AddMinContributionObjective(playerFaction, this.BaseRewardObjective, -1);
 			}
