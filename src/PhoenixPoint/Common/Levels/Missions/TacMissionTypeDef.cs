@@ -76,16 +76,16 @@ namespace PhoenixPoint.Common.Levels.Missions
         /// </summary>
         public HashSet<TacMissionParticipant> GetAllParticipants()
         {
-            HashSet<TacMissionParticipant> hashSet = new HashSet<TacMissionParticipant>();
-            hashSet.Add(TacMissionParticipant.Environment);
+            HashSet<TacMissionParticipant> participants = new HashSet<TacMissionParticipant>();
+            participants.Add(TacMissionParticipant.Environment);
             MutualParticipantsRelations[] participantsRelations = ParticipantsRelations;
             foreach (MutualParticipantsRelations mutualParticipantsRelations in participantsRelations)
             {
-                hashSet.Add(mutualParticipantsRelations.FirstParticipant);
-                hashSet.Add(mutualParticipantsRelations.SecondParticipant);
+                participants.Add(mutualParticipantsRelations.FirstParticipant);
+                participants.Add(mutualParticipantsRelations.SecondParticipant);
             }
 
-            return hashSet;
+            return participants;
         }
 
         /// <summary>
@@ -100,18 +100,18 @@ namespace PhoenixPoint.Common.Levels.Missions
                 return Enumerable.Empty<MissionObjectiveData>();
             }
 
-            List<MissionObjectiveData> list = new List<MissionObjectiveData>();
+            List<MissionObjectiveData> objectives = new List<MissionObjectiveData>();
             FieldInfo[] fields = GetType().GetFields(BindingFlags.Instance | BindingFlags.Public);
             foreach (FieldInfo fieldInfo in fields)
             {
                 if (fieldInfo.FieldType == typeof(MissionObjectiveData))
                 {
                     // A field of that type that is unset adds a null entry to the list.
-                    list.Add((MissionObjectiveData)fieldInfo.GetValue(this));
+                    objectives.Add((MissionObjectiveData)fieldInfo.GetValue(this));
                 }
             }
 
-            return list;
+            return objectives;
         }
 
         public TacMissionTypeParticipantData GetParticipantData(TacMissionParticipant participant)
