@@ -44,11 +44,11 @@ namespace PhoenixPoint.Common.Levels.Missions
 					Debug.LogError(string.Format("Facilitiy {0} at pos {1} corridor {2} has another Facilitiy on the same position!", facility.ParcelDef, facility.GridPosition, facility.IsCorridorLevel));
 				}
 			}
-			foreach (PhoenixBaseFacilityData facility2 in this.Fakes)
+			foreach (PhoenixBaseFacilityData fake in this.Fakes)
 			{
-				if (this.Fakes.Any((PhoenixBaseFacilityData p) => p != facility2 && p.GridPosition == facility2.GridPosition && p.IsCorridorLevel == facility2.IsCorridorLevel))
+				if (this.Fakes.Any((PhoenixBaseFacilityData p) => p != fake && p.GridPosition == fake.GridPosition && p.IsCorridorLevel == fake.IsCorridorLevel))
 				{
-					Debug.LogError(string.Format("Fake {0} at pos {1} corridor {2} has another  fake on the same position!", facility2.ParcelDef, facility2.GridPosition, facility2.IsCorridorLevel));
+					Debug.LogError(string.Format("Fake {0} at pos {1} corridor {2} has another  fake on the same position!", fake.ParcelDef, fake.GridPosition, fake.IsCorridorLevel));
 				}
 			}
 		}
