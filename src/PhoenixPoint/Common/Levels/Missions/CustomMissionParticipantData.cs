@@ -32,8 +32,8 @@ namespace PhoenixPoint.Common.Levels.Missions
 			bool canRandomize = faction != null && faction.Def.PPFactionDef != sharedData.AlienFactionDef;
 			foreach (TacCharacterDef charDef in this.UniqueCharacters)
 			{
-				TacCharacterDef charDef2 = charDef;
-				TacticalActorDef actorDef = charDef2.Data.ComponentSetTemplate.Components.OfType<TacticalActorDef>().FirstOrDefault<TacticalActorDef>();
+				TacCharacterDef deployedDef = charDef;
+				TacticalActorDef actorDef = deployedDef.Data.ComponentSetTemplate.Components.OfType<TacticalActorDef>().FirstOrDefault<TacticalActorDef>();
 				// Vehicles and mutogs keep their authored name and identity.
 				if (canRandomize && !actorDef.GameTags.Contains(sharedData.SharedGameTags.VehicleTag) && !actorDef.GameTags.Contains(sharedData.SharedGameTags.MutogTag))
 				{
@@ -41,16 +41,16 @@ namespace PhoenixPoint.Common.Levels.Missions
 					// is not changed.
 					if (charDef.RandomizeName || charDef.RandomizeIdentity)
 					{
-						charDef2 = defRepo.CreateRuntimeDef<TacCharacterDef>(charDef);
+						deployedDef = defRepo.CreateRuntimeDef<TacCharacterDef>(charDef);
 					}
 					if (charDef.RandomizeIdentity)
 					{
 						CharacterIdentity generatedIdentity = characterGenerator.GenerateRandomSoldierIdentity(faction, default(RandomIdentityOptions));
-						GameTagsList list = new GameTagsList(charDef2.Data.GameTags);
-						generatedIdentity.ApplyGameTags(list);
-						charDef2.Data.GameTags = list.ToArray();
+						GameTagsList identityTags = new GameTagsList(deployedDef.Data.GameTags);
+						generatedIdentity.ApplyGameTags(identityTags);
+						deployedDef.Data.GameTags = identityTags.ToArray();
 						// An empty generated name keeps the authored name.
-						charDef2.Data.Name = (generatedIdentity.Name.IsNullOrEmpty() ? charDef2.Data.Name : generatedIdentity.Name);
+						deployedDef.Data.Name = (generatedIdentity.Name.IsNullOrEmpty() ? deployedDef.Data.Name : generatedIdentity.Name);
 					}
 					else if (charDef.RandomizeName)
 					{
@@ -60,10 +60,10 @@ namespace PhoenixPoint.Common.Levels.Missions
 						{
 							sex = (actorDef.GameTags.Contains(sharedData.SharedGameTags.Genders.FemaleTag) ? GeoCharacterSex.Female : GeoCharacterSex.Male);
 						}
-						charDef2.Data.Name = CharacterIdentity.GenerateRandomNameByFaction(faction.Def, sex);
+						deployedDef.Data.Name = CharacterIdentity.GenerateRandomNameByFaction(faction.Def, sex);
 					}
 				}
-				yield return this.GenerateActorDeployData(charDef2);
+				yield return this.GenerateActorDeployData(deployedDef);
 			}
 			foreach (CustomMissionParticipantData.CharactersByDifficultyBind bind in this.UniqueCharactersByDifficulty)
 			{
