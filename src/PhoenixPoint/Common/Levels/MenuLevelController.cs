@@ -55,10 +55,10 @@ namespace PhoenixPoint.Common.Levels
         private void Awake()
         {
             Timing = new Timing(base.gameObject);
-            TimeComponent component = GameUtl.Game().GetComponent<TimeComponent>();
-            if (component != null)
+            TimeComponent timeComponent = GameUtl.Game().GetComponent<TimeComponent>();
+            if (timeComponent != null)
             {
-                Timing.ParentTime = component.Timing;
+                Timing.ParentTime = timeComponent.Timing;
             }
         }
 
@@ -121,14 +121,14 @@ namespace PhoenixPoint.Common.Levels
         {
             if (GameUtl.Game() != null)
             {
-                InputController component = GameUtl.GameComponent<InputController>();
-                component.SetInputSets(new InputSetDef[]
+                InputController inputController = GameUtl.GameComponent<InputController>();
+                inputController.SetInputSets(new InputSetDef[]
                 {
                     this.InputSet
                 });
                 // A new delegate to the same method and target compares equal, so it removes the
                 // one added earlier.
-                component.EventHandlers.Remove(new InputController.HandlerMethod(InputEventHandler));
+                inputController.EventHandlers.Remove(new InputController.HandlerMethod(InputEventHandler));
             }
             // Expects the coroutine started on entering Playing.
             _levelUpdateable.Stop(null);
