@@ -73,9 +73,9 @@ namespace PhoenixPoint.Common.Levels
             {
                 audioMng.WwiseBanksEventsTracker.RegisterBankForLoad(bank, gameObject, null);
             }
-            foreach (AK.Wwise.Event ievent in SoundDef.StartEvents)
+            foreach (AK.Wwise.Event startEvent in SoundDef.StartEvents)
             {
-                audioMng.WwiseBanksEventsTracker.RegisterEventOnStart(ievent, gameObject);
+                audioMng.WwiseBanksEventsTracker.RegisterEventOnStart(startEvent, gameObject);
             }
             // States are set globally and right away; switches below apply to this emitter only.
             foreach (AK.Wwise.State state in SoundDef.StartStates)
@@ -92,9 +92,9 @@ namespace PhoenixPoint.Common.Levels
                     Debug.LogError(string.Format("Setting switch resulted with error {0}, for emitter {1}", akresult, gameObject.name), gameObject);
                 }
             }
-            foreach (AK.Wwise.Event ievent2 in SoundDef.StopEvents)
+            foreach (AK.Wwise.Event stopEvent in SoundDef.StopEvents)
             {
-                audioMng.WwiseBanksEventsTracker.RegisterEventOnUnload(ievent2, gameObject);
+                audioMng.WwiseBanksEventsTracker.RegisterEventOnUnload(stopEvent, gameObject);
             }
         }
     }
