@@ -179,10 +179,10 @@ public class PhoenixFacilityDef : BaseDef
 		// so the first is meant to be the only one.
 		for (int i = 0; i < GeoFacilityComponentDefs.Length; i++)
 		{
-			TComponent component = GeoFacilityComponentDefs[i] as TComponent;
-			if ((Object)component != null)
+			TComponent facilityComponent = GeoFacilityComponentDefs[i] as TComponent;
+			if ((Object)facilityComponent != null)
 			{
-				return component;
+				return facilityComponent;
 			}
 		}
 		return null;
@@ -191,10 +191,10 @@ public class PhoenixFacilityDef : BaseDef
 	public override void ValidateObject()
 	{
 		base.ValidateObject();
-		IEnumerable<GeoFacilityComponentDef> enumerable = GeoFacilityComponentDefs.Where((GeoFacilityComponentDef p) => p != null);
+		IEnumerable<GeoFacilityComponentDef> componentDefs = GeoFacilityComponentDefs.Where((GeoFacilityComponentDef p) => p != null);
 		// Compares distinct runtime types with non-null entries; any repeated type logs an error
 		// but does not stop loading.
-		if (enumerable.Select((GeoFacilityComponentDef p) => p.GetType()).Distinct().Count() != enumerable.Count())
+		if (componentDefs.Select((GeoFacilityComponentDef p) => p.GetType()).Distinct().Count() != componentDefs.Count())
 		{
 			Debug.LogError(base.name + " has GeoFacilityComponentDef items of same type! GeoFacilityComponentDefs must contain items of unique types!", this);
 		}
