@@ -28,10 +28,10 @@ namespace PhoenixPoint.Common.Entities.Items
                 AddonsManager addonsManager = this.GetAddonsManager();
                 if (addonsManager != null && addonsManager.RigRootContainer != null)
                 {
-                    ActorComponent component = addonsManager.RigRootContainer.GetComponent<ActorComponent>();
-                    if (component != null)
+                    ActorComponent actorComponent = addonsManager.RigRootContainer.GetComponent<ActorComponent>();
+                    if (actorComponent != null)
                     {
-                        return component;
+                        return actorComponent;
                     }
                 }
                 if (this.InventoryComponent != null)
