@@ -40,7 +40,7 @@ namespace PhoenixPoint.Common.Entities.Items
         /// </summary>
         private void AddItems()
         {
-            InventoryComponent component = base.GetComponent<InventoryComponent>();
+            InventoryComponent inventory = base.GetComponent<InventoryComponent>();
             InventorySupplementComponentDef def = this.InventorySupplementComponentDef;
             // Range with ints excludes Max, so Quantity 1..4 gives 1 to 3 items. With the default
             // -1..-1 the count is -1 and no item is added.
@@ -48,7 +48,7 @@ namespace PhoenixPoint.Common.Entities.Items
             {
                 // An item def can be picked more than once since each draw is independent.
                 InventorySupplementComponentDef.ItemChancePair itemChancePair = Base.UnityUtil.WeightedRandomElement<InventorySupplementComponentDef.ItemChancePair>(def.ItemDefs, (InventorySupplementComponentDef.ItemChancePair e) => e.ChanceToPresent);
-                TacticalItem tacticalItem = component.AddItem(itemChancePair.ItemDef, null) as TacticalItem;
+                TacticalItem tacticalItem = inventory.AddItem(itemChancePair.ItemDef, null) as TacticalItem;
                 if (tacticalItem != null)
                 {
                     // Weapons and similar items start fully loaded without using ammo from the
