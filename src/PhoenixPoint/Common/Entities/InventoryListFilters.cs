@@ -46,9 +46,9 @@ namespace PhoenixPoint.Common.Entities
 
             // Works on a copy so the caller's collection is never changed, then points filterData
             // at the copy so the item being swapped out no longer counts.
-            var list = filterData.CurrentItems.ToList();
-            list.Remove(filterData.RemovedItem);
-            filterData.CurrentItems = list;
+            var remainingItems = filterData.CurrentItems.ToList();
+            remainingItems.Remove(filterData.RemovedItem);
+            filterData.CurrentItems = remainingItems;
 
             return CanAddItemInternal(filterData);
         }
