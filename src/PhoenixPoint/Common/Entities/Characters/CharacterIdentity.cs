@@ -112,19 +112,19 @@ namespace PhoenixPoint.Common.Entities.Characters
 		/// </summary>
 		public List<GameTagDef> GetGameTags()
 		{
-			List<GameTagDef> list = new List<GameTagDef>();
-			SafeAddTag(list, SexTag);
-			SafeAddTag(list, VoiceProfileTag);
-			SafeAddTag(list, FaceTag);
-			SafeAddTag(list, RaceTag);
-			SafeAddTag(list, HairTag);
-			SafeAddTag(list, FacialHairTag);
-			SafeAddTag(list, HairColorTag);
-			SafeAddTag(list, EyeColorTag);
-			SafeAddTag(list, PrimaryColorTag);
-			SafeAddTag(list, SecondaryColorTag);
-			SafeAddTag(list, PatternTag);
-			return list;
+			List<GameTagDef> tags = new List<GameTagDef>();
+			SafeAddTag(tags, SexTag);
+			SafeAddTag(tags, VoiceProfileTag);
+			SafeAddTag(tags, FaceTag);
+			SafeAddTag(tags, RaceTag);
+			SafeAddTag(tags, HairTag);
+			SafeAddTag(tags, FacialHairTag);
+			SafeAddTag(tags, HairColorTag);
+			SafeAddTag(tags, EyeColorTag);
+			SafeAddTag(tags, PrimaryColorTag);
+			SafeAddTag(tags, SecondaryColorTag);
+			SafeAddTag(tags, PatternTag);
+			return tags;
 		}
 
 		private void SafeAddTag(List<GameTagDef> gameTags, GameTagDef tag)
