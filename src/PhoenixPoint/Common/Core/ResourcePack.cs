@@ -55,12 +55,11 @@ namespace PhoenixPoint.Common.Core
     {
       for (int index = 0; index < this.Values.Count; ++index)
       {
-        ResourceUnit resource1 = this.Values[index];
-        if (resource1.Type == resource.Type)
+        ResourceUnit existing = this.Values[index];
+        if (existing.Type == resource.Type)
         {
           this.Values.RemoveAt(index);
-          ResourceUnit resourceUnit = resource1 + resource;
-          this.Values.Add(resourceUnit);
+          this.Values.Add(existing + resource);
           return;
         }
       }
