@@ -77,17 +77,17 @@ namespace PhoenixPoint.Common.Core
     public static Transform GetMotionPoint(GameObject animatedObj)
     {
       Transform motionPoint = (Transform) null;
-      Transform transform = animatedObj.transform;
-      CharacterBodyState componentInParent = animatedObj.GetComponentInParent<CharacterBodyState>();
-      if ((bool) (UnityEngine.Object) componentInParent)
+      Transform animatedTransform = animatedObj.transform;
+      CharacterBodyState bodyState = animatedObj.GetComponentInParent<CharacterBodyState>();
+      if ((bool) (UnityEngine.Object) bodyState)
       {
-        motionPoint = componentInParent.CharacterAddonsManager.RootMotionNode;
+        motionPoint = bodyState.CharacterAddonsManager.RootMotionNode;
       }
       else
       {
-        motionPoint = transform.FindTransformInChildren((Predicate<Transform>) (t => t.name.EndsWith("Reference")));
+        motionPoint = animatedTransform.FindTransformInChildren((Predicate<Transform>) (t => t.name.EndsWith("Reference")));
         if (!(bool) (UnityEngine.Object) motionPoint)
-          motionPoint = transform.FindTransformInChildren((Predicate<Transform>) (t => t.name.ToUpper().EndsWith("ROOT")));
+          motionPoint = animatedTransform.FindTransformInChildren((Predicate<Transform>) (t => t.name.ToUpper().EndsWith("ROOT")));
       }
       if (!(bool) (UnityEngine.Object) motionPoint)
         Debug.LogError((object) ("No motion point supplied in the CharacterBodyState component for '" + animatedObj.name + "'."));
