@@ -30,13 +30,13 @@ namespace PhoenixPoint.Common.Levels.MapGeneration
         {
             // Inactive colliders are included because the entrance objects may be disabled when
             // this is called.
-            Collider[] componentsInChildren = entrance.GetComponentsInChildren<Collider>(includeInactive: true);
-            if (componentsInChildren.Length != 0)
+            Collider[] colliders = entrance.GetComponentsInChildren<Collider>(includeInactive: true);
+            if (colliders.Length != 0)
             {
-                result = componentsInChildren[0].bounds;
-                for (int i = 1; i < componentsInChildren.Length; i++)
+                result = colliders[0].bounds;
+                for (int i = 1; i < colliders.Length; i++)
                 {
-                    result.Encapsulate(componentsInChildren[i].bounds);
+                    result.Encapsulate(colliders[i].bounds);
                 }
 
                 return true;
