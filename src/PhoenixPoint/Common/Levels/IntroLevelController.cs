@@ -56,9 +56,9 @@ namespace PhoenixPoint.Common.Levels
                 // Found by name, so the scene needs an object named Canvas holding a BasicTween, a
                 // VideoPlayer and, under the player, a GamestateSound.
                 this._canvasObj = GameObject.Find("Canvas");
-                BasicTween componentInChildren = this._canvasObj.GetComponentInChildren<BasicTween>(true);
-                componentInChildren.TweenStop = (Action)Delegate.Combine(componentInChildren.TweenStop, new Action(this.OnTweenFinish));
-                componentInChildren.gameObject.SetActive(true);
+                BasicTween tween = this._canvasObj.GetComponentInChildren<BasicTween>(true);
+                tween.TweenStop = (Action)Delegate.Combine(tween.TweenStop, new Action(this.OnTweenFinish));
+                tween.gameObject.SetActive(true);
                 this._videoPlayer = this._canvasObj.GetComponentInChildren<VideoPlayer>(true);
                 this._introSound = this._videoPlayer.GetComponentInChildren<GamestateSound>(true);
                 foreach (Bank bank in this._introSound.SoundDef.GamestateSoundsBanks)
