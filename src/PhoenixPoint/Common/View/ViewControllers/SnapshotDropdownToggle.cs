@@ -14,10 +14,10 @@ namespace PhoenixPoint.Common.View.ViewControllers
 		protected override void Awake()
 		{
 			base.Awake();
-			Text componentInChildren = GetComponentInChildren<Text>();
-			if (!(componentInChildren == null))
+			Text label = GetComponentInChildren<Text>();
+			if (!(label == null))
 			{
-				_textColorCont = componentInChildren.GetComponent<UIColorController>();
+				_textColorCont = label.GetComponent<UIColorController>();
 				if (!(_textColorCont == null))
 				{
 					_textColorCont.UseSecondaryColor = !isOn;
