@@ -199,16 +199,16 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 			{
 				// Otherwise the item goes to the first compatible slot on the soldier, stacking
 				// onto an occupied one, and falls back to storage.
-				UIInventorySlot uiinventorySlot = this._parentModule.FindFirstCompatibleSlotOnSoldier(this._itemToProduce);
-				if (uiinventorySlot != null)
+				UIInventorySlot targetSlot = this._parentModule.FindFirstCompatibleSlotOnSoldier(this._itemToProduce);
+				if (targetSlot != null)
 				{
-					if (uiinventorySlot.Empty)
+					if (targetSlot.Empty)
 					{
-						uiinventorySlot.ParentList.AddItem(item, uiinventorySlot, null);
+						targetSlot.ParentList.AddItem(item, targetSlot, null);
 					}
 					else
 					{
-						uiinventorySlot.Item.CommonItemData.AddItem(item);
+						targetSlot.Item.CommonItemData.AddItem(item);
 					}
 				}
 				else
