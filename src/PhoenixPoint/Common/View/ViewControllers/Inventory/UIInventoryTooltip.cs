@@ -36,11 +36,11 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 			// into a destroyed tooltip.
 			this._soldierEquipModule.OnDragDropInterrupted += this.DragDropInrerruptedHandler;
 			this._soldierEquipModule.OnCharacterChangedEv += this.OnCharacterChanged;
-			foreach (UIInventoryList uiinventoryList in this._soldierEquipModule.AllLists)
+			foreach (UIInventoryList list in this._soldierEquipModule.AllLists)
 			{
 				// Slots come and go with list size, so per-slot handlers are attached through this
 				// event rather than once at init.
-				uiinventoryList.OnSlotCountChanged += this.ListSlotCountChanged;
+				list.OnSlotCountChanged += this.ListSlotCountChanged;
 			}
 			this.SelectionHotkey.Init(input);
 			this.DeselectHotkey.Init(input);
@@ -51,9 +51,9 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 			base.Uninit();
 			this._soldierEquipModule.OnDragDropInterrupted -= this.DragDropInrerruptedHandler;
 			this._soldierEquipModule.OnCharacterChangedEv -= this.OnCharacterChanged;
-			foreach (UIInventoryList uiinventoryList in this._soldierEquipModule.AllLists)
+			foreach (UIInventoryList list in this._soldierEquipModule.AllLists)
 			{
-				uiinventoryList.OnSlotCountChanged -= this.ListSlotCountChanged;
+				list.OnSlotCountChanged -= this.ListSlotCountChanged;
 			}
 		}
 
@@ -109,24 +109,24 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 
 		private void ListSlotCountChanged(IEnumerable<UIInventorySlot> delta, bool added)
 		{
-			foreach (UIInventorySlot uiinventorySlot in delta)
+			foreach (UIInventorySlot slot in delta)
 			{
 				if (added)
 				{
-					uiinventorySlot.OnSelectedHandlers.AddUnique(new UIInventorySlot.SlotEventHandler(this.SlotSelectedHandler), 10);
-					uiinventorySlot.OnPointerEnteredHandlers.AddUnique(new UIInventorySlot.InteractHandler(this.SlotEnteredHandler), 10);
-					uiinventorySlot.OnPointerExitedHandlers.AddUnique(new UIInventorySlot.InteractHandler(this.SlotExitedHandler), 10);
+					slot.OnSelectedHandlers.AddUnique(new UIInventorySlot.SlotEventHandler(this.SlotSelectedHandler), 10);
+					slot.OnPointerEnteredHandlers.AddUnique(new UIInventorySlot.InteractHandler(this.SlotEnteredHandler), 10);
+					slot.OnPointerExitedHandlers.AddUnique(new UIInventorySlot.InteractHandler(this.SlotExitedHandler), 10);
 					// Gives FadeInCrt a slot to place at, even before any pointer has entered one.
 					if (this._hoveredSlot == null)
 					{
-						this._hoveredSlot = uiinventorySlot;
+						this._hoveredSlot = slot;
 					}
 				}
 				else
 				{
-					uiinventorySlot.OnSelectedHandlers.Remove(new UIInventorySlot.SlotEventHandler(this.SlotSelectedHandler));
-					uiinventorySlot.OnPointerEnteredHandlers.Remove(new UIInventorySlot.InteractHandler(this.SlotEnteredHandler));
-					uiinventorySlot.OnPointerExitedHandlers.Remove(new UIInventorySlot.InteractHandler(this.SlotExitedHandler));
+					slot.OnSelectedHandlers.Remove(new UIInventorySlot.SlotEventHandler(this.SlotSelectedHandler));
+					slot.OnPointerEnteredHandlers.Remove(new UIInventorySlot.InteractHandler(this.SlotEnteredHandler));
+					slot.OnPointerExitedHandlers.Remove(new UIInventorySlot.InteractHandler(this.SlotExitedHandler));
 				}
 			}
 		}
