@@ -17,7 +17,7 @@ namespace PhoenixPoint.Common.Core
 		/// <summary>
 		/// Mathf.RoundToInt rounds halves to even, so 2.5 gives 2 and 3.5 gives 4.
 		/// </summary>
-		public int RoundedValue => (int)UnityEngine.Mathf.RoundToInt(this.Value);
+		public int RoundedValue => UnityEngine.Mathf.RoundToInt(this.Value);
 
 		public static readonly EarthUnits MinValue = new EarthUnits(float.MinValue);
 
@@ -144,7 +144,7 @@ namespace PhoenixPoint.Common.Core
 
 		public static EarthUnits operator *(float v1, EarthUnits v2)
 		{
-			return new EarthUnits(v1 * (float)v2.Value);
+			return new EarthUnits(v1 * v2.Value);
 		}
 
 		public static EarthUnits operator /(EarthUnits v1, float v2)
@@ -154,7 +154,7 @@ namespace PhoenixPoint.Common.Core
 
 		public static EarthUnits operator /(float v1, EarthUnits v2)
 		{
-			return new EarthUnits(v1 / (float)v2.Value);
+			return new EarthUnits(v1 / v2.Value);
 		}
 	}
 }
