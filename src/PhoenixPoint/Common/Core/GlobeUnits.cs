@@ -49,7 +49,7 @@ namespace PhoenixPoint.Common.Core
 
 		public static Transform GlobeTransform { get; private set; }
 
-		public int RoundedValue => (int)UnityEngine.Mathf.RoundToInt(this.Value);
+		public int RoundedValue => UnityEngine.Mathf.RoundToInt(this.Value);
 
 		public EarthUnits ToEarth
 		{
