@@ -45,7 +45,7 @@ namespace PhoenixPoint.Common.Entities
             // This is the most experience the objective can give once the faction multiplier is
             // applied. The cast to int drops the fraction; for example, 100 × 1.25 gives 125, and
             // 10 × 1.15 gives 11.
-            this.MaxExperienceEarned = (int)((float)objective.BaseExperienceReward * objective.GetFactionExperienceMultiplier());
+            this.MaxExperienceEarned = (int)(objective.BaseExperienceReward * objective.GetFactionExperienceMultiplier());
             this.EarnedExperience = objective.GetActualExperienceReward();
             this.ObjectiveCompletion = objective.GetCompletion();
         }
