@@ -62,7 +62,6 @@ public class DifficultiesDropdownController : MonoBehaviour
 
     private void OnOptionChosen(int index)
     {
-        GameDifficultyLevelDef gameDifficultyLevelDef = _difficulties[index];
-        _controller.CurrentDifficultyLevel = gameDifficultyLevelDef;
+        _controller.CurrentDifficultyLevel = _difficulties[index];
     }
 }
