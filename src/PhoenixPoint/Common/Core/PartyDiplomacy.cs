@@ -133,8 +133,7 @@ namespace PhoenixPoint.Common.Core
     /// </summary>
     public PartyDiplomacyStateEntry GetDiplomacyStateEntry(IDiplomaticParty party)
     {
-      PartyDiplomacy.Relation relation = this.GetRelation(party);
-      return this.GetDiplomationStateEntry(relation);
+      return this.GetDiplomationStateEntry(this.GetRelation(party));
     }
 
     public PartyDiplomacyState GetDiplomacyState(int diplomacy) => this.GetDiplomationStateEntry(diplomacy).State;
