@@ -274,16 +274,16 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 			{
 				return;
 			}
-			using (IEnumerator<TacticalItemDef> enumerator = (item.ItemDef as EquipmentDef).CompatibleAmmunition.AsEnumerable().GetEnumerator())
+			using (IEnumerator<TacticalItemDef> ammoTypeEnumerator = (item.ItemDef as EquipmentDef).CompatibleAmmunition.AsEnumerable().GetEnumerator())
 			{
-				while (enumerator.MoveNext())
+				while (ammoTypeEnumerator.MoveNext())
 				{
-					TacticalItemDef ammoType = enumerator.Current;
-					using (IEnumerator<UIInventorySlot> enumerator2 = sourceList.Slots.GetEnumerator())
+					TacticalItemDef ammoType = ammoTypeEnumerator.Current;
+					using (IEnumerator<UIInventorySlot> slotEnumerator = sourceList.Slots.GetEnumerator())
 					{
-						while (enumerator2.MoveNext())
+						while (slotEnumerator.MoveNext())
 						{
-							UIInventorySlot ammoSlot = enumerator2.Current;
+							UIInventorySlot ammoSlot = slotEnumerator.Current;
 							if (!ammoSlot.Empty && !(ammoSlot.Item.ItemDef != ammoType) && this.TryLoadItemWithItem(item, ammoSlot.Item, ammoSlot))
 							{
 								if (itemSlot == null)
@@ -295,11 +295,11 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 							}
 						}
 					}
-					using (IEnumerator<ICommonItem> enumerator3 = sourceList.UnfilteredItems.GetEnumerator())
+					using (IEnumerator<ICommonItem> itemEnumerator = sourceList.UnfilteredItems.GetEnumerator())
 					{
-						while (enumerator3.MoveNext())
+						while (itemEnumerator.MoveNext())
 						{
-							ICommonItem ammoItem = enumerator3.Current;
+							ICommonItem ammoItem = itemEnumerator.Current;
 							if (!(ammoItem.ItemDef != ammoType) && this.TryLoadItemWithItem(item, ammoItem, null))
 							{
 								if (itemSlot == null)
