@@ -324,23 +324,23 @@ namespace PhoenixPoint.Common.Entities.Items
 		/// </summary>
 		public TimeUnit GetTotalTime(IManufacturable item)
 		{
-			float value = _faction.ResourceIncome.GetTotalResouce(ResourceType.Production).Value;
-			if (value <= 0.0f)
+			float productionRate = _faction.ResourceIncome.GetTotalResouce(ResourceType.Production).Value;
+			if (productionRate <= 0.0f)
 			{
 				return TimeUnit.Invalid;
 			}
-			return TimeUnit.FromHours(item.GetCostInManufacturePoints(_faction) / value);
+			return TimeUnit.FromHours(item.GetCostInManufacturePoints(_faction) / productionRate);
 		}
 
 		public float GetTotalTimeHours(IManufacturable item)
 		{
-			float value = _faction.ResourceIncome.GetTotalResouce(ResourceType.Production).Value;
-			if (value <= 0.0f)
+			float productionRate = _faction.ResourceIncome.GetTotalResouce(ResourceType.Production).Value;
+			if (productionRate <= 0.0f)
 			{
 				// MaxValue stands for never when production is zero or negative.
 				return float.MaxValue;
 			}
-			return item.GetCostInManufacturePoints(_faction) / value;
+			return item.GetCostInManufacturePoints(_faction) / productionRate;
 		}
 
 		public TimeUnit GetTotalTimeLeft()
