@@ -27,16 +27,16 @@ namespace PhoenixPoint.Home.View.ViewStates
 
             // Stored value -1 means no choice yet; greater than 0 means accepted, 0 means
             // declined.
-            int value = GameUtl.GameComponent<OptionsComponent>().Options.Get("TelemetryInformationAccepted", -1);
+            int telemetryAnswer = GameUtl.GameComponent<OptionsComponent>().Options.Get("TelemetryInformationAccepted", -1);
             
             _telemetryInformationModule.OKButton.PointerClicked += OnOkButtonClicked;
             // Consent is preselected both when accepted and when no choice was stored; only an
             // explicit 0 shows it off.
-            if (value > 0)
+            if (telemetryAnswer > 0)
             {
                 _telemetryInformationModule.SetSetting(true);
             }
-            else if (value == 0)
+            else if (telemetryAnswer == 0)
             {
                 _telemetryInformationModule.SetSetting(false);
             }
