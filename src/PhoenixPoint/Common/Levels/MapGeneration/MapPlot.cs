@@ -401,17 +401,17 @@ namespace PhoenixPoint.Common.Levels.MapGeneration
         private void UpdateMapBorder()
         {
             var bounds = MapPlotDef.PlayableArea;
-            var t = UnityUtil.FindOrCreate("/Map_Border", false)?.transform;
+            var border = UnityUtil.FindOrCreate("/Map_Border", false)?.transform;
 
-            if (t == null)
+            if (border == null)
             {
                 return;
             }
 
             // The border object is anchored at max x and min z and scaled to the area's size,
             // leaving its height as it is.
-            t.position = new Vector3(bounds.max.x, t.position.y, bounds.min.z);
-            t.localScale = new Vector3(bounds.size.x, t.localScale.y, bounds.size.z);
+            border.position = new Vector3(bounds.max.x, border.position.y, bounds.min.z);
+            border.localScale = new Vector3(bounds.size.x, border.localScale.y, bounds.size.z);
         }
 
         [GameConsole.ConsoleCommand(Command = "loadmap", Description = "(scene name) (random seed) [plot/parcel tags] - loads a level from the specified scene name")]
