@@ -23,13 +23,13 @@ namespace UnityEngine
         public bool Raycast(Ray ray, out float enter)
         {
             float denom = Vector3.Dot(ray.direction, m_Normal);
-            float num = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
+            float originToPlane = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
             if (Mathf.Approximately(denom, 0f))
             {
                 enter = 0f;
                 return false;
             }
-            enter = num / denom;
+            enter = originToPlane / denom;
             return enter > 0f;
         }
 
