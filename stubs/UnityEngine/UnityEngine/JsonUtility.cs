@@ -53,15 +53,15 @@ namespace UnityEngine
                     return JsonValue.Create(flag);
                 case Enum _:
                     return JsonValue.Create(Convert.ToInt64(value, CultureInfo.InvariantCulture));
-                case Object obj:
-                    return new JsonObject { ["instanceID"] = obj.GetInstanceID() };
+                case Object engineObject:
+                    return new JsonObject { ["instanceID"] = engineObject.GetInstanceID() };
                 case IList list:
-                    var array = new JsonArray();
+                    var itemNodes = new JsonArray();
                     foreach (object item in list)
                     {
-                        array.Add(ToNode(item, depth + 1));
+                        itemNodes.Add(ToNode(item, depth + 1));
                     }
-                    return array;
+                    return itemNodes;
             }
             if (value.GetType().IsPrimitive)
             {
