@@ -45,8 +45,8 @@ namespace UnityEngine.UI
         {
             get
             {
-                CanvasRenderer canvasRenderer = GetComponent<CanvasRenderer>();
-                return canvasRenderer != null ? canvasRenderer : gameObject.AddComponent<CanvasRenderer>();
+                CanvasRenderer existingRenderer = GetComponent<CanvasRenderer>();
+                return existingRenderer != null ? existingRenderer : gameObject.AddComponent<CanvasRenderer>();
             }
         }
 
