@@ -65,7 +65,7 @@ namespace Tests.Common
         {
             for (int frame = 0; frame < frames; frame++)
             {
-                EngineLoop.RunFrame(1f / 30f);
+                EngineLoop.RunFrame(PlayerHost.FrameTime);
                 if (condition())
                     return;
             }
