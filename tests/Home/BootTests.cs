@@ -3,6 +3,7 @@ using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Levels.Params;
 using PhoenixPoint.Common.View.ViewControllers;
 using PhoenixPoint.Home.View;
+using Player;
 using Tests.Common;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -45,7 +46,7 @@ namespace Tests.Home
             data.RunUntilActive("GameOptionToggle", 300).GetComponent<Button>().onClick.Invoke();
             data.RunUntilActive("StartButton", 300).GetComponent<Button>().onClick.Invoke();
             for (int frame = 0; frame < 300 && !(GameUtl.CurrentLevel()?.LevelParams is GeoscapeGameParams); frame++)
-                EngineLoop.RunFrame(1f / 30f);
+                EngineLoop.RunFrame(PlayerHost.FrameTime);
 
             var geoscape = GameUtl.CurrentLevel()?.LevelParams as GeoscapeGameParams;
             Assert.True(geoscape != null, $"The game did not reach the geoscape. Errors: {string.Join("\n", data.Errors)}");
