@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using Base.Utils.GameConsole;
 using PhoenixPoint.Common.View.ViewControllers;
+using Player;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -82,7 +83,7 @@ namespace Tests.Tools
         public void Run(int frames)
         {
             for (int i = 0; i < frames; i++)
-                EngineLoop.RunFrame(1f / 30f);
+                EngineLoop.RunFrame(PlayerHost.FrameTime);
         }
 
         /// <summary>Runs frames until the condition holds, for at most 30 s of real time (a server's answer takes that).</summary>
