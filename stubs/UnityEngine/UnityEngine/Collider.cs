@@ -108,8 +108,7 @@ namespace UnityEngine
 
         internal Shape WorldBox(Vector3 center, Vector3 size)
         {
-            Vector3 s = WorldScale;
-            return Shape.Box(transform.TransformPoint(center), Vector3.Scale(size, s) * 0.5f, transform.rotation);
+            return Shape.Box(transform.TransformPoint(center), Vector3.Scale(size, WorldScale) * 0.5f, transform.rotation);
         }
     }
 }
