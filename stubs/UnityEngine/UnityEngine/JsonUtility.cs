@@ -68,7 +68,7 @@ namespace UnityEngine
                 return JsonValue.Create(Convert.ToDouble(value, CultureInfo.InvariantCulture));
             }
             var node = new JsonObject();
-            if (depth < 10)
+            if (depth < ObjectCopier.MaxDepth)
             {
                 foreach (FieldInfo field in Fields(value.GetType()))
                 {
@@ -117,7 +117,7 @@ namespace UnityEngine
                 return array;
             }
             object target = ObjectCopier.NewInstance(type);
-            if (depth < 10 && node is JsonObject fields)
+            if (depth < ObjectCopier.MaxDepth && node is JsonObject fields)
             {
                 foreach (FieldInfo field in Fields(type))
                 {

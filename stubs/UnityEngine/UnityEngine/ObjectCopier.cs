@@ -11,7 +11,7 @@ namespace UnityEngine
 {
     internal static class ObjectCopier
     {
-        private const int MaxDepth = 10;
+        internal const int MaxDepth = 10;
         private const BindingFlags InstanceFields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         private static readonly Assembly EngineAssembly = typeof(Object).Assembly;
         private static readonly HashSet<Type> BookkeepingTypes = new HashSet<Type>
