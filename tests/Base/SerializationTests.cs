@@ -36,22 +36,22 @@ namespace Tests.Base
             var read = RoundTrip(extension, pig, pig.Other);
 
             Assert.Equal(2, read.Count);
-            var pig2 = Assert.IsType<GuineaPig>(read[0]);
-            Assert.Same(read[1], pig2.Other);
-            Assert.Same(pig2, pig2.Other.Other);
-            Assert.Null(pig2.Other.Name);
-            Assert.Equal(77, pig2.Other.Field);
-            Assert.Equal('O', pig2.Other.ChProp);
-            Assert.Equal(long.MinValue, pig2.Other.Long);
-            Assert.Equal(pig.Float, pig2.Float);
-            Assert.Equal(pig.Double, pig2.Double);
-            Assert.Equal(pig.ULong, pig2.ULong);
-            Assert.Equal(Breed.BulgarianWhite, pig2.Breed);
-            Assert.Equal(6, pig2.Junior.J);
-            Assert.Equal(new[] { 3, 1, 4 }, pig2.List);
-            Assert.Empty(pig2.Other.List);
-            Assert.Equal(pig.Dict, pig2.Dict);
-            Assert.Null(pig2.Other.Dict);
+            var readPig = Assert.IsType<GuineaPig>(read[0]);
+            Assert.Same(read[1], readPig.Other);
+            Assert.Same(readPig, readPig.Other.Other);
+            Assert.Null(readPig.Other.Name);
+            Assert.Equal(77, readPig.Other.Field);
+            Assert.Equal('O', readPig.Other.ChProp);
+            Assert.Equal(long.MinValue, readPig.Other.Long);
+            Assert.Equal(pig.Float, readPig.Float);
+            Assert.Equal(pig.Double, readPig.Double);
+            Assert.Equal(pig.ULong, readPig.ULong);
+            Assert.Equal(Breed.BulgarianWhite, readPig.Breed);
+            Assert.Equal(6, readPig.Junior.J);
+            Assert.Equal(new[] { 3, 1, 4 }, readPig.List);
+            Assert.Empty(readPig.Other.List);
+            Assert.Equal(pig.Dict, readPig.Dict);
+            Assert.Null(readPig.Other.Dict);
         }
     }
 }
