@@ -63,7 +63,7 @@ namespace Player
         {
             List<string> kinds = t.GetComponents<Component>()
                 .Where(c => c is Selectable || c is IPointerClickHandler || c is IPointerDownHandler)
-                .Where(c => !(c is Behaviour b) || b.enabled)
+                .Where(c => !(c is Behaviour behaviour) || behaviour.enabled)
                 .Select(c => c.GetType().Name).Distinct().ToList();
             if (kinds.Count > 0 || t == module)
             {
