@@ -289,29 +289,29 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 
 		public IEnumerable<GeoTacUnit> GetPriorityOrderCapturedUnits(IEnumerable<GeoTacUnit> units)
 		{
-			List<GeoTacUnit> list = new List<GeoTacUnit>();
-			List<GeoTacUnit> list2 = new List<GeoTacUnit>();
+			List<GeoTacUnit> objectiveUnits = new List<GeoTacUnit>();
+			List<GeoTacUnit> otherUnits = new List<GeoTacUnit>();
 			// Collects the research requirements of tracked objectives; a unit that satisfies any
 			// of them goes into the first group.
-			List<IActorResearchRequirement> list3 = Enumerable.ToList<IActorResearchRequirement>(Enumerable.OfType<IActorResearchRequirement>(Enumerable.Select<ResearchRequirementGeoFactionObjective, ResearchRequirement>(Enumerable.OfType<ResearchRequirementGeoFactionObjective>(this.Objectives), (ResearchRequirementGeoFactionObjective s) => s.TrackingRequirement)));
+			List<IActorResearchRequirement> trackedRequirements = Enumerable.ToList<IActorResearchRequirement>(Enumerable.OfType<IActorResearchRequirement>(Enumerable.Select<ResearchRequirementGeoFactionObjective, ResearchRequirement>(Enumerable.OfType<ResearchRequirementGeoFactionObjective>(this.Objectives), (ResearchRequirementGeoFactionObjective s) => s.TrackingRequirement)));
 			using (IEnumerator<GeoTacUnit> enumerator = units.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					GeoTacUnit unit = enumerator.Current;
-					if (Enumerable.Any<IActorResearchRequirement>(list3, (IActorResearchRequirement a) => a.IsValidUnit(unit)))
+					if (Enumerable.Any<IActorResearchRequirement>(trackedRequirements, (IActorResearchRequirement a) => a.IsValidUnit(unit)))
 					{
-						list.Add(unit);
+						objectiveUnits.Add(unit);
 					}
 					else
 					{
-						list2.Add(unit);
+						otherUnits.Add(unit);
 					}
 				}
 			}
 			// Objective-relevant units come first, each group ordered by volume from largest to
 			// smallest; for volumes 3, 1 (wanted) and 2, 4 (other) the order is 3, 1, 4, 2.
-			return Enumerable.Concat<GeoTacUnit>(Enumerable.OrderByDescending<GeoTacUnit, int>(list, (GeoTacUnit p) => p.ClassDef.Volume), Enumerable.OrderByDescending<GeoTacUnit, int>(list2, (GeoTacUnit p) => p.ClassDef.Volume));
+			return Enumerable.Concat<GeoTacUnit>(Enumerable.OrderByDescending<GeoTacUnit, int>(objectiveUnits, (GeoTacUnit p) => p.ClassDef.Volume), Enumerable.OrderByDescending<GeoTacUnit, int>(otherUnits, (GeoTacUnit p) => p.ClassDef.Volume));
 		}
 
 		protected override void RebuildBonusesFromResearchState()
@@ -411,25 +411,25 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 			GeoActor geoActor = (GeoActor)toContainer;
 			// The nearest owned site to the target container is the fallback when the target
 			// itself is full.
-			GeoSite geoSite = Enumerable.FirstOrDefault<GeoSite>(Enumerable.OrderBy<GeoSite, global::PhoenixPoint.Common.Core.EarthUnits>(this.Sites, (GeoSite p) => GeoMap.Distance(geoActor, p)));
-			List<IGeoCharacterContainer> list = new List<IGeoCharacterContainer>();
-			list.Add(toContainer);
-			if (geoSite != null)
+			GeoSite nearestSite = Enumerable.FirstOrDefault<GeoSite>(Enumerable.OrderBy<GeoSite, global::PhoenixPoint.Common.Core.EarthUnits>(this.Sites, (GeoSite p) => GeoMap.Distance(geoActor, p)));
+			List<IGeoCharacterContainer> candidateContainers = new List<IGeoCharacterContainer>();
+			candidateContainers.Add(toContainer);
+			if (nearestSite != null)
 			{
-				list.Add(geoSite);
+				candidateContainers.Add(nearestSite);
 			}
 			// The requested container is tried first, then the nearest site; null is returned and
 			// nothing is added when neither has room.
-			IGeoCharacterContainer geoCharacterContainer = Enumerable.FirstOrDefault<IGeoCharacterContainer>(list, (IGeoCharacterContainer c) => GeoPhoenixFaction.CanAddCharacter(c, recruit));
-			if (geoCharacterContainer != null)
+			IGeoCharacterContainer chosenContainer = Enumerable.FirstOrDefault<IGeoCharacterContainer>(candidateContainers, (IGeoCharacterContainer c) => GeoPhoenixFaction.CanAddCharacter(c, recruit));
+			if (chosenContainer != null)
 			{
-				geoCharacterContainer.AddCharacter(recruit);
+				chosenContainer.AddCharacter(recruit);
 				GeoPhoenixFaction.RecruitJoinedHandler onRecruitJoinedFaction = this.OnRecruitJoinedFaction;
 				if (onRecruitJoinedFaction != null)
 				{
-					onRecruitJoinedFaction(this, recruit, geoCharacterContainer, toContainer);
+					onRecruitJoinedFaction(this, recruit, chosenContainer, toContainer);
 				}
-				return geoCharacterContainer;
+				return chosenContainer;
 			}
 			return null;
 		}
@@ -445,8 +445,7 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 		{
 			// The stored unit is the one returned by PrepareCaptureUnit, while listeners are
 			// passed the original unit.
-			GeoTacUnit item = this._level.PrepareCaptureUnit(unit);
-			this._capturedUnits.Add(item);
+			this._capturedUnits.Add(this._level.PrepareCaptureUnit(unit));
 			this.EvaluateContaimentState();
 			GeoPhoenixFaction.FactionCaptureUnit onCaptureUnit = this.OnCaptureUnit;
 			if (onCaptureUnit == null)
@@ -482,11 +481,11 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 			{
 				if (geoPhoenixBase.IsBaseBuilding)
 				{
-					using (IEnumerator<GeoPhoenixFacility> enumerator2 = geoPhoenixBase.Layout.Facilities.GetEnumerator())
+					using (IEnumerator<GeoPhoenixFacility> facilityEnumerator = geoPhoenixBase.Layout.Facilities.GetEnumerator())
 					{
-						while (enumerator2.MoveNext())
+						while (facilityEnumerator.MoveNext())
 						{
-							GeoPhoenixFacility geoPhoenixFacility = enumerator2.Current;
+							GeoPhoenixFacility geoPhoenixFacility = facilityEnumerator.Current;
 							// Only facilities still updating in bases marked as building are
 							// compared; returns null when nothing is in progress.
 							if (geoPhoenixFacility.IsUpdating && (result == null || geoPhoenixFacility.GetTimeLeftToUpdate() < result.GetTimeLeftToUpdate()))
@@ -507,20 +506,20 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 			{
 				return 0;
 			}
-			int num = 0;
+			int healingPerHour = 0;
 			GeoPhoenixBase geoPhoenixBase = Enumerable.FirstOrDefault<GeoPhoenixBase>(this._bases, (GeoPhoenixBase b) => Enumerable.Contains<GeoCharacter>(b.SoldiersInBase, character));
 			if (geoPhoenixBase != null)
 			{
-				num = geoPhoenixBase.GetCharacterHealingPerHour(character);
+				healingPerHour = geoPhoenixBase.GetCharacterHealingPerHour(character);
 			}
 			// A character outside every base, or in a base that gives no healing, reports zero
 			// hours rather than dividing by zero.
-			if (num == 0)
+			if (healingPerHour == 0)
 			{
 				return 0;
 			}
 			// Rounds up: 25 missing health at 10 per hour gives 3 hours.
-			return Mathf.CeilToInt(((float)character.Health.Max - (float)character.Health) / (float)num);
+			return Mathf.CeilToInt(((float)character.Health.Max - (float)character.Health) / healingPerHour);
 		}
 
 		public void HarvestCapturedUnit(GeoTacUnit unit, ResourceType returnResource)
@@ -612,11 +611,11 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 
 		private void OnNewManufacturableItemsAdded(IManufacturable item)
 		{
-			List<string> list;
+			List<string> newItemIds;
 			// New knowledge is grouped by key; the list for a key is created on first use and
 			// holds each id at most once.
-			this.NewEntityKnowledge.TryGetValue("item", out list);
-			if (list == null)
+			this.NewEntityKnowledge.TryGetValue("item", out newItemIds);
+			if (newItemIds == null)
 			{
 				this.NewEntityKnowledge.Add("item", new List<string>());
 			}
@@ -625,9 +624,9 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 
 		private void OnResearchAvailable(ResearchElement research)
 		{
-			List<string> list;
-			this.NewEntityKnowledge.TryGetValue("research", out list);
-			if (list == null)
+			List<string> newResearchIds;
+			this.NewEntityKnowledge.TryGetValue("research", out newResearchIds);
+			if (newResearchIds == null)
 			{
 				this.NewEntityKnowledge.Add("research", new List<string>());
 			}
@@ -637,9 +636,9 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 		protected override void OnResearchCompleted(ResearchElement research)
 		{
 			base.OnResearchCompleted(research);
-			List<string> list;
-			this.NewEntityKnowledge.TryGetValue("research", out list);
-			if (list == null)
+			List<string> newResearchIds;
+			this.NewEntityKnowledge.TryGetValue("research", out newResearchIds);
+			if (newResearchIds == null)
 			{
 				return;
 			}
@@ -843,12 +842,12 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 
 		private void EvaluateSoldiersState()
 		{
-			int num = Enumerable.Count<GeoCharacter>(this.Soldiers);
+			int soldierCount = Enumerable.Count<GeoCharacter>(this.Soldiers);
 			// Low on food means supplies below the soldier count; vehicles are not counted here.
-			bool flag = this.Wallet[ResourceType.Supplies].RoundedValue < num;
-			if (flag != this.LowOnFood)
+			bool isLowOnFood = this.Wallet[ResourceType.Supplies].RoundedValue < soldierCount;
+			if (isLowOnFood != this.LowOnFood)
 			{
-				this.LowOnFood = flag;
+				this.LowOnFood = isLowOnFood;
 				Action<bool> lowOnFoodChanged = this.LowOnFoodChanged;
 				if (lowOnFoodChanged != null)
 				{
@@ -857,10 +856,10 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 			}
 			// Full when soldiers reach or exceed capacity, so zero capacity with zero soldiers
 			// also counts as full.
-			bool flag2 = this.SoldierCapacity <= num;
-			if (flag2 != this.LivingQuarterFull)
+			bool isLivingQuarterFull = this.SoldierCapacity <= soldierCount;
+			if (isLivingQuarterFull != this.LivingQuarterFull)
 			{
-				this.LivingQuarterFull = flag2;
+				this.LivingQuarterFull = isLivingQuarterFull;
 				Action<bool> livingQuarterFullChanged = this.LivingQuarterFullChanged;
 				if (livingQuarterFullChanged == null)
 				{
@@ -873,10 +872,10 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 
 		private void EvaluateContaimentState()
 		{
-			bool flag = this.ContaimentCapacity <= this.ContaimentUsage;
-			if (flag != this.ContaimentFull)
+			bool isContainmentFull = this.ContaimentCapacity <= this.ContaimentUsage;
+			if (isContainmentFull != this.ContaimentFull)
 			{
-				this.ContaimentFull = flag;
+				this.ContaimentFull = isContainmentFull;
 				Action<bool> containmentFullChanged = this.ContaimentFullChanged;
 				if (containmentFullChanged == null)
 				{
@@ -889,10 +888,10 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 		private void EvaluateStorageState()
 		{
 			// Storage is full when usage reaches the total, so equal counts as full.
-			bool flag = this.ItemStorage.GetStorageUsed() >= this.GetTotalStorage();
-			if (flag != this.StorageFull)
+			bool isStorageFull = this.ItemStorage.GetStorageUsed() >= this.GetTotalStorage();
+			if (isStorageFull != this.StorageFull)
 			{
-				this.StorageFull = flag;
+				this.StorageFull = isStorageFull;
 				Action<bool> storageFullChanged = this.StorageFullChanged;
 				if (storageFullChanged == null)
 				{
@@ -904,7 +903,7 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 
 		private IEnumerable<GeoTacUnit> TrimCapturedUnitsToCapacity(int capacity)
 		{
-			List<GeoTacUnit> list = new List<GeoTacUnit>();
+			List<GeoTacUnit> removedUnits = new List<GeoTacUnit>();
 			int usedCapacity = this.ContaimentUsage;
 			// Random units are removed until usage fits the limit; with volumes 3, 2, 2 and a
 			// limit of 4, one or two units go depending on which are picked.
@@ -912,19 +911,19 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 			{
 				GeoTacUnit randomElement = UnityUtil.GetRandomElement<GeoTacUnit>(this._capturedUnits);
 				this._capturedUnits.Remove(randomElement);
-				list.Add(randomElement);
+				removedUnits.Add(randomElement);
 				usedCapacity -= randomElement.ClassDef.Volume;
 			}
-			if (list.Count > 0)
+			if (removedUnits.Count > 0)
 			{
-				list.ForEach(delegate(GeoTacUnit unit)
+				removedUnits.ForEach(delegate(GeoTacUnit unit)
 				{
 					// Units are destroyed only after the loop, so the list is not changed by
 					// destruction while it is being trimmed.
 					this._level.DestroyTacUnit(unit);
 				});
 			}
-			return list;
+			return removedUnits;
 		}
 
 		private void OnCharacterRemoved(GeoFaction controller, GeoCharacter character, IGeoCharacterContainer container)
@@ -948,59 +947,59 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 
 		private void CheckForUiUnlocks()
 		{
-			bool flag = false;
-			bool flag2 = false;
+			bool tagPresent = false;
+			bool anyUnlockChanged = false;
 			// Each unlock flag mirrors whether its tag is present; the UI refreshes once if any
 			// flag changed.
-			flag = this.GameTags.Contains(this.FactionDef.TradingFunctionalityTag);
-			if (this.TradingFunctionalityUnlocked != flag)
+			tagPresent = this.GameTags.Contains(this.FactionDef.TradingFunctionalityTag);
+			if (this.TradingFunctionalityUnlocked != tagPresent)
 			{
-				this.TradingFunctionalityUnlocked = flag;
-				flag2 = true;
+				this.TradingFunctionalityUnlocked = tagPresent;
+				anyUnlockChanged = true;
 			}
-			flag = this.GameTags.Contains(this.FactionDef.RecruitFunctionalityTag);
-			if (this.RecruitmentFunctionalityUnlocked != flag)
+			tagPresent = this.GameTags.Contains(this.FactionDef.RecruitFunctionalityTag);
+			if (this.RecruitmentFunctionalityUnlocked != tagPresent)
 			{
-				this.RecruitmentFunctionalityUnlocked = flag;
-				flag2 = true;
+				this.RecruitmentFunctionalityUnlocked = tagPresent;
+				anyUnlockChanged = true;
 			}
-			flag = this.GameTags.Contains(this.FactionDef.HavenAnalysisFunctionalityTag);
-			if (this.HavenAnalysisFunctionalityUnlocked != flag)
+			tagPresent = this.GameTags.Contains(this.FactionDef.HavenAnalysisFunctionalityTag);
+			if (this.HavenAnalysisFunctionalityUnlocked != tagPresent)
 			{
-				this.HavenAnalysisFunctionalityUnlocked = flag;
-				flag2 = true;
+				this.HavenAnalysisFunctionalityUnlocked = tagPresent;
+				anyUnlockChanged = true;
 			}
-			flag = this.GameTags.Contains(this.FactionDef.MistVisibleFunctionalityTag);
-			if (this.MistVisibilityUnlocked != flag)
+			tagPresent = this.GameTags.Contains(this.FactionDef.MistVisibleFunctionalityTag);
+			if (this.MistVisibilityUnlocked != tagPresent)
 			{
-				this.MistVisibilityUnlocked = flag;
-				flag2 = true;
+				this.MistVisibilityUnlocked = tagPresent;
+				anyUnlockChanged = true;
 			}
-			flag = this.GameTags.Contains(this.FactionDef.SDIVisibleFunctionalityTag);
-			if (this.SDIVisibilityUnlocked != flag)
+			tagPresent = this.GameTags.Contains(this.FactionDef.SDIVisibleFunctionalityTag);
+			if (this.SDIVisibilityUnlocked != tagPresent)
 			{
-				this.SDIVisibilityUnlocked = flag;
-				flag2 = true;
+				this.SDIVisibilityUnlocked = tagPresent;
+				anyUnlockChanged = true;
 			}
-			flag = this.GameTags.Contains(this.FactionDef.AlienContainmentFunctionalityTag);
-			if (this.AlienContainmentUnlocked != flag)
+			tagPresent = this.GameTags.Contains(this.FactionDef.AlienContainmentFunctionalityTag);
+			if (this.AlienContainmentUnlocked != tagPresent)
 			{
-				this.AlienContainmentUnlocked = flag;
-				flag2 = true;
+				this.AlienContainmentUnlocked = tagPresent;
+				anyUnlockChanged = true;
 			}
-			flag = this.GameTags.Contains(this.FactionDef.HarvestAliensForMutagens);
-			if (this.HarvestAliensForMutagensUnlocked != flag)
+			tagPresent = this.GameTags.Contains(this.FactionDef.HarvestAliensForMutagens);
+			if (this.HarvestAliensForMutagensUnlocked != tagPresent)
 			{
-				this.HarvestAliensForMutagensUnlocked = flag;
-				flag2 = true;
+				this.HarvestAliensForMutagensUnlocked = tagPresent;
+				anyUnlockChanged = true;
 			}
-			flag = this.GameTags.Contains(this.FactionDef.HarvestAliensForSupplies);
-			if (this.HarvestAliensForSuppliesUnlocked != flag)
+			tagPresent = this.GameTags.Contains(this.FactionDef.HarvestAliensForSupplies);
+			if (this.HarvestAliensForSuppliesUnlocked != tagPresent)
 			{
-				this.HarvestAliensForSuppliesUnlocked = flag;
-				flag2 = true;
+				this.HarvestAliensForSuppliesUnlocked = tagPresent;
+				anyUnlockChanged = true;
 			}
-			if (flag2)
+			if (anyUnlockChanged)
 			{
 				this.OnRefreshUiFromResearchFunctionality();
 			}
@@ -1035,14 +1034,14 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 			this.InitPhoenixBase(site);
 			// The base component is not added to _bases here; that happens in OnSiteStateChanged
 			// when the site becomes functioning.
-			GeoPhoenixBase component = ((Component)site).GetComponent<GeoPhoenixBase>();
+			GeoPhoenixBase phoenixBase = ((Component)site).GetComponent<GeoPhoenixBase>();
 			site.ActivateSite();
-			this.UpdateBaseFacilityOutput(component);
+			this.UpdateBaseFacilityOutput(phoenixBase);
 			this.UpdateStats();
 			this.UpdateProduction();
 			this._level.AchievmentTracker.ControlPhoenixBaseProgress();
 			this._level.AchievmentTracker.BuildAllFacilitiesProgress();
-			this._level.AchievmentTracker.FullyBuildBase(component);
+			this._level.AchievmentTracker.FullyBuildBase(phoenixBase);
 		}
 
 		private void UpdateBaseFacilityOutput(GeoPhoenixBase phoenixBase)
@@ -1088,16 +1087,16 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 			{
 				// Only working facilities of the buff's def are refreshed; a base's stats update
 				// only when it has one.
-				IEnumerable<GeoPhoenixFacility> enumerable = Enumerable.Where<GeoPhoenixFacility>(geoPhoenixBase.Layout.Facilities, (GeoPhoenixFacility t) => t.Def == buff.FacilityDef && t.IsWorking);
-				using (IEnumerator<GeoPhoenixFacility> enumerator2 = enumerable.GetEnumerator())
+				IEnumerable<GeoPhoenixFacility> buffedFacilities = Enumerable.Where<GeoPhoenixFacility>(geoPhoenixBase.Layout.Facilities, (GeoPhoenixFacility t) => t.Def == buff.FacilityDef && t.IsWorking);
+				using (IEnumerator<GeoPhoenixFacility> facilityEnumerator = buffedFacilities.GetEnumerator())
 				{
-					while (enumerator2.MoveNext())
+					while (facilityEnumerator.MoveNext())
 					{
-						GeoPhoenixFacility geoPhoenixFacility = enumerator2.Current;
+						GeoPhoenixFacility geoPhoenixFacility = facilityEnumerator.Current;
 						geoPhoenixFacility.UpdateFacilityComponentOutput(false);
 					}
 				}
-				if (Enumerable.Count<GeoPhoenixFacility>(enumerable) > 0)
+				if (Enumerable.Count<GeoPhoenixFacility>(buffedFacilities) > 0)
 				{
 					geoPhoenixBase.UpdateStats();
 				}
@@ -1126,21 +1125,21 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 
 		private void InitPhoenixBase(GeoSite site)
 		{
-			GeoPhoenixBase component = ((Component)site).GetComponent<GeoPhoenixBase>();
+			GeoPhoenixBase phoenixBase = ((Component)site).GetComponent<GeoPhoenixBase>();
 			// Each handler added here must be removed in UninitPhoenixBase, or a lost base keeps
 			// driving this faction's stats.
-			component.Stats.OnStatsUpdated += new Action(this.UpdateStats);
-			component.OnFacilityStateChanged += new GeoPhoenixFacility.FacilityStateEventHandler(this.OnFacilityStateChanged);
-			component.OnUnderpoweredChanged += new Action<GeoPhoenixBase>(this.OnBaseUnderpoweredChanged);
+			phoenixBase.Stats.OnStatsUpdated += new Action(this.UpdateStats);
+			phoenixBase.OnFacilityStateChanged += new GeoPhoenixFacility.FacilityStateEventHandler(this.OnFacilityStateChanged);
+			phoenixBase.OnUnderpoweredChanged += new Action<GeoPhoenixBase>(this.OnBaseUnderpoweredChanged);
 			site.StateChanged += new GeoSite.SiteChangedEventHandler(this.OnSiteStateChanged);
 		}
 
 		private void UninitPhoenixBase(GeoSite site)
 		{
-			GeoPhoenixBase component = ((Component)site).GetComponent<GeoPhoenixBase>();
-			component.Stats.OnStatsUpdated -= new Action(this.UpdateStats);
-			component.OnFacilityStateChanged -= new GeoPhoenixFacility.FacilityStateEventHandler(this.OnFacilityStateChanged);
-			component.OnUnderpoweredChanged -= new Action<GeoPhoenixBase>(this.OnBaseUnderpoweredChanged);
+			GeoPhoenixBase phoenixBase = ((Component)site).GetComponent<GeoPhoenixBase>();
+			phoenixBase.Stats.OnStatsUpdated -= new Action(this.UpdateStats);
+			phoenixBase.OnFacilityStateChanged -= new GeoPhoenixFacility.FacilityStateEventHandler(this.OnFacilityStateChanged);
+			phoenixBase.OnUnderpoweredChanged -= new Action<GeoPhoenixBase>(this.OnBaseUnderpoweredChanged);
 			site.StateChanged -= new GeoSite.SiteChangedEventHandler(this.OnSiteStateChanged);
 		}
 
@@ -1284,11 +1283,11 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 			}
 			// Parsing ignores case and throws on an unknown name.
 			PartyDiplomacyState partyDiplomacyState = (PartyDiplomacyState)Enum.Parse(typeof(PartyDiplomacyState), diplomacyState, true);
-			PartyDiplomacyState[] array = Enumerable.ToArray<PartyDiplomacyState>(Enumerable.Select<PhoenixDiplomacySettings.DiplomacyStateSettings, PartyDiplomacyState>(Enumerable.First<PhoenixDiplomacySettings>(geoLevelController.PhoenixFaction.FactionDef.FactionsDiplomacySettings, (PhoenixDiplomacySettings f) => f.FactionDef == geoFaction.Def).StateSettings, (PhoenixDiplomacySettings.DiplomacyStateSettings s) => s.State));
+			PartyDiplomacyState[] validStates = Enumerable.ToArray<PartyDiplomacyState>(Enumerable.Select<PhoenixDiplomacySettings.DiplomacyStateSettings, PartyDiplomacyState>(Enumerable.First<PhoenixDiplomacySettings>(geoLevelController.PhoenixFaction.FactionDef.FactionsDiplomacySettings, (PhoenixDiplomacySettings f) => f.FactionDef == geoFaction.Def).StateSettings, (PhoenixDiplomacySettings.DiplomacyStateSettings s) => s.State));
 			// Only states that have settings for that faction are accepted.
-			if (!Enumerable.Contains<PartyDiplomacyState>(array, partyDiplomacyState))
+			if (!Enumerable.Contains<PartyDiplomacyState>(validStates, partyDiplomacyState))
 			{
-				throw new ConsoleCommandException(string.Format("Invalid diplomacy state '{0}'! Valid states are: {1}", partyDiplomacyState, string.Join(", ", Enumerable.Select<PartyDiplomacyState, string>(array, (PartyDiplomacyState s) => s.ToString()))));
+				throw new ConsoleCommandException(string.Format("Invalid diplomacy state '{0}'! Valid states are: {1}", partyDiplomacyState, string.Join(", ", Enumerable.Select<PartyDiplomacyState, string>(validStates, (PartyDiplomacyState s) => s.ToString()))));
 			}
 			PhoenixDiplomacySettings settings = Enumerable.First<PhoenixDiplomacySettings>(geoLevelController.PhoenixFaction.FactionDef.FactionsDiplomacySettings, (PhoenixDiplomacySettings f) => f.FactionDef == geoFaction.Def);
 			Enumerable.First<PhoenixDiplomacySettings.DiplomacyStateSettings>(settings.StateSettings, (PhoenixDiplomacySettings.DiplomacyStateSettings s) => s.State == partyDiplomacyState);
