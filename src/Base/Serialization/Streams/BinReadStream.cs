@@ -34,9 +34,9 @@ namespace Base.Serialization.Streams
 					// stream only until the key table has been located.
 					this._contentStart = 4L;
 					this._contentEnd = this._reader.BaseStream.Length;
-					int num;
-					this.ReadTypeAndSize(this._contentStart, out num);
-					if (num < 0)
+					int rootSize;
+					this.ReadTypeAndSize(this._contentStart, out rootSize);
+					if (rootSize < 0)
 					{
 						result = false;
 					}
@@ -45,7 +45,7 @@ namespace Base.Serialization.Streams
 						// For sections the stored size counts the 4 size bytes plus the payload,
 						// so adding the type byte gives the offset just past the root value, where
 						// the key table begins.
-						long position = this._contentStart + (long)num + 1L;
+						long position = this._contentStart + rootSize + 1L;
 						if (!this.ReadKeyTable(position))
 						{
 							result = false;
@@ -232,8 +232,8 @@ namespace Base.Serialization.Streams
 
 		private bool ReadCurrent<T>(out T t, BinStream.ValueType expectType)
 		{
-			int num;
-			if (!this.ReadInternal<T>(this.CurrentReadPos(), out t, expectType, out num))
+			int valueSize;
+			if (!this.ReadInternal<T>(this.CurrentReadPos(), out t, expectType, out valueSize))
 			{
 				return false;
 			}
@@ -241,7 +241,7 @@ namespace Base.Serialization.Streams
 			if (currentSectionData != null)
 			{
 				// The value takes one type byte plus size bytes, e.g. an Int advances by 5.
-				currentSectionData.AdvanceReadPos(num + 1);
+				currentSectionData.AdvanceReadPos(valueSize + 1);
 			}
 			return true;
 		}
@@ -431,8 +431,8 @@ namespace Base.Serialization.Streams
 
 		public override Type PeekType()
 		{
-			int num;
-			BinStream.ValueType valueType = this.ReadTypeAndSize(this.CurrentReadPos(), out num);
+			int valueSize;
+			BinStream.ValueType valueType = this.ReadTypeAndSize(this.CurrentReadPos(), out valueSize);
 			if (valueType == BinStream.ValueType.Invalid)
 			{
 				return null;
@@ -453,10 +453,10 @@ namespace Base.Serialization.Streams
 				return false;
 			}
 			this.SetSection(sectionData);
-			string text;
-			while (this.Read(out text))
+			string keyName;
+			while (this.Read(out keyName))
 			{
-				SerializationID id = SerializationID.GetID(text);
+				SerializationID id = SerializationID.GetID(keyName);
 				this._key2Id.GetKeyId(id);
 			}
 			if (this.CurrentReadPos() != this._reader.BaseStream.Length)
@@ -507,15 +507,15 @@ namespace Base.Serialization.Streams
 			public bool Open(long streamPos, BinStream.ValueType valType)
 			{
 				this.StartPos = streamPos;
-				int num;
-				BinStream.ValueType valueType = this._readStream.ReadTypeAndSize(streamPos, out num);
+				int sectionSize;
+				BinStream.ValueType valueType = this._readStream.ReadTypeAndSize(streamPos, out sectionSize);
 				if (valueType != valType)
 				{
 					return false;
 				}
 				this._type = valType;
 				// With payload p the stored size is p+4, so EndPos = StartPos + 1 + 4 + p.
-				this.EndPos = this.StartPos + (long)num + 1L;
+				this.EndPos = this.StartPos + sectionSize + 1L;
 				this.ReadPos = this.StreamPosition;
 				return this.ScanContents();
 			}
@@ -528,7 +528,7 @@ namespace Base.Serialization.Streams
 				{
 					return;
 				}
-				this.ReadPos += (long)size;
+				this.ReadPos += size;
 			}
 
 			public void SetKey(SerializationID key)
@@ -565,27 +565,27 @@ namespace Base.Serialization.Streams
 					return true;
 				}
 				this._keyOffsets = new Dictionary<SerializationID, long>();
-				long num = this.ReadPos;
-				while (num < this.EndPos)
+				long offset = this.ReadPos;
+				while (offset < this.EndPos)
 				{
-					int num2;
-					SerializationID serializationID;
-					if (!this._readStream.ReadInternal<SerializationID>(num, out serializationID, BinStream.ValueType.StringRef, out num2) || serializationID == null)
+					int keySize;
+					SerializationID key;
+					if (!this._readStream.ReadInternal<SerializationID>(offset, out key, BinStream.ValueType.StringRef, out keySize) || key == null)
 					{
 						return false;
 					}
-					num += (long)(num2 + 1);
+					offset += keySize + 1;
 					// Add throws if the same key appears twice within one section.
-					this._keyOffsets.Add(serializationID, num);
-					int num3;
-					this._readStream.ReadTypeAndSize(num, out num3);
-					if (num3 < 0)
+					this._keyOffsets.Add(key, offset);
+					int valueSize;
+					this._readStream.ReadTypeAndSize(offset, out valueSize);
+					if (valueSize < 0)
 					{
 						return false;
 					}
-					num += (long)num3 + 1L;
+					offset += valueSize + 1L;
 				}
-				return num <= this.EndPos;
+				return offset <= this.EndPos;
 			}
 
 			private readonly BinReadStream _readStream;
