@@ -166,7 +166,7 @@ namespace PhoenixPoint.Tactical.AI
 			}
 			// Killing a friendly unit is worth at least 100 aggro, or the victim's deployment cost
 			// if that is higher.
-			float aggro = Mathf.Max(100f, (float)actor.DeploymentCost);
+			float aggro = Mathf.Max(AIBlackboard.AggroForActorKilled, (float)actor.DeploymentCost);
 			this.IncreaseActorAggro(killer, aggro);
 		}
 
@@ -213,7 +213,7 @@ namespace PhoenixPoint.Tactical.AI
 			// Health and armour damage add up, with a floor of 10 so that a zero-damage hit still
 			// registers. Any hit on a friendly unit also marks the attacker as a high priority
 			// target.
-			float aggro = Mathf.Max(10f, damageResult.HealthDamage + damageResult.ArmorDamage);
+			float aggro = Mathf.Max(AIBlackboard.AggroForDamageDealt, damageResult.HealthDamage + damageResult.ArmorDamage);
 			this.IncreaseActorAggro(instigator, aggro);
 			this.MarkActorAsHighPriorityTarget(instigator);
 		}
@@ -239,7 +239,7 @@ namespace PhoenixPoint.Tactical.AI
 			{
 				return;
 			}
-			this.IncreaseActorAggro(tacticalActor, 25f);
+			this.IncreaseActorAggro(tacticalActor, AIBlackboard.AggroForAbilityUsed);
 		}
 
 		private void IncreaseActorAggro(TacticalActorBase actor, float aggro)
@@ -248,7 +248,7 @@ namespace PhoenixPoint.Tactical.AI
 			{
 				// New entries start at MinActorAggro before the increase, so any stored aggro is
 				// always above 10.
-				this._aggrosByActor[actor] = 10f;
+				this._aggrosByActor[actor] = AIBlackboard.MinActorAggro;
 			}
 			this._aggrosByActor[actor] = this._aggrosByActor[actor] + aggro;
 		}
@@ -257,37 +257,37 @@ namespace PhoenixPoint.Tactical.AI
 		{
 			// The starting maximum equals MinActorAggro, so the divisors below are never smaller
 			// than 10 and never zero.
-			float num = 10f;
-			float num2 = 10000f;
+			float maxAggro = AIBlackboard.MinActorAggro;
+			float minAggro = 10000f;
 			foreach (KeyValuePair<TacticalActorBase, float> keyValuePair in this._aggrosByActor)
 			{
-				if (num < keyValuePair.Value)
+				if (maxAggro < keyValuePair.Value)
 				{
-					num = keyValuePair.Value;
+					maxAggro = keyValuePair.Value;
 				}
-				if (num2 > keyValuePair.Value)
+				if (minAggro > keyValuePair.Value)
 				{
-					num2 = keyValuePair.Value;
+					minAggro = keyValuePair.Value;
 				}
 			}
-			float num3;
-			if (this._aggrosByActor.TryGetValue(actor, out num3))
+			float actorAggro;
+			if (this._aggrosByActor.TryGetValue(actor, out actorAggro))
 			{
 				// Known actors are scaled by the current highest aggro, floored at 0.5. Example:
 				// with aggros {10, 60, 210}, an actor at 60 gets 60/210 ≈ 0.29, which is raised to
 				// 0.5.
-				return Mathf.Max(num3 / num, 0.5f);
+				return Mathf.Max(actorAggro / maxAggro, 0.5f);
 			}
 			// The maximum starts at 10 and only grows, so a value near 10 means every stored aggro
 			// is at the floor, or the table is empty. An unknown actor then counts as fully
 			// threatening.
-			if (num <= 10.01f && num >= 9.99f)
+			if (maxAggro <= 10.01f && maxAggro >= 9.99f)
 			{
 				return 1f;
 			}
 			// An unknown actor is rated at 80% of the weakest known aggro, relative to the
 			// strongest. Example: min 20, max 200 gives 20*0.8/200 = 0.08, which is raised to 0.5.
-			return Mathf.Max(num2 * 0.8f / num, 0.5f);
+			return Mathf.Max(minAggro * 0.8f / maxAggro, 0.5f);
 		}
 
 		public IEnumerable<TacticalActorBase> GetEnemies(ActorType enemyMask, bool checkKnowledge = true)
@@ -361,14 +361,14 @@ namespace PhoenixPoint.Tactical.AI
 		private int GetMistVoxelCount()
 		{
 			IEnumerable<TacticalVoxelEntity> entities = ((Component)GameUtl.CurrentLevel())?.GetComponent<TacticalLevelController>().VoxelMatrix.GetEntities(TacticalVoxelType.Mist);
-			int num = 0;
+			int voxelCount = 0;
 			foreach (TacticalVoxelEntity tacticalVoxelEntity in entities)
 			{
-				num += tacticalVoxelEntity.Voxels.Count;
+				voxelCount += tacticalVoxelEntity.Voxels.Count;
 			}
 			// The total voxel count is divided by three with integer division, for example 100
 			// voxels gives 33.
-			return num / 3;
+			return voxelCount / 3;
 		}
 
 		public List<KeyValuePair<TacticalAbilityTarget, float>> GetShootTargetsWithScores(Weapon weapon, TacticalAbilityTarget target, Vector3? shooterPosition = null, TacticalTargetData targetData = null)
@@ -376,28 +376,28 @@ namespace PhoenixPoint.Tactical.AI
 			// The cache key includes the optional shooter position, so hypothetical positions are
 			// cached separately from the actual one.
 			Tuple<Weapon, TacticalAbilityTarget, Vector3?> key = new Tuple<Weapon, TacticalAbilityTarget, Vector3?>(weapon, target, shooterPosition);
-			List<KeyValuePair<TacticalAbilityTarget, float>> list;
-			this._targetables.TryGetValue(key, out list);
-			if (list == null)
+			List<KeyValuePair<TacticalAbilityTarget, float>> targetsWithScores;
+			this._targetables.TryGetValue(key, out targetsWithScores);
+			if (targetsWithScores == null)
 			{
 				// The target data argument is not passed on to the uncached evaluation.
-				list = AIUtil.GetShootTargetsWithScores(weapon, target, shooterPosition, null);
-				this._targetables.Add(key, list);
+				targetsWithScores = AIUtil.GetShootTargetsWithScores(weapon, target, shooterPosition, null);
+				this._targetables.Add(key, targetsWithScores);
 			}
-			return list;
+			return targetsWithScores;
 		}
 
 		[ConsoleCommand(Command = "ai_blackboard_data", Description = "(faction) - displays given faction blackboard data.")]
 		public static void DisplayBlackboardData(IConsole console, params string[] args)
 		{
-			TacticalLevelController component = ((Component)GameUtl.CurrentLevel())?.GetComponent<TacticalLevelController>();
+			TacticalLevelController levelController = ((Component)GameUtl.CurrentLevel())?.GetComponent<TacticalLevelController>();
 			// The faction command name is required as the first argument.
 			if (args.Length == 0)
 			{
 				console.WriteLine("No faction specified", Array.Empty<object>());
 				return;
 			}
-			AIBlackboard aiblackboard = component.GetFactionByCommandName(args[0]).AIBlackboard;
+			AIBlackboard aiblackboard = levelController.GetFactionByCommandName(args[0]).AIBlackboard;
 			StringBuilder stringBuilder = new StringBuilder();
 			stringBuilder.AppendLine("High priority targets:");
 			foreach (TacticalActorBase tacticalActorBase in aiblackboard._highPriorityTargets)
@@ -418,13 +418,13 @@ namespace PhoenixPoint.Tactical.AI
 		[ConsoleCommand(Command = "ai_blackboard_enemies", Description = "(faction) - displays given faction blackboard enemies.")]
 		public static void DisplayBlackboardEnemies(IConsole console, params string[] args)
 		{
-			TacticalLevelController component = ((Component)GameUtl.CurrentLevel())?.GetComponent<TacticalLevelController>();
+			TacticalLevelController levelController = ((Component)GameUtl.CurrentLevel())?.GetComponent<TacticalLevelController>();
 			if (args.Length == 0)
 			{
 				console.WriteLine("No faction specified", Array.Empty<object>());
 				return;
 			}
-			AIBlackboard aiblackboard = component.GetFactionByCommandName(args[0]).AIBlackboard;
+			AIBlackboard aiblackboard = levelController.GetFactionByCommandName(args[0]).AIBlackboard;
 			StringBuilder stringBuilder = new StringBuilder();
 			stringBuilder.AppendLine("Blackboard known enemies:");
 			foreach (TacticalActorBase tacticalActorBase in aiblackboard.GetEnemies(ActorType.All, true))
