@@ -354,9 +354,9 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
             {
                 geoSite.StateChanged -= this.MistGenerator_OnActivatedChanged;
             }
-            foreach (GeoSite geoSite2 in this._inactiveMistGenerators)
+            foreach (GeoSite mistGenerator in this._inactiveMistGenerators)
             {
-                geoSite2.StateChanged -= this.MistGenerator_OnActivatedChanged;
+                mistGenerator.StateChanged -= this.MistGenerator_OnActivatedChanged;
             }
             this._activeMistGenerators.Clear();
             this._inactiveMistGenerators.Clear();
@@ -370,10 +370,10 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
         /// </summary>
         private void OnCharacterDied(GeoFaction controller, GeoCharacter character, IGeoCharacterContainer container)
         {
-            GeoAlienBase component = (container as GeoSite)?.GetComponent<GeoAlienBase>();
-            if (component != null)
+            GeoAlienBase alienBase = (container as GeoSite)?.GetComponent<GeoAlienBase>();
+            if (alienBase != null)
             {
-                component.DowngradeBase();
+                alienBase.DowngradeBase();
             }
         }
 
@@ -385,12 +385,12 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
         {
             if (modification > 0)
             {
-                EarthUnits modification2 = (float)modification * this.FactionDef.PalaceRangePerSDI;
+                EarthUnits rangeGain = (float)modification * this.FactionDef.PalaceRangePerSDI;
                 foreach (GeoAlienBase geoAlienBase in from b in this.Bases
                                               where b.AlienBaseTypeDef == b.AlienBaseDef.PalaceType
                                               select b)
                 {
-                    geoAlienBase.Range.Range += modification2;
+                    geoAlienBase.Range.Range += rangeGain;
                 }
             }
         }
@@ -527,8 +527,8 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
             {
                 return false;
             }
-            GeoHaven component = site.GetComponent<GeoHaven>();
-            if (component != null && component.AlienAttackImmunityCounter > 0)
+            GeoHaven haven = site.GetComponent<GeoHaven>();
+            if (haven != null && haven.AlienAttackImmunityCounter > 0)
             {
                 return false;
             }
@@ -592,15 +592,15 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
         /// </summary>
         public GeoSite SpawnNewAlienBase(bool simulatingWorld = false)
         {
-            List<GeoSite> list = (from site in this._map.ActiveSites
+            List<GeoSite> hiddenNestSites = (from site in this._map.ActiveSites
                                   where site.State == GeoSiteState.None && site.Type == GeoSiteType.AlienBase && this._map.IsInMist(site)
                                   select site).ToList<GeoSite>();
-            if (list.Count > 0)
+            if (hiddenNestSites.Count > 0)
             {
-                int index = UnityEngine.Random.Range(0, list.Count);
-                GeoSite geoSite = list[index];
-                this.SpawnNewAlienBase(geoSite);
-                return geoSite;
+                int index = UnityEngine.Random.Range(0, hiddenNestSites.Count);
+                GeoSite nestSite = hiddenNestSites[index];
+                this.SpawnNewAlienBase(nestSite);
+                return nestSite;
             }
             return null;
         }
@@ -635,34 +635,34 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
                 throw new Exception(string.Format("Tried to spawn alien base on base with state {0}!", site.State));
             }
             bool worldSetupRunning = this._level.WorldSetupRunning;
-            GeoAlienBase component = site.GetComponent<GeoAlienBase>();
-            GeoAlienBaseTypeDef geoAlienBaseTypeDef = component.AlienBaseDef.InitialBaseType;
+            GeoAlienBase alienBase = site.GetComponent<GeoAlienBase>();
+            GeoAlienBaseTypeDef baseType = alienBase.AlienBaseDef.InitialBaseType;
             // Picks the last listed base type whose MinEvolutionForInstantSpawn has been reached,
             // so the list is expected to run from weakest to strongest.
-            foreach (GeoAlienBaseTypeDef geoAlienBaseTypeDef2 in component.AlienBaseDef.BaseTypes)
+            foreach (GeoAlienBaseTypeDef candidateType in alienBase.AlienBaseDef.BaseTypes)
             {
-                if (this.EvolutionProgress >= geoAlienBaseTypeDef2.MinEvolutionForInstantSpawn)
+                if (this.EvolutionProgress >= candidateType.MinEvolutionForInstantSpawn)
                 {
-                    geoAlienBaseTypeDef = geoAlienBaseTypeDef2;
+                    baseType = candidateType;
                 }
             }
-            component.Site.Owner = this;
-            component.Site.RevealSite(this);
+            alienBase.Site.Owner = this;
+            alienBase.Site.RevealSite(this);
             // During world setup the handlers and the SDI gain are skipped. OnLevelStart later
             // subscribes every functioning nest, and skipping here avoids a double subscription.
             if (!worldSetupRunning)
             {
                 // Subscribing before ActivateSite means the resulting state change goes through
                 // AlienBase_StateChanged, which adds the nest to _bases.
-                component.Site.StateChanged += this.AlienBase_StateChanged;
-                component.ExpansionRangeChanged += this.AlienBase_ExpansionRangeChanged;
+                alienBase.Site.StateChanged += this.AlienBase_StateChanged;
+                alienBase.ExpansionRangeChanged += this.AlienBase_ExpansionRangeChanged;
             }
-            component.SetInitialBaseType(geoAlienBaseTypeDef, true);
-            component.Site.ActivateSite();
-            component.Range.RangeIndicatorVisible = GeoAlienFaction._debugShowBaseRanges;
+            alienBase.SetInitialBaseType(baseType, true);
+            alienBase.Site.ActivateSite();
+            alienBase.Range.RangeIndicatorVisible = GeoAlienFaction._debugShowBaseRanges;
             if (!worldSetupRunning)
             {
-                this.AlienBaseSpawned(component);
+                this.AlienBaseSpawned(alienBase);
             }
         }
 
@@ -673,7 +673,7 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
         /// </summary>
         private NextUpdate CheckForHavenAttack(Timing time)
         {
-            List<GeoSite> list = new List<GeoSite>(this._bases.Count);
+            List<GeoSite> attackedHavens = new List<GeoSite>(this._bases.Count);
             foreach (GeoAlienBase geoAlienBase in from b in this._bases
                                                   where b.CanAttackSites
                                                   select b)
@@ -681,15 +681,15 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
                 geoAlienBase.DecreaseHavenCounter(1);
                 if (geoAlienBase.HavenAttackCounter == 0)
                 {
-                    IEnumerable<GeoSite> enumerable = this.FilterAttackableHavens(geoAlienBase.SitesInRange).Except(list);
+                    IEnumerable<GeoSite> attackableHavens = this.FilterAttackableHavens(geoAlienBase.SitesInRange).Except(attackedHavens);
                     bool attacked = false;
-                    if (enumerable.Any<GeoSite>())
+                    if (attackableHavens.Any<GeoSite>())
                     {
                         // Havens in the mist and havens outside it get separate weights from the
                         // faction definition.
-                        GeoSite geoSite = UnityUtil.WeightedRandomElement<GeoSite>(enumerable.ToList<GeoSite>(), (GeoSite t) => this._map.IsInMist(t) ? this.FactionDef.HavenInMistWeight : this.FactionDef.HavenNotInMistWeight);
-                        list.Add(geoSite);
-                        AlienHavenTarget alienHavenTarget = new AlienHavenTarget(geoSite);
+                        GeoSite targetHaven = UnityUtil.WeightedRandomElement<GeoSite>(attackableHavens.ToList<GeoSite>(), (GeoSite t) => this._map.IsInMist(t) ? this.FactionDef.HavenInMistWeight : this.FactionDef.HavenNotInMistWeight);
+                        attackedHavens.Add(targetHaven);
+                        AlienHavenTarget alienHavenTarget = new AlienHavenTarget(targetHaven);
                         alienHavenTarget.NearbyBases.Add(geoAlienBase);
                         alienHavenTarget.Weight = geoAlienBase.AlienBaseTypeDef.HavenAttackWeight;
                         this.AttackHaven(alienHavenTarget);
@@ -772,13 +772,13 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
             GameTagDef standaloneTag = sharedGameTags.StandaloneTag;
             RaceTagDef alienTag = this.FactionDef.RaceTagDef;
             ItemTypeTagDef evolutionTag = sharedGameTags.EvolvedBodypartTag;
-            IEnumerable<TacticalItemDef> enumerable = from p in GameUtl.GameComponent<DefRepository>().GetAllDefs<TacticalItemDef>()
+            IEnumerable<TacticalItemDef> alienBodyparts = from p in GameUtl.GameComponent<DefRepository>().GetAllDefs<TacticalItemDef>()
                                                       where p.Tags.Contains(standaloneTag) && p.Tags.Contains(alienTag)
                                                       select p;
-            this._startingBodyparts.AddRange(from p in enumerable
+            this._startingBodyparts.AddRange(from p in alienBodyparts
                                              where !p.Tags.Contains(evolutionTag)
                                              select p);
-            this._potentialEvolutionBodyparts.AddRange(from p in enumerable
+            this._potentialEvolutionBodyparts.AddRange(from p in alienBodyparts
                                                        where p.Tags.Contains(evolutionTag)
                                                        select p);
         }
@@ -802,11 +802,11 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
         /// </summary>
         public int GetEvolutionPointsOfBodyPart(TacticalItemDef bodyPart)
         {
-            int num = 1;
-            this._bodyPartEvolutions.TryGetValue(bodyPart, out num);
-            if (num != 0)
+            int evolutionPoints = 1;
+            this._bodyPartEvolutions.TryGetValue(bodyPart, out evolutionPoints);
+            if (evolutionPoints != 0)
             {
-                return num;
+                return evolutionPoints;
             }
             return 1;
         }
@@ -868,27 +868,26 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
             {
                 return;
             }
-            List<GeoSite> list = (from b in (from b in this.Bases
+            List<GeoSite> attackerSites = (from b in (from b in this.Bases
                                        where b.CanAttackSites && b.SitesInRange.Contains(pxBase)
                                        select b).Select((GeoAlienBase b) => b.Site)
                                   select b).ToList<GeoSite>();
             siteAttackSchedule.Counter = 0;
-            if (list.Count == 0)
+            if (attackerSites.Count == 0)
             {
                 return;
             }
             TimeUnit baseAttackWarningTime = pxBase.GetComponent<GeoPhoenixBase>().Stats.BaseAttackWarningTime;
             TimeUnit minAttackWarningTime = pxBase.GetComponent<GeoPhoenixBase>().Stats.MinAttackWarningTime;
-            siteAttackSchedule.ScheduleAttack(list, this.FactionDef.PhoenixBaseAttackerMovementKm, this._timing, baseAttackWarningTime, minAttackWarningTime);
+            siteAttackSchedule.ScheduleAttack(attackerSites, this.FactionDef.PhoenixBaseAttackerMovementKm, this._timing, baseAttackWarningTime, minAttackWarningTime);
             this.ScheduleSiteAttack(siteAttackSchedule);
             // Other targets keep only a scaled share of their progress. At a scale of 0.5, a
             // counter of 7 becomes 4 after rounding.
-            foreach (SiteAttackSchedule siteAttackSchedule2 in this.PhoenixBaseAttackSchedule)
+            foreach (SiteAttackSchedule otherSchedule in this.PhoenixBaseAttackSchedule)
             {
-                if (siteAttackSchedule2 != siteAttackSchedule)
+                if (otherSchedule != siteAttackSchedule)
                 {
-                    int counter = Mathf.RoundToInt((float)siteAttackSchedule2.Counter * this.FactionDef.PhoenixBaseAttackOtherTargetsScale);
-                    siteAttackSchedule2.Counter = counter;
+                    otherSchedule.Counter = Mathf.RoundToInt((float)otherSchedule.Counter * this.FactionDef.PhoenixBaseAttackOtherTargetsScale);
                 }
             }
         }
@@ -911,10 +910,10 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
         /// </summary>
         private TimeUnit GetNextHavenAttackCheck()
         {
-            DateTime dateTime = this._level.Timing.Now.DateTime;
-            DateTime dateTime2 = dateTime.AddHours(1.0);
-            dateTime2 = new DateTime(dateTime2.Year, dateTime2.Month, dateTime2.Day, dateTime2.Hour, 0, 0, 0);
-            return TimeUnit.FromMinutes((float)(dateTime2 - dateTime).TotalMinutes);
+            DateTime currentTime = this._level.Timing.Now.DateTime;
+            DateTime nextFullHour = currentTime.AddHours(1.0);
+            nextFullHour = new DateTime(nextFullHour.Year, nextFullHour.Month, nextFullHour.Day, nextFullHour.Hour, 0, 0, 0);
+            return TimeUnit.FromMinutes((float)(nextFullHour - currentTime).TotalMinutes);
         }
 
         /// <summary>
@@ -924,18 +923,18 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
         protected override void StartPhoenixBaseAssault(SiteAttackSchedule target)
         {
             GeoSite pxBase = target.Site;
-            IEnumerable<GeoAlienBase> enumerable = from p in this.Bases
+            IEnumerable<GeoAlienBase> nearbyBases = from p in this.Bases
                                                    where p.SitesInRange.Contains(pxBase)
                                                    select p;
-            if (!enumerable.Any<GeoAlienBase>())
+            if (!nearbyBases.Any<GeoAlienBase>())
             {
                 return;
             }
-            int num = enumerable.Sum((GeoAlienBase b) => b.AlienBaseTypeDef.PhoenixBaseAttackDeployment);
-            num += this.FactionDef.PhoenixBaseAttackerStartingDeployment;
-            TimeUnit timeUnit = this._timing.Now - this._timing.StartTime;
-            num += (int)(timeUnit.TimeSpan.TotalDays * this.FactionDef.PhoenixBaseAttackerDeploymentPerDay);
-            pxBase.CreatePhoenixBaseDefenseMission(new PhoenixBaseAttacker(this, num, from s in enumerable
+            int deployment = nearbyBases.Sum((GeoAlienBase b) => b.AlienBaseTypeDef.PhoenixBaseAttackDeployment);
+            deployment += this.FactionDef.PhoenixBaseAttackerStartingDeployment;
+            TimeUnit elapsedTime = this._timing.Now - this._timing.StartTime;
+            deployment += (int)(elapsedTime.TimeSpan.TotalDays * this.FactionDef.PhoenixBaseAttackerDeploymentPerDay);
+            pxBase.CreatePhoenixBaseDefenseMission(new PhoenixBaseAttacker(this, deployment, from s in nearbyBases
                                                                                        select s.Site));
         }
 
@@ -973,36 +972,36 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
             {
                 return;
             }
-            List<GeoAlienBase> list = new List<GeoAlienBase>();
+            List<GeoAlienBase> overlappingBases = new List<GeoAlienBase>();
             using (IEnumerator<GeoSite> enumerator = alienBase.SitesInRange.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
-                    GeoAlienBase component = enumerator.Current.GetComponent<GeoAlienBase>();
-                    if (!(component == null) && component.Site.State == GeoSiteState.Functioning && !(component.AlienBaseTypeDef != alienBaseTypeDef))
+                    GeoAlienBase neighbourBase = enumerator.Current.GetComponent<GeoAlienBase>();
+                    if (!(neighbourBase == null) && neighbourBase.Site.State == GeoSiteState.Functioning && !(neighbourBase.AlienBaseTypeDef != alienBaseTypeDef))
                     {
-                        EarthUnits earthUnits = GeoMap.Distance(alienBase.Site, component.Site);
-                        if (component.Range.Range > earthUnits)
+                        EarthUnits distance = GeoMap.Distance(alienBase.Site, neighbourBase.Site);
+                        if (neighbourBase.Range.Range > distance)
                         {
-                            list.Add(component);
+                            overlappingBases.Add(neighbourBase);
                         }
                     }
                 }
             }
-            list.Add(alienBase);
-            if ((long)list.Count >= (long)((ulong)alienBaseTypeDef.RequiredOverlappingForPromotion))
+            overlappingBases.Add(alienBase);
+            if ((long)overlappingBases.Count >= (long)((ulong)alienBaseTypeDef.RequiredOverlappingForPromotion))
             {
-                int i = (int)alienBaseTypeDef.RequiredOverlappingForPromotion - 1;
-                GeoAlienBase[] array = new GeoAlienBase[i];
-                for (int j = 0; j < i; j++)
+                int partnerCount = (int)alienBaseTypeDef.RequiredOverlappingForPromotion - 1;
+                GeoAlienBase[] promotionPartners = new GeoAlienBase[partnerCount];
+                for (int j = 0; j < partnerCount; j++)
                 {
-                    GeoAlienBase randomElement = list.GetRandomElement(null);
-                    array[j] = randomElement;
-                    list.Remove(randomElement);
+                    GeoAlienBase partner = overlappingBases.GetRandomElement(null);
+                    promotionPartners[j] = partner;
+                    overlappingBases.Remove(partner);
                 }
-                GeoAlienBase randomElement2 = list.GetRandomElement(null);
-                randomElement2.PromoteBase(array, null);
-                this.AlienBaseSpawned(randomElement2);
+                GeoAlienBase promotedBase = overlappingBases.GetRandomElement(null);
+                promotedBase.PromoteBase(promotionPartners, null);
+                this.AlienBaseSpawned(promotedBase);
             }
         }
 
@@ -1036,18 +1035,18 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
         /// </summary>
         public override List<GeoTacUnit> GetDeploymentForMission(GeoMission mission, int factionDeployment)
         {
-            List<GeoTacUnit> list = new List<GeoTacUnit>();
-            bool flag = true;
-            IEnumerable<GeoSite> enumerable = null;
+            List<GeoTacUnit> deployedUnits = new List<GeoTacUnit>();
+            bool useDefaultUnits = true;
+            IEnumerable<GeoSite> sourceSites = null;
             if (mission is GeoHavenDefenseMission)
             {
-                enumerable = ((GeoHavenDefenseMission)mission).AttackingSites;
+                sourceSites = ((GeoHavenDefenseMission)mission).AttackingSites;
             }
             else if (mission is GeoAlienBaseMission)
             {
                 GeoAlienBase alienBase = ((GeoAlienBaseMission)mission).AlienBase;
-                list.AddRange(alienBase.Site.TacUnits);
-                enumerable = (from p in this.Bases
+                deployedUnits.AddRange(alienBase.Site.TacUnits);
+                sourceSites = (from p in this.Bases
                               where p.SitesInRange.Contains(mission.Site)
                               select p).Select((GeoAlienBase s) => s.Site);
             }
@@ -1056,36 +1055,36 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
                 IEnumerable<GeoAlienBase> source = from p in this.Bases
                                                    where p.SitesInRange.Contains(mission.Site)
                                                    select p;
-                flag = false;
-                enumerable = source.Select((GeoAlienBase s) => s.Site);
+                useDefaultUnits = false;
+                sourceSites = source.Select((GeoAlienBase s) => s.Site);
             }
             else if (mission is GeoPhoenixBaseDefenseMission)
             {
-                enumerable = (from p in this.Bases
+                sourceSites = (from p in this.Bases
                               where p.SitesInRange.Contains(mission.Site)
                               select p).Select((GeoAlienBase s) => s.Site);
             }
-            if (enumerable != null)
+            if (sourceSites != null)
             {
-                using (IEnumerator<GeoSite> enumerator = enumerable.GetEnumerator())
+                using (IEnumerator<GeoSite> enumerator = sourceSites.GetEnumerator())
                 {
                     while (enumerator.MoveNext())
                     {
-                        GeoSite geoSite = enumerator.Current;
-                        list.AddRange(geoSite.TacUnits);
+                        GeoSite sourceSite = enumerator.Current;
+                        deployedUnits.AddRange(sourceSite.TacUnits);
                     }
                 }
             }
-            if (list.Count == 0 && flag)
+            if (deployedUnits.Count == 0 && useDefaultUnits)
             {
-                list.AddRange(from s in this.FactionDef.DefaultUnits
+                deployedUnits.AddRange(from s in this.FactionDef.DefaultUnits
                               select this._level.CreateTacUnit(s, this));
-                foreach (GeoTacUnit geoTacUnit in list)
+                foreach (GeoTacUnit geoTacUnit in deployedUnits)
                 {
                     geoTacUnit.TemporaryUnit = true;
                 }
             }
-            return list;
+            return deployedUnits;
         }
 
         /// <summary>
@@ -1097,18 +1096,18 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
             Dictionary<TacUnitClassDef, float> classWeights = (from u in units.OfType<GeoAlienMutationClass>()
                                                                group u by (AlienMutationClassDef)u.ClassDef into u
                                                                select u).ToDictionary((IGrouping<AlienMutationClassDef, GeoAlienMutationClass> u) => (TacUnitClassDef)u.Key, (IGrouping<AlienMutationClassDef, GeoAlienMutationClass> u) => u.Key.ChanceWeight / (float)u.Count<GeoAlienMutationClass>());
-            List<ActorDeployData> list = new List<ActorDeployData>();
+            List<ActorDeployData> deployDataList = new List<ActorDeployData>();
             foreach (GeoTacUnit geoTacUnit in units)
             {
-                ActorDeployData item = geoTacUnit.CreateDeployData();
+                ActorDeployData deployData = geoTacUnit.CreateDeployData();
                 float chanceWeight;
                 if (classWeights.TryGetValue(geoTacUnit.ClassDef, out chanceWeight))
                 {
-                    item.ChanceWeight = chanceWeight;
+                    deployData.ChanceWeight = chanceWeight;
                 }
-                list.Add(item);
+                deployDataList.Add(deployData);
             }
-            return list;
+            return deployDataList;
         }
 
         /// <summary>
@@ -1116,12 +1115,12 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
         /// </summary>
         protected override object RecordExtendedInstanceData()
         {
-            List<TacticalItemDef> list = new List<TacticalItemDef>(this._bodyPartEvolutions.Count);
-            List<int> list2 = new List<int>(this._bodyPartEvolutions.Count);
+            List<TacticalItemDef> evolutionHistory = new List<TacticalItemDef>(this._bodyPartEvolutions.Count);
+            List<int> evolutionPoints = new List<int>(this._bodyPartEvolutions.Count);
             foreach (KeyValuePair<TacticalItemDef, int> keyValuePair in this._bodyPartEvolutions)
             {
-                list.Add(keyValuePair.Key);
-                list2.Add(keyValuePair.Value);
+                evolutionHistory.Add(keyValuePair.Key);
+                evolutionPoints.Add(keyValuePair.Value);
             }
             return new GeoAlienFaction.ExtendedInstanceData
             {
@@ -1130,8 +1129,8 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
                 NextMistGeneratorActivationUpdate = ((this._mistGeneratorActivationUpdatable != null) ? this._mistGeneratorActivationUpdatable.NextUpdate : NextUpdate.Never),
                 EvolutionProgress = this._evolutionProgress,
                 EvolvedBodyparts = this._evolvedBodyparts.ToList<TacticalItemDef>(),
-                BodyPartEvolutionHistory = list,
-                BodyPartEvolutionPoints = list2,
+                BodyPartEvolutionHistory = evolutionHistory,
+                BodyPartEvolutionPoints = evolutionPoints,
                 SDI = this._sdi,
                 MistEnabled = this._mistEnabled,
                 AlienActivityEnabled = this._alienActivityEnabled
