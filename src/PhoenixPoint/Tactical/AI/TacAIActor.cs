@@ -202,10 +202,10 @@ namespace PhoenixPoint.Tactical.AI
                 }
                 else
                 {
-                    TacStatus alertedStatus2 = this.GetAlertedStatus();
-                    if (alertedStatus2 != null)
+                    TacStatus alertedStatus = this.GetAlertedStatus();
+                    if (alertedStatus != null)
                     {
-                        this.TacticalActor.Status.UnapplyStatus(alertedStatus2);
+                        this.TacticalActor.Status.UnapplyStatus(alertedStatus);
                     }
                 }
             }
@@ -329,9 +329,9 @@ namespace PhoenixPoint.Tactical.AI
             }
             // Squared distance avoids a square root; a silent attack inside the radius does not
             // alert.
-            bool flag = (ability.TacticalActor.Pos - this.TacticalActor.Pos).sqrMagnitude <= this.AlertRadius * this.AlertRadius;
+            bool withinAlertRadius = (ability.TacticalActor.Pos - this.TacticalActor.Pos).sqrMagnitude <= this.AlertRadius * this.AlertRadius;
             bool isSilent = attackAbility.IsSilent;
-            if (flag && !isSilent)
+            if (withinAlertRadius && !isSilent)
             {
                 this.IsAlerted = true;
             }
@@ -450,28 +450,28 @@ namespace PhoenixPoint.Tactical.AI
             }
             // Path length must reach the farthest waypoint or enemy, plus the largest nav radius
             // among them and this actor's own radius.
-            List<TacticalActorBase> list = this.TacticalActor.Map.GetActors<TacticalActorBase>((TacticalActorBase a) => a is TacAIWaypoint).ToList<TacticalActorBase>();
-            list.AddRange(this.TacticalActor.TacticalFaction.AIBlackboard.GetEnemies(ActorType.All, false));
-            float num = 0f;
-            float num2 = 0f;
-            foreach (TacticalActorBase tacticalActorBase in list)
+            List<TacticalActorBase> pathTargets = this.TacticalActor.Map.GetActors<TacticalActorBase>((TacticalActorBase a) => a is TacAIWaypoint).ToList<TacticalActorBase>();
+            pathTargets.AddRange(this.TacticalActor.TacticalFaction.AIBlackboard.GetEnemies(ActorType.All, false));
+            float farthestDistance = 0f;
+            float largestRadius = 0f;
+            foreach (TacticalActorBase tacticalActorBase in pathTargets)
             {
                 float magnitude = (this.TacticalActor.Pos - tacticalActorBase.Pos).magnitude;
-                if (num < magnitude)
+                if (farthestDistance < magnitude)
                 {
-                    num = magnitude;
+                    farthestDistance = magnitude;
                 }
-                float num3 = 0f;
-                num3 = TacticalNavigationComponent.ExtendRangeWithNavAgentRadius(num3, tacticalActorBase);
-                if (num2 < num3)
+                float radius = 0f;
+                radius = TacticalNavigationComponent.ExtendRangeWithNavAgentRadius(radius, tacticalActorBase);
+                if (largestRadius < radius)
                 {
-                    num2 = num3;
+                    largestRadius = radius;
                 }
             }
-            num += num2 + TacticalNavigationComponent.ExtendRangeWithNavAgentRadius(0f, this.TacticalActor);
+            farthestDistance += largestRadius + TacticalNavigationComponent.ExtendRangeWithNavAgentRadius(0f, this.TacticalActor);
             // Never less than the actor's own move range; with a farthest target 20.3 away and
             // radii 1.2, it is ceiling 21.5, so 22.
-            this.MaxPathLength = Mathf.Max(this.TacticalActor.MaxMoveRange, Mathf.Ceil(num));
+            this.MaxPathLength = Mathf.Max(this.TacticalActor.MaxMoveRange, Mathf.Ceil(farthestDistance));
             // Result is discarded; the call is made only to prime move target data for this path
             // length.
             ability.GetTargetsData(this.TacticalActor.TacticalLevel.GetAiPathRequest(this.TacticalActor, this.MaxPathLength)).ToList<MoveAbilityTargetData>();
