@@ -78,18 +78,18 @@ public class AIActorMovementZoneTargetGenerator : AITargetGenerator
 		{
 			AIScoredTarget prevScoredTarget = ((prevGen != null) ? prevGenTargets[i] : null);
 			// This is recomputed on every pass, though nothing it reads changes between passes.
-			float b = moveAbility.GetNormalizedZoneRange(Def.ZoneRange);
+			float normalizedZoneRange = moveAbility.GetNormalizedZoneRange(Def.ZoneRange);
 			float maxMoveAndActRange;
 			// With cover required and a zone below full (within 0.01), the limit follows the
 			// heaviest equipment's action point share. For example, a largest FractApToUse of 0.25
 			// leaves 0.75 of the cost, so the unit can still move and then use that item.
-			if (Def.PositionsWithCoverOnly && Utl.LesserThan(b, 1f, 0.01f))
+			if (Def.PositionsWithCoverOnly && Utl.LesserThan(normalizedZoneRange, 1f, 0.01f))
 			{
 				maxMoveAndActRange = moveAbility.MaxActionPointCost * GetMinNormalizedZoneRange(tacticalActor);
 			}
 			else
 			{
-				maxMoveAndActRange = moveAbility.MaxActionPointCost * b;
+				maxMoveAndActRange = moveAbility.MaxActionPointCost * normalizedZoneRange;
 			}
 			// Ordering by x, then z gives a stable grid sweep, so that skipping odd indexes thins
 			// the spots evenly. Repeated passes sort the already sorted sequence again.
@@ -99,11 +99,11 @@ public class AIActorMovementZoneTargetGenerator : AITargetGenerator
 					orderby t.Position.x, t.Position.z
 					select t;
 			}
-			int num = -1;
+			int positionIndex = -1;
 			foreach (MoveAbilityTargetData target in targetsData)
 			{
-				num++;
-				if (Def.DiscardEverySecondPosition && num % 2 != 0)
+				positionIndex++;
+				if (Def.DiscardEverySecondPosition && positionIndex % 2 != 0)
 				{
 					continue;
 				}
@@ -128,11 +128,11 @@ public class AIActorMovementZoneTargetGenerator : AITargetGenerator
 					PathLength = target.PathLength,
 					MoveAbility = moveAbility
 				};
-				AIScoredTarget item = null;
+				AIScoredTarget scoredTarget = null;
 				if (prevScoredTarget != null)
 				{
 					tacAITarget.MergeWith(prevScoredTarget.Target);
-					item = new AIScoredTarget
+					scoredTarget = new AIScoredTarget
 					{
 						Target = tacAITarget,
 						Score = prevScoredTarget.Score
@@ -140,43 +140,43 @@ public class AIActorMovementZoneTargetGenerator : AITargetGenerator
 				}
 				else
 				{
-					item = new AIScoredTarget
+					scoredTarget = new AIScoredTarget
 					{
 						Target = tacAITarget,
 						Score = 1f
 					};
 				}
-				targets.Add(item);
+				targets.Add(scoredTarget);
 			}
 			// The current spot is added after the scan with a path length of 0, and cover is
 			// checked again here when cover is required.
 			if (Def.IncludeSelfActorPosition && (!Def.PositionsWithCoverOnly || HasCoversAround(tacticalActor, tacticalActor.Pos)))
 			{
-				TacAITarget tacAITarget2 = new TacAITarget
+				TacAITarget selfTarget = new TacAITarget
 				{
 					Pos = tacticalActor.Pos,
 					PathLength = 0f,
 					MoveAbility = moveAbility
 				};
-				AIScoredTarget item2 = null;
+				AIScoredTarget selfScoredTarget = null;
 				if (prevScoredTarget != null)
 				{
-					tacAITarget2.MergeWith(prevScoredTarget.Target);
-					item2 = new AIScoredTarget
+					selfTarget.MergeWith(prevScoredTarget.Target);
+					selfScoredTarget = new AIScoredTarget
 					{
-						Target = tacAITarget2,
+						Target = selfTarget,
 						Score = prevScoredTarget.Score
 					};
 				}
 				else
 				{
-					item2 = new AIScoredTarget
+					selfScoredTarget = new AIScoredTarget
 					{
-						Target = tacAITarget2,
+						Target = selfTarget,
 						Score = 1f
 					};
 				}
-				targets.Add(item2);
+				targets.Add(selfScoredTarget);
 			}
 		}
 	}
@@ -192,14 +192,14 @@ public class AIActorMovementZoneTargetGenerator : AITargetGenerator
 	/// </summary>
 	private float GetMinNormalizedZoneRange(TacticalActor actor)
 	{
-		float num = -1f;
+		float maxApFraction = -1f;
 		foreach (Equipment equipment in actor.Equipments.Equipments)
 		{
-			if (equipment.FractApToUse > num)
+			if (equipment.FractApToUse > maxApFraction)
 			{
-				num = equipment.FractApToUse;
+				maxApFraction = equipment.FractApToUse;
 			}
 		}
-		return 1f - num;
+		return 1f - maxApFraction;
 	}
 }
