@@ -47,27 +47,27 @@ public class AIFarthestPointOnPathToEnemyTargetGenerator : AITargetGenerator
 			{
 				// The same target objects are merged with every earlier target, and the list is
 				// re-enumerated, which rebuilds them through fresh path queries.
-				foreach (TacAITarget item in targetData)
+				foreach (TacAITarget pathTarget in targetData)
 				{
-					item.MergeWith(prevGenTarget.Target);
-					AIScoredTarget item2 = new AIScoredTarget
+					pathTarget.MergeWith(prevGenTarget.Target);
+					AIScoredTarget scoredTarget = new AIScoredTarget
 					{
-						Target = item,
+						Target = pathTarget,
 						Score = prevGenTarget.Score
 					};
-					targets.Add(item2);
+					targets.Add(scoredTarget);
 				}
 			}
 			yield break;
 		}
-		foreach (TacAITarget item3 in targetData)
+		foreach (TacAITarget pathTarget in targetData)
 		{
-			AIScoredTarget item4 = new AIScoredTarget
+			AIScoredTarget scoredTarget = new AIScoredTarget
 			{
-				Target = item3,
+				Target = pathTarget,
 				Score = 1f
 			};
-			targets.Add(item4);
+			targets.Add(scoredTarget);
 		}
 	}
 
@@ -76,14 +76,14 @@ public class AIFarthestPointOnPathToEnemyTargetGenerator : AITargetGenerator
 		IEnumerable<TacticalActorBase> enemies = actor.TacticalFaction.AIBlackboard.GetEnemies(actor.AIActor.GetEnemyMask(Def.EnemyMask), true);
 		foreach (TacticalActorBase enemy in enemies)
 		{
-			float num = Mathf.Max(0.5f, TacticalNavigationComponent.ExtendRangeWithNavAgentRadius(0f, enemy));
-			float num2 = Mathf.Max(0.5f, TacticalNavigationComponent.ExtendRangeWithNavAgentRadius(0f, actor));
+			float enemyRadius = Mathf.Max(0.5f, TacticalNavigationComponent.ExtendRangeWithNavAgentRadius(0f, enemy));
+			float actorRadius = Mathf.Max(0.5f, TacticalNavigationComponent.ExtendRangeWithNavAgentRadius(0f, actor));
 			// Stops the path about two body radii short, with each radius at least 0.5, plus the
 			// extra DestinationRadius. For example, two radii of 0.5 and a DestinationRadius of 1
 			// give 2.
-			float destinationRadius = num + num2 + Def.DestinationRadius;
-			Vector3 pos = actor.Pos;
-			Vector3 pos2 = enemy.Pos;
+			float destinationRadius = enemyRadius + actorRadius + Def.DestinationRadius;
+			Vector3 startPos = actor.Pos;
+			Vector3 enemyPos = enemy.Pos;
 			// Accepts only end points that do not lie past the enemy as seen from the actor, so
 			// the path stops on the near side.
 			NavMeshPathRequest.PositionFilter positionsInRadiusFilter = delegate(Vector3 pos)
@@ -93,8 +93,8 @@ public class AIFarthestPointOnPathToEnemyTargetGenerator : AITargetGenerator
 				return !(Vector3.Dot(lhs, rhs) < 0f);
 			};
 			TacticalPathRequest aiPathRequest = actor.TacticalLevel.GetAiPathRequest(actor, actor.AIActor.MaxPathLength);
-			aiPathRequest.Src = pos;
-			aiPathRequest.Dst = pos2;
+			aiPathRequest.Src = startPos;
+			aiPathRequest.Dst = enemyPos;
 			aiPathRequest.DestinationRadius = destinationRadius;
 			aiPathRequest.PositionsInRadiusFilter = positionsInRadiusFilter;
 			aiPathRequest.Calculate();
@@ -104,14 +104,14 @@ public class AIFarthestPointOnPathToEnemyTargetGenerator : AITargetGenerator
 			{
 				continue;
 			}
-			Vector3 vector = aiPathRequest.PointAtDistanceWithoutLink(actor.MaxMoveRange);
-			vector = TacticalMap.SnapXZToGrid(vector);
+			Vector3 stopPoint = aiPathRequest.PointAtDistanceWithoutLink(actor.MaxMoveRange);
+			stopPoint = TacticalMap.SnapXZToGrid(stopPoint);
 			// A cut point equal to the actor's own spot is skipped, since it would be no move at
 			// all.
-			if (!actor.IsOnPosition(vector, 0f))
+			if (!actor.IsOnPosition(stopPoint, 0f))
 			{
 				aiPathRequest.Clear();
-				aiPathRequest.Dst = vector;
+				aiPathRequest.Dst = stopPoint;
 				aiPathRequest.DestinationRadius = 0f;
 				aiPathRequest.PositionsInRadiusFilter = null;
 				aiPathRequest.Calculate();
@@ -119,7 +119,7 @@ public class AIFarthestPointOnPathToEnemyTargetGenerator : AITargetGenerator
 				{
 					yield return new TacAITarget
 					{
-						Pos = vector,
+						Pos = stopPoint,
 						PathLength = aiPathRequest.Length
 					};
 				}
