@@ -39,44 +39,44 @@ namespace PhoenixPoint.Tactical.AI.Considerations
     public override float Evaluate(IAIActor actor, IAITarget target, object context)
     {
       TacticalActor tacticalActor = (TacticalActor) actor;
-      TacAITarget target1 = (TacAITarget) target;
-      int num1 = 0;
-      float num2 = 0.0f;
-      Weapon equipment = target1.Equipment as Weapon;
+      TacAITarget aiTarget = (TacAITarget) target;
+      int neighbourCount = 0;
+      float bestScore = 0.0f;
+      Weapon weapon = aiTarget.Equipment as Weapon;
       // Assumes the target's equipment is a Weapon.
-      DamageTypeBaseEffectDef damageType = equipment.GetDamagePayload().GetTopPriorityDamageType();
-      IEnumerable<TacticalActorBase> tacticalActorBases = tacticalActor.TacticalFaction.AIBlackboard.GetEnemies(tacticalActor.AIActor.GetEnemyMask(this.Def.EnemyMask), true).Where<TacticalActorBase>((Func<TacticalActorBase, bool>) (x => this.AffectedActorPredicate(x, damageType)));
+      DamageTypeBaseEffectDef damageType = weapon.GetDamagePayload().GetTopPriorityDamageType();
+      IEnumerable<TacticalActorBase> affectedEnemies = tacticalActor.TacticalFaction.AIBlackboard.GetEnemies(tacticalActor.AIActor.GetEnemyMask(this.Def.EnemyMask), true).Where<TacticalActorBase>((Func<TacticalActorBase, bool>) (x => this.AffectedActorPredicate(x, damageType)));
       // Counts all revealed enemies matching the mask before the vulnerability filter, to give the
       // denominator.
-      int num3 = tacticalActor.TacticalFaction.AIBlackboard.GetEnemies(tacticalActor.AIActor.GetEnemyMask(this.Def.EnemyMask), true).Count<TacticalActorBase>();
+      int revealedEnemyCount = tacticalActor.TacticalFaction.AIBlackboard.GetEnemies(tacticalActor.AIActor.GetEnemyMask(this.Def.EnemyMask), true).Count<TacticalActorBase>();
       // The denominator is the smaller of MaxTargets and the revealed enemy count. For example,
       // with MaxTargets 5 and 3 enemies, 3 neighbours score 1.
-      int num4 = Mathf.Min(this.Def.MaxTargets, num3);
+      int targetCap = Mathf.Min(this.Def.MaxTargets, revealedEnemyCount);
       TacticalAbilityTarget abilityTarget = new TacticalAbilityTarget();
-      foreach (TacticalActorBase actor1 in tacticalActorBases)
+      foreach (TacticalActorBase enemy in affectedEnemies)
       {
-        abilityTarget.Actor = actor1;
-        abilityTarget.ActorGridPosition = actor1.Pos;
-        if (AIUtil.GetShootTarget(equipment, abilityTarget, new Vector3?(target1.Pos), null) != null)
+        abilityTarget.Actor = enemy;
+        abilityTarget.ActorGridPosition = enemy.Pos;
+        if (AIUtil.GetShootTarget(weapon, abilityTarget, new Vector3?(aiTarget.Pos), null) != null)
         {
-          num1 = 0;
-          foreach (TacticalActorBase tacticalActorBase in tacticalActorBases)
+          neighbourCount = 0;
+          foreach (TacticalActorBase neighbour in affectedEnemies)
           {
             // The enemy itself is within MaxRange of itself, so it adds to its own count.
-            if ((actor1.Pos - tacticalActorBase.Pos).magnitude <= (double) this.Def.MaxRange)
-              ++num1;
+            if ((enemy.Pos - neighbour.Pos).magnitude <= (double) this.Def.MaxRange)
+              ++neighbourCount;
           }
           // The ratio is clamped to 1.
-          float num5 = (float) num1 / (float) num4 > 1.0 ? 1f : (float) num1 / (float) num4;
-          if ((double) num2 < (double) num5)
+          float score = (float) neighbourCount / (float) targetCap > 1.0 ? 1f : (float) neighbourCount / (float) targetCap;
+          if (bestScore < score)
           {
-            num2 = num5;
+            bestScore = score;
             // The highest-scoring enemy is recorded as the candidate's actor.
-            target1.Actor = actor1;
+            aiTarget.Actor = enemy;
           }
         }
       }
-      return num2;
+      return bestScore;
     }
 
     private bool AffectedActorPredicate(TacticalActorBase actor, DamageTypeBaseEffectDef damageType)
