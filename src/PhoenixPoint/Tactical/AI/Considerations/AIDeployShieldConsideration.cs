@@ -47,11 +47,11 @@ namespace PhoenixPoint.Tactical.AI.Considerations
           int count = 0;
           foreach (TacticalActor enemyInFov in this.GetEnemiesInShieldProtectionFOV(tacActor.Pos, gridDirection, (IEnumerable<TacticalActor>) enemies))
           {
-            Vector3 vector3 = enemyInFov.Pos - tacActor.Pos;
+            Vector3 enemyOffset = enemyInFov.Pos - tacActor.Pos;
             // Bearings are flattened onto the ground plane, so height differences do not change
             // the angle.
-            vector3.y = 0.0f;
-            directions.Add(vector3);
+            enemyOffset.y = 0.0f;
+            directions.Add(enemyOffset);
             ++count;
           }
           // Strict comparison means the earliest direction wins ties. With count 0 the average
@@ -68,7 +68,7 @@ namespace PhoenixPoint.Tactical.AI.Considerations
       float score = (float) bestCount / (float) enemies.Count;
       // DeployAlways forces a score of 1 when no enemy falls in any open arc, then picks a facing
       // by fallbacks.
-      if ((double) score < (double) float.Epsilon && this.Def.DeployAlways)
+      if (score < float.Epsilon && this.Def.DeployAlways)
       {
         score = 1f;
         TacticalActor closestEnemy = (TacticalActor) null;
@@ -76,13 +76,13 @@ namespace PhoenixPoint.Tactical.AI.Considerations
         foreach (TacticalActor candidate in enemies)
         {
           float sqrMagnitude = (candidate.Pos - tacActor.Pos).sqrMagnitude;
-          if ((double) sqrMagnitude < (double) closestSqrDistance)
+          if (sqrMagnitude < closestSqrDistance)
           {
             closestSqrDistance = sqrMagnitude;
             closestEnemy = candidate;
           }
         }
-        bool flag = true;
+        bool facingFound = true;
         if ((UnityEngine.Object) closestEnemy != (UnityEngine.Object) null)
         {
           TacticalPathRequest aiPathRequest = tacActor.TacticalLevel.GetAiPathRequest(tacActor, tacActor.AIActor.MaxPathLength);
@@ -94,16 +94,15 @@ namespace PhoenixPoint.Tactical.AI.Considerations
           {
             // The shield faces along the first stretch of the path towards the nearest enemy, not
             // straight at it, so walls are taken into account.
-            Vector3 vector3 = (aiPathRequest.PointAtDistance(0.25f) - tacActor.Pos).normalized;
-            dir.Direction = vector3;
+            dir.Direction = (aiPathRequest.PointAtDistance(0.25f) - tacActor.Pos).normalized;
           }
           else
-            flag = false;
+            facingFound = false;
         }
         else
-          flag = false;
+          facingFound = false;
         // If there is no path, fall back to the open direction nearest the enemies.
-        if (!flag)
+        if (!facingFound)
         {
           bestCount = -1;
           float bestAngle = float.PositiveInfinity;
@@ -127,7 +126,7 @@ namespace PhoenixPoint.Tactical.AI.Considerations
             else if (enemyDirections.Count > 0)
             {
               float angle = Vector3.Angle(openDirection, this.GetAverageDirection((ICollection<Vector3>) enemyDirections));
-              if ((double) angle < (double) bestAngle)
+              if (angle < bestAngle)
               {
                 bestAngle = angle;
                 bestDirection = openDirection;
@@ -156,7 +155,7 @@ namespace PhoenixPoint.Tactical.AI.Considerations
               foreach (Vector3 openDirection in openDirections)
               {
                 float angle = Vector3.Angle(openDirection, averageDirection);
-                if ((double) angle < (double) bestAngle)
+                if (angle < bestAngle)
                 {
                   bestAngle = angle;
                   bestDirection = openDirection;
@@ -173,11 +172,11 @@ namespace PhoenixPoint.Tactical.AI.Considerations
 
     private Vector3 GetAverageDirection(ICollection<Vector3> directions)
     {
-      Vector3 zero = Vector3.zero;
+      Vector3 directionSum = Vector3.zero;
       foreach (Vector3 direction in (IEnumerable<Vector3>) directions)
-        zero += direction;
+        directionSum += direction;
       // The sum divided by the count, which is NaN when the collection is empty.
-      return zero / (float) directions.Count;
+      return directionSum / (float) directions.Count;
     }
 
     private IEnumerable<TacticalActor> GetEnemiesInShieldProtectionFOV(
