@@ -85,34 +85,34 @@ namespace PhoenixPoint.Tactical.AI.Considerations
         if ((object) shootAbility.Weapon != (object) weapon)
           return 0;
         damageType = weapon.GetDamagePayload().GetTopPriorityDamageType();
-        IEnumerable<TacticalActorBase> tacticalActorBases = actor.TacticalFaction.AIBlackboard.GetEnemies(enemyMask, true).Where<TacticalActorBase>((Func<TacticalActorBase, bool>) (x => this.AffectedActorPredicate(x, damageType)));
-        TacticalAbilityTarget target1 = new TacticalAbilityTarget();
-        int num1 = 0;
-        foreach (TacticalActorBase actor1 in tacticalActorBases)
+        IEnumerable<TacticalActorBase> affectedEnemies = actor.TacticalFaction.AIBlackboard.GetEnemies(enemyMask, true).Where<TacticalActorBase>((Func<TacticalActorBase, bool>) (x => this.AffectedActorPredicate(x, damageType)));
+        TacticalAbilityTarget abilityTarget = new TacticalAbilityTarget();
+        int bestTargetCount = 0;
+        foreach (TacticalActorBase enemy in affectedEnemies)
         {
-          target1.Actor = actor1;
-          target1.ActorGridPosition = actor1.Pos;
+          abilityTarget.Actor = enemy;
+          abilityTarget.ActorGridPosition = enemy.Pos;
           // A null shot target means there is no firing solution from the candidate position, so
           // the count stays 0.
-          TacticalAbilityTarget shootTarget = AIUtil.GetShootTarget(weapon, target1, new Vector3?(target.Pos), null);
-          int num2 = 0;
+          TacticalAbilityTarget shootTarget = AIUtil.GetShootTarget(weapon, abilityTarget, new Vector3?(target.Pos), null);
+          int targetCount = 0;
           if (shootTarget != null)
           {
-            IEnumerable<TacticalActorBase> source = AIUtil.GetAffectedTargetsByShooting(shootTarget.ShootFromPos, actor, weapon, target1, null);
+            IEnumerable<TacticalActorBase> affectedActors = AIUtil.GetAffectedTargetsByShooting(shootTarget.ShootFromPos, actor, weapon, abilityTarget, null);
             // Limits the affected actors to the filtered revealed enemies, so allies or immune
             // actors caught in the blast are not counted.
             if (this.Def.UseRevealedEnemiesAsMaxTargets)
-              source = source.Where<TacticalActorBase>((Func<TacticalActorBase, bool>) (x => tacticalActorBases.Contains<TacticalActorBase>(x)));
-            num2 = source.Count<TacticalActorBase>();
+              affectedActors = affectedActors.Where<TacticalActorBase>((Func<TacticalActorBase, bool>) (x => affectedEnemies.Contains<TacticalActorBase>(x)));
+            targetCount = affectedActors.Count<TacticalActorBase>();
           }
-          if (num2 > num1)
+          if (targetCount > bestTargetCount)
           {
             // Writes the best aim actor into the candidate target so later steps can use it.
-            target.Actor = actor1;
-            num1 = num2;
+            target.Actor = enemy;
+            bestTargetCount = targetCount;
           }
         }
-        return num1;
+        return bestTargetCount;
       }
       if (ability is IDamageDealer)
       {
@@ -120,12 +120,12 @@ namespace PhoenixPoint.Tactical.AI.Considerations
         if (damageDealer != null)
           damageType = damageDealer.GetDamagePayload().GetTopPriorityDamageType();
       }
-      IEnumerable<TacticalAbilityTarget> tacticalAbilityTargets = ability.GetTargets();
+      IEnumerable<TacticalAbilityTarget> abilityTargets = ability.GetTargets();
       // A valid position narrows the targets to those reachable from that spot instead of the
       // ability's general target list.
       if (target.IsPosValid)
-        tacticalAbilityTargets = ability.GetTargetsAt(target.Pos);
-      return tacticalAbilityTargets.Where<TacticalAbilityTarget>((Func<TacticalAbilityTarget, bool>) (x =>
+        abilityTargets = ability.GetTargetsAt(target.Pos);
+      return abilityTargets.Where<TacticalAbilityTarget>((Func<TacticalAbilityTarget, bool>) (x =>
       {
         // Targets with no actor, such as ground points, always count.
         if ((Object) x.Actor == (Object) null)
@@ -144,24 +144,24 @@ namespace PhoenixPoint.Tactical.AI.Considerations
         return 0.0f;
       if (numberOfTargets > this.GetMaxTargets(actor))
         return 1f;
-      float num = (float) (numberOfTargets - this.GetMinTargets()) / (float) (this.GetMaxTargets(actor) - this.GetMinTargets());
+      float fraction = (float) (numberOfTargets - this.GetMinTargets()) / (float) (this.GetMaxTargets(actor) - this.GetMinTargets());
       float considerationValueAtMinTargets = this.Def.ConsiderationValueAtMinTargets;
       float considerationValueAtMaxTargets = this.Def.ConsiderationValueAtMaxTargets;
-      return (float) ((1.0 - (double) num) * (double) considerationValueAtMinTargets + (double) num * (double) considerationValueAtMaxTargets);
+      return (float) ((1.0 - (double) fraction) * (double) considerationValueAtMinTargets + (double) fraction * (double) considerationValueAtMaxTargets);
     }
 
     public override float Evaluate(IAIActor actor, IAITarget target, object context)
     {
-      TacticalActor actor1 = (TacticalActor) actor;
-      TacAITarget target1 = target as TacAITarget;
-      TacticalAbility ability = this.Def.GetAbility(actor1, target1);
+      TacticalActor tacticalActor = (TacticalActor) actor;
+      TacAITarget aiTarget = target as TacAITarget;
+      TacticalAbility ability = this.Def.GetAbility(tacticalActor, aiTarget);
       if (ability == null)
         return 0.0f;
-      int numberOftargets = this.GetNumberOftargets(actor1, target1, ability);
+      int numberOftargets = this.GetNumberOftargets(tacticalActor, aiTarget, ability);
       // Zero targets always scores 0, whatever ConsiderationValueAtMinTargets is.
       if (numberOftargets == 0)
         return 0.0f;
-      return this.EstimateNumberOfTargets(numberOftargets, actor1);
+      return this.EstimateNumberOfTargets(numberOftargets, tacticalActor);
     }
   }
 }
