@@ -24,25 +24,25 @@ namespace PhoenixPoint.Geoscape.Levels
       DateTime dateTime = this._levelTiming.Now.DateTime;
       double totalSeconds = (dateTime - dateTime.Date).TotalSeconds;
       // One full turn a day; for example, 06:00 is 21600 s, which gives 90°.
-      double num1 = totalSeconds / 86400.0 * 360.0;
-      this._dayNightRotation.localEulerAngles = new Vector3(0.0f, (float) num1, 0.0f);
-      DateTime date1 = new DateTime(dateTime.Year, 1, 1);
-      double num2 = (dateTime - date1).TotalSeconds;
-      DateTime date2 = new DateTime(dateTime.Year + 1, 1, 1);
-      double totalSeconds1 = (date2 - date1).TotalSeconds;
-      DateTime date3 = new DateTime(dateTime.Year, 6, 21);
-      double totalSeconds2 = (date3 - new DateTime(dateTime.Year, 1, 1)).TotalSeconds;
+      double dayAngle = totalSeconds / 86400.0 * 360.0;
+      this._dayNightRotation.localEulerAngles = new Vector3(0.0f, (float) dayAngle, 0.0f);
+      DateTime yearStart = new DateTime(dateTime.Year, 1, 1);
+      double secondsIntoYear = (dateTime - yearStart).TotalSeconds;
+      DateTime nextYearStart = new DateTime(dateTime.Year + 1, 1, 1);
+      double yearSeconds = (nextYearStart - yearStart).TotalSeconds;
+      DateTime solstice = new DateTime(dateTime.Year, 6, 21);
+      double secondsToSolstice = (solstice - new DateTime(dateTime.Year, 1, 1)).TotalSeconds;
       // The sine's zero crossing is moved to half of the Jan 1 to Jun 21 span (about Mar 31), so
       // the tilt is largest near Jun 21 to Jul 1.
-      double num3 = num2 - totalSeconds2 / 2.0;
+      double seasonPhase = secondsIntoYear - secondsToSolstice / 2.0;
       // Dates earlier than that offset wrap to the end of the year, which keeps the phase between
       // 0 and the year length.
-      if (num3 < 0.0)
-        num3 = totalSeconds1 + num3;
+      if (seasonPhase < 0.0)
+        seasonPhase = yearSeconds + seasonPhase;
       // The year length comes from real dates, so leap years (366 days) are handled.
-      double num4 =
-        Math.Sin(num3 / totalSeconds1 * 2.0 * 3.1415927410125732) * (double) this.EarthAxisTilt;
-      this._seasonRotation.localEulerAngles = new Vector3((float) num4, 0.0f, 0.0f);
+      double tiltAngle =
+        Math.Sin(seasonPhase / yearSeconds * 2.0 * Mathf.PI) * (double) this.EarthAxisTilt;
+      this._seasonRotation.localEulerAngles = new Vector3((float) tiltAngle, 0.0f, 0.0f);
     }
 
     public int LevelListenerPriority => 0;
