@@ -134,9 +134,9 @@ namespace PhoenixPoint.Geoscape.Levels
             }
             set
             {
-                bool flag = this._currentDifficultyLevel != value;
+                bool changed = this._currentDifficultyLevel != value;
                 this._currentDifficultyLevel = value;
-                if (flag)
+                if (changed)
                 {
                     Action<GameDifficultyLevelDef> levelDifficultyChanged = this.LevelDifficultyChanged;
                     if (levelDifficultyChanged == null)
@@ -340,9 +340,9 @@ namespace PhoenixPoint.Geoscape.Levels
                 this.Timing.Reset();
                 // The start time is rounded up to a whole hour. For example, a GameStartTime of
                 // 10.2 hours gives a StartTime of 11 hours.
-                TimeUnit timeUnit = TimeUnit.FromHours((int)Math.Ceiling(GameUtl.GameComponent<PhoenixGame>().Def.GameStartTime.ToTimeSpan().TotalHours));
-                this.Timing.StartTime = timeUnit;
-                this.Timing.StartFixedTime = timeUnit;
+                TimeUnit roundedStartTime = TimeUnit.FromHours((int)Math.Ceiling(GameUtl.GameComponent<PhoenixGame>().Def.GameStartTime.ToTimeSpan().TotalHours));
+                this.Timing.StartTime = roundedStartTime;
+                this.Timing.StartFixedTime = roundedStartTime;
                 this.Timing.Scale = 1f;
             }
             else
@@ -353,22 +353,22 @@ namespace PhoenixPoint.Geoscape.Levels
                 {
                     while (enumerator.MoveNext())
                     {
-                        ActorComponent ev = enumerator.Current;
-                        ev.DoEnterPlay();
+                        ActorComponent actorComponent = enumerator.Current;
+                        actorComponent.DoEnterPlay();
                     }
                 }
                 this.MistRenderComponent.Init(this, (instanceData != null) ? instanceData.MistData : null);
                 this.Log = (instanceData.GeoscapeLog ?? new GeoscapeLog());
                 this.Tutorial.ProcessInstanceData(instanceData.TutorialInstanceData);
                 this.DynamicDifficultySystem.ProcessInstanceData(instanceData.DynamicDifficultySystemInstanceData);
-                using (List<GeoFactionInstanceData>.Enumerator enumerator2 = instanceData.FactionsInstanceData.GetEnumerator())
+                using (List<GeoFactionInstanceData>.Enumerator factionDataEnumerator = instanceData.FactionsInstanceData.GetEnumerator())
                 {
-                    while (enumerator2.MoveNext())
+                    while (factionDataEnumerator.MoveNext())
                     {
                         // Saved faction data is matched to the live faction by PPFactionDef.
                         // First() throws if the save names a faction that this level does not
                         // create.
-                        GeoFactionInstanceData factionInstanceData = enumerator2.Current;
+                        GeoFactionInstanceData factionInstanceData = factionDataEnumerator.Current;
                         (from f in this.Factions
                          where f.Def.PPFactionDef == factionInstanceData.FactionDef
                          select f).First<GeoFaction>().InstanceData = factionInstanceData;
@@ -578,14 +578,14 @@ namespace PhoenixPoint.Geoscape.Levels
         /// </summary>
         public List<TacticalItemDef> GetAvailableFactionEquipment(bool onlyDiscoveredFactions)
         {
-            List<TacticalItemDef> list = new List<TacticalItemDef>();
+            List<TacticalItemDef> factionEquipment = new List<TacticalItemDef>();
             foreach (GeoFaction geoFaction in from t in this.Factions
                                               where t.Manufacture != null && (!onlyDiscoveredFactions || this.PhoenixFaction.IsFactionDiscovered(t.Def))
                                               select t)
             {
-                list.AddRange(geoFaction.Manufacture.GetEquipment());
+                factionEquipment.AddRange(geoFaction.Manufacture.GetEquipment());
             }
-            return list;
+            return factionEquipment;
         }
 
         /// <summary>
@@ -670,13 +670,12 @@ namespace PhoenixPoint.Geoscape.Levels
             Geoscape.Entities.GeoCharacter geoCharacter = unit as Geoscape.Entities.GeoCharacter;
             if (geoCharacter != null)
             {
-                Geoscape.Entities.GeoCharacter geoCharacter2 = geoCharacter;
-                GeoFaction characterOwner = this.GetCharacterOwner(geoCharacter2);
+                GeoFaction characterOwner = this.GetCharacterOwner(geoCharacter);
                 if (characterOwner != null)
                 {
-                    characterOwner.RemoveCharacter(geoCharacter2);
+                    characterOwner.RemoveCharacter(geoCharacter);
                 }
-                this._tacUnits[unit.Id] = geoCharacter2;
+                this._tacUnits[unit.Id] = geoCharacter;
                 return unit;
             }
             Geoscape.Entities.GeoAlienMutationClass geoAlienMutationClass = unit as Geoscape.Entities.GeoAlienMutationClass;
@@ -758,11 +757,11 @@ namespace PhoenixPoint.Geoscape.Levels
                     identity = this.CharacterGenerator.GenerateRandomVehicleIdentity(faction, classDef);
                 }
             }
-            SpecializationDef specialization2 = specialization ?? classDef.Specialization;
+            SpecializationDef characterSpecialization = specialization ?? classDef.Specialization;
             Geoscape.Entities.GeoCharacter geoCharacter = Geoscape.Entities.GeoCharacter.CreateCharacter(this.CreateTacUnitId(), classDef, identity, faction, generationParams);
-            if (classDef.LevelProgressionDef != null && specialization2 != null)
+            if (classDef.LevelProgressionDef != null && characterSpecialization != null)
             {
-                geoCharacter.AddProgression(new CharacterProgression(specialization2, classDef.LevelProgressionDef, classDef.BaseStats, generationParams));
+                geoCharacter.AddProgression(new CharacterProgression(characterSpecialization, classDef.LevelProgressionDef, classDef.BaseStats, generationParams));
             }
             if (classDef.IsHuman && classDef.BaseStats != null)
             {
@@ -805,8 +804,8 @@ namespace PhoenixPoint.Geoscape.Levels
         public void SetMistVisibility(bool isVisible)
         {
             // The console mist toggle overrides the caller and keeps the mist shown.
-            bool flag = this._awlaysShowMist || isVisible;
-            this.SceneReferences.Mist.gameObject.SetActive(flag);
+            bool showMist = this._awlaysShowMist || isVisible;
+            this.SceneReferences.Mist.gameObject.SetActive(showMist);
         }
 
         public void UpdateForFov(float fov)
@@ -963,9 +962,9 @@ namespace PhoenixPoint.Geoscape.Levels
             GeoLevelController geoLevelController = GeoLevelController._ConsoleGetLevelController();
             ResourcePack resourcePack = new ResourcePack();
             // Adds 10000 of every resource type to the viewer faction's wallet.
-            foreach (object obj in Enum.GetValues(typeof(ResourceType)))
+            foreach (object resourceValue in Enum.GetValues(typeof(ResourceType)))
             {
-                resourcePack.Add(new ResourceUnit((ResourceType)obj, 10000f));
+                resourcePack.Add(new ResourceUnit((ResourceType)resourceValue, 10000f));
             }
             geoLevelController.ViewerFaction.Wallet.Give(resourcePack, OperationReason.Cheat);
             console.WriteLine("Cheat enabled!", Array.Empty<object>());
@@ -1037,12 +1036,12 @@ namespace PhoenixPoint.Geoscape.Levels
         {
             // Throws a console error outside the geoscape, so commands never run against another
             // level type.
-            GeoLevelController component = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
-            if (component == null)
+            GeoLevelController levelController = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            if (levelController == null)
             {
                 throw new ConsoleCommandException("This command can only be used in geoscape!");
             }
-            return component;
+            return levelController;
         }
 
         /// <summary>
