@@ -55,7 +55,7 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
       PartyDiplomacy.Relation relation = this.GetRelation((IDiplomaticParty) otherFaction);
       PartyDiplomacyStateEntry stateEntry = this.Def.GetStateEntry(state);
       // Read before MaxValue changes so the event can report the previous capped state.
-      PartyDiplomacyState state1 = this.GetDiplomationStateEntry(relation.MaxValue).State;
+      PartyDiplomacyState prevMaxState = this.GetDiplomationStateEntry(relation.MaxValue).State;
       if (limitMax)
       {
         relation.MaxValue = stateEntry.Range.Max;
@@ -72,7 +72,7 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
       }
       else
         relation.MinValue = -this.MaxDiplomacy;
-      this.OnFactionDiplomacyStateChanged?.Invoke(this.Faction, otherFaction, state, state1);
+      this.OnFactionDiplomacyStateChanged?.Invoke(this.Faction, otherFaction, state, prevMaxState);
     }
 
     /// <summary>
@@ -83,7 +83,7 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
     /// </summary>
     public void ShiftToHostileDiplomacy()
     {
-      GeoLevelController component = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+      GeoLevelController levelController = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
       GeoFaction factionForObjectives = GameUtl.CurrentLevel().GetComponent<GeoLevelController>().GetFaction((PPFactionDef) this.Party);
       foreach (IDiplomaticPartyKey relatedParty in this.RelatedParties)
       {
@@ -91,15 +91,15 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
         PPFactionDef ppFactionDef = relatedParty as PPFactionDef;
         if (!((UnityEngine.Object) ppFactionDef == (UnityEngine.Object) null))
         {
-          GeoFaction faction = component.GetFaction(ppFactionDef);
+          GeoFaction faction = levelController.GetFaction(ppFactionDef);
           if (faction.Def.UpdateDiplomacyWithFactions)
           {
-            int num = this.GetDiplomacy((IDiplomaticParty) faction) - faction.Diplomacy.GetDiplomacy((IDiplomaticParty) factionForObjectives);
-            if (num > 0)
+            int diplomacyGap = this.GetDiplomacy((IDiplomaticParty) faction) - faction.Diplomacy.GetDiplomacy((IDiplomaticParty) factionForObjectives);
+            if (diplomacyGap > 0)
             {
-              int absoluteValue = Math.Abs(num);
+              int absoluteValue = Math.Abs(diplomacyGap);
               if (UnityEngine.Random.Range(0, 2 * faction.Diplomacy.MaxDiplomacy) < absoluteValue)
-                this.ModifyDiplomacy((IDiplomaticParty) faction, Math.Sign(-num));
+                this.ModifyDiplomacy((IDiplomaticParty) faction, Math.Sign(-diplomacyGap));
             }
           }
         }
@@ -215,48 +215,48 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
     private void GenerateNewAggressionRequest(FactionDiplomacyState diplomacyState)
     {
       this.RemoveAggressionRequest(diplomacyState);
-      GeoLevelController component = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+      GeoLevelController levelController = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
       // Targets exclude the faction receiving the offer and this faction itself.
-      List<GeoFaction> list1 = component.FactionsWithDiplomacy.Where<GeoFaction>((Func<GeoFaction, bool>) (f => (UnityEngine.Object) f.Def.PPFactionDef != (UnityEngine.Object) diplomacyState.FactionDef && f.Def.PPFactionDef != (UnityEngine.Object) this.FactionDef)).ToList<GeoFaction>();
-      GeoFaction currentFaction = component.GetFaction(this.FactionDef);
+      List<GeoFaction> candidateTargets = levelController.FactionsWithDiplomacy.Where<GeoFaction>((Func<GeoFaction, bool>) (f => (UnityEngine.Object) f.Def.PPFactionDef != (UnityEngine.Object) diplomacyState.FactionDef && f.Def.PPFactionDef != (UnityEngine.Object) this.FactionDef)).ToList<GeoFaction>();
+      GeoFaction currentFaction = levelController.GetFaction(this.FactionDef);
       // Weight is the negated diplomacy of the candidate toward this faction, so factions hostile
       // to it are picked more often.
-      GeoFaction geoFaction = list1.WeightedRandomElement<GeoFaction>((Func<GeoFaction, float>) (s => -s.Diplomacy.GetDiplomacy((IDiplomaticParty) currentFaction)));
+      GeoFaction targetFaction = candidateTargets.WeightedRandomElement<GeoFaction>((Func<GeoFaction, float>) (s => -s.Diplomacy.GetDiplomacy((IDiplomaticParty) currentFaction)));
       // Counts how many zones of each type the target owns across all its havens.
-      Dictionary<GeoHavenZoneDef, int> dictionary = new Dictionary<GeoHavenZoneDef, int>();
-      foreach (GeoHaven havens in geoFaction.Havens)
+      Dictionary<GeoHavenZoneDef, int> zoneCounts = new Dictionary<GeoHavenZoneDef, int>();
+      foreach (GeoHaven haven in targetFaction.Havens)
       {
-        foreach (GeoHavenZone zone in havens.Zones)
+        foreach (GeoHavenZone zone in haven.Zones)
         {
-          if (!dictionary.ContainsKey(zone.Def))
-            dictionary.Add(zone.Def, 0);
-          ++dictionary[zone.Def];
+          if (!zoneCounts.ContainsKey(zone.Def))
+            zoneCounts.Add(zone.Def, 0);
+          ++zoneCounts[zone.Def];
         }
       }
       // Only zone types that offer a sabotage mission can be requested.
-      dictionary.RemoveWhere<GeoHavenZoneDef, int>((Func<KeyValuePair<GeoHavenZoneDef, int>, bool>) (data => !data.Key.AvailableMissions.OfType<SabotageZoneMissionTypeDef>().Any<SabotageZoneMissionTypeDef>()));
+      zoneCounts.RemoveWhere<GeoHavenZoneDef, int>((Func<KeyValuePair<GeoHavenZoneDef, int>, bool>) (data => !data.Key.AvailableMissions.OfType<SabotageZoneMissionTypeDef>().Any<SabotageZoneMissionTypeDef>()));
       // Zone types that another faction already asks the same recipient to attack on the same
       // target are removed, so two offers never duplicate a target and zone type.
       foreach (FactionDiplomacyState factionDiplomacyState in this._factionsDiplomacyState)
       {
         if (!((UnityEngine.Object) factionDiplomacyState.FactionDef == (UnityEngine.Object) diplomacyState.FactionDef))
         {
-          FactionDiplomacyState factionDiplomacyState1 = component.GetFaction(factionDiplomacyState.FactionDef).Diplomacy.GetFactionDiplomacyState(diplomacyState.FactionDef);
-          if (factionDiplomacyState1 != null && factionDiplomacyState1.AggresionMission != null && !((UnityEngine.Object) factionDiplomacyState1.AggresionMission.AgainstFaction != (UnityEngine.Object) geoFaction.Def))
-            dictionary.Remove(factionDiplomacyState1.AggresionMission.AgainstZoneType);
+          FactionDiplomacyState otherFactionState = levelController.GetFaction(factionDiplomacyState.FactionDef).Diplomacy.GetFactionDiplomacyState(diplomacyState.FactionDef);
+          if (otherFactionState != null && otherFactionState.AggresionMission != null && !((UnityEngine.Object) otherFactionState.AggresionMission.AgainstFaction != (UnityEngine.Object) targetFaction.Def))
+            zoneCounts.Remove(otherFactionState.AggresionMission.AgainstZoneType);
         }
       }
-      if (dictionary.Count == 0)
+      if (zoneCounts.Count == 0)
         return;
       // Zone types are weighted by how many of them the target owns.
-      GeoHavenZoneDef key = dictionary.WeightedRandomElement<KeyValuePair<GeoHavenZoneDef, int>>((Func<KeyValuePair<GeoHavenZoneDef, int>, float>) (z => (float) z.Value)).Key;
+      GeoHavenZoneDef zoneType = zoneCounts.WeightedRandomElement<KeyValuePair<GeoHavenZoneDef, int>>((Func<KeyValuePair<GeoHavenZoneDef, int>, float>) (z => (float) z.Value)).Key;
       FactionAggressionRequest requestState = new FactionAggressionRequest()
       {
-        AgainstFaction = geoFaction.Def,
+        AgainstFaction = targetFaction.Def,
         FromFaction = currentFaction.Def,
-        AgainstZoneType = key,
-        Description = geoFaction.Def.AttackFactionRequestZoneDescription,
-        Summary = geoFaction.Def.AttackFactionRequestZoneDescription,
+        AgainstZoneType = zoneType,
+        Description = targetFaction.Def.AttackFactionRequestZoneDescription,
+        Summary = targetFaction.Def.AttackFactionRequestZoneDescription,
         ResourcesReward = currentFaction.Def.DiplomaticRequestWinReward.Resources,
         FactionDiplomacyReward = currentFaction.Def.DiplomaticRequestWinReward.FactionDiplomacyValue
       };
@@ -287,16 +287,16 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
       List<KeyValuePair<GeoFaction, int>> factionAttitudeChanges = new List<KeyValuePair<GeoFaction, int>>();
       if (diplomacyChanged != 0)
       {
-        GeoLevelController component = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
-        GeoFaction currentFaction = component.GetFaction((PPFactionDef) this.Party);
+        GeoLevelController levelController = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+        GeoFaction currentFaction = levelController.GetFaction((PPFactionDef) this.Party);
         foreach (FactionDiplomacyState factionDiplomacyState in this._factionsDiplomacyState)
         {
           if (!((UnityEngine.Object) factionDiplomacyState.FactionDef == (UnityEngine.Object) towardsFaction.Def.PPFactionDef))
           {
-            GeoFaction faction = component.GetFaction(factionDiplomacyState.FactionDef);
-            int num = faction.Diplomacy.GetDiplomacy((IDiplomaticParty) currentFaction) * diplomacyChanged / 100;
-            if (num != 0)
-              factionAttitudeChanges.Add(new KeyValuePair<GeoFaction, int>(faction, num));
+            GeoFaction faction = levelController.GetFaction(factionDiplomacyState.FactionDef);
+            int attitudeChange = faction.Diplomacy.GetDiplomacy((IDiplomaticParty) currentFaction) * diplomacyChanged / 100;
+            if (attitudeChange != 0)
+              factionAttitudeChanges.Add(new KeyValuePair<GeoFaction, int>(faction, attitudeChange));
           }
         }
       }
