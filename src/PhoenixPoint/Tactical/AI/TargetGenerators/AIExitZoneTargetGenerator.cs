@@ -42,23 +42,23 @@ public class AIExitZoneTargetGenerator : AITargetGenerator
 			{
 				// Each earlier target gets its own copy, so merging one target into it does not
 				// change the others.
-				TacAITarget tacAITarget2 = TacAITarget.CreateShallowCopy(tacAITarget);
-				tacAITarget2.MergeWith(prevGenTarget.Target);
-				AIScoredTarget item = new AIScoredTarget
+				TacAITarget mergedTarget = TacAITarget.CreateShallowCopy(tacAITarget);
+				mergedTarget.MergeWith(prevGenTarget.Target);
+				AIScoredTarget scoredTarget = new AIScoredTarget
 				{
-					Target = tacAITarget2,
+					Target = mergedTarget,
 					Score = prevGenTarget.Score
 				};
-				targets.Add(item);
+				targets.Add(scoredTarget);
 			}
 			yield break;
 		}
-		AIScoredTarget item2 = new AIScoredTarget
+		AIScoredTarget ownScoredTarget = new AIScoredTarget
 		{
 			Target = tacAITarget,
 			Score = 1f
 		};
-		targets.Add(item2);
+		targets.Add(ownScoredTarget);
 	}
 
 	private IEnumerable<TacAITarget> GetExitZoneMovementData(TacticalActor actor)
@@ -70,25 +70,25 @@ public class AIExitZoneTargetGenerator : AITargetGenerator
 		}
 		// Zones are visited nearest first, so the fallback below is the partial step toward the
 		// closest reachable zone.
-		IOrderedEnumerable<TacticalExitZone> source = from x in actor.Map.GetActors<TacticalExitZone>()
+		IOrderedEnumerable<TacticalExitZone> exitZones = from x in actor.Map.GetActors<TacticalExitZone>()
 			where x.CanEvacuateActor(actor)
 			orderby (actor.Pos - x.Pos).sqrMagnitude
 			select x;
-		List<TacAITarget> list = new List<TacAITarget>();
-		TacAITarget tacAITarget = null;
-		foreach (TacticalExitZone exitZone in source)
+		List<TacAITarget> exitTargets = new List<TacAITarget>();
+		TacAITarget fallbackTarget = null;
+		foreach (TacticalExitZone exitZone in exitZones)
 		{
 			// Keeps only the horizontal extents, so the destination radius is the zone's
 			// horizontal half-diagonal.
-			Vector3 a = ((Collider)exitZone.BoxCollider).bounds.extents - Vector3.Dot(((Collider)exitZone.BoxCollider).bounds.extents, Vector3.up) * Vector3.up;
-			Vector3 pos = actor.Pos;
-			Vector3 vector = actor.Map.SnapXYZ(exitZone.Pos, UnityLayers.FloorAllMask, 0.5f);
-			float magnitude = a.magnitude;
+			Vector3 horizontalExtents = ((Collider)exitZone.BoxCollider).bounds.extents - Vector3.Dot(((Collider)exitZone.BoxCollider).bounds.extents, Vector3.up) * Vector3.up;
+			Vector3 startPos = actor.Pos;
+			Vector3 zonePos = actor.Map.SnapXYZ(exitZone.Pos, UnityLayers.FloorAllMask, 0.5f);
+			float zoneRadius = horizontalExtents.magnitude;
 			NavMeshPathRequest.PositionFilter positionsInRadiusFilter = (Vector3 x) => ((Collider)exitZone.BoxCollider).bounds.Contains(x);
 			TacticalPathRequest aiPathRequest = actor.TacticalLevel.GetAiPathRequest(actor, actor.AIActor.MaxPathLength);
-			aiPathRequest.Src = pos;
-			aiPathRequest.Dst = vector;
-			aiPathRequest.DestinationRadius = magnitude;
+			aiPathRequest.Src = startPos;
+			aiPathRequest.Dst = zonePos;
+			aiPathRequest.DestinationRadius = zoneRadius;
 			aiPathRequest.PositionsInRadiusFilter = positionsInRadiusFilter;
 			aiPathRequest.Calculate();
 			if (aiPathRequest.Status != PathStatus.Complete)
@@ -97,38 +97,38 @@ public class AIExitZoneTargetGenerator : AITargetGenerator
 			}
 			// Cuts the path at the distance the actor's action points allow, then checks that this
 			// cut point can be reached on its own.
-			Vector3 vector2 = aiPathRequest.PointAtDistanceWithoutLink((float)actor.CharacterStats.ActionPoints);
-			vector2 = actor.Map.SnapXYZ(vector2, UnityLayers.FloorAllMask, 0.5f);
+			Vector3 stopPoint = aiPathRequest.PointAtDistanceWithoutLink((float)actor.CharacterStats.ActionPoints);
+			stopPoint = actor.Map.SnapXYZ(stopPoint, UnityLayers.FloorAllMask, 0.5f);
 			aiPathRequest.Clear();
-			aiPathRequest.Dst = vector2;
+			aiPathRequest.Dst = stopPoint;
 			aiPathRequest.PositionsInRadiusFilter = null;
 			aiPathRequest.Calculate();
 			if (aiPathRequest.Status == PathStatus.Complete)
 			{
 				// Spots inside a zone win. Spots short of a zone are kept only as a single
 				// fallback, and only when no zone can be reached in full.
-				if (((Collider)exitZone.BoxCollider).bounds.Contains(vector2))
+				if (((Collider)exitZone.BoxCollider).bounds.Contains(stopPoint))
 				{
-					list.Add(new TacAITarget
+					exitTargets.Add(new TacAITarget
 					{
-						Pos = vector2,
+						Pos = stopPoint,
 						PathLength = aiPathRequest.Length
 					});
 				}
-				else if (tacAITarget == null)
+				else if (fallbackTarget == null)
 				{
-					tacAITarget = new TacAITarget
+					fallbackTarget = new TacAITarget
 					{
-						Pos = vector2,
+						Pos = stopPoint,
 						PathLength = aiPathRequest.Length
 					};
 				}
 			}
 		}
-		if (list.Count == 0 && tacAITarget != null)
+		if (exitTargets.Count == 0 && fallbackTarget != null)
 		{
-			list.Add(tacAITarget);
+			exitTargets.Add(fallbackTarget);
 		}
-		return list;
+		return exitTargets;
 	}
 }
