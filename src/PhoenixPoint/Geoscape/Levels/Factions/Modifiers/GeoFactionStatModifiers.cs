@@ -250,10 +250,10 @@ namespace PhoenixPoint.Geoscape.Levels.Factions.Modifiers
 
         private float GetResearchModifier(ResearchTagDef def)
         {
-            float num = 0f;
+            float tagModifier = 0f;
             // A missing tag contributes 0, leaving the base of 1 untouched.
-            ResearchModifiers.TryGetValue(def, out num);
-            return num;
+            ResearchModifiers.TryGetValue(def, out tagModifier);
+            return tagModifier;
         }
 
         /// <summary>
@@ -262,14 +262,14 @@ namespace PhoenixPoint.Geoscape.Levels.Factions.Modifiers
         /// </summary>
         public float GetResearchModifier(ResearchDef def)
         {
-            float num = 1f;
-            foreach (ResearchTagDef def2 in def.Tags)
+            float researchModifier = 1f;
+            foreach (ResearchTagDef tagDef in def.Tags)
             {
-                num += GetResearchModifier(def2);
+                researchModifier += GetResearchModifier(tagDef);
             }
-            num += GlobalResearchModifiers;
-            num = Mathf.Clamp(num, 0f, float.MaxValue);
-            return num;
+            researchModifier += GlobalResearchModifiers;
+            researchModifier = Mathf.Clamp(researchModifier, 0f, float.MaxValue);
+            return researchModifier;
         }
 
         public delegate void StatsUpdatedEventHandler();
