@@ -45,30 +45,30 @@ namespace Base.Serialization
 			{
 				return false;
 			}
-			TacticalSaveDependency tacticalSaveDependency = (TacticalSaveDependency)obj;
+			TacticalSaveDependency other = (TacticalSaveDependency)obj;
 			// Ordinal string comparison, so a null name and an empty name count as different here
 			// even though IsEmpty treats both as empty.
-			if (CorrespondingGeoscapeSave == tacticalSaveDependency.CorrespondingGeoscapeSave)
+			if (CorrespondingGeoscapeSave == other.CorrespondingGeoscapeSave)
 			{
-				return CorrespondingRestartSave == tacticalSaveDependency.CorrespondingRestartSave;
+				return CorrespondingRestartSave == other.CorrespondingRestartSave;
 			}
 			return false;
 		}
 
 		public override int GetHashCode()
 		{
-			int num = 0;
+			int hashCode = 0;
 			// Null and empty both add nothing, which keeps equal records on equal hashes; swapped
 			// names give the same sum.
 			if (!string.IsNullOrEmpty(CorrespondingGeoscapeSave))
 			{
-				num += CorrespondingGeoscapeSave.GetHashCode();
+				hashCode += CorrespondingGeoscapeSave.GetHashCode();
 			}
 			if (!string.IsNullOrEmpty(CorrespondingRestartSave))
 			{
-				num += CorrespondingRestartSave.GetHashCode();
+				hashCode += CorrespondingRestartSave.GetHashCode();
 			}
-			return num;
+			return hashCode;
 		}
 
 		public static bool operator ==(TacticalSaveDependency obj1, TacticalSaveDependency obj2)
