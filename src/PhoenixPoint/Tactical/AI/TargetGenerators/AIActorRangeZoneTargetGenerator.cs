@@ -53,37 +53,37 @@ public class AIActorRangeZoneTargetGenerator : AITargetGenerator
 		{
 			foreach (AIScoredTarget prevGenTarget in prevGenTargets)
 			{
-				foreach (MoveAbilityTargetData item in movementDataInRange)
+				foreach (MoveAbilityTargetData moveData in movementDataInRange)
 				{
 					TacAITarget tacAITarget = new TacAITarget
 					{
-						Pos = item.Position,
-						PathLength = item.PathLength
+						Pos = moveData.Position,
+						PathLength = moveData.PathLength
 					};
 					tacAITarget.MergeWith(prevGenTarget.Target);
-					AIScoredTarget item2 = new AIScoredTarget
+					AIScoredTarget scoredTarget = new AIScoredTarget
 					{
 						Target = tacAITarget,
 						Score = prevGenTarget.Score
 					};
-					targets.Add(item2);
+					targets.Add(scoredTarget);
 				}
 			}
 			yield break;
 		}
-		foreach (MoveAbilityTargetData item3 in movementDataInRange)
+		foreach (MoveAbilityTargetData moveData in movementDataInRange)
 		{
-			TacAITarget tacAITarget2 = new TacAITarget
+			TacAITarget tacAITarget = new TacAITarget
 			{
-				Pos = item3.Position,
-				PathLength = item3.PathLength
+				Pos = moveData.Position,
+				PathLength = moveData.PathLength
 			};
-			AIScoredTarget item4 = new AIScoredTarget
+			AIScoredTarget scoredTarget = new AIScoredTarget
 			{
-				Target = tacAITarget2,
+				Target = tacAITarget,
 				Score = 1f
 			};
-			targets.Add(item4);
+			targets.Add(scoredTarget);
 		}
 	}
 
