@@ -113,15 +113,15 @@ public static class Fracture
     static void VoronoiSplitBoxes(Vector3Int gridSz, TVox[] grid, Vector3Int[] sites)
     {
         Vector3Int size = Vector3Int.zero;
-        int num = 0;
+        int voxelIndex = 0;
 
         int num_sites = sites.Length;
-        num = 0;
+        voxelIndex = 0;
         for (size.z = 0; size.z < gridSz.z; size.z++)
             for (size.y = 0; size.y < gridSz.y; size.y++)
                 for (size.x = 0; size.x < gridSz.x; size.x++)
                 {
-                    if (HasTriangles(grid[num]))
+                    if (HasTriangles(grid[voxelIndex]))
                     {
 
                         int closestIndex = 0;
@@ -135,9 +135,9 @@ public static class Fracture
                                 maxDist = newDist;
                             }
                         }
-                        grid[num].VoronoiSite = closestIndex;
+                        grid[voxelIndex].VoronoiSite = closestIndex;
                     }
-                    num++;
+                    voxelIndex++;
                 }
     }
 
@@ -202,7 +202,7 @@ public static class Fracture
     {
         MeshRenderer rend = null;
         MeshFilter filter = null;
-        GameObject obj = null;
+        GameObject chunkObject = null;
         Transform root = null;
 
         Transform intactTransform = intactFilter.transform;
@@ -221,7 +221,7 @@ public static class Fracture
                 if (b && b.gameObject)
                 {
                     root = b.transform;
-                    obj = root.GetComponentInChildren<MeshFilter>().gameObject;
+                    chunkObject = root.GetComponentInChildren<MeshFilter>().gameObject;
                     b.isKinematic = false;
                     break;
                 }
@@ -236,7 +236,7 @@ public static class Fracture
 
                 if (b && b.gameObject)
                 {
-                    obj = b.gameObject;
+                    chunkObject = b.gameObject;
                     root = b.transform;
                     b.isKinematic = false;
                     break;
@@ -244,41 +244,41 @@ public static class Fracture
             }
         }
 
-        if (obj)
+        if (chunkObject)
         {
-            filter = obj.GetComponent<MeshFilter>();
-            rend = obj.GetComponent<MeshRenderer>();
+            filter = chunkObject.GetComponent<MeshFilter>();
+            rend = chunkObject.GetComponent<MeshRenderer>();
             // Only a chunk's own mesh copy is destroyed; a warmed-up body still shares its source mesh.
             if (_chunkMeshes.Remove(filter.sharedMesh))
                 UnityEngine.Object.Destroy(filter.sharedMesh);
         }
         else
         {
-            obj = new GameObject();
-            filter = obj.AddComponent<MeshFilter>();
-            rend = obj.AddComponent<MeshRenderer>();
+            chunkObject = new GameObject();
+            filter = chunkObject.AddComponent<MeshFilter>();
+            rend = chunkObject.AddComponent<MeshRenderer>();
 
             if (hasScaling)
             {
                 var parent = new GameObject().transform;
                 parent.localScale = Vector3.one;
-                obj.transform.parent = parent;
+                chunkObject.transform.parent = parent;
                 root = parent;
             }
             else
             {
-                root = obj.transform;
+                root = chunkObject.transform;
             }
             root.gameObject.AddComponent<Rigidbody>();
         }
 
         filter.sharedMesh = intactFilter.sharedMesh;
         rend.sharedMaterials = intactRenderer.sharedMaterials;
-        obj.transform.rotation = intactTransform.rotation;
-        obj.transform.position = intactTransform.position;
+        chunkObject.transform.rotation = intactTransform.rotation;
+        chunkObject.transform.position = intactTransform.position;
         // lossyScale is copied into localScale. With the unit-scale parent, or no parent, this
         // reproduces the world scale.
-        obj.transform.localScale = intactTransform.lossyScale;
+        chunkObject.transform.localScale = intactTransform.lossyScale;
         chunkFilter = filter;
         return root;
     }
@@ -460,9 +460,9 @@ public static class Fracture
                     tempTris.CopyTo(newTrisA, numTris);
                     for (int i = 0; i < numTris; i += 3)
                     {
-                        int numTris2 = i + numTris;
-                        newTrisA[numTris2 + 1] = newTrisA[i + 2];
-                        newTrisA[numTris2 + 2] = newTrisA[i + 1];
+                        int flippedIndex = i + numTris;
+                        newTrisA[flippedIndex + 1] = newTrisA[i + 2];
+                        newTrisA[flippedIndex + 2] = newTrisA[i + 1];
                     }
 
                     mesh.SetTriangles(newTrisA, subMeshIdx);
@@ -598,8 +598,8 @@ public static class Fracture
         numTrianglesProcessed = 0;
         foreach (var rend in rends)
         {
-            Insert(rend, voxelSize, gridMin, gridMax, grid, out int num);
-            numTrianglesProcessed += num;
+            Insert(rend, voxelSize, gridMin, gridMax, grid, out int trianglesInserted);
+            numTrianglesProcessed += trianglesInserted;
         }
     }
 
