@@ -29,49 +29,49 @@ namespace Base.Entities.Effects
 				{
 					return;
 				}
-				GameObject gameObject = null;
+				GameObject matchingInstance = null;
 				Transform[] children = attachTransform.GetChildren();
-				foreach (Transform transform in children)
+				foreach (Transform child in children)
 				{
 					// Matches by name prefix, because instances get names like "Prefab(Clone)".
 					// When several match, the last one is removed.
-					if (transform.name.StartsWith(ParticleEffectDef.ParticlePrefab.name))
+					if (child.name.StartsWith(ParticleEffectDef.ParticlePrefab.name))
 					{
-						gameObject = transform.gameObject;
+						matchingInstance = child.gameObject;
 					}
 				}
-				if (gameObject != null)
+				if (matchingInstance != null)
 				{
-					Object.Destroy(gameObject);
+					Object.Destroy(matchingInstance);
 				}
 				return;
 			}
 			ParticleSystem = Object.Instantiate(ParticleEffectDef.ParticlePrefab);
-			Transform transform2 = ParticleSystem.transform;
+			Transform particleTransform = ParticleSystem.transform;
 			if (ParticleEffectDef.AttachToTarget)
 			{
 				if (!string.IsNullOrEmpty(ParticleEffectDef.AttachmentSocketName))
 				{
-					Transform transform3 = target.GameObject.transform.FindTransformInChildren(ParticleEffectDef.AttachmentSocketName);
-					if (transform3 == null)
+					Transform socket = target.GameObject.transform.FindTransformInChildren(ParticleEffectDef.AttachmentSocketName);
+					if (socket == null)
 					{
 						Debug.LogError(string.Format("Can't find socket with name: {0} in target {1}", ParticleEffectDef.AttachmentSocketName, target.GameObject), ParticleEffectDef);
 					}
 					// Runs even when the socket is missing; a null parent leaves the instance at
 					// the scene root.
-					AttachTo(transform2, transform3);
+					AttachTo(particleTransform, socket);
 				}
 				else
 				{
-					AttachTo(transform2, target.GameObject.transform);
+					AttachTo(particleTransform, target.GameObject.transform);
 				}
 			}
 			else
 			{
-				transform2.position = target.Position + ParticleEffectDef.PositionOffset;
+				particleTransform.position = target.Position + ParticleEffectDef.PositionOffset;
 				// Without attachment, the rotation comes from the target object, so this path
 				// still needs a GameObject when UseParentRotation is set.
-				transform2.rotation = (ParticleEffectDef.UseParentRotation ? target.GameObject.transform.rotation : Quaternion.identity);
+				particleTransform.rotation = (ParticleEffectDef.UseParentRotation ? target.GameObject.transform.rotation : Quaternion.identity);
 			}
 		}
 
@@ -108,12 +108,12 @@ namespace Base.Entities.Effects
 			{
 				return target.GameObject.transform;
 			}
-			Transform transform = target.GameObject.transform.FindTransformInChildren(ParticleEffectDef.AttachmentSocketName);
-			if (transform == null)
+			Transform socket = target.GameObject.transform.FindTransformInChildren(ParticleEffectDef.AttachmentSocketName);
+			if (socket == null)
 			{
 				Debug.LogError(string.Format("Can't find socket with name: {0} in target {1}", ParticleEffectDef.AttachmentSocketName, target.GameObject), ParticleEffectDef);
 			}
-			return transform;
+			return socket;
 		}
 	}
 }
