@@ -101,21 +101,21 @@ namespace PhoenixPoint.Tactical.AI.TargetGenerators
         {
           // Only the horizontal offset matters, so height differences cannot reject a position on
           // a slope.
-          Vector3 vector3 = positionsInRange - actor.Pos;
-          vector3.y = 0.0f;
-          bool flag = false;
+          Vector3 horizontalOffset = positionsInRange - actor.Pos;
+          horizontalOffset.y = 0.0f;
+          bool isOrthogonal = false;
           foreach (Vector3 orthogonalGridDirection in TacticalMap.OrthogonalGridDirections)
           {
             // A dot product near zero (within 0.01) with one grid direction means the offset lies
             // along the other axis. For example, an offset of (0, 0, 3) gives 0 against (1, 0, 0),
             // so the position is kept.
-            if (Utl.Equals(Vector3.Dot(vector3, orthogonalGridDirection), 0.0f, 0.01f))
+            if (Utl.Equals(Vector3.Dot(horizontalOffset, orthogonalGridDirection), 0.0f, 0.01f))
             {
-              flag = true;
+              isOrthogonal = true;
               break;
             }
           }
-          if (!flag)
+          if (!isOrthogonal)
             continue;
         }
         // Positions the actor cannot stand on are dropped before any pathing is done.
