@@ -205,25 +205,25 @@ namespace PhoenixPoint.Geoscape.Levels
 
         private void OnFactionDiplomaticObjectiveChanged(GeoFaction faction, FactionDiplomacyState state, GeoSite oldPoi)
         {
-            GeoFaction faction2 = _level.GetFaction(state.FactionDef, false);
+            GeoFaction targetFaction = _level.GetFaction(state.FactionDef, false);
             // Only states that point at the Phoenix faction produce objectives.
-            if (!(faction2 != _level.PhoenixFaction))
+            if (!(targetFaction != _level.PhoenixFaction))
             {
                 // An objective is added only when a point of interest appears where there was
                 // none. Changing from one site to another adds nothing.
                 if (oldPoi == null && state.PointOfInterest != null)
                 {
-                    faction2.AddObjective(CreateDiplomaticObjective(faction, faction2));
+                    targetFaction.AddObjective(CreateDiplomaticObjective(faction, targetFaction));
                 }
             }
         }
 
         private void OnFactionAggressionRequestAccepted(GeoFaction faction, FactionDiplomacyState state, FactionAggressionRequest request)
         {
-            GeoFaction faction2 = _level.GetFaction(state.FactionDef, false);
-            if (!(faction2 != _level.PhoenixFaction))
+            GeoFaction targetFaction = _level.GetFaction(state.FactionDef, false);
+            if (!(targetFaction != _level.PhoenixFaction))
             {
-                AddFactionRequestObjective(faction, faction2, request);
+                AddFactionRequestObjective(faction, targetFaction, request);
             }
         }
 
@@ -303,15 +303,15 @@ namespace PhoenixPoint.Geoscape.Levels
             // counter requirements.
             if (research.ResearchDef.Tags.Contains(CriticalPathResearchTag) && research.HasUnlockCounterRequirements)
             {
-                bool flag = true;
+                bool addObjective = true;
                 // Critical-path research that needs a captured actor gets no requirement objective
                 // until containment is built. OnObjectiveCompleted adds its objective once the
                 // containment objective completes.
                 if (research.GetUnlockRequirements().OfType<CaptureActorResearchRequirement>().Any() && !PhoenixFaction.GameTags.Contains(ContaimentBuildedTag))
                 {
-                    flag = false;
+                    addObjective = false;
                 }
-                if (flag)
+                if (addObjective)
                 {
                     PhoenixFaction.AddObjective(CreateResearchRequirementObjective(PhoenixFaction, research));
                 }
@@ -341,9 +341,9 @@ namespace PhoenixPoint.Geoscape.Levels
             {
                 // Event objectives release their sites so that a new diplomatic objective can
                 // claim them.
-                foreach (GeoSite item in objective.GetRelatedActors().OfType<GeoSite>())
+                foreach (GeoSite site in objective.GetRelatedActors().OfType<GeoSite>())
                 {
-                    item.DiplomaticObjectiveFaction = null;
+                    site.DiplomaticObjectiveFaction = null;
                 }
             }
             // Build facility objectives count only when they build the containment facility. Each
@@ -352,11 +352,11 @@ namespace PhoenixPoint.Geoscape.Levels
             // missing.
             if (objective is BuildFacilityGeoFactionObjective && ((BuildFacilityGeoFactionObjective)objective).FacilityDef == ContaimentFacilityDef)
             {
-                foreach (ResearchElement item2 in _level.PhoenixFaction.Research.Revealed)
+                foreach (ResearchElement revealedResearch in _level.PhoenixFaction.Research.Revealed)
                 {
-                    if (item2.ResearchDef.Tags.Contains(CriticalPathResearchTag) && item2.HasUnlockCounterRequirements && item2.GetUnlockRequirements().OfType<CaptureActorResearchRequirement>().Any())
+                    if (revealedResearch.ResearchDef.Tags.Contains(CriticalPathResearchTag) && revealedResearch.HasUnlockCounterRequirements && revealedResearch.GetUnlockRequirements().OfType<CaptureActorResearchRequirement>().Any())
                     {
-                        PhoenixFaction.AddObjective(CreateResearchRequirementObjective(PhoenixFaction, item2));
+                        PhoenixFaction.AddObjective(CreateResearchRequirementObjective(PhoenixFaction, revealedResearch));
                     }
                 }
                 // The tag is added after the loop, so later reveals of capture research are no
