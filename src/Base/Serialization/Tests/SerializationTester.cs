@@ -39,28 +39,28 @@ namespace Base.Serialization.Tests
 			gameObject.transform.position = new Vector3(1f, 2f, 3f);
 			gameObject.layer = UnityLayers.Beauty.Index;
 			gameObject.tag = "Decoration";
-			Kitten kitten = new Kitten(null)
+			Kitten brownie = new Kitten(null)
 			{
 				Name = "Brownie"
 			};
-			this._kitties.Add(kitten);
+			this._kitties.Add(brownie);
 			// Kittens hold a reference to another kitten, so the saved list carries shared
 			// references.
-			Kitten kitten2 = new Kitten(kitten)
+			Kitten creamie = new Kitten(brownie)
 			{
 				Name = "Creamie"
 			};
-			this._kitties.Add(kitten2);
-			Kitten kitten3 = new Kitten(kitten)
+			this._kitties.Add(creamie);
+			Kitten mike = new Kitten(brownie)
 			{
 				Name = "Mike"
 			};
-			this._kitties.Add(kitten3);
-			Kitten kitten4 = new Kitten(kitten3)
+			this._kitties.Add(mike);
+			Kitten cutie = new Kitten(mike)
 			{
 				Name = "Cutie"
 			};
-			this._kitties.Add(kitten4);
+			this._kitties.Add(cutie);
 			// After reversing, the list runs Cutie, Mike, Creamie, Brownie, so each kitten comes
 			// before the one it was built from.
 			this._kitties.Reverse();
@@ -117,34 +117,34 @@ namespace Base.Serialization.Tests
 			{
 				return true;
 			}
-			FileStream fileStream = new FileStream(file1, FileMode.Open, FileAccess.Read);
-			FileStream fileStream2 = new FileStream(file2, FileMode.Open, FileAccess.Read);
+			FileStream firstStream = new FileStream(file1, FileMode.Open, FileAccess.Read);
+			FileStream secondStream = new FileStream(file2, FileMode.Open, FileAccess.Read);
 			// Checking the lengths first means the byte loop below only runs on files of equal
 			// size.
-			if (fileStream.Length != fileStream2.Length)
+			if (firstStream.Length != secondStream.Length)
 			{
-				fileStream.Close();
-				fileStream2.Close();
+				firstStream.Close();
+				secondStream.Close();
 				return false;
 			}
-			int num;
-			int num2;
+			int firstByte;
+			int secondByte;
 			do
 			{
-				num = fileStream.ReadByte();
-				num2 = fileStream2.ReadByte();
+				firstByte = firstStream.ReadByte();
+				secondByte = secondStream.ReadByte();
 			}
-			while (num == num2 && num != -1);
-			fileStream.Close();
-			fileStream2.Close();
-			return num - num2 == 0;
+			while (firstByte == secondByte && firstByte != -1);
+			firstStream.Close();
+			secondStream.Close();
+			return firstByte - secondByte == 0;
 		}
 
 		private void JsonReadWrite(string path)
 		{
-			object obj = Parser.ParseJsonFile(path);
-			string text = this.GetPathWithSuffix(path, "_1");
-			Writer.WriteJson(obj, text);
+			object parsedJson = Parser.ParseJsonFile(path);
+			string copyPath = this.GetPathWithSuffix(path, "_1");
+			Writer.WriteJson(parsedJson, copyPath);
 		}
 
 		private const string SaveExt = ".jsav";
