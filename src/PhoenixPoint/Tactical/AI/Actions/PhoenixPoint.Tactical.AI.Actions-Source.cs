@@ -67,8 +67,8 @@ namespace PhoenixPoint.Tactical.AI.Actions
 				// A move ability chosen with the target takes priority; the actor's default
 				// MoveAbility is the fallback.
 				TacticalAbility moveAbility = (tacTarget.MoveAbility as TacticalAbility) ?? tacActor.GetAbility<MoveAbility>();
-				TacticalAbilityTarget target2 = new TacticalAbilityTarget(tacTarget.Pos);
-				yield return moveAbility.ExecuteAndWait(target2);
+				TacticalAbilityTarget moveTarget = new TacticalAbilityTarget(tacTarget.Pos);
+				yield return moveAbility.ExecuteAndWait(moveTarget);
 			}
 			if (tacActor.IsOnPosition(tacTarget.Pos, 0f))
 			{
@@ -78,11 +78,11 @@ namespace PhoenixPoint.Tactical.AI.Actions
 				}
 				else
 				{
-					TacticalAbilityTarget target3 = new TacticalAbilityTarget
+					TacticalAbilityTarget healTarget = new TacticalAbilityTarget
 					{
 						Actor = tacTarget.Actor
 					};
-					yield return healAbility.ExecuteAndWait(target3);
+					yield return healAbility.ExecuteAndWait(healTarget);
 				}
 			}
 			else
@@ -175,8 +175,8 @@ namespace PhoenixPoint.Tactical.AI.Actions
 			// for diagnosis. The move is still attempted afterwards.
 			Vector3 actorTempPos = tacActor.Pos.SetY(0f);
 			Vector3 targetTempPos = tacTarget.Pos.SetY(0f);
-			bool flag = actorTempPos.Equals(targetTempPos, 0.01f);
-			if (flag)
+			bool sameGroundPos = actorTempPos.Equals(targetTempPos, 0.01f);
+			if (sameGroundPos)
 			{
 				TacticalPathRequest pathRequest = tacActor.NavigationComponent.CreatePathRequest() as TacticalPathRequest;
 				pathRequest.Src = tacActor.Pos;
@@ -230,11 +230,11 @@ namespace PhoenixPoint.Tactical.AI.Actions
 				// with range 20 gives a point 20 units east of the actor.
 				Vector3 backTargetPoint = (tacTarget.Actor.Pos - tacActor.Pos).normalized * (float)targetWeapon.WeaponDef.EffectiveRange + tacActor.Pos;
 				Cone cone = overwatchAbility.GetAbilityTargetCone(backTargetPoint, tacTarget.AngleInRadians, null);
-				TacticalAbilityTarget target2 = new TacticalAbilityTarget
+				TacticalAbilityTarget overwatchTarget = new TacticalAbilityTarget
 				{
 					Cone = cone
 				};
-				yield return overwatchAbility.ExecuteAndWait(target2);
+				yield return overwatchAbility.ExecuteAndWait(overwatchTarget);
 			}
 			else if (overwatchAbility == null)
 			{
@@ -365,21 +365,21 @@ namespace PhoenixPoint.Tactical.AI.Actions
 			}
 			List<TacticalAbilityTarget> bottomStacksTargetList = new List<TacticalAbilityTarget>();
 			List<TacticalAbilityTarget> topStacksTargetList = new List<TacticalAbilityTarget>();
-			foreach (TacticalAbilityTarget abilityTarget2 in canCastDamageStacksOnTargets)
+			foreach (TacticalAbilityTarget abilityTarget in canCastDamageStacksOnTargets)
 			{
-				TacticalActor targetActor2 = abilityTarget2.Actor as TacticalActor;
-				if (!(targetActor2 == null))
+				TacticalActor targetActor = abilityTarget.Actor as TacticalActor;
+				if (!(targetActor == null))
 				{
-					TacEffectStatus statusByName2 = targetActor2.Status.GetStatusByName("YuggothianAttack") as TacEffectStatus;
-					int num = (int)((statusByName2 != null) ? statusByName2.Value : 0f);
-					bool canPanic2 = canCastPanicOnTargets.Contains(abilityTarget2);
-					if (num == minStacks)
+					TacEffectStatus statusByName = targetActor.Status.GetStatusByName("YuggothianAttack") as TacEffectStatus;
+					int targetActorStacks = (int)((statusByName != null) ? statusByName.Value : 0f);
+					bool canPanic = canCastPanicOnTargets.Contains(abilityTarget);
+					if (targetActorStacks == minStacks)
 					{
-						bottomStacksTargetList.Add(abilityTarget2);
+						bottomStacksTargetList.Add(abilityTarget);
 					}
-					if (num == maxStacks && canPanic2)
+					if (targetActorStacks == maxStacks && canPanic)
 					{
-						topStacksTargetList.Add(abilityTarget2);
+						topStacksTargetList.Add(abilityTarget);
 					}
 				}
 			}
