@@ -165,14 +165,14 @@ namespace Base.Serialization.Streams
 
 			public int GetKeyId(SerializationID key)
 			{
-				int num;
-				if (!this._key2Id.TryGetValue(key, out num))
+				int keyId;
+				if (!this._key2Id.TryGetValue(key, out keyId))
 				{
-					num = this._id2key.Count;
-					this._key2Id.Add(key, num);
+					keyId = this._id2key.Count;
+					this._key2Id.Add(key, keyId);
 					this._id2key.Add(key);
 				}
-				return num;
+				return keyId;
 			}
 
 			public SerializationID GetIdKey(int id)
