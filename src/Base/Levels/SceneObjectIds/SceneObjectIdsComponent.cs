@@ -63,18 +63,18 @@ namespace Base.Levels.SceneObjectIds
         public static SceneObjectIdsComponent GetForScene(Scene scene, bool canBeMissing = false)
         {
             // The tag search only sees active objects. The first match in the scene wins.
-            var firstOrDefault = GameObject.FindGameObjectsWithTag(Tag).FirstOrDefault(h => h.scene == scene);
-            if (firstOrDefault == null)
+            var idsObject = GameObject.FindGameObjectsWithTag(Tag).FirstOrDefault(h => h.scene == scene);
+            if (idsObject == null)
             {
                 if (canBeMissing)
                     return null;
                 throw new InvalidOperationException("Missing SceneObjectIds game object in scene " + scene.path);
             }
 
-            var component = firstOrDefault.GetComponent<SceneObjectIdsComponent>();
-            if (component == null && !canBeMissing)
-                throw new InvalidOperationException("Missing SceneObjectIdsComponent from " + firstOrDefault.name + " game object");
-            return component;
+            var idsComponent = idsObject.GetComponent<SceneObjectIdsComponent>();
+            if (idsComponent == null && !canBeMissing)
+                throw new InvalidOperationException("Missing SceneObjectIdsComponent from " + idsObject.name + " game object");
+            return idsComponent;
         }
 
         /// <summary>
@@ -127,20 +127,20 @@ namespace Base.Levels.SceneObjectIds
                     IdToObjectMappings[index] = new IdToObjectMapping { Object = null };
             }
 
-            var num1 = 0;
+            var mappingIndex = 0;
             var count = IdToObjectMappings.Count;
-            while (num1 < count)
+            while (mappingIndex < count)
             {
-                if (IdToObjectMappings[num1].Object == null)
+                if (IdToObjectMappings[mappingIndex].Object == null)
                 {
                     // Swap-remove without advancing, because the entry moved in must be checked
                     // too. The resulting order is restored by the sort in RebuildIndices.
-                    IdToObjectMappings[num1] = IdToObjectMappings[count - 1];
+                    IdToObjectMappings[mappingIndex] = IdToObjectMappings[count - 1];
                     IdToObjectMappings.RemoveAt(count - 1);
                     --count;
                 }
                 else
-                    num1++;
+                    mappingIndex++;
             }
 
             RebuildIndices(true);
