@@ -73,12 +73,12 @@ namespace PhoenixPoint.Tactical.AI.Considerations
 
                 if (Def.CheckOverwatch)
                 {
-                    float num = 0;
-                    foreach (var current2 in _enemiesThatCanSeeTheTarget)
+                    float overwatchDamage = 0;
+                    foreach (var watcher in _enemiesThatCanSeeTheTarget)
                     {
-                        if (current2.Status.GetStatus<OverwatchStatus>() != null)
+                        if (watcher.Status.GetStatus<OverwatchStatus>() != null)
                         {
-                            var selectedWeapon = current2.Equipments.SelectedWeapon;
+                            var selectedWeapon = watcher.Equipments.SelectedWeapon;
                             float maxDamage;
                             if (selectedWeapon != null)
                             {
@@ -89,17 +89,17 @@ namespace PhoenixPoint.Tactical.AI.Considerations
                                 maxDamage = 0f;
                             }
 
-                            num += maxDamage;
+                            overwatchDamage += maxDamage;
                         }
                     }
 
-                    if (num > 0)
+                    if (overwatchDamage > 0)
                     {
                         var targetActorHealthMax = (float) targetActor.Health.Value;
                         // Damage is capped at current health, so a possibly lethal overwatch
                         // volley drives the score to 0.
-                        var d2 = Base.Global.ClampHigh(num, targetActorHealthMax);
-                        fact *= 1f - d2 / targetActorHealthMax;
+                        var cappedDamage = Base.Global.ClampHigh(overwatchDamage, targetActorHealthMax);
+                        fact *= 1f - cappedDamage / targetActorHealthMax;
                     }
                 }
 
