@@ -14,7 +14,7 @@ namespace PhoenixPoint.Tactical.AI.Considerations
     public override float Evaluate(IAIActor actor, IAITarget target, object context)
     {
       TacticalActor tacticalActor = (TacticalActor) actor;
-      bool flag = false;
+      bool canReachWaypoint = false;
       // Succeeds as soon as any one waypoint is reachable. With no waypoints on the map the result
       // is false, or true if inverted.
       foreach (TacAIWaypoint waypoint in tacticalActor.Map.GetActors<TacAIWaypoint>())
@@ -29,13 +29,13 @@ namespace PhoenixPoint.Tactical.AI.Considerations
         aiPathRequest.Calculate();
         if (aiPathRequest.Status == PathStatus.Complete)
         {
-          flag = true;
+          canReachWaypoint = true;
           break;
         }
       }
       if (this.Def.InvertResult)
-        flag = !flag;
-      if (!flag)
+        canReachWaypoint = !canReachWaypoint;
+      if (!canReachWaypoint)
         return 0.0f;
       return 1f;
     }
