@@ -30,12 +30,12 @@ namespace PhoenixPoint.Tactical.AI.ConsiderationCombiners
 
         public override float GetCombinedScore()
         {
-            float num = 1f;
-            foreach (float num2 in _scores)
+            float product = 1f;
+            foreach (float score in _scores)
             {
-                num *= num2;
+                product *= score;
             }
-            return num;
+            return product;
         }
     }
 }
