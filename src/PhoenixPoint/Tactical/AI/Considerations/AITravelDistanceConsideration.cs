@@ -46,21 +46,21 @@ namespace PhoenixPoint.Tactical.AI.Considerations
             TacticalActor tacticalActor = (TacticalActor)actor;
             TacAITarget tacAITarget = (TacAITarget)target;
             // Any other DistanceType keeps infinity, which clamps to MaxDistance.
-            float a = float.PositiveInfinity;
+            float travelDistance = float.PositiveInfinity;
             if (Def.DistanceType == DistanceType.Line)
             {
-                a = (tacticalActor.Pos - tacAITarget.Pos).magnitude;
+                travelDistance = (tacticalActor.Pos - tacAITarget.Pos).magnitude;
             }
             else if (Def.DistanceType == DistanceType.PathLength)
             {
-                a = (float)AIUtil.GetPathLength(tacticalActor, tacticalActor.Pos, tacAITarget.Pos, false, Def.DestinationRadius, null);
+                travelDistance = (float)AIUtil.GetPathLength(tacticalActor, tacticalActor.Pos, tacAITarget.Pos, false, Def.DestinationRadius, null);
             }
-            float num = Mathf.Clamp(a, Def.MinDistance, Def.MaxDistance);
+            float clampedDistance = Mathf.Clamp(travelDistance, Def.MinDistance, Def.MaxDistance);
             if (Def.TravelMode == TravelMode.MinDistance)
             {
-                return 1f - (num - Def.MinDistance) / (Def.MaxDistance - Def.MinDistance);
+                return 1f - (clampedDistance - Def.MinDistance) / (Def.MaxDistance - Def.MinDistance);
             }
-            return (num - Def.MinDistance) / (Def.MaxDistance - Def.MinDistance);
+            return (clampedDistance - Def.MinDistance) / (Def.MaxDistance - Def.MinDistance);
         }
     }
 }
