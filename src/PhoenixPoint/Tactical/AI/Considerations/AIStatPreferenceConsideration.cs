@@ -68,12 +68,12 @@ namespace PhoenixPoint.Tactical.AI.Considerations
             // Every ally's stat value counts in the sum, including allies sharing the same value.
             float[] values = tacAITarget.Actor.TacticalFaction.GetAllAliveFriendlyActors<TacticalActor>(tacAITarget.Actor)
                 .Select(friendly => (float) friendly.Status.GetStat(statName)).ToArray();
-            float num2 = values.Sum();
+            float statSum = values.Sum();
             
-            float num = (float)tacAITarget.Actor.Status.GetStat(statName);
+            float actorStat = (float)tacAITarget.Actor.Status.GetStat(statName);
             // If the actor is absent from the friendly list or the sum is 0, p can exceed 1 or
             // become infinite or NaN.
-            float p = num / num2;
+            float p = actorStat / statSum;
 
             if (AIStatPreferenceConsiderationDef.Prefer == AIStatPreferenceConsiderationDef.Preference.Min)
             {
