@@ -16,10 +16,10 @@ namespace PhoenixPoint.Tactical.AI.Considerations
     {
       // Only tags are checked; usability and charges are not, unlike
       // AICanUseEquipmentConsideration.
-      bool flag = ((TacticalActor) actor).Equipments.Equipments.Any<Equipment>((Func<Equipment, bool>) (w => w.GameTags.Any<GameTagDef>((Func<GameTagDef, bool>) (tag => this.Def.EquipmentTags.Contains<GameTagDef>(tag)))));
+      bool hasTaggedEquipment = ((TacticalActor) actor).Equipments.Equipments.Any<Equipment>((Func<Equipment, bool>) (w => w.GameTags.Any<GameTagDef>((Func<GameTagDef, bool>) (tag => this.Def.EquipmentTags.Contains<GameTagDef>(tag)))));
       if (this.Def.InvertResult)
-        flag = !flag;
-      return !flag ? 0.0f : 1f;
+        hasTaggedEquipment = !hasTaggedEquipment;
+      return !hasTaggedEquipment ? 0.0f : 1f;
     }
   }
 }
