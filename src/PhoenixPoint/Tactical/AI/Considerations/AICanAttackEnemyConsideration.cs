@@ -23,12 +23,12 @@ namespace PhoenixPoint.Tactical.AI.Considerations
         return 0.0f;
       TacticalAbilityTarget abilityTarget = tacAitarget.ToAbilityTarget();
       // The shot is tested from the candidate position, not the actor's current one.
-      bool flag = AIUtil.GetShootTarget(weapon, abilityTarget, new Vector3?(tacAitarget.Pos)) != null;
+      bool canShoot = AIUtil.GetShootTarget(weapon, abilityTarget, new Vector3?(tacAitarget.Pos)) != null;
       // CanAttack picks whether a possible shot scores 1 or 0, so the same rule can also favour
       // positions with no shot.
       if (this.AICanAttackEnemyConsiderationDef.CanAttack)
-        return flag ? 1f : 0.0f;
-      return flag ? 0.0f : 1f;
+        return canShoot ? 1f : 0.0f;
+      return canShoot ? 0.0f : 1f;
     }
   }
 }
