@@ -58,17 +58,17 @@ namespace PhoenixPoint.Geoscape.Levels
           GeoMap.Distance(node.Pos.WorldPosition,
             this._currentTarget.Pos.WorldPosition) < range)
       {
-        bool flag = false;
+        bool targetAlreadyNeighbour = false;
         // Prevents adding the target twice when it already sits on a neighbour's position.
-        foreach (SitePathNode neighbors in this._neighborsCache)
+        foreach (SitePathNode neighbor in this._neighborsCache)
         {
-          if (neighbors.Pos == this._currentTarget.Pos)
+          if (neighbor.Pos == this._currentTarget.Pos)
           {
-            flag = true;
+            targetAlreadyNeighbour = true;
             break;
           }
         }
-        if (!flag)
+        if (!targetAlreadyNeighbour)
         {
           List<SitePathNode> neighborsCache = this._neighborsCache;
           SitePathNode sitePathNode = new SitePathNode();
