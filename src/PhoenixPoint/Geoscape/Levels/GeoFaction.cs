@@ -1577,12 +1577,12 @@ namespace PhoenixPoint.Geoscape.Levels
             CharacterRemoved?.Invoke(this, character, container);
         }
 
-        private void OnObjectiveCompleted(GeoFactionObjective obj)
+        private void OnObjectiveCompleted(GeoFactionObjective objective)
         {
-            ObjectiveCompleted?.Invoke(this, obj);
+            ObjectiveCompleted?.Invoke(this, objective);
         }
 
-        private void OnObjectiveUpdated(GeoFactionObjective obj)
+        private void OnObjectiveUpdated(GeoFactionObjective objective)
         {
             ObjectivesChanged?.Invoke(this);
         }
