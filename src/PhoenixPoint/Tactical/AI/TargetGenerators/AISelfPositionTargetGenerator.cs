@@ -35,25 +35,25 @@ public class AISelfPositionTargetGenerator : AITargetGenerator
 					PathLength = 0f
 				};
 				tacAITarget.MergeWith(prevGenTarget.Target);
-				AIScoredTarget item = new AIScoredTarget
+				AIScoredTarget scoredTarget = new AIScoredTarget
 				{
 					Target = tacAITarget,
 					Score = prevGenTarget.Score
 				};
-				targets.Add(item);
+				targets.Add(scoredTarget);
 			}
 			yield break;
 		}
-		TacAITarget tacAITarget2 = new TacAITarget
+		TacAITarget selfTarget = new TacAITarget
 		{
 			Pos = tacticalActor.Pos,
 			PathLength = 0f
 		};
-		AIScoredTarget item2 = new AIScoredTarget
+		AIScoredTarget ownScoredTarget = new AIScoredTarget
 		{
-			Target = tacAITarget2,
+			Target = selfTarget,
 			Score = 1f
 		};
-		targets.Add(item2);
+		targets.Add(ownScoredTarget);
 	}
 }
