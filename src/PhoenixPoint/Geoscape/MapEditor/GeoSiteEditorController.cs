@@ -53,8 +53,8 @@ namespace PhoenixPoint.Geoscape.MapEditor
 				// The site is filtered out if any active criterion fails: the type differs, it has
 				// none of the factions, or it has none of the tags. Undefined or empty criteria
 				// match everything.
-				bool flag = Filter.SiteTypeFilter != GeoSiteType.None && Filter.SiteTypeFilter != this.Definition.Type || Filter.FactionsFilter.Count != 0 && !Definition.HasAnyFaction(this.Filter.FactionsFilter) || Filter.TagFilter.Count > 0 && Filter.TagFilter.FirstOrDefault(tag => this.Definition.ContainsSiteTag(tag)) == null;
-				RefreshVisuals(flag);
+				bool filteredOut = Filter.SiteTypeFilter != GeoSiteType.None && Filter.SiteTypeFilter != this.Definition.Type || Filter.FactionsFilter.Count != 0 && !Definition.HasAnyFaction(this.Filter.FactionsFilter) || Filter.TagFilter.Count > 0 && Filter.TagFilter.FirstOrDefault(tag => this.Definition.ContainsSiteTag(tag)) == null;
+				RefreshVisuals(filteredOut);
 			}
 			if (this.transform.parent != null && !transform.parent.name.StartsWith("Sites"))
 				Debug.LogError(string.Format("Every site must be child of the 'Sites' object. In object {0}", this.gameObject), this);
