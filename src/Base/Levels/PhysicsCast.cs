@@ -153,15 +153,15 @@ namespace Base.Levels
         public void SetLine(Vector3 src, Vector3 dst)
         {
             Ray.origin = src;
-            var vector = dst - src;
-            MaxDistance = vector.magnitude;
+            var offset = dst - src;
+            MaxDistance = offset.magnitude;
             if (Utl.IsZero(MaxDistance, 1e-05f))
             {
                 Ray.direction = Vector3.zero;
                 return;
             }
 
-            Ray.direction = vector / MaxDistance;
+            Ray.direction = offset / MaxDistance;
         }
 
         /// <summary>
@@ -404,10 +404,10 @@ namespace Base.Levels
 
         public bool CastAndReset()
         {
-            var flag = Cast();
+            var anyHit = Cast();
             // Reset leaves Results alone, so hits stay readable after this call.
             Reset();
-            return flag;
+            return anyHit;
         }
 
         public PhysicsCast Clone()
