@@ -22,9 +22,8 @@ namespace Base.Entities.Effects
 			{
 				// Copied to an array first, because unapplying inside the loop would otherwise
 				// change the collection being enumerated.
-				Status[] array = componentInParent.GetStatusesByName(StatusRemoverEffectDef.StatusToRemove).ToArray();
-				Status[] array2 = array;
-				foreach (Status status in array2)
+				Status[] statusesToRemove = componentInParent.GetStatusesByName(StatusRemoverEffectDef.StatusToRemove).ToArray();
+				foreach (Status status in statusesToRemove)
 				{
 					componentInParent.UnapplyStatus(status);
 				}
