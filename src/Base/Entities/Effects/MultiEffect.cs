@@ -23,11 +23,10 @@ namespace Base.Entities.Effects
 			// is applied.
 			if (MultiEffectDef.PreconsiderApplicationConditions)
 			{
-				EffectDef[] array = (from e in MultiEffectDef.EffectDefs
+				EffectDef[] applicableEffects = (from e in MultiEffectDef.EffectDefs
 					where e.ConditionsMet(target)
 					select e).ToList().ToArray();
-				EffectDef[] array2 = array;
-				foreach (EffectDef effectDef in array2)
+				foreach (EffectDef effectDef in applicableEffects)
 				{
 					// Keeps the original source, or uses this effect, so children can trace their
 					// origin.
@@ -36,9 +35,9 @@ namespace Base.Entities.Effects
 				return;
 			}
 			EffectDef[] effectDefs = MultiEffectDef.EffectDefs;
-			foreach (EffectDef effectDef2 in effectDefs)
+			foreach (EffectDef effectDef in effectDefs)
 			{
-				Apply(Repo, effectDef2, target, Source ?? ((object)this));
+				Apply(Repo, effectDef, target, Source ?? ((object)this));
 			}
 		}
 	}
