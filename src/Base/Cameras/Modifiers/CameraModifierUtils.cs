@@ -71,9 +71,9 @@ namespace Base.Cameras.Modifiers
 			// Needs a CameraManager on the game object with a camera assigned.
 			float aspect = GameUtl.Game().GetComponent<CameraManager>().Camera.aspect;
 			float maxHVAngle = 0f;
-			foreach (Vector3 vector3 in points)
+			foreach (Vector3 point in points)
 			{
-				CamUtl.ViewAngles(camPos, camRot, vector3, out float angleH, out float angleV);
+				CamUtl.ViewAngles(camPos, camRot, point, out float angleH, out float angleV);
 				maxHVAngle = Mathf.Max(maxHVAngle, Mathf.Max(Mathf.Abs(CamUtl.FOVFromAspect(2f * angleH, 1f / (1f - deadZone))),
 					Mathf.Abs(CamUtl.FOVFromAspect(2f * angleV, aspect / (1f - deadZone)))));
 			}
