@@ -252,9 +252,9 @@ namespace PhoenixPoint.Geoscape.Levels
 
             // ToArray copies the list first, because RemoveObjective changes the collection being
             // enumerated.
-            foreach (var obj in phFaction.Objectives.OfType<TutorialFactionObjective>().ToArray())
+            foreach (var tutorialObjective in phFaction.Objectives.OfType<TutorialFactionObjective>().ToArray())
             {
-                phFaction.RemoveObjective(obj);
+                phFaction.RemoveObjective(tutorialObjective);
             }
 
             // Both the chain listeners and the unlinked ones (facility state, research completion,
