@@ -36,19 +36,19 @@ namespace hoenixPoint.Tactical.View.ViewControllers
             {
                 // Failed turns the warning colour on and Achieved turns it off. UpdateColor must
                 // run after the flag is set, or the old colour stays.
-                UIColorController component = this.StatusText.GetComponent<UIColorController>();
+                UIColorController statusColor = this.StatusText.GetComponent<UIColorController>();
                 switch (objective.State)
                 {
                     case FactionObjectiveState.Achieved:
                         this.StatusText.text = "[" + this.CompletedTextKey.Localize(null) + "]";
-                        component.WarningActive = false;
+                        statusColor.WarningActive = false;
                         break;
                     case FactionObjectiveState.Failed:
                         this.StatusText.text = "[" + this.FailedTextKey.Localize(null) + "]";
-                        component.WarningActive = true;
+                        statusColor.WarningActive = true;
                         break;
                 }
-                component.UpdateColor();
+                statusColor.UpdateColor();
                 this.StatusText.gameObject.SetActive(true);
             }
         }
