@@ -17,10 +17,10 @@ namespace UnityTools.LevelDesign {
 		public static void Toggle(IConsole consoe) {
 			// Works only when the game object returned by GameUtl.Game() carries this component;
 			// otherwise the command does nothing.
-			LDPRuntimeComponent component = GameUtl.Game()?.GetComponent<LDPRuntimeComponent>();
+			LDPRuntimeComponent runtimeComponent = GameUtl.Game()?.GetComponent<LDPRuntimeComponent>();
 
-			if (component != null) {
-				component._active = !component._active;
+			if (runtimeComponent != null) {
+				runtimeComponent._active = !runtimeComponent._active;
 			}
 		}
 
