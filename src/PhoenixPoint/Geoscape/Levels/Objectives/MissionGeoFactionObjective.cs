@@ -66,12 +66,12 @@ namespace PhoenixPoint.Geoscape.Levels.Objectives
             }
         }
 
-        private void OnMissionCompleted(GeoMission arg1, GeoFactionReward arg2)
+        private void OnMissionCompleted(GeoMission mission, GeoFactionReward reward)
         {
             CheckObjectiveCompletion();
         }
 
-        private void OnUpdateableMissionEnded(GeoUpdateableMission obj)
+        private void OnUpdateableMissionEnded(GeoUpdateableMission mission)
         {
             CheckObjectiveCompletion();
         }
