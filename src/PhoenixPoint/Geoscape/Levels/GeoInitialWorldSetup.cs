@@ -341,10 +341,10 @@ namespace PhoenixPoint.Geoscape.Levels
 			// Population is a random float between the owner's min and max, rounded to the nearest
 			// whole number.
 			uint population = (uint)Mathf.Round(UnityEngine.Random.Range(def.InitialPopulationMin, def.InitialPopulationMax));
-			GeoHaven component = site.GetComponent<GeoHaven>();
-			component.Population = (int)population;
-			component.SpawnNewLeader();
-			component.HavenEnvironmentTag = site.Owner.Def.PlotMissionTagDef;
+			GeoHaven haven = site.GetComponent<GeoHaven>();
+			haven.Population = (int)population;
+			haven.SpawnNewLeader();
+			haven.HavenEnvironmentTag = site.Owner.Def.PlotMissionTagDef;
 			site.ActivateSite();
 		}
 
