@@ -477,8 +477,7 @@ namespace Base.Serialization.General
 			}
 			else
 			{
-				var v1 = (string)o;
-				writer.WriteStream.Write(v1);
+				writer.WriteStream.Write((string)o);
 			}
 		}
 		static bool ReadString(SerializationType serType, ref object o, SerializationReader reader)
