@@ -43,7 +43,7 @@ namespace PhoenixPoint.Tactical.AI.Considerations
           score *= AIUtil.GetEnemyWeight(tacticalActor.TacticalFaction.AIBlackboard, enemy);
         // Only a strictly positive score can pick an enemy. If every enemy scores 0,
         // NoEnemiesValue is returned even though enemies exist.
-        if ((double) score > (double) bestScore)
+        if (score > bestScore)
         {
           bestScore = score;
           bestEnemy = enemy;
