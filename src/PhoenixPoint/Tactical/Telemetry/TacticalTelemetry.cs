@@ -172,13 +172,13 @@ namespace PhoenixPoint.Tactical.Telemetry
                 Debug.LogError(string.Format("Trying to inc telemetry value for null def with item {0}.", item));
                 return;
             }
-            List<TacticalMissionUnitHistoryItem> list;
-            if (!dict.TryGetValue(keyDef, out list))
+            List<TacticalMissionUnitHistoryItem> keyItems;
+            if (!dict.TryGetValue(keyDef, out keyItems))
             {
-                list = new List<TacticalMissionUnitHistoryItem>();
-                dict.Add(keyDef, list);
+                keyItems = new List<TacticalMissionUnitHistoryItem>();
+                dict.Add(keyDef, keyItems);
             }
-            list.Add(item);
+            keyItems.Add(item);
         }
 
         private static void TryIncActorValue(Dictionary<TacticalActor, float> dict, TacticalActor actor, TacticalMissionUnitHistoryItem item)
@@ -191,14 +191,14 @@ namespace PhoenixPoint.Tactical.Telemetry
         private static float TrySumItemPoints(Dictionary<BaseDef, List<TacticalMissionUnitHistoryItem>> dict, BaseDef keyDef, Func<TacticalMissionUnitHistoryItem, bool> predicate = null)
         {
             float sum = 0f;
-            List<TacticalMissionUnitHistoryItem> list;
-            if (dict.TryGetValue(keyDef, out list))
+            List<TacticalMissionUnitHistoryItem> keyItems;
+            if (dict.TryGetValue(keyDef, out keyItems))
             {
-                foreach (TacticalMissionUnitHistoryItem tacticalMissionUnitHistoryItem in list)
+                foreach (TacticalMissionUnitHistoryItem historyItem in keyItems)
                 {
-                    if (predicate == null || predicate(tacticalMissionUnitHistoryItem))
+                    if (predicate == null || predicate(historyItem))
                     {
-                        sum += tacticalMissionUnitHistoryItem.Points;
+                        sum += historyItem.Points;
                     }
                 }
             }
