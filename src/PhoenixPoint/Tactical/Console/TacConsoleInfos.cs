@@ -61,10 +61,10 @@ public class TacConsoleInfos
 					console.WriteLine($"PathLength: {pathRequest.Length:0.00}");
 				}
 			}
-			string text = view.PrintColliderNamesUnderCursor();
-			if (!string.IsNullOrEmpty(text))
+			string colliderNames = view.PrintColliderNamesUnderCursor();
+			if (!string.IsNullOrEmpty(colliderNames))
 			{
-				console.WriteLine("Hits: " + text);
+				console.WriteLine("Hits: " + colliderNames);
 			}
 			console.WriteLine($"Grid Position: {selectionInfo.ActionGridPos}");
 		}
