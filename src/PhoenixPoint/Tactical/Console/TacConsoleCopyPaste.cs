@@ -21,12 +21,12 @@ namespace PhoenixPoint.Tactical.Console
 
 		public static TacticalView GetView()
 		{
-			TacticalLevelController component = ((Component)GameUtl.CurrentLevel())?.GetComponent<TacticalLevelController>();
-			if (component == null)
+			TacticalLevelController levelController = ((Component)GameUtl.CurrentLevel())?.GetComponent<TacticalLevelController>();
+			if (levelController == null)
 			{
 				return null;
 			}
-			return component.View;
+			return levelController.View;
 		}
 
 		public static void SetSlot(int slot, object obj)
@@ -89,8 +89,8 @@ namespace PhoenixPoint.Tactical.Console
 				if (args[i] == "-fac" && i + 1 < args.Length)
 				{
 					string factionName = args[i + 1];
-					TacticalLevelController component = ((Component)GameUtl.CurrentLevel())?.GetComponent<TacticalLevelController>();
-					faction = component.Factions.Select((TacticalFaction f) => f.TacticalFactionDef).FirstOrDefault((TacticalFactionDef f) => f.GetName().Equals(factionName, System.StringComparison.OrdinalIgnoreCase));
+					TacticalLevelController levelController = ((Component)GameUtl.CurrentLevel())?.GetComponent<TacticalLevelController>();
+					faction = levelController.Factions.Select((TacticalFaction f) => f.TacticalFactionDef).FirstOrDefault((TacticalFactionDef f) => f.GetName().Equals(factionName, System.StringComparison.OrdinalIgnoreCase));
 					if (faction == null)
 					{
 						console.WriteLine("Invalid parameter: -fac name. (" + factionName + " is not a valid faction name)");
@@ -127,21 +127,21 @@ namespace PhoenixPoint.Tactical.Console
 					i++;
 				}
 			}
-			List<TacticalActor> list = view.Map.GetActors<TacticalActor>(null)
+			List<TacticalActor> matchingActors = view.Map.GetActors<TacticalActor>(null)
 				.Where((TacticalActor a) => string.IsNullOrEmpty(name) || a.name.IndexOf(name, System.StringComparison.OrdinalIgnoreCase) != -1)
 				.Where((TacticalActor a) => faction == null || a.TacticalFaction.TacticalFactionDef == faction)
 				.Where((TacticalActor a) => string.IsNullOrEmpty(className) || a.GameTags.Any((GameTagDef t) => t.name.IndexOf(className, System.StringComparison.OrdinalIgnoreCase) != -1))
 				.ToList();
 			// The index counts from zero over the filtered list, so an empty result always reports
 			// this message.
-			if (index >= list.Count)
+			if (index >= matchingActors.Count)
 			{
-				console.WriteLine($"Actor index is bigger than found {list.Count} count.");
+				console.WriteLine($"Actor index is bigger than found {matchingActors.Count} count.");
 				return;
 			}
-			TacticalActor val2 = list[index];
-			SetSlot(slot, val2);
-			console.WriteLine($"Actor {val2.name} set to slot {slot}.");
+			TacticalActor chosenActor = matchingActors[index];
+			SetSlot(slot, chosenActor);
+			console.WriteLine($"Actor {chosenActor.name} set to slot {slot}.");
 		}
 
 		[ConsoleCommand(Command = "paste", Description = " [slot] - print out the value/object copied on that slot.")]
@@ -152,13 +152,13 @@ namespace PhoenixPoint.Tactical.Console
 			{
 				int.TryParse(args[0], out slot);
 			}
-			object obj = GetSlot(slot);
-			if (obj != null)
+			object slotValue = GetSlot(slot);
+			if (slotValue != null)
 			{
-				Object val = obj as Object;
+				Object unityObject = slotValue as Object;
 				// Unity objects print their name; a destroyed object tests false and falls back to
 				// ToString.
-				console.WriteLine($"Slot {slot}: {(val ? val.name : obj.ToString())}");
+				console.WriteLine($"Slot {slot}: {(unityObject ? unityObject.name : slotValue.ToString())}");
 			}
 			else
 			{
