@@ -69,9 +69,9 @@ namespace PhoenixPoint.Tactical.AI.TargetGenerators
     /// </summary>
     private IEnumerable<TacAITarget> GetWaypointMovementData(TacticalActor actor)
     {
-      List<TacAIWaypoint> list = actor.Map.GetActors<TacAIWaypoint>().ToList<TacAIWaypoint>();
-      UnityUtil.Shuffle<TacAIWaypoint>(list);
-      foreach (TacAIWaypoint tacAiWaypoint in list)
+      List<TacAIWaypoint> waypoints = actor.Map.GetActors<TacAIWaypoint>().ToList<TacAIWaypoint>();
+      UnityUtil.Shuffle<TacAIWaypoint>(waypoints);
+      foreach (TacAIWaypoint tacAiWaypoint in waypoints)
       {
         // Waypoints within 0.6 of the actor are skipped because the actor already stands on them.
         if (!actor.IsOnPosition(tacAiWaypoint.Pos, 0.6f))
