@@ -46,10 +46,10 @@ namespace PhoenixPoint.Geoscape.UI
 				GameObject game = GameUtl.Game();
 				if (game == null)
 					return;
-				AudioManager component = game.GetComponent<AudioManager>();
-				if (component == null)
+				AudioManager audioManager = game.GetComponent<AudioManager>();
+				if (audioManager == null)
 					return;
-				_audioManager = component;
+				_audioManager = audioManager;
 			}
 		}
 
