@@ -23,9 +23,9 @@ namespace Base.Serialization
         {
             // The extension is optional. With no extra argument this is null and SaveWithName
             // receives null.
-            string text = fileExt.FirstOrDefault<string>();
+            string extension = fileExt.FirstOrDefault<string>();
             PhoenixGame phoenixGame = GameUtl.GameComponent<PhoenixGame>();
-            phoenixGame.Timing.Start(phoenixGame.SaveManager.SaveWithName(name, text), null);
+            phoenixGame.Timing.Start(phoenixGame.SaveManager.SaveWithName(name, extension), null);
         }
         
         [ConsoleCommand(Command="quick_save", Description="Save the current game state to a savegame called quicksave")]
