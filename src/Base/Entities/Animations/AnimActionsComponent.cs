@@ -39,10 +39,10 @@ namespace Base.Entities.Animations
 		public override void Initialize()
 		{
 			base.Initialize();
-			Animator component = GetComponent<Animator>();
-			if (component != null)
+			Animator ownAnimator = GetComponent<Animator>();
+			if (ownAnimator != null)
 			{
-				SetAnimator(component);
+				SetAnimator(ownAnimator);
 			}
 		}
 
