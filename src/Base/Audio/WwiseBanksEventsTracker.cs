@@ -157,10 +157,10 @@ namespace Base.Audio
 			}
 			this._eventsOnPlayingStart.Remove(sender);
 			this._eventsOnPlayEnd.Remove(sender);
-			GamestateSound component = sender.GetComponent<GamestateSound>();
-			if (component != null && this._stateSoundsNeedingInit.Contains(component))
+			GamestateSound stateSound = sender.GetComponent<GamestateSound>();
+			if (stateSound != null && this._stateSoundsNeedingInit.Contains(stateSound))
 			{
-				this._stateSoundsNeedingInit.Remove(component);
+				this._stateSoundsNeedingInit.Remove(stateSound);
 			}
 		}
 
