@@ -748,12 +748,12 @@ namespace PhoenixPoint.Geoscape.Levels
                 return;
             }
 
-            LocalizedTextBind text = faction.Diplomacy.Def.GetStateEntry(state).StateText;
+            LocalizedTextBind stateText = faction.Diplomacy.Def.GetStateEntry(state).StateText;
 
             GeoscapeLogEntry entry = new GeoscapeLogEntry
             {
                 Text = _messagesDef.FactionAttutudeChangedMessage,
-                Parameters = new LocalizedTextBind[] { faction.Name, text }
+                Parameters = new LocalizedTextBind[] { faction.Name, stateText }
             };
 
             AddEntry(entry);
