@@ -105,7 +105,7 @@ namespace PhoenixPoint.Geoscape.Levels
 			// has the matching PPFactionDef.
 			IEnumerable<GeoFactionDef> allDefs = GameUtl.GameComponent<DefRepository>().GetAllDefs<GeoFactionDef>();
 			SharedData sharedData = GameUtl.GameComponent<SharedData>();
-			List<DiplomacyRelation> list = new List<DiplomacyRelation>
+			List<DiplomacyRelation> relations = new List<DiplomacyRelation>
 			{
 				new DiplomacyRelation
 				{
@@ -134,8 +134,8 @@ namespace PhoenixPoint.Geoscape.Levels
 			};
 			// Removes the relation with itself; the reputation fields for a faction's own side are
 			// therefore ignored.
-			list.RemoveAll((DiplomacyRelation p) => p.WithFaction == this);
-			return list;
+			relations.RemoveAll((DiplomacyRelation p) => p.WithFaction == this);
+			return relations;
 		}
 
 		public ResourcePack TradeQuantities
