@@ -161,23 +161,23 @@ namespace PhoenixPoint.Geoscape.Levels
                 _faction.Research.OnResearchAvailable += Research_OnResearchAvailable;
             }
 
-            if (_faction is GeoPhoenixFaction geoPhoenixFaction2)
+            if (_faction is GeoPhoenixFaction phoenixFaction)
             {
-                geoPhoenixFaction2.OnFactionFacilityStateChanged += OnFactionFacilityStateChanged;
-                geoPhoenixFaction2.OnCaptureUnit += PhoenixFaction_OnCaptureUnit;
-                geoPhoenixFaction2.LowOnFoodChanged += PhoenixFaction_LowOnFoodChanged;
-                geoPhoenixFaction2.LivingQuarterFullChanged += PhoenixFaction_LivingQuarterFullChanged;
-                geoPhoenixFaction2.ContaimentFullChanged += PhoenixFaction_ContaimentFullChanged;
-                geoPhoenixFaction2.StorageFullChanged += PhoenixFaction_StorageFullChanged;
-                geoPhoenixFaction2.OnFactionBaseUnderpoweredChanged += PhoenixFaction_OnFactionBaseUnderpoweredChanged;
-                geoPhoenixFaction2.OnRecruitJoinedFaction += PhoenixFaction_OnRecruitJoinedFaction;
+                phoenixFaction.OnFactionFacilityStateChanged += OnFactionFacilityStateChanged;
+                phoenixFaction.OnCaptureUnit += PhoenixFaction_OnCaptureUnit;
+                phoenixFaction.LowOnFoodChanged += PhoenixFaction_LowOnFoodChanged;
+                phoenixFaction.LivingQuarterFullChanged += PhoenixFaction_LivingQuarterFullChanged;
+                phoenixFaction.ContaimentFullChanged += PhoenixFaction_ContaimentFullChanged;
+                phoenixFaction.StorageFullChanged += PhoenixFaction_StorageFullChanged;
+                phoenixFaction.OnFactionBaseUnderpoweredChanged += PhoenixFaction_OnFactionBaseUnderpoweredChanged;
+                phoenixFaction.OnRecruitJoinedFaction += PhoenixFaction_OnRecruitJoinedFaction;
             }
 
             // Each existing character is wired here. Characters added or removed later are handled
             // by the CharacterAdded and CharacterRemoved handlers.
-            foreach (GeoCharacter character2 in _faction.Characters)
+            foreach (GeoCharacter character in _faction.Characters)
             {
-                WireCharacter(character2);
+                WireCharacter(character);
             }
 
             // Timers belong to the viewer faction, so they are rebuilt from every other faction's
@@ -217,9 +217,7 @@ namespace PhoenixPoint.Geoscape.Levels
                     Parameters = new[] { new LocalizedTextBind(container.Name, true) }
                 };
 
-                GeoscapeLogEntry entry2 = entry;
-
-                AddEntry(entry2);
+                AddEntry(entry);
             }
 
             // The queue is cleared only after all of its entries have been logged. A container is
