@@ -67,35 +67,35 @@ namespace Base.Audio
 			// sound goes through a PointerClick trigger instead.
 			if (this.ClickDisabled)
 			{
-				global::UnityEngine.EventSystems.EventTrigger.Entry entry = new global::UnityEngine.EventSystems.EventTrigger.Entry();
-				entry.eventID = EventTriggerType.PointerClick;
-				entry.callback.AddListener(delegate(BaseEventData eventData)
+				global::UnityEngine.EventSystems.EventTrigger.Entry clickEntry = new global::UnityEngine.EventSystems.EventTrigger.Entry();
+				clickEntry.eventID = EventTriggerType.PointerClick;
+				clickEntry.callback.AddListener(delegate(BaseEventData eventData)
 				{
 					this.OnPointerClickDisabled();
 				});
-				this._triggers.Add(entry);
+				this._triggers.Add(clickEntry);
 			}
 			// One entry covers both states; the handler picks Enter or EnterDisabled from
 			// interactable at the time of the event.
 			if (this.Enter || this.EnterDisabled)
 			{
-				global::UnityEngine.EventSystems.EventTrigger.Entry entry2 = new global::UnityEngine.EventSystems.EventTrigger.Entry();
-				entry2.eventID = EventTriggerType.PointerEnter;
-				entry2.callback.AddListener(delegate(BaseEventData eventData)
+				global::UnityEngine.EventSystems.EventTrigger.Entry enterEntry = new global::UnityEngine.EventSystems.EventTrigger.Entry();
+				enterEntry.eventID = EventTriggerType.PointerEnter;
+				enterEntry.callback.AddListener(delegate(BaseEventData eventData)
 				{
 					this.OnPointerEnter();
 				});
-				this._triggers.Add(entry2);
+				this._triggers.Add(enterEntry);
 			}
 			if (this.Exit || this.ExitDisabled)
 			{
-				global::UnityEngine.EventSystems.EventTrigger.Entry entry3 = new global::UnityEngine.EventSystems.EventTrigger.Entry();
-				entry3.eventID = EventTriggerType.PointerExit;
-				entry3.callback.AddListener(delegate(BaseEventData eventData)
+				global::UnityEngine.EventSystems.EventTrigger.Entry exitEntry = new global::UnityEngine.EventSystems.EventTrigger.Entry();
+				exitEntry.eventID = EventTriggerType.PointerExit;
+				exitEntry.callback.AddListener(delegate(BaseEventData eventData)
 				{
 					this.OnPointerExit();
 				});
-				this._triggers.Add(entry3);
+				this._triggers.Add(exitEntry);
 			}
 		}
 
