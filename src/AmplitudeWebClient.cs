@@ -110,27 +110,27 @@ internal class AmplitudeWebClient
   {
     // This replaces the event_properties object that CreateGameEvent filled, so this event carries
     // only Level, IsFromSave and BattleID.
-    JObject jobject1 = CreateGameEvent("Level Started");
-    JObject jobject2 = new JObject();
-    jobject1["event_properties"] = jobject2;
-    jobject2["Level"] = (JToken) GetCurrentLevel();
-    jobject2["IsFromSave"] = (JToken) isFromSave;
-    jobject2["BattleID"] = (JToken) battleId;
-    AddEvent(jobject1);
+    JObject gameEvent = CreateGameEvent("Level Started");
+    JObject eventProperties = new JObject();
+    gameEvent["event_properties"] = eventProperties;
+    eventProperties["Level"] = (JToken) GetCurrentLevel();
+    eventProperties["IsFromSave"] = (JToken) isFromSave;
+    eventProperties["BattleID"] = (JToken) battleId;
+    AddEvent(gameEvent);
   }
 
   public void OnTacticalLevelFinished(TacticalFaction winnerFaction, string battleId)
   {
     // As in OnTacticalLevelStarted, the properties object is replaced, so GameID, GameTime and
     // GameDifficulty are not sent with this event.
-    JObject jobject1 = CreateGameEvent("Level Finished");
-    JObject jobject2 = new JObject();
-    jobject1["event_properties"] = jobject2;
+    JObject gameEvent = CreateGameEvent("Level Finished");
+    JObject eventProperties = new JObject();
+    gameEvent["event_properties"] = eventProperties;
     // A null winner faction is reported as "Unknown".
-    jobject2["Winner"] = (JToken) (winnerFaction?.TacticalFactionDef.GetName() ?? "Unknown");
-    jobject2["Level"] = (JToken) GetCurrentLevel();
-    jobject2["BattleID"] = (JToken) battleId;
-    AddEvent(jobject1);
+    eventProperties["Winner"] = (JToken) (winnerFaction?.TacticalFactionDef.GetName() ?? "Unknown");
+    eventProperties["Level"] = (JToken) GetCurrentLevel();
+    eventProperties["BattleID"] = (JToken) battleId;
+    AddEvent(gameEvent);
   }
 
   public void OnGameStarted()
@@ -509,11 +509,11 @@ internal class AmplitudeWebClient
   private JObject CreateGameEvent(string eventType)
   {
     JObject ev = CreateEvent(eventType);
-    JObject jobject = new JObject();
-    ev["event_properties"] = jobject;
-    jobject["GameID"] = (JToken) _phoenixGame.CurrentPPGameId.ToString();
-    jobject["GameTime"] = (JToken) GetGameTimeInHours();
-    jobject["GameDifficulty"] = (JToken) GetDifficultyString();
+    JObject eventProperties = new JObject();
+    ev["event_properties"] = eventProperties;
+    eventProperties["GameID"] = (JToken) _phoenixGame.CurrentPPGameId.ToString();
+    eventProperties["GameTime"] = (JToken) GetGameTimeInHours();
+    eventProperties["GameDifficulty"] = (JToken) GetDifficultyString();
     return ev;
   }
 
