@@ -19,21 +19,21 @@ namespace PhoenixPoint.Tactical.Eventus.Filters
 
     public override bool ShouldPlayEvent(BaseEventContext context)
     {
-      var context1 = (TacActorEventContext) context;
+      var actorContext = (TacActorEventContext) context;
       // Swaps roles: the sender becomes the actor, so actor-based filters judge the source. The
       // sender must be a TacticalActor or the cast throws.
-      var context2 = new TacActorEventContext(context1.Actor, (TacticalActor) context1.Sender, context1.TargetTransform, context1.AbilityTarget);
+      var sourceContext = new TacActorEventContext(actorContext.Actor, (TacticalActor) actorContext.Sender, actorContext.TargetTransform, actorContext.AbilityTarget);
       var sourceActorFilters = this.SourceActorFilters;
       for (int index = 0; index < sourceActorFilters.Length; ++index)
       {
-        if (!sourceActorFilters[index].ShouldPlayEvent(context2))
+        if (!sourceActorFilters[index].ShouldPlayEvent(sourceContext))
           return false;
       }
       var targetActorFilters = this.TargetActorFilters;
       for (int index = 0; index < targetActorFilters.Length; ++index)
       {
         // Target filters see the original context, where the actor is the receiver.
-        if (!targetActorFilters[index].ShouldPlayEvent(context1))
+        if (!targetActorFilters[index].ShouldPlayEvent(actorContext))
           return false;
       }
       return true;
