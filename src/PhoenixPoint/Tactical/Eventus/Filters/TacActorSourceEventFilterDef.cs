@@ -14,13 +14,13 @@ namespace PhoenixPoint.Tactical.Eventus.Filters
 
     public override bool ShouldPlayEvent(BaseEventContext context)
     {
-      var context1 = (TacActorEventContext) context;
+      var actorContext = (TacActorEventContext) context;
       // Same role swap as the interacting filter: the sender is judged as the actor. An empty list
       // always passes.
-      var context2 = new TacActorEventContext(context1.Actor, (TacticalActor) context1.Sender, context1.TargetTransform, context1.AbilityTarget);
+      var sourceContext = new TacActorEventContext(actorContext.Actor, (TacticalActor) actorContext.Sender, actorContext.TargetTransform, actorContext.AbilityTarget);
       foreach (var sourceActorFilter in this.SourceActorFilters)
       {
-        if (!sourceActorFilter.ShouldPlayEvent(context2))
+        if (!sourceActorFilter.ShouldPlayEvent(sourceContext))
           return false;
       }
       return true;
