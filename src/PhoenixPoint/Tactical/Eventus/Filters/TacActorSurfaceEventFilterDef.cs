@@ -15,11 +15,11 @@ namespace PhoenixPoint.Tactical.Eventus.Filters
 
     public override bool ShouldPlayEvent(BaseEventContext context)
     {
-      var context1 = (TacActorEventContext) context;
+      var actorContext = (TacActorEventContext) context;
       // An empty list accepts any surface, including none found.
       if (this.SurfaceTypes.Length != 0)
       {
-        var surfaceType = context1.GetSurfaceType();
+        var surfaceType = actorContext.GetSurfaceType();
         // The surface info is matched against the listed materials; no match stops the event.
         if (Array.IndexOf(this.SurfaceTypes, surfaceType) == -1)
           return false;
