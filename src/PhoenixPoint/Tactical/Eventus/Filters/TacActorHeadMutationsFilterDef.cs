@@ -45,14 +45,14 @@ namespace PhoenixPoint.Tactical.Eventus.Filters
     public override bool ShouldPlayEvent(BaseEventContext context)
     {
       // Non-actor contexts never play, whatever the mutation setting.
-      if (!(context is TacActorEventContext context1))
+      if (!(context is TacActorEventContext actorContext))
         return false;
       switch (HeadMutation)
       {
         case HeadMutationType.MindFragged:
-          return IsActorMindfragged(context1.Actor);
+          return IsActorMindfragged(actorContext.Actor);
         case HeadMutationType.Mutated:
-          return IsActorWithMutatedHead(context1.Actor);
+          return IsActorWithMutatedHead(actorContext.Actor);
         default:
           return true;
       }
