@@ -25,9 +25,9 @@ namespace PhoenixPoint.Tactical.AI.Considerations
 
     public override float Evaluate(IAIActor actor, IAITarget target, object context)
     {
-      TacticalActorBase actor1 = (TacticalActorBase) actor;
-      TacAITarget target1 = target as TacAITarget;
-      TacticalAbility ability = this.AIAbilityMaxUsesInTheTurnConsiderationDef.GetAbility(actor1, target1);
+      TacticalActorBase tacticalActor = (TacticalActorBase) actor;
+      TacAITarget aiTarget = target as TacAITarget;
+      TacticalAbility ability = this.AIAbilityMaxUsesInTheTurnConsiderationDef.GetAbility(tacticalActor, aiTarget);
       // A missing ability scores 1, leaving the gate open.
       return ability != null && ability.UsesThisTurn > this.AIAbilityMaxUsesInTheTurnConsiderationDef.UsesLimit ? 0f : 1f;
     }
