@@ -31,9 +31,9 @@ namespace PhoenixPoint.Tactical.AI.Considerations
 
     public override float Evaluate(IAIActor actor, IAITarget target, object context)
     {
-      TacticalActorBase actor1 = (TacticalActorBase) actor;
-      TacAITarget target1 = target as TacAITarget;
-      TacticalAbility ability = this.Def.GetAbility(actor1, target1);
+      TacticalActorBase tacticalActor = (TacticalActorBase) actor;
+      TacAITarget aiTarget = target as TacAITarget;
+      TacticalAbility ability = this.Def.GetAbility(tacticalActor, aiTarget);
       // An actor without the ability scores 0.
       if (ability is null)
       {
