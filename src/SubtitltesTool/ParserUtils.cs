@@ -166,15 +166,15 @@ namespace SubtitltesTool
                 time.Push(short.Parse(sb.ToString()));
                 PutBuilder(sb);
             }
-            float time2 = time.Pop() * millisecondsMultiplier;
+            float totalTime = time.Pop() * millisecondsMultiplier;
             float mult = 1;
             while(time.Count > 0)
             {
                 short value = time.Pop();
-                time2 += (mult * value);
+                totalTime += (mult * value);
                 mult *= 60;
             }
-            return time2;
+            return totalTime;
         }
 
         /// <summary>
