@@ -484,13 +484,13 @@ namespace SubtitltesTool
             tags.Push("</size>");
         }
 
-        private void SetCustomPosition(Vector2 vector2)
+        private void SetCustomPosition(Vector2 position)
         {
             // Size is captured before the anchors change, because collapsing them would change the
             // size.
             Rect rect = rectTransform.rect;
             rectTransform.anchorMax = rectTransform.anchorMin = Vector2.zero;
-            rectTransform.anchoredPosition = vector2;
+            rectTransform.anchoredPosition = position;
             rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, rect.width);
             rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, rect.height);
         }
