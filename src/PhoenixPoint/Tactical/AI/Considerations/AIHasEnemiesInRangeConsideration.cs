@@ -15,7 +15,7 @@ namespace PhoenixPoint.Tactical.AI.Considerations
       TacticalActor tacActor = (TacticalActor) actor;
       // Scores 1 if any enemy is within MaxRange in straight-line 3D distance from the actor's
       // current position. The candidate target is not used.
-      return !tacActor.TacticalFaction.AIBlackboard.GetEnemies(tacActor.AIActor.GetEnemyMask(this.Def.EnemyMask)).Where<TacticalActorBase>((Func<TacticalActorBase, bool>) (enemy => (double) (enemy.Pos - tacActor.Pos).magnitude <= (double) this.Def.MaxRange)).Any<TacticalActorBase>() ? 0.0f : 1f;
+      return !tacActor.TacticalFaction.AIBlackboard.GetEnemies(tacActor.AIActor.GetEnemyMask(this.Def.EnemyMask)).Where<TacticalActorBase>((Func<TacticalActorBase, bool>) (enemy => (enemy.Pos - tacActor.Pos).magnitude <= this.Def.MaxRange)).Any<TacticalActorBase>() ? 0.0f : 1f;
     }
   }
 }
