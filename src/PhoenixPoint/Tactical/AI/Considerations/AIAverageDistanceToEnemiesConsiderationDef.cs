@@ -30,7 +30,7 @@ namespace PhoenixPoint.Tactical.AI.Considerations
     public override void ValidateObject()
     {
       base.ValidateObject();
-      if ((double) this.DistanceMaxOffset > 0.0)
+      if (this.DistanceMaxOffset > 0.0)
         return;
       Debug.LogError((object) ("Consideration " + this.name + " needs DistanceMaxOffset > 0 to evaluate its score!"), (Object) this);
     }
