@@ -21,7 +21,7 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
     public IEnumerable<FactionResourceOutput.ResourceOutputEntry> GetEntriesForResource(
       ResourceType resource)
     {
-      return this._entries.Values.Where<FactionResourceOutput.ResourceOutputEntry>((Func<FactionResourceOutput.ResourceOutputEntry, bool>) (e => (double) e.Resources.ByResourceType(resource).Value != 0.0));
+      return this._entries.Values.Where<FactionResourceOutput.ResourceOutputEntry>((Func<FactionResourceOutput.ResourceOutputEntry, bool>) (e => e.Resources.ByResourceType(resource).Value != 0.0));
     }
 
     public ResourcePack GetTotalOutput() => new ResourcePack((IEnumerable<ResourceUnit>) this._entries.Values.SelectMany<FactionResourceOutput.ResourceOutputEntry, ResourceUnit>((Func<FactionResourceOutput.ResourceOutputEntry, IEnumerable<ResourceUnit>>) (s => s.Resources.Values)), true);
