@@ -764,10 +764,10 @@ namespace PhoenixPoint.Geoscape.Levels.Factions
 		{
 			// Rounds up to the next full hour: at 14:20 this returns 40 minutes, and at exactly
 			// 14:00 it returns 60.
-			DateTime dateTime = timing.Now.DateTime;
-			DateTime dateTime2 = dateTime.AddHours(1.0);
-			dateTime2 = new DateTime(dateTime2.Year, dateTime2.Month, dateTime2.Day, dateTime2.Hour, 0, 0, 0);
-			return TimeUnit.FromMinutes((float)((dateTime2 - dateTime).TotalMinutes));
+			DateTime currentTime = timing.Now.DateTime;
+			DateTime nextFullHour = currentTime.AddHours(1.0);
+			nextFullHour = new DateTime(nextFullHour.Year, nextFullHour.Month, nextFullHour.Day, nextFullHour.Hour, 0, 0, 0);
+			return TimeUnit.FromMinutes((float)((nextFullHour - currentTime).TotalMinutes));
 		}
 
 		private void FeedSoldiers(int totalFood)
