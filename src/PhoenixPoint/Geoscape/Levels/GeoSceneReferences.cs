@@ -56,17 +56,17 @@ namespace PhoenixPoint.Geoscape.Levels
 
     public void ActivateScene(ActiveSceneReference activeScene)
     {
-      GameObject gameObject = null;
+      GameObject sceneRoot = null;
       foreach (KeyValuePair<ActiveSceneReference, Transform> scene in this._scenes)
       {
         if (scene.Key != activeScene)
         {
-          gameObject = scene.Value.gameObject;
-          gameObject.GetComponent<LightHolder>().SetLightsEnabled(false);
+          sceneRoot = scene.Value.gameObject;
+          sceneRoot.GetComponent<LightHolder>().SetLightsEnabled(false);
           // The Geoscape root stays active even when another scene is shown; only its lights are
           // turned off.
-          if (scene.Key != ActiveSceneReference.Geoscape && gameObject.activeInHierarchy)
-            gameObject.SetActive(false);
+          if (scene.Key != ActiveSceneReference.Geoscape && sceneRoot.activeInHierarchy)
+            sceneRoot.SetActive(false);
         }
       }
       // Each scene root must carry a LightHolder, or GetComponent returns null and this call
