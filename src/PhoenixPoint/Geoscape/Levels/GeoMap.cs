@@ -459,17 +459,17 @@ namespace PhoenixPoint.Geoscape.Levels
         {
             if (SitesRoot == null)
                 LoadSceneReferences();
-            Transform transform;
+            Transform rootParent;
             Type type = actor.GetType();
             // Exact type comparison: a subclass of GeoVehicle or GeoSite is parented under
             // OthersRoot.
             if (type == typeof(GeoVehicle))
-                transform = VehiclesRoot;
+                rootParent = VehiclesRoot;
             else if (type == typeof(GeoSite))
-                transform = SitesRoot;
+                rootParent = SitesRoot;
             else
-                transform = OthersRoot;
-            actor.transform.SetParent(transform, true);
+                rootParent = OthersRoot;
+            actor.transform.SetParent(rootParent, true);
         }
 
         public int LevelListenerPriority => 0;
