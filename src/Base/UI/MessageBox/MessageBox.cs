@@ -282,8 +282,8 @@ public class MessageBox : MonoBehaviour
 		// with it once.
 		if (_input == null)
 		{
-			GameObject gameObject = GameUtl.Game();
-			_input = gameObject.GetComponent<InputController>();
+			GameObject game = GameUtl.Game();
+			_input = game.GetComponent<InputController>();
 			foreach (HotkeyController hotkey in Hotkeys)
 			{
 				hotkey.Init(_input);
