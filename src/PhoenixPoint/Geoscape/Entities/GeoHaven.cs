@@ -178,10 +178,10 @@ namespace PhoenixPoint.Geoscape.Entities
             CharacterIdentity id = Site.GeoLevel.CharacterGenerator.GenerateRandomSoldierIdentity(Site.Owner, default(RandomIdentityOptions));
             Leader = new GeoHavenLeader(Site.Owner, Site.GeoLevel.CreateGeoUnitId(), id);
             Leader.Diplomacy = new PartyDiplomacy(Leader, diplomacySettings);
-            foreach (DiplomacyRelation item in Site.Owner.Def.DiplomacyTable)
+            foreach (DiplomacyRelation diplomacyEntry in Site.Owner.Def.DiplomacyTable)
             {
-                GeoFaction faction = Site.GeoLevel.GetFaction(item.WithFaction);
-                int attitude = item.LeaderDiplomacy.RandomValue();
+                GeoFaction faction = Site.GeoLevel.GetFaction(diplomacyEntry.WithFaction);
+                int attitude = diplomacyEntry.LeaderDiplomacy.RandomValue();
                 Leader.Diplomacy.StartRelations(faction, attitude);
             }
             // Any earlier diplomacy timer is stopped before a new one may be started, so a haven
@@ -244,38 +244,38 @@ namespace PhoenixPoint.Geoscape.Entities
             GeoHavenZone geoHavenZone = new GeoHavenZone(zoneDef, amount);
             // By default the new zone is appended; an upgrade instead takes the slot of the zone
             // it replaces so the zone order stays stable.
-            int num = _zones.Count;
+            int zoneIndex = _zones.Count;
             if (geoHavenZone.Def.UpgradeFromZone != null)
             {
-                GeoHavenZone geoHavenZone2 = _zones.FirstOrDefault((GeoHavenZone z) => z.Def == geoHavenZone.Def.UpgradeFromZone);
+                GeoHavenZone replacedZone = _zones.FirstOrDefault((GeoHavenZone z) => z.Def == geoHavenZone.Def.UpgradeFromZone);
                 // Only an instant build may add an upgrade zone with no source present; a normal
                 // build throws.
-                if (geoHavenZone2 == null && !instantBuild)
+                if (replacedZone == null && !instantBuild)
                 {
                     throw new Exception($"Upgrade zone for '{zoneDef} in {Site}' not found!");
                 }
-                if (geoHavenZone2 != null)
+                if (replacedZone != null)
                 {
-                    num = _zones.IndexOf(geoHavenZone2);
+                    zoneIndex = _zones.IndexOf(replacedZone);
                     // The replaced zone is detached before removal so it no longer points back at
                     // this haven.
-                    UninitZone(geoHavenZone2);
-                    _zones.Remove(geoHavenZone2);
+                    UninitZone(replacedZone);
+                    _zones.Remove(replacedZone);
                     // A defense mission aimed at the replaced zone is retargeted to the new zone
                     // so the attack stays on a zone that exists.
-                    if (Site.ActiveMission is GeoHavenDefenseMission geoHavenDefenseMission && geoHavenDefenseMission.AttackedZone == geoHavenZone2)
+                    if (Site.ActiveMission is GeoHavenDefenseMission geoHavenDefenseMission && geoHavenDefenseMission.AttackedZone == replacedZone)
                     {
                         geoHavenDefenseMission.AttackedZone = geoHavenZone;
                     }
                     // Upgrading away a recruitment zone drops the current recruit without
                     // destroying its unit.
-                    if (geoHavenZone2.Def.ProvidesRecruitment && AvailableRecruit != null)
+                    if (replacedZone.Def.ProvidesRecruitment && AvailableRecruit != null)
                     {
                         RemoveRecruit();
                     }
                 }
             }
-            _zones.Insert(num, geoHavenZone);
+            _zones.Insert(zoneIndex, geoHavenZone);
             InitZone(geoHavenZone);
             if (instantBuild)
             {
@@ -313,16 +313,16 @@ namespace PhoenixPoint.Geoscape.Entities
 
         public int GetDyingPopulation()
         {
-            int num = GetStarvingPopulation();
-            if (num > 0)
+            int starvingPopulation = GetStarvingPopulation();
+            if (starvingPopulation > 0)
             {
                 bool isInMist = Site.IsInMist;
                 // Haven def values for mist or no mist are chosen by whether the site lies in
                 // mist.
-                float num2 = (isInMist ? HavenDef.StarvationMistDeathsPart : HavenDef.StarvationDeathsPart);
+                float deathsPart = (isInMist ? HavenDef.StarvationMistDeathsPart : HavenDef.StarvationDeathsPart);
                 // Deaths are a flat amount plus the part rounded up, for example a flat 5 and a
                 // part of 0.1 with 23 starving give 5 + 3 = 8.
-                return (isInMist ? HavenDef.StarvationMistDeathsFlat : HavenDef.StarvationDeathsFlat) + (int)Math.Ceiling(num2 * (float)num);
+                return (isInMist ? HavenDef.StarvationMistDeathsFlat : HavenDef.StarvationDeathsFlat) + (int)Math.Ceiling(deathsPart * starvingPopulation);
             }
             return 0;
         }
@@ -333,22 +333,22 @@ namespace PhoenixPoint.Geoscape.Entities
         /// </summary>
         public int GetPopulationChange()
         {
-            int num = -GetDyingPopulation();
+            int populationChange = -GetDyingPopulation();
             if (ZonesStats.PopulationDrainPart > 0f)
             {
-                foreach (GeoSite item in Range.SitesInRange.Where((GeoSite s) => s.Type == GeoSiteType.Haven && s.State == GeoSiteState.Functioning))
+                foreach (GeoSite havenSite in Range.SitesInRange.Where((GeoSite s) => s.Type == GeoSiteType.Haven && s.State == GeoSiteState.Functioning))
                 {
-                    GeoHaven component = item.GetComponent<GeoHaven>();
+                    GeoHaven otherHaven = havenSite.GetComponent<GeoHaven>();
                     // Each functioning haven in range loses a share rounded up and capped at its
                     // own population, for example 0.05 of 101 gives 6.
-                    int num2 = Math.Min(component.Population, Mathf.CeilToInt((float)component.Population * ZonesStats.PopulationDrainPart));
-                    if (num2 > 0)
+                    int drainedPopulation = Math.Min(otherHaven.Population, Mathf.CeilToInt(otherHaven.Population * ZonesStats.PopulationDrainPart));
+                    if (drainedPopulation > 0)
                     {
-                        num += num2;
+                        populationChange += drainedPopulation;
                     }
                 }
             }
-            return num;
+            return populationChange;
         }
 
         public bool CheckShouldSpawnRecruit()
@@ -368,19 +368,19 @@ namespace PhoenixPoint.Geoscape.Entities
             }
             // The chance in percent is half the Phoenix diplomacy plus the base chance, for
             // example 40 diplomacy and a base of 10 give 30.
-            int num = relation.Diplomacy / 2 + HavenDef.RecruitmentBaseChance;
+            int recruitChance = relation.Diplomacy / 2 + HavenDef.RecruitmentBaseChance;
             // The chance scales down as Phoenix nears its soldier cap, for example 20 of 40
             // soldiers halves it; at or over the cap the factor is zero or negative and the check
             // fails.
-            float num2 = (float)(HavenDef.PhoenixSoldiersCap - phoenixFaction.Characters.Count()) / (float)HavenDef.PhoenixSoldiersCap;
-            num = Mathf.RoundToInt((float)num * num2);
-            if (num <= 0)
+            float capFactor = (float)(HavenDef.PhoenixSoldiersCap - phoenixFaction.Characters.Count()) / HavenDef.PhoenixSoldiersCap;
+            recruitChance = Mathf.RoundToInt(recruitChance * capFactor);
+            if (recruitChance <= 0)
             {
                 return false;
             }
             // Random.Range with integers excludes the upper bound, so the roll is 0 to 99 and a
             // chance of 100 or more always succeeds.
-            return UnityEngine.Random.Range(0, 100) < num;
+            return UnityEngine.Random.Range(0, 100) < recruitChance;
         }
 
         public void ApplyHavenSettings(HavenSetting settings)
@@ -420,53 +420,53 @@ namespace PhoenixPoint.Geoscape.Entities
         /// </summary>
         public List<HavenStatModifier> GetStatBreakdown(HavenStatType type)
         {
-            List<HavenStatModifier> list = new List<HavenStatModifier>();
+            List<HavenStatModifier> modifiers = new List<HavenStatModifier>();
             switch (type)
             {
                 case HavenStatType.Deployment:
-                    list.AddRange(_zones.Where((GeoHavenZone z) => z.DeploymentModifier > 0).Select((GeoHavenZone z) => new HavenStatModifier(z.DeploymentModifier, z, HavenStatModifierSourceType.Zone)));
+                    modifiers.AddRange(_zones.Where((GeoHavenZone z) => z.DeploymentModifier > 0).Select((GeoHavenZone z) => new HavenStatModifier(z.DeploymentModifier, z, HavenStatModifierSourceType.Zone)));
                     if (ZonesStats.PopulationOutput.Deployment > 0)
                     {
-                        list.Add(new HavenStatModifier(ZonesStats.PopulationOutput.Deployment, this, HavenStatModifierSourceType.Population));
+                        modifiers.Add(new HavenStatModifier(ZonesStats.PopulationOutput.Deployment, this, HavenStatModifierSourceType.Population));
                     }
                     {
                         int deployment = ZonesStats.GetOtherHavensBonuses().Deployment;
                         if (deployment > 0)
                         {
-                            list.Add(new HavenStatModifier(deployment, this, HavenStatModifierSourceType.NearbyHaven));
+                            modifiers.Add(new HavenStatModifier(deployment, this, HavenStatModifierSourceType.NearbyHaven));
                         }
                         break;
                     }
                 case HavenStatType.Food:
-                    list.AddRange(_zones.Where((GeoHavenZone z) => z.FoodModifier > 0).Select((GeoHavenZone z) => new HavenStatModifier(z.FoodModifier, z, HavenStatModifierSourceType.Zone)));
+                    modifiers.AddRange(_zones.Where((GeoHavenZone z) => z.FoodModifier > 0).Select((GeoHavenZone z) => new HavenStatModifier(z.FoodModifier, z, HavenStatModifierSourceType.Zone)));
                     if (ZonesStats.PopulationOutput.Food > 0)
                     {
-                        list.Add(new HavenStatModifier(ZonesStats.PopulationOutput.Food, this, HavenStatModifierSourceType.Population));
+                        modifiers.Add(new HavenStatModifier(ZonesStats.PopulationOutput.Food, this, HavenStatModifierSourceType.Population));
                     }
                     {
                         int food = ZonesStats.GetOtherHavensBonuses().Food;
                         if (food > 0)
                         {
-                            list.Add(new HavenStatModifier(food, this, HavenStatModifierSourceType.NearbyHaven));
+                            modifiers.Add(new HavenStatModifier(food, this, HavenStatModifierSourceType.NearbyHaven));
                         }
                         break;
                     }
                 case HavenStatType.Production:
-                    list.AddRange(_zones.Where((GeoHavenZone z) => z.ProductionModifier > 0).Select((GeoHavenZone z) => new HavenStatModifier(z.ProductionModifier, z, HavenStatModifierSourceType.Zone)));
+                    modifiers.AddRange(_zones.Where((GeoHavenZone z) => z.ProductionModifier > 0).Select((GeoHavenZone z) => new HavenStatModifier(z.ProductionModifier, z, HavenStatModifierSourceType.Zone)));
                     if (ZonesStats.PopulationOutput.Production > 0)
                     {
-                        list.Add(new HavenStatModifier(ZonesStats.PopulationOutput.Production, this, HavenStatModifierSourceType.Population));
+                        modifiers.Add(new HavenStatModifier(ZonesStats.PopulationOutput.Production, this, HavenStatModifierSourceType.Population));
                     }
                     {
                         int production = ZonesStats.GetOtherHavensBonuses().Production;
                         if (production > 0)
                         {
-                            list.Add(new HavenStatModifier(production, this, HavenStatModifierSourceType.NearbyHaven));
+                            modifiers.Add(new HavenStatModifier(production, this, HavenStatModifierSourceType.NearbyHaven));
                         }
                         break;
                     }
             }
-            return list;
+            return modifiers;
         }
 
         public bool DoesOfferResource(ResourceType type)
@@ -498,16 +498,16 @@ namespace PhoenixPoint.Geoscape.Entities
         public List<HavenTradingEntry> GetResourceTrading()
         {
             List<ResourceType> hasResources = new List<ResourceType>();
-            List<ResourceType> list = new List<ResourceType>
+            List<ResourceType> wantedResources = new List<ResourceType>
             {
                 ResourceType.Materials,
                 ResourceType.Supplies,
                 ResourceType.Tech
             };
-            List<HavenTradingEntry> list2 = new List<HavenTradingEntry>();
+            List<HavenTradingEntry> tradingEntries = new List<HavenTradingEntry>();
             if (Site.Owner.IsNeutralFaction)
             {
-                return list2;
+                return tradingEntries;
             }
             if (ZonesStats.ZoneOutput.Production > 0)
             {
@@ -521,11 +521,11 @@ namespace PhoenixPoint.Geoscape.Entities
             {
                 hasResources.Add(ResourceType.Tech);
             }
-            // What remains in list are the resources the haven wants in exchange.
-            list.RemoveAll((ResourceType r) => hasResources.Contains(r));
+            // What remains in wantedResources are the resources the haven wants in exchange.
+            wantedResources.RemoveAll((ResourceType r) => hasResources.Contains(r));
             foreach (ResourceType giveResource in hasResources)
             {
-                foreach (ResourceType needResource in list)
+                foreach (ResourceType needResource in wantedResources)
                 {
                     GeoFaction owner = Site.Owner;
                     int roundedValue = StockedResources.ByResourceType(giveResource).RoundedValue;
@@ -534,7 +534,7 @@ namespace PhoenixPoint.Geoscape.Entities
                     TradingRatio tradingRatio = owner.Def.ResourceTradingRatios.FirstOrDefault((TradingRatio r) => r.OfferResource == needResource && r.RecieveResource == giveResource);
                     if (tradingRatio != null)
                     {
-                        list2.Add(new HavenTradingEntry
+                        tradingEntries.Add(new HavenTradingEntry
                         {
                             HavenOffers = giveResource,
                             HavenWants = needResource,
@@ -545,24 +545,24 @@ namespace PhoenixPoint.Geoscape.Entities
                     }
                 }
             }
-            return list2;
+            return tradingEntries;
         }
 
         public void TradeResource(GeoFaction faction, HavenTradingEntry offer, int offerAmount = 1)
         {
             // Stock is reduced without a check against what is left, so a trade larger than the
             // stock leaves a negative amount.
-            int num = StockedResources.ByResourceType(offer.HavenOffers).RoundedValue;
-            int num2 = offer.OfferQuantity * offerAmount;
-            num -= num2;
-            StockedResources.Set(new ResourceUnit(offer.HavenOffers, num));
-            int num3 = offer.WantsQuantity * offerAmount;
-            StockedResources.AddUnique(new ResourceUnit(offer.HavenWants, num3));
+            int stock = StockedResources.ByResourceType(offer.HavenOffers).RoundedValue;
+            int offeredQuantity = offer.OfferQuantity * offerAmount;
+            stock -= offeredQuantity;
+            StockedResources.Set(new ResourceUnit(offer.HavenOffers, stock));
+            int wantedQuantity = offer.WantsQuantity * offerAmount;
+            StockedResources.AddUnique(new ResourceUnit(offer.HavenWants, wantedQuantity));
             ResourcePack resourcePack = new ResourcePack();
             // The faction pays the wanted resource and gains the offered one; the same pack is
             // reported to achievements and analytics.
-            resourcePack.Add(new ResourceUnit(offer.HavenWants, -num3));
-            resourcePack.Add(new ResourceUnit(offer.HavenOffers, num2));
+            resourcePack.Add(new ResourceUnit(offer.HavenWants, -wantedQuantity));
+            resourcePack.Add(new ResourceUnit(offer.HavenOffers, offeredQuantity));
             faction.Wallet.Apply(resourcePack, OperationReason.Purchase);
             AmplitudeWebClient instance = AmplitudeWebClient.Instance;
             if (faction == Site.GeoLevel.ViewerFaction)
@@ -585,8 +585,8 @@ namespace PhoenixPoint.Geoscape.Entities
             // The base cost is copied so the multiplications below do not change the stored base.
             ResourcePack resourcePack = new ResourcePack(_baseRecruitCost, true);
             // A faction with no stat modifiers pays the base rate, scaled only by difficulty.
-            float num = forFaction.FactionStatModifiers?.RecruitmentModifier ?? 1f;
-            return resourcePack * num * Site.GeoLevel.CurrentDifficultyLevel.RecruitmentPriceModifier;
+            float recruitmentModifier = forFaction.FactionStatModifiers?.RecruitmentModifier ?? 1f;
+            return resourcePack * recruitmentModifier * Site.GeoLevel.CurrentDifficultyLevel.RecruitmentPriceModifier;
         }
 
         private void CalculateBaseRecruitCost()
@@ -689,46 +689,46 @@ namespace PhoenixPoint.Geoscape.Entities
             {
                 return;
             }
-            int num = -GetDyingPopulation();
+            int populationChange = -GetDyingPopulation();
             if (ZonesStats.PopulationDrainPart > 0f)
             {
-                foreach (GeoSite item in Range.SitesInRange.Where((GeoSite s) => s.Type == GeoSiteType.Haven && s.State == GeoSiteState.Functioning))
+                foreach (GeoSite havenSite in Range.SitesInRange.Where((GeoSite s) => s.Type == GeoSiteType.Haven && s.State == GeoSiteState.Functioning))
                 {
-                    GeoHaven component = item.GetComponent<GeoHaven>();
-                    int num2 = Math.Min(component.Population, Mathf.CeilToInt((float)component.Population * ZonesStats.PopulationDrainPart));
-                    if (num2 > 0)
+                    GeoHaven otherHaven = havenSite.GetComponent<GeoHaven>();
+                    int drainedPopulation = Math.Min(otherHaven.Population, Mathf.CeilToInt(otherHaven.Population * ZonesStats.PopulationDrainPart));
+                    if (drainedPopulation > 0)
                     {
-                        num += num2;
+                        populationChange += drainedPopulation;
                         // Drained havens lose people and this haven gains them; a drained haven at
                         // zero destroys its own site through the Population setter.
-                        component.Population -= num2;
+                        otherHaven.Population -= drainedPopulation;
                     }
                 }
             }
-            if (num != 0)
+            if (populationChange != 0)
             {
                 // A net change of zero skips the setter.
-                Population += num;
+                Population += populationChange;
             }
             // Construction stops while a mission is active at the site.
             if (Site.ActiveMission == null)
             {
-                IOrderedEnumerable<GeoHavenZone> orderedEnumerable = from z in _zones
+                IOrderedEnumerable<GeoHavenZone> unfinishedZones = from z in _zones
                                                                      where !(z.State == GeoHavenZoneState.Functioning)
                                                                      orderby z.BuildPriority descending
                                                                      select z;
-                GeoHavenZone geoHavenZone = orderedEnumerable.FirstOrDefault();
-                int num3 = ZonesStats.GetTotalHavenOutput().Production;
+                GeoHavenZone geoHavenZone = unfinishedZones.FirstOrDefault();
+                int productionLeft = ZonesStats.GetTotalHavenOutput().Production;
                 // Leftover production flows to the next unfinished zone by priority, and the query
                 // is re-run each pass so finished zones drop out.
-                while (geoHavenZone != null && num3 > 0)
+                while (geoHavenZone != null && productionLeft > 0)
                 {
-                    num3 = geoHavenZone.AddProduction(num3);
-                    if (num3 == 0)
+                    productionLeft = geoHavenZone.AddProduction(productionLeft);
+                    if (productionLeft == 0)
                     {
                         break;
                     }
-                    geoHavenZone = orderedEnumerable.FirstOrDefault();
+                    geoHavenZone = unfinishedZones.FirstOrDefault();
                 }
             }
             // Checked again because the population change above may have destroyed the site.
@@ -763,18 +763,18 @@ namespace PhoenixPoint.Geoscape.Entities
             StockedResources.Clear();
             foreach (ResourceUnit tradeQuantity in owner.Def.TradeQuantities)
             {
-                int num = tradeQuantity.RoundedValue;
-                float num2 = 1f;
+                int stockAmount = tradeQuantity.RoundedValue;
+                float stockFactor = 1f;
                 // Population scales the stock, for example 2000 people over a baseline of 1000
                 // give a factor of 3.
-                num2 += (float)Population / (float)HavenDef.TradingPopulationBaseline;
+                stockFactor += (float)Population / HavenDef.TradingPopulationBaseline;
                 // Attitude maps from -max..max onto 0..1, so the worst leader leaves no stock and
                 // a neutral one halves it.
-                float num3 = (Leader.Diplomacy.GetDiplomacy(phoenixFaction) + owner.Diplomacy.MaxDiplomacy) / (float)(2 * owner.Diplomacy.MaxDiplomacy);
-                num2 *= num3;
+                float attitudeFactor = (Leader.Diplomacy.GetDiplomacy(phoenixFaction) + owner.Diplomacy.MaxDiplomacy) / (float)(2 * owner.Diplomacy.MaxDiplomacy);
+                stockFactor *= attitudeFactor;
                 // For example 10 units with factor 3 and attitude factor 0.5 give 15.
-                num = Mathf.CeilToInt((float)num * num2);
-                StockedResources.Add(new ResourceUnit(tradeQuantity.Type, num));
+                stockAmount = Mathf.CeilToInt(stockAmount * stockFactor);
+                StockedResources.Add(new ResourceUnit(tradeQuantity.Type, stockAmount));
             }
         }
 
@@ -795,28 +795,28 @@ namespace PhoenixPoint.Geoscape.Entities
             {
                 return new List<TacMissionTypeDef>();
             }
-            List<TacMissionTypeDef> list = new List<TacMissionTypeDef>();
+            List<TacMissionTypeDef> availableMissions = new List<TacMissionTypeDef>();
             if (Site.ActiveMission != null)
             {
-                list.Add(Site.ActiveMission.MissionDef);
+                availableMissions.Add(Site.ActiveMission.MissionDef);
             }
             StealAircraftMissionTypeDef availableStealAircraftMission = GetAvailableStealAircraftMission();
             if (availableStealAircraftMission != null)
             {
-                list.Add(availableStealAircraftMission);
+                availableMissions.Add(availableStealAircraftMission);
             }
             if (Leader != null && Site.GeoLevel.AvailableMissionTypes.OfType<AssassinateLeaderMissionTypeDef>().FirstOrDefault() != null)
             {
-                list.Add(Site.GeoLevel.AvailableMissionTypes.OfType<AssassinateLeaderMissionTypeDef>().FirstOrDefault());
+                availableMissions.Add(Site.GeoLevel.AvailableMissionTypes.OfType<AssassinateLeaderMissionTypeDef>().FirstOrDefault());
             }
             foreach (GeoHavenZone zone in _zones)
             {
-                foreach (TacMissionTypeDef item in GetIncursionMissionsForZone(zone, forFaction))
+                foreach (TacMissionTypeDef incursionMission in GetIncursionMissionsForZone(zone, forFaction))
                 {
-                    list.Add(item);
+                    availableMissions.Add(incursionMission);
                 }
             }
-            return list;
+            return availableMissions;
         }
 
         public StealAircraftMissionTypeDef GetAvailableStealAircraftMission()
@@ -841,15 +841,15 @@ namespace PhoenixPoint.Geoscape.Entities
             SabotageZoneMissionTypeDef sabotage = zone.Def.AvailableMissions.OfType<SabotageZoneMissionTypeDef>().FirstOrDefault();
             if (sabotage != null)
             {
-                bool flag = false;
+                bool sabotageRequested = false;
                 // Sabotage is kept only if a faction other than the incursor has an accepted
                 // aggression request against this owner for this exact zone type.
                 if (Site.GeoLevel.FactionsWithDiplomacy.Where((GeoFaction f) => f != incursingFaction).Select((GeoFaction f) => f.Diplomacy.GetFactionDiplomacyState(incursingFaction).AggresionMission).Where((FactionAggressionRequest r) => r != null && r.AgainstFaction == Site.Owner.Def)
                     .Any((FactionAggressionRequest r) => r.Accepted && r.AgainstZoneType == zone.Def))
                 {
-                    flag = true;
+                    sabotageRequested = true;
                 }
-                if (!flag)
+                if (!sabotageRequested)
                 {
                     return source.Where((TacMissionTypeDef m) => m != sabotage);
                 }
@@ -907,12 +907,12 @@ namespace PhoenixPoint.Geoscape.Entities
 
         public List<GeoMission> PrepareDummyMissions(IEnumerable<TacMissionTypeDef> missionDefs, GeoHavenZone zone = null)
         {
-            List<GeoMission> list = new List<GeoMission>();
+            List<GeoMission> dummyMissions = new List<GeoMission>();
             foreach (TacMissionTypeDef missionDef in missionDefs)
             {
-                list.Add(PrepareHavenMission(missionDef, zone, wireMission: false));
+                dummyMissions.Add(PrepareHavenMission(missionDef, zone, wireMission: false));
             }
-            return list;
+            return dummyMissions;
         }
 
         private NextUpdate UpdateLeaderDiplomacy(Timing timing)
@@ -940,13 +940,13 @@ namespace PhoenixPoint.Geoscape.Entities
                     }
                     // The leader drifts one point per day toward the owner's stance, with chance
                     // the gap over twice the maximum.
-                    int num = Site.Owner.Diplomacy.GetDiplomacy(geoFaction) - Leader.Diplomacy.GetDiplomacy(geoFaction);
-                    if (num != 0)
+                    int diplomacyGap = Site.Owner.Diplomacy.GetDiplomacy(geoFaction) - Leader.Diplomacy.GetDiplomacy(geoFaction);
+                    if (diplomacyGap != 0)
                     {
-                        int num2 = Math.Abs(num);
-                        if (UnityEngine.Random.Range(0, 2 * Leader.Diplomacy.MaxDiplomacy) < num2)
+                        int absoluteGap = Math.Abs(diplomacyGap);
+                        if (UnityEngine.Random.Range(0, 2 * Leader.Diplomacy.MaxDiplomacy) < absoluteGap)
                         {
-                            Leader.Diplomacy.ModifyDiplomacy(geoFaction, Math.Sign(num));
+                            Leader.Diplomacy.ModifyDiplomacy(geoFaction, Math.Sign(diplomacyGap));
                         }
                     }
                 }
@@ -1000,9 +1000,9 @@ namespace PhoenixPoint.Geoscape.Entities
             {
                 // Range is linear in population plus a flat part, then scaled by zones, for
                 // example 1000 people at 0.1 plus 200 gives 300 before the multiplier.
-                float num = (float)_population * Site.Owner.Def.HavenPopulationToRange + Site.Owner.Def.HavenAdditionalRange;
-                num *= ZonesStats.RangeMultiplier;
-                Range.Range = new EarthUnits(num);
+                float havenRange = _population * Site.Owner.Def.HavenPopulationToRange + Site.Owner.Def.HavenAdditionalRange;
+                havenRange *= ZonesStats.RangeMultiplier;
+                Range.Range = new EarthUnits(havenRange);
             }
         }
 
@@ -1044,9 +1044,9 @@ namespace PhoenixPoint.Geoscape.Entities
                 if (attitudeChange.Key != Site.Owner.Def.PPFactionDef)
                 {
                     GeoFaction faction = Site.GeoLevel.GetFaction(attitudeChange.Key);
-                    int num = attitudeChange.Value;
-                    faction.Diplomacy.ModifyDiplomacy(Site.Owner, num);
-                    Site.Owner.Diplomacy.ApplySecondaryFactionAttitudeChange(faction, num);
+                    int attitudeDelta = attitudeChange.Value;
+                    faction.Diplomacy.ModifyDiplomacy(Site.Owner, attitudeDelta);
+                    Site.Owner.Diplomacy.ApplySecondaryFactionAttitudeChange(faction, attitudeDelta);
                 }
             }
             // An elite recruitment zone spawns a recruit at once only while the leader likes
@@ -1085,7 +1085,7 @@ namespace PhoenixPoint.Geoscape.Entities
 
         private void DecreaseAlertness()
         {
-            bool flag = false;
+            bool restartCooldown = false;
             switch (AlertLevel)
             {
                 case HavenAlertLevel.Alert:
@@ -1093,12 +1093,12 @@ namespace PhoenixPoint.Geoscape.Entities
                     break;
                 case HavenAlertLevel.HighAlert:
                     AlertLevel = HavenAlertLevel.Alert;
-                    flag = true;
+                    restartCooldown = true;
                     break;
             }
             // Dropping from HighAlert restarts the cooldown to reach Normal; reaching Normal sets
             // it to zero.
-            AlertCooldownDaysLeft = (flag ? HavenDef.AlertStateCooldownDays : 0);
+            AlertCooldownDaysLeft = (restartCooldown ? HavenDef.AlertStateCooldownDays : 0);
         }
 
         private void Site_StateChanged(GeoSite site)
@@ -1112,11 +1112,11 @@ namespace PhoenixPoint.Geoscape.Entities
                     {
                         // Survivors are split evenly among functioning havens in range; the
                         // remainder from the division is lost.
-                        List<GeoSite> list = GeoMap.GetSitesInRange(Site, Range.Range, true, false).Where((GeoSite s) => s.Type == GeoSiteType.Haven && s.State == GeoSiteState.Functioning).ToList();
-                        if (list.Count > 0)
+                        List<GeoSite> havensInRange = GeoMap.GetSitesInRange(Site, Range.Range, true, false).Where((GeoSite s) => s.Type == GeoSiteType.Haven && s.State == GeoSiteState.Functioning).ToList();
+                        if (havensInRange.Count > 0)
                         {
-                            int addPopulation = _population / list.Count;
-                            list.ForEach(delegate (GeoSite s)
+                            int addPopulation = _population / havensInRange.Count;
+                            havensInRange.ForEach(delegate (GeoSite s)
                             {
                                 s.GetComponent<GeoHaven>().Population += addPopulation;
                             });
@@ -1232,64 +1232,62 @@ namespace PhoenixPoint.Geoscape.Entities
         public IEnumerable<GeoSite> GetSiteKnowledge(GeoFaction faction, EarthUnits discoverRadius, bool revealAienBases = false)
         {
             GeoFactionDef def = Site.Owner.Def;
-            int num = 0;
-            int num2 = 0;
-            int num3 = 0;
+            int nearestCount = 0;
+            int sameOwnerCount = 0;
+            int randomCount = 0;
             if (def.PopulationFactorExpand > 0)
             {
                 // Integer division happens before rounding, for example 2500 over 1000 gives 2.
-                num = Mathf.RoundToInt(Population / def.PopulationFactorExpand);
+                nearestCount = Mathf.RoundToInt(Population / def.PopulationFactorExpand);
             }
             if (def.SameFactionPopFactor > 0)
             {
-                num2 = Mathf.RoundToInt(Population / def.SameFactionPopFactor);
+                sameOwnerCount = Mathf.RoundToInt(Population / def.SameFactionPopFactor);
             }
             if (def.RandomSitesToReveal > 0)
             {
-                num3 = def.RandomSitesToReveal;
+                randomCount = def.RandomSitesToReveal;
             }
             List<GeoSite> filteredSites = new List<GeoSite>();
-            if (num + num2 + num3 == 0)
+            if (nearestCount + sameOwnerCount + randomCount == 0)
             {
                 return filteredSites;
             }
-            IList<GeoSite> list = Site.GeoLevel.Map.AllSites;
+            IList<GeoSite> candidateSites = Site.GeoLevel.Map.AllSites;
             Func<GeoSite, bool> predicate = (GeoSite s) => !s.GetVisible(faction) && s.IsActiveSite && s.Type != GeoSiteType.MistGenerator && ((revealAienBases && s.Type == GeoSiteType.AlienBase) || s.Type != GeoSiteType.AlienBase);
             // A negative radius or one of at least 20015.088 km searches every site on the map.
             if (discoverRadius.Value >= 0f && !(discoverRadius.Value >= 20015.088f))
             {
-                list = GeoMap.GetSitesInRange(Site, discoverRadius, false, true)?.Where(predicate).ToList();
+                candidateSites = GeoMap.GetSitesInRange(Site, discoverRadius, false, true)?.Where(predicate).ToList();
             }
             else
             {
-                list = Site.GeoLevel.Map.AllSites?.Where(predicate).ToList();
+                candidateSites = Site.GeoLevel.Map.AllSites?.Where(predicate).ToList();
             }
-            IOrderedEnumerable<GeoSite> source = list?.OrderBy((GeoSite s) => GeoMap.Distance(s, Site));
-            if (num > 0)
+            IOrderedEnumerable<GeoSite> sitesByDistance = candidateSites?.OrderBy((GeoSite s) => GeoMap.Distance(s, Site));
+            if (nearestCount > 0)
             {
-                List<GeoSite> collection = source.Take(num).ToList();
-                filteredSites.AddRange(collection);
+                filteredSites.AddRange(sitesByDistance.Take(nearestCount).ToList());
             }
-            if (num2 > 0)
+            if (sameOwnerCount > 0)
             {
                 // Same-owner sites are taken from the same distance order and may overlap the
                 // nearest ones; Distinct removes duplicates at the end.
-                IEnumerable<GeoSite> collection2 = (from s in source
+                IEnumerable<GeoSite> sameOwnerSites = (from s in sitesByDistance
                                                     where s.Owner == Site.Owner && !s.GetVisible(faction)
-                                                    select s).Take(num2);
-                filteredSites.AddRange(collection2);
+                                                    select s).Take(sameOwnerCount);
+                filteredSites.AddRange(sameOwnerSites);
             }
-            if (num3 > 0)
+            if (randomCount > 0)
             {
                 // Random reveals exclude sites already chosen, searched within the owner's
                 // KmToSearch radius.
-                List<GeoSite> list2 = GeoMap.GetSitesInRange(Site, new EarthUnits(def.KmToSearch), false, true).Where((GeoSite s) => !s.GetVisible(faction) && s.IsActiveSite && !filteredSites.Contains(s)).ToList();
-                int num4 = list2.Count();
-                if (num4 > 0)
+                List<GeoSite> hiddenSites = GeoMap.GetSitesInRange(Site, new EarthUnits(def.KmToSearch), false, true).Where((GeoSite s) => !s.GetVisible(faction) && s.IsActiveSite && !filteredSites.Contains(s)).ToList();
+                int hiddenCount = hiddenSites.Count();
+                if (hiddenCount > 0)
                 {
-                    list2.Shuffle();
-                    IEnumerable<GeoSite> collection3 = list2.Take(Mathf.Min(num4, num3));
-                    filteredSites.AddRange(collection3);
+                    hiddenSites.Shuffle();
+                    filteredSites.AddRange(hiddenSites.Take(Mathf.Min(hiddenCount, randomCount)));
                 }
             }
             return filteredSites.Distinct();
@@ -1365,8 +1363,8 @@ namespace PhoenixPoint.Geoscape.Entities
         public static void AddZone(IConsole console, string zoneDef)
         {
             GeoSite geoSite = GeoSite.SelectSiteUnderCursor();
-            GeoHaven component = geoSite.GetComponent<GeoHaven>();
-            if (component == null)
+            GeoHaven haven = geoSite.GetComponent<GeoHaven>();
+            if (haven == null)
             {
                 console.WriteLine("Site " + geoSite.LocalizedSiteName + " is not a haven!");
                 return;
@@ -1377,11 +1375,11 @@ namespace PhoenixPoint.Geoscape.Entities
             {
                 throw new ConsoleCommandException("HavenZoneDef '" + zoneDef + "' not found!");
             }
-            if (!component.CanBuildZone(geoHavenZoneDef))
+            if (!haven.CanBuildZone(geoHavenZoneDef))
             {
                 throw new ConsoleCommandException("Haven cannot build zone '" + zoneDef + "'!");
             }
-            component.BuildZone(geoHavenZoneDef, instantBuild: true);
+            haven.BuildZone(geoHavenZoneDef, instantBuild: true);
             console.WriteLine($"Added zone {geoHavenZoneDef} to haven {geoSite.LocalizedSiteName}");
         }
 
@@ -1389,39 +1387,39 @@ namespace PhoenixPoint.Geoscape.Entities
         public static void SetPopulation(IConsole console, int population)
         {
             GeoSite geoSite = GeoSite.SelectSiteUnderCursor();
-            GeoHaven component = geoSite.GetComponent<GeoHaven>();
-            if (component == null)
+            GeoHaven haven = geoSite.GetComponent<GeoHaven>();
+            if (haven == null)
             {
                 console.WriteLine("Site " + geoSite.LocalizedSiteName + " is not a haven!");
             }
             else
             {
-                component.Population = population;
+                haven.Population = population;
             }
         }
 
         [ConsoleCommand(Command = "spawn_recruit", Description = "Spawn recruit to haven. Optional parameter is class type( PX_Assault, NJ_Armadillo, etc.)")]
         public static void SpawnHavenRecruit(IConsole console, params string[] param)
         {
-            string text = param.FirstOrDefault();
+            string classCommand = param.FirstOrDefault();
             CharacterClassDef characterClassDef = null;
-            if (!string.IsNullOrWhiteSpace(text))
+            if (!string.IsNullOrWhiteSpace(classCommand))
             {
-                characterClassDef = GameUtl.GameComponent<DefRepository>().GetAllDefs<CharacterClassDef>().FirstOrDefault((CharacterClassDef p) => p.SpawnCommand.ToLower() == text.ToLower());
+                characterClassDef = GameUtl.GameComponent<DefRepository>().GetAllDefs<CharacterClassDef>().FirstOrDefault((CharacterClassDef p) => p.SpawnCommand.ToLower() == classCommand.ToLower());
                 if (characterClassDef == null)
                 {
-                    throw new Exception("Cannot find CharacterClassDef " + text);
+                    throw new Exception("Cannot find CharacterClassDef " + classCommand);
                 }
             }
             GeoSite geoSite = GeoSite.SelectSiteUnderCursor();
-            GeoHaven component = geoSite.GetComponent<GeoHaven>();
-            if (component == null)
+            GeoHaven haven = geoSite.GetComponent<GeoHaven>();
+            if (haven == null)
             {
                 console.WriteLine("Site " + geoSite.LocalizedSiteName + " is not a haven!");
             }
             else
             {
-                component.SpawnNewRecruit(characterClassDef);
+                haven.SpawnNewRecruit(characterClassDef);
             }
         }
 
@@ -1444,35 +1442,35 @@ namespace PhoenixPoint.Geoscape.Entities
             {
                 throw new Exception("Cannot find faction with recruitable units " + classDef);
             }
-            GeoHaven component = geoFaction.Sites.FirstOrDefault((GeoSite s) => s.Type == GeoSiteType.Haven)?.GetComponent<GeoHaven>();
-            if (component == null)
+            GeoHaven haven = geoFaction.Sites.FirstOrDefault((GeoSite s) => s.Type == GeoSiteType.Haven)?.GetComponent<GeoHaven>();
+            if (haven == null)
             {
                 console.WriteLine($"Faction {geoFaction} does not have a haven!");
                 return;
             }
-            component.SpawnNewRecruit(classType);
-            GeoCharacter availableRecruit = component.AvailableRecruit;
-            component.RemoveRecruit();
+            haven.SpawnNewRecruit(classType);
+            GeoCharacter availableRecruit = haven.AvailableRecruit;
+            haven.RemoveRecruit();
             GeoFactionReward geoFactionReward = new GeoFactionReward
             {
                 Reason = "Cheat",
                 Units = { availableRecruit }
             };
-            geoFactionReward.Apply(geoLevelController.ViewerFaction, component.Site, geoLevelController.ViewerFaction.Vehicles.FirstOrDefault());
+            geoFactionReward.Apply(geoLevelController.ViewerFaction, haven.Site, geoLevelController.ViewerFaction.Vehicles.FirstOrDefault());
         }
 
         [ConsoleCommand(Command = "geo_get_haven_alert", Description = "Get the alert status of a haven")]
         public static void GetHavenAlertLevel(IConsole console)
         {
             GeoSite geoSite = GeoSite.SelectSiteUnderCursor();
-            GeoHaven component = geoSite.GetComponent<GeoHaven>();
-            if (component == null)
+            GeoHaven haven = geoSite.GetComponent<GeoHaven>();
+            if (haven == null)
             {
                 console.WriteLine("Site " + geoSite.LocalizedSiteName + " is not a haven!");
             }
             else
             {
-                console.WriteLine($"Site {geoSite.LocalizedSiteName} has Alert Level: {component.AlertLevel} scheduled to decrease in {component.AlertCooldownDaysLeft} days");
+                console.WriteLine($"Site {geoSite.LocalizedSiteName} has Alert Level: {haven.AlertLevel} scheduled to decrease in {haven.AlertCooldownDaysLeft} days");
             }
         }
 
@@ -1480,14 +1478,14 @@ namespace PhoenixPoint.Geoscape.Entities
         public static void IncreaseHavenAlertLevel(IConsole console)
         {
             GeoSite geoSite = GeoSite.SelectSiteUnderCursor();
-            GeoHaven component = geoSite.GetComponent<GeoHaven>();
-            if (component == null)
+            GeoHaven haven = geoSite.GetComponent<GeoHaven>();
+            if (haven == null)
             {
                 console.WriteLine("Site " + geoSite.LocalizedSiteName + " is not a haven!");
             }
             else
             {
-                component.IncreaseAlertness();
+                haven.IncreaseAlertness();
             }
         }
 
@@ -1495,14 +1493,14 @@ namespace PhoenixPoint.Geoscape.Entities
         public static void DecreaseHavenAlertLevel(IConsole console)
         {
             GeoSite geoSite = GeoSite.SelectSiteUnderCursor();
-            GeoHaven component = geoSite.GetComponent<GeoHaven>();
-            if (component == null)
+            GeoHaven haven = geoSite.GetComponent<GeoHaven>();
+            if (haven == null)
             {
                 console.WriteLine("Site " + geoSite.LocalizedSiteName + " is not a haven!");
             }
             else
             {
-                component.DecreaseAlertness();
+                haven.DecreaseAlertness();
             }
         }
     }
