@@ -160,16 +160,16 @@ namespace PhoenixPoint.Geoscape.Entities
             {
                 throw new InvalidOperationException(string.Format("No squad defined for mission {0}", this));
             }
-            GeoLevelController component = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            GeoLevelController levelController = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
             // Global time and threat level are fixed at launch, before the tactical game is
             // prepared, since preparation and experience multipliers read them.
-            this.GlobalTime = component.Timing.Now.DateTime;
+            this.GlobalTime = levelController.Timing.Now.DateTime;
             this.GenerateMissionThreatLevel(this.MissionDef);
-            PlayTacticalGameLevelResult obj = this.PrepareTacticalGame(this.Site, this._squad);
+            PlayTacticalGameLevelResult levelResult = this.PrepareTacticalGame(this.Site, this._squad);
             Action<GeoMission, PlayTacticalGameLevelResult> onMissionActivated = this.OnMissionActivated;
             if (onMissionActivated != null)
             {
-                onMissionActivated(this, obj);
+                onMissionActivated(this, levelResult);
             }
             if (GeoMission.LogDebugMissionMsgs)
             {
@@ -241,10 +241,10 @@ namespace PhoenixPoint.Geoscape.Entities
             {
                 return this.DebugOverridePlot;
             }
-            List<MapPlotDef> list = (from pd in plots
+            List<MapPlotDef> matchingPlots = (from pd in plots
                                      where pd.MissionTags.Any((MissionTagDef t) => t == missionData.MissionType.Tag)
                                      select pd).ToList<MapPlotDef>();
-            if (list.Count == 0)
+            if (matchingPlots.Count == 0)
             {
                 throw new InvalidOperationException(string.Format("No available plots for mission type {0}. You need to tag at least one plot with {1}.", missionData.MissionType, missionData.MissionType.Tag));
             }
@@ -252,10 +252,10 @@ namespace PhoenixPoint.Geoscape.Entities
             // stay.
             if (additionalFilter != null && additionalFilter.Count<MissionTagDef>() > 0)
             {
-                list = (from pd in list
+                matchingPlots = (from pd in matchingPlots
                            where additionalFilter.All((MissionTagDef tag) => pd.MissionTags.Contains(tag))
                            select pd).ToList<MapPlotDef>();
-                if (list.Count == 0)
+                if (matchingPlots.Count == 0)
                 {
                     throw new InvalidOperationException("No available plots with tags '" + string.Join<MissionTagDef>(", ", additionalFilter) + "'!");
                 }
@@ -263,18 +263,18 @@ namespace PhoenixPoint.Geoscape.Entities
             // Seeding Unity's global random makes the plot pick repeatable for a given seed, but
             // it also resets the shared random state for later callers.
             Random.InitState(randomSeed);
-            return list.GetRandomElement(null);
+            return matchingPlots.GetRandomElement(null);
         }
 
         protected void SetupFactionEffects(TacMissionData missionData)
         {
-            GeoLevelController component = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            GeoLevelController levelController = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
             using (List<TacMissionFactionData>.Enumerator enumerator = missionData.MissionParticipants.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
                     TacMissionFactionData missionFaction = enumerator.Current;
-                    GeoFaction faction = component.GetFaction(missionFaction.FactionDef, true);
+                    GeoFaction faction = levelController.GetFaction(missionFaction.FactionDef, true);
                     if (faction != null)
                     {
                         if (missionFaction.ActorModifierEffects == null)
@@ -282,7 +282,7 @@ namespace PhoenixPoint.Geoscape.Entities
                             missionFaction.ActorModifierEffects = new List<EffectDef>();
                         }
                         missionFaction.ActorModifierEffects.AddRange(faction.ActorModifierEffects);
-                        if (missionFaction.FactionDef == component.ViewerFaction.Def.PPFactionDef)
+                        if (missionFaction.FactionDef == levelController.ViewerFaction.Def.PPFactionDef)
                         {
                             missionFaction.ExperienceMultiplier = this.GetExperienceMultiplier();
                         }
@@ -293,10 +293,10 @@ namespace PhoenixPoint.Geoscape.Entities
 
         private float GetExperienceMultiplier()
         {
-            GeoLevelController component = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            GeoLevelController levelController = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
             // Experience multiplier is 1 plus the faction modifier plus the threat level bonus,
             // e.g. 0.1 and 0.25 give 1.35.
-            return 1f + ((component.ViewerFaction.FactionStatModifiers != null) ? component.ViewerFaction.FactionStatModifiers.ExperienceAfterMissionModifier : 0f) + component.DynamicDifficultySystem.GetThreatLevelDef(this.ThreatLevel).ExperienceAfterBattleMod;
+            return 1f + ((levelController.ViewerFaction.FactionStatModifiers != null) ? levelController.ViewerFaction.FactionStatModifiers.ExperienceAfterMissionModifier : 0f) + levelController.DynamicDifficultySystem.GetThreatLevelDef(this.ThreatLevel).ExperienceAfterBattleMod;
         }
 
         protected virtual int CalculateDeployment()
@@ -354,10 +354,10 @@ namespace PhoenixPoint.Geoscape.Entities
                 levelTime.StringDateTime,
                 randomSeed
             }));
-            string text = "Tactical";
+            string locationName = "Tactical";
             if (!string.IsNullOrWhiteSpace(this.MissionDef.SaveDefaultName))
             {
-                text = this.MissionDef.SaveDefaultName;
+                locationName = this.MissionDef.SaveDefaultName;
             }
             else
             {
@@ -370,22 +370,22 @@ namespace PhoenixPoint.Geoscape.Entities
                         {
                             if (type == GeoSiteType.Scavenging)
                             {
-                                text = "Scavenging";
+                                locationName = "Scavenging";
                             }
                         }
                         else
                         {
-                            text = "BaseDefense";
+                            locationName = "BaseDefense";
                         }
                     }
                     else
                     {
-                        text = "HavenDefense";
+                        locationName = "HavenDefense";
                     }
                 }
                 else
                 {
-                    text = this.Site.GetComponent<GeoAlienBase>().AlienBaseTypeDef.Name.Localize("en");
+                    locationName = this.Site.GetComponent<GeoAlienBase>().AlienBaseTypeDef.Name.Localize("en");
                 }
             }
             TacticalGameParams tacticalGameParams = new TacticalGameParams
@@ -396,20 +396,20 @@ namespace PhoenixPoint.Geoscape.Entities
                     RandomSeed = randomSeed
                 },
                 GlobalTime = this.GlobalTime,
-                LocationName = text,
+                LocationName = locationName,
                 ExitMissionWinCutscene = this.MissionDef.EndMissionWinCutscene,
                 ExitMissionLoseCutscene = this.MissionDef.EndMissionLoseCutscene
             };
             GameUtl.GameComponent<PhoenixGame>();
             if (!skipInstanceData)
             {
-                bool flag = false;
+                bool regenerateInstanceData = false;
                 // Instance data is regenerated when missing or when any parcel refers to a
                 // position the current plot no longer has, keeping the site layout consistent with
                 // the plot.
                 if (this.Site.MapPlotInstanceData == null)
                 {
-                    flag = true;
+                    regenerateInstanceData = true;
                 }
                 else
                 {
@@ -423,13 +423,13 @@ namespace PhoenixPoint.Geoscape.Entities
                             select p).Any<MapParcelPosition>())
                             {
                                 Debug.LogWarning(string.Format("Plot {0} has been changed since MapPlotInstanceData was generated for site {1}. MapPlotInstanceData will be regenerated.", plotDef, this.Site));
-                                flag = true;
+                                regenerateInstanceData = true;
                                 break;
                             }
                         }
                     }
                 }
-                if (flag)
+                if (regenerateInstanceData)
                 {
                     // Regeneration uses an unseeded generator, so the new layout is not
                     // reproducible from the mission seed.
@@ -456,12 +456,12 @@ namespace PhoenixPoint.Geoscape.Entities
         {
             GeoLevelController geoLevel = this.Site.GeoLevel;
             IEnumerable<TacActorUnitResult> unitResultsData = result.GetUnitResultsData<TacActorUnitResult>();
-            int num = result.EndedAtTurn * geoLevel.StaminaCostPerTurn;
+            int staminaCost = result.EndedAtTurn * geoLevel.StaminaCostPerTurn;
             // Fatigue scales with battle length but is clamped to the level's range: for example
             // 12 turns at 5 per turn gives 60, which a max of 50 cuts to 50, and 2 turns giving 10
             // is raised to a min of 20. The clamp applies Max then Min, so if StaminaCostMin
             // exceeds StaminaCostMax the minimum wins.
-            num = Math.Max(Math.Min(num, geoLevel.StaminaCostMax), geoLevel.StaminaCostMin);
+            staminaCost = Math.Max(Math.Min(staminaCost, geoLevel.StaminaCostMax), geoLevel.StaminaCostMin);
             foreach (TacActorUnitResult tacActorUnitResult in unitResultsData)
             {
                 // Units with no geoscape counterpart (GeoTacUnitId.None) exist only in the
@@ -479,20 +479,20 @@ namespace PhoenixPoint.Geoscape.Entities
                             // Every surviving or dead character with a Fatigue component loses the
                             // same clamped stamina amount, regardless of how long that unit
                             // actually fought.
-                            geoCharacter.Fatigue.Stamina.Subtract(num);
+                            geoCharacter.Fatigue.Stamina.Subtract(staminaCost);
                             AmplitudeWebClient instance = AmplitudeWebClient.Instance;
                             if (instance.Enabled)
                             {
                                 string classHash = GeoscapeTelemetry.ExtractClassHash(geoCharacter);
                                 int level = (geoCharacter.LevelProgression != null) ? geoCharacter.LevelProgression.Level : 0;
-                                instance.OnMissionEndFatiguePerSoldier(classHash, level, num, result.MissionId.ToString());
+                                instance.OnMissionEndFatiguePerSoldier(classHash, level, staminaCost, result.MissionId.ToString());
                             }
                         }
                     }
                 }
             }
             FactionResult resultByFacionDef = result.GetResultByFacionDef(geoLevel.PhoenixFaction.FactionDef.PPFactionDef);
-            bool flag = resultByFacionDef.State == TacFactionState.Won;
+            bool phoenixWon = resultByFacionDef.State == TacFactionState.Won;
             int skillPoints = resultByFacionDef.SkillPoints;
             geoLevel.PhoenixFaction.Skillpoints += skillPoints;
             GeoAlienFaction alienFaction = geoLevel.AlienFaction;
@@ -503,22 +503,22 @@ namespace PhoenixPoint.Geoscape.Entities
                 this.LogEvolutionPointsToBodyParts(result);
                 // The evolution gain is added when Phoenix won, using the def value
                 // EvolutionPointsGainOnMissionLoss, so the alien loss is what feeds this progress.
-                if (flag)
+                if (phoenixWon)
                 {
                     alienFaction.AddEvolutionProgress(alienFaction.FactionDef.EvolutionPointsGainOnMissionLoss, true);
-                    AmplitudeWebClient instance2 = AmplitudeWebClient.Instance;
-                    if (instance2.Enabled)
+                    AmplitudeWebClient instance = AmplitudeWebClient.Instance;
+                    if (instance.Enabled)
                     {
-                        instance2.OnEvolutionPointAdd(alienFaction.FactionDef.EvolutionPointsGainOnMissionLoss, "AlienMissionWon");
+                        instance.OnEvolutionPointAdd(alienFaction.FactionDef.EvolutionPointsGainOnMissionLoss, "AlienMissionWon");
                     }
                 }
             }
             // Characters judged dead by GetDeadSquadMembers but still alive on the geoscape are
             // zeroed here, before ManageGear and KillDeadCharacters read IsAlive; moving this
             // after those steps would leave their gear and deaths unprocessed.
-            foreach (GeoCharacter geoCharacter2 in this.GetDeadSquadMembers(result, squad).Where((GeoCharacter s) => s.IsAlive))
+            foreach (GeoCharacter deadMember in this.GetDeadSquadMembers(result, squad).Where((GeoCharacter s) => s.IsAlive))
             {
-                geoCharacter2.Health.Set(0f, true);
+                deadMember.Health.Set(0f, true);
             }
         }
 
@@ -532,115 +532,115 @@ namespace PhoenixPoint.Geoscape.Entities
             {
                 // Damage is floored, so a body part that took 0.9 damage contributes 0 evolution
                 // points.
-                int num = Mathf.FloorToInt(keyValuePair.Value.Damage);
+                int evolutionPoints = Mathf.FloorToInt(keyValuePair.Value.Damage);
                 TacticalItemDef key = keyValuePair.Key;
                 // Damage to a part also counts towards its evolved version, so both the part and
                 // its successor accumulate the same points.
                 if (key.EvolvedVersion != null)
                 {
-                    geoAlienFaction.AddEvolutionPointsToBodyPart(key.EvolvedVersion, num);
+                    geoAlienFaction.AddEvolutionPointsToBodyPart(key.EvolvedVersion, evolutionPoints);
                 }
-                geoAlienFaction.AddEvolutionPointsToBodyPart(key, num);
+                geoAlienFaction.AddEvolutionPointsToBodyPart(key, evolutionPoints);
                 AmplitudeWebClient instance = AmplitudeWebClient.Instance;
                 if (instance.Enabled)
                 {
-                    instance.OnMissionEndEvolutionPointsToParts(key.name, num, result.MissionId.ToString());
+                    instance.OnMissionEndEvolutionPointsToParts(key.name, evolutionPoints, result.MissionId.ToString());
                 }
             }
         }
 
         protected void ManageGear(TacMissionResult result, GeoSquad squad)
         {
-            GeoFaction value = this.Site.GeoLevel.ViewerFaction;
-            FactionResult resultByFacionDef = result.GetResultByFacionDef(value.Def.PPFactionDef);
-            bool obj = resultByFacionDef.State == TacFactionState.Won;
+            GeoFaction viewerFaction = this.Site.GeoLevel.ViewerFaction;
+            FactionResult resultByFacionDef = result.GetResultByFacionDef(viewerFaction.Def.PPFactionDef);
+            bool missionWon = resultByFacionDef.State == TacFactionState.Won;
             // This query is lazy and re-evaluates IsAlive each time it is enumerated; it relies on
             // ApplyTacticalMissionResult having already zeroed the health of characters lost in
             // battle.
-            IEnumerable<GeoCharacter> enumerable = from s in squad.Characters
+            IEnumerable<GeoCharacter> deadCharacters = from s in squad.Characters
                                                    where !s.IsAlive
                                                    select s;
             // Loot from turrets, the ground, and dead members' armour, equipment and inventory is
             // only recovered on a win; on a loss those items are not added to the reward.
-            if (obj)
+            if (missionWon)
             {
-                foreach (GeoItem item in this.GetDeployedTurretItems(resultByFacionDef))
+                foreach (GeoItem turretItem in this.GetDeployedTurretItems(resultByFacionDef))
                 {
-                    this.Reward.Items.AddItem(item);
+                    this.Reward.Items.AddItem(turretItem);
                 }
-                foreach (GeoItem item2 in this.GetItemsOnTheGround(result))
+                foreach (GeoItem groundItem in this.GetItemsOnTheGround(result))
                 {
-                    this.Reward.Items.AddItem(item2);
+                    this.Reward.Items.AddItem(groundItem);
                 }
-                foreach (GeoItem item3 in this.GetDeadSquadMembersArmour(result, squad))
+                foreach (GeoItem armourItem in this.GetDeadSquadMembersArmour(result, squad))
                 {
-                    this.Reward.Items.AddItem(item3);
+                    this.Reward.Items.AddItem(armourItem);
                 }
-                foreach (GeoCharacter geoCharacter in enumerable)
+                foreach (GeoCharacter deadCharacter in deadCharacters)
                 {
                     // Vehicles that died keep their equipment out of the reward; only their
                     // inventory is recovered.
-                    if (!geoCharacter.ClassDef.IsVehicle)
+                    if (!deadCharacter.ClassDef.IsVehicle)
                     {
-                        foreach (GeoItem item4 in geoCharacter.EquipmentItems)
+                        foreach (GeoItem equipmentItem in deadCharacter.EquipmentItems)
                         {
-                            this.Reward.Items.AddItem(item4);
+                            this.Reward.Items.AddItem(equipmentItem);
                         }
                     }
-                    foreach (GeoItem item5 in geoCharacter.InventoryItems)
+                    foreach (GeoItem inventoryItem in deadCharacter.InventoryItems)
                     {
-                        this.Reward.Items.AddItem(item5);
+                        this.Reward.Items.AddItem(inventoryItem);
                     }
                 }
             }
             // Surviving vehicles always unload their whole inventory into the reward, win or lose,
             // and are left with an empty item set.
-            foreach (GeoCharacter geoCharacter2 in squad.Vehicles)
+            foreach (GeoCharacter squadVehicle in squad.Vehicles)
             {
-                if (!enumerable.Contains(geoCharacter2))
+                if (!deadCharacters.Contains(squadVehicle))
                 {
-                    foreach (GeoItem item6 in geoCharacter2.InventoryItems)
+                    foreach (GeoItem inventoryItem in squadVehicle.InventoryItems)
                     {
-                        this.Reward.Items.AddItem(item6);
+                        this.Reward.Items.AddItem(inventoryItem);
                     }
-                    geoCharacter2.SetItems(null, null, new GeoItem[0], false);
+                    squadVehicle.SetItems(null, null, new GeoItem[0], false);
                 }
             }
-            GeoPhoenixFaction geoPhoenixFaction = value as GeoPhoenixFaction;
+            GeoPhoenixFaction geoPhoenixFaction = viewerFaction as GeoPhoenixFaction;
             if (geoPhoenixFaction != null)
             {
                 // Replenishment runs before reloading so the reload pass below can draw on
                 // whatever it adds to the reward items.
                 geoPhoenixFaction.PostmissionReplenish(squad.Characters, ref this.Reward.Items);
             }
-            ItemStorage itemStorage = value.GetItemStorage(this.Site);
-            foreach (GeoCharacter geoCharacter3 in squad.Characters)
+            ItemStorage itemStorage = viewerFaction.GetItemStorage(this.Site);
+            foreach (GeoCharacter squadMember in squad.Characters)
             {
-                if (!geoCharacter3.IsAlive)
+                if (!squadMember.IsAlive)
                 {
                     continue;
                 }
                 // Each item tries the mission's own reward items first and only falls back to
                 // faction storage if that could not fill it, so loot is spent before stockpiles.
-                foreach (GeoItem item7 in geoCharacter3.EquipmentItems)
+                foreach (GeoItem equipmentItem in squadMember.EquipmentItems)
                 {
-                    if (!this.TryReloadItem(item7, this.Reward.Items, "mission items"))
+                    if (!this.TryReloadItem(equipmentItem, this.Reward.Items, "mission items"))
                     {
-                        this.TryReloadItem(item7, itemStorage, "faction storage");
+                        this.TryReloadItem(equipmentItem, itemStorage, "faction storage");
                     }
                 }
-                foreach (GeoItem item8 in geoCharacter3.InventoryItems)
+                foreach (GeoItem inventoryItem in squadMember.InventoryItems)
                 {
-                    if (!this.TryReloadItem(item8, this.Reward.Items, "mission items"))
+                    if (!this.TryReloadItem(inventoryItem, this.Reward.Items, "mission items"))
                     {
-                        this.TryReloadItem(item8, itemStorage, "faction storage");
+                        this.TryReloadItem(inventoryItem, itemStorage, "faction storage");
                     }
                 }
-                foreach (GeoItem item9 in geoCharacter3.ArmourItems)
+                foreach (GeoItem armourItem in squadMember.ArmourItems)
                 {
-                    if (!this.TryReloadItem(item9, this.Reward.Items, "mission items"))
+                    if (!this.TryReloadItem(armourItem, this.Reward.Items, "mission items"))
                     {
-                        this.TryReloadItem(item9, itemStorage, "faction storage");
+                        this.TryReloadItem(armourItem, itemStorage, "faction storage");
                     }
                 }
             }
@@ -648,17 +648,17 @@ namespace PhoenixPoint.Geoscape.Entities
 
         public static float GetTotalStructuralTargetsIntegrity(TacMissionResult result)
         {
-            StructuralTargetResult[] array = result.GetUnitResultsData<StructuralTargetResult>().ToArray<StructuralTargetResult>();
+            StructuralTargetResult[] structuralTargets = result.GetUnitResultsData<StructuralTargetResult>().ToArray<StructuralTargetResult>();
             // Returns the fraction of total structural integrity left across all structural
             // targets, e.g. 150 of 200 max health gives 0.75; with no targets or zero max health
             // it returns 0 instead of dividing by zero.
-            float num = array.Sum((StructuralTargetResult s) => s.Health.Max);
-            float num2 = array.Sum((StructuralTargetResult s) => s.Health.Value);
-            if (num == 0f)
+            float maxIntegrity = structuralTargets.Sum((StructuralTargetResult s) => s.Health.Max);
+            float remainingIntegrity = structuralTargets.Sum((StructuralTargetResult s) => s.Health.Value);
+            if (maxIntegrity == 0f)
             {
                 return 0f;
             }
-            return num2 / num;
+            return remainingIntegrity / maxIntegrity;
         }
 
         private bool TryReloadItem(GeoItem item, ItemStorage storage, string storageName)
@@ -669,7 +669,7 @@ namespace PhoenixPoint.Geoscape.Entities
             {
                 return true;
             }
-            int num = item.ItemDef.ChargesMax - item.CommonItemData.CurrentCharges;
+            int missingCharges = item.ItemDef.ChargesMax - item.CommonItemData.CurrentCharges;
             EquipmentDef equipmentDef = item.ItemDef as EquipmentDef;
             // Items that are not equipment are topped up by moving charges from a stack of the
             // same def, e.g. needing 3 with 2 available moves 2 and leaves the item short.
@@ -680,16 +680,16 @@ namespace PhoenixPoint.Geoscape.Entities
                     Debug.Log(string.Format("POSTMISSION RELOAD: Trying to fill up {0} but there are no similar items available in {1}!", item, storageName));
                     return false;
                 }
-                GeoItem geoItem = storage.Items[item.ItemDef];
-                int num2 = Math.Min(num, geoItem.CommonItemData.TotalAvailableCharges());
-                item.CommonItemData.ModifyCharges(num2, false);
-                geoItem.CommonItemData.ModifyCharges(-num2, false);
-                Debug.Log(string.Format("POSTMISSION RELOAD: Recharging {0}  with {1} charges from {2}!", item, num2, storageName));
+                GeoItem sameItemStack = storage.Items[item.ItemDef];
+                int movedCharges = Math.Min(missingCharges, sameItemStack.CommonItemData.TotalAvailableCharges());
+                item.CommonItemData.ModifyCharges(movedCharges, false);
+                sameItemStack.CommonItemData.ModifyCharges(-movedCharges, false);
+                Debug.Log(string.Format("POSTMISSION RELOAD: Recharging {0}  with {1} charges from {2}!", item, movedCharges, storageName));
                 // A source stack drained to zero count is removed from storage so it does not
                 // linger as an empty entry.
-                if (geoItem.CommonItemData.Count == 0)
+                if (sameItemStack.CommonItemData.Count == 0)
                 {
-                    storage.RemoveItem(geoItem);
+                    storage.RemoveItem(sameItemStack);
                     Debug.Log(string.Format("POSTMISSION RELOAD: No more {0} in {1}", item, storageName));
                 }
                 return item.ItemDef.ChargesMax <= item.CommonItemData.CurrentCharges;
@@ -704,45 +704,45 @@ namespace PhoenixPoint.Geoscape.Entities
                 }
                 // Only the first compatible ammunition def is considered; other ammo types in
                 // storage are never used.
-                TacticalItemDef tacticalItemDef = item.ItemDef.CompatibleAmmunition.FirstOrDefault<TacticalItemDef>();
-                if (tacticalItemDef == null)
+                TacticalItemDef ammoDef = item.ItemDef.CompatibleAmmunition.FirstOrDefault<TacticalItemDef>();
+                if (ammoDef == null)
                 {
                     Debug.Log(string.Format("POSTMISSION RELOAD: Trying to reload {0} but no comparable amunition exists in the defs!", item));
                     // With no compatible ammo def at all, true is returned so the caller does not
                     // retry against faction storage.
                     return true;
                 }
-                if (!storage.Items.ContainsKey(tacticalItemDef))
+                if (!storage.Items.ContainsKey(ammoDef))
                 {
                     Debug.Log(string.Format("POSTMISSION RELOAD: Trying to reload {0} but there is no ammo available in {1}!", item, storageName));
                     return false;
                 }
-                GeoItem geoItem2 = storage.Items[tacticalItemDef];
+                GeoItem ammoStack = storage.Items[ammoDef];
                 // Loaded magazines are first emptied back into the ammo stack, then the weapon is
                 // refilled one magazine at a time until full or the stack runs out, which merges
                 // partial magazines.
                 foreach (ICommonItem commonItem in item.CommonItemData.Ammo.UnloadMagazines())
                 {
-                    geoItem2.CommonItemData.AddItem(commonItem);
+                    ammoStack.CommonItemData.AddItem(commonItem);
                 }
-                while (!geoItem2.CommonItemData.IsEmpty() && item.CommonItemData.Ammo.CurrentCharges < item.ItemDef.ChargesMax)
+                while (!ammoStack.CommonItemData.IsEmpty() && item.CommonItemData.Ammo.CurrentCharges < item.ItemDef.ChargesMax)
                 {
-                    ICommonItem commonItem2 = geoItem2.GetSingleItem().Clone();
-                    item.CommonItemData.Ammo.LoadMagazine(commonItem2);
-                    geoItem2.CommonItemData.Subtract(commonItem2);
+                    ICommonItem singleMagazine = ammoStack.GetSingleItem().Clone();
+                    item.CommonItemData.Ammo.LoadMagazine(singleMagazine);
+                    ammoStack.CommonItemData.Subtract(singleMagazine);
                 }
                 Debug.Log(string.Format("POSTMISSION RELOAD: Reloaded {0} with {1} from {2}, now at {3}/{4} charges!", new object[]
                 {
                     item,
-                    geoItem2,
+                    ammoStack,
                     storageName,
                     item.CommonItemData.Ammo.CurrentCharges,
                     item.ItemDef.ChargesMax
                 }));
-                if (geoItem2.CommonItemData.IsEmpty())
+                if (ammoStack.CommonItemData.IsEmpty())
                 {
-                    Debug.Log(string.Format("POSTMISSION RELOAD: And now there is no {0} left in {1}!", geoItem2, storageName));
-                    storage.RemoveItem(geoItem2);
+                    Debug.Log(string.Format("POSTMISSION RELOAD: And now there is no {0} left in {1}!", ammoStack, storageName));
+                    storage.RemoveItem(ammoStack);
                 }
                 return item.ItemDef.ChargesMax <= item.CommonItemData.CurrentCharges;
             }
@@ -750,10 +750,10 @@ namespace PhoenixPoint.Geoscape.Entities
 
         private IEnumerable<GeoItem> GetDeployedTurretItems(FactionResult factionResult)
         {
-            IEnumerable<TacActorUnitResult> enumerable = from x in factionResult.UnitResults
+            IEnumerable<TacActorUnitResult> actorResults = from x in factionResult.UnitResults
                                                          where x.Data is TacActorUnitResult
                                                          select x.Data as TacActorUnitResult;
-            foreach (TacActorUnitResult tacActorUnitResult in enumerable)
+            foreach (TacActorUnitResult tacActorUnitResult in actorResults)
             {
                 // A live turret deployed by an ability is returned as one item of the def in its
                 // first inventory slot; destroyed turrets give nothing.
@@ -772,8 +772,8 @@ namespace PhoenixPoint.Geoscape.Entities
         {
             FactionResult factionResult = result.GetResultByFacionDef(this.Site.GeoLevel.EnvironmentFactionDef.PPFactionDef);
             RaceTagDef alienItemsTag = this.Site.GeoLevel.AlienFaction.FactionDef.RaceTagDef;
-            IEnumerable<ItemContainerResult> enumerable = factionResult.UnitResults.Select((UnitResult x) => x.Data).OfType<ItemContainerResult>();
-            foreach (ItemContainerResult itemContainerResult in enumerable)
+            IEnumerable<ItemContainerResult> itemContainers = factionResult.UnitResults.Select((UnitResult x) => x.Data).OfType<ItemContainerResult>();
+            foreach (ItemContainerResult itemContainerResult in itemContainers)
             {
                 if (itemContainerResult.InventoryItems != null)
                 {
@@ -795,10 +795,10 @@ namespace PhoenixPoint.Geoscape.Entities
 
         private IEnumerable<GeoItem> GetDeadSquadMembersArmour(TacMissionResult result, GeoSquad squad)
         {
-            IEnumerable<GeoCharacter> enumerable = from s in squad.Characters
+            IEnumerable<GeoCharacter> deadMembers = from s in squad.Characters
                                                    where !s.IsAlive
                                                    select s;
-            foreach (GeoCharacter geoCharacter in enumerable)
+            foreach (GeoCharacter geoCharacter in deadMembers)
             {
                 foreach (GeoItem geoItem in geoCharacter.ArmourItems)
                 {
@@ -820,34 +820,34 @@ namespace PhoenixPoint.Geoscape.Entities
         /// </summary>
         private HashSet<GeoCharacter> GetDeadSquadMembers(TacMissionResult result, GeoSquad squad)
         {
-            HashSet<GeoCharacter> hashSet = new HashSet<GeoCharacter>();
-            GeoFaction value = this.Site.GeoLevel.ViewerFaction;
+            HashSet<GeoCharacter> deadMembers = new HashSet<GeoCharacter>();
+            GeoFaction viewerFaction = this.Site.GeoLevel.ViewerFaction;
             foreach (GeoCharacter geoCharacter in squad.Characters)
             {
                 if (!geoCharacter.IsAlive)
                 {
-                    hashSet.Add(geoCharacter);
+                    deadMembers.Add(geoCharacter);
                 }
             }
-            FactionResult resultByFacionDef = result.GetResultByFacionDef(value.Def.PPFactionDef);
-            foreach (GeoCharacter geoCharacter2 in squad.Characters.Where((GeoCharacter p) => p.IsAlive))
+            FactionResult resultByFacionDef = result.GetResultByFacionDef(viewerFaction.Def.PPFactionDef);
+            foreach (GeoCharacter livingCharacter in squad.Characters.Where((GeoCharacter p) => p.IsAlive))
             {
-                if (resultByFacionDef.GetUnitByGeoUnitId(geoCharacter2.Id) == null && result.GetUnitResultDataById(geoCharacter2.Id) != null)
+                if (resultByFacionDef.GetUnitByGeoUnitId(livingCharacter.Id) == null && result.GetUnitResultDataById(livingCharacter.Id) != null)
                 {
-                    hashSet.Add(geoCharacter2);
+                    deadMembers.Add(livingCharacter);
                 }
             }
             if (!squad.StandaloneCharacters.Any((GeoCharacter p) => p.IsAlive))
             {
-                foreach (GeoCharacter geoCharacter3 in squad.Characters)
+                foreach (GeoCharacter templateCharacter in squad.Characters)
                 {
-                    if (geoCharacter3.IsAlive && geoCharacter3.ClassDef.TemplateComponentSetDef)
+                    if (templateCharacter.IsAlive && templateCharacter.ClassDef.TemplateComponentSetDef)
                     {
-                        hashSet.Add(geoCharacter3);
+                        deadMembers.Add(templateCharacter);
                     }
                 }
             }
-            return hashSet;
+            return deadMembers;
         }
 
         protected void KillDeadCharacters(TacMissionResult result, GeoSquad squad)
@@ -885,10 +885,10 @@ namespace PhoenixPoint.Geoscape.Entities
                             GeoCharacter geoCharacter = tacUnitById as GeoCharacter;
                             if (geoCharacter != null && !geoCharacter.IsAlive)
                             {
-                                GeoFaction characterOwner2 = geoLevel.GetCharacterOwner(geoCharacter);
-                                if (characterOwner2 != null)
+                                GeoFaction characterOwner = geoLevel.GetCharacterOwner(geoCharacter);
+                                if (characterOwner != null)
                                 {
-                                    characterOwner2.KillCharacter(geoCharacter, CharacterDeathReason.DiedOnMission);
+                                    characterOwner.KillCharacter(geoCharacter, CharacterDeathReason.DiedOnMission);
                                 }
                             }
                         }
@@ -899,7 +899,7 @@ namespace PhoenixPoint.Geoscape.Entities
 
         public List<GeoTacUnit> GetDeadUnits(FactionResult result)
         {
-            List<GeoTacUnit> list = new List<GeoTacUnit>();
+            List<GeoTacUnit> deadUnits = new List<GeoTacUnit>();
             foreach (TacActorUnitResult tacActorUnitResult in (from p in result.UnitResults.Select((UnitResult p) => p.Data).OfType<TacActorUnitResult>()
                                                                where !p.IsAlive && p.GeoUnitId > 0
                                                                select p).ToArray<TacActorUnitResult>())
@@ -907,42 +907,42 @@ namespace PhoenixPoint.Geoscape.Entities
                 GeoTacUnit tacUnitById = this.Site.GeoLevel.GetTacUnitById(tacActorUnitResult.GeoUnitId);
                 if (tacUnitById != null)
                 {
-                    list.Add(tacUnitById);
+                    deadUnits.Add(tacUnitById);
                 }
             }
-            return list;
+            return deadUnits;
         }
 
         protected void AddTacticalResourcesReward(TacMissionResult result, GeoFactionReward reward)
         {
             StructuralTargetTypeTagDef resourceCrateTag = CommonHelpers.GetSharedGameTags().ResourceCrateTag;
-            IEnumerable<StructuralTargetResult> enumerable = from id in result.GetUnitResultsData<StructuralTargetResult>()
+            IEnumerable<StructuralTargetResult> intactCrates = from id in result.GetUnitResultsData<StructuralTargetResult>()
                                                              where id.IsAlive
                                                              where id.GameTags.Contains(resourceCrateTag)
                                                              select id;
             MapPlotDef mapPlotDef = (this.Site.MapPlotInstanceData != null) ? this.Site.MapPlotInstanceData.MapPlotDef : null;
-            bool flag = true;
+            bool hasCrateInfos = true;
             // A plot with no crate deploy infos makes every crate fall back to 10 resources and is
             // logged as an error.
             if (mapPlotDef != null && !mapPlotDef.ResourceCratesDeployInfos.Any<MapPlotDef.ResourceCrateDeployInfo>())
             {
                 Debug.LogError(string.Format("MapPlotDef {0} does not have valid ResourceCratesDeployInfos!", mapPlotDef));
-                flag = false;
+                hasCrateInfos = false;
             }
-            foreach (StructuralTargetResult structuralTargetResult in enumerable)
+            foreach (StructuralTargetResult structuralTargetResult in intactCrates)
             {
                 ResourceTypeTagDef resourceType = structuralTargetResult.GameTags.OfType<ResourceTypeTagDef>().First<ResourceTypeTagDef>();
-                int num = 10;
+                int resourceAmount = 10;
                 // The non-short-circuit & evaluates both sides, which is harmless here because
                 // both are plain booleans.
-                if (mapPlotDef != null &flag)
+                if (mapPlotDef != null &hasCrateInfos)
                 {
                     // The amount comes from the first deploy info whose crate has this resource
                     // type; a crate type absent from the plot leaves FirstOrDefault returning null
                     // and throws.
-                    num = mapPlotDef.ResourceCratesDeployInfos.FirstOrDefault((MapPlotDef.ResourceCrateDeployInfo di) => di.CrateDef.ResourceType == resourceType).CrateDef.ResourceAmount;
+                    resourceAmount = mapPlotDef.ResourceCratesDeployInfos.FirstOrDefault((MapPlotDef.ResourceCrateDeployInfo di) => di.CrateDef.ResourceType == resourceType).CrateDef.ResourceAmount;
                 }
-                reward.Resources.Add(resourceType, num);
+                reward.Resources.Add(resourceType, resourceAmount);
             }
             AmplitudeWebClient instance = AmplitudeWebClient.Instance;
             if (instance.Enabled)
@@ -963,9 +963,9 @@ namespace PhoenixPoint.Geoscape.Entities
             {
                 if (cratesData.AdditionalEquipmentCratesDeployData.Count != 0)
                 {
-                    IEnumerable<ActorDeployData> collection = from ecd in cratesData.AdditionalEquipmentCratesDeployData
+                    IEnumerable<ActorDeployData> additionalCrates = from ecd in cratesData.AdditionalEquipmentCratesDeployData
                                                               select ecd.Clone();
-                    tacMissionFactionData.ActorDeployData.AddRange(collection);
+                    tacMissionFactionData.ActorDeployData.AddRange(additionalCrates);
                 }
                 if (geoPhoenixFaction.FactionDef.RandomCratesData != null && geoPhoenixFaction.FactionDef.RandomCratesData.EquipmentCratesDeployData != null)
                 {
@@ -981,13 +981,13 @@ namespace PhoenixPoint.Geoscape.Entities
             }
             if (allowResourceCrates && plotDef.ResourceCratesCount.Max > 0 && plotDef.ResourceCratesDeployInfos != null && plotDef.ResourceCratesDeployInfos.Length != 0)
             {
-                int num = plotDef.ResourceCratesCount.RandomValue();
-                for (int i = 0; i < num; i++)
+                int crateCount = plotDef.ResourceCratesCount.RandomValue();
+                for (int i = 0; i < crateCount; i++)
                 {
                     // Crate types are picked independently by spawn weight, so the same type can
                     // appear several times; each may fail to spawn without breaking deployment.
                     MapPlotDef.ResourceCrateDeployInfo resourceCrateDeployInfo = plotDef.ResourceCratesDeployInfos.WeightedRandomElement((MapPlotDef.ResourceCrateDeployInfo sw) => sw.SpawnWeight);
-                    ActorDeployData item = new ActorDeployData
+                    ActorDeployData crateDeployData = new ActorDeployData
                     {
                         InstanceDef = resourceCrateDeployInfo.CrateDef.CrateActorDef,
                         DeployCost = 0f,
@@ -995,7 +995,7 @@ namespace PhoenixPoint.Geoscape.Entities
                         CanFailToSpawn = true,
                         ActorTags = new List<ActorDeploymentTagDef>()
                     };
-                    tacMissionFactionData.ActorDeployData.Add(item);
+                    tacMissionFactionData.ActorDeployData.Add(crateDeployData);
                 }
             }
         }
@@ -1007,19 +1007,19 @@ namespace PhoenixPoint.Geoscape.Entities
             SharedData sharedData = GameUtl.GameComponent<SharedData>();
             DefRepository defRepository = GameUtl.GameComponent<DefRepository>();
             ActorDeployData actorDeployData = phoenixFaction.FactionDef.RandomCratesData.EquipmentCratesDeployData.Clone();
-            List<TacticalItemDef> list = null;
+            List<TacticalItemDef> crateItems = null;
             // Crate contents come from the site owner's manufacture list when it has one,
             // otherwise from the generally available faction equipment; an empty list yields no
             // crate.
             if (this.Site.Owner.Manufacture != null)
             {
-                list = this.Site.Owner.Manufacture.GetEquipment().ToList<TacticalItemDef>();
+                crateItems = this.Site.Owner.Manufacture.GetEquipment().ToList<TacticalItemDef>();
             }
             else
             {
-                list = geoLevel.GetAvailableFactionEquipment(true);
+                crateItems = geoLevel.GetAvailableFactionEquipment(true);
             }
-            if (list.Count == 0)
+            if (crateItems.Count == 0)
             {
                 return null;
             }
@@ -1027,13 +1027,13 @@ namespace PhoenixPoint.Geoscape.Entities
             {
                 ComponentSetTemplate = actorDeployData.InstanceDef.InstanceData.ComponentSetTemplate,
                 Quantity = phoenixFaction.FactionDef.RandomCratesData.ItemRange,
-                Items = new InventorySupplementComponentDef.ItemChancePair[list.Count<TacticalItemDef>()]
+                Items = new InventorySupplementComponentDef.ItemChancePair[crateItems.Count<TacticalItemDef>()]
             };
             actorDeployData.ActorInstance = tacEquipmentCrateData;
-            list.Shuffle<TacticalItemDef>();
-            for (int i = 0; i < list.Count<TacticalItemDef>(); i++)
+            crateItems.Shuffle<TacticalItemDef>();
+            for (int i = 0; i < crateItems.Count<TacticalItemDef>(); i++)
             {
-                ItemDef itemDef = list[i];
+                ItemDef itemDef = crateItems[i];
                 tacEquipmentCrateData.Items[i] = new InventorySupplementComponentDef.ItemChancePair
                 {
                     ChanceToPresent = itemDef.CrateSpawnWeight,
@@ -1082,12 +1082,12 @@ namespace PhoenixPoint.Geoscape.Entities
             }
             SharedData sharedData = GameUtl.GameComponent<SharedData>();
             IEnumerable<TacUnitClassDef> allDefs = GameUtl.GameComponent<DefRepository>().GetAllDefs<TacUnitClassDef>();
-            IEnumerable<TacActorUnitResult> enumerable = from a in resultByFacionDef.UnitResults.Select((UnitResult t) => t.Data).OfType<TacActorUnitResult>()
+            IEnumerable<TacActorUnitResult> capturableAliens = from a in resultByFacionDef.UnitResults.Select((UnitResult t) => t.Data).OfType<TacActorUnitResult>()
                                                          where a.IsAlive && a.HasStatus<ParalysedStatusDef>()
                                                          where phoenixFaction.FactionDef.CapturableActors.Contains(a.TacticalActorBaseDef)
                                                          select a;
-            List<GeoTacUnit> list = new List<GeoTacUnit>();
-            foreach (TacActorUnitResult tacUnit in enumerable)
+            List<GeoTacUnit> capturedAliens = new List<GeoTacUnit>();
+            foreach (TacActorUnitResult tacUnit in capturableAliens)
             {
                 GeoTacUnit geoTacUnit = null;
                 if (tacUnit.GeoUnitId > 0)
@@ -1114,27 +1114,27 @@ namespace PhoenixPoint.Geoscape.Entities
                 // non-alien capturable actors are dropped.
                 if (geoTacUnit != null && geoTacUnit.ClassDef.GetGameTags().Contains(geoLevel.AlienFaction.FactionDef.RaceTagDef))
                 {
-                    list.Add(geoTacUnit);
+                    capturedAliens.Add(geoTacUnit);
                 }
             }
-            this.Reward.CapturedAliens = list.ToList<GeoTacUnit>();
+            this.Reward.CapturedAliens = capturedAliens.ToList<GeoTacUnit>();
         }
 
         public List<IGeoCharacterContainer> GetDeploymentSources(GeoFaction faction, IGeoCharacterContainer priorityContainer = null)
         {
-            List<IGeoCharacterContainer> list = new List<IGeoCharacterContainer>();
+            List<IGeoCharacterContainer> deploymentSources = new List<IGeoCharacterContainer>();
             if (priorityContainer != null)
             {
-                list.Add(priorityContainer);
+                deploymentSources.Add(priorityContainer);
             }
             // The priority container comes first and is never listed twice; other sources are the
             // faction's vehicles at the site, then the site itself if the faction owns it.
-            list.AddRange(this.Site.Vehicles.Where((GeoVehicle v) => v.Owner == faction && v != priorityContainer));
+            deploymentSources.AddRange(this.Site.Vehicles.Where((GeoVehicle v) => v.Owner == faction && v != priorityContainer));
             if (this.Site.Owner == faction && this.Site != priorityContainer)
             {
-                list.Add(this.Site);
+                deploymentSources.Add(this.Site);
             }
-            return list;
+            return deploymentSources;
         }
 
         public IEnumerable<GeoCharacter> GetDefaultDeploymentSetup(IEnumerable<GeoCharacter> deployment)
