@@ -244,15 +244,15 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 			ResourcePack result = new ResourcePack();
 			if (!facility.Def.ResourceCost.IsEmpty)
 			{
-				float num = facility.HealthPercentage * PhoenixBaseDef.ScrapRefundResourcesPercentage;
+				float refundPart = facility.HealthPercentage * PhoenixBaseDef.ScrapRefundResourcesPercentage;
 				if (facility.State == GeoPhoenixFacility.FacilityState.UnderContstruction)
 				{
-					num = facility.ConstructionPercentage * PhoenixBaseDef.ScrapRefundResourcesPercentage;
-					num += 1f - facility.ConstructionPercentage;
+					refundPart = facility.ConstructionPercentage * PhoenixBaseDef.ScrapRefundResourcesPercentage;
+					refundPart += 1f - facility.ConstructionPercentage;
 				}
 				// Rounds up to two decimals, so 0.853 becomes 0.86 and 0.85 stays 0.85.
-				num = Mathf.Ceil(num * 100f) / 100f;
-				result = facility.Def.ResourceCost * num;
+				refundPart = Mathf.Ceil(refundPart * 100f) / 100f;
+				result = facility.Def.ResourceCost * refundPart;
 			}
 			return result;
 		}
@@ -333,16 +333,16 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 		/// </summary>
 		private void SoldiersRecoverStamina()
 		{
-			UseSoldiersFacilityComponent[] collection = Layout.QueryFacilitiesWithComponent<UseSoldiersFacilityComponent>().ToArray();
+			UseSoldiersFacilityComponent[] soldierFacilities = Layout.QueryFacilitiesWithComponent<UseSoldiersFacilityComponent>().ToArray();
 			foreach (GeoCharacter soldier in SoldiersInBase)
 			{
-				if (soldier.Fatigue != null && (float)soldier.Fatigue.Stamina.Value != (float)soldier.Fatigue.Stamina.Max && !collection.Any((UseSoldiersFacilityComponent s) => s.IsSoldierInAnySlot(soldier, UseSoldiersFacilityComponent.SlotType.Worker)))
+				if (soldier.Fatigue != null && (float)soldier.Fatigue.Stamina.Value != (float)soldier.Fatigue.Stamina.Max && !soldierFacilities.Any((UseSoldiersFacilityComponent s) => s.IsSoldierInAnySlot(soldier, UseSoldiersFacilityComponent.SlotType.Worker)))
 				{
-					UseSoldiersFacilityComponent useSoldiersFacilityComponent = collection.FirstOrDefault((UseSoldiersFacilityComponent f) => f.IsSoldierInAnySlot(soldier, UseSoldiersFacilityComponent.SlotType.User));
+					UseSoldiersFacilityComponent useSoldiersFacilityComponent = soldierFacilities.FirstOrDefault((UseSoldiersFacilityComponent f) => f.IsSoldierInAnySlot(soldier, UseSoldiersFacilityComponent.SlotType.User));
 					if (useSoldiersFacilityComponent != null)
 					{
-						HealFacilityComponent component = useSoldiersFacilityComponent.Facility.GetComponent<HealFacilityComponent>();
-						if (component != null && component.StaminaHealOutput > 0f)
+						HealFacilityComponent healComponent = useSoldiersFacilityComponent.Facility.GetComponent<HealFacilityComponent>();
+						if (healComponent != null && healComponent.StaminaHealOutput > 0f)
 						{
 							continue;
 						}
@@ -371,13 +371,13 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 		{
 			if (Stats.HealSoldiersHP > 0)
 			{
-				foreach (GeoCharacter item in from s in SoldiersInBase
+				foreach (GeoCharacter humanCharacter in from s in SoldiersInBase
 					where s.ClassDef.IsHuman
 					select s)
 				{
-					if ((float)item.Health.Value != (float)item.Health.Max)
+					if ((float)humanCharacter.Health.Value != (float)humanCharacter.Health.Max)
 					{
-						item.Heal(Stats.HealSoldiersHP);
+						humanCharacter.Heal(Stats.HealSoldiersHP);
 					}
 				}
 			}
@@ -385,13 +385,13 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 			{
 				return;
 			}
-			foreach (GeoCharacter item2 in from s in SoldiersInBase
+			foreach (GeoCharacter mutogCharacter in from s in SoldiersInBase
 				where s.ClassDef.IsMutog
 				select s)
 			{
-				if ((float)item2.Health.Value != (float)item2.Health.Max)
+				if ((float)mutogCharacter.Health.Value != (float)mutogCharacter.Health.Max)
 				{
-					item2.Heal(Stats.HealMutogHP);
+					mutogCharacter.Heal(Stats.HealMutogHP);
 				}
 			}
 		}
@@ -415,13 +415,13 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 		{
 			if (Stats.RepairAircraftHP > 0)
 			{
-				foreach (GeoVehicle item in VehiclesAtBase)
+				foreach (GeoVehicle baseAircraft in VehiclesAtBase)
 				{
 					// Maintenance points count damage, so adding a negative value repairs.
 					// Aircraft already at 0 are skipped.
-					if (!(item.Stats.MaintenancePoints <= 0f))
+					if (!(baseAircraft.Stats.MaintenancePoints <= 0f))
 					{
-						item.AddMaintenancePoints(-1 * Stats.RepairAircraftHP);
+						baseAircraft.AddMaintenancePoints(-1 * Stats.RepairAircraftHP);
 					}
 				}
 			}
@@ -429,13 +429,13 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 			{
 				return;
 			}
-			foreach (GeoCharacter item2 in from s in SoldiersInBase
+			foreach (GeoCharacter vehicleCharacter in from s in SoldiersInBase
 				where s.ClassDef.CheckIsVehicle()
 				select s)
 			{
-				if ((float)item2.Health.Value != (float)item2.Health.Max)
+				if ((float)vehicleCharacter.Health.Value != (float)vehicleCharacter.Health.Max)
 				{
-					item2.Heal(Stats.RepairVehiclesHP);
+					vehicleCharacter.Heal(Stats.RepairVehiclesHP);
 				}
 			}
 		}
@@ -486,7 +486,7 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 		/// </summary>
 		public void AutoAssignSoldiers()
 		{
-			IOrderedEnumerable<UseSoldiersFacilityComponent> orderedEnumerable = from f in Layout.QueryFacilitiesWithComponent<UseSoldiersFacilityComponent>()
+			IOrderedEnumerable<UseSoldiersFacilityComponent> facilitiesByPriority = from f in Layout.QueryFacilitiesWithComponent<UseSoldiersFacilityComponent>()
 				orderby f.Def.AutoAssignPriority descending
 				select f;
 			_unassignedCharacters.Clear();
@@ -501,28 +501,28 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 				return;
 			}
 			// Stops early once every candidate has a slot.
-			foreach (UseSoldiersFacilityComponent item in orderedEnumerable)
+			foreach (UseSoldiersFacilityComponent soldierFacility in facilitiesByPriority)
 			{
 				if (_unassignedCharacters.Count == 0)
 				{
 					break;
 				}
 				_assignedCharacters.Clear();
-				item.PickAutoAssignUsers(_unassignedCharacters, _assignedCharacters);
-				int num = 0;
-				while (num < _assignedCharacters.Count)
+				soldierFacility.PickAutoAssignUsers(_unassignedCharacters, _assignedCharacters);
+				int userSlot = 0;
+				while (userSlot < _assignedCharacters.Count)
 				{
-					GeoCharacter geoCharacter = _assignedCharacters[num];
-					item.AssignSoldierSlot(num, geoCharacter, UseSoldiersFacilityComponent.SlotType.User, UseSoldiersFacilityComponent.SlotChangeSource.AutomaticAssign);
+					GeoCharacter geoCharacter = _assignedCharacters[userSlot];
+					soldierFacility.AssignSoldierSlot(userSlot, geoCharacter, UseSoldiersFacilityComponent.SlotType.User, UseSoldiersFacilityComponent.SlotChangeSource.AutomaticAssign);
 					_unassignedCharacters.Remove(geoCharacter);
-					num++;
+					userSlot++;
 				}
 				// User slots beyond the picked soldiers are set to null, clearing soldiers who
 				// were moved elsewhere.
-				while (num < item.Def.UserSlots)
+				while (userSlot < soldierFacility.Def.UserSlots)
 				{
-					item.AssignSoldierSlot(num, null, UseSoldiersFacilityComponent.SlotType.User, UseSoldiersFacilityComponent.SlotChangeSource.AutomaticAssign);
-					num++;
+					soldierFacility.AssignSoldierSlot(userSlot, null, UseSoldiersFacilityComponent.SlotType.User, UseSoldiersFacilityComponent.SlotChangeSource.AutomaticAssign);
+					userSlot++;
 				}
 			}
 			_unassignedCharacters.Clear();
@@ -540,17 +540,17 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 			_unassignedVehicles.AddRange(VehiclesAtBase);
 			_unassignedCharacters.Clear();
 			_unassignedCharacters.AddRange(SoldiersInBase.Where((GeoCharacter f) => f.ClassDef.IsVehicle).ToList());
-			foreach (VehicleSlotFacilityComponent item in vehicleComponents)
+			foreach (VehicleSlotFacilityComponent slotComponent in vehicleComponents)
 			{
 				if (_unassignedVehicles.Count > 0)
 				{
 					_assignVehicles.Clear();
-					item.PickAutoAssignAircafts(_unassignedVehicles, _assignVehicles);
+					slotComponent.PickAutoAssignAircafts(_unassignedVehicles, _assignVehicles);
 					foreach (GeoVehicle assign in _assignVehicles)
 					{
 						if (vehicleComponents.FirstOrDefault((VehicleSlotFacilityComponent v) => v.IsAssigned(assign)) == null)
 						{
-							item.AssignAircraft(assign);
+							slotComponent.AssignAircraft(assign);
 						}
 						_unassignedVehicles.Remove(assign);
 					}
@@ -560,14 +560,14 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 					continue;
 				}
 				_assignedCharacters.Clear();
-				item.PickAutoAssignVehicles(_unassignedCharacters, _assignedCharacters);
-				foreach (GeoCharacter assign2 in _assignedCharacters)
+				slotComponent.PickAutoAssignVehicles(_unassignedCharacters, _assignedCharacters);
+				foreach (GeoCharacter groundVehicleCharacter in _assignedCharacters)
 				{
-					if (vehicleComponents.FirstOrDefault((VehicleSlotFacilityComponent v) => v.IsAssigned(assign2)) == null)
+					if (vehicleComponents.FirstOrDefault((VehicleSlotFacilityComponent v) => v.IsAssigned(groundVehicleCharacter)) == null)
 					{
-						item.AssignGroundVehicle(assign2);
+						slotComponent.AssignGroundVehicle(groundVehicleCharacter);
 					}
-					_unassignedCharacters.Remove(assign2);
+					_unassignedCharacters.Remove(groundVehicleCharacter);
 				}
 			}
 			_unassignedVehicles.Clear();
@@ -575,38 +575,38 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 		}
 
 		/// <summary>
-		/// Sheds load while output is short. num starts as the deficit, so it is positive only when
+		/// Sheds load while output is short. powerDeficit starts as the deficit, so it is positive only when
 		/// consumption exceeds output. Facilities are switched off in ascending
 		/// PowerRoutingPriority until the deficit is covered. For example, with RemainingPower -15
-		/// and costs of 10 and 10, both are unpowered and num ends at -5. Returns true only when
+		/// and costs of 10 and 10, both are unpowered and powerDeficit ends at -5. Returns true only when
 		/// something was switched off.
 		/// </summary>
 		public bool RoutePower()
 		{
-			int num = -Stats.RemainingPower;
-			bool flag = false;
+			int powerDeficit = -Stats.RemainingPower;
+			bool switchedOff = false;
 			// Each SetPowered fires the power event, which would call UpdateStats per facility.
 			// Stats are suppressed during the loop and refreshed once afterwards.
 			_suppressStatsUpdate = true;
-			foreach (GeoPhoenixFacility item in from f in Layout?.Facilities
+			foreach (GeoPhoenixFacility powerableFacility in from f in Layout?.Facilities
 				where f.CanBePowered
 				orderby f.Def.PowerRoutingPriority
 				select f)
 			{
 				// Once the deficit is covered, later facilities in the order keep their power.
-				if (num > 0)
+				if (powerDeficit > 0)
 				{
-					flag = true;
-					item.SetPowered(powered: false);
-					num -= item.Def.PowerCost;
+					switchedOff = true;
+					powerableFacility.SetPowered(powered: false);
+					powerDeficit -= powerableFacility.Def.PowerCost;
 				}
 			}
 			_suppressStatsUpdate = false;
-			if (flag)
+			if (switchedOff)
 			{
 				UpdateStats();
 			}
-			return flag;
+			return switchedOff;
 		}
 
 		/// <summary>
@@ -619,20 +619,20 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 			{
 				return 0;
 			}
-			int num = 0;
+			int healing = 0;
 			if (character.ClassDef.IsHuman)
 			{
-				num += Stats.HealSoldiersHP;
+				healing += Stats.HealSoldiersHP;
 			}
 			else if (character.ClassDef.IsVehicle)
 			{
-				num += Stats.RepairVehiclesHP;
+				healing += Stats.RepairVehiclesHP;
 			}
 			else if (character.ClassDef.IsMutog)
 			{
-				num += Stats.HealMutogHP;
+				healing += Stats.HealMutogHP;
 			}
-			return num;
+			return healing;
 		}
 
 		private void InitFacility(GeoPhoenixFacility facility)
@@ -644,15 +644,15 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 				facility.OnPowerStateChanged += Facility_PowerStateChanged;
 			}
 			facility.OnFacilityOutputUpdated += Facility_OnFacilityOutputUpdated;
-			UseSoldiersFacilityComponent component = facility.GetComponent<UseSoldiersFacilityComponent>();
-			if (component != null)
+			UseSoldiersFacilityComponent soldierComponent = facility.GetComponent<UseSoldiersFacilityComponent>();
+			if (soldierComponent != null)
 			{
-				component.OnSoldierSlotChanged += Facility_SoldierSlotChanged;
+				soldierComponent.OnSoldierSlotChanged += Facility_SoldierSlotChanged;
 			}
-			VehicleSlotFacilityComponent component2 = facility.GetComponent<VehicleSlotFacilityComponent>();
-			if (component2 != null)
+			VehicleSlotFacilityComponent vehicleSlotComponent = facility.GetComponent<VehicleSlotFacilityComponent>();
+			if (vehicleSlotComponent != null)
 			{
-				component2.OnSlotFinishedRepairing += Facility_VehicleFinishedRepairing;
+				vehicleSlotComponent.OnSlotFinishedRepairing += Facility_VehicleFinishedRepairing;
 			}
 		}
 
@@ -673,15 +673,15 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 				facility.OnPowerStateChanged -= Facility_PowerStateChanged;
 			}
 			facility.OnFacilityOutputUpdated -= Facility_OnFacilityOutputUpdated;
-			UseSoldiersFacilityComponent component = facility.GetComponent<UseSoldiersFacilityComponent>();
-			if (component != null)
+			UseSoldiersFacilityComponent soldierComponent = facility.GetComponent<UseSoldiersFacilityComponent>();
+			if (soldierComponent != null)
 			{
-				component.OnSoldierSlotChanged -= Facility_SoldierSlotChanged;
+				soldierComponent.OnSoldierSlotChanged -= Facility_SoldierSlotChanged;
 			}
-			VehicleSlotFacilityComponent component2 = facility.GetComponent<VehicleSlotFacilityComponent>();
-			if (component2 != null)
+			VehicleSlotFacilityComponent vehicleSlotComponent = facility.GetComponent<VehicleSlotFacilityComponent>();
+			if (vehicleSlotComponent != null)
 			{
-				component2.OnSlotFinishedRepairing -= Facility_VehicleFinishedRepairing;
+				vehicleSlotComponent.OnSlotFinishedRepairing -= Facility_VehicleFinishedRepairing;
 			}
 		}
 
@@ -693,9 +693,8 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 				// The facility list is copied because RemoveFacility changes Layout.Facilities
 				// during the loop. Facilities that cannot be demolished stay, because
 				// RemoveFacility throws on them.
-				GeoPhoenixFacility[] array = Layout?.Facilities.ToArray();
-				GeoPhoenixFacility[] array2 = array;
-				foreach (GeoPhoenixFacility geoPhoenixFacility in array2)
+				GeoPhoenixFacility[] facilitiesToRemove = Layout?.Facilities.ToArray();
+				foreach (GeoPhoenixFacility geoPhoenixFacility in facilitiesToRemove)
 				{
 					if (!geoPhoenixFacility.CannotDemolish)
 					{
@@ -762,12 +761,12 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 					facility.SetPowered(powered: true);
 				}
 			}
-			UseSoldiersFacilityComponent component = facility.GetComponent<UseSoldiersFacilityComponent>();
+			UseSoldiersFacilityComponent soldierComponent = facility.GetComponent<UseSoldiersFacilityComponent>();
 			if (facility.State == GeoPhoenixFacility.FacilityState.Damaged || facility.State == GeoPhoenixFacility.FacilityState.Destroyed)
 			{
-				if (component != null)
+				if (soldierComponent != null)
 				{
-					component.UnassignAllSoldiers(UseSoldiersFacilityComponent.SlotChangeSource.External);
+					soldierComponent.UnassignAllSoldiers(UseSoldiersFacilityComponent.SlotChangeSource.External);
 				}
 				if (facility.GetComponent<VehicleSlotFacilityComponent>() != null)
 				{
@@ -782,7 +781,7 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 				}
 				else
 				{
-					if (component != null && AutoAssignEnabled)
+					if (soldierComponent != null && AutoAssignEnabled)
 					{
 						AutoAssignSoldiers();
 					}
@@ -859,8 +858,8 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 			{
 				return;
 			}
-			IEnumerable<VehicleSlotFacilityComponent> enumerable = Layout.QueryFacilitiesWithComponent<VehicleSlotFacilityComponent>();
-			VehicleSlotFacilityComponent vehicleSlotFacilityComponent = enumerable.FirstOrDefault((VehicleSlotFacilityComponent v) => v.IsAssigned(vehicle));
+			IEnumerable<VehicleSlotFacilityComponent> vehicleSlotComponents = Layout.QueryFacilitiesWithComponent<VehicleSlotFacilityComponent>();
+			VehicleSlotFacilityComponent vehicleSlotFacilityComponent = vehicleSlotComponents.FirstOrDefault((VehicleSlotFacilityComponent v) => v.IsAssigned(vehicle));
 			if (vehicleSlotFacilityComponent != null)
 			{
 				vehicleSlotFacilityComponent.UnassignAircraft(vehicle);
@@ -874,7 +873,7 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 			}
 			foreach (GeoCharacter groundVehicle in vehicle.GroundVehicles)
 			{
-				vehicleSlotFacilityComponent = enumerable.FirstOrDefault((VehicleSlotFacilityComponent v) => v.IsAssigned(groundVehicle));
+				vehicleSlotFacilityComponent = vehicleSlotComponents.FirstOrDefault((VehicleSlotFacilityComponent v) => v.IsAssigned(groundVehicle));
 				if (vehicleSlotFacilityComponent != null)
 				{
 					vehicleSlotFacilityComponent.UnassignGroundVehicle(groundVehicle);
@@ -964,35 +963,35 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 			GeoSite geoSite = (GeoSite)GameUtl.CurrentLevel().GetComponent<GeoLevelController>().View.SelectSiteAtCursor().Actor;
 			if (geoSite != null)
 			{
-				GeoPhoenixBase component = geoSite.GetComponent<GeoPhoenixBase>();
-				if (component == null)
+				GeoPhoenixBase phoenixBase = geoSite.GetComponent<GeoPhoenixBase>();
+				if (phoenixBase == null)
 				{
 					throw new ConsoleCommandException("No phoenix base under cursor");
 				}
-				console.WriteLine($"Aircraft Capacity: {component.Stats.AircraftCapacity}");
-				console.WriteLine($"Base Attack Warning Time: {component.Stats.BaseAttackWarningTime}");
-				console.WriteLine($"Contaiment Capacity: {component.Stats.ContaimentCapacity}");
-				console.WriteLine($"Contaiment Health: {component.Stats.ContaimentHealth}");
-				console.WriteLine($"Groud Vehicle Capacity: {component.Stats.GroundVehicleCapacity}");
-				console.WriteLine($"Item Capacity: {component.Stats.ItemCapacity}");
-				console.WriteLine($"Mist Repeller Range Increase: {component.Stats.MistRepellerRangeIncrease}");
-				console.WriteLine($"Power Consumption: {component.Stats.PowerConsumption}");
-				console.WriteLine($"Power Output: {component.Stats.PowerOutput}");
-				console.WriteLine($"Remaining Power: {component.Stats.RemainingPower}");
-				foreach (ResourceUnit item in component.Stats.ResourceOutput)
+				console.WriteLine($"Aircraft Capacity: {phoenixBase.Stats.AircraftCapacity}");
+				console.WriteLine($"Base Attack Warning Time: {phoenixBase.Stats.BaseAttackWarningTime}");
+				console.WriteLine($"Contaiment Capacity: {phoenixBase.Stats.ContaimentCapacity}");
+				console.WriteLine($"Contaiment Health: {phoenixBase.Stats.ContaimentHealth}");
+				console.WriteLine($"Groud Vehicle Capacity: {phoenixBase.Stats.GroundVehicleCapacity}");
+				console.WriteLine($"Item Capacity: {phoenixBase.Stats.ItemCapacity}");
+				console.WriteLine($"Mist Repeller Range Increase: {phoenixBase.Stats.MistRepellerRangeIncrease}");
+				console.WriteLine($"Power Consumption: {phoenixBase.Stats.PowerConsumption}");
+				console.WriteLine($"Power Output: {phoenixBase.Stats.PowerOutput}");
+				console.WriteLine($"Remaining Power: {phoenixBase.Stats.RemainingPower}");
+				foreach (ResourceUnit resourceUnit in phoenixBase.Stats.ResourceOutput)
 				{
-					console.WriteLine($"{item.Type}: {item.Value}");
+					console.WriteLine($"{resourceUnit.Type}: {resourceUnit.Value}");
 				}
-				console.WriteLine($"Scanners Capacity: {component.Stats.ScannersCapacity}");
-				console.WriteLine($"Soldier Capacity: {component.Stats.SoldierCapacity}");
-				console.WriteLine($"Storage Health: {component.Stats.StorageHealth}");
-				console.WriteLine($"Soldier XP: {component.Stats.TrainSoldiersXP}");
-				console.WriteLine($"Soldier Heal HP: {component.Stats.HealSoldiersHP}");
-				console.WriteLine($"Mutog Heal HP: {component.Stats.HealMutogHP}");
-				console.WriteLine($"Stamina Heal: {component.Stats.HealSoldiersStamina}");
-				console.WriteLine($"SP Gain: {component.Stats.GainSP}");
-				console.WriteLine($"Repair Aircraft HP: {component.Stats.RepairAircraftHP}");
-				console.WriteLine($"Repair Vehicle HP: {component.Stats.RepairVehiclesHP}");
+				console.WriteLine($"Scanners Capacity: {phoenixBase.Stats.ScannersCapacity}");
+				console.WriteLine($"Soldier Capacity: {phoenixBase.Stats.SoldierCapacity}");
+				console.WriteLine($"Storage Health: {phoenixBase.Stats.StorageHealth}");
+				console.WriteLine($"Soldier XP: {phoenixBase.Stats.TrainSoldiersXP}");
+				console.WriteLine($"Soldier Heal HP: {phoenixBase.Stats.HealSoldiersHP}");
+				console.WriteLine($"Mutog Heal HP: {phoenixBase.Stats.HealMutogHP}");
+				console.WriteLine($"Stamina Heal: {phoenixBase.Stats.HealSoldiersStamina}");
+				console.WriteLine($"SP Gain: {phoenixBase.Stats.GainSP}");
+				console.WriteLine($"Repair Aircraft HP: {phoenixBase.Stats.RepairAircraftHP}");
+				console.WriteLine($"Repair Vehicle HP: {phoenixBase.Stats.RepairVehiclesHP}");
 			}
 		}
 
