@@ -74,38 +74,38 @@ namespace PhoenixPoint.Geoscape.Cameras {
             if (offset == Vector3.zero) {
                 return;
             }
-            global::UnityEngine.Vector3 vector = this._eulerRotation;
+            global::UnityEngine.Vector3 newRotation = this._eulerRotation;
             RaycastHit raycastHit;
-            bool flag = true;
-            global::UnityEngine.Vector3 vector2 = Vector3.zero;
-            global::UnityEngine.Vector3 vector3 = Vector3.zero;
+            bool bothHitGlobe = true;
+            global::UnityEngine.Vector3 previousHit = Vector3.zero;
+            global::UnityEngine.Vector3 cursorHit = Vector3.zero;
             if (!Physics.Raycast(base.Camera.ScreenPointToRay(this._lastMousePos), out raycastHit, 10000f, (int)UnityLayers.Globe)) {
-                flag = false;
+                bothHitGlobe = false;
             } else {
-                vector2 = raycastHit.point;
+                previousHit = raycastHit.point;
                 if (!Physics.Raycast(base.Camera.ScreenPointToRay(this._cursorScreenPos), out raycastHit, 10000f, (int)UnityLayers.Globe)) {
-                    flag = false;
+                    bothHitGlobe = false;
                 } else {
-                    vector3 = raycastHit.point;
+                    cursorHit = raycastHit.point;
                 }
             }
-            if (flag) {
+            if (bothHitGlobe) {
                 // Moving the cursor's globe hit point away from the previous hit point shifts
                 // pitch and yaw by the same angles, so the point under the cursor stays under it.
                 // Current and Target are both set so the globe follows the cursor with no damping
                 // lag.
-                global::UnityEngine.Vector3 vector4 = this.GetSphericalCoordinates(vector3) - this.GetSphericalCoordinates(vector2);
-                vector.x += vector4.x;
-                vector.y += vector4.y;
-                this._eulerRotation.Current = this._eulerRotation.Target = vector;
+                global::UnityEngine.Vector3 angleDelta = this.GetSphericalCoordinates(cursorHit) - this.GetSphericalCoordinates(previousHit);
+                newRotation.x += angleDelta.x;
+                newRotation.y += angleDelta.y;
+                this._eulerRotation.Current = this._eulerRotation.Target = newRotation;
             } else {
                 // When either ray misses the globe, drag falls back to screen-space motion scaled
                 // by zoom. At the default 80 FOV the ratio is 1, and at 40 it is 0.5, so a
                 // zoomed-in drag turns the globe half as far per pixel.
-                float num = this._fov.Current / this.InitialFOV;
-                vector.x -= offset.y * num * this.MouseDragStrength;
-                vector.y += offset.x * num * this.MouseDragStrength;
-                this._eulerRotation.Target = vector;
+                float zoomRatio = this._fov.Current / this.InitialFOV;
+                newRotation.x -= offset.y * zoomRatio * this.MouseDragStrength;
+                newRotation.y += offset.x * zoomRatio * this.MouseDragStrength;
+                this._eulerRotation.Target = newRotation;
             }
             this.ClampRotation();
         }
@@ -114,24 +114,24 @@ namespace PhoenixPoint.Geoscape.Cameras {
             if (!this._inputEnabled) {
                 return false;
             }
-            bool flag = false;
+            bool handled = false;
             if (ie.Type == InputEventType.AxisUpdate) {
-                float num = 0f;
+                float zoomDelta = 0f;
                 if (ie.Name == "Scroll Zoom" && ie.AxisValue != 0f) {
-                    num = ie.AxisValue * (float)Time.Delta * this._scrollStep;
-                    flag = true;
+                    zoomDelta = ie.AxisValue * (float)Time.Delta * this._scrollStep;
+                    handled = true;
                 } else if (ie.Name == "Joystick Geoscape LeftTrigger Zoom Out" && ie.AxisValue != 0f) {
                     // The triggers zoom 8 times faster than the wheel. The left trigger is negated
                     // so it zooms the opposite way to the right trigger.
-                    num = ie.AxisValue * (float)Time.Delta * this._scrollStep * 8f * -1f;
-                    flag = true;
+                    zoomDelta = ie.AxisValue * (float)Time.Delta * this._scrollStep * 8f * -1f;
+                    handled = true;
                 } else if (ie.Name == "Joystick Geoscape RightTrigger Zoom In" && ie.AxisValue != 0f) {
-                    num = ie.AxisValue * (float)Time.Delta * this._scrollStep * 8f;
-                    flag = true;
+                    zoomDelta = ie.AxisValue * (float)Time.Delta * this._scrollStep * 8f;
+                    handled = true;
                 }
                 // The clamp runs on every axis update, so the FOV target always stays within
                 // [MinFOV, MaxFOV].
-                this._fov.Target = Mathf.Clamp(this._fov.Target + num, this.MinFOV, this.MaxFOV);
+                this._fov.Target = Mathf.Clamp(this._fov.Target + zoomDelta, this.MinFOV, this.MaxFOV);
             }
             if (ie.Name == "Select") {
                 // A press over UI cancels any pending drag. This keeps UI clicks from rotating the
@@ -154,45 +154,45 @@ namespace PhoenixPoint.Geoscape.Cameras {
                     if (this._dragging) {
                         // A release that ends a drag is consumed so it is not also treated as a
                         // selection.
-                        flag = true;
+                        handled = true;
                     }
                 }
             }
             if (ie.Type == InputEventType.AxisUpdate) {
-                Vector3 vector = Vector3.zero;
+                Vector3 rotationDelta = Vector3.zero;
                 if (ie.Name == "Scroll Horizontal" && ie.AxisValue != 0f) {
-                    vector.y += ie.AxisValue * this.RotationSpeed * (float)Time.Delta;
+                    rotationDelta.y += ie.AxisValue * this.RotationSpeed * (float)Time.Delta;
                 } else if (ie.Name == "Joystick Scroll Horizontal" && ie.AxisValue != 0f && this._input.InputType == InputType.Joystick) {
-                    vector.y += Mathf.Sign(ie.AxisValue) * this.RotationSpeed * (float)Time.Delta * this.ControllerInertia.Evaluate(ie.AxisValue) * this.ZoomSpeedFactor.Evaluate((float)this._fov / 100f);
+                    rotationDelta.y += Mathf.Sign(ie.AxisValue) * this.RotationSpeed * (float)Time.Delta * this.ControllerInertia.Evaluate(ie.AxisValue) * this.ZoomSpeedFactor.Evaluate((float)this._fov / 100f);
                     // A negative value from the inertia curve acts as a brake. It stops the
                     // rotation where it is and discards this frame's movement.
                     if (this.ControllerInertia.Evaluate(ie.AxisValue) < 0f) {
                         this._eulerRotation.Target = this._eulerRotation.Current;
-                        vector = Vector3.zero;
+                        rotationDelta = Vector3.zero;
                     }
                     this._controllerStickMagnitude.y = ie.AxisValue;
                 }
                 if (ie.Name == "Scroll Vertical" && ie.AxisValue != 0f) {
-                    vector.x += ie.AxisValue * this.RotationSpeed * (float)Time.Delta;
+                    rotationDelta.x += ie.AxisValue * this.RotationSpeed * (float)Time.Delta;
                 } else if (ie.Name == "Joystick Scroll Vertical" && ie.AxisValue != 0f && this._input.InputType == InputType.Joystick) {
-                    vector.x += Mathf.Sign(ie.AxisValue) * this.RotationSpeed * (float)Time.Delta * this.ControllerInertia.Evaluate(ie.AxisValue) * this.ZoomSpeedFactor.Evaluate((float)this._fov / 100f);
+                    rotationDelta.x += Mathf.Sign(ie.AxisValue) * this.RotationSpeed * (float)Time.Delta * this.ControllerInertia.Evaluate(ie.AxisValue) * this.ZoomSpeedFactor.Evaluate((float)this._fov / 100f);
                     if (this.ControllerInertia.Evaluate(ie.AxisValue) < 0f) {
                         this._eulerRotation.Target = this._eulerRotation.Current;
-                        vector = Vector3.zero;
+                        rotationDelta = Vector3.zero;
                     }
                     this._controllerStickMagnitude.x = ie.AxisValue;
                 }
                 // Joystick rotation moves Current and Target together for an immediate response,
                 // while mouse and keyboard only move Target and are damped.
                 if (this._input.InputType == InputType.Joystick) {
-                    this._eulerRotation.Current += vector;
-                    this._eulerRotation.Target += vector;
+                    this._eulerRotation.Current += rotationDelta;
+                    this._eulerRotation.Target += rotationDelta;
                 } else {
-                    this._eulerRotation.Target += vector;
+                    this._eulerRotation.Target += rotationDelta;
                 }
                 this.ClampRotation();
             }
-            return flag;
+            return handled;
         }
 
         public event Action<bool> CameraDragging;
@@ -204,7 +204,7 @@ namespace PhoenixPoint.Geoscape.Cameras {
         }
 
         public override bool HandleHint(CameraHint hint, object param) {
-            bool flag = false;
+            bool handled = false;
 
             switch (hint) {
                 case CameraHint.ChaseGeoTarget: {
@@ -219,64 +219,64 @@ namespace PhoenixPoint.Geoscape.Cameras {
                         // Both yaw values are brought into [0, 360) first so the 180° short-path
                         // test below compares values in the same range.
                         this.NormalizeRotation();
-                        Vector3 vector = geoscapeCameraParams.TargetPosition - this._camTarget;
+                        Vector3 targetOffset = geoscapeCameraParams.TargetPosition - this._camTarget;
 
                         // A non-trivial explicit offset replaces the target-relative direction and
                         // also changes the orbit distance.
                         if (geoscapeCameraParams.Offset.sqrMagnitude > 0.1f) {
-                            vector = geoscapeCameraParams.Offset;
+                            targetOffset = geoscapeCameraParams.Offset;
                             this._offset = geoscapeCameraParams.Offset;
                             this._distance = this._offset.magnitude;
                         }
-                        Vector3 vector2 = this._camTarget - vector;
+                        Vector3 lookDirection = this._camTarget - targetOffset;
 
-                        this._eulerRotation.Target = Quaternion.LookRotation(vector2).eulerAngles;
+                        this._eulerRotation.Target = Quaternion.LookRotation(lookDirection).eulerAngles;
                         // If the yaw difference is more than 180°, Current is moved by a full turn
                         // so the damped swing takes the short way. For example, going from 350 to
                         // 10 becomes a 20° turn instead of a 340° one.
-                        float num = this._eulerRotation.Target.y - this._eulerRotation.Current.y;
-                        if (Mathf.Abs(num) > 180f) {
-                            this._eulerRotation.Current.y += Mathf.Sign(num) * 360f;
+                        float yawDifference = this._eulerRotation.Target.y - this._eulerRotation.Current.y;
+                        if (Mathf.Abs(yawDifference) > 180f) {
+                            this._eulerRotation.Current.y += Mathf.Sign(yawDifference) * 360f;
                         }
                         this.ClampRotation();
                         this._eulerRotation.DampFactor = this.RotationDamping;
                         // An instant chase snaps both Current and Target to the final rotation,
                         // skipping the damped swing.
                         if (geoscapeCameraParams.InstantChase) {
-                            this._eulerRotation.Set(Quaternion.LookRotation(vector2).eulerAngles);
+                            this._eulerRotation.Set(Quaternion.LookRotation(lookDirection).eulerAngles);
                         }
-                        flag = true;
+                        handled = true;
                     }
                     break;
                 } case CameraHint.Orbit: {
-                    Transform transform = param as Transform;
-                    if (transform == null) {
+                    Transform orbitTarget = param as Transform;
+                    if (orbitTarget == null) {
                         return false;
                     }
                     // Orbit resets zoom, offset and rotation, then aims from the configured
                     // Position toward the transform.
                     this.ResetToInitial();
-                    this._camTarget = transform.position;
-                    this._eulerRotation.Set(Quaternion.LookRotation(transform.position - this.Position, Vector3.up).eulerAngles);
-                    flag = true;
+                    this._camTarget = orbitTarget.position;
+                    this._eulerRotation.Set(Quaternion.LookRotation(orbitTarget.position - this.Position, Vector3.up).eulerAngles);
+                    handled = true;
                     break;
                 }
             }
-            return flag;
+            return handled;
         }
 
         private void UpdateCursor() {
             Vector3 mousePosition = Input.mousePosition;
-            Vector3 vector = mousePosition - this._lastMousePos;
+            Vector3 mouseDelta = mousePosition - this._lastMousePos;
             // The cursor position is only updated on real mouse movement. This keeps a
             // gamepad-driven cursor from being overwritten by a still mouse.
-            if (vector.sqrMagnitude > 0f) {
+            if (mouseDelta.sqrMagnitude > 0f) {
                 this._cursorScreenPos = mousePosition;
             }
             if (this._mouseButtonDown) {
                 if (this._dragging) {
-                    this.DragCamera(vector);
-                } else if (!this._dragging && vector.sqrMagnitude > this.MouseDragDeadZone) {
+                    this.DragCamera(mouseDelta);
+                } else if (!this._dragging && mouseDelta.sqrMagnitude > this.MouseDragDeadZone) {
                     this._dragging = true;
                     Action<bool> cameraDragging = this.CameraDragging;
                     if (cameraDragging != null) {
@@ -287,11 +287,11 @@ namespace PhoenixPoint.Geoscape.Cameras {
                     this._eulerRotation.Target = this._eulerRotation.Current;
                 }
             } else if (this._dragging) {
-                this.DragCamera(vector);
+                this.DragCamera(mouseDelta);
                 this._dragging = false;
-                Action<bool> cameraDragging2 = this.CameraDragging;
-                if (cameraDragging2 != null) {
-                    cameraDragging2(false);
+                Action<bool> cameraDragging = this.CameraDragging;
+                if (cameraDragging != null) {
+                    cameraDragging(false);
                 }
             }
             // This must run last, because DragCamera raycasts from the previous mouse position and
@@ -304,18 +304,18 @@ namespace PhoenixPoint.Geoscape.Cameras {
             if (this._globeYRoot == null) {
                 this._globeYRoot = GameUtl.CurrentLevel().GetComponent<GeoLevelController>().SceneReferences.GeoscapeYRotation;
             }
-            Vector3 vector = this._globeYRoot.transform.InverseTransformPoint(pos);
+            Vector3 localPos = this._globeYRoot.transform.InverseTransformPoint(pos);
             // Yaw is measured from the globe's local X/Z plane, so it stays correct while the
             // globe itself spins. 57.29578 converts radians to degrees, and the +90 offset lines
             // the result up with the camera yaw convention.
-            float num = Mathf.Atan2(vector.z, vector.x) * 57.29578f + 90f;
+            float yaw = Mathf.Atan2(localPos.z, localPos.x) * 57.29578f + 90f;
             // Pitch is the latitude. A point on the equator (y = 0) gives acos(0) = 90°, so the
             // pitch is 0. The north pole gives -90.
-            float num2 = -(90f - Mathf.Acos(vector.y / vector.magnitude) * 57.29578f);
-            num2 = Global.Clamp(num2, -this.MaximumPitchDegrees, this.MaximumPitchDegrees);
+            float pitch = -(90f - Mathf.Acos(localPos.y / localPos.magnitude) * 57.29578f);
+            pitch = Global.Clamp(pitch, -this.MaximumPitchDegrees, this.MaximumPitchDegrees);
 
-            result.x = num2;
-            result.y = num;
+            result.x = pitch;
+            result.y = yaw;
             return result;
         }
 
