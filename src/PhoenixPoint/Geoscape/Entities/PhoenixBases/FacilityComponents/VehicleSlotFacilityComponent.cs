@@ -33,8 +33,7 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents
 		{
 			get
 			{
-				GeoCharacter[] groundSlots = _groundSlots;
-				return groundSlots.Sum((GeoCharacter s) => (s == null) ? 1 : 0);
+				return _groundSlots.Sum((GeoCharacter s) => (s == null) ? 1 : 0);
 			}
 		}
 
@@ -42,8 +41,7 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents
 		{
 			get
 			{
-				GeoVehicle[] aircraftSlots = _aircraftSlots;
-				return aircraftSlots.Sum((GeoVehicle s) => (s == null) ? 1 : 0);
+				return _aircraftSlots.Sum((GeoVehicle s) => (s == null) ? 1 : 0);
 			}
 		}
 
@@ -91,17 +89,17 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents
 		/// </summary>
 		public void PickAutoAssignAircafts(IEnumerable<GeoVehicle> aircrafts, List<GeoVehicle> outAircrafts)
 		{
-			int num = _aircraftSlots.Length;
-			foreach (GeoVehicle item in from f in aircrafts
+			int slotsLeft = _aircraftSlots.Length;
+			foreach (GeoVehicle aircraft in from f in aircrafts
 										orderby f.Stats.MaintenancePoints descending
 										select f)
 			{
-				if (num == 0)
+				if (slotsLeft == 0)
 				{
 					break;
 				}
-				outAircrafts.Add(item);
-				num--;
+				outAircrafts.Add(aircraft);
+				slotsLeft--;
 			}
 		}
 
@@ -110,17 +108,17 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents
 		/// </summary>
 		public void PickAutoAssignVehicles(IEnumerable<GeoCharacter> vehicles, List<GeoCharacter> outVehicles)
 		{
-			int num = _groundSlots.Length;
-			foreach (GeoCharacter item in from f in vehicles
+			int slotsLeft = _groundSlots.Length;
+			foreach (GeoCharacter vehicle in from f in vehicles
 										  orderby f.Health.IntValue
 										  select f)
 			{
-				if (num == 0)
+				if (slotsLeft == 0)
 				{
 					break;
 				}
-				outVehicles.Add(item);
-				num--;
+				outVehicles.Add(vehicle);
+				slotsLeft--;
 			}
 		}
 
@@ -144,23 +142,23 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents
 			{
 				throw new InvalidOperationException("Cannot assign vehicle! Character " + groundVehicle.DisplayName + " is not a ground vehicle!");
 			}
-			int num = -1;
+			int freeSlot = -1;
 			for (int i = 0; i < _groundSlots.Length; i++)
 			{
 				if (_groundSlots[i] == null)
 				{
-					num = i;
+					freeSlot = i;
 					break;
 				}
 			}
-			if (num != -1)
+			if (freeSlot != -1)
 			{
-				_groundSlots[num] = groundVehicle;
+				_groundSlots[freeSlot] = groundVehicle;
 				if (groundVehicle != null)
 				{
 					groundVehicle.OnCharacterRemoved += OnGroundVehiclesRemoved;
 				}
-				this.OnSlotChanged?.Invoke(num, ground: true);
+				this.OnSlotChanged?.Invoke(freeSlot, ground: true);
 				return true;
 			}
 			return false;
@@ -177,19 +175,19 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents
 
 		public bool AssignAircraft(GeoVehicle aircraft)
 		{
-			int num = -1;
+			int freeSlot = -1;
 			for (int i = 0; i < _aircraftSlots.Length; i++)
 			{
 				if (_aircraftSlots[i] == null)
 				{
-					num = i;
+					freeSlot = i;
 					break;
 				}
 			}
-			if (num != -1)
+			if (freeSlot != -1)
 			{
-				_aircraftSlots[num] = aircraft;
-				this.OnSlotChanged?.Invoke(num, ground: false);
+				_aircraftSlots[freeSlot] = aircraft;
+				this.OnSlotChanged?.Invoke(freeSlot, ground: false);
 				return true;
 			}
 			return false;
@@ -229,17 +227,17 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents
 		/// </summary>
 		public bool UnassignGroundVehicle(GeoCharacter groundVehicle)
 		{
-			int num = GetSlotIndex(groundVehicle);
-			if (num == -1)
+			int slotIndex = GetSlotIndex(groundVehicle);
+			if (slotIndex == -1)
 			{
 				throw new InvalidOperationException(groundVehicle.DisplayName + " is not assigned to the facility!");
 			}
-			_groundSlots[num] = null;
+			_groundSlots[slotIndex] = null;
 			if (groundVehicle != null)
 			{
 				groundVehicle.OnCharacterRemoved -= OnGroundVehiclesRemoved;
 			}
-			this.OnSlotChanged?.Invoke(num, ground: true);
+			this.OnSlotChanged?.Invoke(slotIndex, ground: true);
 			return true;
 		}
 
@@ -255,13 +253,13 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents
 
 		public bool UnassignAircraft(GeoVehicle aircraft)
 		{
-			int num = GetSlotIndex(aircraft);
-			if (num == -1)
+			int slotIndex = GetSlotIndex(aircraft);
+			if (slotIndex == -1)
 			{
 				throw new InvalidOperationException(aircraft.Name + " is not assigned to the facility!");
 			}
-			_aircraftSlots[num] = null;
-			this.OnSlotChanged?.Invoke(num, ground: false);
+			_aircraftSlots[slotIndex] = null;
+			this.OnSlotChanged?.Invoke(slotIndex, ground: false);
 			return true;
 		}
 
@@ -273,7 +271,7 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents
 		/// </summary>
 		public void RepairAssignedVehicles()
 		{
-			int num = 0;
+			int slotIndex = 0;
 			GeoCharacter[] groundSlots = _groundSlots;
 			foreach (GeoCharacter vehicle in groundSlots)
 			{
@@ -282,24 +280,24 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents
 					vehicle.Heal(VehicletHealOuput);
 					if ((float)vehicle.Health == (float)vehicle.Health.Max)
 					{
-						this.OnSlotFinishedRepairing?.Invoke(num, ground: true);
+						this.OnSlotFinishedRepairing?.Invoke(slotIndex, ground: true);
 					}
 				}
-				num++;
+				slotIndex++;
 			}
-			num = 0;
+			slotIndex = 0;
 			GeoVehicle[] aircraftSlots = _aircraftSlots;
-			foreach (GeoVehicle geoVehicle in aircraftSlots)
+			foreach (GeoVehicle aircraft in aircraftSlots)
 			{
-				if (geoVehicle != null && geoVehicle.Stats.MaintenancePoints > 0f)
+				if (aircraft != null && aircraft.Stats.MaintenancePoints > 0f)
 				{
-					geoVehicle.AddMaintenancePoints(-1f * AircraftHealOuput);
-					if (geoVehicle.Stats.MaintenancePoints == 0f)
+					aircraft.AddMaintenancePoints(-1f * AircraftHealOuput);
+					if (aircraft.Stats.MaintenancePoints == 0f)
 					{
-						this.OnSlotFinishedRepairing?.Invoke(num, ground: false);
+						this.OnSlotFinishedRepairing?.Invoke(slotIndex, ground: false);
 					}
 				}
-				num++;
+				slotIndex++;
 			}
 		}
 
@@ -322,16 +320,16 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents
 		{
 			AircraftHealOuput = Def.AircraftHealAmount;
 			VehicletHealOuput = Def.VehicleHealAmount;
-			int num = 0;
+			int workerModifier = 0;
 			if (_useSoldiersComponent != null)
 			{
 				foreach (GeoCharacter activeSoldier in _useSoldiersComponent.GetActiveSoldiers(UseSoldiersFacilityComponent.SlotType.Worker))
 				{
-					num += Def.WorkerHealtModAdditive;
+					workerModifier += Def.WorkerHealtModAdditive;
 				}
 			}
-			AircraftHealOuput = GetValueAfterAppliedModifiers(AircraftHealOuput, num, 1f);
-			VehicletHealOuput = GetValueAfterAppliedModifiers(VehicletHealOuput, num, 1f);
+			AircraftHealOuput = GetValueAfterAppliedModifiers(AircraftHealOuput, workerModifier, 1f);
+			VehicletHealOuput = GetValueAfterAppliedModifiers(VehicletHealOuput, workerModifier, 1f);
 			base.UpdateOutput();
 		}
 	}
