@@ -55,7 +55,7 @@ public class ResearchElement
 	/// Clamped to 0..1, so progress beyond the cost still shows as 100%. For example, 150 progress
 	/// against a cost of 100 gives 1.
 	/// </summary>
-	public float Progress01 => Mathf.Clamp01(ResearchProgress / (float)ResearchCost);
+	public float Progress01 => Mathf.Clamp01(ResearchProgress / ResearchCost);
 
 	public IEnumerable<ResearchElement> UnlocksResearches => GetNextResearches();
 
@@ -146,21 +146,21 @@ public class ResearchElement
 	{
 		if (_revealRequirements.Container != null)
 		{
-			foreach (ResearchRequirement item in _revealRequirements.Container.SelectMany((ReseachRequirementOpContainer c) => c.Requirements))
+			foreach (ResearchRequirement revealRequirement in _revealRequirements.Container.SelectMany((ReseachRequirementOpContainer c) => c.Requirements))
 			{
-				item.Uninitialize(Req_OnCompleted);
+				revealRequirement.Uninitialize(Req_OnCompleted);
 			}
 		}
 		if (_unlockRequirements.Container == null)
 		{
 			return;
 		}
-		foreach (ResearchRequirement item2 in _unlockRequirements.Container.SelectMany((ReseachRequirementOpContainer c) => c.Requirements))
+		foreach (ResearchRequirement unlockRequirement in _unlockRequirements.Container.SelectMany((ReseachRequirementOpContainer c) => c.Requirements))
 		{
-			item2.Uninitialize(Req_OnCompleted);
-			if (item2.IsCounterRequirement)
+			unlockRequirement.Uninitialize(Req_OnCompleted);
+			if (unlockRequirement.IsCounterRequirement)
 			{
-				item2.ProgressChanged -= Requirement_ProgressChanged;
+				unlockRequirement.ProgressChanged -= Requirement_ProgressChanged;
 			}
 		}
 	}
@@ -242,11 +242,11 @@ public class ResearchElement
 	{
 		// A reward with an empty faction list applies to every faction. Otherwise it applies only
 		// to the listed factions.
-		List<ResearchRewardDef> list = ResearchDef.Unlocks.Where((ResearchRewardDef r) => r.ValidForFactions.Count == 0 || r.ValidForFactions.Contains(Faction.Def)).ToList();
-		Rewards = new ResearchReward[list.Count];
-		for (int i = 0; i < list.Count; i++)
+		List<ResearchRewardDef> rewardDefs = ResearchDef.Unlocks.Where((ResearchRewardDef r) => r.ValidForFactions.Count == 0 || r.ValidForFactions.Contains(Faction.Def)).ToList();
+		Rewards = new ResearchReward[rewardDefs.Count];
+		for (int i = 0; i < rewardDefs.Count; i++)
 		{
-			Rewards[i] = list[i].Instantiate();
+			Rewards[i] = rewardDefs[i].Instantiate();
 		}
 	}
 
@@ -395,9 +395,9 @@ public class ResearchElement
 
 	private void UninitRequirements(ReseachRequirementContainer requirementContainer)
 	{
-		foreach (ReseachRequirementOpContainer item in requirementContainer.Container)
+		foreach (ReseachRequirementOpContainer opContainer in requirementContainer.Container)
 		{
-			foreach (ResearchRequirement r in item.Requirements)
+			foreach (ResearchRequirement r in opContainer.Requirements)
 			{
 				r.Uninitialize(Req_OnCompleted);
 			}
@@ -406,11 +406,11 @@ public class ResearchElement
 
 	private void RewardReputation()
 	{
-		GeoLevelController component = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+		GeoLevelController levelController = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
 		DiplomacyRelation[] diplomacyShift = DiplomacyShift;
 		foreach (DiplomacyRelation shift in diplomacyShift)
 		{
-			GeoFaction geoFaction = component.Factions.FirstOrDefault((GeoFaction f) => f.Def == shift.WithFaction);
+			GeoFaction geoFaction = levelController.Factions.FirstOrDefault((GeoFaction f) => f.Def == shift.WithFaction);
 			// Each shifted faction changes its diplomacy toward this faction by the configured
 			// maximum.
 			geoFaction.Diplomacy.ModifyDiplomacy(Faction, shift.FactionDiplomacy.Max);
@@ -469,9 +469,9 @@ public class ResearchElement
 		// better. If several factions qualify, the last one found wins.
 		IEnumerable<GeoFaction> factionsWithMinDiplomacyState = Faction.GetFactionsWithMinDiplomacyState(PartyDiplomacyState.Pact);
 		ResearchElement research;
-		foreach (GeoFaction item in factionsWithMinDiplomacyState)
+		foreach (GeoFaction pactFaction in factionsWithMinDiplomacyState)
 		{
-			research = UnityUtil.GetEnumerator(item.Research?.AllResearchesArray).FirstOrDefault((ResearchElement t) => t.ResearchDef == ResearchDef);
+			research = UnityUtil.GetEnumerator(pactFaction.Research?.AllResearchesArray).FirstOrDefault((ResearchElement t) => t.ResearchDef == ResearchDef);
 			if (research != null)
 			{
 				ResearchProgress = research.ResearchProgress;
@@ -521,24 +521,24 @@ public class ResearchElement
 	/// </summary>
 	private IEnumerable<ResearchElement> GetNextResearches()
 	{
-		List<ResearchElement> list = new List<ResearchElement>();
+		List<ResearchElement> nextResearches = new List<ResearchElement>();
 		foreach (ResearchElement noncompleted in Faction.Research.Noncompleted)
 		{
-			bool flag = false;
+			bool revealConditionMet = false;
 			if (noncompleted.State > ResearchState.Hidden)
 			{
 				IEnumerable<ResearchRequirement> revealRequirements = noncompleted.GetRevealRequirements();
-				IEnumerable<ExistingResearchRequirement> enumerable = revealRequirements.OfType<ExistingResearchRequirement>().Where((ExistingResearchRequirement p) => ((ExistingResearchRequirementDef)p.RequirementDef).Research == ResearchDef);
-				if (enumerable.Any())
+				IEnumerable<ExistingResearchRequirement> revealRequirementsOnThis = revealRequirements.OfType<ExistingResearchRequirement>().Where((ExistingResearchRequirement p) => ((ExistingResearchRequirementDef)p.RequirementDef).Research == ResearchDef);
+				if (revealRequirementsOnThis.Any())
 				{
-					if (noncompleted.CheckRequirementsIfCondition(noncompleted._revealRequirements, enumerable))
+					if (noncompleted.CheckRequirementsIfCondition(noncompleted._revealRequirements, revealRequirementsOnThis))
 					{
-						flag = true;
+						revealConditionMet = true;
 					}
 				}
 				else if (!revealRequirements.Any())
 				{
-					flag = true;
+					revealConditionMet = true;
 				}
 			}
 			if (noncompleted.State != ResearchState.Revealed && noncompleted.State != ResearchState.Unlocked)
@@ -551,20 +551,20 @@ public class ResearchElement
 			{
 				continue;
 			}
-			IEnumerable<ExistingResearchRequirement> enumerable2 = noncompleted.GetUnlockRequirements().OfType<ExistingResearchRequirement>().Where((ExistingResearchRequirement p) => ((ExistingResearchRequirementDef)p.RequirementDef).Research == ResearchDef);
-			if (enumerable2.Any())
+			IEnumerable<ExistingResearchRequirement> unlockRequirementsOnThis = noncompleted.GetUnlockRequirements().OfType<ExistingResearchRequirement>().Where((ExistingResearchRequirement p) => ((ExistingResearchRequirementDef)p.RequirementDef).Research == ResearchDef);
+			if (unlockRequirementsOnThis.Any())
 			{
-				if (noncompleted.CheckRequirementsIfCondition(noncompleted._unlockRequirements, enumerable2))
+				if (noncompleted.CheckRequirementsIfCondition(noncompleted._unlockRequirements, unlockRequirementsOnThis))
 				{
-					list.Add(noncompleted);
+					nextResearches.Add(noncompleted);
 				}
 			}
-			else if (flag && noncompleted.CheckRequirementsIfCondition(noncompleted._unlockRequirements, enumerable2))
+			else if (revealConditionMet && noncompleted.CheckRequirementsIfCondition(noncompleted._unlockRequirements, unlockRequirementsOnThis))
 			{
-				list.Add(noncompleted);
+				nextResearches.Add(noncompleted);
 			}
 		}
-		return list;
+		return nextResearches;
 	}
 
 	public bool IsNew()
@@ -664,30 +664,30 @@ public class ResearchElement
 			{
 				return true;
 			}
-			// The first flag marks ANY mode. The second holds the running result.
-			bool flag = Operation == ResearchContainerOperation.ANY;
-			bool flag2 = !flag;
+			// anyMode marks ANY mode. result holds the running result.
+			bool anyMode = Operation == ResearchContainerOperation.ANY;
+			bool result = !anyMode;
 			ReseachRequirementOpContainer[] container = Container;
 			foreach (ReseachRequirementOpContainer reseachRequirementOpContainer in container)
 			{
 				switch (Operation)
 				{
 				case ResearchContainerOperation.ALL:
-					flag2 = flag2 && reseachRequirementOpContainer.IsComplete();
+					result = result && reseachRequirementOpContainer.IsComplete();
 					break;
 				case ResearchContainerOperation.ANY:
-					flag2 = flag2 || reseachRequirementOpContainer.IsComplete();
+					result = result || reseachRequirementOpContainer.IsComplete();
 					break;
 				case ResearchContainerOperation.NONE:
-					flag2 = flag2 && !reseachRequirementOpContainer.IsComplete();
+					result = result && !reseachRequirementOpContainer.IsComplete();
 					break;
 				}
-				if (!flag && !flag2)
+				if (!anyMode && !result)
 				{
 					return false;
 				}
 			}
-			return flag2;
+			return result;
 		}
 
 		public bool IsCompleteIf(IEnumerable<ResearchRequirement> requirements)
@@ -696,29 +696,29 @@ public class ResearchElement
 			{
 				return true;
 			}
-			bool flag = Operation == ResearchContainerOperation.ANY;
-			bool flag2 = !flag;
+			bool anyMode = Operation == ResearchContainerOperation.ANY;
+			bool result = !anyMode;
 			ReseachRequirementOpContainer[] container = Container;
 			foreach (ReseachRequirementOpContainer reseachRequirementOpContainer in container)
 			{
 				switch (Operation)
 				{
 				case ResearchContainerOperation.ALL:
-					flag2 = flag2 && reseachRequirementOpContainer.IsCompleteIf(requirements);
+					result = result && reseachRequirementOpContainer.IsCompleteIf(requirements);
 					break;
 				case ResearchContainerOperation.ANY:
-					flag2 = flag2 || reseachRequirementOpContainer.IsCompleteIf(requirements);
+					result = result || reseachRequirementOpContainer.IsCompleteIf(requirements);
 					break;
 				case ResearchContainerOperation.NONE:
-					flag2 = flag2 && !reseachRequirementOpContainer.IsCompleteIf(requirements);
+					result = result && !reseachRequirementOpContainer.IsCompleteIf(requirements);
 					break;
 				}
-				if (!flag && !flag2)
+				if (!anyMode && !result)
 				{
 					return false;
 				}
 			}
-			return flag2;
+			return result;
 		}
 	}
 }
