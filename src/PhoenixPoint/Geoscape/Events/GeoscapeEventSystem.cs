@@ -92,27 +92,27 @@ namespace PhoenixPoint.Geoscape.Events
 			{
 				return;
 			}
-			List<GeoscapeEventDef> list = (from e in defRepository.GetAllDefs<GeoscapeEventDef>()
+			List<GeoscapeEventDef> eventDefs = (from e in defRepository.GetAllDefs<GeoscapeEventDef>()
 			where !string.IsNullOrEmpty(e.EventID)
 			select e).ToList<GeoscapeEventDef>();
 			IEnumerable<ResearchDef> allDefs = defRepository.GetAllDefs<ResearchDef>();
-			using (List<GeoscapeEventDef>.Enumerator enumerator = list.GetEnumerator())
+			using (List<GeoscapeEventDef>.Enumerator enumerator = eventDefs.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					GeoscapeEventDef ev = enumerator.Current;
 					// Each entry of a duplicated ID logs its own error, so an ID used N times is
 					// reported N times.
-					if ((from c in list
+					if ((from c in eventDefs
 					where c.EventID == ev.EventID
 					select c).Count<GeoscapeEventDef>() > 1)
 					{
-						int num = (from c in list
+						int duplicateCount = (from c in eventDefs
 						where c.EventID == ev.EventID
 						select c).Count<GeoscapeEventDef>();
 						Debug.LogError("Duplicated geoscape events with id '" + ev.EventID + "': " + string.Join(", ", new object[]
 						{
-							num
+							duplicateCount
 						}));
 					}
 					// Research filters are only checked for events that react to
@@ -180,18 +180,18 @@ namespace PhoenixPoint.Geoscape.Events
 		public IEnumerable<GeoSite> GetValidSitesForEvent(string eventID)
 		{
 			GeoscapeEventDef eventDef = this.GetEventByID(eventID, false);
-			IEnumerable<GeoSiteType> enumerable = (from f in eventDef.SiteFilters
+			IEnumerable<GeoSiteType> siteTypes = (from f in eventDef.SiteFilters
 			select f.SiteType).Distinct<GeoSiteType>();
-			IEnumerable<GeoSite> enumerable2 = Enumerable.Empty<GeoSite>();
+			IEnumerable<GeoSite> validSites = Enumerable.Empty<GeoSite>();
 			// Distinct types keep a site from appearing twice when several filters share a type.
-			foreach (GeoSiteType type in enumerable)
+			foreach (GeoSiteType type in siteTypes)
 			{
-				IEnumerable<GeoSite> collection = from s in base.GetComponent<GeoMap>().SitesByType[type]
+				IEnumerable<GeoSite> sitesOfType = from s in base.GetComponent<GeoMap>().SitesByType[type]
 				where eventDef.CanBeAssignedToSite(s, null)
 				select s;
-				enumerable2 = enumerable2.Concat(collection);
+				validSites = validSites.Concat(sitesOfType);
 			}
-			return enumerable2;
+			return validSites;
 		}
 		/// <summary>
 		/// Returns null when no active site carries the encounter.
@@ -257,12 +257,12 @@ namespace PhoenixPoint.Geoscape.Events
 		}
 		public List<string> GetEventIDs()
 		{
-			List<string> list = new List<string>();
+			List<string> eventIDs = new List<string>();
 			foreach (GeoscapeEventDef geoscapeEventDef in this._events)
 			{
-				list.Add(geoscapeEventDef.EventID);
+				eventIDs.Add(geoscapeEventDef.EventID);
 			}
-			return list;
+			return eventIDs;
 		}
 		/// <summary>
 		/// A null or empty ID counts as not triggered.
@@ -370,9 +370,9 @@ namespace PhoenixPoint.Geoscape.Events
 				{
 					// Range(0, 100) with int arguments yields 0..99, so a chance of 35 succeeds on
 					// 35 of 100 rolls, 0 never succeeds and 100 always does.
-					int num = UnityEngine.Random.Range(0, 100);
-					int num2 = (site.Type == GeoSiteType.Exploration) ? this.ExplorationSiteEncounterChance : this.SiteEncounterChance;
-					if (num < num2)
+					int encounterRoll = UnityEngine.Random.Range(0, 100);
+					int encounterChance = (site.Type == GeoSiteType.Exploration) ? this.ExplorationSiteEncounterChance : this.SiteEncounterChance;
+					if (encounterRoll < encounterChance)
 					{
 						this._scratchEventsList.Clear();
 						// Only events flagged CanBeAssigned are drawn for random placement.
@@ -491,10 +491,10 @@ namespace PhoenixPoint.Geoscape.Events
 		{
 			Debug.Log("Geoscape Event '" + @event.EventID + "' triggered!");
 			this.DisableGeoscapeEvent(@event.EventID);
-			GeoscapeEvent obj = new GeoscapeEvent(@event, context);
+			GeoscapeEvent geoscapeEvent = new GeoscapeEvent(@event, context);
 			if (this.GeoscapeEventRaised != null)
 			{
-				this.GeoscapeEventRaised(obj);
+				this.GeoscapeEventRaised(geoscapeEvent);
 			}
 		}
 		/// <summary>
@@ -507,15 +507,15 @@ namespace PhoenixPoint.Geoscape.Events
 			{
 				return;
 			}
-			IEnumerable<OutcomeStartMission> source = from m in from s in @event.Choices
+			IEnumerable<OutcomeStartMission> missionOutcomes = from m in from s in @event.Choices
 			select s.Outcome.StartMission
 			where m.MissionTypeDef != null
 			select m;
-			if (source.Count<OutcomeStartMission>() > 1)
+			if (missionOutcomes.Count<OutcomeStartMission>() > 1)
 			{
 				return;
 			}
-			OutcomeStartMission outcomeStartMission = source.FirstOrDefault<OutcomeStartMission>();
+			OutcomeStartMission outcomeStartMission = missionOutcomes.FirstOrDefault<OutcomeStartMission>();
 			if (outcomeStartMission == null || outcomeStartMission.MissionTypeDef == null)
 			{
 				return;
@@ -587,13 +587,13 @@ namespace PhoenixPoint.Geoscape.Events
 			// listening.
 			eventSystem.EnableGeoscapeEvent(eventID);
 			GeoscapeEventContext geoscapeEventContext = null;
-			List<GeoscapeEventType> list = eventByID.EventTypes.ToList<GeoscapeEventType>();
+			List<GeoscapeEventType> eventTypes = eventByID.EventTypes.ToList<GeoscapeEventType>();
 			// An event with no types is handled like a site visit.
-			if (list.Count == 0)
+			if (eventTypes.Count == 0)
 			{
-				list.Add(GeoscapeEventType.Undefined);
+				eventTypes.Add(GeoscapeEventType.Undefined);
 			}
-			foreach (GeoscapeEventType e in list)
+			foreach (GeoscapeEventType e in eventTypes)
 			{
 				switch (e)
 				{
@@ -602,25 +602,25 @@ namespace PhoenixPoint.Geoscape.Events
 				{
 					// Needs the selected actor to be a vehicle. The cast throws otherwise.
 					GeoVehicle vehicle = (GeoVehicle)geoLevelController.View.SelectedActor;
-					List<GeoSite> list2 = new List<GeoSite>();
+					List<GeoSite> candidateSites = new List<GeoSite>();
 					if (eventByID.Filters.Length != 0)
 					{
 						// Prefers the vehicle's current site when it fits any site filter;
 						// otherwise it falls back to the first valid site anywhere.
 						if (eventByID.SiteFilters.Any((GeoSiteEventFilterDef s) => s.IsValidEventForSite(vehicle.CurrentSite)))
 						{
-							list2.Add(vehicle.CurrentSite);
+							candidateSites.Add(vehicle.CurrentSite);
 						}
 						else
 						{
-							list2.AddRange(eventSystem.GetValidSitesForEvent(eventID));
+							candidateSites.AddRange(eventSystem.GetValidSitesForEvent(eventID));
 						}
 					}
 					else
 					{
-						list2.Add(vehicle.CurrentSite);
+						candidateSites.Add(vehicle.CurrentSite);
 					}
-					GeoSite geoSite = list2.FirstOrDefault<GeoSite>();
+					GeoSite geoSite = candidateSites.FirstOrDefault<GeoSite>();
 					if (geoSite == null)
 					{
 						throw new ConsoleCommandException("No site found to trigger event '" + eventID + "' manually from!");
@@ -710,9 +710,9 @@ namespace PhoenixPoint.Geoscape.Events
 		public static void EventStatus(IConsole console, string eventId)
 		{
 			GeoscapeEventSystem eventSystem = GeoLevelController._ConsoleGetLevelController().EventSystem;
-			bool flag = eventSystem.IsEventTriggered(eventId);
+			bool isTriggered = eventSystem.IsEventTriggered(eventId);
 			GeoSite geoSite = eventSystem.FindEventLocation(eventId);
-			console.WriteLine(string.Format("Event '{0}' triggered: {1}, located at {2}", eventId, flag, (geoSite == null) ? "nowhere" : geoSite.name), new object[0]);
+			console.WriteLine(string.Format("Event '{0}' triggered: {1}, located at {2}", eventId, isTriggered, (geoSite == null) ? "nowhere" : geoSite.name), new object[0]);
 		}
 		[ConsoleCommand(Command = "geo_event_find", Description = "Find location of an event, if it's assigned somewhere")]
 		public static void FindEvent(IConsole console, string eventId)
