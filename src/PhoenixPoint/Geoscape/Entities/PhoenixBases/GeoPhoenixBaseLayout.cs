@@ -157,10 +157,10 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
     /// </summary>
     public IEnumerable<TComponent> QueryFacilitiesWithComponent<TComponent>(bool onlyWorking = true) where TComponent : GeoFacilityComponent
     {
-      IEnumerable<GeoPhoenixFacility> source = this.Facilities.Where<GeoPhoenixFacility>((Func<GeoPhoenixFacility, bool>) (f => !f.IsCorridor));
+      IEnumerable<GeoPhoenixFacility> candidates = this.Facilities.Where<GeoPhoenixFacility>((Func<GeoPhoenixFacility, bool>) (f => !f.IsCorridor));
       if (onlyWorking)
-        source = source.Where<GeoPhoenixFacility>((Func<GeoPhoenixFacility, bool>) (f => f.IsWorking));
-      return source.Select<GeoPhoenixFacility, TComponent>((Func<GeoPhoenixFacility, TComponent>) (f => f.GetComponent<TComponent>())).Where<TComponent>((Func<TComponent, bool>) (c => (object) c != null));
+        candidates = candidates.Where<GeoPhoenixFacility>((Func<GeoPhoenixFacility, bool>) (f => f.IsWorking));
+      return candidates.Select<GeoPhoenixFacility, TComponent>((Func<GeoPhoenixFacility, TComponent>) (f => f.GetComponent<TComponent>())).Where<TComponent>((Func<TComponent, bool>) (c => (object) c != null));
     }
 
     public GeoPhoenixFacility GetFacilityAtPosition(Vector2Int position)
@@ -177,43 +177,43 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
     {
       // Lower-only facilities use the lower-level set. Facilities that span both levels must fit
       // the upper set.
-      ICollection<Vector2Int> collection = (facilityDef.IsLowerLevel && !facilityDef.IsBothLevel ? this.GetBuildableTilesLowerLevel() : this.GetBuildableTiles());
+      ICollection<Vector2Int> buildableTiles = (facilityDef.IsLowerLevel && !facilityDef.IsBothLevel ? this.GetBuildableTilesLowerLevel() : this.GetBuildableTiles());
       if (facilityDef.Size == 1)
       {
-        outTiles.AddRange((IEnumerable<Vector2Int>) collection);
+        outTiles.AddRange((IEnumerable<Vector2Int>) buildableTiles);
       }
       else
       {
         ICollection<Vector2Int> freeTiles = this.GetFreeTiles();
         // Buildable tiles are added into the cached free-tile list itself, so after this call that
         // cache also holds buildable tiles until the next UpdateLayoutCache.
-        Global.AddNotContained<Vector2Int>(freeTiles, (IEnumerable<Vector2Int>) collection);
+        Global.AddNotContained<Vector2Int>(freeTiles, (IEnumerable<Vector2Int>) buildableTiles);
         // A larger facility fits at an anchor tile when every one of its tiles is free or
         // buildable, and at least one of them is buildable. With a 2x2 footprint, one buildable
         // tile and three free tiles is enough. A single tile that is neither free nor buildable
         // rejects the anchor.
-        foreach (Vector2Int tile1 in (IEnumerable<Vector2Int>) freeTiles)
+        foreach (Vector2Int anchorTile in (IEnumerable<Vector2Int>) freeTiles)
         {
-          bool flag = false;
+          bool anchorFits = false;
           foreach (Vector2Int facilityTile in (IEnumerable<Vector2Int>) facilityDef.FacilityTiles)
           {
-            Vector2Int tile2 = facilityTile + tile1;
-            if (collection.Contains(tile2))
+            Vector2Int footprintTile = facilityTile + anchorTile;
+            if (buildableTiles.Contains(footprintTile))
             {
-              flag = true;
+              anchorFits = true;
             }
             else
             {
-              if (!freeTiles.Contains(tile2))
+              if (!freeTiles.Contains(footprintTile))
               {
-                // An early break leaves the flag false, even if an earlier tile was buildable.
-                flag = false;
+                // An early break leaves anchorFits false, even if an earlier tile was buildable.
+                anchorFits = false;
                 break;
               }
             }
           }
-          if (flag)
-            outTiles.Add(tile1);
+          if (anchorFits)
+            outTiles.Add(anchorTile);
         }
       }
     }
@@ -237,19 +237,19 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
 
     public bool CanPlaceFacility(PhoenixFacilityDef facilityDef, Vector2Int position, PhoenixBaseLayoutRotation rotation = PhoenixBaseLayoutRotation.Rot0)
     {
-      bool flag = true;
+      bool canPlace = true;
       if (facilityDef.Size == 1)
       {
-        ICollection<Vector2Int> collection = facilityDef.IsLowerLevel && !facilityDef.IsBothLevel ? this.GetBuildableTilesLowerLevel() : this.GetBuildableTiles();
-        flag = collection.Contains(position);
+        ICollection<Vector2Int> buildableTiles = facilityDef.IsLowerLevel && !facilityDef.IsBothLevel ? this.GetBuildableTilesLowerLevel() : this.GetBuildableTiles();
+        canPlace = buildableTiles.Contains(position);
       }
       else
       {
         List<Vector2Int> outTiles = new List<Vector2Int>();
         this.GetBuildableTilesForFacility(facilityDef, outTiles);
-        flag = outTiles.Contains(position);
+        canPlace = outTiles.Contains(position);
       }
-      return flag;
+      return canPlace;
     }
 
     public bool IsCorridorDef(PhoenixFacilityDef facilityDef)
@@ -334,29 +334,29 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
       else
       {
         this.GetSurroundingGridTiles(position);
-        Vector2Int vector2Int1 = new Vector2Int(-1, -1);
-        Vector2Int vector2Int2 = new Vector2Int(-1, -1);
-        Vector2Int vector2Int3 = new Vector2Int(-1, -1);
-        Vector2Int vector2Int4 = new Vector2Int(-1, -1);
+        Vector2Int tilePlusY = new Vector2Int(-1, -1);
+        Vector2Int tileMinusY = new Vector2Int(-1, -1);
+        Vector2Int tileMinusX = new Vector2Int(-1, -1);
+        Vector2Int tilePlusX = new Vector2Int(-1, -1);
         if (position.x > 0)
-          vector2Int3 = new Vector2Int(position.x - 1, position.y);
+          tileMinusX = new Vector2Int(position.x - 1, position.y);
         if (position.x < this._def.Dimensions.x)
-          vector2Int4 = new Vector2Int(position.x + 1, position.y);
+          tilePlusX = new Vector2Int(position.x + 1, position.y);
         if (position.y > 0)
-          vector2Int2 = new Vector2Int(position.x, position.y - 1);
+          tileMinusY = new Vector2Int(position.x, position.y - 1);
         if (position.y < this._def.Dimensions.y)
-          vector2Int1 = new Vector2Int(position.x, position.y + 1);
+          tilePlusY = new Vector2Int(position.x, position.y + 1);
         // This gathers all tiles of the facilities next to the position. The checks below then
         // pick a rotation facing the first occupied neighbour, in the order +y, -y, +x, -x, with
         // Rot0 when there is none.
-        IEnumerable<Vector2Int> source = this._facilities.Where<GeoPhoenixFacility>((Func<GeoPhoenixFacility, bool>) (p => ((IEnumerable<Vector2Int>) p.FacilityTiles).Where<Vector2Int>((Func<Vector2Int, bool>) (q => Math.Abs(q.x - position.x) + Math.Abs(q.y - position.y) == 1)).Any<Vector2Int>())).SelectMany<GeoPhoenixFacility, Vector2Int>((Func<GeoPhoenixFacility, IEnumerable<Vector2Int>>) (p => p.FacilityTiles));
-        if (source.Contains<Vector2Int>(vector2Int1))
+        IEnumerable<Vector2Int> neighbourTiles = this._facilities.Where<GeoPhoenixFacility>((Func<GeoPhoenixFacility, bool>) (p => ((IEnumerable<Vector2Int>) p.FacilityTiles).Where<Vector2Int>((Func<Vector2Int, bool>) (q => Math.Abs(q.x - position.x) + Math.Abs(q.y - position.y) == 1)).Any<Vector2Int>())).SelectMany<GeoPhoenixFacility, Vector2Int>((Func<GeoPhoenixFacility, IEnumerable<Vector2Int>>) (p => p.FacilityTiles));
+        if (neighbourTiles.Contains<Vector2Int>(tilePlusY))
           rotation = PhoenixBaseLayoutRotation.Rot0;
-        else if (source.Contains<Vector2Int>(vector2Int2))
+        else if (neighbourTiles.Contains<Vector2Int>(tileMinusY))
           rotation = PhoenixBaseLayoutRotation.Rot180;
-        else if (source.Contains<Vector2Int>(vector2Int4))
+        else if (neighbourTiles.Contains<Vector2Int>(tilePlusX))
           rotation = PhoenixBaseLayoutRotation.Rot90;
-        else if (source.Contains<Vector2Int>(vector2Int3))
+        else if (neighbourTiles.Contains<Vector2Int>(tileMinusX))
         {
           rotation = PhoenixBaseLayoutRotation.Rot270;
         }
@@ -374,24 +374,24 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
     {
       if (forFacilities == null)
         forFacilities = (IEnumerable<GeoPhoenixFacility>) this._facilities;
-      List<Vector2Int> list = new List<Vector2Int>();
+      List<Vector2Int> neighbourTiles = new List<Vector2Int>();
       bool hasUpperLevelFacility = false;
       // Every facility next to the position is collected, as the set of its tiles at Manhattan
       // distance 1. The count of these distinct neighbour tiles picks the corridor shape.
       foreach (GeoPhoenixFacility facility in forFacilities)
       {
-        IEnumerable<Vector2Int> collection = facility.FacilityTiles.Where<Vector2Int>((Func<Vector2Int, bool>) (q => Math.Abs(q.x - position.x) + Math.Abs(q.y - position.y) == 1));
-        list.AddRange(collection);
+        IEnumerable<Vector2Int> adjacentTiles = facility.FacilityTiles.Where<Vector2Int>((Func<Vector2Int, bool>) (q => Math.Abs(q.x - position.x) + Math.Abs(q.y - position.y) == 1));
+        neighbourTiles.AddRange(adjacentTiles);
         // The corridor variant must match whether an upper-level facility sits on this very tile.
         if (facility.FacilityTiles.Contains(position) && facility.IsUpperLevel)
           hasUpperLevelFacility = true;
       }
-      list = list.Distinct<Vector2Int>().ToList<Vector2Int>();
-      int surroundsCount = list.Count;
+      neighbourTiles = neighbourTiles.Distinct<Vector2Int>().ToList<Vector2Int>();
+      int surroundsCount = neighbourTiles.Count;
       corridorRotation = PhoenixBaseLayoutRotation.Rot0;
       // The neighbours are turned into offsets from the position, in the same frame as a def's
       // Entrances, so they can be matched after rotation.
-      List<Vector2Int> surroundingEntrances = list.Select<Vector2Int, Vector2Int>((Func<Vector2Int, Vector2Int>) (p => p - position)).ToList<Vector2Int>();
+      List<Vector2Int> surroundingEntrances = neighbourTiles.Select<Vector2Int, Vector2Int>((Func<Vector2Int, Vector2Int>) (p => p - position)).ToList<Vector2Int>();
       foreach (PhoenixFacilityDef facilityDef in this._def.Corridors.Where<PhoenixFacilityDef>((Func<PhoenixFacilityDef, bool>) (def => def.Entrances.Count == surroundsCount && def.HasUpperLevelSlot == hasUpperLevelFacility)).ToList<PhoenixFacilityDef>())
       {
         if (GeoPhoenixBaseLayout.GetRotationToMatchEntranceLayout(facilityDef, (ICollection<Vector2Int>) surroundingEntrances, out corridorRotation))
@@ -426,7 +426,7 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
     private List<GeoPhoenixFacility> GenerateTacticalFacilities(
       IEnumerable<GeoPhoenixFacility> facilities)
     {
-      List<GeoPhoenixFacility> phoenixFacilityList = new List<GeoPhoenixFacility>();
+      List<GeoPhoenixFacility> tacticalCorridors = new List<GeoPhoenixFacility>();
       foreach (GeoPhoenixFacility facility in facilities)
       {
         if (!facility.IsLowerLevel && !facility.IsCorridor)
@@ -434,24 +434,24 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
           foreach (Vector2Int facilityTile in (IEnumerable<Vector2Int>) facility.FacilityTiles)
           {
             PhoenixBaseLayoutRotation corridorRotation = PhoenixBaseLayoutRotation.Rot0;
-            GeoPhoenixFacility geoPhoenixFacility = new GeoPhoenixFacility(this.GetProperCorridorDef(facility.GridPosition, out corridorRotation, (IEnumerable<GeoPhoenixFacility>) phoenixFacilityList), facilityTile, corridorRotation);
-            phoenixFacilityList.Add(geoPhoenixFacility);
+            GeoPhoenixFacility newCorridor = new GeoPhoenixFacility(this.GetProperCorridorDef(facility.GridPosition, out corridorRotation, (IEnumerable<GeoPhoenixFacility>) tacticalCorridors), facilityTile, corridorRotation);
+            tacticalCorridors.Add(newCorridor);
           }
         }
       }
       // Iterates over a copy because mismatched entries are replaced in the list during the loop.
-      foreach (GeoPhoenixFacility geoPhoenixFacility1 in phoenixFacilityList.ToList<GeoPhoenixFacility>())
+      foreach (GeoPhoenixFacility corridor in tacticalCorridors.ToList<GeoPhoenixFacility>())
       {
         PhoenixBaseLayoutRotation corridorRotation = PhoenixBaseLayoutRotation.Rot0;
-        PhoenixFacilityDef properCorridorDef = this.GetProperCorridorDef(geoPhoenixFacility1.GridPosition, out corridorRotation, (IEnumerable<GeoPhoenixFacility>) phoenixFacilityList);
-        if ((UnityEngine.Object) properCorridorDef != (UnityEngine.Object) geoPhoenixFacility1.Def || geoPhoenixFacility1.Rotation != corridorRotation)
+        PhoenixFacilityDef properCorridorDef = this.GetProperCorridorDef(corridor.GridPosition, out corridorRotation, (IEnumerable<GeoPhoenixFacility>) tacticalCorridors);
+        if ((UnityEngine.Object) properCorridorDef != (UnityEngine.Object) corridor.Def || corridor.Rotation != corridorRotation)
         {
-          phoenixFacilityList.Remove(geoPhoenixFacility1);
-          GeoPhoenixFacility geoPhoenixFacility2 = new GeoPhoenixFacility(properCorridorDef, geoPhoenixFacility1.GridPosition, corridorRotation);
-          phoenixFacilityList.Add(geoPhoenixFacility2);
+          tacticalCorridors.Remove(corridor);
+          GeoPhoenixFacility matchingCorridor = new GeoPhoenixFacility(properCorridorDef, corridor.GridPosition, corridorRotation);
+          tacticalCorridors.Add(matchingCorridor);
         }
       }
-      return phoenixFacilityList;
+      return tacticalCorridors;
     }
 
     public PhoenixBaseLayoutData GenerateTacticalLayoutData(bool generateFakes = true)
@@ -461,12 +461,12 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
         BaseEntranceSide = this.BaseEntranceSide
       };
       // Destroyed facilities are left out of the mission map entirely.
-      IEnumerable<GeoPhoenixFacility> source = this.Facilities.Where<GeoPhoenixFacility>((Func<GeoPhoenixFacility, bool>) (p => p.State != GeoPhoenixFacility.FacilityState.Destroyed));
-      List<GeoPhoenixFacility> phoenixFacilityList = this.GenerateTacticalFacilities(source);
+      IEnumerable<GeoPhoenixFacility> tacticalFacilities = this.Facilities.Where<GeoPhoenixFacility>((Func<GeoPhoenixFacility, bool>) (p => p.State != GeoPhoenixFacility.FacilityState.Destroyed));
+      List<GeoPhoenixFacility> tacticalCorridors = this.GenerateTacticalFacilities(tacticalFacilities);
       // The result is materialized, so the many queries below do not generate the corridors again.
-      source = (IEnumerable<GeoPhoenixFacility>) source.Concat<GeoPhoenixFacility>((IEnumerable<GeoPhoenixFacility>) phoenixFacilityList).ToList<GeoPhoenixFacility>();
-      this.ValidateLayout(source);
-      foreach (GeoPhoenixFacility geoPhoenixFacility in source)
+      tacticalFacilities = (IEnumerable<GeoPhoenixFacility>) tacticalFacilities.Concat<GeoPhoenixFacility>((IEnumerable<GeoPhoenixFacility>) tacticalCorridors).ToList<GeoPhoenixFacility>();
+      this.ValidateLayout(tacticalFacilities);
+      foreach (GeoPhoenixFacility geoPhoenixFacility in tacticalFacilities)
       {
         PhoenixBaseFacilityData baseFacilityData = new PhoenixBaseFacilityData()
         {
@@ -482,20 +482,20 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
       }
       if (!generateFakes)
         return layoutData;
-      List<GeoPhoenixFacility> second = new List<GeoPhoenixFacility>();
+      List<GeoPhoenixFacility> facilitiesOnTile = new List<GeoPhoenixFacility>();
       ICollection<Vector2Int> entranceSideTiles = this.GetEntranceSideTiles();
       // Every grid tile off the entrance edge gets an empty parcel on each level that has no
       // facility, so both levels stay filled.
-      for (int index1 = 0; index1 < this._def.Dimensions.x; ++index1)
+      for (int gridX = 0; gridX < this._def.Dimensions.x; ++gridX)
       {
-        for (int index2 = 0; index2 < this._def.Dimensions.y; ++index2)
+        for (int gridY = 0; gridY < this._def.Dimensions.y; ++gridY)
         {
-          Vector2Int pos = new Vector2Int(index1, index2);
+          Vector2Int pos = new Vector2Int(gridX, gridY);
           if (!entranceSideTiles.Contains(pos))
           {
-            second.Clear();
-            second.AddRange(source.Where<GeoPhoenixFacility>((Func<GeoPhoenixFacility, bool>) (p => p.State != GeoPhoenixFacility.FacilityState.Destroyed && p.FacilityTiles.Contains(pos))));
-            if (!second.Any<GeoPhoenixFacility>((Func<GeoPhoenixFacility, bool>) (p => p.IsUpperLevel)))
+            facilitiesOnTile.Clear();
+            facilitiesOnTile.AddRange(tacticalFacilities.Where<GeoPhoenixFacility>((Func<GeoPhoenixFacility, bool>) (p => p.State != GeoPhoenixFacility.FacilityState.Destroyed && p.FacilityTiles.Contains(pos))));
+            if (!facilitiesOnTile.Any<GeoPhoenixFacility>((Func<GeoPhoenixFacility, bool>) (p => p.IsUpperLevel)))
               layoutData.Fakes.Add(new PhoenixBaseFacilityData()
               {
                 GridPosition = (Vector2) pos,
@@ -504,7 +504,7 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
                 ParcelDef = this._def.EmptySlotParcelDef,
                 IsCorridorLevel = false
               });
-            if (!second.Any<GeoPhoenixFacility>((Func<GeoPhoenixFacility, bool>) (p => p.IsLowerLevel)))
+            if (!facilitiesOnTile.Any<GeoPhoenixFacility>((Func<GeoPhoenixFacility, bool>) (p => p.IsLowerLevel)))
               layoutData.Fakes.Add(new PhoenixBaseFacilityData()
               {
                 GridPosition = (Vector2) pos,
@@ -623,12 +623,12 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
 
     private void UpdateNearbyCorridors(GeoPhoenixFacility facility)
     {
-      foreach (Vector2Int tile1 in facility.EntranceTiles)
+      foreach (Vector2Int entranceTile in facility.EntranceTiles)
       {
-        Vector2Int tile = tile1;
-        GeoPhoenixFacility facility1 = this._facilities.FirstOrDefault<GeoPhoenixFacility>((Func<GeoPhoenixFacility, bool>) (p => p.IsCorridor && p.GridPosition == tile));
-        if (facility1 != null)
-          this.UpdateCorridorFacility(facility1);
+        Vector2Int tile = entranceTile;
+        GeoPhoenixFacility corridor = this._facilities.FirstOrDefault<GeoPhoenixFacility>((Func<GeoPhoenixFacility, bool>) (p => p.IsCorridor && p.GridPosition == tile));
+        if (corridor != null)
+          this.UpdateCorridorFacility(corridor);
       }
     }
 
@@ -643,32 +643,32 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
 
     private List<GeoPhoenixFacility> CreateLowerLevelCorridors(GeoPhoenixFacility facility)
     {
-      List<GeoPhoenixFacility> phoenixFacilityList = new List<GeoPhoenixFacility>();
+      List<GeoPhoenixFacility> lowerLevelCorridors = new List<GeoPhoenixFacility>();
       if (facility.IsLowerLevel && !facility.IsCorridor)
       {
         foreach (Vector2Int facilityTile in (IEnumerable<Vector2Int>) facility.FacilityTiles)
         {
           PhoenixBaseLayoutRotation corridorRotation;
-          GeoPhoenixFacility geoPhoenixFacility = new GeoPhoenixFacility(this.GetProperCorridorDef(facilityTile, out corridorRotation), facilityTile, corridorRotation);
-          phoenixFacilityList.Add(geoPhoenixFacility);
-          this.AddFacility(geoPhoenixFacility, true);
+          GeoPhoenixFacility corridor = new GeoPhoenixFacility(this.GetProperCorridorDef(facilityTile, out corridorRotation), facilityTile, corridorRotation);
+          lowerLevelCorridors.Add(corridor);
+          this.AddFacility(corridor, true);
         }
       }
-      return phoenixFacilityList;
+      return lowerLevelCorridors;
     }
 
     private List<Vector2Int> GetSurroundingGridTiles(Vector2Int tile)
     {
-      List<Vector2Int> vector2IntList = new List<Vector2Int>(4);
+      List<Vector2Int> surroundingTiles = new List<Vector2Int>(4);
       if (tile.x > 0)
-        vector2IntList.Add(new Vector2Int(tile.x - 1, tile.y));
+        surroundingTiles.Add(new Vector2Int(tile.x - 1, tile.y));
       if (tile.x < this._def.Dimensions.x)
-        vector2IntList.Add(new Vector2Int(tile.x + 1, tile.y));
+        surroundingTiles.Add(new Vector2Int(tile.x + 1, tile.y));
       if (tile.y > 0)
-        vector2IntList.Add(new Vector2Int(tile.x, tile.y - 1));
+        surroundingTiles.Add(new Vector2Int(tile.x, tile.y - 1));
       if (tile.y < this._def.Dimensions.y)
-        vector2IntList.Add(new Vector2Int(tile.x, tile.y + 1));
-      return vector2IntList;
+        surroundingTiles.Add(new Vector2Int(tile.x, tile.y + 1));
+      return surroundingTiles;
     }
 
     private GeoPhoenixFacility UpdateCorridorFacility(GeoPhoenixFacility facility)
@@ -681,16 +681,16 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
       // keeps the same facility id.
       this._facilities.Remove(facility);
       facility.OnFacilityStateUpdated -= new GeoPhoenixFacility.FacilityStateEventHandler(this.Facility_OnFacilityStateUpdated);
-      GeoPhoenixFacility geoPhoenixFacility = new GeoPhoenixFacility(properCorridorDef, facility.GridPosition, corridorRotation);
+      GeoPhoenixFacility newCorridor = new GeoPhoenixFacility(properCorridorDef, facility.GridPosition, corridorRotation);
       // A corridor replaced while destroyed starts the new one under construction instead of as
       // working.
       if (facility.State == GeoPhoenixFacility.FacilityState.Destroyed)
-        geoPhoenixFacility.FacilityUnderConstruction(1f - geoPhoenixFacility.ConstructionPercentage);
-      this.AddFacility(geoPhoenixFacility, true, facility.FacilityId);
+        newCorridor.FacilityUnderConstruction(1f - newCorridor.ConstructionPercentage);
+      this.AddFacility(newCorridor, true, facility.FacilityId);
       GeoPhoenixBaseLayout.BaseFacilityEventHandler onCorridorUpdated = this.OnCorridorUpdated;
       if (onCorridorUpdated != null)
-        onCorridorUpdated(geoPhoenixFacility);
-      return geoPhoenixFacility;
+        onCorridorUpdated(newCorridor);
+      return newCorridor;
     }
 
     private static bool GetRotationToMatchEntranceLayout(
@@ -699,40 +699,40 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
       out PhoenixBaseLayoutRotation result)
     {
       result = PhoenixBaseLayoutRotation.Rot0;
-      PhoenixBaseLayoutRotation[] phoenixBaseLayoutRotationArray = new PhoenixBaseLayoutRotation[4]
+      PhoenixBaseLayoutRotation[] rotations = new PhoenixBaseLayoutRotation[4]
       {
         PhoenixBaseLayoutRotation.Rot0,
         PhoenixBaseLayoutRotation.Rot90,
         PhoenixBaseLayoutRotation.Rot180,
         PhoenixBaseLayoutRotation.Rot270
       };
-      int[] numArray = new int[phoenixBaseLayoutRotationArray.Length];
-      int index1 = 0;
+      int[] matchCounts = new int[rotations.Length];
+      int rotationIndex = 0;
       // Rotations are tried in the order 0, 90, 180, 270. The first one that puts every entrance
       // onto a neighbour wins and returns true.
-      foreach (PhoenixBaseLayoutRotation rotation in phoenixBaseLayoutRotationArray)
+      foreach (PhoenixBaseLayoutRotation rotation in rotations)
       {
-        bool flag = true;
+        bool allMatch = true;
         foreach (Vector2Int entrance in (IEnumerable<Vector2Int>) facilityDef.Entrances)
         {
-          Vector2Int vector2Int = PhoenixBaseUtils.Rotate(entrance, rotation);
-          if (!surroundingEntrances.Contains(vector2Int))
-            flag = false;
+          Vector2Int rotatedEntrance = PhoenixBaseUtils.Rotate(entrance, rotation);
+          if (!surroundingEntrances.Contains(rotatedEntrance))
+            allMatch = false;
           else
-            ++numArray[index1];
+            ++matchCounts[rotationIndex];
         }
-        if (flag)
+        if (allMatch)
         {
           result = rotation;
           return true;
         }
-        ++index1;
+        ++rotationIndex;
       }
       // When nothing fits fully, the first rotation with the most matching entrances is used, and
       // false tells the caller it is only a best guess.
-      int maxMatches = ((IEnumerable<int>) numArray).Max<int>();
-      int index2 = Global.FindIndex<int>((IList<int>) ((IEnumerable<int>) numArray).ToList<int>(), (Predicate<int>) (p => p == maxMatches));
-      result = phoenixBaseLayoutRotationArray[index2];
+      int maxMatches = ((IEnumerable<int>) matchCounts).Max<int>();
+      int bestIndex = Global.FindIndex<int>((IList<int>) ((IEnumerable<int>) matchCounts).ToList<int>(), (Predicate<int>) (p => p == maxMatches));
+      result = rotations[bestIndex];
       return false;
     }
 
