@@ -126,30 +126,30 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents
 		/// </summary>
 		public void PickAutoAssignUsers(IEnumerable<GeoCharacter> soldiers, List<GeoCharacter> outResult)
 		{
-			int num = _userSlotsArray.Length;
-			IEnumerable<GeoCharacter> enumerable = soldiers;
+			int slotsLeft = _userSlotsArray.Length;
+			IEnumerable<GeoCharacter> orderedSoldiers = soldiers;
 			switch (Def.AutoAssignType)
 			{
 				case UseSoldiersFacilityComponentDef.AutoAssingPriority.Experience:
-					enumerable = enumerable.OrderBy((GeoCharacter s) => s.LevelProgression.Experience);
+					orderedSoldiers = orderedSoldiers.OrderBy((GeoCharacter s) => s.LevelProgression.Experience);
 					break;
 				case UseSoldiersFacilityComponentDef.AutoAssingPriority.Health:
-					enumerable = enumerable.OrderBy((GeoCharacter s) => s.Health.IntValue);
+					orderedSoldiers = orderedSoldiers.OrderBy((GeoCharacter s) => s.Health.IntValue);
 					break;
 				case UseSoldiersFacilityComponentDef.AutoAssingPriority.Stamina:
-					enumerable = enumerable.OrderBy((GeoCharacter s) => s.Fatigue.Stamina.IntValue);
+					orderedSoldiers = orderedSoldiers.OrderBy((GeoCharacter s) => s.Fatigue.Stamina.IntValue);
 					break;
 			}
-			foreach (GeoCharacter item in enumerable)
+			foreach (GeoCharacter candidate in orderedSoldiers)
 			{
-				if (num == 0)
+				if (slotsLeft == 0)
 				{
 					break;
 				}
-				if (IsCharacterAvailableForAssignment(item, SlotType.User))
+				if (IsCharacterAvailableForAssignment(candidate, SlotType.User))
 				{
-					outResult.Add(item);
-					num--;
+					outResult.Add(candidate);
+					slotsLeft--;
 				}
 			}
 		}
@@ -227,12 +227,12 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents
 		public GeoCharacter UnassignSoldierFromUsedSlot(SlotType type, SlotChangeSource source)
 		{
 			GeoCharacter[] soldierSlots = GetSoldierSlots(type);
-			for (int num = soldierSlots.Length - 1; num >= 0; num--)
+			for (int slotIndex = soldierSlots.Length - 1; slotIndex >= 0; slotIndex--)
 			{
-				if (soldierSlots[num] != null)
+				if (soldierSlots[slotIndex] != null)
 				{
-					GeoCharacter result = soldierSlots[num];
-					AssignSoldierSlot(num, null, type, source);
+					GeoCharacter result = soldierSlots[slotIndex];
+					AssignSoldierSlot(slotIndex, null, type, source);
 					return result;
 				}
 			}
@@ -329,16 +329,16 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents
 
 		public IEnumerable<GeoCharacter> GetActiveSoldiers(SlotType type)
 		{
-			List<GeoCharacter> list = new List<GeoCharacter>();
+			List<GeoCharacter> activeSoldiers = new List<GeoCharacter>();
 			GeoCharacter[] soldierSlots = GetSoldierSlots(type);
 			foreach (GeoCharacter geoCharacter in soldierSlots)
 			{
 				if (geoCharacter != null)
 				{
-					list.Add(geoCharacter);
+					activeSoldiers.Add(geoCharacter);
 				}
 			}
-			return list;
+			return activeSoldiers;
 		}
 
 		public int GetSoldierSlotsCount(SlotType type)
@@ -352,12 +352,12 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents
 		public int GetFreeSlots(SlotType type)
 		{
 			GeoCharacter[] soldierSlots = GetSoldierSlots(type);
-			int num = 0;
-			foreach (GeoCharacter obj in soldierSlots)
+			int freeSlots = 0;
+			foreach (GeoCharacter slotSoldier in soldierSlots)
 			{
-				num += ((obj == null) ? 1 : 0);
+				freeSlots += ((slotSoldier == null) ? 1 : 0);
 			}
-			return num;
+			return freeSlots;
 		}
 
 		/// <summary>
@@ -447,22 +447,22 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents
 		/// </summary>
 		public IEnumerable<GeoCharacter> GetAssigned()
 		{
-			List<GeoCharacter> list = new List<GeoCharacter>();
+			List<GeoCharacter> assignedSoldiers = new List<GeoCharacter>();
 			for (int i = 0; i < _workerSlotsArray.Length; i++)
 			{
 				if (_workerSlotsArray[i] != null)
 				{
-					list.Add(_workerSlotsArray[i]);
+					assignedSoldiers.Add(_workerSlotsArray[i]);
 				}
 			}
 			for (int i = 0; i < _userSlotsArray.Length; i++)
 			{
 				if (_userSlotsArray[i] != null)
 				{
-					list.Add(_userSlotsArray[i]);
+					assignedSoldiers.Add(_userSlotsArray[i]);
 				}
 			}
-			return list;
+			return assignedSoldiers;
 		}
 	}
 }
