@@ -70,8 +70,8 @@ namespace PhoenixPoint.Geoscape.Entities.Missions
 
 		protected override void GenerateTacticalReward(TacMissionResult result, GeoFactionReward reward)
 		{
-			GeoLevelController component = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
-			FactionResult resultByFacionDef = result.GetResultByFacionDef(component.ViewerFaction.Def.PPFactionDef);
+			GeoLevelController levelController = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+			FactionResult resultByFacionDef = result.GetResultByFacionDef(levelController.ViewerFaction.Def.PPFactionDef);
 			_triggerOutcomeEventId = null;
 			// Only a win picks the win event. Every other state picks the lose event.
 			if (resultByFacionDef.State == TacFactionState.Won)
@@ -95,13 +95,13 @@ namespace PhoenixPoint.Geoscape.Entities.Missions
 
 		public void TriggerOutcomeEncounter()
 		{
-			GeoLevelController component = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+			GeoLevelController levelController = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
 			// A null or empty id triggers nothing.
 			if (!string.IsNullOrEmpty(_triggerOutcomeEventId))
 			{
 				// The vehicle is the selected actor when it is a GeoVehicle, otherwise null.
-				GeoscapeEventContext context = new GeoscapeEventContext(Site, component.ViewerFaction, component.View.SelectedActor as GeoVehicle);
-				component.EventSystem.TriggerGeoscapeEvent(_triggerOutcomeEventId, context);
+				GeoscapeEventContext context = new GeoscapeEventContext(Site, levelController.ViewerFaction, levelController.View.SelectedActor as GeoVehicle);
+				levelController.EventSystem.TriggerGeoscapeEvent(_triggerOutcomeEventId, context);
 			}
 		}
 
@@ -122,44 +122,44 @@ namespace PhoenixPoint.Geoscape.Entities.Missions
 			SharedData sharedData = SharedData.GetSharedDataFromGame();
 			// Position of the current difficulty in the shared list, used when generating unique
 			// characters.
-			int num = Global.IndexOf(sharedData.DifficultyLevels, geoLevel.CurrentDifficultyLevel);
+			int difficultyIndex = Global.IndexOf(sharedData.DifficultyLevels, geoLevel.CurrentDifficultyLevel);
 			TacMissionData tacMissionData = new TacMissionData
 			{
 				MissionType = MissionDef,
 				MissionParticipants = new List<TacMissionFactionData>()
 			};
 			DefRepository repo = GameUtl.GameComponent<DefRepository>();
-			List<ActorDeployData> list = squad.Units.Select((GeoTacUnit p) => p.CreateDeployData()).ToList();
+			List<ActorDeployData> playerDeployData = squad.Units.Select((GeoTacUnit p) => p.CreateDeployData()).ToList();
 			// The squad is extended with any unique characters from the Player preset participant.
-			CustomMissionParticipantData customMissionParticipantData = MissionTypeDef.PresetParticipants.FirstOrDefault((CustomMissionParticipantData p) => p.ParticipantKind == TacMissionParticipant.Player);
-			if (customMissionParticipantData != null)
+			CustomMissionParticipantData playerParticipant = MissionTypeDef.PresetParticipants.FirstOrDefault((CustomMissionParticipantData p) => p.ParticipantKind == TacMissionParticipant.Player);
+			if (playerParticipant != null)
 			{
 				GeoFaction viewerFaction = geoLevel.ViewerFaction;
-				foreach (ActorDeployData item in customMissionParticipantData.GenerateUniqueCharactersDeployData(num, viewerFaction, repo, sharedData, site.GeoLevel.CharacterGenerator))
+				foreach (ActorDeployData uniqueCharacter in playerParticipant.GenerateUniqueCharactersDeployData(difficultyIndex, viewerFaction, repo, sharedData, site.GeoLevel.CharacterGenerator))
 				{
-					list.Add(item);
+					playerDeployData.Add(uniqueCharacter);
 				}
 			}
-			tacMissionData.AddPlayer(geoLevel.ViewerFactionDef.PPFactionDef, list);
+			tacMissionData.AddPlayer(geoLevel.ViewerFactionDef.PPFactionDef, playerDeployData);
 			int deployment = CalculateDeployment();
 			// Custom missions never get reinforcements. Every participant receives zero deployment
 			// and zero turns.
 			int reinforcementsDeployment = 0;
 			int reinforcementsTurns = 0;
 			List<CustomMissionParticipantData> presetParticipants = MissionTypeDef.PresetParticipants;
-			foreach (CustomMissionParticipantData customMissionParticipantData2 in presetParticipants)
+			foreach (CustomMissionParticipantData participant in presetParticipants)
 			{
-				if (customMissionParticipantData2.ParticipantKind == TacMissionParticipant.Player)
+				if (participant.ParticipantKind == TacMissionParticipant.Player)
 				{
 					continue;
 				}
 				// The faction may be null. Then no generated units are added, but unique
 				// characters are still requested with it.
-				GeoFaction faction = geoLevel.GetFaction(customMissionParticipantData2.FactionDef, true);
-				List<ActorDeployData> list2 = new List<ActorDeployData>();
+				GeoFaction faction = geoLevel.GetFaction(participant.FactionDef, true);
+				List<ActorDeployData> participantDeployData = new List<ActorDeployData>();
 				// Regular deployment needs an existing faction, a non-environment participant and
 				// GenerateGeoCharacters set.
-				if (faction != null && customMissionParticipantData2.ParticipantKind != TacMissionParticipant.Environment && customMissionParticipantData2.GenerateGeoCharacters)
+				if (faction != null && participant.ParticipantKind != TacMissionParticipant.Environment && participant.GenerateGeoCharacters)
 				{
 					List<GeoTacUnit> deploymentForMission = faction.GetDeploymentForMission(this, deployment);
 					IgnoreDeployment(deploymentForMission);
@@ -167,28 +167,28 @@ namespace PhoenixPoint.Geoscape.Entities.Missions
 					// converted directly.
 					if (faction == geoLevel.AlienFaction)
 					{
-						list2.AddRange(GeoAlienFaction.DistributeActorDeploymentWeight(deploymentForMission));
+						participantDeployData.AddRange(GeoAlienFaction.DistributeActorDeploymentWeight(deploymentForMission));
 					}
 					else
 					{
-						list2.AddRange(deploymentForMission.Select((GeoTacUnit u) => u.CreateDeployData()));
+						participantDeployData.AddRange(deploymentForMission.Select((GeoTacUnit u) => u.CreateDeployData()));
 					}
 				}
-				foreach (ActorDeployData item2 in customMissionParticipantData2.GenerateUniqueCharactersDeployData(num, faction, repo, sharedData, site.GeoLevel.CharacterGenerator))
+				foreach (ActorDeployData uniqueCharacter in participant.GenerateUniqueCharactersDeployData(difficultyIndex, faction, repo, sharedData, site.GeoLevel.CharacterGenerator))
 				{
-					list2.Add(item2);
+					participantDeployData.Add(uniqueCharacter);
 				}
-				if (customMissionParticipantData2.ParticipantKind == TacMissionParticipant.Intruder)
+				if (participant.ParticipantKind == TacMissionParticipant.Intruder)
 				{
-					tacMissionData.AddIntruders(customMissionParticipantData2.FactionDef, list2, deployment, reinforcementsDeployment, reinforcementsTurns);
+					tacMissionData.AddIntruders(participant.FactionDef, participantDeployData, deployment, reinforcementsDeployment, reinforcementsTurns);
 				}
-				else if (customMissionParticipantData2.ParticipantKind == TacMissionParticipant.Residents)
+				else if (participant.ParticipantKind == TacMissionParticipant.Residents)
 				{
-					tacMissionData.AddResidents(customMissionParticipantData2.FactionDef, list2, deployment, reinforcementsDeployment, reinforcementsTurns);
+					tacMissionData.AddResidents(participant.FactionDef, participantDeployData, deployment, reinforcementsDeployment, reinforcementsTurns);
 				}
-				else if (customMissionParticipantData2.ParticipantKind == TacMissionParticipant.Environment)
+				else if (participant.ParticipantKind == TacMissionParticipant.Environment)
 				{
-					TacMissionFactionData tacMissionFactionData = tacMissionData.AddEnvironment(customMissionParticipantData2.FactionDef);
+					TacMissionFactionData tacMissionFactionData = tacMissionData.AddEnvironment(participant.FactionDef);
 					// AddEnvironment returns null when the def does not declare that environment
 					// faction. The error is logged and these actors are dropped.
 					if (tacMissionFactionData == null)
@@ -197,7 +197,7 @@ namespace PhoenixPoint.Geoscape.Entities.Missions
 					}
 					else
 					{
-						tacMissionFactionData.ActorDeployData = list2;
+						tacMissionFactionData.ActorDeployData = participantDeployData;
 					}
 				}
 			}
