@@ -61,10 +61,10 @@ namespace PhoenixPoint.Geoscape.Entities
 				{
 					while (enumerator.MoveNext())
 					{
-						GeoItem item2;
-						if ((item2 = (enumerator.Current as GeoItem)) != null)
+						GeoItem unloadedAmmo;
+						if ((unloadedAmmo = (enumerator.Current as GeoItem)) != null)
 						{
-							this.AddItem(item2);
+							this.AddItem(unloadedAmmo);
 						}
 					}
 				}
@@ -215,26 +215,26 @@ namespace PhoenixPoint.Geoscape.Entities
 		/// </summary>
 		public int GetStorageUsed()
 		{
-			int num = 0;
+			int totalUsed = 0;
 			using (IEnumerator<GeoItem> enumerator = this.Items.Values.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					int storageUsed = enumerator.Current.CommonItemData.StorageUsed;
-					num += storageUsed;
+					totalUsed += storageUsed;
 				}
 			}
-			return num;
+			return totalUsed;
 		}
 
 		public List<GeoItem> ToList()
 		{
-			List<GeoItem> list = new List<GeoItem>();
+			List<GeoItem> copies = new List<GeoItem>();
 			foreach (GeoItem geoItem in this.Items.Values)
 			{
-				list.Add(geoItem.Clone() as GeoItem);
+				copies.Add(geoItem.Clone() as GeoItem);
 			}
-			return list;
+			return copies;
 		}
 
 		/// <summary>
@@ -243,10 +243,9 @@ namespace PhoenixPoint.Geoscape.Entities
 		/// </summary>
 		public IEnumerable<GeoItem> TrimStorageToCapacity(int capacity)
 		{
-			int num = capacity;
-			int num2 = this.GetStorageUsed();
+			int usedStorage = this.GetStorageUsed();
 			ItemStorage itemStorage = new ItemStorage();
-			while (num2 > num)
+			while (usedStorage > capacity)
 			{
 				KeyValuePair<ItemDef, GeoItem> randomElement = UnityUtil.GetRandomElement<KeyValuePair<ItemDef, GeoItem>>(this._storageItems, null);
 				GeoItem geoItem = (GeoItem)randomElement.Value.GetSingleItem();
@@ -254,7 +253,7 @@ namespace PhoenixPoint.Geoscape.Entities
 				this.RemoveItem(geoItem);
 				// Subtracts the ItemDef's per-unit StorageUsed, matching the single item taken
 				// off.
-				num2 -= randomElement.Key.StorageUsed;
+				usedStorage -= randomElement.Key.StorageUsed;
 			}
 			return itemStorage.Items.Values;
 		}
