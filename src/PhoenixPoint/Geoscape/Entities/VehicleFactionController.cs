@@ -129,40 +129,40 @@ namespace PhoenixPoint.Geoscape.Entities {
 		/// </summary>
 		private int GetSiteVehicleDestinationWeight(GeoSite site)
 		{
-			int num = 0;
+			int weight = 0;
 			if (site.Type == GeoSiteType.Haven)
 			{
-				GeoHaven component = site.GetComponent<GeoHaven>();
-				num += component.Population;
-				num += component.ZonesStats.SpecialZones * this.ControllerDef.SpecialZoneWeight;
+				GeoHaven haven = site.GetComponent<GeoHaven>();
+				weight += haven.Population;
+				weight += haven.ZonesStats.SpecialZones * this.ControllerDef.SpecialZoneWeight;
 				// Applies when this faction already has a vehicle at the site or another of its
 				// vehicles is heading there.
 				if (site.Vehicles.Any((GeoVehicle v) => v.Owner == this.Vehicle.Owner) || this.Vehicle.Owner.Vehicles.Any((GeoVehicle v) => v != this.Vehicle && v.FinalDestination == site))
 				{
-					num = (int)((float)num * this.ControllerDef.OtherVehiclesMultiplier);
+					weight = (int)(weight * this.ControllerDef.OtherVehiclesMultiplier);
 				}
 				if (site.Owner != this.Vehicle.Owner)
 				{
 					PartyDiplomacyState diplomacyState = this.Vehicle.Owner.Diplomacy.GetDiplomacyState(site.Owner);
 					if (diplomacyState == PartyDiplomacyState.Conflict)
 					{
-						num = (int)((float)num * this.ControllerDef.FactionInWarWeightMultiplier);
+						weight = (int)(weight * this.ControllerDef.FactionInWarWeightMultiplier);
 					}
 					else
 					{
-						num = (int)((float)num * this.ControllerDef.FactionNotInWarWeightMultiplier);
+						weight = (int)(weight * this.ControllerDef.FactionNotInWarWeightMultiplier);
 					}
 				}
 			}
 			else if (site.Type == GeoSiteType.AlienBase)
 			{
-				num += this.ControllerDef.AlienBaseWeight;
+				weight += this.ControllerDef.AlienBaseWeight;
 			}
 			if (site == this._lastVisitedSited)
 			{
-				num = (int)((float)num * this.ControllerDef.LastVisitedSiteMultiplier);
+				weight = (int)(weight * this.ControllerDef.LastVisitedSiteMultiplier);
 			}
-			return num;
+			return weight;
 		}
 
 		public void OnActorEnteredPlay(ActorComponent actor)
