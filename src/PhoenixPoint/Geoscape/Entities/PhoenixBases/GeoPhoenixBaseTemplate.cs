@@ -31,46 +31,45 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
 
 			GeoPhoenixBaseLayout geoPhoenixBaseLayout = new GeoPhoenixBaseLayout(layoutDef, edge);
 			// The entrance goes in first, so facilities and rocks are placed around it.
-			Vector2Int randomElement = geoPhoenixBaseLayout.GetBuildableTiles().GetRandomElement(null);
-			geoPhoenixBaseLayout.PlaceBaseEntrance(randomElement);
+			geoPhoenixBaseLayout.PlaceBaseEntrance(geoPhoenixBaseLayout.GetBuildableTiles().GetRandomElement(null));
 			// The facilities are shuffled into a copy, so FacilityData itself is never reordered
 			// or consumed.
-			IList<GeoPhoenixBaseTemplate.PhoenixFacilityData> list = this.FacilityData.ToList<PhoenixFacilityData>().Shuffle<GeoPhoenixBaseTemplate.PhoenixFacilityData>();
+			IList<GeoPhoenixBaseTemplate.PhoenixFacilityData> facilitiesToPlace = this.FacilityData.ToList<PhoenixFacilityData>().Shuffle<GeoPhoenixBaseTemplate.PhoenixFacilityData>();
 
 			// NOTE: Need to place larger facilities before the smaller so they don't fill up all the space
-			List<Vector2Int> list2 = new List<Vector2Int>();
-			while (list.Count > 0)
+			List<Vector2Int> buildableTiles = new List<Vector2Int>();
+			while (facilitiesToPlace.Count > 0)
 			{
 				GeoPhoenixBaseTemplate.PhoenixFacilityData phoenixFacilityData;
 
 				// Facilities larger than one tile are picked before any single-tile ones. Among
 				// the large ones, the shuffled order decides which goes first.
-				IEnumerable<GeoPhoenixBaseTemplate.PhoenixFacilityData> enumerable = from f in list
+				IEnumerable<GeoPhoenixBaseTemplate.PhoenixFacilityData> largeFacilities = from f in facilitiesToPlace
 				where f.FacilityDef.Size > 1
 				select f;
-				if (enumerable.Any<GeoPhoenixBaseTemplate.PhoenixFacilityData>())
+				if (largeFacilities.Any<GeoPhoenixBaseTemplate.PhoenixFacilityData>())
 				{
-					phoenixFacilityData = enumerable.First<GeoPhoenixBaseTemplate.PhoenixFacilityData>();
+					phoenixFacilityData = largeFacilities.First<GeoPhoenixBaseTemplate.PhoenixFacilityData>();
 				}
 				else
 				{
 					// Once only single-tile facilities remain, they are taken from the end of the
 					// list.
-					phoenixFacilityData = list.Last<GeoPhoenixBaseTemplate.PhoenixFacilityData>();
+					phoenixFacilityData = facilitiesToPlace.Last<GeoPhoenixBaseTemplate.PhoenixFacilityData>();
 				}
 
-				list2.Clear();
-				geoPhoenixBaseLayout.GetBuildableTilesForFacility(phoenixFacilityData.FacilityDef, list2);
+				buildableTiles.Clear();
+				geoPhoenixBaseLayout.GetBuildableTilesForFacility(phoenixFacilityData.FacilityDef, buildableTiles);
 				// A facility with no free tile is logged and skipped. It is still removed from the
 				// list, so the loop always ends.
-				if (list2.Count == 0)
+				if (buildableTiles.Count == 0)
 				{
 					Debug.LogError("No tiles available for placing facility " + phoenixFacilityData.FacilityDef.name + "!");
 				}
 				else
 				{
-					Vector2Int randomElement2 = list2.GetRandomElement(null);
-					GeoPhoenixFacility geoPhoenixFacility = geoPhoenixBaseLayout.PlaceFacility(phoenixFacilityData.FacilityDef, randomElement2, false, PhoenixBaseLayoutRotation.Rot0);
+					Vector2Int facilityTile = buildableTiles.GetRandomElement(null);
+					GeoPhoenixFacility geoPhoenixFacility = geoPhoenixBaseLayout.PlaceFacility(phoenixFacilityData.FacilityDef, facilityTile, false, PhoenixBaseLayoutRotation.Rot0);
 					// StartingHealth is a percent. For example, 60 deals 40 damage, leaving health
 					// at 60.
 					if (phoenixFacilityData.StartingHealth < 100)
@@ -79,12 +78,12 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
 					}
 				}
 
-				list.Remove(phoenixFacilityData);
+				facilitiesToPlace.Remove(phoenixFacilityData);
 			}
 			// The rock count is drawn from BlockedTiles, which defaults to 2 to 4. Rocks go in
 			// after all facilities, so they never take facility space.
-			int num = this.BlockedTiles.RandomValue();
-			for (int num2 = 0; num2 < num; num2++)
+			int rockCount = this.BlockedTiles.RandomValue();
+			for (int rockIndex = 0; rockIndex < rockCount; rockIndex++)
 			{
 				ICollection<Vector2Int> rockPlacableTiles = geoPhoenixBaseLayout.GetRockPlacableTiles();
 				// Stops early when no tile can take a rock, so fewer rocks than drawn may be
@@ -94,8 +93,7 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
 					Debug.LogWarning("No place left to place rock in phoenix base!");
 					break;
 				}
-				Vector2Int randomElement3 = rockPlacableTiles.GetRandomElement(null);
-				geoPhoenixBaseLayout.PlaceRock(randomElement3);
+				geoPhoenixBaseLayout.PlaceRock(rockPlacableTiles.GetRandomElement(null));
 			}
 			return geoPhoenixBaseLayout;
 		}
