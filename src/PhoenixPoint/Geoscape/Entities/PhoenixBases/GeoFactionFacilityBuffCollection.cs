@@ -68,30 +68,29 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
 
 		public float GetValue(PhoenixFacilityDef facility, GeoFacilityComponentDef component, float baseValue, float addedValue = 0f, float multiplier = 1f)
 		{
-			IEnumerable<GeoFactionFacilityBuff> enumerable = from t in FacilityBuffs
+			IEnumerable<GeoFactionFacilityBuff> buffsForFacility = from t in FacilityBuffs
 				where t.FacilityDef == facility
 				select t;
 			// The first Set buff for the facility wins and all Add, Multiply and global modifiers
 			// are ignored.
-			GeoFactionFacilityBuff geoFactionFacilityBuff = enumerable.FirstOrDefault((GeoFactionFacilityBuff t) => t.ModificationType == GeoFactionFacilityBuff.FacilityComponentModificationType.Set);
-			if (geoFactionFacilityBuff != null)
+			GeoFactionFacilityBuff setBuff = buffsForFacility.FirstOrDefault((GeoFactionFacilityBuff t) => t.ModificationType == GeoFactionFacilityBuff.FacilityComponentModificationType.Set);
+			if (setBuff != null)
 			{
-				return geoFactionFacilityBuff.Amount;
+				return setBuff.Amount;
 			}
-			float num = baseValue;
-			float num2 = addedValue;
-			float num3 = multiplier;
-			foreach (GeoFactionFacilityBuff geoFactionFacilityBuff2 in enumerable)
+			float totalAdded = addedValue;
+			float totalMultiplier = multiplier;
+			foreach (GeoFactionFacilityBuff facilityBuff in buffsForFacility)
 			{
-				switch (geoFactionFacilityBuff2.ModificationType)
+				switch (facilityBuff.ModificationType)
 				{
 				case GeoFactionFacilityBuff.FacilityComponentModificationType.Add:
-					num2 += geoFactionFacilityBuff2.Amount;
+					totalAdded += facilityBuff.Amount;
 					break;
 				case GeoFactionFacilityBuff.FacilityComponentModificationType.Multiply:
 					// Multipliers add together, so two buffs of 0.5 on the default 1 give 2, not
 					// 2.25.
-					num3 += geoFactionFacilityBuff2.Amount;
+					totalMultiplier += facilityBuff.Amount;
 					break;
 				}
 			}
@@ -99,10 +98,10 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
 			{
 				// The global modifier counts only for production components and goes into the same
 				// summed multiplier.
-				num3 += this.GlobalProductionMultiplier;
+				totalMultiplier += this.GlobalProductionMultiplier;
 			}
 			// Additions come after the multiplier: base 10, multiplier 1.5 and +2 give 17.
-			return num * num3 + num2;
+			return baseValue * totalMultiplier + totalAdded;
 		}
 
 		[ConsoleCommand(Command = "add_facility_buff", Description = "Give a facility buff to faction")]
