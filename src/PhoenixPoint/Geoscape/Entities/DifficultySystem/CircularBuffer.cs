@@ -83,17 +83,17 @@ namespace PhoenixPoint.Geoscape.Entities.DifficultySystem
 			// Keeps the newest min(size, capacity) items and moves them to the front with the
 			// oldest at slot 0. For example, with newest-first items 9,8,7 and a new capacity of
 			// 2, the result is [8,9] with head 1.
-			T[] array = new T[capacity];
+			T[] resizedItems = new T[capacity];
 			_capacity = capacity;
-			int num = Mathf.Min(_size, _capacity);
-			for (int i = 0; i < num; i++)
+			int keptCount = Mathf.Min(_size, _capacity);
+			for (int i = 0; i < keptCount; i++)
 			{
-				array[num - 1 - i] = _items[Mod(_head - i, _items.Length)];
+				resizedItems[keptCount - 1 - i] = _items[Mod(_head - i, _items.Length)];
 			}
-			_items = array;
+			_items = resizedItems;
 			_tail = 0;
-			_head = num - 1;
-			_size = num;
+			_head = keptCount - 1;
+			_size = keptCount;
 		}
 
 		public void Add(T item)
@@ -155,8 +155,7 @@ namespace PhoenixPoint.Geoscape.Entities.DifficultySystem
 			{
 				T result = _items[(_tail + i) % _capacity];
 				yield return result;
-				int num = i + 1;
-				i = num;
+				i++;
 			}
 		}
 
