@@ -503,12 +503,12 @@ namespace PhoenixPoint.Geoscape.Entities.Research
 
         private int GetResearchProduction(ResearchDef def)
         {
-            ResourceUnit test = Faction.ResourceIncome.GetTotalResouce(ResourceType.Research);
-            float? num;
+            ResourceUnit researchIncome = Faction.ResourceIncome.GetTotalResouce(ResourceType.Research);
+            float? production;
             
             if (Faction.FactionStatModifiers == null)
             {
-                num = null;
+                production = null;
             }
             else
             {
@@ -516,9 +516,8 @@ namespace PhoenixPoint.Geoscape.Entities.Research
                 // A null modifier means this research gets no faction-specific rate, and
                 // production falls back to 1 below. Example: income rounding to 10 with a modifier
                 // of 1.5 gives 15.
-                num = researchModifier != null ? test.RoundedValue * researchModifier.GetValueOrDefault() : (float?)null;
+                production = researchModifier != null ? researchIncome.RoundedValue * researchModifier.GetValueOrDefault() : (float?)null;
             }
-            float? production = num;
 
             // The result is truncated to int, and a missing modifier set or modifier yields 1. A
             // modifier of 0 yields 0, which GetTotalTime turns into TimeUnit.Max.
@@ -683,7 +682,7 @@ namespace PhoenixPoint.Geoscape.Entities.Research
             // Returns the part of the given points that did not stick. It is non-zero only when
             // completion clamped the progress down to the cost. Example: old 90, cost 100,
             // progress 40 gives 130, clamped to 100, a gain of 10, so 30 is returned.
-            return Mathf.RoundToInt((float)progress - (research.ResearchProgress - oldResearch));
+            return Mathf.RoundToInt(progress - (research.ResearchProgress - oldResearch));
         }
 
         public static void SendOnResearchObtainedTelemetricsEvent(ResearchDef researchDef, GeoFaction receiver, string reason)
