@@ -36,20 +36,20 @@ namespace PhoenixPoint.Geoscape.Entities.Research.Cost
 				throw new InvalidOperationException("Faction " + research.Faction.Name.Localize(null) + " for research " + research.ResearchDef.name + " is not a phoenix faction and has no captured units");
 			}
 			LiveAlienResearchCostDef costDef = _costDef;
-			IEnumerable<GeoTacUnit> source = from t in geoPhoenixFaction.CapturedUnits
+			IEnumerable<GeoTacUnit> matchingCaptives = from t in geoPhoenixFaction.CapturedUnits
 				where t.ClassDef == costDef.ClassDef
 				select t;
 			// Count is taken before indexing so an empty set throws instead of failing in
 			// ElementAt.
-			int num = source.Count<GeoTacUnit>();
-			if (num == 0)
+			int captiveCount = matchingCaptives.Count<GeoTacUnit>();
+			if (captiveCount == 0)
 			{
 				throw new InvalidOperationException("No valid captured aliens for " + research.ResearchDef.name);
 			}
 			// The integer Random.Range excludes its upper bound, so the index is always within 0
-			// to num-1.
-			int num2 = UnityEngine.Random.Range(0, num);
-			geoPhoenixFaction.KillCapturedUnit(source.ElementAt(num2));
+			// to captiveCount-1.
+			int captiveIndex = UnityEngine.Random.Range(0, captiveCount);
+			geoPhoenixFaction.KillCapturedUnit(matchingCaptives.ElementAt(captiveIndex));
 		}
 
 		public override int CurrentValue(GeoFaction faction)
