@@ -111,10 +111,10 @@ namespace PhoenixPoint.Geoscape.Entities
         public global::System.Collections.Generic.List<PostmissionReplenishManager.MissingItems> GetMissingItems()
         {
             global::System.Collections.Generic.List<PostmissionReplenishManager.MissingItems> result = new global::System.Collections.Generic.List<global::PhoenixPoint.Geoscape.Entities.PostmissionReplenishManager.MissingItems>();
-            foreach (var item in _preferredLoadouts)
+            foreach (var loadoutEntry in _preferredLoadouts)
             {
-                global::PhoenixPoint.Geoscape.Entities.GeoCharacter character = item.Key;
-                global::PhoenixPoint.Geoscape.Entities.PostmissionReplenishManager.Loadout preferred = item.Value;
+                global::PhoenixPoint.Geoscape.Entities.GeoCharacter character = loadoutEntry.Key;
+                global::PhoenixPoint.Geoscape.Entities.PostmissionReplenishManager.Loadout preferred = loadoutEntry.Value;
                 global::System.Collections.Generic.List<global::PhoenixPoint.Common.Entities.Items.ItemDef> missingEquipmentItems = this.GetMissingItems(preferred._equipmentItems, character.EquipmentItems);
                 global::System.Collections.Generic.List<global::PhoenixPoint.Common.Entities.Items.ItemDef> missingInventoryItems = this.GetMissingItems(preferred._inventoryItems, character.InventoryItems);
                 global::System.Collections.Generic.List<global::PhoenixPoint.Common.Entities.Items.ItemDef> missingArmorItems = this.GetMissingItems(preferred._armourItems, character.ArmourItems);
@@ -347,28 +347,28 @@ namespace PhoenixPoint.Geoscape.Entities
             private bool FindDifferences(global::System.Collections.Generic.IReadOnlyList<PhoenixPoint.Geoscape.Entities.GeoItem> oldList, global::System.Collections.Generic.IReadOnlyList<PhoenixPoint.Geoscape.Entities.GeoItem> newList, 
                 global::PhoenixPoint.Geoscape.Entities.GeoCharacter character, string listName)
             {
-                bool flag = false;
+                bool changed = false;
                 string log = string.Format("Updating preferred {0} loadout of {1}:", listName, character);
 
                 var missingItems = oldList.Except(newList);
                 if (missingItems.Any())
                 {
                     log += "\n removed:'" + string.Join(", ", missingItems) + "'";
-                    flag = true;
+                    changed = true;
                 }
 
                 var newItems = newList.Except(oldList);
                 if (newItems.Any())
                 {
                     log += "\n added:'" + string.Join(", ", newItems) + "'";
-                    flag = true;
+                    changed = true;
                 }
 
-                if (flag)
+                if (changed)
                 {
                     global::UnityEngine.Debug.Log(log);
                 }
-                return flag;
+                return changed;
             }
         }
 
