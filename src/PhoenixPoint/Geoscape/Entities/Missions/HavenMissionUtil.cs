@@ -40,19 +40,19 @@ public static class HavenMissionUtil
 	{
 		GeoSite site = mission.Site;
 		reward.ApplySecondaryDiplomacyEffects = false;
-		float num = 0f;
+		float integrity = 0f;
 		result.GetResultByFacionDef(site.GeoLevel.ViewerFaction.Def.PPFactionDef);
 		if (zone != null)
 		{
 			// Integrity is used as a fraction of max health. For example, health 80 of 100 with
 			// integrity 0.5 gives a damage of round(80 - 50) = 30.
-			num = GeoMission.GetTotalStructuralTargetsIntegrity(result);
-			int num2 = Mathf.RoundToInt((float)zone.Health.Value - (float)zone.Health.Max * num);
+			integrity = GeoMission.GetTotalStructuralTargetsIntegrity(result);
+			int zoneDamage = Mathf.RoundToInt((float)zone.Health.Value - (float)zone.Health.Max * integrity);
 			// Zero or negative damage is dropped, so a zone that ends at or above its current
 			// health is never listed.
-			if (num2 > 0)
+			if (zoneDamage > 0)
 			{
-				reward.DamageZones.Add(new KeyValuePair<GeoHavenZone, int>(zone, num2));
+				reward.DamageZones.Add(new KeyValuePair<GeoHavenZone, int>(zone, zoneDamage));
 			}
 		}
 		if (addInfiltrationRewards)
