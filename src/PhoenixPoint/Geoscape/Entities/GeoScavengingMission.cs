@@ -89,37 +89,37 @@ namespace PhoenixPoint.Geoscape.Entities
 		{
 			GeoLevelController geoLevel = this.Site.GeoLevel;
 			GeoFaction factionByDef = geoLevel.GetFaction(this._enemyFaction, false);
-			List<ActorDeployData> list = null;
+			List<ActorDeployData> enemyDeployData = null;
 			IEnumerable<GeoTacUnit> runtimeGeneratedEnemies = this.GetRuntimeGeneratedEnemies(deployment);
 			if (factionByDef == this.Site.GeoLevel.AlienFaction)
 			{
-				list = GeoAlienFaction.DistributeActorDeploymentWeight(runtimeGeneratedEnemies);
+				enemyDeployData = GeoAlienFaction.DistributeActorDeploymentWeight(runtimeGeneratedEnemies);
 			}
 			else
 			{
-				list = (from p in runtimeGeneratedEnemies
+				enemyDeployData = (from p in runtimeGeneratedEnemies
 				select p.CreateDeployData()).ToList<ActorDeployData>();
 			}
 			// Default enemies are added only when the generated deployment is empty. Fixed enemies
 			// are always appended afterwards.
-			if (list.Count == 0)
+			if (enemyDeployData.Count == 0)
 			{
-				list.AddRange((from classDef in this.MissionTypeDef.DefaultEnemies
+				enemyDeployData.AddRange((from classDef in this.MissionTypeDef.DefaultEnemies
 				select classDef.CreateDeployData(factionByDef, true)).ToArray<ActorDeployData>());
 			}
-			ActorDeployData[] array = (from classDef in this.MissionTypeDef.FixedEnemies
+			ActorDeployData[] fixedEnemies = (from classDef in this.MissionTypeDef.FixedEnemies
 			select classDef.CreateDeployData(factionByDef, true)).ToArray<ActorDeployData>();
 			// In mist only the fixed enemies are reweighted, e.g. a weight of 2 with a scale of
 			// 1.5 becomes 3. Default and generated entries keep their weights.
 			if (this.Site.IsInMist)
 			{
-				foreach (ActorDeployData actorDeployData in array)
+				foreach (ActorDeployData actorDeployData in fixedEnemies)
 				{
 					actorDeployData.ChanceWeight *= this.MissionTypeDef.InMistFixedEnemiesWeightScale;
 				}
 			}
-			list.AddRange(array);
-			return list;
+			enemyDeployData.AddRange(fixedEnemies);
+			return enemyDeployData;
 		}
 
 		protected override void ApplyMissionResults(TacMissionResult result, GeoSquad squad)
@@ -151,11 +151,11 @@ namespace PhoenixPoint.Geoscape.Entities
 			};
 			tacMissionData.AddPlayer(geoLevel.ViewerFactionDef.PPFactionDef, from p in squad.Units
 			select p.CreateDeployData());
-			int num = this.CalculateDeployment();
-			int num2 = Mathf.RoundToInt(this.MissionTypeDef.ReinforcementsDeploymentPart.RandomValue());
-			int num3 = this.MissionTypeDef.ReinforcementsTurns.RandomValue();
-			IEnumerable<ActorDeployData> enemies = this.GetEnemies(num);
-			tacMissionData.AddIntruders(this._enemyFaction, enemies, num, num2, num3);
+			int deployment = this.CalculateDeployment();
+			int reinforcementsDeployment = Mathf.RoundToInt(this.MissionTypeDef.ReinforcementsDeploymentPart.RandomValue());
+			int reinforcementsTurns = this.MissionTypeDef.ReinforcementsTurns.RandomValue();
+			IEnumerable<ActorDeployData> enemies = this.GetEnemies(deployment);
+			tacMissionData.AddIntruders(this._enemyFaction, enemies, deployment, reinforcementsDeployment, reinforcementsTurns);
 			MapPlotDef plotForMission = this.GetPlotForMission(tacMissionData, geoLevel.AvailablePlots, site.RandomSeed, null);
 			// Crates are placed after the plot is chosen, because their placement takes that plot.
 			this.AddCratesToMissionData(tacMissionData, this.MissionTypeDef.CratesData, plotForMission, this.MissionTypeDef.AllowResourceCrateDeployment);
