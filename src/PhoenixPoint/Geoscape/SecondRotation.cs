@@ -14,14 +14,14 @@ namespace PhoenixPoint.Geoscape
 
 		private void OnMouseDrag()
 		{
-			float axis = Input.GetAxis("Mouse X");
-			float axis2 = Input.GetAxis("Mouse Y");
-			// 0.017453292 is degrees-to-radians, so one axis unit turns the child by Speed times
+			float mouseX = Input.GetAxis("Mouse X");
+			float mouseY = Input.GetAxis("Mouse Y");
+			// Mathf.Deg2Rad is degrees-to-radians, so one axis unit turns the child by Speed times
 			// that factor in degrees.
-			float num = axis * HorizontalSpeed * 0.017453292f;
-			float num2 = axis2 * VerticalSpeed * 0.017453292f;
-			base.transform.GetChild(0).Rotate(Vector3.up, 0f - num);
-			base.transform.GetChild(1).Rotate(Vector3.left, num2);
+			float yawStep = mouseX * HorizontalSpeed * Mathf.Deg2Rad;
+			float pitchStep = mouseY * VerticalSpeed * Mathf.Deg2Rad;
+			base.transform.GetChild(0).Rotate(Vector3.up, 0f - yawStep);
+			base.transform.GetChild(1).Rotate(Vector3.left, pitchStep);
 			// Writes world Euler angles from the local pitch, clamped to 10–80 degrees, and zeroes
 			// yaw and roll on this child.
 			base.transform.GetChild(1).transform.eulerAngles = new Vector3(Mathf.Clamp(base.transform.GetChild(1).transform.localEulerAngles.x, 10f, 80f), 0f, 0f);
