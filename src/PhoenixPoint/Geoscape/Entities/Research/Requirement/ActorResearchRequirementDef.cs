@@ -61,27 +61,27 @@ namespace PhoenixPoint.Geoscape.Entities.Research.Requirement
 			}
 			if (tagRequirement != null)
 			{
-				bool flag = tacticalActorBaseDef.GameTags.Contains(tagRequirement);
-				if (!flag)
+				bool hasTag = tacticalActorBaseDef.GameTags.Contains(tagRequirement);
+				if (!hasTag)
 				{
 					// Only alien mutation classes have their own body parts and equipment; other
 					// units start with none.
-					IEnumerable<TacticalItemDef> enumerable = unit is GeoAlienMutationClass geoAlienMutationClass ? ((IEnumerable<TacticalItemDef>)geoAlienMutationClass.BodyParts) : null;
-					List<TacticalItemDef> source = ((!(unit is GeoAlienMutationClass alienMutationClass)) ? null : alienMutationClass.Equipment);
-					if (enumerable == null)
+					IEnumerable<TacticalItemDef> unitParts = unit is GeoAlienMutationClass geoAlienMutationClass ? ((IEnumerable<TacticalItemDef>)geoAlienMutationClass.BodyParts) : null;
+					List<TacticalItemDef> equipment = ((!(unit is GeoAlienMutationClass alienMutationClass)) ? null : alienMutationClass.Equipment);
+					if (unitParts == null)
 					{
-						enumerable = Enumerable.Empty<TacticalItemDef>();
+						unitParts = Enumerable.Empty<TacticalItemDef>();
 					}
-					if (source != null)
+					if (equipment != null)
 					{
-						enumerable = enumerable.Concat(source);
+						unitParts = unitParts.Concat(equipment);
 					}
 					// Template body parts are always checked, so plain classes can still match
 					// through them.
-					enumerable = enumerable.Concat(unit.ClassDef.GetTemplateBodyparts());
-					flag = enumerable.Any((TacticalItemDef b) => b.Tags.Contains(tagRequirement));
+					unitParts = unitParts.Concat(unit.ClassDef.GetTemplateBodyparts());
+					hasTag = unitParts.Any((TacticalItemDef b) => b.Tags.Contains(tagRequirement));
 				}
-				if (!flag)
+				if (!hasTag)
 				{
 					return false;
 				}
