@@ -59,19 +59,19 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents
 			for (int i = 0; i < this._users.Count; i++)
 			{
 				GeoCharacter geoCharacter = this._users[i];
-				int num = this.Def.ExperiencePerUser;
+				int experience = this.Def.ExperiencePerUser;
 				GeoCharacter sergeant = this._sergeant;
 				// A worker in slot 0 adds the WorkerOutputMod bonus only when the worker's level
 				// is lower than the user's level. For example, 10 base experience with a mod of
 				// 0.5 gives 15.
 				if (sergeant != null && sergeant.LevelProgression.Level < geoCharacter.LevelProgression.Level)
 				{
-					num = Mathf.RoundToInt((float)num * (1f + this.Def.WorkerOutputMod));
+					experience = Mathf.RoundToInt(experience * (1f + this.Def.WorkerOutputMod));
 				}
 				// Faction facility buffs apply after the worker bonus, and the result is truncated
 				// toward zero.
-				num = (int)this.GetValueAfterAppliedModifiers((float)num, 0f, 1f);
-				geoCharacter.LevelProgression.AddExperience(num);
+				experience = (int)this.GetValueAfterAppliedModifiers((float)experience, 0f, 1f);
+				geoCharacter.LevelProgression.AddExperience(experience);
 				if (geoCharacter.LevelProgression.IsMaxLevel)
 				{
 					this._readyUsers.Add(geoCharacter);
