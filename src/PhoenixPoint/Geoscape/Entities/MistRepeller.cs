@@ -124,10 +124,10 @@ namespace PhoenixPoint.Geoscape.Entities
 			}
 			// Rate is per day, scaled by elapsed game time; e.g. 600 units/day over 6 hours adds
 			// 150.
-			float num = (float)((double)RangeIncrease.Value * time.Delta.TimeSpan.TotalDays);
-			float num2 = Range.Range.Value + num;
-			num2 = Mathf.Min(num2, MaxRange.Value);
-			Range.Range = new EarthUnits(Mathf.Max(0f, num2));
+			float rangeGrowth = (float)(RangeIncrease.Value * time.Delta.TimeSpan.TotalDays);
+			float newRange = Range.Range.Value + rangeGrowth;
+			newRange = Mathf.Min(newRange, MaxRange.Value);
+			Range.Range = new EarthUnits(Mathf.Max(0f, newRange));
 			OnRepellerUpdated?.Invoke(this);
 			// Stops once the range reaches zero or MaxRange; clearing the handle lets a later rate
 			// or limit change restart it.
