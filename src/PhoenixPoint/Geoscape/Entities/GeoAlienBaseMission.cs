@@ -136,17 +136,17 @@ namespace PhoenixPoint.Geoscape.Entities
                 MissionType = this.MissionTypeDef,
                 MissionParticipants = new List<TacMissionFactionData>()
             };
-            int num = CalculateDeployment();
+            int deployment = CalculateDeployment();
             missionData.AddPlayer(geoLevel.ViewerFactionDef.PPFactionDef, from p in squad.Units
                                                                           select p.CreateDeployData());
             // Reinforcements take a random share of the total deployment, rounded to an int. For
             // example, a deployment of 100 with a rolled part of 0.3 gives 30.
-            int num3 = Mathf.RoundToInt(num * this.MissionTypeDef.ReinforcementsDeploymentPart.RandomValue());
+            int reinforcementsDeployment = Mathf.RoundToInt(deployment * this.MissionTypeDef.ReinforcementsDeploymentPart.RandomValue());
             int reinforcementsTurns = this.MissionTypeDef.ReinforcementsTurns.RandomValue();
-            IEnumerable<ActorDeployData> enemies = GetEnemies(num);
+            IEnumerable<ActorDeployData> enemies = GetEnemies(deployment);
             // The full deployment, its reinforcement share and the turn count are passed together,
             // so the residents and reinforcements are drawn from the same total.
-            missionData.AddResidents(site.Owner.Def.PPFactionDef, enemies, num, num3, reinforcementsTurns, true);
+            missionData.AddResidents(site.Owner.Def.PPFactionDef, enemies, deployment, reinforcementsDeployment, reinforcementsTurns, true);
             return missionData;
         }
 
