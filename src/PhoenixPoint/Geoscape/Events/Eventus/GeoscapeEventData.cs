@@ -159,15 +159,15 @@ namespace PhoenixPoint.Geoscape.Events.Eventus
 		{
 			// Empty entries are dropped, so an empty Name yields an empty array and "a,,b" yields
 			// two types.
-			string[] array = base.Name.Split(_splitTokens, StringSplitOptions.RemoveEmptyEntries);
-			GeoscapeEventType[] array2 = new GeoscapeEventType[array.Length];
-			for (int i = 0; i < array.Length; i++)
+			string[] typeNames = base.Name.Split(_splitTokens, StringSplitOptions.RemoveEmptyEntries);
+			GeoscapeEventType[] eventTypes = new GeoscapeEventType[typeNames.Length];
+			for (int i = 0; i < typeNames.Length; i++)
 			{
-				string key = array[i].Trim();
+				string key = typeNames[i].Trim();
 				// A token missing from the table throws KeyNotFoundException.
-				array2[i] = _eventTypeTable[key];
+				eventTypes[i] = _eventTypeTable[key];
 			}
-			return array2;
+			return eventTypes;
 		}
 
 		/// <summary>
