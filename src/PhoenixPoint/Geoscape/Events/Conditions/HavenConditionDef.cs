@@ -64,18 +64,18 @@ namespace PhoenixPoint.Geoscape.Events.Conditions
 			}
 			if (!string.IsNullOrEmpty(PresentZoneKeyword))
 			{
-				bool flag = false;
+				bool hasZone = false;
 				foreach (Entities.Sites.GeoHavenZone zone in geoHaven.Zones)
 				{
 					// Zones in state 0 are ignored; any other zone with the keyword satisfies the
 					// check.
 					if (zone.State != 0 && zone.Def.Keywords.Contains(PresentZoneKeyword))
 					{
-						flag = true;
+						hasZone = true;
 						break;
 					}
 				}
-				if (!flag)
+				if (!hasZone)
 				{
 					return false;
 				}
