@@ -239,7 +239,7 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
 		{
 			get
 			{
-				return (float)this._health / 100f;
+				return this._health / 100f;
 			}
 		}
 
@@ -334,10 +334,10 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
 			StatResult health = instanceData.Health;
 			// Health moves down only. For example, health 80 with a ratio of 0.5 gives 30 damage;
 			// a higher ratio is ignored.
-			int num = this._health - Mathf.RoundToInt(health.Ratio * 100f);
-			if (num > 0)
+			int damage = this._health - Mathf.RoundToInt(health.Ratio * 100f);
+			if (damage > 0)
 			{
-				this.DamageFacility(num);
+				this.DamageFacility(damage);
 			}
 		}
 
