@@ -79,17 +79,17 @@ namespace PhoenixPoint.Geoscape.Entities.Missions
 				MissionParticipants = new List<TacMissionFactionData>()
 			};
 			tacMissionData.AddPlayer(geoLevel.ViewerFactionDef.PPFactionDef, squad.Units.Select((GeoTacUnit p) => p.CreateDeployData()));
-			int num = CalculateDeployment();
-			List<ActorDeployData> list = Site.Owner.GetDeploymentForMission(this, num).Select((GeoTacUnit e) => e.CreateDeployData())
+			int deployment = CalculateDeployment();
+			List<ActorDeployData> residentDeployData = Site.Owner.GetDeploymentForMission(this, deployment).Select((GeoTacUnit e) => e.CreateDeployData())
 				.ToList();
 			// A leader character is generated for each battle from the haven's leader and flagged
 			// as temporary.
-			GeoCharacter geoCharacter = geoLevel.CharacterGenerator.GenerateHavenLeader(Haven.Leader, Haven.ZonesStats.CanGenerateEliteRecruit, 100);
-			geoCharacter.TemporaryUnit = true;
+			GeoCharacter leaderCharacter = geoLevel.CharacterGenerator.GenerateHavenLeader(Haven.Leader, Haven.ZonesStats.CanGenerateEliteRecruit, 100);
+			leaderCharacter.TemporaryUnit = true;
 			// The leader joins the owner's regular deployment as one residents list.
-			list.Add(geoCharacter.CreateDeployData());
+			residentDeployData.Add(leaderCharacter.CreateDeployData());
 			// Residents get no reinforcements (zero deployment, zero turns).
-			tacMissionData.AddResidents(base.Site.Owner.Def.PPFactionDef, list, num, 0, 0);
+			tacMissionData.AddResidents(base.Site.Owner.Def.PPFactionDef, residentDeployData, deployment, 0, 0);
 			// Plot choice is limited by the haven's environment tag.
 			List<MissionTagDef> missionTagDefs = new List<MissionTagDef>
 			{
