@@ -175,12 +175,12 @@ namespace PhoenixPoint.Geoscape.Entities
 
 		public object GetValue(string key)
 		{
-			object obj = this.GetDefaultValue(key);
-			if (obj is LocalizedTextBind)
+			object defaultValue = this.GetDefaultValue(key);
+			if (defaultValue is LocalizedTextBind)
 			{
-				return ((LocalizedTextBind)obj).Localize();
+				return ((LocalizedTextBind)defaultValue).Localize();
 			}
-			return obj;
+			return defaultValue;
 		}
 
 		public MapPlotInstanceData MapPlotInstanceData = null;
