@@ -162,16 +162,16 @@ namespace PhoenixPoint.Geoscape.Entities
 			// Breaching points are the rolled value times the faction modifier, e.g. 3.4 × 1.5 =
 			// 5.1, which rounds to 5. Mathf rounds .5 to the even number. With no modifier object
 			// the result is 1.
-			float num = this.MissionTypeDef.BreachingPoints.RandomValue();
+			float rolledPoints = this.MissionTypeDef.BreachingPoints.RandomValue();
 			float? breachPointModifier = geoLevel.ViewerFaction.FactionStatModifiers?.BreachPointModifier;
-			float? num2 = (breachPointModifier != null) ? new float?(num * breachPointModifier.GetValueOrDefault()) : null;
-			phoenixBaseLayout.BreachingPoints = Mathf.RoundToInt(num2 ?? 1f);
-			List<ActorDeployData> list = (from p in squad.Units
+			float? breachingPoints = (breachPointModifier != null) ? new float?(rolledPoints * breachPointModifier.GetValueOrDefault()) : null;
+			phoenixBaseLayout.BreachingPoints = Mathf.RoundToInt(breachingPoints ?? 1f);
+			List<ActorDeployData> playerDeployData = (from p in squad.Units
 			select p.CreateDeployData()).ToList<ActorDeployData>();
-			tacMissionData.AddPlayer(geoLevel.ViewerFactionDef.PPFactionDef, list);
+			tacMissionData.AddPlayer(geoLevel.ViewerFactionDef.PPFactionDef, playerDeployData);
 			int deployment = this.GetDeployment();
 			// Reinforcement points are a rolled fraction of the deployment, e.g. 200 × 0.25 = 50.
-			int deploymentPoints = Mathf.RoundToInt((float)deployment * this.MissionTypeDef.ReinforcementsDeploymentPart.RandomValue());
+			int deploymentPoints = Mathf.RoundToInt(deployment * this.MissionTypeDef.ReinforcementsDeploymentPart.RandomValue());
 			int reinforcementsTurn = this.MissionTypeDef.ReinforcementsTurns.RandomValue();
 			IEnumerable<ActorDeployData> enemies = this.GetEnemies(deployment);
 			tacMissionData.AddIntruders(this._enemyFaction, enemies, deployment, deploymentPoints, reinforcementsTurn);
