@@ -95,25 +95,24 @@ namespace PhoenixPoint.Geoscape.Entities.Missions
 			GeoFaction enemyFaction = geoLevel.GetFaction(_enemyFaction);
 			// Units the enemy faction generates come first. DefaultEnemies fill in only when it
 			// generated none, so the two lists never mix.
-			List<ActorDeployData> list = GeoAlienFaction.DistributeActorDeploymentWeight(GetRuntimeGeneratedEnemies(deployment));
-			if (list.Count == 0)
+			List<ActorDeployData> enemyDeployData = GeoAlienFaction.DistributeActorDeploymentWeight(GetRuntimeGeneratedEnemies(deployment));
+			if (enemyDeployData.Count == 0)
 			{
-				list.AddRange(MissionTypeDef.DefaultEnemies.Select((TacMissionUnitData classDef) => classDef.CreateDeployData(enemyFaction, true)).ToArray());
+				enemyDeployData.AddRange(MissionTypeDef.DefaultEnemies.Select((TacMissionUnitData classDef) => classDef.CreateDeployData(enemyFaction, true)).ToArray());
 			}
 			// Fixed enemies are always added, on top of either the generated or the default list.
-			ActorDeployData[] array = MissionTypeDef.FixedEnemies.Select((TacMissionUnitData classDef) => classDef.CreateDeployData(enemyFaction, true)).ToArray();
+			ActorDeployData[] fixedEnemies = MissionTypeDef.FixedEnemies.Select((TacMissionUnitData classDef) => classDef.CreateDeployData(enemyFaction, true)).ToArray();
 			if (Site.IsInMist)
 			{
-				ActorDeployData[] array2 = array;
-				foreach (ActorDeployData actorDeployData in array2)
+				foreach (ActorDeployData actorDeployData in fixedEnemies)
 				{
 					// Only fixed enemies are scaled in mist. For example, a weight of 2 with a
 					// scale of 1.5 gives 3.
 					actorDeployData.ChanceWeight *= MissionTypeDef.InMistFixedEnemiesWeightScale;
 				}
 			}
-			list.AddRange(array);
-			return list;
+			enemyDeployData.AddRange(fixedEnemies);
+			return enemyDeployData;
 		}
 
 		protected override void ApplyMissionResults(TacMissionResult result, GeoSquad squad)
@@ -151,7 +150,7 @@ namespace PhoenixPoint.Geoscape.Entities.Missions
 			int deployment = CalculateDeployment();
 			// Example: a deployment of 20 with a rolled part of 0.3 gives 6 for reinforcements.
 			// The product is rounded to the nearest integer.
-			int reinforcementsDeployment = Mathf.RoundToInt((float)deployment * MissionTypeDef.ReinforcementsDeploymentPart.RandomValue());
+			int reinforcementsDeployment = Mathf.RoundToInt(deployment * MissionTypeDef.ReinforcementsDeploymentPart.RandomValue());
 			int reinforcementsTurns = MissionTypeDef.ReinforcementsTurns.RandomValue();
 			IEnumerable<ActorDeployData> enemies = GetEnemies(deployment);
 			tacMissionData.AddIntruders(_enemyFaction, enemies, deployment, reinforcementsDeployment, reinforcementsTurns);
