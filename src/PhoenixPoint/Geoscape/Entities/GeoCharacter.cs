@@ -224,21 +224,21 @@ namespace PhoenixPoint.Geoscape.Entities
                 geoCharacter._armourItems.AddRange(classDef.InitialArmourItems.Select((ItemDef p) => new GeoItem(p, 1)));
             }
 
-            List<ItemDef> list = new List<ItemDef>(classDef.InitialReadyItems);
+            List<ItemDef> readyItems = new List<ItemDef>(classDef.InitialReadyItems);
             if (generationParams != null)
             {
                 if (!generationParams.HasWeapons)
                 {
-                    list.RemoveRange(classDef.InitialReadyItems.OfType<WeaponDef>());
+                    readyItems.RemoveRange(classDef.InitialReadyItems.OfType<WeaponDef>());
                 }
 
                 if (!generationParams.HasConsumableItems)
                 {
-                    list.RemoveRange(classDef.InitialReadyItems.OfType<TacticalItemDef>().Where((TacticalItemDef t) => t.IsConsumable));
+                    readyItems.RemoveRange(classDef.InitialReadyItems.OfType<TacticalItemDef>().Where((TacticalItemDef t) => t.IsConsumable));
                 }
             }
 
-            geoCharacter._equipmentItems.AddRange(list.Select((ItemDef p) => new GeoItem(p, 1)));
+            geoCharacter._equipmentItems.AddRange(readyItems.Select((ItemDef p) => new GeoItem(p, 1)));
             if (generationParams == null || generationParams.HasInventoryItems)
             {
                 geoCharacter._inventoryItems.AddRange(classDef.InitialInventoryItems.Select((ItemDef p) => new GeoItem(p, 1)));
@@ -390,18 +390,18 @@ namespace PhoenixPoint.Geoscape.Entities
         /// </summary>
         protected override void FactionChanged(GeoFactionDef oldFactionDef, GeoFactionDef newFactionDef)
         {
-            GeoLevelController component = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            GeoLevelController levelController = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
 
             PassiveModifiers.Clear();
             if (oldFactionDef != null)
             {
                 GameTags.RemoveRange(oldFactionDef.UnitsAdditionalTags);
-                component.GetFaction(oldFactionDef);
+                levelController.GetFaction(oldFactionDef);
             }
             if (newFactionDef != null)
             {
                 GameTags.MergeRange(newFactionDef.UnitsAdditionalTags, GameTagAddMode.ReplaceExistingExclusive);
-                GeoFaction faction = component.GetFaction(newFactionDef);
+                GeoFaction faction = levelController.GetFaction(newFactionDef);
                 if (faction.FactionStatModifiers?.PassiveCharacterModifiers != null)
                 {
                     SetPassiveModifiers(faction.FactionStatModifiers.PassiveCharacterModifiers);
@@ -486,14 +486,14 @@ namespace PhoenixPoint.Geoscape.Entities
 
         public List<TacticalAbilityDef> GetTacticalAbilities()
         {
-            List<TacticalAbilityDef> list = new List<TacticalAbilityDef>();
-            list.AddRange(PassiveModifiers);
+            List<TacticalAbilityDef> tacticalAbilities = new List<TacticalAbilityDef>();
+            tacticalAbilities.AddRange(PassiveModifiers);
             if (Progression != null)
             {
-                list.AddRange(Progression.Abilities);
+                tacticalAbilities.AddRange(Progression.Abilities);
             }
 
-            return list;
+            return tacticalAbilities;
         }
 
         public bool IsProficientWithAllWeapons(GameTagDef allClassesDef)
@@ -597,8 +597,8 @@ namespace PhoenixPoint.Geoscape.Entities
                 // Only the difference in experience is added, so level-up handling in
                 // AddExperience runs for what was gained in the mission and not for the whole
                 // total again.
-                int num = result.LevelProgression.Experience - _progression.LevelProgression.Experience;
-                _progression.LevelProgression.AddExperience(num);
+                int experienceGain = result.LevelProgression.Experience - _progression.LevelProgression.Experience;
+                _progression.LevelProgression.AddExperience(experienceGain);
             }
 
             // Mounted equipment is added among the body part items unless one with the same def is
@@ -633,7 +633,7 @@ namespace PhoenixPoint.Geoscape.Entities
             _ = GameUtl.GameComponent<DefRepository>().GetComponent<SharedData>().SharedGameTags;
 
             List<GameTagDef> gameTags = GameTags.ToList();
-            List<Status> list = new List<Status>();
+            List<Status> statuses = new List<Status>();
 
             TacCharacterData tacticalData = new TacCharacterData();
             tacticalData.ComponentSetTemplate = ClassDef.TemplateComponentSetDef;
@@ -644,7 +644,7 @@ namespace PhoenixPoint.Geoscape.Entities
 
             tacticalData.GameTags = gameTags.ToArray();
             tacticalData.Stats.AddRange(stats);
-            tacticalData.Statuses.AddRange(list);
+            tacticalData.Statuses.AddRange(statuses);
             tacticalData.InventoryItemsData = InventoryItems.Select((GeoItem p) => p.ToItemData()).ToList();
             tacticalData.EquipmentItemsData = EquipmentItems.Select((GeoItem p) => p.ToItemData()).ToList();
             tacticalData.BodypartItemsData = ArmourItems.Select((GeoItem p) => p.ToItemData()).ToList();
