@@ -78,8 +78,8 @@ namespace PhoenixPoint.Geoscape.Entities
 		/// </summary>
 		public static GeoAlienMutationClass GenerateRandomFromMutationClass(GeoTacUnitId id, AlienMutationClassDef mutationClass, GeoFaction faction, IEnumerable<GeoAlienMutationClass> skipVariations = null)
 		{
-			GeoLevelController component = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
-			GeoAlienFaction alienFaction = component.AlienFaction;
+			GeoLevelController levelController = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+			GeoAlienFaction alienFaction = levelController.AlienFaction;
 			AlienMutationClassDef.MutationItemVariation mutationItemVariation = null;
 			try
 			{
@@ -95,27 +95,27 @@ namespace PhoenixPoint.Geoscape.Entities
 			}
 			// Cost starts from the body-part variation alone; a weapon's cost is added only if one
 			// is picked.
-			int num = mutationItemVariation.DeploymentCost;
-			GeoAlienMutationClass geoAlienMutationClass = new GeoAlienMutationClass(id, mutationClass, mutationItemVariation.Items, faction, num);
+			int bodyCost = mutationItemVariation.DeploymentCost;
+			GeoAlienMutationClass geoAlienMutationClass = new GeoAlienMutationClass(id, mutationClass, mutationItemVariation.Items, faction, bodyCost);
 			if (mutationClass.GetUsableWeaponTags().Any<ItemTypeTagDef>())
 			{
 				// The budget is derived from the body cost; zero or less means the unit gets no
 				// weapon.
-				int weaponBudget = mutationClass.GetWeaponBudget(num);
+				int weaponBudget = mutationClass.GetWeaponBudget(bodyCost);
 				if (weaponBudget > 0)
 				{
 					List<ItemTypeTagDef> usableWeaponTags = mutationClass.GetUsableWeaponTags().ToList<ItemTypeTagDef>();
-					List<TacticalItemDef> availableFactionEquipment = component.GetAvailableFactionEquipment(false);
+					List<TacticalItemDef> availableFactionEquipment = levelController.GetAvailableFactionEquipment(false);
 					// Keeps only items within budget that carry at least one usable weapon tag.
 					// For example, with a budget of 10, an item costing 12 is dropped.
 					availableFactionEquipment.RemoveAll((TacticalItemDef w) => w.DeploymentCost > weaponBudget || !usableWeaponTags.Any((ItemTypeTagDef t) => w.Tags.Contains(t)));
 					if (availableFactionEquipment.Count > 0)
 					{
-						TacticalItemDef randomElement = availableFactionEquipment.GetRandomElement(null);
-						geoAlienMutationClass.Equipment.Add(randomElement);
+						TacticalItemDef weapon = availableFactionEquipment.GetRandomElement(null);
+						geoAlienMutationClass.Equipment.Add(weapon);
 						// Weapon cost is added here, so the unit's total is body cost plus weapon
 						// cost.
-						geoAlienMutationClass.DeploymentCost += randomElement.DeploymentCost;
+						geoAlienMutationClass.DeploymentCost += weapon.DeploymentCost;
 					}
 				}
 			}
@@ -136,15 +136,15 @@ namespace PhoenixPoint.Geoscape.Entities
 			{
 				if (!slot.Optional || UnityEngine.Random.Range(0, 100) < 50)
 				{
-					List<TacticalItemDef> list = (from a in allParts
+					List<TacticalItemDef> compatibleParts = (from a in allParts
 					where a.IsCompatibleWithSlotFrom(slot, addon)
 					select a).ToList<TacticalItemDef>();
 					// If no part fits, the slot is left empty and its subtree is skipped.
-					if (list.Count > 0)
+					if (compatibleParts.Count > 0)
 					{
-						TacticalItemDef randomElement = list.GetRandomElement(null);
-						outItems.Add(randomElement);
-						GeoAlienMutationClass.PickItemsForAddon(randomElement, allParts, outItems);
+						TacticalItemDef pickedPart = compatibleParts.GetRandomElement(null);
+						outItems.Add(pickedPart);
+						GeoAlienMutationClass.PickItemsForAddon(pickedPart, allParts, outItems);
 					}
 				}
 			}
