@@ -113,8 +113,8 @@ namespace PhoenixPoint.Geoscape.Entities
                 // Integer division loads only whole magazines. For example, max 30, current 6 and
                 // magazine size 8 gives 24 / 8 = 3 magazines. Any remainder smaller than one
                 // magazine stays empty.
-                int num = (ItemDef.ChargesMax - CommonItemData.Ammo.CurrentCharges) / compatibleAmmunition.ChargesMax;
-                for (int i = 0; i < num; i++)
+                int magazineCount = (ItemDef.ChargesMax - CommonItemData.Ammo.CurrentCharges) / compatibleAmmunition.ChargesMax;
+                for (int i = 0; i < magazineCount; i++)
                 {
                     CommonItemData.Ammo.LoadMagazine(new GeoItem(compatibleAmmunition));
                 }
