@@ -63,22 +63,22 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 		private Dictionary<PPFactionDef, int> CreateAttiteChangeTable()
 		{
 			IReadOnlyList<GeoFactionDef> allDefs = GameUtl.GameComponent<DefRepository>().GetAllDefs<GeoFactionDef>().ToList();
-			SharedData component = GameUtl.GameComponent<SharedData>();
-			GeoLevelController component2 = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
-			Dictionary<PPFactionDef, int> dictionary = new Dictionary<PPFactionDef, int>();
+			SharedData sharedData = GameUtl.GameComponent<SharedData>();
+			GeoLevelController levelController = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+			Dictionary<PPFactionDef, int> attitudeChanges = new Dictionary<PPFactionDef, int>();
 			if (this.AttitudeToNJChange != 0)
 			{
-				dictionary.Add(component.NewJerichoFactionDef, this.AttitudeToNJChange);
+				attitudeChanges.Add(sharedData.NewJerichoFactionDef, this.AttitudeToNJChange);
 			}
 			if (this.AttitudeToAnuChange != 0)
 			{
-				dictionary.Add(component.AnuFactionDef, this.AttitudeToAnuChange);
+				attitudeChanges.Add(sharedData.AnuFactionDef, this.AttitudeToAnuChange);
 			}
 			if (this.AttitudeToSynedrionChange != 0)
 			{
-				dictionary.Add(component.SynedrionFactionDef, this.AttitudeToSynedrionChange);
+				attitudeChanges.Add(sharedData.SynedrionFactionDef, this.AttitudeToSynedrionChange);
 			}
-			return dictionary;
+			return attitudeChanges;
 		}
 
 		public GameObject AddonVisualModel;
