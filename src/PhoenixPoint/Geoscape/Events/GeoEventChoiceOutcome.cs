@@ -107,7 +107,7 @@ namespace PhoenixPoint.Geoscape.Events {
             {
                 // Only the first tracked objective with a matching event ID is removed, and its
                 // related sites lose their objective faction tag.
-                var objective = faction.Objectives.OfType<EventGeoFactionObjective>().FirstOrDefault(obj => obj.EventID == eventId);
+                var objective = faction.Objectives.OfType<EventGeoFactionObjective>().FirstOrDefault(trackedObjective => trackedObjective.EventID == eventId);
                 if (objective != null) {
                     faction.RemoveObjective(objective);
                     foreach (var geoSite in objective.GetRelatedActors().OfType<GeoSite>()) {
