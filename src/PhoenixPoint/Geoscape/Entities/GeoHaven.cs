@@ -394,11 +394,11 @@ namespace PhoenixPoint.Geoscape.Entities
                 UninitZone(zone);
             }
             _zones.Clear();
-            foreach (GeoHavenZoneDef zone2 in settings.Zones)
+            foreach (GeoHavenZoneDef presetZone in settings.Zones)
             {
                 // Preset zones are built instantly without firing zone-constructed, so building
                 // them changes no attitudes and spawns no elite recruit.
-                BuildZone(zone2, instantBuild: true, 1, triggerZoneConstructed: false);
+                BuildZone(presetZone, instantBuild: true, 1, triggerZoneConstructed: false);
             }
             Site.EncounterID = settings.EncounterID;
             // A leader must already exist; this only renames it and sets its attitude toward
