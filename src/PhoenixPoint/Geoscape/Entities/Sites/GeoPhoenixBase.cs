@@ -120,17 +120,17 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 			}
 			Layout = template.CreateBaseLayout(PhoenixBaseDef.LayoutDef, Site.RandomSeed);
 			Stats = new PhoenixBaseStats(Layout, PhoenixBaseDef);
-			foreach (GeoPhoenixFacility facility2 in Layout.Facilities)
+			foreach (GeoPhoenixFacility facility in Layout.Facilities)
 			{
-				InitFacility(facility2);
+				InitFacility(facility);
 			}
 			// Every facility that costs power is switched on first. RoutePower below then switches
 			// off the lowest-priority ones until consumption fits within output.
-			foreach (GeoPhoenixFacility facility3 in Layout.Facilities)
+			foreach (GeoPhoenixFacility facility in Layout.Facilities)
 			{
-				if (facility3.Def.PowerCost > 0)
+				if (facility.Def.PowerCost > 0)
 				{
-					facility3.SetPowered(powered: true);
+					facility.SetPowered(powered: true);
 				}
 			}
 			_suppressStatsUpdate = false;
