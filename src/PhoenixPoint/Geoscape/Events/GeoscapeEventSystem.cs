@@ -637,12 +637,12 @@ namespace PhoenixPoint.Geoscape.Events
 					break;
 				}
 				case GeoscapeEventType.ResearchCompleted:
-					foreach (GeoResearchEventFilterDef filter2 in eventByID.ResearchFilters)
+					foreach (GeoResearchEventFilterDef researchFilter in eventByID.ResearchFilters)
 					{
 						// A filter without ResearchedBy uses the viewer faction. The first filter
 						// whose research the faction has in its research list is used.
-						GeoFaction geoFaction = (filter2.ResearchedBy == null) ? geoLevelController.ViewerFaction : geoLevelController.GetFaction(filter2.ResearchedBy);
-						ResearchElement researchElement = geoFaction.Research.FactionResearches.FirstOrDefault((ResearchElement f) => f.ResearchDef.Id == filter2.ResearchID);
+						GeoFaction geoFaction = (researchFilter.ResearchedBy == null) ? geoLevelController.ViewerFaction : geoLevelController.GetFaction(researchFilter.ResearchedBy);
+						ResearchElement researchElement = geoFaction.Research.FactionResearches.FirstOrDefault((ResearchElement f) => f.ResearchDef.Id == researchFilter.ResearchID);
 						if (researchElement != null)
 						{
 							geoscapeEventContext = new GeoscapeEventContext(geoFaction, researchElement);
@@ -698,8 +698,8 @@ namespace PhoenixPoint.Geoscape.Events
 		[ConsoleCommand(Command = "geo_event_variable_get", Description = "Get value of custom event variable")]
 		public static void GetVariable(IConsole console, string variable)
 		{
-			int variable2 = GeoLevelController._ConsoleGetLevelController().EventSystem.GetVariable(variable);
-			console.WriteLine(string.Format("{0} = {1}", variable, variable2), new object[0]);
+			int variableValue = GeoLevelController._ConsoleGetLevelController().EventSystem.GetVariable(variable);
+			console.WriteLine(string.Format("{0} = {1}", variable, variableValue), new object[0]);
 		}
 		[ConsoleCommand(Command = "geo_event_variable_set", Description = "Set value of custom event variable")]
 		public static void SetVariable(IConsole console, string variable, int value)
