@@ -841,14 +841,14 @@ namespace PhoenixPoint.Geoscape.Entities.Research
                 }
                 return;
             }
-            GeoFaction faction2 = geoLevel.Factions.FirstOrDefault(p => p.Def.PPFactionDef.MatchesShortName(args[0]));
-            if (faction2 == null)
+            GeoFaction namedFaction = geoLevel.Factions.FirstOrDefault(p => p.Def.PPFactionDef.MatchesShortName(args[0]));
+            if (namedFaction == null)
             {
                 throw new ConsoleCommandException("Invalid faction name!");
             }
-            if (faction2.Research != null)
+            if (namedFaction.Research != null)
             {
-                console.WriteLine(faction2.Name.Localize() + " is researching " + (((faction2.Research.Current != null) ? faction2.Research.Current.ResearchDef.name : null) ?? "?"));
+                console.WriteLine(namedFaction.Name.Localize() + " is researching " + (((namedFaction.Research.Current != null) ? namedFaction.Research.Current.ResearchDef.name : null) ?? "?"));
             }
         }
 
@@ -869,14 +869,14 @@ namespace PhoenixPoint.Geoscape.Entities.Research
                 }
                 return;
             }
-            GeoFaction faction2 = geoLevel.Factions.FirstOrDefault(p => p.Def.PPFactionDef.MatchesShortName(args[0]));
-            if (faction2 == null)
+            GeoFaction namedFaction = geoLevel.Factions.FirstOrDefault(p => p.Def.PPFactionDef.MatchesShortName(args[0]));
+            if (namedFaction == null)
             {
                 throw new ConsoleCommandException("Invalid faction name!");
             }
-            foreach (ResearchElement research2 in faction2.Research?.Noncompleted)
+            foreach (ResearchElement research in namedFaction.Research?.Noncompleted)
             {
-                faction2.Research.CompleteResearch(research2);
+                namedFaction.Research.CompleteResearch(research);
             }
         }
 
@@ -895,14 +895,14 @@ namespace PhoenixPoint.Geoscape.Entities.Research
                 }
                 return;
             }
-            GeoFaction faction2 = geoLevel.Factions.FirstOrDefault(p => p.Def.PPFactionDef.MatchesShortName(args[0]));
-            if (faction2 == null)
+            GeoFaction namedFaction = geoLevel.Factions.FirstOrDefault(p => p.Def.PPFactionDef.MatchesShortName(args[0]));
+            if (namedFaction == null)
             {
                 throw new ConsoleCommandException("Invalid faction name!");
             }
-            foreach (ResearchElement research2 in faction2.Research?.Noncompleted)
+            foreach (ResearchElement research in namedFaction.Research?.Noncompleted)
             {
-                research2.State = ResearchState.Unlocked;
+                research.State = ResearchState.Unlocked;
             }
         }
 
