@@ -83,20 +83,20 @@ namespace PhoenixPoint.Geoscape.Entities
                 // second pass skips this soldier.
                 returnedLoadouts[character] = RemoveExtra(character, ref extraItems);
             }
-            foreach (global::PhoenixPoint.Geoscape.Entities.GeoCharacter character2 in squad)
+            foreach (global::PhoenixPoint.Geoscape.Entities.GeoCharacter character in squad)
             {
-                if (character2.ClassDef.IsHuman && character2.IsAlive)
+                if (character.ClassDef.IsHuman && character.IsAlive)
                 {
-                    global::PhoenixPoint.Geoscape.Entities.PostmissionReplenishManager.Loadout loadout = returnedLoadouts[character2];
+                    global::PhoenixPoint.Geoscape.Entities.PostmissionReplenishManager.Loadout loadout = returnedLoadouts[character];
                     if (loadout == null)
                     {
                         continue;
                     }
                     // Takes gear from extras first, then mission loot, then faction storage, in
                     // squad order, so earlier soldiers get first pick.
-                    RestoreLoadout(_preferredLoadouts[character2], ref loadout, ref extraItems, ref missionRewards, faction, character2);
+                    RestoreLoadout(_preferredLoadouts[character], ref loadout, ref extraItems, ref missionRewards, faction, character);
                     // The rebuilt lists are written back to the character only after restoring.
-                    character2.SetItems(loadout._armourItems, loadout._equipmentItems, loadout._inventoryItems, false);
+                    character.SetItems(loadout._armourItems, loadout._equipmentItems, loadout._inventoryItems, false);
                 }
             }
             // Any surplus no soldier took is handed on with the mission rewards, so no item is
@@ -333,10 +333,10 @@ namespace PhoenixPoint.Geoscape.Entities
             /// </summary>
             public bool IsChanged(global::PhoenixPoint.Geoscape.Entities.GeoCharacter character)
             {
-                bool res1 = FindDifferences(_armourItems, character.ArmourItems, character, "armor");
-                bool res2 = FindDifferences(_equipmentItems, character.EquipmentItems, character, "equipment");
-                bool res3 = FindDifferences(_inventoryItems, character.InventoryItems, character, "inventory");
-                return res1 || res2 || res3;
+                bool armourChanged = FindDifferences(_armourItems, character.ArmourItems, character, "armor");
+                bool equipmentChanged = FindDifferences(_equipmentItems, character.EquipmentItems, character, "equipment");
+                bool inventoryChanged = FindDifferences(_inventoryItems, character.InventoryItems, character, "inventory");
+                return armourChanged || equipmentChanged || inventoryChanged;
             }
 
             /// <summary>
