@@ -26,8 +26,8 @@ public class EnterBaseAbility : GeoAbility
 		base.Activate(parameter);
 		// Assumes the actor is a GeoSite with a GeoPhoenixBase; activation is expected only after
 		// CheckIsValidTarget passes.
-		GeoPhoenixBase component = ((GeoSite)GeoActor).GetComponent<GeoPhoenixBase>();
-		GeoActor.GeoLevel.View.ToBaseLayoutState(component);
+		GeoPhoenixBase phoenixBase = ((GeoSite)GeoActor).GetComponent<GeoPhoenixBase>();
+		GeoActor.GeoLevel.View.ToBaseLayoutState(phoenixBase);
 	}
 
 	private bool CheckIsValidTarget()
