@@ -34,8 +34,8 @@ public class HavenDetailsAbility : GeoAbility
 		}
 		else if (geoSite.GetComponent<GeoPhoenixBase>() != null)
 		{
-			GeoPhoenixBase component = geoSite.GetComponent<GeoPhoenixBase>();
-			GeoActor.GeoLevel.View.ToBaseLayoutState(component);
+			GeoPhoenixBase phoenixBase = geoSite.GetComponent<GeoPhoenixBase>();
+			GeoActor.GeoLevel.View.ToBaseLayoutState(phoenixBase);
 		}
 	}
 
