@@ -135,10 +135,10 @@ public abstract class GeoAbility : Ability, IInterpolatableObject
 		{
 			// For ActorAndPosition, actor targets come before position targets in the combined
 			// list.
-			List<GeoAbilityTarget> list = new List<GeoAbilityTarget>();
-			list.AddRange(GetTargetActors(targetData, sourceActor, sourcePosition));
-			list.AddRange(GetTargetPositions(targetData, sourceActor, sourcePosition));
-			return list;
+			List<GeoAbilityTarget> combinedTargets = new List<GeoAbilityTarget>();
+			combinedTargets.AddRange(GetTargetActors(targetData, sourceActor, sourcePosition));
+			combinedTargets.AddRange(GetTargetPositions(targetData, sourceActor, sourcePosition));
+			return combinedTargets;
 		}
 		throw new ArgumentException("Unsupported TargetResult");
 	}
