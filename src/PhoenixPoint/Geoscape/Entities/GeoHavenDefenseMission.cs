@@ -270,22 +270,21 @@ namespace PhoenixPoint.Geoscape.Entities
             GeoMissionRewardData wonReward = this.Site.Owner.Def.HavenDefenseWonReward;
             if (!Site.Owner.IsNeutralFaction)
             {
-                int val = Mathf.RoundToInt(wonReward.FactionDiplomacyValue * factionMod);
-                reward.AddDiplomacyChange(Site.Owner, level.ViewerFaction, val);
+                int factionDiplomacyChange = Mathf.RoundToInt(wonReward.FactionDiplomacyValue * factionMod);
+                reward.AddDiplomacyChange(Site.Owner, level.ViewerFaction, factionDiplomacyChange);
             }
-            int val1 = Mathf.RoundToInt(wonReward.LeaderDiplomacyValue * leaderMod);
-            reward.AddDiplomacyChange(Haven.Leader, level.ViewerFaction, val1);
+            int leaderDiplomacyChange = Mathf.RoundToInt(wonReward.LeaderDiplomacyValue * leaderMod);
+            reward.AddDiplomacyChange(Haven.Leader, level.ViewerFaction, leaderDiplomacyChange);
             reward.AddSecondaryDiplomacy();
-            var res = new ResourcePack(wonReward.Resources, true);
+            var resourceReward = new ResourcePack(wonReward.Resources, true);
             foreach (var zone in this.Haven.Zones)
             {
                 // AddUnique merges each zone's bonus resources into the pack before the threat
                 // level multiplier is applied to all of it.
-                zone.Def.HavenDefenseWonResourceReward.ForEach(r => res.AddUnique(r));
+                zone.Def.HavenDefenseWonResourceReward.ForEach(r => resourceReward.AddUnique(r));
             }
-            var mod = GetResourceRewardMod();
-            res *= mod;
-            reward.Resources = res;
+            resourceReward *= GetResourceRewardMod();
+            reward.Resources = resourceReward;
             return reward;
         }
 
@@ -509,10 +508,10 @@ namespace PhoenixPoint.Geoscape.Entities
             GeoSquad squad)
         {
             base.ApplyMissionResults(result, squad);
-            FactionResult res1 = result.GetResultByFacionDef(AttackerFaction);
+            FactionResult attackerResult = result.GetResultByFacionDef(AttackerFaction);
             // Defeating the attackers in tactical combat clears their deployment, so the round
             // below settles as a defenders' win unless the defenders are also gone.
-            if (res1.State == TacFactionState.Defeated)
+            if (attackerResult.State == TacFactionState.Defeated)
             {
                 AttackerDeployment = 0;
             }
@@ -664,8 +663,8 @@ namespace PhoenixPoint.Geoscape.Entities
                     }
                 case GeoscapeMissionStatus.DefendersWon:
                     {
-                        MissionRewardDescription reward2 = GetPotentialReward();
-                        reward.AddRewardDescription(reward2);                       
+                        MissionRewardDescription potentialReward = GetPotentialReward();
+                        reward.AddRewardDescription(potentialReward);                       
                         reward.RevealedSites = _attackingSites.ToList();
                         break;
                     }
