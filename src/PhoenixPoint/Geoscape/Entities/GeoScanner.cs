@@ -162,7 +162,7 @@ public class GeoScanner : GeoActor
 		base.OnExitPlay();
 	}
 
-	private void OnSiteRevealed(GeoSite obj)
+	private void OnSiteRevealed(GeoSite revealedSite)
 	{
 		// Counts every reveal reported by the scan component; the total goes to analytics on
 		// completion and survives saves.
