@@ -60,9 +60,9 @@ namespace PhoenixPoint.Geoscape.Entities.Research.Requirement
             if (this._fromFaction != null)
                 return this._fromFaction;
 
-            GeoLevelController component = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            GeoLevelController levelController = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
 
-            this._fromFaction = component.GetFaction(this._factionDiplomacyRequirementDef.WithFaction);
+            this._fromFaction = levelController.GetFaction(this._factionDiplomacyRequirementDef.WithFaction);
             if (this._fromFaction is GeoPhoenixFaction)
                 this._fromFaction = this._faction;
 
@@ -78,11 +78,11 @@ namespace PhoenixPoint.Geoscape.Entities.Research.Requirement
             if (this._toFaction != null)
                 return this._toFaction;
 
-            GeoLevelController component = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            GeoLevelController levelController = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
 
             this._toFaction = this._faction;
             if (this._factionDiplomacyRequirementDef.WithFaction is GeoPhoenixFactionDef)
-                this._toFaction = component.GetFaction(this._factionDiplomacyRequirementDef.WithFaction);
+                this._toFaction = levelController.GetFaction(this._factionDiplomacyRequirementDef.WithFaction);
 
             return this._toFaction;
         }
