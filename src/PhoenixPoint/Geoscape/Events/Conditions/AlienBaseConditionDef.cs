@@ -16,11 +16,11 @@ namespace PhoenixPoint.Geoscape.Events.Conditions
 		}
 		public override bool IsTrueForSite(Entities.GeoSite site, GeoFaction visitingFaction)
 		{
-			Entities.GeoAlienBase component = site.GetComponent<Entities.GeoAlienBase>();
+			Entities.GeoAlienBase alienBase = site.GetComponent<Entities.GeoAlienBase>();
 			// A null BaseTypeDef accepts any site without looking at the component.
 			if (BaseTypeDef != null)
 			{
-				if (BaseTypeDef != component.AlienBaseTypeDef)
+				if (BaseTypeDef != alienBase.AlienBaseTypeDef)
 				{
 					return false;
 				}
