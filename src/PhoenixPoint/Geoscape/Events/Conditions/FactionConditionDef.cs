@@ -38,8 +38,8 @@ namespace PhoenixPoint.Geoscape.Events.Conditions
 				// visiting faction when that is null.
 				if (FactionDiplomacyCondition != 0)
 				{
-					GeoFaction faction2 = ((WithFactionDiplomacy == null) ? visitingFaction : geoLevelController.GetFaction(WithFactionDiplomacy));
-					if (!Compare(faction.Diplomacy.GetDiplomacy(faction2), DiplomacyValue, FactionDiplomacyCondition))
+					GeoFaction otherFaction = ((WithFactionDiplomacy == null) ? visitingFaction : geoLevelController.GetFaction(WithFactionDiplomacy));
+					if (!Compare(faction.Diplomacy.GetDiplomacy(otherFaction), DiplomacyValue, FactionDiplomacyCondition))
 					{
 						return false;
 					}
