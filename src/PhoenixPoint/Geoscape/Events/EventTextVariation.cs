@@ -34,14 +34,14 @@ namespace PhoenixPoint.Geoscape.Events
             {
                 return this.General?.Localize(null) ?? string.Empty;
             }
-            GeoHaven component = context.Site?.GetComponent<GeoHaven>();
-            if (component == null)
+            GeoHaven haven = context.Site?.GetComponent<GeoHaven>();
+            if (haven == null)
             {
                 return this.General?.Localize(null) ?? string.Empty;
             }
             // Male leaders get General and all others get Alt; assumes a haven always has a
             // leader.
-            return ((component.Leader.Identity.Sex == GeoCharacterSex.Male) ? this.General : this.Alt)?.Localize(null) ?? string.Empty;
+            return ((haven.Leader.Identity.Sex == GeoCharacterSex.Male) ? this.General : this.Alt)?.Localize(null) ?? string.Empty;
         }
     }
 }
