@@ -837,7 +837,7 @@ namespace PhoenixPoint.Geoscape.Entities
                 return Enumerable.Empty<TacMissionTypeDef>();
             }
             // Aircraft theft is left out of zone missions; it is offered once per haven elsewhere.
-            IEnumerable<TacMissionTypeDef> source = zone.Def.AvailableMissions.Where((TacMissionTypeDef m) => !(m is StealAircraftMissionTypeDef));
+            IEnumerable<TacMissionTypeDef> incursionMissions = zone.Def.AvailableMissions.Where((TacMissionTypeDef m) => !(m is StealAircraftMissionTypeDef));
             SabotageZoneMissionTypeDef sabotage = zone.Def.AvailableMissions.OfType<SabotageZoneMissionTypeDef>().FirstOrDefault();
             if (sabotage != null)
             {
@@ -851,10 +851,10 @@ namespace PhoenixPoint.Geoscape.Entities
                 }
                 if (!sabotageRequested)
                 {
-                    return source.Where((TacMissionTypeDef m) => m != sabotage);
+                    return incursionMissions.Where((TacMissionTypeDef m) => m != sabotage);
                 }
             }
-            return source;
+            return incursionMissions;
         }
 
         public GeoMission PrepareHavenMission(TacMissionTypeDef missionTypeDef, GeoHavenZone zone = null, bool wireMission = true)
