@@ -130,9 +130,9 @@ namespace PhoenixPoint.Geoscape.Entities
 			GeoItem geoItem = this.Items[itemDef];
 			if (geoItem.CommonItemData.Count > 1)
 			{
-				GeoItem geoItem2 = new GeoItem(itemDef, 1, -1, null);
-				geoItem.CommonItemData.Subtract(geoItem2);
-				return geoItem2;
+				GeoItem singleItem = new GeoItem(itemDef, 1, -1, null);
+				geoItem.CommonItemData.Subtract(singleItem);
+				return singleItem;
 			}
 			this._storageItems.Remove(geoItem.ItemDef);
 			Action storageChanged = this.StorageChanged;
