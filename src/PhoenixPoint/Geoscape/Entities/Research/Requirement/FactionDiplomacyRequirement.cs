@@ -27,15 +27,15 @@ namespace PhoenixPoint.Geoscape.Entities.Research.Requirement
 
         public override bool CheckState(GeoFaction faction)
         {
-            GeoFaction factionForRelation1 = GetFromFactionForRelation();
-            GeoFaction factionForRelation2 = GetToFactionForRelation();
+            GeoFaction fromFaction = GetFromFactionForRelation();
+            GeoFaction toFaction = GetToFactionForRelation();
 
-            if (factionForRelation1.Diplomacy == null)
+            if (fromFaction.Diplomacy == null)
                 return false;
 
             // The relation's maximum value is used, and a missing relation counts as 0 before
             // conversion to a state.
-            if (factionForRelation1.Diplomacy.GetDiplomacyState(factionForRelation1.Diplomacy.GetRelation(factionForRelation2)?.MaxValue ?? 0) >= _factionDiplomacyRequirementDef.DiplomacyState)
+            if (fromFaction.Diplomacy.GetDiplomacyState(fromFaction.Diplomacy.GetRelation(toFaction)?.MaxValue ?? 0) >= _factionDiplomacyRequirementDef.DiplomacyState)
                 return true;
 
             return base.CheckState(faction);
