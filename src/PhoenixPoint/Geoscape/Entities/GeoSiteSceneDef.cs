@@ -79,10 +79,10 @@ namespace PhoenixPoint.Geoscape.Entities{
 			// Factions already present are skipped and the existing order is kept. A faction
 			// repeated inside factionsFilter is appended each time, since the check only looks at
 			// the old array.
-			IEnumerable<GeoFactionDef> source = from f in factionsFilter
+			IEnumerable<GeoFactionDef> newFactions = from f in factionsFilter
 												where !this.PotentialFactions.Contains(f)
 												select f;
-			this.PotentialFactions = this.PotentialFactions.Concat(source).ToArray<GeoFactionDef>();
+			this.PotentialFactions = this.PotentialFactions.Concat(newFactions).ToArray<GeoFactionDef>();
 		}
 
 		/// <summary>
