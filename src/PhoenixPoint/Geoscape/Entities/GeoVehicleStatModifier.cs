@@ -38,7 +38,7 @@ namespace PhoenixPoint.Geoscape.Entities
 			vehicle.Stats.SpaceForUnits = vehicle.VehicleDef.BaseStats.SpaceForUnits + this.ModData.SpaceForUnits;
 			vehicle.Stats.Speed = vehicle.VehicleDef.BaseStats.Speed * (1f + this.ModData.SpeedMultiplier);
 			// Truncates toward zero: 15 points with a 0.1 multiplier gives 16.5, stored as 16.
-			vehicle.Stats.MaxMaintenancePoints = (int)((float)vehicle.VehicleDef.BaseStats.MaxMaintenancePoints * (1f + this.ModData.MaxMaintenancePointsMultiplier));
+			vehicle.Stats.MaxMaintenancePoints = (int)(vehicle.VehicleDef.BaseStats.MaxMaintenancePoints * (1f + this.ModData.MaxMaintenancePointsMultiplier));
 			// Keeps the range display in step with the recomputed maximum range.
 			vehicle.Range.Range = vehicle.Stats.MaximumRange;
 		}
