@@ -42,7 +42,7 @@ namespace PhoenixPoint.Geoscape.Entities.Missions
         /// This is the attackers' share of the combined forces, so 30 attackers against 10
         /// defenders gives 0.75.
         /// </summary>
-        public override float MissionProgress => (float)AttackerDeployment / (float)(AttackerDeployment + DefenderDeployment);
+        public override float MissionProgress => (float)AttackerDeployment / (AttackerDeployment + DefenderDeployment);
 
         /// <summary>
         /// This mission is resolved only by the hourly simulation, and PrepareTacticalGame throws
