@@ -116,7 +116,7 @@ namespace PhoenixPoint.Geoscape.Entities.Missions
             {
                 MissionType = MissionDef,
                 MissionParticipants = new System.Collections.Generic.List<TacMissionFactionData>(),
-                StructuralTargetsIntegrity = 1f - (float)StealAircraft.Stats.MaintenancePoints / (float)StealAircraft.Stats.MaxMaintenancePoints
+                StructuralTargetsIntegrity = 1f - StealAircraft.Stats.MaintenancePoints / StealAircraft.Stats.MaxMaintenancePoints
             };
             mission.AddPlayer(geoLevel.ViewerFactionDef.PPFactionDef,
                                             from p in squad.Units select p.CreateDeployData());
