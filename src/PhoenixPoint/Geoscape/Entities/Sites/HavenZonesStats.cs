@@ -139,19 +139,19 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
 
             PopulationOutput = new HavenOnlyOutput()
             {
-                Food = (int)((float)_haven.Population * _haven.HavenDef.PopulationAsFood),
-                Deployment = (int)((float)_haven.Population * _haven.HavenDef.PopulationAsDeployment),
-                Production = (int)((float)_haven.Population * _haven.HavenDef.PopulationAsProduction),
+                Food = (int)(_haven.Population * _haven.HavenDef.PopulationAsFood),
+                Deployment = (int)(_haven.Population * _haven.HavenDef.PopulationAsDeployment),
+                Production = (int)(_haven.Population * _haven.HavenDef.PopulationAsProduction),
             };
 
-            var popResearch = (int)((float)_haven.Population * _haven.HavenDef.PopulationAsResearch);
+            var popResearch = (int)(_haven.Population * _haven.HavenDef.PopulationAsResearch);
             Research += popResearch;
 
             // Without faction modifiers the multiplier is 1; the result is rounded, not truncated,
             // e.g. 13*1.1 gives 14.
             var researchMod =
                 1f + (_haven.Site.Owner.FactionStatModifiers?.HavenOutputModifiers.ResearchMod ?? 0f);
-            Research = Mathf.RoundToInt((float)Research * researchMod);
+            Research = Mathf.RoundToInt(Research * researchMod);
 
             Production.Clear();
             // Only production from zones is listed here; population production is left out of this
