@@ -199,10 +199,10 @@ public class ResearchElement
 	{
 		foreach (ResearchRequirement req in GetRevealRequirements())
 		{
-			ResearchRequirementDef res = requirements.FirstOrDefault((ResearchRequirementDef r) => r.name == req.ResearchRequirementDefName);
+			ResearchRequirementDef requirementDef = requirements.FirstOrDefault((ResearchRequirementDef r) => r.name == req.ResearchRequirementDefName);
 			// Reveal requirements only listen while the research is still Hidden. Once it is
 			// revealed, they exist only so their progress can be saved.
-			req.Initialize(res, Faction, Req_OnCompleted, State == ResearchState.Hidden);
+			req.Initialize(requirementDef, Faction, Req_OnCompleted, State == ResearchState.Hidden);
 		}
 		InitializeUnlockRequirements(requirements);
 	}
