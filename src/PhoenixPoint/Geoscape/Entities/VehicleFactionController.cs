@@ -52,13 +52,13 @@ namespace PhoenixPoint.Geoscape.Entities {
 			// stopped first, so at most one is pending.
 			if (!justPassing && (!this._waitSiteMission))
 			{
-				TimeUnit a = TimeUnit.FromHours(this.ControllerDef.SiteWaitHours.RandomValue());
+				TimeUnit waitTime = TimeUnit.FromHours(this.ControllerDef.SiteWaitHours.RandomValue());
 				IUpdateable waitingAtSiteUpdateble = this._waitingAtSiteUpdateble;
 				if (waitingAtSiteUpdateble != null)
 				{
 					waitingAtSiteUpdateble.Stop(null);
 				}
-				this._waitingAtSiteUpdateble = this.Timing.Start(new TimingScheduler.UpdateCallback(this.RescheduleDestination), NextUpdate.After(a), null);
+				this._waitingAtSiteUpdateble = this.Timing.Start(new TimingScheduler.UpdateCallback(this.RescheduleDestination), NextUpdate.After(waitTime), null);
 			}
 		}
 
