@@ -47,8 +47,8 @@ namespace PhoenixPoint.Geoscape.Events.Conditions
 				int variable = geoLevelController.EventSystem.GetVariable(Variable);
 				// Compares against another variable when one is named, else against the fixed
 				// number; e.g. variable 3, number 2, Greater gives true.
-				int b = (Base.Global.IsNullOrEmpty(VariableCompareToVariable) ? VariableCompareToNumber : geoLevelController.EventSystem.GetVariable(VariableCompareToVariable));
-				if (!Compare(variable, b, VariableCompareOperator))
+				int comparedValue = (Base.Global.IsNullOrEmpty(VariableCompareToVariable) ? VariableCompareToNumber : geoLevelController.EventSystem.GetVariable(VariableCompareToVariable));
+				if (!Compare(variable, comparedValue, VariableCompareOperator))
 				{
 					return false;
 				}
