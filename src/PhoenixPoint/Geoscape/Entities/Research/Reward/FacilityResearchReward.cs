@@ -22,13 +22,13 @@ namespace PhoenixPoint.Geoscape.Entities.Research.Reward
 			{
 				GeoPhoenixFaction geoPhoenixFaction = (GeoPhoenixFaction)faction;
 				PhoenixFacilityDef[] facilities = _def.Facilities;
-				foreach (PhoenixFacilityDef item in facilities)
+				foreach (PhoenixFacilityDef facilityDef in facilities)
 				{
 					// The Contains check keeps each facility listed once when the reward is
 					// granted again.
-					if (!geoPhoenixFaction.AvailableFacilities.Contains(item))
+					if (!geoPhoenixFaction.AvailableFacilities.Contains(facilityDef))
 					{
-						geoPhoenixFaction.AvailableFacilities.Add(item);
+						geoPhoenixFaction.AvailableFacilities.Add(facilityDef);
 					}
 				}
 			}
@@ -43,11 +43,11 @@ namespace PhoenixPoint.Geoscape.Entities.Research.Reward
 			{
 				GeoPhoenixFaction geoPhoenixFaction = (GeoPhoenixFaction)faction;
 				PhoenixFacilityDef[] facilities = _def.Facilities;
-				foreach (PhoenixFacilityDef item in facilities)
+				foreach (PhoenixFacilityDef facilityDef in facilities)
 				{
-					if (geoPhoenixFaction.AvailableFacilities.Contains(item))
+					if (geoPhoenixFaction.AvailableFacilities.Contains(facilityDef))
 					{
-						geoPhoenixFaction.AvailableFacilities.Remove(item);
+						geoPhoenixFaction.AvailableFacilities.Remove(facilityDef);
 					}
 				}
 			}
