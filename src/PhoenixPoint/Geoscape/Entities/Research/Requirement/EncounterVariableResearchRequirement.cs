@@ -57,28 +57,28 @@ namespace PhoenixPoint.Geoscape.Entities.Research.Requirement
             if (variable != variableReqDef.VariableName)
                 return false;
 
-            bool res = false;
+            bool conditionMet = false;
             // Compares the variable on the left against the def value, e.g. Less with Value 3
             // holds for 2 and fails for 3.
             switch (variableReqDef.Operation)
             {
                 case EncounterVariableResearchRequirementDef.EncounterVariableRequirementOperation.Less:
-                    res = value < variableReqDef.Value;
+                    conditionMet = value < variableReqDef.Value;
                     break;
                 case EncounterVariableResearchRequirementDef.EncounterVariableRequirementOperation.LessOrEqual:
-                    res = value <= variableReqDef.Value;
+                    conditionMet = value <= variableReqDef.Value;
                     break;
                 case EncounterVariableResearchRequirementDef.EncounterVariableRequirementOperation.Equal:
-                    res = value == variableReqDef.Value;
+                    conditionMet = value == variableReqDef.Value;
                     break;
                 case EncounterVariableResearchRequirementDef.EncounterVariableRequirementOperation.GreaterOrEqual:
-                    res = value >= variableReqDef.Value;
+                    conditionMet = value >= variableReqDef.Value;
                     break;
                 case EncounterVariableResearchRequirementDef.EncounterVariableRequirementOperation.Greater:
-                    res = value > variableReqDef.Value;
+                    conditionMet = value > variableReqDef.Value;
                     break;
             }
-            return res;
+            return conditionMet;
         }
 
         /// <summary>
