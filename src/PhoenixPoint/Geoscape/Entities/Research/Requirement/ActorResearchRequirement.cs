@@ -44,11 +44,11 @@ namespace PhoenixPoint.Geoscape.Entities.Research.Requirement
 				if (factionResult.FactionDef != _faction.Def.PPFactionDef && (!(ActorResearchRequirementDef.Faction != null) || !(factionResult.FactionDef != actorResearchRequirementDef.Faction)))
 				{
 					// Only units that died in the mission are counted.
-					foreach (TacActorUnitResult item in from t in factionResult.UnitResults.Select((UnitResult s) => s.Data).OfType<TacActorUnitResult>()
+					foreach (TacActorUnitResult deadUnit in from t in factionResult.UnitResults.Select((UnitResult s) => s.Data).OfType<TacActorUnitResult>()
 						where !t.IsAlive
 						select t)
 					{
-						if (IsValidUnit(item))
+						if (IsValidUnit(deadUnit))
 						{
 							UpdateProgress(1);
 							if (IsCompleted)
