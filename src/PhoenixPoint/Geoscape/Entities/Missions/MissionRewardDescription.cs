@@ -63,26 +63,24 @@ public struct MissionRewardDescription
 		}
 		// Iterates over a snapshot because ApplySecondaryDiplomcy adds entries to DiplomacyChange
 		// during the loop. Entries added here are not processed again in this pass.
-		foreach (RewardDiplomacyChange item in DiplomacyChange.ToList())
+		foreach (RewardDiplomacyChange change in DiplomacyChange.ToList())
 		{
-			IDiplomaticParty target = item.Target;
+			IDiplomaticParty target = change.Target;
 			// Only changes between two factions spread to other factions. Haven leaders and other
 			// non-faction parties are skipped.
-			if (target != null && target is GeoFaction && item.Party is GeoFaction && target is GeoFaction faction)
+			if (target != null && target is GeoFaction && change.Party is GeoFaction && target is GeoFaction faction)
 			{
-				ApplySecondaryDiplomcy(item.Value, (GeoFaction)item.Party, faction);
+				ApplySecondaryDiplomcy(change.Value, (GeoFaction)change.Party, faction);
 			}
 		}
 	}
 
 	private void ApplySecondaryDiplomcy(int diplomacy, GeoFaction faction, GeoFaction towardsFaction)
 	{
-		var dictionary = faction.Diplomacy.GenerateSecondaryFactionAttitudeChange(towardsFaction, diplomacy);
-		foreach (KeyValuePair<GeoFaction, int> item in dictionary)
+		var secondaryChanges = faction.Diplomacy.GenerateSecondaryFactionAttitudeChange(towardsFaction, diplomacy);
+		foreach (KeyValuePair<GeoFaction, int> secondaryChange in secondaryChanges)
 		{
-			GeoFaction key = item.Key;
-			int value = item.Value;
-			AddDiplomacyChange(key, towardsFaction, value);
+			AddDiplomacyChange(secondaryChange.Key, towardsFaction, secondaryChange.Value);
 		}
 	}
 }
