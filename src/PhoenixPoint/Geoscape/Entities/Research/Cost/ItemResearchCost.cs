@@ -31,17 +31,16 @@ namespace PhoenixPoint.Geoscape.Entities.Research.Cost
 				return;
 			}
 			ItemStorage itemStorage = research.Faction.ItemStorage;
-			KeyValuePair<ItemDef, GeoItem> keyValuePair = itemStorage.Items.FirstOrDefault((KeyValuePair<ItemDef, GeoItem> t) => t.Key == costDef.ItemDef);
-			ItemDef key = keyValuePair.Key;
+			KeyValuePair<ItemDef, GeoItem> storedEntry = itemStorage.Items.FirstOrDefault((KeyValuePair<ItemDef, GeoItem> t) => t.Key == costDef.ItemDef);
+			ItemDef costItemDef = storedEntry.Key;
 			// FirstOrDefault on a missing key gives a default pair whose Value is null, so that
 			// case throws.
-			if (keyValuePair.Value == null)
+			if (storedEntry.Value == null)
 			{
 				throw new InvalidOperationException("Item cost " + costDef.ItemDef.name + " for research " + research.ResearchDef.name + " does not exist!");
 			}
 			// Removes Amount units of the item, each at the item's full charges.
-			GeoItem item = new GeoItem(key, costDef.Amount, key.ChargesMax);
-			itemStorage.RemoveItem(item);
+			itemStorage.RemoveItem(new GeoItem(costItemDef, costDef.Amount, costItemDef.ChargesMax));
 		}
 
 		public override int CurrentValue(GeoFaction faction)
