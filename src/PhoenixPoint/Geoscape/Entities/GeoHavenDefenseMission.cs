@@ -125,8 +125,8 @@ namespace PhoenixPoint.Geoscape.Entities
             // inside a mist repeller and the attacker is not Synedrion.
             if ((site.Owner.FactionStatModifiers?.HavenAttackerStrengthModifier ?? 1f) != 1f)
             {
-                var tmp = GameUtl.GameComponent<SharedData>();
-                if (site.IsInMistRepeller && attacker.Faction.Def.PPFactionDef != tmp.SynedrionFactionDef)
+                var sharedData = GameUtl.GameComponent<SharedData>();
+                if (site.IsInMistRepeller && attacker.Faction.Def.PPFactionDef != sharedData.SynedrionFactionDef)
                 {
                     havenDefenceMod = site.Owner.FactionStatModifiers.HavenAttackerStrengthModifier;
                 }
@@ -388,22 +388,22 @@ namespace PhoenixPoint.Geoscape.Entities
                 }
                 if (defDeploymentLossInfo > 0.0)
                 {
-                    int a = (int)defDeploymentLossInfo;
+                    int rawDefenderLoss = (int)defDeploymentLossInfo;
                     // Losses are capped at what is left, so deployment never goes negative.
-                    int deploymentLoss = (int)Math.Min(a, this.DefenderDeployment);
+                    int deploymentLoss = Math.Min(rawDefenderLoss, this.DefenderDeployment);
                     this.DefenderDeployment -= deploymentLoss;
                     // Civilian deaths scale with defender losses and are capped at the current
                     // population. An emptied haven has no defenders left, which makes the
                     // attackers win this round.
-                    int val = (int)Math.Min(deploymentLoss * this.MissionTypeDef.CiviliansCasualtiesScale, this.Haven.Population);
-                    this.Haven.Population -= val;
+                    int civilianDeaths = (int)Math.Min(deploymentLoss * this.MissionTypeDef.CiviliansCasualtiesScale, this.Haven.Population);
+                    this.Haven.Population -= civilianDeaths;
                     if (this.Haven.Population == 0)
                         this.DefenderDeployment = 0;
                 }
                 if (attDeploymentLossInfo > 0.0)
                 {
-                    int info = (int)attDeploymentLossInfo;
-                    int deploymentLoss = (int)Math.Min((float)info, (float)this.AttackerDeployment);
+                    int rawAttackerLoss = (int)attDeploymentLossInfo;
+                    int deploymentLoss = (int)Math.Min((float)rawAttackerLoss, (float)this.AttackerDeployment);
                     this.AttackerDeployment -= deploymentLoss;
                 }
             }
@@ -464,17 +464,17 @@ namespace PhoenixPoint.Geoscape.Entities
                             {
                                 if (AttackerFaction == level.AlienFaction.Def.PPFactionDef)
                                 {
-                                    int val = level.AlienFaction.Diplomacy.Def.AlienDestroysFactionDiplomacyChange;
-                                    this.Site.Owner.Diplomacy.ModifyDiplomacy(level.PhoenixFaction, val);
+                                    int diplomacyChange = level.AlienFaction.Diplomacy.Def.AlienDestroysFactionDiplomacyChange;
+                                    this.Site.Owner.Diplomacy.ModifyDiplomacy(level.PhoenixFaction, diplomacyChange);
                                 }
                                 else
                                 {
                                     GeoFaction attacker = level.GetFaction(AttackerFaction);
-                                    int val = attacker.Diplomacy.Def.FactionDestorysOtherFactionHavenDiplomacyChange;
-                                    this.Site.Owner.Diplomacy.ModifyDiplomacy(attacker, val);
+                                    int diplomacyChange = attacker.Diplomacy.Def.FactionDestorysOtherFactionHavenDiplomacyChange;
+                                    this.Site.Owner.Diplomacy.ModifyDiplomacy(attacker, diplomacyChange);
                                     // The same value is also passed on as a secondary attitude
                                     // change between the attacker and the owner's faction.
-                                    attacker.Diplomacy.ApplySecondaryFactionAttitudeChange(Site.Owner, val);
+                                    attacker.Diplomacy.ApplySecondaryFactionAttitudeChange(Site.Owner, diplomacyChange);
                                 }
                             }
                             if (level.GetFaction(AttackerFaction) == level.AlienFaction)
@@ -673,10 +673,10 @@ namespace PhoenixPoint.Geoscape.Entities
             if (reward.Diplomacy != null)
             {
                 // Only the owner faction's diplomacy change is reported. Leader changes are not.
-                int val = reward.Diplomacy.FirstOrDefault((RewardDiplomacyChange change) => change.Party == Site.Owner)?.Value ?? 0;
-                if (val != 0)
+                int ownerDiplomacyChange = reward.Diplomacy.FirstOrDefault((RewardDiplomacyChange change) => change.Party == Site.Owner)?.Value ?? 0;
+                if (ownerDiplomacyChange != 0)
                 {
-                    SendOnReputationChangeTelemetryEvent(Site.Owner, val, "HavenDefense");
+                    SendOnReputationChangeTelemetryEvent(Site.Owner, ownerDiplomacyChange, "HavenDefense");
                 }
             }
             AmplitudeWebClient instance = AmplitudeWebClient.Instance;
