@@ -241,12 +241,12 @@ public abstract class GeoAbility : Ability, IInterpolatableObject
 
 	protected TActor SpawnActor<TActor>(GeoAbilityTarget target, ComponentSetDef actorDef) where TActor : GeoActor
 	{
-		TActor val = ActorSpawner.SpawnActor<TActor>(actorDef, null, false);
+		TActor spawnedActor = ActorSpawner.SpawnActor<TActor>(actorDef, null, false);
 		// The new actor is reparented under the map root, and its rotation is then copied from the
 		// target actor.
-		GameUtl.CurrentLevel().GetComponent<GeoLevelController>().Map.SetActorRootParent(val);
-		val.PivotTransform.localRotation = target.Actor.PivotTransform.localRotation;
-		return val;
+		GameUtl.CurrentLevel().GetComponent<GeoLevelController>().Map.SetActorRootParent(spawnedActor);
+		spawnedActor.PivotTransform.localRotation = target.Actor.PivotTransform.localRotation;
+		return spawnedActor;
 	}
 
 	public virtual void OnSelect()
