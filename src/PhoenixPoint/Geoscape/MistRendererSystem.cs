@@ -236,10 +236,10 @@ namespace PhoenixPoint.Geoscape
 			rt.wrapModeV = TextureWrapMode.Clamp;
 			rt.filterMode = FilterMode.Point;
 
-			var temp = RenderTexture.active;
+			var previousTarget = RenderTexture.active;
 			Graphics.SetRenderTarget(rt);
 			GL.Clear(false, true, Color.clear);
-			Graphics.SetRenderTarget(temp);
+			Graphics.SetRenderTarget(previousTarget);
 		}
 
 		public void AddHours(int hours)
