@@ -870,13 +870,13 @@ namespace PhoenixPoint.Geoscape.Entities
             }
             // A second pass kills characters who fought but were not in the squad, such as units
             // from other sources, so their deaths are recorded too.
-            using (IEnumerator<TacActorUnitResult> enumerator2 = (from p in result.GetUnitResultsData<TacActorUnitResult>()
+            using (IEnumerator<TacActorUnitResult> enumerator = (from p in result.GetUnitResultsData<TacActorUnitResult>()
                                                                     where p.GeoUnitId > 0
                                                                     select p).GetEnumerator())
             {
-                while (enumerator2.MoveNext())
+                while (enumerator.MoveNext())
                 {
-                    TacActorUnitResult unit = enumerator2.Current;
+                    TacActorUnitResult unit = enumerator.Current;
                     if (!squad.Units.Any((GeoTacUnit u) => u.Id == unit.GeoUnitId))
                     {
                         GeoTacUnit tacUnitById = this.Site.GeoLevel.GetTacUnitById(unit.GeoUnitId);
@@ -1148,8 +1148,8 @@ namespace PhoenixPoint.Geoscape.Entities
         public IEnumerable<GeoCharacter> GetDefaultDeploymentSetup(GeoFaction faction, IGeoCharacterContainer priorityContainer = null)
         {
             return this.GetDefaultDeploymentSetup(from s in this.GetDeploymentSources(faction, priorityContainer)
-                                                 from s2 in s.GetAllCharacters()
-                                                 select s2);
+                                                 from character in s.GetAllCharacters()
+                                                 select character);
         }
 
         public static void SendOnReputationChangeTelemetryEvent(GeoFaction faction, int amount, string reason)
