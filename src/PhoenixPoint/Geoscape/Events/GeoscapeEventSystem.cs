@@ -119,11 +119,11 @@ namespace PhoenixPoint.Geoscape.Events
 					// ResearchCompleted.
 					if (ev.EventTypes.Contains(GeoscapeEventType.ResearchCompleted))
 					{
-						using (IEnumerator<GeoResearchEventFilterDef> enumerator2 = ev.ResearchFilters.GetEnumerator())
+						using (IEnumerator<GeoResearchEventFilterDef> filterEnumerator = ev.ResearchFilters.GetEnumerator())
 						{
-							while (enumerator2.MoveNext())
+							while (filterEnumerator.MoveNext())
 							{
-								GeoResearchEventFilterDef filter = enumerator2.Current;
+								GeoResearchEventFilterDef filter = filterEnumerator.Current;
 								if (!string.IsNullOrEmpty(filter.ResearchID) && !allDefs.Any((ResearchDef r) => r.Id == filter.ResearchID))
 								{
 									Debug.LogError("Geoscape Event '" + ev.name + "' has a filter that has invalid research id '" + filter.ResearchID + "'");
@@ -131,11 +131,11 @@ namespace PhoenixPoint.Geoscape.Events
 							}
 						}
 					}
-					using (IEnumerator<FactionConditionDef> enumerator3 = ev.GeoscapeEventData.Conditions.OfType<FactionConditionDef>().GetEnumerator())
+					using (IEnumerator<FactionConditionDef> conditionEnumerator = ev.GeoscapeEventData.Conditions.OfType<FactionConditionDef>().GetEnumerator())
 					{
-						while (enumerator3.MoveNext())
+						while (conditionEnumerator.MoveNext())
 						{
-							FactionConditionDef condition = enumerator3.Current;
+							FactionConditionDef condition = conditionEnumerator.Current;
 							if (!string.IsNullOrEmpty(condition.CompletedResearchID) && !allDefs.Any((ResearchDef r) => r.Id == condition.CompletedResearchID))
 							{
 								Debug.LogError(string.Concat(new string[]
@@ -151,12 +151,12 @@ namespace PhoenixPoint.Geoscape.Events
 							}
 						}
 					}
-					using (IEnumerator<GeoEventChoiceRequirements> enumerator4 = (from c in ev.GeoscapeEventData.Choices
+					using (IEnumerator<GeoEventChoiceRequirements> requirementEnumerator = (from c in ev.GeoscapeEventData.Choices
 					select c.Requirments).GetEnumerator())
 					{
-						while (enumerator4.MoveNext())
+						while (requirementEnumerator.MoveNext())
 						{
-							GeoEventChoiceRequirements requirement = enumerator4.Current;
+							GeoEventChoiceRequirements requirement = requirementEnumerator.Current;
 							if (!string.IsNullOrEmpty(requirement.CompletedResearchID) && !allDefs.Any((ResearchDef r) => r.Id == requirement.CompletedResearchID))
 							{
 								Debug.LogError(string.Concat(new string[]
