@@ -126,7 +126,7 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
                 this.ItemCapacity += containerFacility.ItemsCapacity;
                 // Storage health is capacity weighted by facility health; a component without a
                 // facility counts as zero health, e.g. 100 capacity at 0.5 health gives 50.
-                this.StorageHealth += (int)((float)(containerFacility.ItemsCapacity) * (containerFacility.Facility?.HealthPercentage ?? 0f));
+                this.StorageHealth += (int)(containerFacility.ItemsCapacity * (containerFacility.Facility?.HealthPercentage ?? 0f));
                 this.SoldierCapacity += containerFacility.SoldiersCapacity;
             }
             foreach (VehicleSlotFacilityComponent vehicleSlotFacility in _layout.QueryFacilitiesWithComponent<VehicleSlotFacilityComponent>(true))
@@ -139,7 +139,7 @@ namespace PhoenixPoint.Geoscape.Entities.Sites
             foreach (PrisonFacilityComponent prisonFacility in this._layout.QueryFacilitiesWithComponent<PrisonFacilityComponent>(true))
             {
                 ContaimentCapacity += prisonFacility.ContaimentCapaclity;
-                ContaimentHealth += (int)((float)(prisonFacility.ContaimentCapaclity) * (prisonFacility.Facility?.HealthPercentage ?? 0f));
+                ContaimentHealth += (int)(prisonFacility.ContaimentCapaclity * (prisonFacility.Facility?.HealthPercentage ?? 0f));
             }
             // Consumption counts only powered facilities, while requirements count all powerable
             // ones.
