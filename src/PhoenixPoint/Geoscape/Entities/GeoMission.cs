@@ -857,13 +857,13 @@ namespace PhoenixPoint.Geoscape.Entities
             {
                 while (enumerator.MoveNext())
                 {
-                    GeoCharacter s = enumerator.Current;
-                    if (!s.IsAlive)
+                    GeoCharacter squadMember = enumerator.Current;
+                    if (!squadMember.IsAlive)
                     {
-                        GeoFaction characterOwner = geoLevel.GetCharacterOwner(s);
+                        GeoFaction characterOwner = geoLevel.GetCharacterOwner(squadMember);
                         if (characterOwner != null)
                         {
-                            characterOwner.KillCharacter(s, CharacterDeathReason.DiedOnMission);
+                            characterOwner.KillCharacter(squadMember, CharacterDeathReason.DiedOnMission);
                         }
                     }
                 }
