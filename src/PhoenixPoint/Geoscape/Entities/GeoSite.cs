@@ -887,19 +887,19 @@ namespace PhoenixPoint.Geoscape.Entities
 		{
 			GeoscapeView view = GeoLevelController._ConsoleGetLevelController().View;
 			GeoSite geoSite = null;
-			GeoscapeSelectionInfo g = view.SelectAtCursor();
+			GeoscapeSelectionInfo selection = view.SelectAtCursor();
 
 			// A vehicle under the cursor resolves to the site it is at. Anything else, or nothing,
 			// throws.
-			if (g.Actor != null)
+			if (selection.Actor != null)
 			{
-				if(g.Actor is GeoSite)
+				if(selection.Actor is GeoSite)
 				{
-					geoSite = (GeoSite)g.Actor;
+					geoSite = (GeoSite)selection.Actor;
 				}
-				else if(g.Actor is GeoVehicle)
+				else if(selection.Actor is GeoVehicle)
 				{
-					geoSite = ((GeoVehicle)g.Actor).CurrentSite;
+					geoSite = ((GeoVehicle)selection.Actor).CurrentSite;
 				}
 				else
 				{
