@@ -170,10 +170,10 @@ namespace PhoenixPoint.Geoscape.Entities
             // Attackers per defender: up to 0.5 is Low, up to 2 is Medium, and above that High.
             // With zero defenders the float division gives infinity or NaN; infinity is High, NaN
             // fails both checks and is also High.
-            float f = (float)AttackerDeployment / DefenderDeployment;
-            if (f <= 0.5f)
+            float attackerRatio = (float)AttackerDeployment / DefenderDeployment;
+            if (attackerRatio <= 0.5f)
                 return DifficultyThreatLevel.Low;
-            if (f <= 2.0f)
+            if (attackerRatio <= 2.0f)
                 return DifficultyThreatLevel.Medium;
             return DifficultyThreatLevel.High;
         }
