@@ -608,9 +608,9 @@ namespace PhoenixPoint.Geoscape.Entities
             }
             // Any mutagen in the price is removed and charged as twice that amount in supplies,
             // for example 10 mutagen becomes 20 supplies.
-            float value = _baseRecruitCost.ByResourceType(ResourceType.Mutagen).Value;
-            _baseRecruitCost.AddUnique(new ResourceUnit(ResourceType.Mutagen, 0f - value));
-            _baseRecruitCost.AddUnique(new ResourceUnit(ResourceType.Supplies, value * 2f));
+            float mutagenAmount = _baseRecruitCost.ByResourceType(ResourceType.Mutagen).Value;
+            _baseRecruitCost.AddUnique(new ResourceUnit(ResourceType.Mutagen, 0f - mutagenAmount));
+            _baseRecruitCost.AddUnique(new ResourceUnit(ResourceType.Supplies, mutagenAmount * 2f));
             // The owner's extra soldier cost applies only to non-vehicle recruits.
             if (groundVehicleItemDef == null)
             {
