@@ -115,8 +115,8 @@ public class GeoScanner : GeoActor
 		float t = 1f - (float)((_targetExpansionDate - time.Now) / TimeUnit.FromHours(ScannerDef.ExpansionTimeHours));
 		// Linear growth from StartingRange to MaxRange; with defaults 10 and 100 at t = 0.75 the
 		// range is 77.5.
-		float value = Mathf.Lerp(ScannerDef.StartingRange.Value, MaxRange.Value, t);
-		Scanner.Range.Range = new EarthUnits(value);
+		float expandedRange = Mathf.Lerp(ScannerDef.StartingRange.Value, MaxRange.Value, t);
+		Scanner.Range.Range = new EarthUnits(expandedRange);
 	}
 
 	protected override void OnEnterPlay()
