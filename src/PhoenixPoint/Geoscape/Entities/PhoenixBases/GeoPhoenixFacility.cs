@@ -482,9 +482,9 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
 			{
 				// Moves the due time to the start of the following hour. For example, 10:20
 				// becomes 11:00, and 10:00 also becomes 11:00.
-				DateTime dateTime = this.NextUpdateTime.DateTime.AddHours(1.0);
-				dateTime = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, 0, 0);
-				TimeUnit roundedUpdateTime = this.NextUpdateTime + TimeUnit.FromMinutes((float)(dateTime - this.NextUpdateTime.DateTime).TotalMinutes);
+				DateTime nextFullHour = this.NextUpdateTime.DateTime.AddHours(1.0);
+				nextFullHour = new DateTime(nextFullHour.Year, nextFullHour.Month, nextFullHour.Day, nextFullHour.Hour, 0, 0);
+				TimeUnit roundedUpdateTime = this.NextUpdateTime + TimeUnit.FromMinutes((float)(nextFullHour - this.NextUpdateTime.DateTime).TotalMinutes);
 				// Returns the elapsed fraction of the interval from the start time to the rounded
 				// due time.
 				return (float)((TimeUnit)1f - (roundedUpdateTime - this.PxBase.Site.Timing.Now) / (float)(roundedUpdateTime - this._prevUpdateTime));
