@@ -829,8 +829,7 @@ namespace PhoenixPoint.Geoscape
 
 			// Colour channels are packed base 256 with r lowest. Each channel needs to be a
 			// multiple of 1/255 for the value to come back exact.
-			int color = (int) (c.r * 255 + c.g * 255 * 256 + c.b * 255 * 256 * 256);
-			return color;
+			return (int) (c.r * 255 + c.g * 255 * 256 + c.b * 255 * 256 * 256);
 		}
 
 		public Color NtoC(int i)
