@@ -105,8 +105,7 @@ namespace PhoenixPoint.Geoscape.Entities.Missions
 
         public override DifficultyThreatLevel GetMissionThreatLevel(TacMissionTypeDef missionTypeDef)
         {
-            var parentThreat = DynamicDifficultySystem.GetNextThreatLevel(missionTypeDef.DifficultyThreatLevel, (int)Haven.AlertLevel);
-            return parentThreat;
+            return DynamicDifficultySystem.GetNextThreatLevel(missionTypeDef.DifficultyThreatLevel, (int)Haven.AlertLevel);
         }
 
         protected override PlayTacticalGameLevelResult PrepareTacticalGame(GeoSite site, GeoSquad squad)
