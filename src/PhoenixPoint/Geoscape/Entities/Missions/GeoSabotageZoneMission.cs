@@ -118,8 +118,7 @@ namespace PhoenixPoint.Geoscape.Entities.Missions
         public override DifficultyThreatLevel GetMissionThreatLevel(TacMissionTypeDef missionTypeDef)
         {
             // Threat rises from the mission type's base level by the haven's alert level.
-            var parentThreat = DynamicDifficultySystem.GetNextThreatLevel(missionTypeDef.DifficultyThreatLevel, (int)Haven.AlertLevel);
-            return parentThreat;
+            return DynamicDifficultySystem.GetNextThreatLevel(missionTypeDef.DifficultyThreatLevel, (int)Haven.AlertLevel);
         }
 
         /// <summary>
