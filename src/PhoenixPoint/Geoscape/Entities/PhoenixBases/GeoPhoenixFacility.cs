@@ -541,10 +541,10 @@ namespace PhoenixPoint.Geoscape.Entities.PhoenixBases
 			for (int i = 0; i < this._components.Length; i++)
 			{
 				// Returns the first component of the requested type, or null if there is none.
-				TComponent tcomponent = this._components[i] as TComponent;
-				if (tcomponent != null)
+				TComponent typedComponent = this._components[i] as TComponent;
+				if (typedComponent != null)
 				{
-					return tcomponent;
+					return typedComponent;
 				}
 			}
 			return default(TComponent);
