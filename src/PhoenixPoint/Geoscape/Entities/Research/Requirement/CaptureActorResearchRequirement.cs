@@ -63,9 +63,9 @@ namespace PhoenixPoint.Geoscape.Entities.Research.Requirement
         public bool IsValidUnit(GeoTacUnit unit)
         {
             var actor = CaptureRequirementDef.Actor;
-            var caputreTag = CaptureRequirementDef.Tag;
+            var captureTag = CaptureRequirementDef.Tag;
 
-            return ActorResearchRequirementDef.IsValidActor(unit, actor, caputreTag);
+            return ActorResearchRequirementDef.IsValidActor(unit, actor, captureTag);
         }
 
         /// <summary>
@@ -75,11 +75,11 @@ namespace PhoenixPoint.Geoscape.Entities.Research.Requirement
         public bool IsValidUnit(TacActorUnitResult unit)
         {
             var actor = CaptureRequirementDef.Actor;
-            var caputreTag = CaptureRequirementDef.Tag;
+            var captureTag = CaptureRequirementDef.Tag;
             // Items whose def is not a TacticalItemDef are dropped by OfType and cannot supply the
             // tag.
             IEnumerable<TacticalItemDef> tacticalItemDefs = ((IEnumerable<ItemData>)unit.BodypartItems).Concat<ItemData>((IEnumerable<ItemData>)unit.EquipmentItems).Concat<ItemData>((IEnumerable<ItemData>)unit.MountedEquipmentItems).Select<ItemData, ItemDef>((Func<ItemData, ItemDef>)(s => s.ItemDef)).OfType<TacticalItemDef>();
-            return ActorResearchRequirementDef.IsValidActorForTag(unit.TacticalActorBaseDef, tacticalItemDefs, actor, caputreTag);
+            return ActorResearchRequirementDef.IsValidActorForTag(unit.TacticalActorBaseDef, tacticalItemDefs, actor, captureTag);
         }
     }
 }
