@@ -119,10 +119,10 @@ namespace PhoenixPoint.Geoscape.Entities.Missions
                                             from p in squad.Units select p.CreateDeployData());
 
 
-            int members = CalculateDeployment();
-            var deployDatas = from e in Site.Owner.GetDeploymentForMission(this, members)
+            int deployment = CalculateDeployment();
+            var residentDeployData = from e in Site.Owner.GetDeploymentForMission(this, deployment)
                               select e.CreateDeployData();
-            mission.AddResidents(Site.Owner.Def.PPFactionDef, deployDatas.ToArray(), members);
+            mission.AddResidents(Site.Owner.Def.PPFactionDef, residentDeployData.ToArray(), deployment);
 
             // Copied so that adding the environment tag does not modify the zone def's list.
             var plotTags = AttackedZone.Def.PlotZoneTags.ToList();
