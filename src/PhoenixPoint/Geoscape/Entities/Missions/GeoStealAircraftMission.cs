@@ -120,11 +120,11 @@ namespace PhoenixPoint.Geoscape.Entities.Missions
             mission.AddPlayer(geoLevel.ViewerFactionDef.PPFactionDef,
                                             from p in squad.Units select p.CreateDeployData());
             
-            int members = CalculateDeployment();
-            var deployDatas = from e in Site.Owner.GetDeploymentForMission(this, members)
+            int deployment = CalculateDeployment();
+            var residentDeployData = from e in Site.Owner.GetDeploymentForMission(this, deployment)
                               select e.CreateDeployData();
             // Unlike the other haven missions, this passes an explicit trailing 0 to AddResidents.
-            mission.AddResidents(Site.Owner.Def.PPFactionDef, deployDatas.ToArray(), members, 0);
+            mission.AddResidents(Site.Owner.Def.PPFactionDef, residentDeployData.ToArray(), deployment, 0);
 
             // Plot is chosen by the mission type's zone tag, not by _zone's plot tags.
             var plotTags = new System.Collections.Generic.List<MissionTagDef>{ Haven.HavenEnvironmentTag, MissionTypeDef.ZoneTagDef };
