@@ -165,12 +165,12 @@ namespace PhoenixPoint.Geoscape.Entities.Missions
                 (from p in squad.Units select p.CreateDeployData()));
 
 
-            var members = CalculateDeployment();
-            var deployDatas = (from e in Site.Owner.GetDeploymentForMission(this, members)
+            var deployment = CalculateDeployment();
+            var residentDeployData = (from e in Site.Owner.GetDeploymentForMission(this, deployment)
                 select e.CreateDeployData()).ToArray();
 
             var siteFaction = Site.Owner;
-            mission.AddResidents(siteFaction.Def.PPFactionDef, deployDatas, members);
+            mission.AddResidents(siteFaction.Def.PPFactionDef, residentDeployData, deployment);
 
             // Copied to a list so adding the haven environment tag leaves the zone def's tags
             // untouched.
