@@ -428,15 +428,15 @@ namespace PhoenixPoint.Geoscape.Events {
                     // fails.
                     while (visibleHavens.Count > 0 && selectedHavens.Count != SpawnAlienHavenAttacksNearPalace)
                     {
-	                    var element = visibleHavens.GetRandomElement();
-	                    selectedHavens.Add(element);
-	                    visibleHavens.Remove(element);
+	                    var pickedHaven = visibleHavens.GetRandomElement();
+	                    selectedHavens.Add(pickedHaven);
+	                    visibleHavens.Remove(pickedHaven);
                     }
                     while (attackableHavens.Count > 0 && selectedHavens.Count != SpawnAlienHavenAttacksNearPalace)
                     {
-	                    var element = attackableHavens.GetRandomElement();
-	                    selectedHavens.Add(element);
-	                    attackableHavens.Remove(element);
+	                    var pickedHaven = attackableHavens.GetRandomElement();
+	                    selectedHavens.Add(pickedHaven);
+	                    attackableHavens.Remove(pickedHaven);
                     }
 
                     foreach (var sortedHaven in selectedHavens) {
