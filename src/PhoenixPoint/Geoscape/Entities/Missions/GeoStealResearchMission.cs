@@ -61,9 +61,7 @@ namespace PhoenixPoint.Geoscape.Entities.Missions
 
         public override MissionRewardDescription GetPotentialReward()
         {
-            var desc = HavenMissionUtil.GetInfiltrationMissionReward(this, true);
-
-            return desc;
+            return HavenMissionUtil.GetInfiltrationMissionReward(this, true);
         }
 
         public override void Cancel()
