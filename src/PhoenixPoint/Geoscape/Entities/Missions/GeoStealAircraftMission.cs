@@ -58,9 +58,7 @@ namespace PhoenixPoint.Geoscape.Entities.Missions
 
         public override MissionRewardDescription GetPotentialReward()
         {
-            var desc = HavenMissionUtil.GetInfiltrationMissionReward(this, true);
-
-            return desc;
+            return HavenMissionUtil.GetInfiltrationMissionReward(this, true);
         }
 
         protected override void GenerateTacticalReward(TacMissionResult result, GeoFactionReward reward)
