@@ -268,9 +268,7 @@ namespace PhoenixPoint.Geoscape.Entities.DifficultySystem
             int all = allUnits.Count();
 
             // With no geoscape units, all is zero and the factor is neutral, as nobody was lost.
-            var result = all == 0 ? 1f : (float)alive / all;
-
-            return result;
+            return all == 0 ? 1f : (float)alive / all;
         }
 
         public void LogBattleOutcome(GeoMission mission)
