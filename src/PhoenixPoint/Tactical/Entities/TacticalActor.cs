@@ -155,30 +155,30 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 
 	public override float GetAverageArmor()
 	{
-		float num = 0f;
-		int num2 = 0;
+		float armorSum = 0f;
+		int slotCount = 0;
 		foreach (ItemSlot healthSlot in BodyState.GetHealthSlots())
 		{
-			num += (float)healthSlot.GetArmor().Value;
-			num2++;
+			armorSum += (float)healthSlot.GetArmor().Value;
+			slotCount++;
 		}
 		// With no health slots this divides zero by zero and returns NaN.
-		return num / (float)num2;
+		return armorSum / slotCount;
 	}
 
 	public override float GetMinArmor()
 	{
 		// Starts at 10000 so any real armor value replaces it; with no health slots 10000 itself
 		// is returned.
-		float num = 10000f;
+		float minArmor = 10000f;
 		foreach (ItemSlot healthSlot in BodyState.GetHealthSlots())
 		{
-			if ((float)healthSlot.GetArmor().Value < num)
+			if ((float)healthSlot.GetArmor().Value < minArmor)
 			{
-				num = (float)healthSlot.GetArmor().Value;
+				minArmor = (float)healthSlot.GetArmor().Value;
 			}
 		}
-		return num;
+		return minArmor;
 	}
 
 	public void SetUsableHandsDirty()
@@ -195,22 +195,22 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 	{
 		if (_usableHandsDirty)
 		{
-			int num = 0;
+			int lostHands = 0;
 			// Each unusable-hand status removes as many hands as its rounded value, e.g. a value
 			// of 1.4 removes one hand.
-			foreach (UnusableHandStatus status2 in Status.GetStatuses<UnusableHandStatus>())
+			foreach (UnusableHandStatus unusableHandStatus in Status.GetStatuses<UnusableHandStatus>())
 			{
-				num += Mathf.RoundToInt(status2.Value);
+				lostHands += Mathf.RoundToInt(unusableHandStatus.Value);
 			}
-			int num2 = 0;
+			int providedHands = 0;
 			bool freezeAspectStatsStatus = Status.HasStatus<FreezeAspectStatsStatus>();
 			foreach (ItemSlot slot in BodyState.GetSlots())
 			{
-				num2 += slot.GetHandsProvided(freezeAspectStatsStatus);
+				providedHands += slot.GetHandsProvided(freezeAspectStatsStatus);
 			}
 			// Hands provided by all slots minus hands lost; for example 2 provided and 3 lost
 			// clamps to 0 below.
-			_usableHands = num2 - num;
+			_usableHands = providedHands - lostHands;
 			if (_usableHands < 0)
 			{
 				_usableHands = 0;
@@ -273,11 +273,11 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		{
 			return;
 		}
-		float num = stat - prevValue;
-		if (!Utl.LesserThanOrEqualTo(num, 0f))
+		float willpowerDelta = stat - prevValue;
+		if (!Utl.LesserThanOrEqualTo(willpowerDelta, 0f))
 		{
 			UpdateStats();
-			CharacterStats.WillPoints.AddRestrictedToMax(BaseStat.RoundUsingMode(num, stat.RoundingMode));
+			CharacterStats.WillPoints.AddRestrictedToMax(BaseStat.RoundUsingMode(willpowerDelta, stat.RoundingMode));
 		}
 	}
 
@@ -293,8 +293,7 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		{
 			return false;
 		}
-		StatusDef standByStatusDef = CommonHelpers.GetSharedGameTags().StandByStatusDef;
-		TacStatus status = Status.GetStatus<TacStatus>(standByStatusDef);
+		TacStatus status = Status.GetStatus<TacStatus>(CommonHelpers.GetSharedGameTags().StandByStatusDef);
 		if (active)
 		{
 			// Only actors of the viewing faction are put on stand-by automatically; others keep
@@ -332,7 +331,7 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		{
 			return baseFract;
 		}
-		float num = baseFract;
+		float cheapestFract = baseFract;
 		foreach (TacticalAbilityCostModification abilityCostModification in _abilityCostModifications)
 		{
 			if (abilityCostModification.AbilityQualifies(ability))
@@ -340,10 +339,10 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 				// Each modification is evaluated against the original base fraction, not against
 				// the running minimum, so modifications do not stack.
 				float actionPointsModValue = abilityCostModification.GetActionPointsModValue(baseFract, 0f);
-				num = Mathf.Min(num, actionPointsModValue);
+				cheapestFract = Mathf.Min(cheapestFract, actionPointsModValue);
 			}
 		}
-		return num;
+		return cheapestFract;
 	}
 
 	public override void Initialize()
@@ -366,26 +365,26 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 
 	private void ItemAdded(Item item)
 	{
-		if (item is TacticalItem item2)
+		if (item is TacticalItem tacticalItem)
 		{
 			// Item weight is tracked as a carry-weight stat modification, so removal must use the
 			// same modification object.
-			CharacterStats.CarryWeight.AddStatModification(item2.WeightCarryWeightModification);
+			CharacterStats.CarryWeight.AddStatModification(tacticalItem.WeightCarryWeightModification);
 			CalculateEncumberanceFactor();
 			// Item changes alter tactical options, so cached situation data is discarded.
 			TacticalLevel.SituationCache.Invalidate();
-			TacticalLevel.ActorItemAdded(item2, this);
+			TacticalLevel.ActorItemAdded(tacticalItem, this);
 		}
 	}
 
 	private void ItemRemoved(Item item)
 	{
-		if (item is TacticalItem item2)
+		if (item is TacticalItem tacticalItem)
 		{
-			CharacterStats.CarryWeight.RemoveStatModification(item2.WeightCarryWeightModification);
+			CharacterStats.CarryWeight.RemoveStatModification(tacticalItem.WeightCarryWeightModification);
 			CalculateEncumberanceFactor();
 			TacticalLevel.SituationCache.Invalidate();
-			TacticalLevel.ActorItemRemoved(item2, this);
+			TacticalLevel.ActorItemRemoved(tacticalItem, this);
 		}
 	}
 
@@ -452,13 +451,13 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 			{
 				// Each saved standalone body part is matched to the live addon by its def; a saved
 				// part with no matching addon makes this null and the next line throws.
-				TacticalItem obj = (TacticalItem)AddonsManager?.RootAddon?.FirstOrDefault((Addon a) => (Object)a.AddonDef == (Object)bodypartItem.ItemDef);
-				obj.CommonItemData.LoadFromData(bodypartItem);
+				TacticalItem bodypart = (TacticalItem)AddonsManager?.RootAddon?.FirstOrDefault((Addon a) => (Object)a.AddonDef == (Object)bodypartItem.ItemDef);
+				bodypart.CommonItemData.LoadFromData(bodypartItem);
 				if (bodypartItem.OwnTags != null)
 				{
 					// Saved own tags are merged onto the live part; an exclusive tag already
 					// present is reported as an error.
-					obj.OwnTags.MergeRange(bodypartItem.OwnTags, GameTagAddMode.ErrorOnExistingExclusive);
+					bodypart.OwnTags.MergeRange(bodypartItem.OwnTags, GameTagAddMode.ErrorOnExistingExclusive);
 				}
 			}
 		}
@@ -688,8 +687,7 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 
 	public TacticalAbility GetDefaultAttackAbilityForSelectedWeapon()
 	{
-		Weapon selectedWeapon = Equipments.SelectedWeapon;
-		return GetDefaultAttackAbility(selectedWeapon);
+		return GetDefaultAttackAbility(Equipments.SelectedWeapon);
 	}
 
 	/// <summary>
@@ -776,8 +774,8 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		{
 			// Reacts only when the slot's enabled state no longer matches whether health was above
 			// zero before the change.
-			bool flag = prevValue > 1E-05f;
-			if (itemSlot.Enabled != flag)
+			bool hadHealth = prevValue > 1E-05f;
+			if (itemSlot.Enabled != hadHealth)
 			{
 				if (!itemSlot.Enabled && (Object)TacticalActorDef.ZeroBodyPartHealthStatus != (Object)null)
 				{
@@ -944,9 +942,9 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		// Duplicate health-slot names are reported because slots are looked up by name.
 		if (BodyState.GetHealthSlots().GroupBy((ItemSlot s) => s.GetSlotName()).Any((IGrouping<string, ItemSlot> g) => g.Count() > 1))
 		{
-			string text = string.Join(",", from g in BodyState.GetHealthSlots().GroupBy((ItemSlot s) => s.GetSlotName()).Where((IGrouping<string, ItemSlot> g) => g.Count() > 1)
+			string duplicateNames = string.Join(",", from g in BodyState.GetHealthSlots().GroupBy((ItemSlot s) => s.GetSlotName()).Where((IGrouping<string, ItemSlot> g) => g.Count() > 1)
 				select "\"" + g.Key + "\"");
-			Debug.LogError($"\"{this}\" has health slots that have duplicating names: {text}", this);
+			Debug.LogError($"\"{this}\" has health slots that have duplicating names: {duplicateNames}", this);
 		}
 	}
 
@@ -981,11 +979,11 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		{
 			item.EndTurn();
 		}
-		foreach (ITurnBased item2 in GetComponents<ITurnBased>())
+		foreach (ITurnBased turnBased in GetComponents<ITurnBased>())
 		{
-			if (item2 != this)
+			if (turnBased != this)
 			{
-				item2.EndTurn();
+				turnBased.EndTurn();
 			}
 		}
 	}
@@ -1046,13 +1044,13 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		}
 		if (voxelMatrixData.MistNegativelyAffectedTags.Any((GameTagDef t) => GameTags.Contains(t)))
 		{
-			float num = voxelMatrixData.MistReduceWillPointsValue;
+			float willPointsLoss = voxelMatrixData.MistReduceWillPointsValue;
 			if (HasStatus(voxelMatrixData.MistEffectsResistanceDef))
 			{
 				// A resistance status scales the loss, e.g. 4 points with 0.5 becomes 2.
-				num *= voxelMatrixData.MistEffectsResistanceDef.Multiplier;
+				willPointsLoss *= voxelMatrixData.MistEffectsResistanceDef.Multiplier;
 			}
-			CharacterStats.WillPoints.Subtract(num);
+			CharacterStats.WillPoints.Subtract(willPointsLoss);
 		}
 	}
 
@@ -1121,9 +1119,9 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 			ShootAbility shootAbility = ability as ShootAbility;
 			// After a player shot that can still fire at a target not given by position, idle uses
 			// the best cover pose facing that target.
-			bool flag = IsControlledByPlayer && shootAbility != null && shootAbility.Weapon != null && !shootAbility.CheckTargets(TargetResult.Position) && shootAbility.GetDisabledState() == AbilityDisabledState.NotDisabled;
+			bool facesShotTarget = IsControlledByPlayer && shootAbility != null && shootAbility.Weapon != null && !shootAbility.CheckTargets(TargetResult.Position) && shootAbility.GetDisabledState() == AbilityDisabledState.NotDisabled;
 			IdleAbility.Params @params = new IdleAbility.Params();
-			if (flag)
+			if (facesShotTarget)
 			{
 				TacticalAbilityTarget target = (TacticalAbilityTarget)parameter;
 				if ((target.Actor is TacticalActor || target.Actor is StructuralTarget) && target.AttackType == AttackType.Regular)
@@ -1235,11 +1233,11 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		{
 			return;
 		}
-		float num = stat - prevValue;
+		float willPointsDelta = stat - prevValue;
 		// No notification when the previous value was already negative.
-		if (!num.IsZero() && !prevValue.LesserThan(0f))
+		if (!willPointsDelta.IsZero() && !prevValue.LesserThan(0f))
 		{
-			TacticalActorView.ShowNotification("Willpower", num);
+			TacticalActorView.ShowNotification("Willpower", willPointsDelta);
 		}
 		// Will points below zero are clamped to 0 without callback, which avoids re-entering this
 		// handler, and the below-zero status is applied.
@@ -1264,21 +1262,21 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 			return;
 		}
 		GameUtl.GameComponent<PhoenixGame>().PushFasterPhysics();
-		RagdollDummy component = GetComponent<RagdollDummy>();
-		if ((bool)component && (bool)damageResult.ImpactHit.Collider)
+		RagdollDummy ragdollDummy = GetComponent<RagdollDummy>();
+		if ((bool)ragdollDummy && (bool)damageResult.ImpactHit.Collider)
 		{
 			// Strong impacts or hits while moving play a ragdoll flinch plus the hurt clip's
 			// events instead of the full reaction animation.
 			if (damageResult.ImpactForce.magnitude > 0.5f || TacticalNav.IsNavigating)
 			{
-				component.AddFlinch(damageResult.ImpactForce, damageResult.ImpactHit);
+				ragdollDummy.AddFlinch(damageResult.ImpactForce, damageResult.ImpactHit);
 				AnimationClip reactionAnimation = GetReactionAnimation("Hurt", damageResult);
 				if ((bool)reactionAnimation)
 				{
-					int num = Array.FindIndex(reactionAnimation.events, (AnimationEvent e) => e.objectReferenceParameter != null && e.objectReferenceParameter.name.Contains("Hurt"));
-					if (num != -1)
+					int hurtEventIndex = Array.FindIndex(reactionAnimation.events, (AnimationEvent e) => e.objectReferenceParameter != null && e.objectReferenceParameter.name.Contains("Hurt"));
+					if (hurtEventIndex != -1)
 					{
-						AnimEvents.OnAnimEvent(reactionAnimation.events[num]);
+						AnimEvents.OnAnimEvent(reactionAnimation.events[hurtEventIndex]);
 					}
 				}
 				return;
@@ -1355,8 +1353,8 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 				_validHulkParts[i] = false;
 				continue;
 			}
-			Collider component = meshRenderer.GetComponent<Collider>();
-			if (!component || !component.enabled)
+			Collider partCollider = meshRenderer.GetComponent<Collider>();
+			if (!partCollider || !partCollider.enabled)
 			{
 				_validHulkParts[i] = false;
 			}
@@ -1366,20 +1364,20 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 	private void InitHulkParts(Transform bakedMeshesRoot)
 	{
 		_hulkParts = bakedMeshesRoot.GetComponentsInChildren<MeshRenderer>();
-		int num = _hulkParts.Length;
+		int partCount = _hulkParts.Length;
 		// A mismatched or missing saved mask means a fresh hulk with every piece valid; a matching
 		// mask removes pieces broken before the save.
-		if (_validHulkParts == null || num != _validHulkParts.Length)
+		if (_validHulkParts == null || partCount != _validHulkParts.Length)
 		{
-			_validHulkParts = new bool[num];
-			for (int i = 0; i < num; i++)
+			_validHulkParts = new bool[partCount];
+			for (int i = 0; i < partCount; i++)
 			{
 				_validHulkParts[i] = true;
 			}
 		}
-		else if (num == _validHulkParts.Length)
+		else if (partCount == _validHulkParts.Length)
 		{
-			for (int j = 0; j < num; j++)
+			for (int j = 0; j < partCount; j++)
 			{
 				if (!_validHulkParts[j])
 				{
@@ -1500,8 +1498,7 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 
 	public bool CanUseEquipmentAbility(IAbilityDisabledStatesFilter filter = null)
 	{
-		Equipment selectedEquipment = Equipments.SelectedEquipment;
-		TacticalAbility ability = GetAbility<TacticalAbility>(selectedEquipment);
+		TacticalAbility ability = GetAbility<TacticalAbility>(Equipments.SelectedEquipment);
 		if (ability == null)
 		{
 			return false;
@@ -1535,20 +1532,18 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		{
 			return;
 		}
-		bool flag = other.RelationTo(TacticalFaction) == FactionRelation.Enemy;
-		if (flag)
+		bool isEnemy = other.RelationTo(TacticalFaction) == FactionRelation.Enemy;
+		if (isEnemy)
 		{
 			if (IsControlledByPlayer)
 			{
-				TacticalEventDef enemyDetectionNotification = SharedData.SharedSoundEvents.EnemyDetectionNotification;
-				TacActorEventusComponent.RaiseEvent(enemyDetectionNotification);
+				TacActorEventusComponent.RaiseEvent(SharedData.SharedSoundEvents.EnemyDetectionNotification);
 			}
-			TacticalEventDef enemySeen = SharedData.SharedSoundEvents.EnemySeen;
-			TacActorEventusComponent.RaiseEvent(enemySeen);
+			TacActorEventusComponent.RaiseEvent(SharedData.SharedSoundEvents.EnemySeen);
 		}
 		if (ShouldStopMovingOnVisibilityChanged(other, visible))
 		{
-			StopReason stopReason = (flag ? StopReason.EnemySeen : StopReason.ActorSeen);
+			StopReason stopReason = (isEnemy ? StopReason.EnemySeen : StopReason.ActorSeen);
 			// Seen civilians that are not enemies never stop movement.
 			if (stopReason == StopReason.ActorSeen && other.HasGameTag(SharedData.SharedGameTags.CivilianTag))
 			{
@@ -1673,9 +1668,9 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		if ((bool)Inventory && Inventory.Items.Any())
 		{
 			writer.Write(prefix + "  Inventory: ");
-			foreach (Item item2 in Inventory.Items)
+			foreach (Item inventoryItem in Inventory.Items)
 			{
-				writer.Write(item2?.ItemDef.name + ", ");
+				writer.Write(inventoryItem?.ItemDef.name + ", ");
 			}
 			writer.WriteLine();
 		}
@@ -1692,9 +1687,9 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		if (itemsList != null)
 		{
 			writer.Write(prefix + "  Contribution History: ");
-			foreach (UnitHistoryItem item3 in itemsList)
+			foreach (UnitHistoryItem historyItem in itemsList)
 			{
-				writer.Write(string.Concat(item3, "; "));
+				writer.Write(string.Concat(historyItem, "; "));
 			}
 			writer.WriteLine();
 		}
@@ -1716,9 +1711,9 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		base.SetForward(forward, up);
 		if (!(up == Vector3.zero) && !(up.y >= 0.5f))
 		{
-			AnimatorClipInfo animatorClipInfo = Animator.GetCurrentAnimatorClipInfo(0).FirstOrDefault();
-			AnimatorClipInfo animatorClipInfo2 = Animator.GetNextAnimatorClipInfo(0).FirstOrDefault();
-			Debug.LogError(string.Format("Actor {0} has suspiciously low UP vector! Frame: {1}. Current animation is {2} -> {3}\n", base.name, Time.frameCount, animatorClipInfo.clip?.name, animatorClipInfo2.clip?.name) + $"current TravelType is {Animator.GetInteger("TravelType")}", this);
+			AnimatorClipInfo currentClipInfo = Animator.GetCurrentAnimatorClipInfo(0).FirstOrDefault();
+			AnimatorClipInfo nextClipInfo = Animator.GetNextAnimatorClipInfo(0).FirstOrDefault();
+			Debug.LogError(string.Format("Actor {0} has suspiciously low UP vector! Frame: {1}. Current animation is {2} -> {3}\n", base.name, Time.frameCount, currentClipInfo.clip?.name, nextClipInfo.clip?.name) + $"current TravelType is {Animator.GetInteger("TravelType")}", this);
 		}
 	}
 
@@ -1736,8 +1731,7 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 				Bounds bounds = new Bounds(centerOfMass, Vector3.one);
 				if (!Physics.CheckBox(bounds.center, bounds.extents, Quaternion.identity, UnityLayers.FloorAllMask))
 				{
-					Vector3 position = new Vector3(-999f, -199f, -999f);
-					SetPosition(position);
+					SetPosition(new Vector3(-999f, -199f, -999f));
 					TacticalActorView.RequestForceHidden();
 					TacticalPerception.SetInteractable(interactable: false);
 					Debug.Log("Teleporting dead body far far away: " + this, this);
