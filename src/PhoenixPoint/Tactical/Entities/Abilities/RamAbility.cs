@@ -110,73 +110,73 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			float health = 0f;
 			// Weight mode example: a carry weight of 20 with the default multiplier of 0.5 deals
 			// 10 damage.
-			float num = (this.RamAbilityDef.UseWeightAsDamageValue ? ((float)this.TacticalActor.CharacterStats.CarryWeight * this.RamAbilityDef.WeightDamageMultiplier) : this.RamAbilityDef.DamageEffect.GenerateDamageAmount());
-			DamageAccumulation damageAccumulation = new DamageAccumulation(this.RamAbilityDef.DamageEffect, this, num);
-			foreach (KeyValuePair<TacticalActorBase, List<ItemSlot>> keyValuePair in actorDamageables)
+			float damageAmount = (this.RamAbilityDef.UseWeightAsDamageValue ? ((float)this.TacticalActor.CharacterStats.CarryWeight * this.RamAbilityDef.WeightDamageMultiplier) : this.RamAbilityDef.DamageEffect.GenerateDamageAmount());
+			DamageAccumulation damageAccumulation = new DamageAccumulation(this.RamAbilityDef.DamageEffect, this, damageAmount);
+			foreach (KeyValuePair<TacticalActorBase, List<ItemSlot>> actorSlots in actorDamageables)
 			{
 				// Summed before damage is applied so the health actually removed can be worked out
 				// later.
-				health += (float)keyValuePair.Key.GetHealth();
-				if (keyValuePair.Key is StructuralTarget)
+				health += (float)actorSlots.Key.GetHealth();
+				if (actorSlots.Key is StructuralTarget)
 				{
-					damageAccumulation.AddTarget(keyValuePair.Key, this.TacticalActor.Pos, this.TacticalActor.transform.forward * this.RamAbilityDef.SoldierImpactForce, CastHit.Empty, null);
+					damageAccumulation.AddTarget(actorSlots.Key, this.TacticalActor.Pos, this.TacticalActor.transform.forward * this.RamAbilityDef.SoldierImpactForce, CastHit.Empty, null);
 				}
 				else
 				{
-					ItemSlot itemSlot = null;
-					float num2 = float.PositiveInfinity;
+					ItemSlot nearestSlot = null;
+					float nearestSqrDistance = float.PositiveInfinity;
 					// The first slot is taken with its distance recorded, so it is compared
 					// against the slots after it.
-					foreach (ItemSlot itemSlot2 in keyValuePair.Value)
+					foreach (ItemSlot slot in actorSlots.Value)
 					{
-						if (itemSlot == null)
+						if (nearestSlot == null)
 						{
-							itemSlot = itemSlot2;
-							num2 = (itemSlot2.GetAimPoint().position - this.TacticalActor.GetAimPoint().position).sqrMagnitude;
+							nearestSlot = slot;
+							nearestSqrDistance = (slot.GetAimPoint().position - this.TacticalActor.GetAimPoint().position).sqrMagnitude;
 						}
 						else
 						{
-							float sqrMagnitude = (itemSlot2.GetAimPoint().position - this.TacticalActor.GetAimPoint().position).sqrMagnitude;
-							if (sqrMagnitude < num2)
+							float slotSqrDistance = (slot.GetAimPoint().position - this.TacticalActor.GetAimPoint().position).sqrMagnitude;
+							if (slotSqrDistance < nearestSqrDistance)
 							{
-								itemSlot = itemSlot2;
-								num2 = sqrMagnitude;
+								nearestSlot = slot;
+								nearestSqrDistance = slotSqrDistance;
 							}
 						}
 					}
-					damageAccumulation.AddTarget(itemSlot, this.TacticalActor.Pos, this.TacticalActor.transform.forward * this.RamAbilityDef.SoldierImpactForce, CastHit.Empty, null);
+					damageAccumulation.AddTarget(nearestSlot, this.TacticalActor.Pos, this.TacticalActor.transform.forward * this.RamAbilityDef.SoldierImpactForce, CastHit.Empty, null);
 				}
 			}
 			damageAccumulation.ApplyAddedDamage();
-			float num3 = 0f;
-			bool flag = false;
-			bool flag2 = false;
-			Vector3 vector = TacticalMap.SnapXZToGrid(this.TacticalActor.Pos);
-			float num4 = Mathf.Max(this.TacticalActor.TacticalNav.AgentNavSettings.AgentRadius, 0.5f);
-			foreach (KeyValuePair<TacticalActorBase, List<ItemSlot>> keyValuePair2 in actorDamageables)
+			float remainingHealth = 0f;
+			bool needsFallback = false;
+			bool isBlocked = false;
+			Vector3 actorCell = TacticalMap.SnapXZToGrid(this.TacticalActor.Pos);
+			float actorRadius = Mathf.Max(this.TacticalActor.TacticalNav.AgentNavSettings.AgentRadius, 0.5f);
+			foreach (KeyValuePair<TacticalActorBase, List<ItemSlot>> actorSlots in actorDamageables)
 			{
-				TacticalActorBase key = keyValuePair2.Key;
-				num3 += (float)key.GetHealth();
-				float num5 = Mathf.Max(key.NavigationComponent.AgentNavSettings.AgentRadius, 0.5f);
+				TacticalActorBase targetActor = actorSlots.Key;
+				remainingHealth += (float)targetActor.GetHealth();
+				float targetRadius = Mathf.Max(targetActor.NavigationComponent.AgentNavSettings.AgentRadius, 0.5f);
 				// This stays latched once any target is at least as wide as the actor (radii
 				// clamped to 0.5). Every later target is then checked for overlap as well.
-				flag2 = flag2 || Utl.GreaterThanOrEqualTo(num5, num4, 0.00001f);
-				if (flag2)
+				isBlocked = isBlocked || Utl.GreaterThanOrEqualTo(targetRadius, actorRadius, 0.00001f);
+				if (isBlocked)
 				{
-					if ((key.Pos - vector).magnitude < num4 + num5)
+					if ((targetActor.Pos - actorCell).magnitude < actorRadius + targetRadius)
 					{
-						flag = true;
-						this._fallbackPosition = new Vector3?(TacticalMap.SnapXZToGrid(vector - this.TacticalActor.transform.forward));
+						needsFallback = true;
+						this._fallbackPosition = new Vector3?(TacticalMap.SnapXZToGrid(actorCell - this.TacticalActor.transform.forward));
 						Debug.Log(string.Concat(new string[]
 						{
 							"Ram Ability: ",
 							this.TacticalActor.name,
 							"@",
-							vector.ToString("F1"),
+							actorCell.ToString("F1"),
 							" will clip  with ",
-							key.name,
+							targetActor.name,
 							"@",
-							key.Pos.ToString("F1"),
+							targetActor.Pos.ToString("F1"),
 							"! Falling back to ",
 							(this._fallbackPosition != null) ? this._fallbackPosition.Value.ToString("F1") : null,
 							"."
@@ -186,21 +186,21 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			}
 			// A breakable that has a replacement prefab leaves debris behind, so it is treated
 			// like a blocking target.
-			if (!flag2)
+			if (!isBlocked)
 			{
 				foreach (IDamageable damageable in damageables)
 				{
 					if (damageable is Breakable && (damageable as Breakable).OptionalReplacementPrefab)
 					{
-						flag2 = true;
-						flag = true;
+						isBlocked = true;
+						needsFallback = true;
 						break;
 					}
 				}
 			}
-			if (flag)
+			if (needsFallback)
 			{
-				this._fallbackPosition = new Vector3?(TacticalMap.SnapXZToGrid(vector - this.TacticalActor.transform.forward));
+				this._fallbackPosition = new Vector3?(TacticalMap.SnapXZToGrid(actorCell - this.TacticalActor.transform.forward));
 				// When the first cell one step back cannot be stood on, the code steps back one
 				// more cell. That second cell is not checked.
 				if (!this.TacticalActor.TacticalPerception.CanStandAt(this._fallbackPosition.Value, null))
@@ -211,7 +211,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			// If any target survives or something blocks, all force is spent. Otherwise only the
 			// health destroyed is spent, on top of the toughness already taken away. Example:
 			// targets with 30 and 20 health that both die cost 50.
-			this._currentForce -= (((num3 != 0f) | flag2) ? this._currentForce : (health - num3));
+			this._currentForce -= (((remainingHealth != 0f) | isBlocked) ? this._currentForce : (health - remainingHealth));
 			if (this._currentForce <= 0f)
 			{
 				this.DisableRam();
@@ -225,7 +225,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 		/// </summary>
 		private Dictionary<TacticalActorBase, List<ItemSlot>> GetActorDamageables(IEnumerable<IDamageable> damageables)
 		{
-			Dictionary<TacticalActorBase, List<ItemSlot>> dictionary = new Dictionary<TacticalActorBase, List<ItemSlot>>();
+			Dictionary<TacticalActorBase, List<ItemSlot>> slotsByActor = new Dictionary<TacticalActorBase, List<ItemSlot>>();
 			foreach (IDamageable damageable in damageables)
 			{
 				IDamagableObject damagableObject = damageable as IDamagableObject;
@@ -238,29 +238,29 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 					StructuralTargetRootObjectDamageReceiver structuralTargetRootObjectDamageReceiver = damageable.GetDamageReceiverForHit(this.TacticalActor.Pos, this.TacticalActor.transform.forward) as StructuralTargetRootObjectDamageReceiver;
 					if (structuralTargetRootObjectDamageReceiver != null)
 					{
-						if (dictionary.ContainsKey(structuralTargetRootObjectDamageReceiver.StructuralTarget))
+						if (slotsByActor.ContainsKey(structuralTargetRootObjectDamageReceiver.StructuralTarget))
 						{
 							continue;
 						}
 						this._currentForce -= (float)structuralTargetRootObjectDamageReceiver.StructuralTarget.Health;
-						dictionary.Add(structuralTargetRootObjectDamageReceiver.StructuralTarget, new List<ItemSlot>());
+						slotsByActor.Add(structuralTargetRootObjectDamageReceiver.StructuralTarget, new List<ItemSlot>());
 						continue;
 					}
 				}
 				ItemSlot itemSlot = damageable.GetDamageReceiverForHit(this.TacticalActor.Pos, this.TacticalActor.transform.forward) as ItemSlot;
-				TacticalActorBase tacticalActorBase = ((itemSlot != null) ? itemSlot.OwnerItem.TacticalActorBase : null);
+				TacticalActorBase ownerActor = ((itemSlot != null) ? itemSlot.OwnerItem.TacticalActorBase : null);
 				// Only slots whose owner actor is alive are kept. Slots with no owner actor are
 				// dropped.
-				if (itemSlot != null && ((tacticalActorBase != null) ? new bool?(tacticalActorBase.IsAlive) : null) == true)
+				if (itemSlot != null && ((ownerActor != null) ? new bool?(ownerActor.IsAlive) : null) == true)
 				{
-					if (!dictionary.ContainsKey(tacticalActorBase))
+					if (!slotsByActor.ContainsKey(ownerActor))
 					{
-						dictionary.Add(tacticalActorBase, new List<ItemSlot>());
+						slotsByActor.Add(ownerActor, new List<ItemSlot>());
 					}
-					dictionary[tacticalActorBase].Add(itemSlot);
+					slotsByActor[ownerActor].Add(itemSlot);
 				}
 			}
-			return dictionary;
+			return slotsByActor;
 		}
 
 		public override void Activate(object parameter = null)
@@ -277,11 +277,11 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			TacticalAbilityTarget tacticalAbilityTarget = action.Param as TacticalAbilityTarget;
 			// If the chosen point is within 0.3 of the actor, the actor's current facing is used
 			// as the charge direction.
-			Vector3 vector = ((!Utl.Equals(tacticalAbilityTarget.PositionToApply, this.TacticalActor.Pos, 0.3f)) ? (tacticalAbilityTarget.PositionToApply - this.TacticalActor.Pos).normalized : this.TacticalActor.transform.forward);
+			Vector3 direction = ((!Utl.Equals(tacticalAbilityTarget.PositionToApply, this.TacticalActor.Pos, 0.3f)) ? (tacticalAbilityTarget.PositionToApply - this.TacticalActor.Pos).normalized : this.TacticalActor.transform.forward);
 			TacticalMap map = this.TacticalActor.Map;
-			Vector3 vector2 = -map.GetNavNormalAt(this.TacticalActor.Pos, this.TacticalActor.TacticalNav.NavAreas);
-			vector = Utl.Get3dDirectionForSurface(Utl.GetYFlatDirection(vector), vector2);
-			yield return this.Timing.Call(this.TacticalActor.TacticalNav.FaceIn3d(vector, true, false, vector2), null);
+			Vector3 flippedNavNormal = -map.GetNavNormalAt(this.TacticalActor.Pos, this.TacticalActor.TacticalNav.NavAreas);
+			direction = Utl.Get3dDirectionForSurface(Utl.GetYFlatDirection(direction), flippedNavNormal);
+			yield return this.Timing.Call(this.TacticalActor.TacticalNav.FaceIn3d(direction, true, false, flippedNavNormal), null);
 			if (!this.TacticalDemolition.TacticalDemolitionComponentDef.AlwaysEnabled)
 			{
 				this.TacticalDemolition.SetEnabled(true);
@@ -296,60 +296,60 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			// Unsubscribed in DisableRam, which must run on every path that ends the ram.
 			this.TacticalDemolition.DamageableDemolitionEvent += this.DamageableDemolition;
 			LayerMask layerMask = map.LayersForNavAreas(this._ramArea);
-			Vector3 vector3 = vector;
+			Vector3 stepDirection = direction;
 			Vector3 pos = this.TacticalActor.Pos;
-			List<Vector3> list = new List<Vector3>();
-			list.Add(pos);
-			int num = 1;
+			List<Vector3> path = new List<Vector3>();
+			path.Add(pos);
+			int pathLength = 1;
 			// Builds the path one unit at a time by casting down from 2.1 above the next step. The
 			// path ends on a missing floor, a drop or rise over 1.5 (squared 2.25), or a slope
 			// steeper than the agent can walk.
-			for (float num2 = 0.01f; num2 < this.TacticalActor.MaxMoveRange; num2 += 1f)
+			for (float travelled = 0.01f; travelled < this.TacticalActor.MaxMoveRange; travelled += 1f)
 			{
-				CastResult castResult = map.CastFirstFloorAt(pos + Vector3.up * 2.1f + vector3 * 1f, layerMask, null);
-				Vector3 vector4 = castResult.Point - pos;
-				Vector3 yflatDirection = Utl.GetYFlatDirection(vector4);
-				float num3 = Vector3.Dot(vector4.normalized, yflatDirection);
-				bool flag = Mathf.Abs(57.29578f * Mathf.Acos(num3)) > this.TacticalActor.TacticalNav.AgentNavSettings.AgentMaxSlope;
-				if ((!castResult.HitIsValid || vector4.sqrMagnitude > 2.25f) || flag)
+				CastResult castResult = map.CastFirstFloorAt(pos + Vector3.up * 2.1f + stepDirection * 1f, layerMask, null);
+				Vector3 stepOffset = castResult.Point - pos;
+				Vector3 yflatDirection = Utl.GetYFlatDirection(stepOffset);
+				float slopeCos = Vector3.Dot(stepOffset.normalized, yflatDirection);
+				bool tooSteep = Mathf.Abs(57.29578f * Mathf.Acos(slopeCos)) > this.TacticalActor.TacticalNav.AgentNavSettings.AgentMaxSlope;
+				if ((!castResult.HitIsValid || stepOffset.sqrMagnitude > 2.25f) || tooSteep)
 				{
 					// The path is trimmed back by the agent radius so a wide unit does not end
 					// partly past the edge. It always keeps at least the start point.
-					num = Mathf.Max(1, list.Count - (int)this.TacticalActor.TacticalNav.AgentNavSettings.AgentRadius);
+					pathLength = Mathf.Max(1, path.Count - (int)this.TacticalActor.TacticalNav.AgentNavSettings.AgentRadius);
 					break;
 				}
-				vector3 = Utl.Get3dDirectionForSurface(Utl.GetYFlatDirection(vector3), castResult.Normal);
+				stepDirection = Utl.Get3dDirectionForSurface(Utl.GetYFlatDirection(stepDirection), castResult.Normal);
 				pos = castResult.Point;
-				list.Add(pos);
-				num++;
+				path.Add(pos);
+				pathLength++;
 			}
-			list[num - 1] = TacticalMap.SnapXZToGrid(list[num - 1] + Vector3.up * 0.01f);
+			path[pathLength - 1] = TacticalMap.SnapXZToGrid(path[pathLength - 1] + Vector3.up * 0.01f);
 			// Walks back along the path until a cell the actor can stand on is found. The start
 			// point is the last resort.
-			while (!this.TacticalActor.TacticalPerception.CanStandAt(list[num - 1], null) && num > 1)
+			while (!this.TacticalActor.TacticalPerception.CanStandAt(path[pathLength - 1], null) && pathLength > 1)
 			{
-				num--;
-				list[num - 1] = TacticalMap.SnapXZToGrid(list[num - 1] + Vector3.up * 0.01f);
+				pathLength--;
+				path[pathLength - 1] = TacticalMap.SnapXZToGrid(path[pathLength - 1] + Vector3.up * 0.01f);
 			}
-			Vector3 vector5 = list[num - 1];
-			this._ramNavSettings.OverridePath = list.Take(num).ToList<Vector3>();
+			Vector3 destination = path[pathLength - 1];
+			this._ramNavSettings.OverridePath = path.Take(pathLength).ToList<Vector3>();
             bool tempShouldCarveNavMesh = this.TacticalActor.TacticalNav.ShouldCarveNavMesh;
 			// Carving is turned off for the charge so the actor's own obstacle does not block its
 			// path. The previous value is restored at the end.
 			this.TacticalActor.TacticalNav.SetShouldCarveNavMesh(false);
 			// A zero-length charge still triggers a forward hit below, so it damages whatever is
 			// directly ahead.
-			bool flag2 = Utl.Equals(vector5, this.TacticalActor.Pos, 0.00001f);
-			this.TacticalActor.TacticalNav.Navigate(vector5, this._ramNavSettings);
+			bool isZeroLength = Utl.Equals(destination, this.TacticalActor.Pos, 0.00001f);
+			this.TacticalActor.TacticalNav.Navigate(destination, this._ramNavSettings);
 			// Force-targetable state is locked on every actor while the charge runs and released
 			// when this block ends.
 			using (MultiForceTargetableLock multiForceTargetableLock = new MultiForceTargetableLock(this.TacticalActorBase.Map.GetActors<TacticalActorBase>(null)))
 			{
-				if (flag2 || this.RamAbilityDef.ForwardHitOnNavigationEnd)
+				if (isZeroLength || this.RamAbilityDef.ForwardHitOnNavigationEnd)
 				{
 					yield return this.Timing.Call(this.WaitForActionAnimationEnd(), null);
 					StopReason stopReason = this.TacticalActor.TacticalNav.StopReason;
-					if ((stopReason != StopReason.None && stopReason != StopReason.NavigationCanceled) || flag2)
+					if ((stopReason != StopReason.None && stopReason != StopReason.NavigationCanceled) || isZeroLength)
 					{
 						this.TacticalDemolition.TriggerActorMoved(this.TacticalActor, this.TacticalActor.Pos + this.TacticalActor.transform.forward * 0.5f, this.TacticalActor.Rot);
 					}
@@ -363,10 +363,10 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 				}
 				else if (this._fallbackPosition != null)
 				{
-					Vector3 vector6 = this._fallbackPosition.Value - this.TacticalActor.Pos;
+					Vector3 fallbackOffset = this._fallbackPosition.Value - this.TacticalActor.Pos;
 					// More than about 1.4 units away is logged as an error, but the actor is still
 					// moved there.
-					if (vector6.sqrMagnitude > 2f)
+					if (fallbackOffset.sqrMagnitude > 2f)
 					{
 						Debug.LogError(string.Concat(new string[]
 						{
@@ -407,8 +407,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 
 		private bool IsNavigablePosition(Vector3 point)
 		{
-			NavAreas navAreas = this._ramArea;
-			return this.TacticalActor.TacticalNav.NavMeshMap.ValidPosition(point, navAreas, 0.25f, true);
+			return this.TacticalActor.TacticalNav.NavMeshMap.ValidPosition(point, this._ramArea, 0.25f, true);
 		}
 
 		private void DisableRam()
