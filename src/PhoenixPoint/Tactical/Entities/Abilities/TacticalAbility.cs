@@ -354,8 +354,8 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
             {
                 return AbilityDisabledState.EquipmentNotSelected;
             }
-            int num = Math.Max(1, GetRequiredCharges());
-            if (!filter.IsStateIgnored(AbilityDisabledState.NoMoreCharges) && equipment != null && !equipment.InfiniteCharges && equipment.CommonItemData.CurrentCharges < num && !UsableOnEquipmentWithInsufficientCharges)
+            int requiredCharges = Math.Max(1, GetRequiredCharges());
+            if (!filter.IsStateIgnored(AbilityDisabledState.NoMoreCharges) && equipment != null && !equipment.InfiniteCharges && equipment.CommonItemData.CurrentCharges < requiredCharges && !UsableOnEquipmentWithInsufficientCharges)
             {
                 return AbilityDisabledState.NoMoreCharges;
             }
@@ -424,10 +424,10 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
             }
             if (targetData.TargetResult == TargetResult.ActorAndPosition)
             {
-                List<TacticalAbilityTarget> list = new List<TacticalAbilityTarget>();
-                list.AddRange(GetTargetActors(targetData, sourceActor, sourcePosition));
-                list.AddRange(GetTargetPositions(targetData, sourceActor, sourcePosition));
-                return list;
+                List<TacticalAbilityTarget> targets = new List<TacticalAbilityTarget>();
+                targets.AddRange(GetTargetActors(targetData, sourceActor, sourcePosition));
+                targets.AddRange(GetTargetPositions(targetData, sourceActor, sourcePosition));
+                return targets;
             }
             if (targetData.TargetResult == TargetResult.Direction)
             {
@@ -500,8 +500,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
                               select targetActor)
                  .Where(delegate (TacticalActorBase targetActor)
                  {
-                     Vector3 pos = targetActor.Pos;
-                     return TargetFilterPredicate(targetData, sourceActor, sourcePosition, targetActor, pos);
+                     return TargetFilterPredicate(targetData, sourceActor, sourcePosition, targetActor, targetActor.Pos);
                  })
                  .Select(a => new TacticalAbilityTarget(a, AttackType.Regular))
                  .OrderBy(x => (x.Actor.Pos - sourceActor.Pos).sqrMagnitude)
@@ -517,33 +516,33 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
         {
             // Infinite range is replaced by the larger of the map's x and y bounds so the grid
             // rectangle stays finite. The rectangle spans x and z around the source.
-            float num = targetData.Range;
-            if (float.IsPositiveInfinity(num))
+            float searchRange = targetData.Range;
+            if (float.IsPositiveInfinity(searchRange))
             {
-                num = Mathf.Max(TacticalActor.Map.Bounds.size.x, TacticalActor.Map.Bounds.size.y);
+                searchRange = Mathf.Max(TacticalActor.Map.Bounds.size.x, TacticalActor.Map.Bounds.size.y);
             }
             Rect rect = new Rect
             {
-                xMin = sourcePosition.x - num,
-                yMin = sourcePosition.z - num,
-                xMax = sourcePosition.x + num,
-                yMax = sourcePosition.z + num
+                xMin = sourcePosition.x - searchRange,
+                yMin = sourcePosition.z - searchRange,
+                xMax = sourcePosition.x + searchRange,
+                yMax = sourcePosition.z + searchRange
             };
 
             Func<CastResult, bool> filterPredicate = delegate (CastResult castResult)
             {
-                float num2 = Vector3.Distance(castResult.Point, sourcePosition);
+                float distance = Vector3.Distance(castResult.Point, sourcePosition);
                 // Distance is measured in 3D from the source to the floor hit point, so the square
                 // grid area is further cut to a sphere between MinRange and range.
-                bool flag = targetData.MinRange <= num2 && num2 <= num;
+                bool inRange = targetData.MinRange <= distance && distance <= searchRange;
                 if (targetData.LineOfSight != LineOfSightType.Ignore)
                 {
                     // Sight is tested from the actor's current position, not sourcePosition, to a
                     // point 0.05 above the floor so the ray does not start inside the floor.
                     bool isInLineOfSight = TacticalFactionVision.CheckVisibleLine(sourceActor, sourceActor.Pos, castResult.Point + Vector3.up * 0.05f, 1f, true);
-                    return flag && this.LineOfSightCheck(targetData.LineOfSight, isInLineOfSight);
+                    return inRange && this.LineOfSightCheck(targetData.LineOfSight, isInLineOfSight);
                 }
-                return flag;
+                return inRange;
             };
             // SingleResult is false so every floor level under a grid point can be a target;
             // casting down from the map top covers the whole height.
@@ -555,38 +554,38 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
                 FilterPredicate = filterPredicate
             };
 
-            IEnumerable<Vector3> enumerable = TacticalMap.PointsOnXZGrid(rect, TacticalActor.Map.Bounds.max.y, null);
-            foreach (Vector3 vector in enumerable)
+            IEnumerable<Vector3> gridPoints = TacticalMap.PointsOnXZGrid(rect, TacticalActor.Map.Bounds.max.y, null);
+            foreach (Vector3 gridPoint in gridPoints)
             {
                 // Orthogonal targeting keeps only grid points whose flat offset from the source is
                 // perpendicular, within 0.01, to one of the orthogonal grid directions.
                 if (targetData.OrthogonalPosition)
                 {
-                    Vector3 vector2 = new Vector3(vector.x, 0f, vector.z);
-                    Vector3 vector3 = new Vector3(sourcePosition.x, 0f, sourcePosition.z);
-                    Vector3 lhs = vector2 - vector3;
-                    bool flag2 = false;
+                    Vector3 flatPoint = new Vector3(gridPoint.x, 0f, gridPoint.z);
+                    Vector3 flatSource = new Vector3(sourcePosition.x, 0f, sourcePosition.z);
+                    Vector3 lhs = flatPoint - flatSource;
+                    bool isOrthogonal = false;
                     foreach (Vector3 rhs in TacticalMap.OrthogonalGridDirections)
                     {
                         if (Utl.Equals(Vector3.Dot(lhs, rhs), 0f, 0.01f))
                         {
-                            flag2 = true;
+                            isOrthogonal = true;
                             break;
                         }
                     }
-                    if (!flag2)
+                    if (!isOrthogonal)
                     {
                         continue;
                     }
                 }
-                floorCast.Ray = new Ray(vector, Vector3.down);
+                floorCast.Ray = new Ray(gridPoint, Vector3.down);
                 if (floorCast.Cast())
                 {
-                    foreach (CastResult castResult2 in floorCast.Results)
+                    foreach (CastResult floorHit in floorCast.Results)
                     {
                         // The target point is lifted 0.05 above the floor hit, the same offset
                         // used for the sight test.
-                        yield return new TacticalAbilityTarget(castResult2.Transform.gameObject, castResult2.Point + Vector3.up * 0.05f);
+                        yield return new TacticalAbilityTarget(floorHit.Transform.gameObject, floorHit.Point + Vector3.up * 0.05f);
                     }
                 }
             }
@@ -642,13 +641,13 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
                         };
                     }
                 }
-                foreach (TacticalItem tacticalItem2 in Enumerable.OfType<TacticalItem>(tacActor.Inventory.Items))
+                foreach (TacticalItem inventoryItem in Enumerable.OfType<TacticalItem>(tacActor.Inventory.Items))
                 {
-                    if (tacticalItem2.IsCompatibleWith(equipment))
+                    if (inventoryItem.IsCompatibleWith(equipment))
                     {
                         yield return new TacticalAbilityTarget(tacActor, AttackType.Regular)
                         {
-                            TacticalItem = tacticalItem2,
+                            TacticalItem = inventoryItem,
                             Equipment = equipment
                         };
                     }
@@ -746,19 +745,19 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 
             // Range is widened by the target's nav agent radius so large actors count as in range
             // when their edge is.
-            float num = TacticalNavigationComponent.ExtendRangeWithNavAgentRadius(targetData.Range, targetActor);
-            float num2 = Vector3.Distance(sourcePosition, targetPosition);
-            if (num2 < targetData.MinRange) { return false; }
-            bool flag = num2 <= num;
+            float extendedRange = TacticalNavigationComponent.ExtendRangeWithNavAgentRadius(targetData.Range, targetActor);
+            float distance = Vector3.Distance(sourcePosition, targetPosition);
+            if (distance < targetData.MinRange) { return false; }
+            bool inRange = distance <= extendedRange;
             // With HorizontalRangeOnly, a target beyond range in 3D still passes if its flat
             // distance fits, so height differences do not block it. MinRange always uses the full
             // 3D distance.
-            if (!flag && targetData.HorizontalRangeOnly)
+            if (!inRange && targetData.HorizontalRangeOnly)
             {
-                Vector3 a = Utl.SetY(sourcePosition, targetPosition.y);
-                flag = (Vector3.Distance(a, targetPosition) <= num);
+                Vector3 levelSource = Utl.SetY(sourcePosition, targetPosition.y);
+                inRange = (Vector3.Distance(levelSource, targetPosition) <= extendedRange);
             }
-            if (!flag) { return false; }
+            if (!inRange) { return false; }
 
             // At least one of the enabled relations must match, so with no relation flags set no
             // other actor is ever valid.
@@ -767,46 +766,46 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
             bool targetEnemiesValid = targetData.TargetEnemies && sourceActor.RelationTo(targetActor) == FactionRelation.Enemy;
             if (!(targetFriendliesValid || targetNeutralsValid || targetEnemiesValid)) { return false; }
 
-            bool flag3 = true;
+            bool factionVisibilityMatches = true;
             if (targetData.FactionVisibility != LineOfSightType.Ignore)
             {
                 bool isInLineOfSight = sourceActor.TacticalFaction.Vision.IsRevealed(targetActor);
-                flag3 = LineOfSightCheck(targetData.FactionVisibility, isInLineOfSight);
+                factionVisibilityMatches = LineOfSightCheck(targetData.FactionVisibility, isInLineOfSight);
             }
-            if (!flag3) { return false; }
+            if (!factionVisibilityMatches) { return false; }
 
-            bool flag4 = true;
+            bool lineOfSightMatches = true;
             if (targetData.LineOfSight != LineOfSightType.Ignore)
             {
-                bool isInLineOfSight2 = TacticalFactionVision.CheckVisibleLineBetweenActors(sourceActor, sourcePosition, targetActor, true, null, 1f);
+                bool hasLineOfSight = TacticalFactionVision.CheckVisibleLineBetweenActors(sourceActor, sourcePosition, targetActor, true, null, 1f);
                 // Peeking tries points in a ring from one agent radius to one radius plus 1 around
                 // the source, in directions with no cover, and stops at the first with a clear
                 // line.
-                if (!isInLineOfSight2 && targetData.CanPeekFromEdge)
+                if (!hasLineOfSight && targetData.CanPeekFromEdge)
                 {
                     PhysicsCast floorCast = GetFloorCast();
                     floorCast.Ray.direction = Vector3.down;
                     floorCast.MaxDistance = 1f;
                     float agentRadius = sourceActor.NavigationComponent.AgentNavSettings.AgentRadius;
-                    foreach (Vector3 vector in TacticalMap.GetPositionsInRange(sourcePosition, agentRadius, agentRadius + 1f))
+                    foreach (Vector3 peekPoint in TacticalMap.GetPositionsInRange(sourcePosition, agentRadius, agentRadius + 1f))
                     {
-                        Vector3 normalized = (vector - sourcePosition).normalized;
-                        if (sourceActor.Map.GetCoverInfoInDirection(sourcePosition, normalized, sourceActor.TacticalPerceptionBase.VisionHeight).CoverType == CoverType.None)
+                        Vector3 peekDirection = (peekPoint - sourcePosition).normalized;
+                        if (sourceActor.Map.GetCoverInfoInDirection(sourcePosition, peekDirection, sourceActor.TacticalPerceptionBase.VisionHeight).CoverType == CoverType.None)
                         {
-                            floorCast.Ray.origin = vector + Vector3.up * 0.05f;
+                            floorCast.Ray.origin = peekPoint + Vector3.up * 0.05f;
                             // A point counts only when the downward cast finds no floor within 1,
                             // such as a ledge edge; sight is then rechecked from that point.
                             if (!floorCast.Cast())
                             {
-                                isInLineOfSight2 = TacticalFactionVision.CheckVisibleLineBetweenActors(sourceActor, vector, targetActor, false, null, 1f);
-                                if (isInLineOfSight2) break;
+                                hasLineOfSight = TacticalFactionVision.CheckVisibleLineBetweenActors(sourceActor, peekPoint, targetActor, false, null, 1f);
+                                if (hasLineOfSight) break;
                             }
                         }
                     }
                 }
-                flag4 = LineOfSightCheck(targetData.LineOfSight, isInLineOfSight2);
+                lineOfSightMatches = LineOfSightCheck(targetData.LineOfSight, hasLineOfSight);
             }
-            if (!flag4) { return false; }
+            if (!lineOfSightMatches) { return false; }
 
             return true;
         }
@@ -927,10 +926,10 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
             TacticalEventDef eventOnActivate = GetEventOnActivate(action.Param);
             if (eventOnActivate != null)
             {
-                TacActorBaseEventusComponent component = TacticalActorBase.GetComponent<TacActorBaseEventusComponent>();
-                if (component)
+                TacActorBaseEventusComponent eventusComponent = TacticalActorBase.GetComponent<TacActorBaseEventusComponent>();
+                if (eventusComponent)
                 {
-                    component.RaiseEvent(eventOnActivate, false);
+                    eventusComponent.RaiseEvent(eventOnActivate, false);
                 }
                 else
                 {
@@ -955,12 +954,12 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
                 _playingAction = _nextAction;
                 _nextAction = null;
             }
-            TacticalActorBase component = action.ActionComponent.GetComponent<TacticalActorBase>();
+            TacticalActorBase actionActor = action.ActionComponent.GetComponent<TacticalActorBase>();
             // _playingAction is cleared before the end handlers run, so IsExecuting is false by
             // the time OnPlayingActionEnd, monitor waiters and level callbacks see this ability.
             _playingAction = null;
             ShouldForceViewInWaitingState = false;
-            component.RemoveExecutingAbility(this);
+            actionActor.RemoveExecutingAbility(this);
             OnPlayingActionEnd(action);
             // Pulsing the monitor wakes coroutines that yielded on it in Execute or
             // ExecuteAndWait.
@@ -968,12 +967,12 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
             {
                 _monitor.PulseAll();
             }
-            TacticalActor playingActor = component as TacticalActor;
+            TacticalActor playingActor = actionActor as TacticalActor;
             if (playingActor != null)
             {
                 playingActor.OnAbilityExecuteFinished(this, action.Param);
             }
-            component.TacticalLevel.AbilityExecuted(this, action.Param);
+            actionActor.TacticalLevel.AbilityExecuted(this, action.Param);
         }
 
         protected virtual bool ShouldClearTacticalAbilityReports
@@ -986,12 +985,12 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 
         protected virtual void OnPlayingActionEnd(PlayingAction action)
         {
-            TacticalActorBase component = action.ActionComponent.GetComponent<TacticalActorBase>();
+            TacticalActorBase actionActor = action.ActionComponent.GetComponent<TacticalActorBase>();
             // Ending the turn depends on the actor having an EndTurnAbility; without one, nothing
             // happens.
             if (TacticalAbilityDef.EndsTurn)
             {
-                EndTurnAbility ability = component.GetAbility<EndTurnAbility>();
+                EndTurnAbility ability = actionActor.GetAbility<EndTurnAbility>();
                 if (ability != null)
                 {
                     ability.Activate(null);
@@ -999,13 +998,13 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
             }
             if (TacticalAbilityDef.TrackWithCamera)
             {
-                component.CameraDirector.RemoveHint(CameraDirectorHint.AbilityActivated);
+                actionActor.CameraDirector.RemoveHint(CameraDirectorHint.AbilityActivated);
             }
             // Damage events are raised from collected reports before the reports are cleared.
             if (ShouldClearTacticalAbilityReports)
             {
-                TacticalAbilityReport.RaiseDamageEvents(component.TacticalLevel.TacticalAbilityReports.Reports);
-                component.TacticalLevel.TacticalAbilityReports.Clear();
+                TacticalAbilityReport.RaiseDamageEvents(actionActor.TacticalLevel.TacticalAbilityReports.Reports);
+                actionActor.TacticalLevel.TacticalAbilityReports.Clear();
             }
         }
 
@@ -1026,8 +1025,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
             base.Activate(parameter);
             // The use count is raised before costs are applied and before the actor type check, so
             // it counts for non-tactical actors too and is reset only by StartTurn.
-            int usesThisTurn = UsesThisTurn;
-            UsesThisTurn = usesThisTurn + 1;
+            UsesThisTurn = UsesThisTurn + 1;
             if (ApplyTraitsOnActivate)
             {
                 ApplyAbilityTraits();
