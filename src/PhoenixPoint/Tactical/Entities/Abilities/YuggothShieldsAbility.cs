@@ -82,20 +82,20 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 		private Collider[] GetShieldColliders(out bool hasNavBlockers)
 		{
 			hasNavBlockers = false;
-			List<Collider> list = new List<Collider>();
+			List<Collider> colliders = new List<Collider>();
 			GameObject[] shields = _actor.Shields;
-			foreach (GameObject obj in shields)
+			foreach (GameObject shieldObject in shields)
 			{
-				list.AddRange(obj.GetComponentsInChildren<Collider>());
+				colliders.AddRange(shieldObject.GetComponentsInChildren<Collider>());
 			}
-			foreach (Collider item in list)
+			foreach (Collider shieldCollider in colliders)
 			{
-				if (((uint)UnityLayers.FloorWallsAll & (uint)(1 << item.gameObject.layer)) != 0)
+				if (((uint)UnityLayers.FloorWallsAll & (uint)(1 << shieldCollider.gameObject.layer)) != 0)
 				{
 					hasNavBlockers = true;
 				}
 			}
-			return list.ToArray();
+			return colliders.ToArray();
 		}
 
 		private void UpdateMap(Collider[] colliders)
@@ -110,8 +110,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 		private void UpdateMapForShields()
 		{
 			bool hasNavBlockers;
-			Collider[] shieldColliders = GetShieldColliders(out hasNavBlockers);
-			UpdateMap(shieldColliders);
+			UpdateMap(GetShieldColliders(out hasNavBlockers));
 		}
 
 		private bool CheckAndErr()
@@ -138,29 +137,29 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			}
 			Debug.Log("YuggothShieldsAbility: Initialize shields.");
 			TacticalActorYuggoth actor = _actor;
-			int num = actor.Shields.Length;
-			_shieldLerps = new Lerper[num];
-			for (int i = 0; i < num; i++)
+			int shieldCount = actor.Shields.Length;
+			_shieldLerps = new Lerper[shieldCount];
+			for (int i = 0; i < shieldCount; i++)
 			{
 				Lerper lerper = new Lerper();
-				Transform transform = actor.Shields[i].transform;
+				Transform shieldTransform = actor.Shields[i].transform;
 				// Translate mode: lowered pose is 5.5 units down and 2 units outward on the
 				// horizontal plane, away from the actor. If no collider bounds exist, LowerdPos
 				// stays at the zero vector.
 				if (AnimationType == 0)
 				{
-					lerper.RaisedPos = transform.position;
-					if (Boxify.GetBoundsOfColliders(transform.GetComponentsInChildren<Collider>(), out var bounds))
+					lerper.RaisedPos = shieldTransform.position;
+					if (Boxify.GetBoundsOfColliders(shieldTransform.GetComponentsInChildren<Collider>(), out var bounds))
 					{
-						Vector3 normalized = (bounds.center - _actor.transform.position).normalized;
-						normalized *= 2f;
-						lerper.LowerdPos = transform.position + new Vector3(normalized.x, -5.5f, normalized.z);
+						Vector3 outward = (bounds.center - _actor.transform.position).normalized;
+						outward *= 2f;
+						lerper.LowerdPos = shieldTransform.position + new Vector3(outward.x, -5.5f, outward.z);
 					}
 				}
 				else
 				{
-					lerper.RaisedPos = transform.position;
-					lerper.RaisedRot = transform.rotation;
+					lerper.RaisedPos = shieldTransform.position;
+					lerper.RaisedRot = shieldTransform.rotation;
 					// Rotate mode: lowered pose is the shield tipped 70 degrees about its parent;
 					// the transform itself is left unchanged.
 					RotateAroundParent(i, 70f, out lerper.LowerdPos, out lerper.LowerdRot);
@@ -174,11 +173,11 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 				actor.LoweredShield = UnityEngine.Random.Range(0, actor.Shields.Length);
 				Debug.Log("YuggothShieldsAbility: Picking random shield: " + actor.LoweredShield);
 			}
-			Transform transform2 = actor.Shields[actor.LoweredShield].transform;
-			transform2.position = _shieldLerps[actor.LoweredShield].LowerdPos;
+			Transform loweredShieldTransform = actor.Shields[actor.LoweredShield].transform;
+			loweredShieldTransform.position = _shieldLerps[actor.LoweredShield].LowerdPos;
 			if (AnimationType != 0)
 			{
-				transform2.rotation = _shieldLerps[actor.LoweredShield].LowerdRot;
+				loweredShieldTransform.rotation = _shieldLerps[actor.LoweredShield].LowerdRot;
 			}
 			UpdateMapForShields();
 		}
@@ -239,8 +238,8 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			// Random.Range on ints excludes the max, so the offset is 1..Length-2 and toLower
 			// never equals toRaise. Example: 5 shields, lowered 3, offset 2 gives toLower 0. With
 			// 2 shields the offset is always 1; with 1 shield the range is empty.
-			int num = UnityEngine.Random.Range(1, actor.Shields.Length - 1);
-			int toLower = (toRaise + num) % actor.Shields.Length;
+			int offset = UnityEngine.Random.Range(1, actor.Shields.Length - 1);
+			int toLower = (toRaise + offset) % actor.Shields.Length;
 			actor.LoweredShield = toLower;
 			Debug.Log($"YuggothShieldsAbility: Rotating the shields. Raising {toRaise} Lowering: {toLower}");
 			Transform tr = actor.Shields[toRaise].transform;
@@ -255,19 +254,19 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			// final frame exactly at the target pose.
 			while (t <= 1f)
 			{
-				t += Time.deltaTime * 1.5f;
-				float num2 = Mathf.Min(t, 1f);
+				t += Time.deltaTime * SwapSpeed;
+				float progress = Mathf.Min(t, 1f);
 				if (AnimationType == 0)
 				{
-					tr.position = _shieldLerps[toRaise].LerpRaise(ir, num2);
-					tl.position = _shieldLerps[toLower].LerpLower(il, num2);
+					tr.position = _shieldLerps[toRaise].LerpRaise(ir, progress);
+					tl.position = _shieldLerps[toLower].LerpLower(il, progress);
 				}
 				else
 				{
-					_shieldLerps[toRaise].LerpRaiseRot(ir, iqr, num2, out var pos, out var rot);
+					_shieldLerps[toRaise].LerpRaiseRot(ir, iqr, progress, out var pos, out var rot);
 					tr.position = pos;
 					tr.rotation = rot;
-					_shieldLerps[toLower].LerpLowerRot(il, iql, num2, out pos, out rot);
+					_shieldLerps[toLower].LerpLowerRot(il, iql, progress, out pos, out rot);
 					tl.position = pos;
 					tl.rotation = rot;
 				}
@@ -280,24 +279,24 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 
 		private Quaternion[] StoreInitialRots()
 		{
-			int num = _actor.Shields.Length;
-			Quaternion[] array = new Quaternion[num];
-			for (int i = 0; i < num; i++)
+			int shieldCount = _actor.Shields.Length;
+			Quaternion[] rots = new Quaternion[shieldCount];
+			for (int i = 0; i < shieldCount; i++)
 			{
-				array[i] = _actor.Shields[i].transform.rotation;
+				rots[i] = _actor.Shields[i].transform.rotation;
 			}
-			return array;
+			return rots;
 		}
 
 		private Vector3[] StoreInitialPoses()
 		{
-			int num = _actor.Shields.Length;
-			Vector3[] array = new Vector3[num];
-			for (int i = 0; i < num; i++)
+			int shieldCount = _actor.Shields.Length;
+			Vector3[] poses = new Vector3[shieldCount];
+			for (int i = 0; i < shieldCount; i++)
 			{
-				array[i] = _actor.Shields[i].transform.position;
+				poses[i] = _actor.Shields[i].transform.position;
 			}
-			return array;
+			return poses;
 		}
 
 		public IEnumerator<NextUpdate> RestoreShieldsCrt(PlayingAction action = null)
@@ -312,28 +311,28 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			PlayShieldMovedEvent(_actor.transform);
 			Vector3[] ir = StoreInitialPoses();
 			Quaternion[] iqr = StoreInitialRots();
-			int num = ir.Length;
+			int shieldCount = ir.Length;
 			float t = 0f;
 			while (t <= 1f)
 			{
-				t += Time.deltaTime * 1.5f;
-				float num2 = Mathf.Min(t, 1f);
-				// Starting after LoweredShield and stopping at num - 1 raises every shield except
+				t += Time.deltaTime * MoveAllSpeed;
+				float progress = Mathf.Min(t, 1f);
+				// Starting after LoweredShield and stopping at shieldCount - 1 raises every shield except
 				// the lowered one. Example: 4 shields, lowered 1 gives indices 2, 3, 0.
-				int num3 = _actor.LoweredShield + 1;
-				for (int i = 0; i < num - 1; i++)
+				int firstIndex = _actor.LoweredShield + 1;
+				for (int i = 0; i < shieldCount - 1; i++)
 				{
-					int num4 = (num3 + i) % num;
+					int shieldIndex = (firstIndex + i) % shieldCount;
 					if (AnimationType == 0)
 					{
-						_actor.Shields[num4].transform.position = _shieldLerps[num4].LerpRaise(ir[num4], num2);
+						_actor.Shields[shieldIndex].transform.position = _shieldLerps[shieldIndex].LerpRaise(ir[shieldIndex], progress);
 					}
 					else
 					{
-						Transform transform = _actor.Shields[num4].transform;
-						_shieldLerps[num4].LerpRaiseRot(ir[num4], iqr[num4], num2, out var pos, out var rot);
-						transform.position = pos;
-						transform.rotation = rot;
+						Transform shieldTransform = _actor.Shields[shieldIndex].transform;
+						_shieldLerps[shieldIndex].LerpRaiseRot(ir[shieldIndex], iqr[shieldIndex], progress, out var pos, out var rot);
+						shieldTransform.position = pos;
+						shieldTransform.rotation = rot;
 					}
 				}
 				yield return NextUpdate.NextFrame;
@@ -356,19 +355,19 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			float t = 0f;
 			while (t <= 1f)
 			{
-				t += Time.deltaTime * 1.5f;
-				float num = Mathf.Min(t, 1f);
+				t += Time.deltaTime * MoveAllSpeed;
+				float progress = Mathf.Min(t, 1f);
 				for (int i = 0; i < il.Length; i++)
 				{
 					if (AnimationType == 0)
 					{
-						_actor.Shields[i].transform.position = _shieldLerps[i].LerpLower(il[i], num);
+						_actor.Shields[i].transform.position = _shieldLerps[i].LerpLower(il[i], progress);
 						continue;
 					}
-					Transform transform = _actor.Shields[i].transform;
-					_shieldLerps[i].LerpLowerRot(il[i], iql[i], num, out var pos, out var rot);
-					transform.position = pos;
-					transform.rotation = rot;
+					Transform shieldTransform = _actor.Shields[i].transform;
+					_shieldLerps[i].LerpLowerRot(il[i], iql[i], progress, out var pos, out var rot);
+					shieldTransform.position = pos;
+					shieldTransform.rotation = rot;
 				}
 				yield return NextUpdate.NextFrame;
 			}
@@ -396,13 +395,13 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			}
 			Debug.Log("YuggothShieldsAbility: Initialize queens wall.");
 			_queensWallLerp = new Lerper();
-			Transform transform = _actor.QueensWall.transform;
-			_queensWallLerp.RaisedPos = transform.position;
+			Transform wallTransform = _actor.QueensWall.transform;
+			_queensWallLerp.RaisedPos = wallTransform.position;
 			if (Boxify.GetBoundsOfColliders(GetQueensWallColliders(), out var bounds))
 			{
 				// The wall sinks by its own collider height, so it ends fully below its raised
 				// position.
-				_queensWallLerp.LowerdPos = transform.position + new Vector3(0f, 0f - bounds.size.y, 0f);
+				_queensWallLerp.LowerdPos = wallTransform.position + new Vector3(0f, 0f - bounds.size.y, 0f);
 			}
 			// QueenWallDownOnTurn other than -1 means the wall already dropped, so it is snapped
 			// down without animation on init.
@@ -434,8 +433,8 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			{
 				// Speed 0.5 makes the queens wall drop take about 2 s, slower than the shields.
 				t += Time.deltaTime * 0.5f;
-				float t2 = Mathf.Min(t, 1f);
-				_actor.QueensWall.transform.position = _queensWallLerp.LerpLower(initialPos, t2);
+				float progress = Mathf.Min(t, 1f);
+				_actor.QueensWall.transform.position = _queensWallLerp.LerpLower(initialPos, progress);
 				yield return NextUpdate.NextFrame;
 			}
 			UpdateMapForQueensWall();
@@ -472,12 +471,12 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 
 		private int GetNumQueens()
 		{
-			int num = 0;
+			int queenCount = 0;
 			foreach (TacticalActor actor in _actor.Map.GetActors<TacticalActor>())
 			{
-				num += (IsQueen(actor) && actor.IsAlive) ? 1 : 0;
+				queenCount += (IsQueen(actor) && actor.IsAlive) ? 1 : 0;
 			}
-			return num;
+			return queenCount;
 		}
 
 		public void OnSomeoneDied(DeathReport death)
@@ -500,29 +499,29 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 
 		private void RotateAroundParent(int shield, float angle, out Vector3 pos, out Quaternion rot)
 		{
-			Transform transform = _actor.Shields[shield].transform;
-			Vector3 position = transform.position;
-			Quaternion rotation = transform.rotation;
-			MeshFilter componentInChildren = transform.GetComponentInChildren<MeshFilter>();
-			if ((bool)componentInChildren)
+			Transform shieldTransform = _actor.Shields[shield].transform;
+			Vector3 originalPos = shieldTransform.position;
+			Quaternion originalRot = shieldTransform.rotation;
+			MeshFilter meshFilter = shieldTransform.GetComponentInChildren<MeshFilter>();
+			if ((bool)meshFilter)
 			{
-				Vector3 geomCenter = Boxify.GetGeomCenter(componentInChildren);
-				Vector3 position2 = transform.parent.position;
-				Vector3 normalized = Vector3.Cross(position2 - geomCenter, Vector3.up).normalized;
+				Vector3 geomCenter = Boxify.GetGeomCenter(meshFilter);
+				Vector3 pivot = shieldTransform.parent.position;
+				Vector3 axis = Vector3.Cross(pivot - geomCenter, Vector3.up).normalized;
 				// Rotates about the horizontal axis perpendicular to the line from the shield
 				// centre to the parent, tipping the shield outward or inward, then puts the
 				// transform back.
-				transform.RotateAround(position2, normalized, angle);
-				pos = transform.position;
-				rot = transform.rotation;
-				transform.position = position;
-				transform.rotation = rotation;
+				shieldTransform.RotateAround(pivot, axis, angle);
+				pos = shieldTransform.position;
+				rot = shieldTransform.rotation;
+				shieldTransform.position = originalPos;
+				shieldTransform.rotation = originalRot;
 			}
 			else
 			{
 				Debug.LogError("YuggothShieldsAbility: Shield require atleast one mesh filter.");
-				pos = position;
-				rot = rotation;
+				pos = originalPos;
+				rot = originalRot;
 			}
 		}
 	}
