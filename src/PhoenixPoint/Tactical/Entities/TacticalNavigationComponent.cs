@@ -78,14 +78,14 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 	{
 		base.OnActorEnteredPlay(actor);
 		CurrentTacPath.Actor = TacticalActor;
-		Vector3 vector = TacticalActor.Map.SnapXYZ(TacticalActor.Pos, FloorLayers, 0.5f);
+		Vector3 spawnPos = TacticalActor.Map.SnapXYZ(TacticalActor.Pos, FloorLayers, 0.5f);
 		if (TacticalNavDef.CanSpawnInAir)
 		{
-			vector.y = TacticalActor.Pos.y;
+			spawnPos.y = TacticalActor.Pos.y;
 		}
-		if (!global::Base.Utils.Maths.Utl.Equals(vector, TacticalActor.Pos, 1E-05f))
+		if (!global::Base.Utils.Maths.Utl.Equals(spawnPos, TacticalActor.Pos, 1E-05f))
 		{
-			TacticalActor.SetPosition(vector);
+			TacticalActor.SetPosition(spawnPos);
 		}
 	}
 
@@ -277,17 +277,17 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 			return false;
 		}
 		f0 = pathPointInfo.Facing;
-		PathPointInfo pathPointInfo2 = path[Mathf.Min(path.Count - 1, segment + 1)];
-		if (!global::Base.Utils.Maths.Utl.IsNaN(pathPointInfo2.Facing))
+		PathPointInfo nextPointInfo = path[Mathf.Min(path.Count - 1, segment + 1)];
+		if (!global::Base.Utils.Maths.Utl.IsNaN(nextPointInfo.Facing))
 		{
-			f1 = pathPointInfo2.Facing;
+			f1 = nextPointInfo.Facing;
 			return true;
 		}
-		Vector3 vector = path[Mathf.Min(path.Count - 1, segment + 2)].Position - pathPointInfo2.Position;
-		float sqrMagnitude = vector.sqrMagnitude;
-		if (sqrMagnitude > 0.0001f)
+		Vector3 travelDir = path[Mathf.Min(path.Count - 1, segment + 2)].Position - nextPointInfo.Position;
+		float sqrLength = travelDir.sqrMagnitude;
+		if (sqrLength > 0.0001f)
 		{
-			f1 = vector / Mathf.Sqrt(sqrMagnitude);
+			f1 = travelDir / Mathf.Sqrt(sqrLength);
 			return true;
 		}
 		return false;
@@ -296,9 +296,9 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 	private static bool LerpFacingInSegment(List<PathPointInfo> path, int segment, float t, out Vector3 facing)
 	{
 		facing = Vector3.zero;
-		if (GetFacingLerpVectors(path, segment, out var f, out var f2))
+		if (GetFacingLerpVectors(path, segment, out var f0, out var f1))
 		{
-			facing = Vector3.Slerp(f, f2, t);
+			facing = Vector3.Slerp(f0, f1, t);
 			return true;
 		}
 		return false;
@@ -316,15 +316,15 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 	/// </summary>
 	private void GetTransformFromSeg(List<PathPointInfo> path, int segment, out Vector3 position, out Vector3 facing)
 	{
-		GetSegmentPoints(path, segment, out var p, out var p2);
-		position = p.Position;
-		if (global::Base.Utils.Maths.Utl.IsNaN(p.Facing))
+		GetSegmentPoints(path, segment, out var p0, out var p1);
+		position = p0.Position;
+		if (global::Base.Utils.Maths.Utl.IsNaN(p0.Facing))
 		{
-			facing = p2.Position - p.Position;
+			facing = p1.Position - p0.Position;
 		}
 		else
 		{
-			facing = p.Facing;
+			facing = p0.Facing;
 		}
 	}
 
@@ -336,9 +336,9 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 	/// </summary>
 	private void SamplePath(List<global::Base.Levels.PathNode> pathNodes, List<PathPointInfo> points, float movementSpeed, ref float distTravelled, ref float segLerp, ref int segment, out Vector3 position, out Vector3 facing)
 	{
-		GetSegmentPoints(points, segment, out var p, out var p2);
+		GetSegmentPoints(points, segment, out var p0, out var p1);
 		GetAnimInfoForSegment(points, segment, out var ai);
-		bool hasCurrentAnimInfo = GetCurrentAnimInfo(out var ai2);
+		bool hasCurrentAnimInfo = GetCurrentAnimInfo(out var currentAi);
 		GetTransformFromSeg(points, segment, out position, out facing);
 		float currentAnimTime = PhoenixPoint.Tactical.UI.Utils.GetCurrentAnimTime(Animator);
 		// While the animator is blending between states the clip time is not meaningful, so
@@ -348,7 +348,7 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 		{
 			// A non-looping clip that has played to its end finishes the segment; KeepPrevAnim
 			// points are exempt because their clip belongs to an earlier segment.
-			if (!ai.IsLooping && !p.KeepPrevAnim && currentAnimTime >= 1f)
+			if (!ai.IsLooping && !p0.KeepPrevAnim && currentAnimTime >= 1f)
 			{
 				segment++;
 				GetTransformFromSeg(points, segment, out position, out facing);
@@ -357,7 +357,7 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 			}
 			// The animator is already on a different clip than this segment asked for, so the
 			// segment is treated as done and the actor snaps to the next point.
-			if (ai2.Clip != p.Animation)
+			if (currentAi.Clip != p0.Animation)
 			{
 				segment++;
 				GetTransformFromSeg(points, segment, out position, out facing);
@@ -366,10 +366,10 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 			}
 		}
 		// For one-shot clips, progress through the segment follows the normalized clip time, so a
-		// clip at time 0.25 puts the actor a quarter of the way from p to p2.
-		if (hasCurrentAnimInfo && !ai2.IsLooping && !p.KeepPrevAnim)
+		// clip at time 0.25 puts the actor a quarter of the way from p0 to p1.
+		if (hasCurrentAnimInfo && !currentAi.IsLooping && !p0.KeepPrevAnim)
 		{
-			if (ai2.Clip != p.Animation)
+			if (currentAi.Clip != p0.Animation)
 			{
 				segment++;
 				GetTransformFromSeg(points, segment, out position, out facing);
@@ -381,13 +381,13 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 			segLerp = currentAnimTime;
 			if (SegAnimChangesPosition(points, segment))
 			{
-				float num = (p2.Position - p.Position).magnitude * segLerp;
-				distTravelled = pathNodes.GetDistanceToPoint(segment) + num;
-				position = Vector3.Lerp(p.Position, p2.Position, segLerp);
+				float segDistance = (p1.Position - p0.Position).magnitude * segLerp;
+				distTravelled = pathNodes.GetDistanceToPoint(segment) + segDistance;
+				position = Vector3.Lerp(p0.Position, p1.Position, segLerp);
 			}
-			if (LerpFacingInSegment(points, segment, segLerp, out var facing2))
+			if (LerpFacingInSegment(points, segment, segLerp, out var lerpedFacing))
 			{
-				facing = facing2;
+				facing = lerpedFacing;
 			}
 		}
 		else if (segment < points.Count - 1)
@@ -403,76 +403,76 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 				{
 					distTravelled = cumulativeDistance;
 				}
-				float num2 = pathNodes.DistanceToLength(points, distTravelled);
-				num2 += movementSpeed * (float)Timing.Delta;
+				float lengthTravelled = pathNodes.DistanceToLength(points, distTravelled);
+				lengthTravelled += movementSpeed * (float)Timing.Delta;
 				int oldSegment = segment;
 				float crtSegT;
-				Vector3 position2 = points.LerpInPoints(num2, out segment, out crtSegT);
+				Vector3 lerpedPosition = points.LerpInPoints(lengthTravelled, out segment, out crtSegT);
 				// At most one segment boundary is crossed per frame, so each segment's animator
 				// params are still applied in ExecutePoints even at high speed or long frames.
 				segment = Mathf.Clamp(segment, oldSegment, oldSegment + 1);
-				PathPointInfo pathPointInfo = points[oldSegment];
-				PathPointInfo pathPointInfo2 = points[segment];
+				PathPointInfo oldPoint = points[oldSegment];
+				PathPointInfo newPoint = points[segment];
 				// When the next segment changes animation, steering or position lerping, or is the
 				// last point, the actor snaps to its start instead of carrying the overshoot into
 				// it.
-				if (segment > oldSegment && (pathPointInfo2.SkipPosLerp != pathPointInfo.SkipPosLerp || pathPointInfo2.DoSteering != pathPointInfo.DoSteering || segment == points.Count - 1 || pathPointInfo2.Animation != pathPointInfo.Animation))
+				if (segment > oldSegment && (newPoint.SkipPosLerp != oldPoint.SkipPosLerp || newPoint.DoSteering != oldPoint.DoSteering || segment == points.Count - 1 || newPoint.Animation != oldPoint.Animation))
 				{
 					distTravelled = pathNodes.GetDistanceToPoint(segment);
-					position = pathPointInfo2.Position;
+					position = newPoint.Position;
 				}
 				else
 				{
 					float lengthToPoint = points.GetLengthToPoint(points.Count - 1);
-					if (num2 > lengthToPoint)
+					if (lengthTravelled > lengthToPoint)
 					{
-						num2 = lengthToPoint;
+						lengthTravelled = lengthToPoint;
 					}
-					distTravelled = pathNodes.LengthToDistance(points, num2);
-					position = position2;
+					distTravelled = pathNodes.LengthToDistance(points, lengthTravelled);
+					position = lerpedPosition;
 				}
 				// Steering faces a look-ahead point on the path: at least 0.4 ahead, or half the
 				// agent radius if larger, so a radius of 1.2 looks 0.6 ahead.
-				if (p.DoSteering)
+				if (p0.DoSteering)
 				{
-					float num3 = Mathf.Max(0.4f, AgentNavSettings.AgentRadius * 0.5f);
-					float num4 = distTravelled + num3;
-					float cumulativeDistance2 = pathNodes[pathNodes.Count - 1].CumulativeDistance;
-					if (num4 > cumulativeDistance2)
+					float lookAhead = Mathf.Max(0.4f, AgentNavSettings.AgentRadius * 0.5f);
+					float lookAheadDistance = distTravelled + lookAhead;
+					float endDistance = pathNodes[pathNodes.Count - 1].CumulativeDistance;
+					if (lookAheadDistance > endDistance)
 					{
-						num4 = cumulativeDistance2;
+						lookAheadDistance = endDistance;
 					}
-					float num5 = pathNodes.DistanceToLength(points, num4);
-					Vector3 vector = points.LerpInPoints(num5, out var _, out var _) - position;
+					float lookAheadLength = pathNodes.DistanceToLength(points, lookAheadDistance);
+					Vector3 lookAheadDir = points.LerpInPoints(lookAheadLength, out var _, out var _) - position;
 					// Near-zero look-ahead vectors keep the previous facing to avoid a degenerate
 					// rotation.
-					if (vector.sqrMagnitude > 0.0001f)
+					if (lookAheadDir.sqrMagnitude > 0.0001f)
 					{
-						facing = vector;
+						facing = lookAheadDir;
 					}
 				}
 			}
 			else
 			{
-				float num6 = ai.AbsoluteAngleDegrees;
-				if (Mathf.Abs(num6) > 0.001f && GetFacingLerpVectors(points, segment, out var f, out var f2))
+				float clipTurnAngle = ai.AbsoluteAngleDegrees;
+				if (Mathf.Abs(clipTurnAngle) > 0.001f && GetFacingLerpVectors(points, segment, out var f0, out var f1))
 				{
 					// Ratio of the required turn to the clip's turn angle; a 45 degree turn with a
 					// 90 degree clip gives 0.5, so half the clip duration.
-					float num7 = PhoenixPoint.Tactical.Levels.PathProcessors.PathProcessorUtils.AngleMagnitudeBetweenVectors(f, f2) / num6;
+					float turnRatio = PhoenixPoint.Tactical.Levels.PathProcessors.PathProcessorUtils.AngleMagnitudeBetweenVectors(f0, f1) / clipTurnAngle;
 					// A zero normal falls back to world up as the reference axis for the rotation.
-					Vector3 normal = ((p.Normal != Vector3.zero) ? p.Normal : Vector3.up);
-					Quaternion a = Quaternion.LookRotation(f);
-					Quaternion to = Quaternion.LookRotation(f2);
-					Vector3 vector2 = a.SlerpWithReferenceUp(to, segLerp, normal) * Vector3.forward;
-					if (vector2.sqrMagnitude > 0.0001f)
+					Vector3 normal = ((p0.Normal != Vector3.zero) ? p0.Normal : Vector3.up);
+					Quaternion fromRotation = Quaternion.LookRotation(f0);
+					Quaternion toRotation = Quaternion.LookRotation(f1);
+					Vector3 turnFacing = fromRotation.SlerpWithReferenceUp(toRotation, segLerp, normal) * Vector3.forward;
+					if (turnFacing.sqrMagnitude > 0.0001f)
 					{
-						facing = vector2;
+						facing = turnFacing;
 					}
-					float num8 = ai.Duration * num7;
+					float turnDuration = ai.Duration * turnRatio;
 					// A near-zero duration finishes the turn in one frame instead of dividing by
 					// almost zero.
-					segLerp += ((num8 < 1E-5f) ? 1f : ((float)Timing.Delta / num8));
+					segLerp += ((turnDuration < 1E-5f) ? 1f : ((float)Timing.Delta / turnDuration));
 					if (segLerp > 1f)
 					{
 						segment++;
@@ -484,7 +484,7 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 		{
 			segment++;
 			Debug.LogError("Unhandled path point info.");
-			p.Print();
+			p0.Print();
 		}
 	}
 
@@ -582,24 +582,24 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 		bool result = false;
 		max = new Vector3(-99999f, -99999f, -99999f);
 		min = new Vector3(99999f, 99999f, 99999f);
-		foreach (Addon item in TacticalActor.AddonsManager.RootAddon)
+		foreach (Addon addon in TacticalActor.AddonsManager.RootAddon)
 		{
-			if (!item.IsVisible)
+			if (!addon.IsVisible)
 			{
 				continue;
 			}
-			foreach (Collider allComponent in item.GetAllComponents<Collider>())
+			foreach (Collider addonCollider in addon.GetAllComponents<Collider>())
 			{
-				if (allComponent.isTrigger || !(allComponent.gameObject != base.gameObject) || allComponent.gameObject.layer == UnityLayers.Selection.Index)
+				if (addonCollider.isTrigger || !(addonCollider.gameObject != base.gameObject) || addonCollider.gameObject.layer == UnityLayers.Selection.Index)
 				{
 					continue;
 				}
-				Vector3 min2 = allComponent.bounds.min;
-				Vector3 max2 = allComponent.bounds.max;
+				Vector3 colliderMin = addonCollider.bounds.min;
+				Vector3 colliderMax = addonCollider.bounds.max;
 				for (int i = 0; i < 3; i++)
 				{
-					min[i] = Mathf.Min(min[i], min2[i]);
-					max[i] = Mathf.Max(max[i], max2[i]);
+					min[i] = Mathf.Min(min[i], colliderMin[i]);
+					max[i] = Mathf.Max(max[i], colliderMax[i]);
 				}
 				result = true;
 			}
@@ -612,24 +612,23 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 	{
 		// The box is half of the actor's bounds, so only panes well inside the body break, not
 		// ones it merely brushes.
-		Collider[] array = Physics.OverlapBox(center, (max - min) / 2f * 0.5f, Quaternion.identity, UnityLayers.BlockingAll, QueryTriggerInteraction.Ignore);
-		bool flag = false;
-		Collider[] array2 = array;
-		foreach (Collider collider in array2)
+		Collider[] overlaps = Physics.OverlapBox(center, (max - min) / 2f * 0.5f, Quaternion.identity, UnityLayers.BlockingAll, QueryTriggerInteraction.Ignore);
+		bool brokeWindow = false;
+		foreach (Collider collider in overlaps)
 		{
 			if (!collider.CompareTag("WindowPane"))
 			{
 				continue;
 			}
-			DestructableBase[] componentsInChildren = collider.GetComponentsInChildren<DestructableBase>();
-			foreach (DestructableBase destructableBase in componentsInChildren)
+			DestructableBase[] destructables = collider.GetComponentsInChildren<DestructableBase>();
+			foreach (DestructableBase destructableBase in destructables)
 			{
 				destructableBase.ApplyDamage(center, TacticalActor.transform.forward, 100f);
-				flag = true;
+				brokeWindow = true;
 				Debug.Log($"{TacticalActor} broke window {destructableBase}");
 			}
 		}
-		if (flag)
+		if (brokeWindow)
 		{
 			// Breaking a window reveals the actor's location to every faction, but only once no
 			// matter how many panes broke.
@@ -646,17 +645,17 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 	private bool GetOverlappingDoors(Vector3 center, Vector3 min, Vector3 max, out SlidingDoor[] doors)
 	{
 		Vector3 boxHalfExtents = GetDoorsTestBoxExtents(min, max);
-		List<SlidingDoor> list = new List<SlidingDoor>();
-		Collider[] array = Physics.OverlapBox(center, boxHalfExtents, Quaternion.identity, UnityLayers.Objects);
-		foreach (Collider collider in array)
+		List<SlidingDoor> doorList = new List<SlidingDoor>();
+		Collider[] overlaps = Physics.OverlapBox(center, boxHalfExtents, Quaternion.identity, UnityLayers.Objects);
+		foreach (Collider collider in overlaps)
 		{
-			SlidingDoor componentInParent = collider.gameObject.GetComponentInParent<SlidingDoor>();
-			if ((bool)componentInParent)
+			SlidingDoor door = collider.gameObject.GetComponentInParent<SlidingDoor>();
+			if ((bool)door)
 			{
-				list.Add(componentInParent);
+				doorList.Add(door);
 			}
 		}
-		doors = list.ToArray();
+		doors = doorList.ToArray();
 		return doors.Length != 0;
 	}
 
@@ -664,8 +663,7 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 	{
 		if (GetOverlappingDoors(center, min, max, out var doors))
 		{
-			SlidingDoor[] array = doors;
-			foreach (SlidingDoor slidingDoor in array)
+			foreach (SlidingDoor slidingDoor in doors)
 			{
 				slidingDoor.Open(this, false);
 				// Each door opened reveals the actor's location once more.
@@ -726,9 +724,9 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 		if (PrintPathPoints)
 		{
 			Debug.LogError("Path");
-			foreach (PathPointInfo point2 in points)
+			foreach (PathPointInfo point in points)
 			{
-				point2.Print();
+				point.Print();
 			}
 		}
 		float distTravelled = 0f;
@@ -775,12 +773,12 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 				segmentLerp = 0f;
 				if (onSegChange != null)
 				{
-					PathPointInfo arg = null;
+					PathPointInfo nextSegPoint = null;
 					if (segment < numPoints - 1)
 					{
-						arg = points[segment + 1];
+						nextSegPoint = points[segment + 1];
 					}
-					onSegChange(segPoint, arg);
+					onSegChange(segPoint, nextSegPoint);
 				}
 			}
 			else
@@ -791,10 +789,9 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 				if (segment < prevSegment)
 				{
 					Debug.LogError("Segments cannot decrease when lerping on a path.");
-					int num = segment;
-					int num2 = num + 1;
-					segment = num2;
-					CurrentPointInfoSegment = num2;
+					int nextSegment = segment + 1;
+					segment = nextSegment;
+					CurrentPointInfoSegment = nextSegment;
 				}
 			}
 			if (CheckStopRequest(points, segment))
@@ -810,9 +807,9 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 			{
 				CurrentSpeed = CurrentSpeed + acceleration * Timing.Delta;
 			}
-			SamplePath(pathNodes, points, CurrentSpeed, ref distTravelled, ref segmentLerp, ref segment, out var position, out var facing2);
+			SamplePath(pathNodes, points, CurrentSpeed, ref distTravelled, ref segmentLerp, ref segment, out var position, out var sampledFacing);
 			CurrentPointInfoSegment = segment;
-			UpdateActorTransformFromPathSample(points[segment], position, facing2);
+			UpdateActorTransformFromPathSample(points[segment], position, sampledFacing);
 		}
 		// Action points are charged as distance divided by DistanceToAPFactor; a factor of 0 would
 		// divide by zero.
@@ -825,10 +822,10 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 				MoveAbility ability = Actor.GetAbility<MoveAbility>();
 				if (ability != null)
 				{
-					if (ability.SnapPointAndDistance(TacticalActor.Pos, out var p, out var distance))
+					if (ability.SnapPointAndDistance(TacticalActor.Pos, out var snappedPos, out var distance))
 					{
 						distTravelled = distance;
-						UpdateActorTransformFromPathSample(points[segment], p, TacticalActor.transform.forward);
+						UpdateActorTransformFromPathSample(points[segment], snappedPos, TacticalActor.transform.forward);
 					}
 					else
 					{
@@ -861,9 +858,9 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 		TacticalPathRequest pr = (TacticalPathRequest)CurrentPath;
 		while (Animator.IsInTransition(0))
 		{
-			AnimatorClipInfo animatorClipInfo = Animator.GetCurrentAnimatorClipInfo(0).FirstOrDefault();
-			AnimatorClipInfo animatorClipInfo2 = Animator.GetNextAnimatorClipInfo(0).FirstOrDefault();
-			Debug.Log(string.Format("{0} navigation waiting for Animator to stabilize. Frame: {1}\n", base.name, Time.frameCount) + "Clips: " + animatorClipInfo.clip?.name + " -> " + animatorClipInfo2.clip?.name + "\nFirst Processor: " + ((pr.PathProcessors.Count != 0) ? pr.PathProcessors[0].GetType().Name : "No processors?") + "\n", this);
+			AnimatorClipInfo currentClipInfo = Animator.GetCurrentAnimatorClipInfo(0).FirstOrDefault();
+			AnimatorClipInfo nextClipInfo = Animator.GetNextAnimatorClipInfo(0).FirstOrDefault();
+			Debug.Log(string.Format("{0} navigation waiting for Animator to stabilize. Frame: {1}\n", base.name, Time.frameCount) + "Clips: " + currentClipInfo.clip?.name + " -> " + nextClipInfo.clip?.name + "\nFirst Processor: " + ((pr.PathProcessors.Count != 0) ? pr.PathProcessors[0].GetType().Name : "No processors?") + "\n", this);
 			while (Animator.IsInTransition(0))
 			{
 				yield return NextUpdate.NextFrame;
@@ -1198,7 +1195,7 @@ public class TacticalNavigationComponent : NavMeshNavigationComponent
 	/// </summary>
 	protected global::Base.Entities.Statuses.StatModification GetPerceptionModification(float value)
 	{
-		float num = -((float)TacticalActor.CharacterStats.Perception - value);
-		return new global::Base.Entities.Statuses.StatModification(global::Base.Entities.Statuses.StatModificationType.Add, StatModificationTarget.Perception.ToString(), num, TacticalNavDef, num);
+		float perceptionDelta = -((float)TacticalActor.CharacterStats.Perception - value);
+		return new global::Base.Entities.Statuses.StatModification(global::Base.Entities.Statuses.StatModificationType.Add, StatModificationTarget.Perception.ToString(), perceptionDelta, TacticalNavDef, perceptionDelta);
 	}
 }
