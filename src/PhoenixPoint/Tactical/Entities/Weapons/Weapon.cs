@@ -135,16 +135,16 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
         /// </summary>
         public void GetMaxHealthAndArmorDamage(TacticalActorBase targetActor, AttackType attackType, out float healthDamage, out float armorDamage)
         {
-            float num = targetActor.GetAverageArmor();
+            float armor = targetActor.GetAverageArmor();
             DamagePayload damagePayload = this.GetDamagePayload();
             float damage = this.GetDamage();
             float rawShredValue = damagePayload.GetRawShredValue();
-            float num2 = damagePayload.ArmourShredProbabilityPerc;
+            float shredChancePerc = damagePayload.ArmourShredProbabilityPerc;
             float rawPiercingValue = damagePayload.GetRawPiercingValue();
             // With keyword flow, shred is all or nothing: any non-zero shred always applies
             // (100%), and zero shred gives 0%.
             if (damagePayload.KeywordFlow)
-                num2 = Utl.IsZero(rawShredValue, 1E-05f) ? 0.0f : 100f;
+                shredChancePerc = Utl.IsZero(rawShredValue, 1E-05f) ? 0.0f : 100f;
             // Counts every projectile, so three shots of four projectiles each run the loop twelve
             // times.
             int numberOfShots = this.GetNumberOfShots(attackType, 1) * this.ProjectilesPerShot;
@@ -152,18 +152,18 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
             armorDamage = 0.0f;
             for (int index = 0; index < numberOfShots; ++index)
             {
-                float num3 = rawShredValue * (num2 / 100f);
+                float expectedShred = rawShredValue * (shredChancePerc / 100f);
                 // The armour left for the next projectile never goes below zero.
-                float num4 = Global.ClampLow(num - num3, 0.0f);
+                float armorAfterShred = Global.ClampLow(armor - expectedShred, 0.0f);
                 // Adds the expected shred even when the armour is already gone, so this total can
                 // be larger than the target's armour.
-                armorDamage += num3;
+                armorDamage += expectedShred;
                 // Piercing can cancel at most the armour that is there, so it never adds damage
                 // beyond the base value.
-                float num5 = rawPiercingValue < (double)num ? rawPiercingValue : num;
+                float piercedArmor = rawPiercingValue < (double)armor ? rawPiercingValue : armor;
                 // A projectile that armour fully stops adds zero, never a negative amount.
-                healthDamage += Global.ClampLow(damage + num5 - num, 0.0f);
-                num = num4;
+                healthDamage += Global.ClampLow(damage + piercedArmor - armor, 0.0f);
+                armor = armorAfterShred;
             }
         }
 
@@ -176,8 +176,8 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
             float healthDamage;
             float armorDamage;
             this.GetMaxHealthAndArmorDamage(targetActor, attackType, out healthDamage, out armorDamage);
-            float num = this.GetDamagePayload().IsSingleTarget() ? 1f : 6f;
-            return (healthDamage + armorDamage * 2f) * num;
+            float targetCountFactor = this.GetDamagePayload().IsSingleTarget() ? 1f : 6f;
+            return (healthDamage + armorDamage * 2f) * targetCountFactor;
         }
 
         /// <summary>
@@ -188,18 +188,18 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
         public float GetDamageModifierForDistance(TacticalActorBase targetActor, float distance, AnimationCurve damageFalloff)
         {
             // Spread is stored in degrees; this is the degree-to-radian factor.
-            float num1 = 0.01745329f * this.WeaponDef.SpreadDegrees;
+            float spreadRadians = 0.01745329f * this.WeaponDef.SpreadDegrees;
             // A spread of zero or less means a perfectly accurate weapon, so there is no falloff
             // and no division by zero.
-            if (num1 < 1.40129846432482E-45)
+            if (spreadRadians < 1.40129846432482E-45)
                 return 1f;
             TacticalPerceptionBase tacticalPerception = targetActor.TacticalPerceptionBase;
-            float num2 = tacticalPerception.Height / 2f;
+            float halfHeight = tacticalPerception.Height / 2f;
             double radius = tacticalPerception.GetCapsuleLocal().r;
             // The ratio is clamped to [0,1], so a target that fills the whole spread cone reads
             // the end of the curve.
-            float num3 = Mathf.Clamp(Mathf.Atan((num2 + (float) radius) / 2f / distance) / num1, 0.0f, 1f);
-            return damageFalloff.Evaluate(num3);
+            float angleRatio = Mathf.Clamp(Mathf.Atan((halfHeight + (float) radius) / 2f / distance) / spreadRadians, 0.0f, 1f);
+            return damageFalloff.Evaluate(angleRatio);
         }
 
         /// <summary>
@@ -208,7 +208,7 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
         /// </summary>
         public int GetNumberOfShots(AttackType attackType, int executionsCount = 1)
         {
-            int num = this.AutoFireShotsCount * executionsCount;
+            int shots = this.AutoFireShotsCount * executionsCount;
             switch (attackType)
             {
                 case AttackType.Regular:
@@ -219,26 +219,26 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
                 case AttackType.Overwatch:
                     // Integer division rounds down: 3 shots at 50% give 1, and 1 shot at 50% gives
                     // 0.
-                    num = num * WeaponDef.OverwatchFirePerc / 100;
+                    shots = shots * WeaponDef.OverwatchFirePerc / 100;
                     break;
                 case AttackType.ReturnFire:
-                    num = num * WeaponDef.ReturnFirePerc / 100;
+                    shots = shots * WeaponDef.ReturnFirePerc / 100;
                     break;
                 case AttackType.RageBurst:
                     // Rage burst empties the magazine. With infinite charges it fires a set number
                     // of bursts of auto-fire shots instead.
                     if (InfiniteCharges)
-                        num = GetDamagePayload().RageBurstsWhenInfiniteCharges * AutoFireShotsCount;
+                        shots = GetDamagePayload().RageBurstsWhenInfiniteCharges * AutoFireShotsCount;
                     else
-                        num = CommonItemData.CurrentCharges;
+                        shots = CommonItemData.CurrentCharges;
                     break;
                 default:
                     throw new InvalidEnumArgumentException("Weapon.GetNumberOfShots() - unhandled attack type");
             }
             // Finite ammo always caps the result, including the rage burst and overwatch cases.
             if (!InfiniteCharges)
-                num = Mathf.Min(CommonItemData.CurrentCharges, num);
-            return num;
+                shots = Mathf.Min(CommonItemData.CurrentCharges, shots);
+            return shots;
         }
 
         /// <summary>
@@ -247,38 +247,38 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
         /// </summary>
         public float GetWeaponSpread(AttackType attackType, float spreadMultiplier, float actorAccuracyMultiplier = 0.0f, float targetDistance = -1f)
         {
-            float num = 0.0f;
+            float spread = 0.0f;
             switch (GetDamagePayload().DamageDeliveryType)
             {
                 case DamageDeliveryType.Melee:
                 case DamageDeliveryType.DirectLine:
                 case DamageDeliveryType.Cone:
-                    num = WeaponDef.SpreadDegrees;
+                    spread = WeaponDef.SpreadDegrees;
                     break;
                 case DamageDeliveryType.Parabola:
                 case DamageDeliveryType.Sphere:
-                    num = WeaponDef.SpreadRadius;
+                    spread = WeaponDef.SpreadRadius;
                     break;
             }
 
-            num *= spreadMultiplier;
+            spread *= spreadMultiplier;
 
             switch (attackType)
             {
                 case AttackType.Overwatch:
                     var overwatchFocusAbility = TacticalActorBase.GetAbility<OverwatchFocusAbility>();
                     if (overwatchFocusAbility != null)
-                        num *= overwatchFocusAbility.OverwatchWeaponSpreadMultiplier;
+                        spread *= overwatchFocusAbility.OverwatchWeaponSpreadMultiplier;
                     break;
                 case AttackType.Accurate:
-                    num *= WeaponDef.AccurateSpreadPerc / 100f;
+                    spread *= WeaponDef.AccurateSpreadPerc / 100f;
                     break;
             }
 
             // Accuracy shrinks spread hyperbolically: 0.5 accuracy divides spread by 1.5. Zero is
             // skipped, and a value of -1 would divide by zero.
             if (actorAccuracyMultiplier != 0f)
-                num *= 1f / (1f + actorAccuracyMultiplier);
+                spread *= 1f / (1f + actorAccuracyMultiplier);
 
             if (GetDamagePayload().DamageDeliveryType == DamageDeliveryType.Sphere ||
                 GetDamagePayload().DamageDeliveryType == DamageDeliveryType.Parabola)
@@ -289,11 +289,11 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
                 if (targetDistance > 0 && WeaponDef.SpreadRadiusDistanceModifier != null)
                 {
                     var maxSpreadAtDisatance = Mathf.Clamp(targetDistance / this.MaximumRange, 0f, 1f);
-                    num *= WeaponDef.SpreadRadiusDistanceModifier.Evaluate(maxSpreadAtDisatance);
+                    spread *= WeaponDef.SpreadRadiusDistanceModifier.Evaluate(maxSpreadAtDisatance);
                 }
             }
 
-            return num;
+            return spread;
         }
 
         public Vector3 TargetPosition(TacticalAbilityTarget target, Vector3 projectileOrigin, bool simulation = false)
@@ -480,21 +480,21 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
 
         private Vector3 SpreadInCone(TacticalActor sourceActor, Vector3 origin, Vector3 aim, AttackType attackType, float spreadMuliplier)
         {
-            Vector3 normalized = (aim - origin).normalized;
-            Vector3 axis = Utl.Perpendicular(normalized);
+            Vector3 aimDirection = (aim - origin).normalized;
+            Vector3 axis = Utl.Perpendicular(aimDirection);
             float spread = TacticalActor.ConsoleVar_WeaponSpread * GetWeaponSpread(attackType, spreadMuliplier, sourceActor.CharacterStats.Accuracy);
             // Rolls the aim a random amount around the shot axis, then tilts it off-axis by an
             // angle taken from the shared spread distribution, giving a random point inside the
             // cone.
-            aim = Quaternion.AngleAxis(UnityEngine.Random.Range(0.0f, 360f), normalized) * Quaternion.AngleAxis(sourceActor.SharedData.GetSpreadFromUniform(UnityEngine.Random.Range(0.0f, 1f), spread), axis) * (aim - origin);
+            aim = Quaternion.AngleAxis(UnityEngine.Random.Range(0.0f, 360f), aimDirection) * Quaternion.AngleAxis(sourceActor.SharedData.GetSpreadFromUniform(UnityEngine.Random.Range(0.0f, 1f), spread), axis) * (aim - origin);
             return origin + aim;
         }
 
         private Vector3 SpreadInRadius(TacticalActor sourceActor, Vector3 targetPosition, AttackType attackType, float spreadMultiplier)
         {
             // Picks a random direction on the horizontal plane; vertical offset is never added.
-            float f = UnityEngine.Random.Range(0f, 6.283185f);
-            Vector3 direction = new Vector3(Mathf.Cos(f), 0, Mathf.Sin(f));
+            float angle = UnityEngine.Random.Range(0f, 6.283185f);
+            Vector3 direction = new Vector3(Mathf.Cos(angle), 0, Mathf.Sin(angle));
             float spread = GetWeaponSpread(attackType, spreadMultiplier, sourceActor.CharacterStats.Accuracy, (targetPosition - sourceActor.Pos).magnitude);
             // Taking the square root of a uniform value spreads landing points evenly over the
             // disc instead of bunching them at the centre.
@@ -795,9 +795,9 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
                 {
                     // Shuffling needs a materialised list; otherwise the parts are yielded lazily
                     // in the order the body state gives.
-                    List<BodyPartAspect> list = bodyparts.ToList<BodyPartAspect>();
-                    list.Shuffle<BodyPartAspect>();
-                    bodyparts = list;
+                    List<BodyPartAspect> shuffled = bodyparts.ToList<BodyPartAspect>();
+                    shuffled.Shuffle<BodyPartAspect>();
+                    bodyparts = shuffled;
                 }
                 return bodyparts;
             }
