@@ -383,27 +383,27 @@ namespace PhoenixPoint.Tactical.Entities
 
 		public string GetDisplayName()
 		{
-			string text;
+			string displayName;
 			if (this._overrideName != null)
 			{
-				text = this._overrideName.Localize(null);
+				displayName = this._overrideName.Localize(null);
 			}
 			else if (this.ViewElementDef.DisplayName2 != null)
 			{
-				text = this.ViewElementDef.DisplayName1.Localize(null) + " " + this.ViewElementDef.DisplayName2.Localize(null);
+				displayName = this.ViewElementDef.DisplayName1.Localize(null) + " " + this.ViewElementDef.DisplayName2.Localize(null);
 			}
 			else
 			{
-				text = this.ViewElementDef.DisplayName1.Localize(null);
+				displayName = this.ViewElementDef.DisplayName1.Localize(null);
 			}
 			// With no localized name, the scene object name is shown instead and an error is
 			// logged.
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(displayName))
 			{
-				text = base.name;
+				displayName = base.name;
 				Debug.LogError("UI Squad member portrait controller will display actor name in the scene instead of soldier name. There's no localized name behind '" + this.ViewElementDef.DisplayName1.LocalizationKey + "' localization bind or custom actor name.");
 			}
-			return text;
+			return displayName;
 		}
 
 		public virtual float GetMaxMoveAndActRange(Equipment equipment, IMoveAbility moveAbility = null)
@@ -512,31 +512,31 @@ namespace PhoenixPoint.Tactical.Entities
 				{
 					ItemData itemData = enumerator.Current;
 					AddonsManager addonsManager = this.AddonsManager;
-					TacticalItem tacticalItem;
+					TacticalItem existingItem;
 					if (addonsManager == null)
 					{
-						tacticalItem = null;
+						existingItem = null;
 					}
 					else
 					{
 						Addon rootAddon = addonsManager.RootAddon;
 						// Only the first addon with a matching definition is found, so two saved
 						// items with the same definition both update that one addon.
-						tacticalItem = (TacticalItem)((rootAddon != null) ? rootAddon.FirstOrDefault((Addon a) => a.AddonDef == itemData.ItemDef) : null);
+						existingItem = (TacticalItem)((rootAddon != null) ? rootAddon.FirstOrDefault((Addon a) => a.AddonDef == itemData.ItemDef) : null);
 					}
-					TacticalItem tacticalItem2 = tacticalItem;
-					bool flag = false;
-					if (tacticalItem2 == null)
+					TacticalItem restoredItem = existingItem;
+					bool isNewItem = false;
+					if (restoredItem == null)
 					{
-						tacticalItem2 = Repo.Instantiate<TacticalItem>(itemData.ItemDef, null, null, null, false);
-						flag = true;
+						restoredItem = Repo.Instantiate<TacticalItem>(itemData.ItemDef, null, null, null, false);
+						isNewItem = true;
 					}
-					tacticalItem2.CommonItemData.LoadFromData(itemData);
-					tacticalItem2.GetHealth().Set(itemData.Health, true);
-					tacticalItem2.GetArmor().Set(itemData.Armor, true);
-					if (flag)
+					restoredItem.CommonItemData.LoadFromData(itemData);
+					restoredItem.GetHealth().Set(itemData.Health, true);
+					restoredItem.GetArmor().Set(itemData.Armor, true);
+					if (isNewItem)
 					{
-						inventory.AddItem(tacticalItem2, null);
+						inventory.AddItem(restoredItem, null);
 					}
 				}
 			}
@@ -548,13 +548,12 @@ namespace PhoenixPoint.Tactical.Entities
 			{
 				return null;
 			}
-			List<ItemData> list = new List<ItemData>();
+			List<ItemData> itemsData = new List<ItemData>();
 			foreach (TacticalItem tacticalItem in inventory)
 			{
-				ItemData item = tacticalItem.ToItemData();
-				list.Add(item);
+				itemsData.Add(tacticalItem.ToItemData());
 			}
-			return list;
+			return itemsData;
 		}
 
 		protected override void RecordInstanceData(ActorInstanceData instData)
@@ -655,11 +654,11 @@ namespace PhoenixPoint.Tactical.Entities
 
 		private void SetupAddonsManagerAndTags()
 		{
-			AddonsComponent component = base.GetComponent<AddonsComponent>();
-			if (component != null)
+			AddonsComponent addonsComponent = base.GetComponent<AddonsComponent>();
+			if (addonsComponent != null)
 			{
-				component.SetupAddonsManager();
-				this.AddonsManager = component.AddonsManager;
+				addonsComponent.SetupAddonsManager();
+				this.AddonsManager = addonsComponent.AddonsManager;
 				this.AddonsManager.RigRoot.name = "Model";
 				if (this.GameTags != null)
 				{
@@ -785,16 +784,16 @@ namespace PhoenixPoint.Tactical.Entities
 				this.TacticalLevel.ActorMoved(this, oldPos, oldRot);
 			}
 			Vector3 tilePos = this._tilePos;
-			Vector3 vector = TacticalMap.SnapXZToGrid(position);
+			Vector3 newTilePos = TacticalMap.SnapXZToGrid(position);
 			// Keeps track of the grid tile. The level hears about a new tile only when the snapped
 			// position moves by more than 0.1. The first call always sets the tile because the
 			// stored position starts as NaN.
-			if (tilePos.IsNaN() || !tilePos.Equals(vector, 0.1f))
+			if (tilePos.IsNaN() || !tilePos.Equals(newTilePos, 0.1f))
 			{
-				this._tilePos = vector;
+				this._tilePos = newTilePos;
 				if (this.IsAlive && base.InPlay)
 				{
-					this.TacticalLevel.ActorMovedInNewTile(this, tilePos, vector);
+					this.TacticalLevel.ActorMovedInNewTile(this, tilePos, newTilePos);
 				}
 			}
 		}
@@ -1019,7 +1018,7 @@ namespace PhoenixPoint.Tactical.Entities
 			this.CurrentDamageForce = damageResult.ImpactForce;
 			// Damage actually taken is capped by the health left, so contribution is credited for
 			// at most the remaining health. Example: 4 health and a 10 point hit credits 4.
-			float num = Mathf.Min((float)this.Health, damageResult.HealthDamage);
+			float healthTaken = Mathf.Min((float)this.Health, damageResult.HealthDamage);
 			this.Health.Subtract(damageResult.HealthDamage);
 			// The impact force is only set while health is subtracted, so the death handling
 			// triggered by the subtraction can read it; it is cleared right after.
@@ -1032,7 +1031,7 @@ namespace PhoenixPoint.Tactical.Entities
 			TacticalContribution contribution = this.Contribution;
 			if (contribution != null)
 			{
-				contribution.AddForTakingDamage(num, sourceTacticalActorBase);
+				contribution.AddForTakingDamage(healthTaken, sourceTacticalActorBase);
 			}
 			// A damage notification is shown for any health damage, and also for a zero hit that
 			// carries no stat changes or statuses, so a plain miss or a fully absorbed hit still
@@ -1145,22 +1144,22 @@ namespace PhoenixPoint.Tactical.Entities
 		/// </summary>
 		public float GetDamageMultiplierFor(DamageTypeBaseEffectDef damageType, object source = null)
 		{
-			float num = 1f;
+			float totalMultiplier = 1f;
 			foreach (IDamageMultiplier damageMultiplier in this.GetDamageMultipliers(DamageMultiplierType.Incoming, damageType))
 			{
-				num *= damageMultiplier.GetMultiplier(source, this);
+				totalMultiplier *= damageMultiplier.GetMultiplier(source, this);
 			}
-			return num;
+			return totalMultiplier;
 		}
 
 		public IEnumerable<IDamageMultiplier> GetDamageMultipliers(DamageMultiplierType multiplierType, DamageTypeBaseEffectDef damageType = null)
 		{
-			IEnumerable<IDamageMultiplier> enumerable = this.GetAbilities<TacticalAbility>().OfType<IDamageMultiplier>();
+			IEnumerable<IDamageMultiplier> multipliers = this.GetAbilities<TacticalAbility>().OfType<IDamageMultiplier>();
 			if (this.Status != null && this.Status.Statuses.Count > 0)
 			{
-				enumerable = enumerable.Concat(this.Status.Statuses.OfType<IDamageMultiplier>());
+				multipliers = multipliers.Concat(this.Status.Statuses.OfType<IDamageMultiplier>());
 			}
-			foreach (IDamageMultiplier multiplier in enumerable)
+			foreach (IDamageMultiplier multiplier in multipliers)
 			{
 				// A null damage type matches every multiplier.
 				if (!(damageType != null) || multiplier.AffectsDamageType(damageType))
@@ -1186,19 +1185,19 @@ namespace PhoenixPoint.Tactical.Entities
 
 		public float GetDamageOverTimeStatusResistance(TacStatusDef dotStatusDef)
 		{
-			float num = 0f;
+			float resistance = 0f;
 			if (this.Status == null || this.Status.Statuses.Count == 0)
 			{
-				return num;
+				return resistance;
 			}
 			foreach (DamageOverTimeResistanceStatus damageOverTimeResistanceStatus in this.Status.GetStatuses<DamageOverTimeResistanceStatus>())
 			{
 				if (damageOverTimeResistanceStatus.AffectsStatus(dotStatusDef))
 				{
-					num += damageOverTimeResistanceStatus.Value;
+					resistance += damageOverTimeResistanceStatus.Value;
 				}
 			}
-			return num;
+			return resistance;
 		}
 
 		public bool CanAct()
@@ -1252,21 +1251,21 @@ namespace PhoenixPoint.Tactical.Entities
 			{
 				return false;
 			}
-			int num = 0;
-			int num2 = 0;
-			int num3 = 0;
+			int poisonDamage = 0;
+			int bleedDamage = 0;
+			int fireDamage = 0;
 			// Poison, bleed and fire are looked up by status name, so renaming those statuses
 			// silently makes them count as zero here.
 			DamageOverTimeStatus damageOverTimeStatus = this.Status.GetStatusByName("Poison") as DamageOverTimeStatus;
-			num = ((damageOverTimeStatus != null) ? damageOverTimeStatus.IntValue : 0);
+			poisonDamage = ((damageOverTimeStatus != null) ? damageOverTimeStatus.IntValue : 0);
 			BleedStatus bleedStatus = this.Status.GetStatusByName("Bleed") as BleedStatus;
-			num2 = (int)((bleedStatus != null) ? bleedStatus.Value : 0f);
+			bleedDamage = (int)((bleedStatus != null) ? bleedStatus.Value : 0f);
 			FireStatus fireStatus = this.Status.GetStatusByName("Fire") as FireStatus;
-			num3 = (int)((fireStatus != null) ? fireStatus.Value : 0f);
+			fireDamage = (int)((fireStatus != null) ? fireStatus.Value : 0f);
 			// Predicts death before the next turn: health minus poison, minus bleed, minus fire
 			// reduced by the lowest armour and floored at zero. Example: 10 health, 3 poison, 2
 			// bleed, 8 fire, 5 armour gives 10 - 3 - 2 - 3 = 2, so the unit is not predicted dead.
-			return (float)this.Health - (float)num - (float)num2 - Mathf.Max(0f, (float)num3 - this.GetMinArmor()) <= 0f;
+			return (float)this.Health - poisonDamage - bleedDamage - Mathf.Max(0f, fireDamage - this.GetMinArmor()) <= 0f;
 		}
 
 		public bool IsInActionAnimState()
