@@ -281,24 +281,24 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
 			{
 				return null;
 			}
-			Transform transform = (from item in (from item in this.GetAllDirectItems(false)
+			Transform aimPoint = (from item in (from item in this.GetAllDirectItems(false)
 			where item.IsVisible && item.GetAimPoint() != null
 			select item).Select((TacticalItem item) => item.GetAimPoint())
 			select item).FirstOrDefault<Transform>();
 			// A Slot-handled slot with items but no visible aim point is logged as an error,
 			// naming the rig root when one exists.
-			if (this.DamageHandler == DamageHandler.Slot && transform == null)
+			if (this.DamageHandler == DamageHandler.Slot && aimPoint == null)
 			{
-				string text = "[Missing transform]";
+				string rigRootName = "[Missing transform]";
 				AddonsManager addonsManager = this.Owner.GetAddonsManager();
-				Transform transform2 = ((addonsManager != null) ? addonsManager.RigRootContainer : null);
-				if (transform2 != null)
+				Transform rigRoot = ((addonsManager != null) ? addonsManager.RigRootContainer : null);
+				if (rigRoot != null)
 				{
-					text = transform2.name;
+					rigRootName = rigRoot.name;
 				}
-				Debug.LogError(string.Format("Slot {0} has no aim point for {1}!", this, text), transform2);
+				Debug.LogError(string.Format("Slot {0} has no aim point for {1}!", this, rigRootName), rigRoot);
 			}
-			return transform;
+			return aimPoint;
 		}
 
 		public string GetSlotName()
@@ -375,14 +375,14 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
 			// clamped by the old max.
 			if (this.DamageHandler == DamageHandler.Slot)
 			{
-				float num2 = (float)this.GetHealth().Max + (float)tacticalItem.GetHealth().Max;
-				this.GetHealth().SetMax(num2, true);
-				float num4 = (float)this.GetHealth().Value + (float)tacticalItem.GetHealth().Value;
-				this.GetHealth().Set(num4, true);
-				float num6 = (float)this.GetArmor().Max + (float)tacticalItem.GetArmor().Max;
-				this.GetArmor().SetMax(num6, true);
-				float num8 = (float)this.GetArmor().Value + (float)tacticalItem.GetArmor().Value;
-				this.GetArmor().Set(num8, true);
+				float maxHealth = (float)this.GetHealth().Max + (float)tacticalItem.GetHealth().Max;
+				this.GetHealth().SetMax(maxHealth, true);
+				float health = (float)this.GetHealth().Value + (float)tacticalItem.GetHealth().Value;
+				this.GetHealth().Set(health, true);
+				float maxArmor = (float)this.GetArmor().Max + (float)tacticalItem.GetArmor().Max;
+				this.GetArmor().SetMax(maxArmor, true);
+				float armor = (float)this.GetArmor().Value + (float)tacticalItem.GetArmor().Value;
+				this.GetArmor().Set(armor, true);
 			}
 		}
 
@@ -398,14 +398,14 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
 			// attached or the totals drift.
 			if (this.DamageHandler == DamageHandler.Slot)
 			{
-				float num2 = (float)this.GetHealth().Max - (float)tacticalItem.GetHealth().Max;
-				this.GetHealth().SetMax(num2, true);
-				float num4 = (float)this.GetHealth().Value - (float)tacticalItem.GetHealth().Value;
-				this.GetHealth().Set(num4, true);
-				float num6 = (float)this.GetArmor().Max - (float)tacticalItem.GetArmor().Max;
-				this.GetArmor().SetMax(num6, true);
-				float num8 = (float)this.GetArmor().Value - (float)tacticalItem.GetArmor().Value;
-				this.GetArmor().Set(num8, true);
+				float maxHealth = (float)this.GetHealth().Max - (float)tacticalItem.GetHealth().Max;
+				this.GetHealth().SetMax(maxHealth, true);
+				float health = (float)this.GetHealth().Value - (float)tacticalItem.GetHealth().Value;
+				this.GetHealth().Set(health, true);
+				float maxArmor = (float)this.GetArmor().Max - (float)tacticalItem.GetArmor().Max;
+				this.GetArmor().SetMax(maxArmor, true);
+				float armor = (float)this.GetArmor().Value - (float)tacticalItem.GetArmor().Value;
+				this.GetArmor().Set(armor, true);
 			}
 		}
 
@@ -459,9 +459,9 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
 			}
 			foreach (TacticalItem tacticalItem in this.WeakItems)
 			{
-				foreach (Renderer renderer2 in tacticalItem.GetHighlightableRenderers())
+				foreach (Renderer renderer in tacticalItem.GetHighlightableRenderers())
 				{
-					yield return renderer2;
+					yield return renderer;
 				}
 			}
 		}
