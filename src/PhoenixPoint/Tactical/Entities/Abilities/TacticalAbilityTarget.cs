@@ -213,43 +213,36 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 		/// </summary>
 		public Vector3 GetWorkingPosition()
 		{
-			Vector3? vector;
+			Vector3? workingPosition;
 			if (PositionToApply.IsNaN())
 			{
-				vector = DamageReceiver?.GetAimPoint().position;
-				Vector3? vector2;
-				if (!vector.HasValue)
+				workingPosition = DamageReceiver?.GetAimPoint().position;
+				if (!workingPosition.HasValue)
 				{
-					vector2 = ((TacticalItem == null || !TacticalItem.IsVisible) ? null : new Vector3?(TacticalItem.GetAimPoint().position));
-					vector = vector2;
-					if (!vector.HasValue)
+					workingPosition = ((TacticalItem == null || !TacticalItem.IsVisible) ? null : new Vector3?(TacticalItem.GetAimPoint().position));
+					if (!workingPosition.HasValue)
 					{
-						vector2 = ((Equipment == null || !Equipment.IsVisible) ? null : new Vector3?(Equipment.GetAimPoint().position));
-						vector = vector2;
-						if (!vector.HasValue)
+						workingPosition = ((Equipment == null || !Equipment.IsVisible) ? null : new Vector3?(Equipment.GetAimPoint().position));
+						if (!workingPosition.HasValue)
 						{
-							vector2 = (GameObject ? new Vector3?(GameObject.transform.position) : null);
-							vector = vector2;
-							if (!vector.HasValue)
+							workingPosition = (GameObject ? new Vector3?(GameObject.transform.position) : null);
+							if (!workingPosition.HasValue)
 							{
-								vector2 = (ActorGridPosition.IsNaN() ? null : new Vector3?(ActorGridPosition));
-								vector = vector2;
-								if (!vector.HasValue)
+								workingPosition = (ActorGridPosition.IsNaN() ? null : new Vector3?(ActorGridPosition));
+								if (!workingPosition.HasValue)
 								{
 									TacticalActorBase targetActor = GetTargetActor();
 									if ((object)targetActor == null)
 									{
-										vector2 = ((!InventoryComponent) ? null : new Vector3?(InventoryComponent.Actor.Pos));
-										vector = vector2;
-										if (!vector.HasValue)
+										workingPosition = ((!InventoryComponent) ? null : new Vector3?(InventoryComponent.Actor.Pos));
+										if (!workingPosition.HasValue)
 										{
-											vector2 = (ItemContainer ? new Vector3?(ItemContainer.Pos) : null);
-											vector = vector2;
+											workingPosition = (ItemContainer ? new Vector3?(ItemContainer.Pos) : null);
 										}
 									}
 									else
 									{
-										vector = targetActor.GetAimPoint().position;
+										workingPosition = targetActor.GetAimPoint().position;
 									}
 								}
 							}
@@ -259,11 +252,11 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			}
 			else
 			{
-				vector = PositionToApply;
+				workingPosition = PositionToApply;
 			}
-			if (vector.HasValue)
+			if (workingPosition.HasValue)
 			{
-				return vector.Value;
+				return workingPosition.Value;
 			}
 			if (!Cone.Equals(InvalidCone))
 			{
