@@ -171,10 +171,10 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 				return this.TacticalActor.GetAbility<DeployShieldAbility>().GetDeployedClip();
 			}
 			TacActorIdleAnimActionDef activeIdleClips = this.TacticalActor.ActorAnimActions.ActiveIdleClips;
-			bool flag = pose.LookAtTarget != null && this.TacticalActor.RelationTo(pose.LookAtTarget.Actor) == FactionRelation.Enemy;
+			bool facesEnemy = pose.LookAtTarget != null && this.TacticalActor.RelationTo(pose.LookAtTarget.Actor) == FactionRelation.Enemy;
 			if (pose.IsStanding)
 			{
-				if (!flag)
+				if (!facesEnemy)
 				{
 					return activeIdleClips.HighIdle;
 				}
@@ -182,7 +182,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			}
 			else
 			{
-				if (!flag)
+				if (!facesEnemy)
 				{
 					return activeIdleClips.LowIdle;
 				}
@@ -225,13 +225,13 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 				yield break;
 			}
 			Transform newTargetTr = pose.LookAtTarget.Actor.GetAimPoint();
-			List<PathPointInfo> list;
-			bool flag;
-			// Path branch: the actor steps out along computed points. The out flag ends the
+			List<PathPointInfo> pathPoints;
+			bool alreadyAimed;
+			// Path branch: the actor steps out along computed points. The alreadyAimed flag ends the
 			// coroutine early with no movement and leaves _lastAimTarget unchanged.
-			if (PathProcessorUtils.GetAimOrPeekPathPoints(this.TacticalActor, pose, -1, out list, out flag, peek))
+			if (PathProcessorUtils.GetAimOrPeekPathPoints(this.TacticalActor, pose, -1, out pathPoints, out alreadyAimed, peek))
 			{
-				if (flag)
+				if (alreadyAimed)
 				{
 					yield break;
 				}
@@ -243,14 +243,14 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 					}
 				};
 				this.StopAimingCrt();
-				List<PathNode> points = (from p in list
+				List<PathNode> points = (from p in pathPoints
 										 select (PathNode)new NavMeshPathNode
 										 {
 											 Position = p.Position
 										 }).ToList<PathNode>();
 				// Path distances use straight-line lengths between consecutive points.
 				PathRequest.UpdatePathDistances(points, (Vector3 v1, Vector3 v2) => (v2 - v1).magnitude);
-				this._aimCrt = Timing.Start(this.TacticalActor.TacticalNav.ExecutePoints(points, list, nodeAction, false), null);
+				this._aimCrt = Timing.Start(this.TacticalActor.TacticalNav.ExecutePoints(points, pathPoints, nodeAction, false), null);
 				// Each "IKRefresh" anim event re-targets aim IK while the step-out path runs.
 				using (AnimEventQueue shotQueue = new AnimEventQueue("IKRefresh", this.TacticalActor.AnimEvents))
 				{
@@ -270,13 +270,13 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 				// No peek path: the actor turns in place, on the averaged ground normal when
 				// surface facing is on.
 				this.StopAimingCrt();
-				float num;
-				Vector3 averageNavNormalInArea = this.TacticalActor.Map.GetAverageNavNormalInArea(this.TacticalActor.Pos, this.TacticalActor.TacticalNav.AgentNavSettings.AgentRadius, this.TacticalActor.TacticalNav.NavAreas, out num);
+				float heightOffset;
+				Vector3 averageNavNormalInArea = this.TacticalActor.Map.GetAverageNavNormalInArea(this.TacticalActor.Pos, this.TacticalActor.TacticalNav.AgentNavSettings.AgentRadius, this.TacticalActor.TacticalNav.NavAreas, out heightOffset);
 				Vector3 newDir = Utl.Get3dDirectionForSurface(pose.FaceDir, averageNavNormalInArea);
 				bool surfaceFacing = this.TacticalActor.TacticalNav.TacticalNavDef.SurfaceFacing;
 				if (surfaceFacing)
 				{
-					this.TacticalActor.SetModelYOffset(num);
+					this.TacticalActor.SetModelYOffset(heightOffset);
 				}
 				this._aimCrt = Timing.Start(this.TacticalActor.TacticalNav.FaceWithLerpOnly(surfaceFacing ? newDir : pose.DirToTarget, !surfaceFacing, averageNavNormalInArea), null);
 				AimIK aimIK = this.GetAimIK();
@@ -441,9 +441,9 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 						bool surfaceFacing = this.TacticalActor.TacticalNav.TacticalNavDef.SurfaceFacing;
 						if (surfaceFacing)
 						{
-							float y;
-							surfaceNormal = this.TacticalActor.Map.GetAverageNavNormalInArea(this.TacticalActor.Pos, this.TacticalActor.TacticalNav.AgentNavSettings.AgentRadius, this.TacticalActor.TacticalNav.NavAreas, out y);
-							this.TacticalActor.SetModelYOffset(y);
+							float heightOffset;
+							surfaceNormal = this.TacticalActor.Map.GetAverageNavNormalInArea(this.TacticalActor.Pos, this.TacticalActor.TacticalNav.AgentNavSettings.AgentRadius, this.TacticalActor.TacticalNav.NavAreas, out heightOffset);
+							this.TacticalActor.SetModelYOffset(heightOffset);
 						}
 						Vector3 facingDir = surfaceFacing ? Utl.Get3dDirectionForSurface(activeCoverPose.FaceDir, surfaceNormal) : activeCoverPose.FaceDir;
 						yield return Timing.Call(this.TacticalActor.TacticalNav.FaceIn3d(facingDir, surfaceFacing, idleParams.Instant, surfaceNormal), null);
@@ -459,7 +459,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 				// Idle phase desyncs neighbouring units: ((int)(x+z) % 5 + random 0..1) / 6. For
 				// x+z = 7.3: (2 + 0.4) / 6 = 0.4. A negative x+z gives a negative remainder, hence
 				// a value below zero.
-				float value = 0f + (float)((int)(this.TacticalActor.Pos.x + this.TacticalActor.Pos.z) % 5);
+				float value = 0f + ((int)(this.TacticalActor.Pos.x + this.TacticalActor.Pos.z) % 5);
 				value += UnityEngine.Random.Range(0f, 1f);
 				value /= 6f;
 				this.TacticalActor.Animator.Play(0, -1, value);
