@@ -58,9 +58,9 @@ namespace PhoenixPoint.Tactical.Entities.Effects.DamageTypes
                 SingleResult = _payload.StopOnFirstHit
             };
             _cast.SetOrderByDistance();
-            Transform item = TacUtil.GetSourceOfType<Projectile>(this)?.transform;
+            Transform projectileTransform = TacUtil.GetSourceOfType<Projectile>(this)?.transform;
             // The projectile that carries the effect must not block or receive its own line casts.
-            Func<CastResult, bool> ignoreProjectileSource = TacticalMap.IgnoreChildrenOf(item);
+            Func<CastResult, bool> ignoreProjectileSource = TacticalMap.IgnoreChildrenOf(projectileTransform);
             Func<CastResult, bool> ignoreSourceActor = null;
             if (_payload.DamageDeliveryType == DamageDeliveryType.Cone)
             {
@@ -98,19 +98,19 @@ namespace PhoenixPoint.Tactical.Entities.Effects.DamageTypes
             // the line cast.
             if (!(singleTarget.Object is IDamageReceiver damageReceiver))
             {
-                IDamageReceiver damageReceiver2 = GetDamageReceiver(singleTarget);
-                if (damageReceiver2 == null)
+                IDamageReceiver resolvedReceiver = GetDamageReceiver(singleTarget);
+                if (resolvedReceiver == null)
                 {
-                    string text = "something";
+                    string targetName = "something";
                     if (singleTarget.GameObject)
                     {
-                        text = singleTarget.GameObject.name;
+                        targetName = singleTarget.GameObject.name;
                     }
-                    Debug.Log(DamageOverTimeDamageTypeEffectDef.name + " is trying tp apply damage to " + text + ", which is not IDamageReceiver", singleTarget.GameObject);
+                    Debug.Log(DamageOverTimeDamageTypeEffectDef.name + " is trying tp apply damage to " + targetName + ", which is not IDamageReceiver", singleTarget.GameObject);
                 }
                 else
                 {
-                    singleTarget.Object = damageReceiver2;
+                    singleTarget.Object = resolvedReceiver;
                     ApplyFormulaEffect(multiTarget, singleTarget);
                 }
             }
@@ -129,45 +129,45 @@ namespace PhoenixPoint.Tactical.Entities.Effects.DamageTypes
                 _cast.Cast();
                 _cast.DrawRaycast(Color.red, Color.green, 3f);
                 DamageEffect.Params param = multiTarget.GetParam<DamageEffect.Params>();
-                Vector3 vector = _cast.Ray.direction.normalized;
-                Quaternion rotation = Quaternion.LookRotation(vector);
+                Vector3 castDirection = _cast.Ray.direction.normalized;
+                Quaternion rotation = Quaternion.LookRotation(castDirection);
                 using (List<CastResult>.Enumerator enumerator = _cast.Results.GetEnumerator())
                 {
                     while (enumerator.MoveNext())
                     {
-                        CastResult current = enumerator.Current;
-                        IDamageReceiver damageReceiver3 = null;
+                        CastResult castResult = enumerator.Current;
+                        IDamageReceiver hitReceiver = null;
                         // The parent hierarchy may be disabled, so the lookup must tolerate
                         // inactive objects.
-                        IDamageable componentInParent = UnityUtil.GetComponentInParent<IDamageable>(current.Collider, AddonPhysicsCrashHackFix.HierarchyCouldBeDisabled);
-                        if (current.Collider.gameObject != null && componentInParent != null)
+                        IDamageable damageable = UnityUtil.GetComponentInParent<IDamageable>(castResult.Collider, AddonPhysicsCrashHackFix.HierarchyCouldBeDisabled);
+                        if (castResult.Collider.gameObject != null && damageable != null)
                         {
-                            damageReceiver3 = componentInParent.GetDamageReceiverForHit(_cast.Ray.origin, vector);
+                            hitReceiver = damageable.GetDamageReceiverForHit(_cast.Ray.origin, castDirection);
                         }
                         // Hits are skipped with no receiver, no actor, or already affected; the
                         // Add call is also the record, so its order before
                         // ShouldDiscardDamageReceiver matters.
-                        if (damageReceiver3 == null || damageReceiver3.GetActor() == null || (DamageOverTimeDamageTypeEffectDef.AffectTargetOnlyOncePerApplication && !_affectedTargets.Add(damageReceiver3)) || ShouldDiscardDamageReceiver(damageReceiver3))
+                        if (hitReceiver == null || hitReceiver.GetActor() == null || (DamageOverTimeDamageTypeEffectDef.AffectTargetOnlyOncePerApplication && !_affectedTargets.Add(hitReceiver)) || ShouldDiscardDamageReceiver(hitReceiver))
                         {
                             continue;
                         }
                         // Each hit shares the multi-target accumulation and predictor, with its
                         // own impact point and a push along the cast direction.
-                        EffectTarget arg = new EffectTarget
+                        EffectTarget hitTarget = new EffectTarget
                         {
-                            Object = damageReceiver3,
-                            Position = current.Point,
+                            Object = hitReceiver,
+                            Position = castResult.Point,
                             Rotation = rotation,
                             Param = new DamageEffect.Params
                             {
                                 DamageAccum = param.DamageAccum,
                                 Predictor = param.Predictor,
-                                ImpactHit = current.GetCastHit(),
-                                ImpactForce = vector * param.ExplosionImpactForce,
+                                ImpactHit = castResult.GetCastHit(),
+                                ImpactForce = castDirection * param.ExplosionImpactForce,
                                 DamageOrigin = multiTarget.Position
                             }
                         };
-                        ApplyFormulaEffect(multiTarget, arg);
+                        ApplyFormulaEffect(multiTarget, hitTarget);
                     }
                 }
             }
@@ -183,7 +183,7 @@ namespace PhoenixPoint.Tactical.Entities.Effects.DamageTypes
 
         private void ApplyFormulaEffect(EffectTarget multiTarget, EffectTarget singleTarget)
         {
-            float num = 0f;
+            float remainingArmor = 0f;
             IDamageReceiver damageReceiver = DamageEffect.GetDamageReceiver(singleTarget);
             // Objects that this def does not affect receive a zero subtraction and no status.
             if (damageReceiver.GetApplicationType() == DamageApplicationType.Object && !DamageOverTimeDamageTypeEffectDef.AffectsObjects)
@@ -195,15 +195,15 @@ namespace PhoenixPoint.Tactical.Entities.Effects.DamageTypes
             {
                 // Remaining armour after piercing, never below zero; example: armour 10, pierce 4
                 // leaves 6.
-                num = Mathf.Max(0f, (float)damageReceiver.GetArmor().Value - _payload.GenerateArmourPiercingAmount());
+                remainingArmor = Mathf.Max(0f, (float)damageReceiver.GetArmor().Value - _payload.GenerateArmourPiercingAmount());
             }
             // Example: damage 8 minus remaining armour 6 gives 2 status points; zero or less
             // applies no status.
-            int num2 = Mathf.RoundToInt(DamageDealer.GetDamage() - num);
+            int statusPoints = Mathf.RoundToInt(DamageDealer.GetDamage() - remainingArmor);
             DamageAccumulation damageAccum = singleTarget.GetParam<DamageEffect.Params>().DamageAccum;
             DamageEffect.Params param = singleTarget.GetParam<DamageEffect.Params>();
             TacStatusEffectDef statusFormulaEffect = DamageOverTimeDamageTypeEffectDef.GetStatusFormulaEffect();
-            if (num2 > 0)
+            if (statusPoints > 0)
             {
                 // Simulation adds one damage hit per point so the predictor shows the total, and
                 // adds the status only if it is not already listed.
@@ -211,23 +211,23 @@ namespace PhoenixPoint.Tactical.Entities.Effects.DamageTypes
                 {
                     DamageEffect damageEffect = Repo.Instantiate<DamageEffect>(statusFormulaEffect.GetDamageEffectDef());
                     damageEffect.Source = Source;
-                    for (int i = 0; i < num2; i++)
+                    for (int i = 0; i < statusPoints; i++)
                     {
                         damageEffect.AddTarget(singleTarget, damageAccum, damageReceiver, param.DamageOrigin, param.ImpactForce, param.ImpactHit);
                     }
                     DamageAccumulation.TargetData targetData = damageAccum.GetTargetData(damageReceiver);
                     if (targetData?.DamageResult.ApplyStatuses == null || targetData.DamageResult.ApplyStatuses.All((StatusApplication s) => s.StatusDef != statusFormulaEffect.StatusDef))
                     {
-                        damageAccum.AddTargetStatus(damageReceiver, statusFormulaEffect.StatusDef, num2, targetData, Source ?? this);
+                        damageAccum.AddTargetStatus(damageReceiver, statusFormulaEffect.StatusDef, statusPoints, targetData, Source ?? this);
                     }
                 }
                 else if (_payload.KeywordFlow)
                 {
                     damageAccum.AddTarget(damageReceiver, param.DamageOrigin, param.ImpactForce, param.ImpactHit, GetPredictor(multiTarget));
                 }
-                else if (num2 > 0)
+                else if (statusPoints > 0)
                 {
-                    damageAccum.AddTargetStatus(damageReceiver, statusFormulaEffect.StatusDef, num2, null, Source ?? this);
+                    damageAccum.AddTargetStatus(damageReceiver, statusFormulaEffect.StatusDef, statusPoints, null, Source ?? this);
                 }
             }
             // The custom payload effect and enemy reaction still run when armour reduced the
