@@ -62,36 +62,36 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 		{
 			// Equipment being disabled is ignored here, so a disabled weapon can still be
 			// reloaded.
-			PhoenixPoint.Common.Entities.IgnoredAbilityDisabledStatesFilter filter2 = new PhoenixPoint.Common.Entities.IgnoredAbilityDisabledStatesFilter(filter, new PhoenixPoint.Common.Entities.AbilityDisabledState[]
+			PhoenixPoint.Common.Entities.IgnoredAbilityDisabledStatesFilter reloadFilter = new PhoenixPoint.Common.Entities.IgnoredAbilityDisabledStatesFilter(filter, new PhoenixPoint.Common.Entities.AbilityDisabledState[]
 			{
 				PhoenixPoint.Common.Entities.AbilityDisabledState.EquipmentIsDisabled
 			});
-			PhoenixPoint.Common.Entities.AbilityDisabledState disabledStateInternal = base.GetDisabledStateInternal(filter2);
+			PhoenixPoint.Common.Entities.AbilityDisabledState disabledStateInternal = base.GetDisabledStateInternal(reloadFilter);
 			// A missing target is refined into a more specific reason: no targets, weapon already
 			// full, or no ammunition.
 			if (disabledStateInternal == PhoenixPoint.Common.Entities.AbilityDisabledState.NoValidTarget)
 			{
 				if (base.OriginTargetData.TargetResult == PhoenixPoint.Common.Entities.TargetResult.Actor)
 				{
-					IEnumerable<TacticalAbilityTarget> enumerable = base.GetTargets();
-					bool flag = false;
-					bool flag2 = false;
-					foreach (TacticalAbilityTarget tacticalAbilityTarget in enumerable)
+					IEnumerable<TacticalAbilityTarget> targets = base.GetTargets();
+					bool canTakeAmmo = false;
+					bool hasTargets = false;
+					foreach (TacticalAbilityTarget tacticalAbilityTarget in targets)
 					{
-						flag2 = true;
+						hasTargets = true;
 						// One target with room for more charges is enough to keep the ability
 						// available.
 						if (tacticalAbilityTarget.Equipment.CommonItemData.CurrentCharges < tacticalAbilityTarget.Equipment.ChargesMax)
 						{
-							flag = true;
+							canTakeAmmo = true;
 							break;
 						}
 					}
-					if (!flag2)
+					if (!hasTargets)
 					{
 						return PhoenixPoint.Common.Entities.AbilityDisabledState.NoValidTarget;
 					}
-					if (!flag)
+					if (!canTakeAmmo)
 					{
 						return PhoenixPoint.Common.Entities.AbilityDisabledState.EquipmentIsFullyLoaded;
 					}
@@ -207,8 +207,8 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			// so 12.
 			TacticalItem tacticalItem = new TacticalItem();
 			tacticalItem.Init(ammoClip.ItemDef, null);
-			int num = ammoClip.ChargesMax - ammoClip.CommonItemData.CurrentCharges;
-			tacticalItem.CommonItemData.ModifyCharges(-num, false);
+			int spentCharges = ammoClip.ChargesMax - ammoClip.CommonItemData.CurrentCharges;
+			tacticalItem.CommonItemData.ModifyCharges(-spentCharges, false);
 			equipment.CommonItemData.Ammo.LoadMagazine(tacticalItem);
 			ammoClip.Destroy();
 		}
@@ -221,16 +221,16 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 				// Only the first weapon addon on the target actor is considered.
 				if ((weapon = target.Actor.AddonsManager.RootAddon.OfType<Weapon>().FirstOrDefault<Weapon>()) != null)
 				{
-					IEnumerable<PhoenixPoint.Common.Entities.Items.Item> enumerable = sourceActor.Inventory.Items;
+					IEnumerable<PhoenixPoint.Common.Entities.Items.Item> sourceItems = sourceActor.Inventory.Items;
 					TacticalActor tacticalActor = sourceActor as TacticalActor;
 					if (tacticalActor != null)
 					{
-						enumerable = enumerable.Concat(tacticalActor.Equipments.Items);
+						sourceItems = sourceItems.Concat(tacticalActor.Equipments.Items);
 					}
 					TacticalItem tacticalItem;
 					// The first compatible clip from the source actor's inventory, then equipped
 					// items, is picked.
-					if ((tacticalItem = enumerable.OfType<TacticalItem>().FirstOrDefault((TacticalItem x) => weapon.WeaponDef.CompatibleAmmunition.Contains(x.ItemDef))) != null)
+					if ((tacticalItem = sourceItems.OfType<TacticalItem>().FirstOrDefault((TacticalItem x) => weapon.WeaponDef.CompatibleAmmunition.Contains(x.ItemDef))) != null)
 					{
 						target.TacticalItem = tacticalItem;
 						target.Equipment = weapon;
