@@ -258,11 +258,11 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 			{
 				return;
 			}
-			float num = (TacticalActorBase.Pos - deathReport.Actor.Pos).magnitude;
+			float distance = (TacticalActorBase.Pos - deathReport.Actor.Pos).magnitude;
 			// An infinite Range accepts any distance. A finite Range is widened by the holder's
 			// nav-agent radius before comparing, so the edge of the agent rather than its centre
 			// counts.
-			if (!(!float.IsPositiveInfinity(OnActorDeathEffectStatusDef.Range)) || Utl.LesserThanOrEqualTo(num, TacticalNavigationComponent.ExtendRangeWithNavAgentRadius(OnActorDeathEffectStatusDef.Range, TacticalActorBase)))
+			if (!(!float.IsPositiveInfinity(OnActorDeathEffectStatusDef.Range)) || Utl.LesserThanOrEqualTo(distance, TacticalNavigationComponent.ExtendRangeWithNavAgentRadius(OnActorDeathEffectStatusDef.Range, TacticalActorBase)))
 			{
 				ApplyEffect(deathReport);
 			}
@@ -446,22 +446,22 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 				// The short cone is scaled to unit slant length. For a spread of 30° that is depth
 				// cos = 0.866 and radius tan·cos = 0.5, so the diameter is 1.0.
 				float spreadAngle = cone.GetSpreadAngle();
-				float num = Mathf.Cos(spreadAngle);
-				float num2 = Mathf.Tan(spreadAngle) * num;
-				localScale.x = num2 * 2f;
-				localScale.y = num2 * 2f;
-				localScale.z = num;
+				float depth = Mathf.Cos(spreadAngle);
+				float radius = Mathf.Tan(spreadAngle) * depth;
+				localScale.x = radius * 2f;
+				localScale.y = radius * 2f;
+				localScale.z = depth;
 			}
 			coneObject.transform.position = cone.Tip;
 			coneObject.transform.localScale = localScale;
 			coneObject.transform.rotation = Quaternion.LookRotation(cone.Forward);
-			Light componentInChildren = coneObject.GetComponentInChildren<Light>();
-			if (componentInChildren != null)
+			Light coneLight = coneObject.GetComponentInChildren<Light>();
+			if (coneLight != null)
 			{
 				// The light range is the cone height plus 10%, so a height of 20 gives 22. The
 				// spread is converted to degrees and doubled, giving the full aperture.
-				componentInChildren.range = cone.Height + cone.Height / 10f;
-				componentInChildren.spotAngle = cone.GetSpreadAngle() * 2f * 57.29578f;
+				coneLight.range = cone.Height + cone.Height / 10f;
+				coneLight.spotAngle = cone.GetSpreadAngle() * 2f * 57.29578f;
 			}
 		}
 
