@@ -153,30 +153,30 @@ public class BashAbility : TacticalAbility, IDamageDealer, IAttackAbility
 	public override IEnumerable<TacticalAbilityTarget> GetTargets(TacticalTargetData targetData, TacticalActorBase sourceActor, Vector3 sourcePosition)
 	{
 		TacSituationCache tacSituationCache = sourceActor.TacticalLevel.SituationCache;
-		Dictionary<Vector3, IEnumerable<TacticalAbilityTarget>> collection = null;
-		if (!tacSituationCache.Cache.TryGetValue(this, out object value))
+		Dictionary<Vector3, IEnumerable<TacticalAbilityTarget>> targetsByPosition = null;
+		if (!tacSituationCache.Cache.TryGetValue(this, out object cachedValue))
 		{
-			collection = new Dictionary<Vector3, IEnumerable<TacticalAbilityTarget>>();
-			tacSituationCache.Cache[this] = collection;
+			targetsByPosition = new Dictionary<Vector3, IEnumerable<TacticalAbilityTarget>>();
+			tacSituationCache.Cache[this] = targetsByPosition;
 		}
 		else
 		{
-			collection = value as Dictionary<Vector3, IEnumerable<TacticalAbilityTarget>>;
+			targetsByPosition = cachedValue as Dictionary<Vector3, IEnumerable<TacticalAbilityTarget>>;
 		}
-		if (!collection.TryGetValue(sourcePosition, out var value2))
+		if (!targetsByPosition.TryGetValue(sourcePosition, out var targets))
 		{
 			IEnumerable<TacticalActorBase> targetActors = from x in GetTargetActors(targetData, sourceActor, sourcePosition)
 				select x.Actor;
 			// Groups hits by actor and keeps one random part per actor, so each enemy appears at
 			// most once.
-			value2 = from bodyPartsByActor in GetTargetsInSphere(targetData, sourceActor, sourcePosition, targetActors).GroupBy((TacticalAbilityTarget target) => target.Actor)
+			targets = from bodyPartsByActor in GetTargetsInSphere(targetData, sourceActor, sourcePosition, targetActors).GroupBy((TacticalAbilityTarget target) => target.Actor)
 				select bodyPartsByActor.Shuffle().ToList().FirstOrDefault();
 			// Materialised before caching so the random pick is made once and stays stable for
 			// later callers.
-			value2 = value2.ToCached();
-			collection[sourcePosition] = value2;
+			targets = targets.ToCached();
+			targetsByPosition[sourcePosition] = targets;
 		}
-		return value2;
+		return targets;
 	}
 
 	public override void Activate(object parameter = null)
@@ -276,8 +276,8 @@ public class BashAbility : TacticalAbility, IDamageDealer, IAttackAbility
 		}
 		// The target height is the vertical offset of the aim point above the actor, used to pick
 		// the animation variant; for example, 1.2 above gives TargetHeight 1.2.
-		Vector3 vector = (target.DamageReceiver ?? target.Actor).GetAimPoint().position - TacticalActor.Pos;
-		_animActionContext.TargetHeight = Vector3.Dot(vector, Vector3.up);
+		Vector3 toAimPoint = (target.DamageReceiver ?? target.Actor).GetAimPoint().position - TacticalActor.Pos;
+		_animActionContext.TargetHeight = Vector3.Dot(toAimPoint, Vector3.up);
 		return _animActionContext;
 	}
 
@@ -319,13 +319,13 @@ public class BashAbility : TacticalAbility, IDamageDealer, IAttackAbility
 				// deactivated right after it, so idle pose hitboxes are what get tested.
 				tacticalActor.TargetDummy.PlaceForIdle(actor.Pos);
 			}
-			float b = Mathf.Min(sourceActor.TacticalPerceptionBase.VisionHeight, actor.TacticalPerceptionBase.VisionHeight);
+			float visionHeight = Mathf.Min(sourceActor.TacticalPerceptionBase.VisionHeight, actor.TacticalPerceptionBase.VisionHeight);
 			// The sphere keeps the source's horizontal position, takes the target's height plus
 			// the lower of the two vision heights; for example, source (3,0,5), target y 2,
 			// heights 1.8 and 1.5 give (3,3.5,5).
-			Vector3 vector = sourcePosition - Vector3.Dot(sourcePosition, Vector3.up) * Vector3.up;
-			Vector3 vector2 = Vector3.Dot(actor.Pos, Vector3.up) * Vector3.up;
-			Vector3 sphereCenter = vector + vector2 + b * Vector3.up;
+			Vector3 sourceFlat = sourcePosition - Vector3.Dot(sourcePosition, Vector3.up) * Vector3.up;
+			Vector3 targetHeightOffset = Vector3.Dot(actor.Pos, Vector3.up) * Vector3.up;
+			Vector3 sphereCenter = sourceFlat + targetHeightOffset + visionHeight * Vector3.up;
 			sphereCheckCast.Ray.origin = sphereCenter;
 			sphereCheckCast.Cast();
 			if (tacticalActor != null)
@@ -409,11 +409,11 @@ public class BashAbility : TacticalAbility, IDamageDealer, IAttackAbility
 		// the chosen strike clip.
 		TacticalActor.AnimatorOverrides[TacticalActor.ActorAnimActions.TacActorAnimActionsDef.DefaultActionClip] = actorAnimAction.Clip;
 		TacticalActor.AnimatorOverrides.ApplyOverrides();
-		Vector3 vector = target.Actor.Pos - TacticalActor.Pos;
-		yield return Timing.Call(TacticalActor.TacticalNav.Face(vector));
-		bool flag = TacticalActor.AimIK != null;
+		Vector3 toTarget = target.Actor.Pos - TacticalActor.Pos;
+		yield return Timing.Call(TacticalActor.TacticalNav.Face(toTarget));
+		bool hasAimIK = TacticalActor.AimIK != null;
 		IUpdateable updateAimAIKCrt = null;
-		if (flag && bashTransform != null)
+		if (hasAimIK && bashTransform != null)
 		{
 			TacticalActor.AimIK.solver.transform = bashTransform;
 			TacticalActor.AimIK.solver.target = TacticalActor.GetAimIKTargetTransform(TacticalActor.AimIK);
@@ -453,7 +453,7 @@ public class BashAbility : TacticalAbility, IDamageDealer, IAttackAbility
 			TryGetWeapon()?.CommonItemData.ModifyCharges(-(int)BashAbilityDef.ConsumedCharges);
 		}
 		// IK is reset so later actions do not inherit the bash transform and target.
-		if (flag)
+		if (hasAimIK)
 		{
 			if (updateAimAIKCrt != null)
 			{
@@ -496,13 +496,13 @@ public class BashAbility : TacticalAbility, IDamageDealer, IAttackAbility
 	private void ApplyPayloadEffects(TacticalAbilityTarget target, DamagePredictor predictor = null)
 	{
 		EffectTarget effectTarget = GetEffectTarget(target, predictor);
-		bool flag = predictor != null;
+		bool isPrediction = predictor != null;
 		IDamageDealer bashDamageDealer = BashDamageDealer;
 		DamagePayload damagePayload = GetDamagePayload();
 		int projectilesPerShot = bashDamageDealer.GetProjectilesPerShot();
 		Vector3 direction = default(Vector3);
 		CastHit castHit = default(CastHit);
-		if (!flag)
+		if (!isPrediction)
 		{
 			direction = target.GetWorkingPosition() - TacticalActor.VisionPoint;
 			castHit.Point = target.DamageReceiver.GetAimPoint().position;
@@ -519,18 +519,18 @@ public class BashAbility : TacticalAbility, IDamageDealer, IAttackAbility
 			}
 			DamageAccumulation damageAccumulation = null;
 			damagePayload.AccumulateDamage(ref damageAccumulation, castHit, direction, bashDamageDealer, predictor, effectTarget);
-			if (flag || damagePayload.ProjectileVisuals == null)
+			if (isPrediction || damagePayload.ProjectileVisuals == null)
 			{
 				damageAccumulation.ApplyAddedDamage();
 				continue;
 			}
-			Quaternion quaternion = Quaternion.LookRotation(direction);
-			Projectile projectile = Repo.Instantiate<Projectile>(damagePayload.ProjectileVisuals, null, target.GetWorkingPosition(), quaternion);
+			Quaternion projectileRotation = Quaternion.LookRotation(direction);
+			Projectile projectile = Repo.Instantiate<Projectile>(damagePayload.ProjectileVisuals, null, target.GetWorkingPosition(), projectileRotation);
 			projectile.Setup(TacticalActor, this, TryGetWeapon());
 			projectile.OnProjectileHit(castHit);
-			foreach (DamageResult allTargetDamageResult in damageAccumulation.GetAllTargetDamageResults())
+			foreach (DamageResult targetDamageResult in damageAccumulation.GetAllTargetDamageResults())
 			{
-				projectile.SendImpactEvents(allTargetDamageResult, quaternion);
+				projectile.SendImpactEvents(targetDamageResult, projectileRotation);
 			}
 			projectile.OnTrajectoryEnd();
 			damageAccumulation.ApplyAddedDamage();
@@ -542,24 +542,24 @@ public class BashAbility : TacticalAbility, IDamageDealer, IAttackAbility
 	/// </summary>
 	private Transform GetBashTransform()
 	{
-		Transform transform = null;
+		Transform bashTransform = null;
 		switch (BashAbilityDef.BashWith)
 		{
 		case BashAbilityDef.BashingWith.SelectedEquipmentOrBareHands:
 			if (SelectedEquipment != null)
 			{
-				transform = SelectedEquipment.OwnedTransforms.FirstOrDefault((Transform t) => t.name == BashPoint);
+				bashTransform = SelectedEquipment.OwnedTransforms.FirstOrDefault((Transform t) => t.name == BashPoint);
 			}
 			else
 			{
-				transform = TacticalActor.AddonsManager.FindTransform(BashPoint);
+				bashTransform = TacticalActor.AddonsManager.FindTransform(BashPoint);
 			}
 			break;
 		case BashAbilityDef.BashingWith.SourceItem:
-			transform = SourceTacticalItem.OwnedTransforms.FirstOrDefault((Transform t) => t.name == BashPoint);
+			bashTransform = SourceTacticalItem.OwnedTransforms.FirstOrDefault((Transform t) => t.name == BashPoint);
 			break;
 		}
-		return transform;
+		return bashTransform;
 	}
 
 	private void ActivateEquipmentClips(Equipment equipment)
