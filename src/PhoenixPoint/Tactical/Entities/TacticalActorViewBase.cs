@@ -304,40 +304,40 @@ namespace PhoenixPoint.Tactical.Entities
             }
 
             Sprite image = null;
-            string text = null;
+            string notificationText = null;
             int? number = default;
 
-            // Checks run in a fixed order and later matches overwrite image, text and number from
+            // Checks run in a fixed order and later matches overwrite image, notificationText and number from
             // earlier ones, so damage and keyword details take precedence. For example a float 3.7
             // gives number 3, but an int argument replaces it.
             if (args.Length != 0)
             {
-                if (GetArgWithType(args, out float f))
+                if (GetArgWithType(args, out float floatValue))
                 {
-                    number = (int)f;
+                    number = (int)floatValue;
                 }
-                if (GetArgWithType(args, out int number2))
+                if (GetArgWithType(args, out int intValue))
                 {
-                    number = number2;
+                    number = intValue;
                 }
                 if (GetArgWithType(args, out TacticalAbility ability))
                 {
                     image = ability.TacticalAbilityDef.ViewElementDef.SmallIcon;
-                    text = ability.TacticalAbilityDef.ViewElementDef.DisplayName1.Localize().ToUpperInvariant();
+                    notificationText = ability.TacticalAbilityDef.ViewElementDef.DisplayName1.Localize().ToUpperInvariant();
                 }
                 if (GetArgWithType(args, out TacStatus status))
                 {
                     image = status.TacStatusDef.Visuals.SmallIcon;
-                    text = status.TacStatusDef.Visuals.DisplayName1.Localize();
-                    if (string.IsNullOrWhiteSpace(text))
+                    notificationText = status.TacStatusDef.Visuals.DisplayName1.Localize();
+                    if (string.IsNullOrWhiteSpace(notificationText))
                     {
-                        text = status.TacStatusDef.Visuals.Name;
-                        Debug.LogWarning("No localization found for status " + text);
+                        notificationText = status.TacStatusDef.Visuals.Name;
+                        Debug.LogWarning("No localization found for status " + notificationText);
                     }
                 }
                 if (GetArgWithType(args, out ItemSlot itemslot))
                 {
-                    text = itemslot.DisplayName.ToUpperInvariant();
+                    notificationText = itemslot.DisplayName.ToUpperInvariant();
                 }
                 if (GetArgWithType(args, out TacticalActor taticalActor))
                 {
@@ -345,11 +345,11 @@ namespace PhoenixPoint.Tactical.Entities
                 }
                 if (GetArgWithType(args, out Equipment equipment))
                 {
-                    bool flag = false;
+                    bool isDestroyed = false;
                     // The bool argument picks the destroyed message over the damaged one; without
                     // a bool it stays false.
-                    GetArgWithType(args, out flag);
-                    text = (flag
+                    GetArgWithType(args, out isDestroyed);
+                    notificationText = (isDestroyed
                             ? "KEY_DESTROYED_EQUIPMENT".LocalizeWithParams(equipment.TacticalItemDef.ViewElementDef.DisplayName1.Localize())
                             : "KEY_DAMAGED_EQUIPMENT".LocalizeWithParams(equipment.TacticalItemDef.ViewElementDef.DisplayName1.Localize())); ;
                 }
@@ -360,7 +360,7 @@ namespace PhoenixPoint.Tactical.Entities
                     if (damageResult.DamageTypeDef != null)
                     {
                         image = damageResult.DamageTypeDef.Visuals.SmallIcon;
-                        text = damageResult.DamageTypeDef.Visuals.DisplayName1.Localize().ToUpperInvariant();
+                        notificationText = damageResult.DamageTypeDef.Visuals.DisplayName1.Localize().ToUpperInvariant();
                     }
                     Projectile projectile = TacUtil.GetSourceOfType<Projectile>(damageResult.Source);
                     if (projectile != null)
@@ -376,14 +376,14 @@ namespace PhoenixPoint.Tactical.Entities
                                 image = shootAbilityDef.ViewElementDef.SmallIcon;
                                 Debug.LogError("No projectile icon in the damage type icons.");
                             }
-                            text = shootAbilityDef.ViewElementDef.DisplayName1.Localize().ToUpperInvariant();
+                            notificationText = shootAbilityDef.ViewElementDef.DisplayName1.Localize().ToUpperInvariant();
                         }
                     }
-                    TacStatus status2 = damageResult.Source as TacStatus;
-                    if (status2 != null)
+                    TacStatus sourceStatus = damageResult.Source as TacStatus;
+                    if (sourceStatus != null)
                     {
-                        image = status2.TacStatusDef.Visuals.SmallIcon;
-                        text = status2.TacStatusDef.Visuals.DisplayName1.Localize().ToUpperInvariant();
+                        image = sourceStatus.TacStatusDef.Visuals.SmallIcon;
+                        notificationText = sourceStatus.TacStatusDef.Visuals.DisplayName1.Localize().ToUpperInvariant();
                     }
                     if (damageResult.Source is TacticalAbility)
                     {
@@ -393,17 +393,17 @@ namespace PhoenixPoint.Tactical.Entities
                     {
                         DamageTypeBaseEffectDef damageTypeDef = ((TacticalVoxel)damageResult.Source).GetDamageTypeDef();
                         image = damageTypeDef.Visuals.SmallIcon;
-                        text = damageTypeDef.Visuals.DisplayName1.Localize().ToUpperInvariant();
+                        notificationText = damageTypeDef.Visuals.DisplayName1.Localize().ToUpperInvariant();
                     }
                 }
                 if (GetArgWithType(args, out DamageKeyword keyword))
                 {
                     image = keyword.DamageKeywordDef.Visuals.SmallIcon;
-                    text = keyword.DamageKeywordDef.Visuals.DisplayName1.Localize().ToUpperInvariant();
+                    notificationText = keyword.DamageKeywordDef.Visuals.DisplayName1.Localize().ToUpperInvariant();
                 }
             }
 
-            Healthbar.AddNotificationMessage(id, image, text, number);
+            Healthbar.AddNotificationMessage(id, image, notificationText, number);
         }
 
         /// <summary>
@@ -691,7 +691,7 @@ namespace PhoenixPoint.Tactical.Entities
         /// </summary>
         public List<AbilityInfo> GetAbilitiesInfo(AbilityTypes types, Func<TacticalAbility, bool> shouldShowAbility)
         {
-            List<AbilityInfo> list = new List<AbilityInfo>();
+            List<AbilityInfo> abilityInfos = new List<AbilityInfo>();
 
             foreach (TacticalAbility tacticalAbility in this.ActorBase.GetAbilities<TacticalAbility>())
             {
@@ -703,12 +703,12 @@ namespace PhoenixPoint.Tactical.Entities
                 {
                     // An ability is kept if it is active and Active is requested, or passive and
                     // Passive is requested.
-                    bool flag = tacticalAbility.TacticalAbilityDef.Active && 
+                    bool isShown = tacticalAbility.TacticalAbilityDef.Active && 
                                 (types & TacticalActorViewBase.AbilityTypes.Active) == TacticalActorViewBase.AbilityTypes.Active;
-                    flag = flag || !tacticalAbility.TacticalAbilityDef.Active && 
+                    isShown = isShown || !tacticalAbility.TacticalAbilityDef.Active && 
                                     (types & TacticalActorViewBase.AbilityTypes.Passive) == TacticalActorViewBase.AbilityTypes.Passive;
-                    if (flag)
-                        list.Add(new TacticalActorViewBase.AbilityInfo
+                    if (isShown)
+                        abilityInfos.Add(new TacticalActorViewBase.AbilityInfo
                         {
                             Def = tacticalAbility.TacticalAbilityDef,
                             LocalizedDescription = tacticalAbility.TacticalAbilityDef.ViewElementDef.GetInterpolatedDescription(tacticalAbility),
@@ -718,8 +718,8 @@ namespace PhoenixPoint.Tactical.Entities
                         });
                 }
             }
-            list.Sort((ab1, ab2) => ab1.Def.ViewElementDef.DisplayPriority - ab2.Def.ViewElementDef.DisplayPriority);
-            return list;
+            abilityInfos.Sort((ab1, ab2) => ab1.Def.ViewElementDef.DisplayPriority - ab2.Def.ViewElementDef.DisplayPriority);
+            return abilityInfos;
         }
     }
 }
