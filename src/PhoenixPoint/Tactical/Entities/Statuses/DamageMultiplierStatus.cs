@@ -66,8 +66,8 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 				return this.DamageMultiplierStatusDef.Multiplier;
 			}
 			// Range is extended by the source's nav agent radius, so large units count as closer.
-			float num = TacticalNavigationComponent.ExtendRangeWithNavAgentRadius(this.DamageMultiplierStatusDef.Range, sourceTacticalActorBase);
-			if (Utl.LesserThanOrEqualTo((this.TacticalActorBase.Pos - sourceTacticalActorBase.Pos).magnitude, num, 1E-05f))
+			float range = TacticalNavigationComponent.ExtendRangeWithNavAgentRadius(this.DamageMultiplierStatusDef.Range, sourceTacticalActorBase);
+			if (Utl.LesserThanOrEqualTo((this.TacticalActorBase.Pos - sourceTacticalActorBase.Pos).magnitude, range, 1E-05f))
 			{
 				return this.DamageMultiplierStatusDef.Multiplier;
 			}
@@ -87,14 +87,14 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 			{
 				return result;
 			}
-			bool flag = Utl.LesserThan(this.DamageMultiplierStatusDef.Range, 0f, 1E-05f);
-			if (!flag)
+			bool inRange = Utl.LesserThan(this.DamageMultiplierStatusDef.Range, 0f, 1E-05f);
+			if (!inRange)
 			{
-				float num = TacticalNavigationComponent.ExtendRangeWithNavAgentRadius(this.DamageMultiplierStatusDef.Range, actor);
-				flag = Utl.LesserThanOrEqualTo((this.TacticalActorBase.Pos - actor.Pos).magnitude, num, 1E-05f);
+				float range = TacticalNavigationComponent.ExtendRangeWithNavAgentRadius(this.DamageMultiplierStatusDef.Range, actor);
+				inRange = Utl.LesserThanOrEqualTo((this.TacticalActorBase.Pos - actor.Pos).magnitude, range, 1E-05f);
 			}
 			// Target tags are required even when range is unlimited.
-			if (flag && actor.HasGameTags(this.DamageMultiplierStatusDef.OutgoingDamageTargetTags, false))
+			if (inRange && actor.HasGameTags(this.DamageMultiplierStatusDef.OutgoingDamageTargetTags, false))
 			{
 				result = this.DamageMultiplierStatusDef.Multiplier;
 			}
