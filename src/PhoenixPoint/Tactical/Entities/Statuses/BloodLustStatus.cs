@@ -25,10 +25,10 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 		{
 			// Health fraction between the low bound and Max, clamped to 0..1. With Max 20, bound
 			// 1, health 10: (10-1)/(20-1)≈0.47, so MaxBoost 1 gives multiplier ≈1.53.
-			float num = Mathf.Clamp01(((float)healthStat.Value - this.BloodLustStatusDef.HealthLowBound) / ((float)healthStat.Max - this.BloodLustStatusDef.HealthLowBound));
-			float num2 = 1f + (1f - num) * this.BloodLustStatusDef.MaxBoost;
+			float healthFraction = Mathf.Clamp01(((float)healthStat.Value - this.BloodLustStatusDef.HealthLowBound) / ((float)healthStat.Max - this.BloodLustStatusDef.HealthLowBound));
+			float boostMultiplier = 1f + (1f - healthFraction) * this.BloodLustStatusDef.MaxBoost;
 			// Keeps a negative MaxBoost from turning the boost into a penalty.
-			num2 = Mathf.Max(num2, 1f);
+			boostMultiplier = Mathf.Max(boostMultiplier, 1f);
 			foreach (StatModificationTarget statModificationTarget in this.BloodLustStatusDef.StatModificationTargets)
 			{
 				BaseStat baseStat = this.TacticalActor.CharacterStats.TryGetStat(statModificationTarget);
@@ -39,9 +39,9 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 				// back under the old max.
 				if (baseStat is StatusStat)
 				{
-					baseStat.AddStatModification(new StatModification(StatModificationType.MultiplyMax, statModificationTarget.ToString(), num2, this.BloodLustStatusDef, num2));
+					baseStat.AddStatModification(new StatModification(StatModificationType.MultiplyMax, statModificationTarget.ToString(), boostMultiplier, this.BloodLustStatusDef, boostMultiplier));
 				}
-				baseStat.AddStatModification(new StatModification(StatModificationType.MultiplyRestrictedToBounds, statModificationTarget.ToString(), num2, this.BloodLustStatusDef, num2));
+				baseStat.AddStatModification(new StatModification(StatModificationType.MultiplyRestrictedToBounds, statModificationTarget.ToString(), boostMultiplier, this.BloodLustStatusDef, boostMultiplier));
 				baseStat.ReapplyModifications();
 			}
 		}
