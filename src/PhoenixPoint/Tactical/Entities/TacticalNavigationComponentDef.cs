@@ -134,8 +134,8 @@ namespace PhoenixPoint.Tactical.Entities
 
         public TacticalAbilityTarget GetBestEnemyTarget(Vector3 gridPos, Weapon weapon)
         {
-            TacticalAbilityTarget tacticalAbilityTarget = null;
-            float num = float.PositiveInfinity;
+            TacticalAbilityTarget bestTarget = null;
+            float nearestSqrDistance = float.PositiveInfinity;
             // The lock keeps every tactical actor's dummy targetable while shoot targets are
             // worked out.
             using (new MultiForceDummyTargetableLock(TacActor.Map.GetActors<TacticalActor>()))
@@ -147,23 +147,23 @@ namespace PhoenixPoint.Tactical.Entities
                     {
                         continue;
                     }
-                    float num2 = Vector3.SqrMagnitude(gridPos - enemyActor.Pos);
+                    float sqrDistance = Vector3.SqrMagnitude(gridPos - enemyActor.Pos);
                     // Only an enemy strictly nearer than the best so far is tried; on equal
                     // distances the first enemy found wins.
-                    if (!(num2 >= num))
+                    if (!(sqrDistance >= nearestSqrDistance))
                     {
                         TacticalAbilityTarget shootTarget = weapon.GetShootTarget(new TacticalAbilityTarget(enemyActor, AttackType.Regular), gridPos);
                         // An enemy the weapon cannot produce a shoot target for is skipped, so the
                         // nearest enemy that can be shot is picked.
                         if (shootTarget != null)
                         {
-                            num = num2;
-                            tacticalAbilityTarget = shootTarget;
+                            nearestSqrDistance = sqrDistance;
+                            bestTarget = shootTarget;
                         }
                     }
                 }
             }
-            return tacticalAbilityTarget;
+            return bestTarget;
         }
 
         public bool GetBestShootPositionFor(Vector3 actorPos, Weapon weapon, TacticalAbilityTarget target, out Vector3 shootPos, bool horizontalRangeOnly, bool simulation = false)
@@ -689,11 +689,11 @@ namespace PhoenixPoint.Tactical.Entities
                 projectileOrigin = weapon.GetDamagePayload().ProjectileOrigin;
             }
             // ElementAt throws if shootPointIndex is not below the number of matching transforms.
-            Vector3 vector = weaponAddon.FindTransforms(projectileOrigin).ElementAt(shootPointIndex).position;
+            Vector3 shotOrigin = weaponAddon.FindTransforms(projectileOrigin).ElementAt(shootPointIndex).position;
             // The dummy is deactivated only after the origin is read; the early NaN return above
             // leaves it placed.
             TargetDummy.Deactivate();
-            return vector;
+            return shotOrigin;
         }
     }
 }
