@@ -24,7 +24,7 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 			DefRepository defRepo = GameUtl.GameComponent<DefRepository>();
 			// A new rig root placed at the actor's current pose holds the dropped items as a
 			// separate ragdoll.
-			Transform transform = new GameObject($"DropItemsEffect-{DropItemsEffectDef.name}")
+			Transform dropRoot = new GameObject($"DropItemsEffect-{DropItemsEffectDef.name}")
 			{
 				transform =
 				{
@@ -34,10 +34,10 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 			}.transform;
 
 			// Falls back to the actor's own addons definition when no dedicated one is set.
-			AddonsManager addonsManager2 = defRepo.Instantiate<AddonsManager>(DropItemsEffectDef.DroppedAddonsManagerDef ?? addonsManager.AddonsManagerDef, null);
-			addonsManager2.SetupRig(transform, processAnimations: true);
-			addonsManager2.SetRagdollMode(CollidersRagdollActivationMode.Ragdoll);
-			UnityUtil.FilterInComponents(addonsManager2.RigRoot.gameObject, typeof(AddonPhysicsCrashHackFix));
+			AddonsManager dropAddonsManager = defRepo.Instantiate<AddonsManager>(DropItemsEffectDef.DroppedAddonsManagerDef ?? addonsManager.AddonsManagerDef, null);
+			dropAddonsManager.SetupRig(dropRoot, processAnimations: true);
+			dropAddonsManager.SetRagdollMode(CollidersRagdollActivationMode.Ragdoll);
+			UnityUtil.FilterInComponents(dropAddonsManager.RigRoot.gameObject, typeof(AddonPhysicsCrashHackFix));
 			AddonSlotDef[] slotsToDrop = DropItemsEffectDef.SlotsToDrop;
 			foreach (AddonSlotDef addonSlotDef in slotsToDrop)
 			{
@@ -48,16 +48,16 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 					// loose, so the actor's state reflects the loss.
 					if (addon.MainAddon != null)
 					{
-						Item item = (Item)(object)addon;
-						tacticalActor.BodyState.RegisterDisconnectedSubaddon(item);
+						Item droppedItem = (Item)(object)addon;
+						tacticalActor.BodyState.RegisterDisconnectedSubaddon(droppedItem);
 						addon.ForceDisconnectFromMainAddon();
 					}
-					foreach (Addon item2 in addon.Detach())
+					foreach (Addon detachedAddon in addon.Detach())
 					{
 						// A failed attach is only logged; the detached addon stays where it was.
-						if (!addonsManager2.TryAttachAddon(item2))
+						if (!dropAddonsManager.TryAttachAddon(detachedAddon))
 						{
-							Debug.LogError(string.Format("Drop items effect could not attach {0} to be dropped.", item2));
+							Debug.LogError(string.Format("Drop items effect could not attach {0} to be dropped.", detachedAddon));
 						}
 					}
 				}
@@ -65,16 +65,16 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 
 			// Copying the pose after attaching makes the ragdoll start from the actor's current
 			// posture instead of the rig's default.
-			UnityUtil.CopyPoseFrom(addonsManager2.RigRoot, addonsManager.RigRoot);
+			UnityUtil.CopyPoseFrom(dropAddonsManager.RigRoot, addonsManager.RigRoot);
 			if (DropItemsEffectDef.RagdollForwardForce.sqrMagnitude > 0f)
 			{
 				// Only visible addons are pushed; the force is in local space of the drop root, so
 				// it follows the actor's facing.
-				foreach (Rigidbody item3 in (from a in addonsManager2.RootAddon
+				foreach (Rigidbody droppedBody in (from a in dropAddonsManager.RootAddon
 					where a.IsVisible
 					select a).SelectMany((Addon a) => a.GetAllComponents<Rigidbody>()))
 				{
-					item3.AddForce(transform.TransformDirection(DropItemsEffectDef.RagdollForwardForce), ForceMode.Acceleration);
+					droppedBody.AddForce(dropRoot.TransformDirection(DropItemsEffectDef.RagdollForwardForce), ForceMode.Acceleration);
 				}
 			}
 		}
