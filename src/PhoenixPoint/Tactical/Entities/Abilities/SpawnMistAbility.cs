@@ -58,11 +58,11 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
       // Nearest voxels come first, so the mist visibly grows outward.
       voxels.Sort((Comparison<TacticalVoxel>) ((x, y) =>
       {
-        Vector3 vector3 = x.Position - origin;
-        double sqrMagnitude = (double) vector3.sqrMagnitude;
-        vector3 = y.Position - origin;
-        double num = (double) vector3.sqrMagnitude;
-        return sqrMagnitude.CompareTo(num);
+        Vector3 offset = x.Position - origin;
+        double xSqrDistance = (double) offset.sqrMagnitude;
+        offset = y.Position - origin;
+        double ySqrDistance = (double) offset.sqrMagnitude;
+        return xSqrDistance.CompareTo(ySqrDistance);
       }));
       // Voxels are split into equal batches with a pause between them. For 60 voxels over 6 steps,
       // that is a pause every 10. Fewer voxels than steps gives 0, which means no pauses.
