@@ -152,12 +152,12 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             {
                 return this.GetDamagePayload().GenerateProjectilesPerShot(null);
             }
-            int num = 0;
+            int projectileCount = 0;
             foreach (BashingAspect bashingAspect in this.GetEnabledChildAspects())
             {
-                num += bashingAspect.BashingAspectDef.DamagePayload.GenerateProjectilesPerShot(null);
+                projectileCount += bashingAspect.BashingAspectDef.DamagePayload.GenerateProjectilesPerShot(null);
             }
-            return num;
+            return projectileCount;
         }
 
         // Token: 0x0600177D RID: 6013 RVA: 0x0001C3CE File Offset: 0x0001A5CE
