@@ -25,48 +25,48 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 			{
 				return;
 			}
-			TacticalVoxelMatrix component = GameUtl.CurrentLevel().GetComponent<TacticalVoxelMatrix>();
-			bool flag = this.IsSimulation(target);
+			TacticalVoxelMatrix voxelMatrix = GameUtl.CurrentLevel().GetComponent<TacticalVoxelMatrix>();
+			bool isSimulation = this.IsSimulation(target);
 			// Previews change no voxels; every overlapping affected voxel counts as burning.
-			if (flag)
+			if (isSimulation)
 			{
-				this.ApplyFireDamageToAffectedActors(target, component, affectedVoxels, flag);
+				this.ApplyFireDamageToAffectedActors(target, voxelMatrix, affectedVoxels, isSimulation);
 				return;
 			}
-			float fireDamageValue = this.GetFireDamageValue(component);
+			float fireDamageValue = this.GetFireDamageValue(voxelMatrix);
 			foreach (TacticalVoxel affectedVoxel in affectedVoxels)
 			{
 				affectedVoxel.SetVoxelType(TacticalVoxelType.Fire, this.FireExplosionEffectDef.SpawnDelay, fireDamageValue);
 			}
 			// The matrix is updated before damage so fire voxels are visible to the filter below.
-			component.UpdateVoxelMatrix();
-			this.ApplyFireDamageToAffectedActors(target, component, affectedVoxels, flag);
+			voxelMatrix.UpdateVoxelMatrix();
+			this.ApplyFireDamageToAffectedActors(target, voxelMatrix, affectedVoxels, isSimulation);
 		}
 
 		private void ApplyFireDamageToAffectedActors(EffectTarget target, TacticalVoxelMatrix voxelMatrix, IEnumerable<TacticalVoxel> affectedVoxels, bool isSimulation)
 		{
 			float fireDamageValue = this.GetFireDamageValue(voxelMatrix);
-			List<TacticalActor> list = voxelMatrix.TacticalLevel.Map.GetActors<TacticalActor>().ToList();
-			foreach (TacticalActor item in list)
+			List<TacticalActor> actors = voxelMatrix.TacticalLevel.Map.GetActors<TacticalActor>().ToList();
+			foreach (TacticalActor actor in actors)
 			{
-				if (!(item.TacticalPerceptionBase == null))
+				if (!(actor.TacticalPerceptionBase == null))
 				{
-					IEnumerable<TacticalVoxel> enumerable = voxelMatrix.GetVoxels(item.TacticalPerceptionBase.GetBounds()).Intersect(affectedVoxels);
+					IEnumerable<TacticalVoxel> actorVoxels = voxelMatrix.GetVoxels(actor.TacticalPerceptionBase.GetBounds()).Intersect(affectedVoxels);
 					if (!isSimulation)
 					{
 						// For real application only voxels that actually became fire count.
-						enumerable = from v in enumerable
+						actorVoxels = from v in actorVoxels
 									 where v.GetVoxelType() == TacticalVoxelType.Fire
 									 select v;
 					}
-					if (enumerable.Any())
+					if (actorVoxels.Any())
 					{
-						float damageOverTimeStatusResistance = item.GetDamageOverTimeStatusResistance(voxelMatrix.VoxelMatrixData.FireStatusDef);
+						float damageOverTimeStatusResistance = actor.GetDamageOverTimeStatusResistance(voxelMatrix.VoxelMatrixData.FireStatusDef);
 						// Resistance, scaled by the fire multiplier, is subtracted and clamped at
 						// zero; e.g. 20 damage, resistance 5, multiplier 2 gives 10.
 						float amount = Mathf.Max(0f, fireDamageValue - damageOverTimeStatusResistance * voxelMatrix.VoxelMatrixData.FireDamageMultiplier);
 						// The computed amount is passed only in previews; real damage passes 0.
-						FireVoxelManager.ApplyFireDamageToActor(item, enumerable, base.Source, isSimulation ? amount : 0f, GetPredictor(target));
+						FireVoxelManager.ApplyFireDamageToActor(actor, actorVoxels, base.Source, isSimulation ? amount : 0f, GetPredictor(target));
 					}
 				}
 			}
