@@ -65,12 +65,12 @@ namespace PhoenixPoint.Tactical.Entities.Animations
             Equipment weapon = shootContext.Weapon;
             // With no weapon, the body part filter is skipped, so unarmed matches depend only on
             // Weapons.
-            bool flag = this.Bodyparts.Length == 0 || weapon == null || weapon.GetAddonsManager().RootAddon.Any((Addon bp) => this.Bodyparts.Contains(bp.AddonDef));
+            bool bodypartsMatch = this.Bodyparts.Length == 0 || weapon == null || weapon.GetAddonsManager().RootAddon.Any((Addon bp) => this.Bodyparts.Contains(bp.AddonDef));
             // An empty Weapons list matches only the unarmed case and never acts as a wildcard for
             // real weapons.
-            bool flag2 = this.Weapons.Length == 0 && weapon == null;
-            bool flag3 = weapon != null && Array.IndexOf<EquipmentDef>(this.Weapons, weapon.EquipmentDef) != -1;
-            return flag && (flag2 || flag3);
+            bool unarmedMatch = this.Weapons.Length == 0 && weapon == null;
+            bool weaponListed = weapon != null && Array.IndexOf<EquipmentDef>(this.Weapons, weapon.EquipmentDef) != -1;
+            return bodypartsMatch && (unarmedMatch || weaponListed);
         }
 
         /// <summary>
