@@ -44,10 +44,10 @@ namespace PhoenixPoint.Tactical.Entities.Animations
             TacActorShootAnimActionDef.ShootContext shootContext = (TacActorShootAnimActionDef.ShootContext)context;
             Equipment equipment = shootContext.Weapon;
             // With no Status set, any actor passes. When Status is set, a missing actor fails.
-            bool flag = Status == null || (shootContext.TacticalActor != null && shootContext.TacticalActor.HasStatus(Status));
-            if (!flag)
+            bool statusMatches = Status == null || (shootContext.TacticalActor != null && shootContext.TacticalActor.HasStatus(Status));
+            if (!statusMatches)
             {
-                return flag;
+                return statusMatches;
             }
             if (equipment == null)
             {
@@ -59,7 +59,7 @@ namespace PhoenixPoint.Tactical.Entities.Animations
             {
                 // The hand count filter applies only when the equipment list is empty. Example:
                 // NumberOfHands 2 matches two-handed gear; -1 matches any.
-                return (equipment.HandsToUse == this.NumberOfHands || this.NumberOfHands == -1) && flag;
+                return (equipment.HandsToUse == this.NumberOfHands || this.NumberOfHands == -1) && statusMatches;
             }
             return Array.IndexOf<EquipmentDef>(this.Equipments, equipment.EquipmentDef) != -1;
         }
