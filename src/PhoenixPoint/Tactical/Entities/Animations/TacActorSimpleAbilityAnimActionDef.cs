@@ -66,11 +66,11 @@ namespace PhoenixPoint.Tactical.Entities.Animations
 			{
 				return false;
 			}
-			bool flag = Bodyparts.Length == 0 || tacticalActor.AddonsManager.RootAddon.Any((Addon bp) => Bodyparts.Contains(bp.AddonDef));
+			bool bodypartsMatch = Bodyparts.Length == 0 || tacticalActor.AddonsManager.RootAddon.Any((Addon bp) => Bodyparts.Contains(bp.AddonDef));
 			// With no selected equipment the comparison against HandsToUse is false, so any hand
 			// count of zero or more fails.
-			bool flag2 = NumberOfHands < 0 || tacticalActor.Equipments.SelectedEquipment?.HandsToUse == NumberOfHands;
-			if (flag && flag2)
+			bool handsMatch = NumberOfHands < 0 || tacticalActor.Equipments.SelectedEquipment?.HandsToUse == NumberOfHands;
+			if (bodypartsMatch && handsMatch)
 			{
 				return Array.IndexOf(AbilityDefs, ability.AbilityDef) >= 0;
 			}
