@@ -57,12 +57,12 @@ namespace PhoenixPoint.Tactical.Entities.Animations
 			}
 			// An empty Bodyparts list passes. Otherwise any addon under the weapon's root addon
 			// must be one of the listed defs.
-			bool flag = this.Bodyparts.Length == 0 || weapon.GetAddonsManager().RootAddon.Any((Addon bp) => this.Bodyparts.Contains(bp.AddonDef));
+			bool bodypartsMatch = this.Bodyparts.Length == 0 || weapon.GetAddonsManager().RootAddon.Any((Addon bp) => this.Bodyparts.Contains(bp.AddonDef));
 			if (this.Equipments.Length == 0)
 			{
-				return (weapon.HandsToUse == this.NumberOfHands || this.NumberOfHands == -1) && flag;
+				return (weapon.HandsToUse == this.NumberOfHands || this.NumberOfHands == -1) && bodypartsMatch;
 			}
-			return flag && Array.IndexOf<EquipmentDef>(this.Equipments, weapon.EquipmentDef) != -1;
+			return bodypartsMatch && Array.IndexOf<EquipmentDef>(this.Equipments, weapon.EquipmentDef) != -1;
 		}
 
 		/// <summary>
