@@ -30,12 +30,12 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
         {
             // The integer part of normalizedTime is the loop count, so the body below runs once
             // per loop instead of every frame.
-            float num = Mathf.Floor(stateInfo.normalizedTime);
-            if (num == _lastLoop)
+            float loopCount = Mathf.Floor(stateInfo.normalizedTime);
+            if (loopCount == _lastLoop)
             {
                 return;
             }
-            _lastLoop = num;
+            _lastLoop = loopCount;
             // Zero or negative remaining shots break on the first loop; the trigger is set again
             // on every later loop until the state exits.
             if (_shotsRemaining <= 0)
