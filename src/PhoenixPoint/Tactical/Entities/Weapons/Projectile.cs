@@ -111,32 +111,32 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
         /// </summary>
         public void UpdateTransform(Vector3 pos, Vector3 dir, bool move)
         {
-            Quaternion quaternion = Quaternion.LookRotation(dir, _rigidbody.rotation * Vector3.up);
+            Quaternion lookRotation = Quaternion.LookRotation(dir, _rigidbody.rotation * Vector3.up);
             if (move)
             {
                 _rigidbody.MovePosition(pos);
-                _rigidbody.MoveRotation(quaternion);
+                _rigidbody.MoveRotation(lookRotation);
             }
             else
             {
                 _rigidbody.position = pos;
-                _rigidbody.rotation = quaternion;
+                _rigidbody.rotation = lookRotation;
             }
         }
 
         public void OnProjectileStart()
         {
-            ParticleSystem component = GetComponent<ParticleSystem>();
-            if (component != null)
+            ParticleSystem particles = GetComponent<ParticleSystem>();
+            if (particles != null)
             {
-                component.Play();
+                particles.Play();
             }
-            LifetimeHelper component2 = GetComponent<LifetimeHelper>();
-            if (component2 != null)
+            LifetimeHelper lifetimeHelper = GetComponent<LifetimeHelper>();
+            if (lifetimeHelper != null)
             {
                 // The lifetime helper may destroy the object only after OnTrajectoryEnd clears
                 // IsActive.
-                component2.AddShouldDestroyFunc(() => !this.IsActive);
+                lifetimeHelper.AddShouldDestroyFunc(() => !this.IsActive);
             }
         }
 
@@ -179,12 +179,8 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
             GameObject effectPrefab = this.ProjectileDef.HitEffect.EffectPrefab;
             if (effectPrefab != null && effectPrefab.GetComponent<ParticleSpawnSettings>() != null)
             {
-                ParticleSpawnSettings component = effectPrefab.GetComponent<ParticleSpawnSettings>();
-                Vector3 point = hit.Point;
-                Transform transform = hit.Collider.transform;
-                CastHit? hit2 = hit;
-                Quaternion? hitDirection = new Quaternion?(base.transform.rotation);
-                component.Spawn(point, transform, hit2, hitDirection);
+                ParticleSpawnSettings spawnSettings = effectPrefab.GetComponent<ParticleSpawnSettings>();
+                spawnSettings.Spawn(hit.Point, hit.Collider.transform, hit, new Quaternion?(base.transform.rotation));
                 return;
             }
             this.ProjectileDef.HitEffect.Spawn(hit, base.transform.rotation);
@@ -194,13 +190,13 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
         {
             if (this.ProjectileDef.LineTrail != null)
             {
-                Vector3 vector;
-                Vector3 p;
+                Vector3 startPoint;
+                Vector3 startDirection;
                 // Trajectory sample at 0 gives the start point; the trail spans from there to
                 // where the projectile stopped.
-                this.Trajectory.Sample(0f, out vector, out p);
+                this.Trajectory.Sample(0f, out startPoint, out startDirection);
                 LineScaler lineScaler = UnityEngine.Object.Instantiate<LineScaler>(this.ProjectileDef.LineTrail);
-                lineScaler.SetLine(vector, base.transform.position);
+                lineScaler.SetLine(startPoint, base.transform.position);
             }
         }
 
@@ -211,20 +207,20 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
             {
                 return;
             }
-            EventusManager component = GameUtl.Game().GetComponent<EventusManager>();
+            EventusManager eventusManager = GameUtl.Game().GetComponent<EventusManager>();
             TacImpactEventContext tacImpactEventContext = new TacImpactEventContext(this, damageResult, hitDirection, this.Weapon);
             // Unity's bool operator on the def tests that the asset is assigned and not destroyed.
             if (this.ProjectileDef.ProjectileImpactParticlesEvent)
             {
-                component.PlayEventDirect(this.ProjectileDef.ProjectileImpactParticlesEvent, tacImpactEventContext);
+                eventusManager.PlayEventDirect(this.ProjectileDef.ProjectileImpactParticlesEvent, tacImpactEventContext);
             }
             if (!string.IsNullOrEmpty(this.ProjectileDef.MaterialImpactEventName))
             {
-                component.RaiseEvent(this.ProjectileDef.MaterialImpactEventName, tacImpactEventContext);
+                eventusManager.RaiseEvent(this.ProjectileDef.MaterialImpactEventName, tacImpactEventContext);
             }
             if (this.ProjectileDef.ImpactEvent)
             {
-                component.PlayEventDirect(this.ProjectileDef.ImpactEvent, tacImpactEventContext);
+                eventusManager.PlayEventDirect(this.ProjectileDef.ImpactEvent, tacImpactEventContext);
             }
         }
 
