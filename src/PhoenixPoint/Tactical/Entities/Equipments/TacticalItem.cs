@@ -652,19 +652,19 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
                 tacticalActor = this.TacticalActor;
             }
             Debug.Log(string.Format("Item {0} dropped by {1}", this, tacticalActor));
-            Vector3 b = tacticalActor.Pos;
-            Quaternion b2 = Quaternion.identity;
+            Vector3 containerPos = tacticalActor.Pos;
+            Quaternion containerRot = Quaternion.identity;
             // Items with physics bodies keep their current visual pose when moved to the
             // container; otherwise the container sits at the actor's position with no rotation.
             if (this.IsVisible && this.GetAllComponents<Rigidbody>().Any<Rigidbody>())
             {
-                b = this.VisualRoot.position;
-                b2 = this.VisualRoot.rotation;
+                containerPos = this.VisualRoot.position;
+                containerRot = this.VisualRoot.rotation;
             }
             // The container is looked up or spawned at the actor's position, and is moved to the
             // chosen pose only after the item has been added.
-            ItemContainer orCreateItemContainer = this.GetOrCreateItemContainer(itemContainerDef, tacticalActor.Pos, Quaternion.identity, tacticalActor);
-            InventoryComponent inventory = orCreateItemContainer.Inventory;
+            ItemContainer itemContainer = this.GetOrCreateItemContainer(itemContainerDef, tacticalActor.Pos, Quaternion.identity, tacticalActor);
+            InventoryComponent inventory = itemContainer.Inventory;
             if (this.MainAddon != null)
             {
                 // The disconnect is registered with the body state before the item is detached, so
@@ -685,10 +685,10 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
                 inventoryComponent.RemoveItem(this);
             }
             inventory.AddItem(this, null);
-            AddonsManager addonsManager = orCreateItemContainer.AddonsManager;
+            AddonsManager addonsManager = itemContainer.AddonsManager;
             if (((addonsManager != null) ? addonsManager.RootAddon : null) != null)
             {
-                orCreateItemContainer.AddonsManager.RootAddon.VisualRoot.SetPositionAndRotation(b, b2);
+                itemContainer.AddonsManager.RootAddon.VisualRoot.SetPositionAndRotation(containerPos, containerRot);
             }
             return inventory;
         }
@@ -720,16 +720,16 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
             // The base Destroy returns addons detached with this item, and they are cast to
             // TacticalItem. Each is also removed from the inventory if one is still set.
-            List<Addon> list = base.Destroy();
+            List<Addon> detachedAddons = base.Destroy();
             if (this.InventoryComponent)
             {
-                foreach (TacticalItem item in from a in list
+                foreach (TacticalItem item in from a in detachedAddons
                                               select (TacticalItem)a)
                 {
                     this.InventoryComponent.RemoveItem(item);
                 }
             }
-            return list;
+            return detachedAddons;
         }
 
         public bool IsCompatibleWith(TacticalItem item)
@@ -985,14 +985,14 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
                 // another is added.
                 if (gameObject.layer == UnityLayers.Characters.Index)
                 {
-                    DamageProxy component = collider.GetComponent<DamageProxy>();
-                    if (component != null)
+                    DamageProxy existingProxy = collider.GetComponent<DamageProxy>();
+                    if (existingProxy != null)
                     {
-                        if (component.IsProxyTo(this))
+                        if (existingProxy.IsProxyTo(this))
                         {
                             continue;
                         }
-                        Debug.LogError(string.Format("Two proxies on on the same collider: {0} at {1}", this, component.name), component);
+                        Debug.LogError(string.Format("Two proxies on on the same collider: {0} at {1}", this, existingProxy.name), existingProxy);
                     }
                     DamageProxy damageProxy = gameObject.AddComponent<DamageProxy>();
                     damageProxy.SetAgent(this);
@@ -1051,11 +1051,11 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             // Full magazines needed to refill the weapon, rounded down. Example: ChargesMax 30, 12
             // rounds loaded, magazine ChargesMax 8 gives (30-12)/8 = 2, so 16 rounds are added and
             // 2 charges stay empty rather than overfilling.
-            int num = (this.TacticalItemDef.ChargesMax - this.CommonItemData.Ammo.CurrentCharges) / tacticalItemDef.ChargesMax;
-            for (int i = 0; i < num; i++)
+            int magazineCount = (this.TacticalItemDef.ChargesMax - this.CommonItemData.Ammo.CurrentCharges) / tacticalItemDef.ChargesMax;
+            for (int i = 0; i < magazineCount; i++)
             {
-                TacticalItem arg = this.Repo.Instantiate<TacticalItem>(tacticalItemDef, null, default(Vector3?), default(Quaternion?), false);
-                this.CommonItemData.Ammo.LoadMagazine(arg);
+                TacticalItem magazine = this.Repo.Instantiate<TacticalItem>(tacticalItemDef, null, default(Vector3?), default(Quaternion?), false);
+                this.CommonItemData.Ammo.LoadMagazine(magazine);
             }
         }
 
