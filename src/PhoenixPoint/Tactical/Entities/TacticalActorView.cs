@@ -30,18 +30,18 @@ namespace PhoenixPoint.Tactical.Entities
     {
       // The mode is compared before the base call changes it, so visuals refresh only on an actual
       // change.
-      bool flag = ShownMode != state;
+      bool modeChanged = ShownMode != state;
       base.SetShownModeInternal(state);
-      if (!flag)
+      if (!modeChanged)
         return;
       // Status particles and the short overwatch cone show only while the unit is Revealed.
-      bool state1 = ShownMode == KnownState.Revealed;
+      bool isRevealed = ShownMode == KnownState.Revealed;
       if (ActorBase.Status != null)
       {
         foreach (TacStatus tacStatus in ActorBase.Status.Statuses.OfType<TacStatus>())
-          tacStatus.SetParticleSystemsVisibleState(state1);
+          tacStatus.SetParticleSystemsVisibleState(isRevealed);
       }
-      SetOverwatchVisuals(false, state1);
+      SetOverwatchVisuals(false, isRevealed);
     }
 
     public override void OnSelectedInUI(bool selected)
