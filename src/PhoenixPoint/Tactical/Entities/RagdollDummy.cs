@@ -194,14 +194,14 @@ namespace PhoenixPoint.Tactical.Entities
 			{
 				return;
 			}
-			foreach (object obj in this._addonsManager.RigRoot)
+			foreach (object child in this._addonsManager.RigRoot)
 			{
-				Transform transform = (Transform)obj;
-				if (!(this._leash.gameObject == transform.gameObject))
+				Transform childTransform = (Transform)child;
+				if (!(this._leash.gameObject == childTransform.gameObject))
 				{
 					// The first child of the rig root, other than the leash itself, that has a
 					// rigidbody in its subtree.
-					this._leashedBody = transform.GetComponentInChildren<Rigidbody>(AddonPhysicsCrashHackFix.HierarchyCouldBeDisabled);
+					this._leashedBody = childTransform.GetComponentInChildren<Rigidbody>(AddonPhysicsCrashHackFix.HierarchyCouldBeDisabled);
 					if (this._leashedBody)
 					{
 						break;
@@ -349,28 +349,28 @@ namespace PhoenixPoint.Tactical.Entities
 			// FlinchTimeout 0.5 and FlinchTimeoutSecondary 0.2, a second hit makes the blend run
 			// 0.7 seconds from the first.
 			float t = this.RagdollDummyDef.FlinchBlendCurve.Evaluate(elapsed / this._ragdollBlendTimeTotal);
-			foreach (KeyValuePair<Rigidbody, Rigidbody> keyValuePair in this._rigidbodyBindsByRigidbody)
+			foreach (KeyValuePair<Rigidbody, Rigidbody> rigidbodyBind in this._rigidbodyBindsByRigidbody)
 			{
-				Transform transform = keyValuePair.Key.transform;
-				if (keyValuePair.Value == null)
+				Transform dummyBone = rigidbodyBind.Key.transform;
+				if (rigidbodyBind.Value == null)
 				{
 					Debug.LogError(string.Concat(new string[]
 					{
 						"RagdollDummy: Actor ",
 						this.Actor.name,
 						" rigidbody ",
-						transform.name,
+						dummyBone.name,
 						" has been destroyed."
-					}), transform);
+					}), dummyBone);
 				}
 				else
 				{
-					Transform actorBone = keyValuePair.Value.transform;
+					Transform actorBone = rigidbodyBind.Value.transform;
 					// The actor bone moves a fraction t of the way from its animated pose toward
 					// the dummy bone, so a t of 0 leaves the animation and 1 follows the physics
 					// copy.
-					actorBone.localPosition = Vector3.Lerp(actorBone.localPosition, transform.localPosition, t);
-					actorBone.localRotation = Quaternion.Lerp(actorBone.localRotation, transform.localRotation, t);
+					actorBone.localPosition = Vector3.Lerp(actorBone.localPosition, dummyBone.localPosition, t);
+					actorBone.localRotation = Quaternion.Lerp(actorBone.localRotation, dummyBone.localRotation, t);
 				}
 			}
 			// Once the blend time is used up, the component disables itself and puts the actor's
