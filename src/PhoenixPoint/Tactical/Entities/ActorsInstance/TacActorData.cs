@@ -92,8 +92,8 @@ namespace PhoenixPoint.Tactical.Entities.ActorsInstance
 			}
 			else
 			{
-				int num = Array.IndexOf(components, existing);
-				components[num] = newComponent;
+				int existingIndex = Array.IndexOf(components, existing);
+				components[existingIndex] = newComponent;
 			}
 		}
 	}
