@@ -122,22 +122,21 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
       this.TacticalActor.TacticalNav.Navigate(target.PositionToApply, settings);
       yield return Timing.Call(this.TacticalActor.TacticalNav.WaitUntilFinished());
       this.TacticalActor.IdleAbility.SetIdleParams(this.TacticalActor.TacticalPerception.GetBestIdleCoverPoseAt(target.PositionToApply, true));
-      List<TacticalActorBase> list = Enumerable.ToList<TacticalActorBase>(Enumerable.Where<TacticalActorBase>((IEnumerable<TacticalActorBase>) viewerFaction.Vision.GetKnownActors(KnownState.Revealed, FactionRelation.All), (Func<TacticalActorBase, bool>) (ac => !oldVisibleActors.Contains(ac))));
-      yield return Timing.Call(levelView.ShowUncoveredActors(list));
+      List<TacticalActorBase> uncoveredActors = Enumerable.ToList<TacticalActorBase>(Enumerable.Where<TacticalActorBase>((IEnumerable<TacticalActorBase>) viewerFaction.Vision.GetKnownActors(KnownState.Revealed, FactionRelation.All), (Func<TacticalActorBase, bool>) (ac => !oldVisibleActors.Contains(ac))));
+      yield return Timing.Call(levelView.ShowUncoveredActors(uncoveredActors));
       // Stopping because an enemy was seen gives the use back, and traits are not applied for that
       // move.
       if (this.TacticalActor.TacticalNav.StopReason == StopReason.EnemySeen)
       {
-        int usesThisTurn = this.UsesThisTurn;
-        this.UsesThisTurn = usesThisTurn - 1;
+        this.UsesThisTurn = this.UsesThisTurn - 1;
       }
       else if (!this.ApplyTraitsOnActivate)
         ApplyAbilityTraits();
-      FireStatus status1 = this.TacticalActor.Status.GetStatus<FireStatus>();
+      FireStatus fireStatus = this.TacticalActor.Status.GetStatus<FireStatus>();
       bool isTouchingFire = this.TacticalActor.TacticalPerception.IsTouchingVoxel(TacticalVoxelType.Fire);
       // Fire is applied only when standing in fire voxels and not already burning, so an existing
       // fire status is not stacked.
-      if (status1 == null & isTouchingFire)
+      if (fireStatus == null & isTouchingFire)
         this.TacticalActor.Status.ApplyStatus((StatusDef) this.TacticalActor.TacticalLevel.VoxelMatrix.VoxelMatrixData.FireStatusDef);
       if (this.TacticalActor.IsRevealedToViewer && this.TacticalActor.IsControlledByAI)
         yield return NextUpdate.Seconds(1f);
@@ -157,9 +156,9 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
       {
         Debug.LogError((object) (this.GetType().Name + ".GetTargetsData() shouldn't be called while " + this.TacticalActor.name + " is executing abilities. This will invalidate the situation cache at wrong time."));
       }
-      object o;
+      object cachedTargets;
       IEnumerable<MoveAbilityTargetData> val;
-      if (!this.TacticalActor.TacticalLevel.SituationCache.Cache.TryGetValue((object)this, out o))
+      if (!this.TacticalActor.TacticalLevel.SituationCache.Cache.TryGetValue((object)this, out cachedTargets))
       {
         if (pathRequest == null)
         {
@@ -173,7 +172,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
         this.TacticalActor.TacticalLevel.SituationCache.Cache.Add((object)this, (object)val);
       }
       else
-        val = (IEnumerable<MoveAbilityTargetData>) o;
+        val = (IEnumerable<MoveAbilityTargetData>) cachedTargets;
       return val;
     }
 
@@ -211,9 +210,9 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
       pathRequest.Calculate();
       if (pathRequest.Status != PathStatus.Complete || pathRequest.Path.Count == 0)
         return (MoveAbilityTargetData) null;
-      float num = this.TacticalActor.TacticalNav.ValidPositionDelta();
+      float validDelta = this.TacticalActor.TacticalNav.ValidPositionDelta();
       // Rejects a path whose end lands farther than the nav's valid delta from the requested spot.
-      if ((Enumerable.Last<PathNode>((IEnumerable<PathNode>) pathRequest.Path).Position - position).sqrMagnitude >= num * (double) num)
+      if ((Enumerable.Last<PathNode>((IEnumerable<PathNode>) pathRequest.Path).Position - position).sqrMagnitude >= validDelta * (double) validDelta)
         return (MoveAbilityTargetData) null;
       return ignoreMaxRange || (double) pathRequest.Length <= (double) this.MaxMoveRange ? new MoveAbilityTargetData(position, pathRequest.Length) : (MoveAbilityTargetData) null;
     }
