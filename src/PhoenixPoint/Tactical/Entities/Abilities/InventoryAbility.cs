@@ -45,8 +45,8 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
         /// </summary>
         public override bool ShouldApplyCosts(object activateParam)
         {
-            bool? flag = activateParam as bool?;
-            return flag != null && flag.GetValueOrDefault();
+            bool? shouldApply = activateParam as bool?;
+            return shouldApply != null && shouldApply.GetValueOrDefault();
         }
 
         public void ApplyCosts()
