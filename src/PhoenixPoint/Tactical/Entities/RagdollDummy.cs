@@ -314,11 +314,11 @@ namespace PhoenixPoint.Tactical.Entities
 
 		private void RestoreRigBones()
 		{
-			foreach (KeyValuePair<Rigidbody, Rigidbody> keyValuePair in this._rigidbodyBindsByRigidbody)
+			foreach (KeyValuePair<Rigidbody, Rigidbody> rigidbodyBind in this._rigidbodyBindsByRigidbody)
 			{
-				if (!(keyValuePair.Value == null))
+				if (!(rigidbodyBind.Value == null))
 				{
-					AddonsManager.TransformState transformState = this._rigTransforms[keyValuePair.Value.transform];
+					AddonsManager.TransformState transformState = this._rigTransforms[rigidbodyBind.Value.transform];
 					// Only local positions are reset. The zero-time Animator.Update below
 					// re-evaluates the rest without advancing the animation.
 					transformState.Transform.localPosition = transformState.LocalPosition;
