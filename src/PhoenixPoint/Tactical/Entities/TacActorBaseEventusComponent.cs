@@ -73,12 +73,12 @@ namespace PhoenixPoint.Tactical.Entities {
                 return true;
             }
             if (eventData.EventGroup != null) {
-                TacticalEventDef orDefault;
+                TacticalEventDef queuedEvent;
                 // Only one event per group survives a frame: the first one seen, replaced later
                 // only by an event listed earlier in the group's Events list.
-                if (!_eventsByGroup.TryGetValue(eventData.EventGroup, out orDefault)) {
+                if (!_eventsByGroup.TryGetValue(eventData.EventGroup, out queuedEvent)) {
                     _eventsByGroup[eventData.EventGroup] = eventData;
-                } else if (eventData.EventGroup.Events.IndexOf(orDefault) > eventData.EventGroup.Events.IndexOf(eventData)) {
+                } else if (eventData.EventGroup.Events.IndexOf(queuedEvent) > eventData.EventGroup.Events.IndexOf(eventData)) {
                     _eventsByGroup[eventData.EventGroup] = eventData;
                 }
                 return true;
