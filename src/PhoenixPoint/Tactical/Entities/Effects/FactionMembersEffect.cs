@@ -26,11 +26,11 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 						 where !FactionMembersEffectDef.IgnoreTargetActor || x != actor
 						 select x into a
 						 select a;
-			var list = actors.ToList<TacticalActor>();
-			foreach (TacticalActor item in list)
+			var members = actors.ToList<TacticalActor>();
+			foreach (TacticalActor member in members)
 			{
 				// Each member receives the original Param.
-				yield return item.GetActorEffectTarget(target.Param);
+				yield return member.GetActorEffectTarget(target.Param);
 			}
 			yield break;
 		}
