@@ -258,18 +258,18 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
         public List<Vector3> GetPathPointsTo(Vector3 target)
         {
             InitTrajectory(target);
-            List<Vector3> list = new List<Vector3>();
+            List<Vector3> pathPoints = new List<Vector3>();
             float length = _trajectory.Length;
             for (int i = 0; i < this.JetJumpAbilityDef.TesellationPoints; i++)
             {
-                Vector3 vector;
+                Vector3 point;
                 // Samples TesellationPoints evenly spaced points starting at the source; the
                 // destination itself is never included, e.g. 15 points at length/15 steps.
-                _trajectory.Sample(i * length / this.JetJumpAbilityDef.TesellationPoints, out vector, out _);
-                list.Add(vector);
+                _trajectory.Sample(i * length / this.JetJumpAbilityDef.TesellationPoints, out point, out _);
+                pathPoints.Add(point);
             }
 
-            return list;
+            return pathPoints;
         }
 
         public List<Vector3> GetProcessedPathPointsTo(Vector3 target)
@@ -280,28 +280,28 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
             TacticalPathRequest tpr = this.TacticalActor.TacticalNav.CreatePathRequest() as TacticalPathRequest;
             tpr.NavigationSettings = GetNavSettings(target);
             tpr.Calculate();
-            List<Vector3> list = new List<Vector3>();
+            List<Vector3> pathPoints = new List<Vector3>();
             foreach (PathPointInfo pathPointInfo in tpr.PointInfos)
             {
-                list.Add(pathPointInfo.Position);
+                pathPoints.Add(pathPointInfo.Position);
             }
-            return list;
+            return pathPoints;
         }
 
         public Vector3 GetFacing(Vector3 target, float progress)
         {
             InitTrajectory(target);
-            Vector3 vector = _trajectory.Dst - _trajectory.Src;
-            vector.y = 0f;
-            vector = vector.normalized;
+            Vector3 facing = _trajectory.Dst - _trajectory.Src;
+            facing.y = 0f;
+            facing = facing.normalized;
             if (this.JetJumpAbilityDef.UseLeapAnimation)
             {
-                return vector;
+                return facing;
             }
             // Tilts the facing from nose-down at the start to nose-up at the end; progress 0 gives
             // -0.5 times DynamicTilt and 1 gives +0.5.
-            vector.y = this.JetJumpAbilityDef.DynamicTilt * (progress - 0.5f);
-            return vector.normalized;
+            facing.y = this.JetJumpAbilityDef.DynamicTilt * (progress - 0.5f);
+            return facing.normalized;
         }
 
         private bool CanJumpTo(Vector3 target)
