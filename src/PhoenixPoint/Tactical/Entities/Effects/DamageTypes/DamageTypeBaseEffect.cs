@@ -71,10 +71,10 @@ namespace PhoenixPoint.Tactical.Entities.Effects.DamageTypes
             GameObject targetObject = target.GameObject;
             // The reference check skips only a null reference; a destroyed object still goes to
             // the lookup.
-            IDamageable componentInParent = ReferenceEquals(targetObject, null) ? null : UnityUtil.GetComponentInParent<IDamageable>(targetObject.transform, AddonPhysicsCrashHackFix.HierarchyCouldBeDisabled);
-            if (componentInParent != null)
+            IDamageable damageable = ReferenceEquals(targetObject, null) ? null : UnityUtil.GetComponentInParent<IDamageable>(targetObject.transform, AddonPhysicsCrashHackFix.HierarchyCouldBeDisabled);
+            if (damageable != null)
             {
-                damageReceiver = componentInParent.GetDamageReceiverForHit(target.Position, target.Rotation * Vector3.forward);
+                damageReceiver = damageable.GetDamageReceiverForHit(target.Position, target.Rotation * Vector3.forward);
             }
             DamagePredictor predictor = GetPredictor(target);
             if (predictor != null)
@@ -155,19 +155,19 @@ namespace PhoenixPoint.Tactical.Entities.Effects.DamageTypes
         public IEnumerable<IDamageReceiver> GetDamageReceivers(EffectTarget target, DamageDeliveryType deliveryType)
         {
             bool ignoreObjects = GetPredictor(target)?.IgnoreDamageToObjects ?? false;
-            List<CastResult> b = ((deliveryType == DamageDeliveryType.Sphere) ? _sphereCast.Results : _boxCast.Results);
-            foreach (CastResult castResult in b)
+            List<CastResult> castResults = ((deliveryType == DamageDeliveryType.Sphere) ? _sphereCast.Results : _boxCast.Results);
+            foreach (CastResult castResult in castResults)
             {
-                IDamageable componentInParent = UnityUtil.GetComponentInParent<IDamageable>(castResult.Collider, AddonPhysicsCrashHackFix.HierarchyCouldBeDisabled);
-                if (componentInParent == null || (ignoreObjects && componentInParent.GetDamageableType() == DamagebleType.Object))
+                IDamageable damageable = UnityUtil.GetComponentInParent<IDamageable>(castResult.Collider, AddonPhysicsCrashHackFix.HierarchyCouldBeDisabled);
+                if (damageable == null || (ignoreObjects && damageable.GetDamageableType() == DamagebleType.Object))
                 {
                     continue;
                 }
                 // The hit direction runs from the blast centre or cone tip to the collider, so the
                 // side facing the blast is chosen.
-                Vector3 normalized = ((deliveryType == DamageDeliveryType.Sphere) ? (castResult.Collider.gameObject.transform.position - target.Position).normalized : (castResult.Collider.gameObject.transform.position - _cone.Tip).normalized);
+                Vector3 hitDirection = ((deliveryType == DamageDeliveryType.Sphere) ? (castResult.Collider.gameObject.transform.position - target.Position).normalized : (castResult.Collider.gameObject.transform.position - _cone.Tip).normalized);
                 Vector3 origin = ((deliveryType == DamageDeliveryType.Sphere) ? target.Position : _cone.Tip);
-                IDamageReceiver damageReceiverForHit = componentInParent.GetDamageReceiverForHit(origin, normalized);
+                IDamageReceiver damageReceiverForHit = damageable.GetDamageReceiverForHit(origin, hitDirection);
                 if (damageReceiverForHit != null)
                 {
                     if (deliveryType == DamageDeliveryType.Cone)
@@ -233,22 +233,22 @@ namespace PhoenixPoint.Tactical.Entities.Effects.DamageTypes
                 // The cone tip is the shot origin toward the target, and it extends the payload
                 // range along that direction.
                 Vector3 tip = sourceActor.TacticalPerception.GetShotOrigin(weapon, sourceActor.Pos, new TacticalAbilityTarget(target.Position));
-                Vector3 vector = (target.Position - tip).normalized;
-                Vector3 position = tip + vector * _payload.Range;
+                Vector3 coneForward = (target.Position - tip).normalized;
+                Vector3 coneEnd = tip + coneForward * _payload.Range;
                 _cone = new Cone
                 {
                     Tip = tip,
-                    Forward = vector,
-                    Height = (position - tip).magnitude,
+                    Forward = coneForward,
+                    Height = (coneEnd - tip).magnitude,
                     Radius = _payload.ConeRadius
                 };
-                Bounds aABB = _cone.GetAABB();
+                Bounds coneBounds = _cone.GetAABB();
                 _boxCast = new PhysicsCast
                 {
                     LayerMask = DamageTypeEffectDef.LayerMask,
                     SingleResult = false,
-                    Ray = new Ray(aABB.center, Vector3.zero),
-                    Box = new Box(new AABB(-aABB.extents, aABB.extents), Quaternion.identity),
+                    Ray = new Ray(coneBounds.center, Vector3.zero),
+                    Box = new Box(new AABB(-coneBounds.extents, coneBounds.extents), Quaternion.identity),
                     FilterPredicate = GetActorCastFilter(target, GetSourceActor())
                 };
                 _boxCast.Cast();
@@ -282,9 +282,9 @@ namespace PhoenixPoint.Tactical.Entities.Effects.DamageTypes
             }
             if (DamageTypeEffectDef.HasCameraShake && param.CameraShake != null)
             {
-                CameraManager component = GameUtl.Game().GetComponent<CameraManager>();
+                CameraManager cameraManager = GameUtl.Game().GetComponent<CameraManager>();
                 // The shake is parented to the active virtual camera so it moves with it.
-                Transform parent = component.CurrentBehavior.VirtualCamera.transform;
+                Transform parent = cameraManager.CurrentBehavior.VirtualCamera.transform;
                 UnityEngine.Object.Instantiate(param.CameraShake, parent);
             }
         }
