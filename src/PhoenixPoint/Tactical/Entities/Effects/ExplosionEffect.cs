@@ -62,15 +62,15 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 			DamageEffect.Params @params = target.GetParam<DamageEffect.Params>();
 			// Params values take precedence over the def for both the spawned object and the
 			// camera shake.
-			GameObject obj = ((@params?.ObjectToSpawnOnExplosion != null) ? @params.ObjectToSpawnOnExplosion : this.ExplosionEffectDef.ObjectToSpawn);
-			if (obj != null)
+			GameObject spawnObject = ((@params?.ObjectToSpawnOnExplosion != null) ? @params.ObjectToSpawnOnExplosion : this.ExplosionEffectDef.ObjectToSpawn);
+			if (spawnObject != null)
 			{
-				UnityEngine.Object.Instantiate(obj, target.Position, target.Rotation);
+				UnityEngine.Object.Instantiate(spawnObject, target.Position, target.Rotation);
 			}
-			GameObject gameObject = ((@params?.CameraShake != null) ? @params.CameraShake : this.ExplosionEffectDef.CameraShake);
-			if (gameObject != null)
+			GameObject cameraShake = ((@params?.CameraShake != null) ? @params.CameraShake : this.ExplosionEffectDef.CameraShake);
+			if (cameraShake != null)
 			{
-				UnityEngine.Object.Instantiate(gameObject, GameUtl.Game().GetComponent<CameraManager>().CurrentBehavior.VirtualCamera.transform);
+				UnityEngine.Object.Instantiate(cameraShake, GameUtl.Game().GetComponent<CameraManager>().CurrentBehavior.VirtualCamera.transform);
 			}
 		}
 
@@ -83,8 +83,8 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 			}
 			// The real explosion is applied under a lock on all tactical actors, released even if
 			// applying throws; previews skip it.
-			BaseMap component = GameUtl.CurrentLevel().GetComponent<BaseMap>();
-			using (new MultiForceTargetableLock(component.GetActors<TacticalActorBase>()))
+			BaseMap map = GameUtl.CurrentLevel().GetComponent<BaseMap>();
+			using (new MultiForceTargetableLock(map.GetActors<TacticalActorBase>()))
 			{
 				base.OnApply(target);
 			}
@@ -175,8 +175,8 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 				{
 					continue;
 				}
-				IEnumerable<IDamageReceiver> enumerable = damageable.GetDamageReceiversInSphere(target.Position, radius);
-				foreach (IDamageReceiver receiver in enumerable)
+				IEnumerable<IDamageReceiver> receivers = damageable.GetDamageReceiversInSphere(target.Position, radius);
+				foreach (IDamageReceiver receiver in receivers)
 				{
 					yield return receiver;
 				}
