@@ -64,21 +64,21 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
       // AI and panicked actors never auto-open crates.
       if (this.TacticalActor.IsControlledByAI || this.TacticalActor.Status.GetStatus<PanicStatus>() != null)
         return;
-      List<ItemContainer> list = Enumerable.ToList<ItemContainer>(Enumerable.Select<TacticalAbilityTarget, ItemContainer>(GetTargets(), (Func<TacticalAbilityTarget, ItemContainer>) (at => at.ItemContainer)));
+      List<ItemContainer> containers = Enumerable.ToList<ItemContainer>(Enumerable.Select<TacticalAbilityTarget, ItemContainer>(GetTargets(), (Func<TacticalAbilityTarget, ItemContainer>) (at => at.ItemContainer)));
       CrateComponent crate = (CrateComponent) null;
-      foreach (ItemContainer itemContainer in list)
+      foreach (ItemContainer itemContainer in containers)
       {
-        CrateComponent component = itemContainer.gameObject.GetComponent<CrateComponent>();
-        if (!(component == null) && !component.IsOpen())
+        CrateComponent containerCrate = itemContainer.gameObject.GetComponent<CrateComponent>();
+        if (!(containerCrate == null) && !containerCrate.IsOpen())
         {
           // Every unopened reachable crate grants will points and contribution; only the first
           // plays the ability, the rest open directly.
-          this.TacticalActor.CharacterStats.WillPoints.Add(component.CrateComponentDef.WillPointsBonus);
+          this.TacticalActor.CharacterStats.WillPoints.Add(containerCrate.CrateComponentDef.WillPointsBonus);
           this.TacticalActor.Contribution.AddForOpeningCrate(itemContainer);
           if (crate == null)
-            crate = component;
+            crate = containerCrate;
           else
-            component.Open();
+            containerCrate.Open();
         }
       }
       if (crate == null)
