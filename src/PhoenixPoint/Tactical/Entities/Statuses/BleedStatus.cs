@@ -91,11 +91,11 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 		/// </summary>
 		private bool TryAddParticleSystem(BleedStatus bleedStatus, string slotName)
 		{
-			IEnumerable<BodyPartAspect> enumerable = from item in this.TacticalActor.BodyState.GetSlot(slotName).GetAllDirectItems(false)
+			IEnumerable<BodyPartAspect> bleedSources = from item in this.TacticalActor.BodyState.GetSlot(slotName).GetAllDirectItems(false)
 				where item.IsBodyPart && item.IsVisible
 				select item.BodyPartAspect;
 			bool result = false;
-			foreach (BodyPartAspect bleedSource in enumerable)
+			foreach (BodyPartAspect bleedSource in bleedSources)
 			{
 				// Short-circuit: once one part succeeds, the remaining parts are not tried.
 				result = (result || bleedStatus.TryAddParticleSystem(bleedSource));
@@ -180,8 +180,8 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 			{
 				while (enumerator.MoveNext())
 				{
-					KeyValuePair<BodyPartAspect, GameObject> keyValuePair = enumerator.Current;
-					UnityEngine.Object.Destroy(keyValuePair.Value);
+					KeyValuePair<BodyPartAspect, GameObject> sourceParticles = enumerator.Current;
+					UnityEngine.Object.Destroy(sourceParticles.Value);
 				}
 			}
 			this._particleSystemByBleedSource.Clear();
@@ -211,8 +211,8 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 			{
 				while (enumerator.MoveNext())
 				{
-					KeyValuePair<BodyPartAspect, GameObject> keyValuePair = enumerator.Current;
-					keyValuePair.Value.gameObject.SetActive(visible);
+					KeyValuePair<BodyPartAspect, GameObject> sourceParticles = enumerator.Current;
+					sourceParticles.Value.gameObject.SetActive(visible);
 				}
 			}
 		}
