@@ -262,22 +262,22 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 
 		protected List<TacticalItem> GetDroppableItems()
 		{
-			List<TacticalItem> list = new List<TacticalItem>();
+			List<TacticalItem> droppableItems = new List<TacticalItem>();
 			// Takes non-visible items flagged DropOnActorDeath from all inventories in children,
 			// plus addon items flagged in their def.
-			IEnumerable<TacticalItem> collection = from item in base.TacticalActorBase.GetComponentsInChildren<InventoryComponent>().SelectMany((InventoryComponent ic) => ic.Items).OfType<TacticalItem>()
+			IEnumerable<TacticalItem> inventoryItems = from item in base.TacticalActorBase.GetComponentsInChildren<InventoryComponent>().SelectMany((InventoryComponent ic) => ic.Items).OfType<TacticalItem>()
 			where !item.IsVisible
 			where item.DropOnActorDeath
 			select item;
-			list.AddRange(collection);
+			droppableItems.AddRange(inventoryItems);
 			if (base.TacticalActorBase.AddonsManager != null)
 			{
-				IEnumerable<TacticalItem> collection2 = from item in base.TacticalActorBase.AddonsManager.RootAddon.OfType<TacticalItem>()
+				IEnumerable<TacticalItem> addonItems = from item in base.TacticalActorBase.AddonsManager.RootAddon.OfType<TacticalItem>()
 				where item.TacticalItemDef.DropOnActorDeath
 				select item;
-				list.AddRange(collection2);
+				droppableItems.AddRange(addonItems);
 			}
-			return list;
+			return droppableItems;
 		}
 
 		protected void SpawnDeathEffect()
