@@ -63,14 +63,14 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 		{
 			// The base targets are materialised into a list once, so the item filter below reads a
 			// fixed set.
-			IEnumerable<TacticalAbilityTarget> enumerable = base.GetTargets(targetData, sourceActor, sourcePosition).ToList<TacticalAbilityTarget>();
+			IEnumerable<TacticalAbilityTarget> targets = base.GetTargets(targetData, sourceActor, sourcePosition).ToList<TacticalAbilityTarget>();
 			// An item-sourced drop only offers the target holding that same item, so one item's
 			// ability cannot drop a different item.
 			if (this.Source is TacticalItem)
 			{
-				return enumerable.Where((t) => (object)t.TacticalItem == this.Source);
+				return targets.Where((t) => (object)t.TacticalItem == this.Source);
 			}
-			return enumerable;
+			return targets;
 		}
 
 		/// <summary>
