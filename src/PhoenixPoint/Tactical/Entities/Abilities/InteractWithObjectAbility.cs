@@ -110,13 +110,13 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			{
 				return true;
 			}
-			IEnumerable<Item> enumerable = actor.Inventory.Items;
+			IEnumerable<Item> ownedItems = actor.Inventory.Items;
 			TacticalActor tacticalActor = actor as TacticalActor;
 			if (tacticalActor != null)
 			{
-				enumerable = enumerable.Concat(tacticalActor.Equipments.Equipments);
+				ownedItems = ownedItems.Concat(tacticalActor.Equipments.Equipments);
 			}
-			return Global.ContainsSubset<ItemDef>(from x in enumerable
+			return Global.ContainsSubset<ItemDef>(from x in ownedItems
 												  select x.ItemDef, this.InteractWithObjectAbilityDef.RequiredItemDefs, false, null);
 		}
 
