@@ -127,14 +127,14 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 
 		protected override TacticalAbilityTarget GetHurtReactionTarget()
 		{
-			TacticalAbilityTarget[] array = this.GetTargets().ToArray<TacticalAbilityTarget>();
-			if (array.Length == 0)
+			TacticalAbilityTarget[] targets = this.GetTargets().ToArray<TacticalAbilityTarget>();
+			if (targets.Length == 0)
 			{
 				// With no targets the actor reacts by staying where it is; otherwise a random
 				// target is chosen.
 				return new TacticalAbilityTarget(this.TacticalActor.Pos);
 			}
-			return array.GetRandomElement(null);
+			return targets.GetRandomElement(null);
 		}
 
 		public override void Activate(object parameter)
