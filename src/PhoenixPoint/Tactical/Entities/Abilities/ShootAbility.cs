@@ -172,17 +172,17 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 
 		public override IEnumerable<TacticalAbilityTarget> GetTargets(TacticalTargetData targetData, TacticalActorBase sourceActor, Vector3 sourcePosition)
 		{
-			IEnumerable<TacticalAbilityTarget> enumerable = GetDefaultTargets(targetData, sourceActor, sourcePosition);
+			IEnumerable<TacticalAbilityTarget> defaultTargets = GetDefaultTargets(targetData, sourceActor, sourcePosition);
 			// Every tactical actor on the map stays under a forced dummy-targetable lock while the
 			// targets are enumerated.
 			using (new MultiForceDummyTargetableLock(sourceActor.Map.GetActors<TacticalActor>()))
 			{
-				foreach (TacticalAbilityTarget item in enumerable)
+				foreach (TacticalAbilityTarget defaultTarget in defaultTargets)
 				{
 					// Each default target is stamped with this ability's attack type before the
 					// weapon resolves the actual shot target.
-					item.AttackType = AttackType;
-					TacticalAbilityTarget shootTarget = Weapon.GetShootTarget(item, sourcePosition, targetData);
+					defaultTarget.AttackType = AttackType;
+					TacticalAbilityTarget shootTarget = Weapon.GetShootTarget(defaultTarget, sourcePosition, targetData);
 					if (shootTarget != null)
 					{
 						yield return shootTarget;
@@ -238,8 +238,8 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 		protected override void OnPlayingActionEnd(PlayingAction action)
 		{
 			base.OnPlayingActionEnd(action);
-			TacticalActor component = action.ActionComponent.GetComponent<TacticalActor>();
-			component.CameraDirector.RemoveHint(Base.Cameras.CameraDirectorHint.Shoot);
+			TacticalActor shooter = action.ActionComponent.GetComponent<TacticalActor>();
+			shooter.CameraDirector.RemoveHint(Base.Cameras.CameraDirectorHint.Shoot);
 			// For a follow-up shot, the granting status records the use; without that status, the
 			// ability is removed once it can no longer be used this turn.
 			if (IsFollowup)
