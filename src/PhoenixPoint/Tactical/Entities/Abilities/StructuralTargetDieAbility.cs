@@ -37,13 +37,13 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
             effectDef = explosionPoint.ExplosionEffect;
           else if ((bool) (UnityEngine.Object) blowUpAbility.DieAbilityDef.DeathEffect)
             effectDef = (EffectDef) blowUpAbility.DieAbilityDef.DeathEffect;
-          SphereCollider component = explosionPoint.GetComponent<SphereCollider>();
+          SphereCollider explosionSphere = explosionPoint.GetComponent<SphereCollider>();
           // The blast centre is the sphere collider's centre, so each point needs a
           // SphereCollider.
-          Vector3 position = explosionPoint.transform.position + component.center;
+          Vector3 position = explosionPoint.transform.position + explosionSphere.center;
           // A force of zero or less on the point falls back to DefaultExplosionForce.
           float force = (double) explosionPoint.ExplosionForce <= 0.0 ? blowUpAbility.StructuralTargetDieAbilityDef.DefaultExplosionForce : explosionPoint.ExplosionForce;
-          structuralTarget.ApplyDamageToRootObject(rootObject, position, component.radius, force);
+          structuralTarget.ApplyDamageToRootObject(rootObject, position, explosionSphere.radius, force);
           if ((UnityEngine.Object) effectDef != (UnityEngine.Object) null)
             Effect.Apply(blowUpAbility.Repo, effectDef, new EffectTarget()
             {
