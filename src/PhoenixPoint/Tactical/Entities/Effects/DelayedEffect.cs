@@ -16,8 +16,8 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 		/// </summary>
 		protected override void OnApply(EffectTarget target)
 		{
-			TacticalLevelController component = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>();
-			if (!component.TurnIsPlaying)
+			TacticalLevelController levelController = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>();
+			if (!levelController.TurnIsPlaying)
 			{
 				return;
 			}
@@ -31,7 +31,7 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 			{
 				// The coroutine runs on the level's timing, so the wrapped effect lands
 				// SecondsDelay later on the same target and source.
-				component.Timing.Start(DelayedApply(target), null);
+				levelController.Timing.Start(DelayedApply(target), null);
 			}
 		}
 
