@@ -52,26 +52,26 @@ public class TacStatusComponent : Base.Entities.Statuses.StatusComponent, ITurnB
 	{
 		// Iterate over a snapshot because a status's turn handler may apply or remove statuses and
 		// change the live collection.
-		Status[] array = Enumerable.ToArray(Statuses);
-		foreach (Status val in array)
+		Status[] statusesSnapshot = Enumerable.ToArray(Statuses);
+		foreach (Status status in statusesSnapshot)
 		{
 			// Only applied turn-based statuses get the turn callbacks; unapplied ones stay in the
 			// list but are skipped.
-			if (val is ITurnBased && val.Applied)
+			if (status is ITurnBased && status.Applied)
 			{
-				((ITurnBased)val).StartTurn();
+				((ITurnBased)status).StartTurn();
 			}
 		}
 	}
 
 	public void EndTurn()
 	{
-		Status[] array = Enumerable.ToArray(Statuses);
-		foreach (Status val in array)
+		Status[] statusesSnapshot = Enumerable.ToArray(Statuses);
+		foreach (Status status in statusesSnapshot)
 		{
-			if (val is ITurnBased && val.Applied)
+			if (status is ITurnBased && status.Applied)
 			{
-				((ITurnBased)val).EndTurn();
+				((ITurnBased)status).EndTurn();
 			}
 		}
 	}
