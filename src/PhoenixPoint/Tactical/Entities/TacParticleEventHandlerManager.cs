@@ -63,36 +63,35 @@ namespace PhoenixPoint.Tactical.Entities
         /// </summary>
         private void AddParticle(GameObject particlePrefab, ParticleEventData particleData, IWorldEventContext worldContext)
         {
-            ParticleSpawnSettings component = particlePrefab.GetComponent<ParticleSpawnSettings>();
-            if (component != null)
+            ParticleSpawnSettings spawnSettings = particlePrefab.GetComponent<ParticleSpawnSettings>();
+            if (spawnSettings != null)
             {
                 TacImpactEventContext tacImpactEventContext = worldContext as TacImpactEventContext;
-                TacImpactEventContext tacImpactEventContext2 = worldContext as TacImpactEventContext;
-                component.Spawn(worldContext.TargetPosition, worldContext.TargetTransform, (worldContext is TacImpactEventContext) ? tacImpactEventContext2.DamageResult.ImpactHit : (CastHit?)null, (tacImpactEventContext != null) ? tacImpactEventContext.HitDirection : (Quaternion?)null);
+                spawnSettings.Spawn(worldContext.TargetPosition, worldContext.TargetTransform, (worldContext is TacImpactEventContext) ? tacImpactEventContext.DamageResult.ImpactHit : (CastHit?)null, (tacImpactEventContext != null) ? tacImpactEventContext.HitDirection : (Quaternion?)null);
                 return;
             }
             // Plain prefabs are instantiated directly and then placed relative to the target.
-            Transform transform = UnityEngine.Object.Instantiate<GameObject>(particlePrefab).transform;
+            Transform particleTransform = UnityEngine.Object.Instantiate<GameObject>(particlePrefab).transform;
             if (particleData.AttachToTarget)
             {
-                transform.parent = worldContext.TargetTransform;
-                transform.localPosition = particleData.PositionOffset;
+                particleTransform.parent = worldContext.TargetTransform;
+                particleTransform.localPosition = particleData.PositionOffset;
                 if (particleData.UseParentRotation)
                 {
                     // Attached with parent rotation: identity local rotation makes the effect
                     // follow the target's turning.
-                    transform.localRotation = Quaternion.identity;
+                    particleTransform.localRotation = Quaternion.identity;
                     return;
                 }
                 // Attached without parent rotation: world rotation is reset while position still
                 // follows the parent.
-                transform.rotation = Quaternion.identity;
+                particleTransform.rotation = Quaternion.identity;
                 return;
             }
             else
             {
-                transform.position = worldContext.TargetPosition + particleData.PositionOffset;
-                transform.rotation = (particleData.UseParentRotation ? worldContext.TargetTransform.rotation : Quaternion.identity);
+                particleTransform.position = worldContext.TargetPosition + particleData.PositionOffset;
+                particleTransform.rotation = (particleData.UseParentRotation ? worldContext.TargetTransform.rotation : Quaternion.identity);
             }
         }
 
