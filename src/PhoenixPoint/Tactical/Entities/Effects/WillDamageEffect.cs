@@ -40,8 +40,8 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 				{
 					// The status source is the source of the causing status, or else the source
 					// actor, or else the raw source.
-					object obj = (Source as Status)?.Source ?? TacUtil.GetSourceTacticalActorBase(Source);
-					accum.AddTargetStatus(tacticalActor, WillDamageEffectDef.StatusOnWillpointsReachingZero, 1, null, obj ?? Source);
+					object statusSource = (Source as Status)?.Source ?? TacUtil.GetSourceTacticalActorBase(Source);
+					accum.AddTargetStatus(tacticalActor, WillDamageEffectDef.StatusOnWillpointsReachingZero, 1, null, statusSource ?? Source);
 				}
 			}
 		}
