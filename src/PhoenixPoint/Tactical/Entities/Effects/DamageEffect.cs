@@ -117,7 +117,7 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 		protected override void OnApply(EffectTarget target)
 		{
 			// Without a source the effect itself is recorded as the damage origin object.
-			object obj = Source ?? ((object)this);
+			object damageSource = Source ?? ((object)this);
 			IDamageReceiver damageReceiver = GetDamageReceiver(target);
 			Params @params = target.GetParam<Params>();
 			DamageAccumulation damageAccumulation = @params?.DamageAccum;
@@ -125,7 +125,7 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 			// add to the same total.
 			if (damageAccumulation == null)
 			{
-				damageAccumulation = new DamageAccumulation(DamageEffectDef, obj, @params?.DamageTypeDef ?? DamageEffectDef.DamageTypeDef);
+				damageAccumulation = new DamageAccumulation(DamageEffectDef, damageSource, @params?.DamageTypeDef ?? DamageEffectDef.DamageTypeDef);
 				if (@params != null)
 				{
 					@params.DamageAccum = damageAccumulation;
