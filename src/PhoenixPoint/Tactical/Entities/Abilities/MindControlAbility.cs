@@ -83,9 +83,9 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
             TacticalAbilityTarget abilityTarget = (TacticalAbilityTarget)action.Param;
             TacticalActor other = (TacticalActor)((TacticalAbilityTarget)action.Param).Actor;
             TacticalActor targetActor = (TacticalActor)abilityTarget.Actor;
-            Vector3 vector = this.TacticalActor.Pos - targetActor.Pos;
+            Vector3 toCaster = this.TacticalActor.Pos - targetActor.Pos;
             // The target turns to face the caster before anything else happens.
-            yield return this.TacticalActor.Timing.Call(targetActor.TacticalNav.Face(vector, false), null);
+            yield return this.TacticalActor.Timing.Call(targetActor.TacticalNav.Face(toCaster, false), null);
             // Waits for camera blending to finish so the sequence is visible.
             while (this.TacticalActor.CameraDirector.LockedByBlending)
             {
