@@ -89,9 +89,9 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
             base.Activate(parameter);
             // Passengers are copied first because unmounting them changes the vehicle's passenger
             // list while the loop runs.
-            TacticalActorBase[] array = this.Passengers.ToArray();
+            TacticalActorBase[] passengers = this.Passengers.ToArray();
             TacticalExitZone tacticalExitZone = this.GetZonesContainingActor().FirstOrDefault((TacticalExitZone x) => x.CanEvacuateActor(this.TacticalActor));
-            foreach (TacticalActorBase tacticalActorBase in array)
+            foreach (TacticalActorBase tacticalActorBase in passengers)
             {
                 // Each passenger is unmounted from the vehicle before it is mounted into the exit
                 // zone, so it is never mounted in two places at once.
