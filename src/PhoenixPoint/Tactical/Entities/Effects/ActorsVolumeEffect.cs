@@ -23,11 +23,11 @@ public class ActorsVolumeEffect : VolumeEffect
 		// The list is built before yielding, so changes to the faction during iteration do not
 		// affect it.
 		List<TacticalActor> targets = tacticalLevel.GetTacticalFaction(ActorsVolumeEffectDef.TargetFaction).TacticalActors.Where((TacticalActor actor) => Base.Utils.Maths.Utl.LesserThanOrEqualTo((actor.Pos - target.Position).magnitude, radius, 1E-05f)).ToList();
-		foreach (TacticalActor current in targets)
+		foreach (TacticalActor targetActor in targets)
 		{
 			// Each actor gets its own copy of the target, so the shared input is never changed.
 			EffectTarget singleTarget = target.Copy();
-			singleTarget.GameObject = current.gameObject;
+			singleTarget.GameObject = targetActor.gameObject;
 			yield return singleTarget;
 		}
 	}
