@@ -101,24 +101,24 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 			this._cast.SetOrderByDistance();
 			// Colliders under the exploding projectile, or failing that the breakable, are
 			// excluded from line-of-sight casts.
-			Transform transform = TacUtil.GetSourceOfType<Projectile>(this)?.transform;
-			if (transform == null)
+			Transform ignoredRoot = TacUtil.GetSourceOfType<Projectile>(this)?.transform;
+			if (ignoredRoot == null)
 			{
-				transform = TacUtil.GetSourceOfType<Breakable>(this)?.transform;
+				ignoredRoot = TacUtil.GetSourceOfType<Breakable>(this)?.transform;
 			}
-			Func<CastResult, bool> func = TacticalMap.IgnoreChildrenOf(transform);
+			Func<CastResult, bool> ignoreSource = TacticalMap.IgnoreChildrenOf(ignoredRoot);
 			DamagePredictor predictor = DamageEffect.GetPredictor(target);
-			Func<CastResult, bool> func2;
+			Func<CastResult, bool> castFilter;
 			// In a preview, hits are also filtered by what the shooter can see and by the
 			// predictor's own ignore rule.
 			if (predictor != null)
 			{
 				TacticalActor shooter = predictor.Shooter;
-				func2 = delegate(CastResult r)
+				castFilter = delegate(CastResult r)
 				{
 					if (shooter == null || TacticalMap.IgnoreNonVisibleActors(shooter, r))
 					{
-						if (func(r))
+						if (ignoreSource(r))
 						{
 							return predictor.IgnorePredicted(r);
 						}
@@ -128,19 +128,19 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 			}
 			else
 			{
-				func2 = func;
+				castFilter = ignoreSource;
 			}
 			DamageEffect.Params @params = target.Param as DamageEffect.Params;
 			// The ignore list is applied on top of the other filters only when one is given.
 			this._cast.FilterPredicate = ((@params != null && @params.CharactersToIgnore != null) ? ((Func<CastResult, bool>)delegate(CastResult r)
 			{
-				if (!func2(r))
+				if (!castFilter(r))
 				{
 					return false;
 				}
 				TacticalActorBase[] characters = @params.CharactersToIgnore;
 				return BaseMap.IgnoreActors(characters)(r);
-			}) : func2);
+			}) : castFilter);
 			// A damage dealer source with an existing accumulation drives damage from its payload
 			// and adds results into that accumulation; otherwise the def is used.
 			if (Source is IDamageDealer damageDealer && DamageEffect.GetDamageAccumulation(target) != null)
