@@ -72,11 +72,11 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 					return;
 				}
 			}
-			foreach (TacticalItem disabledItem2 in DisabledItems)
+			foreach (TacticalItem disabledItem in DisabledItems)
 			{
 				// A body part counts as a limb if it gives movement speed or sits in a slot that
 				// provides a hand.
-				if (disabledItem2.IsBodyPart && (!Utl.Equals(disabledItem2.BodyPartAspect.Speed, 0f) || (disabledItem2.ParentItemSlot != null && disabledItem2.ParentItemSlot.ItemSlotDef.ProvidesHand)))
+				if (disabledItem.IsBodyPart && (!Utl.Equals(disabledItem.BodyPartAspect.Speed, 0f) || (disabledItem.ParentItemSlot != null && disabledItem.ParentItemSlot.ItemSlotDef.ProvidesHand)))
 				{
 					DamagedActor.TacActorEventusComponent.RaiseEvent(SharedSoundEvents.LimbDisabled);
 					return;
@@ -96,9 +96,9 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			}
 			else
 			{
-				foreach (TacticalItem disabledItem3 in DisabledItems)
+				foreach (TacticalItem disabledItem in DisabledItems)
 				{
-					if (disabledItem3.OwnTags.Contains(SharedSoundEvents.ShieldItem))
+					if (disabledItem.OwnTags.Contains(SharedSoundEvents.ShieldItem))
 					{
 						DamagedActor.TacActorEventusComponent.RaiseEvent(SharedSoundEvents.ShieldBuffDisabled);
 						break;
