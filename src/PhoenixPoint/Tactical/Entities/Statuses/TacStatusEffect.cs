@@ -30,19 +30,18 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
       }
       else
       {
-        StatusComponent statusComponent1 = (StatusComponent) null;
+        StatusComponent statusComponent = (StatusComponent) null;
         // A damage receiver resolves to its actor's status component; any other target falls back
         // to the nearest StatusComponent up the object hierarchy.
-        if (target.Object is IDamageReceiver data)
-          statusComponent1 = data.GetActor().Status;
+        if (target.Object is IDamageReceiver damageReceiver)
+          statusComponent = damageReceiver.GetActor().Status;
         else
-          statusComponent1 = target.GameObject.GetComponentInParent<StatusComponent>();
-        StatusComponent statusComponent2 = statusComponent1;
+          statusComponent = target.GameObject.GetComponentInParent<StatusComponent>();
         // Targets with no status component are silently ignored.
-        if (statusComponent2 == null)
+        if (statusComponent == null)
           return;
         // With no source set, this effect itself is recorded as the source.
-        statusComponent2.ApplyStatus(this.StatusEffectDef.StatusDef, this.Source ?? (object) this, (object) target);
+        statusComponent.ApplyStatus(this.StatusEffectDef.StatusDef, this.Source ?? (object) this, (object) target);
       }
     }
   }
