@@ -45,19 +45,19 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 				}
 				return GetDisabledStateDefaults(filter);
 			}
-			ShootAbility ability2 = GetDefaultShootAbility();
+			ShootAbility shootAbility = GetDefaultShootAbility();
 			// When NoSuitableEquipment is ignored and no shoot ability exists, only the default
 			// checks apply.
-			if (ability2 == null)
+			if (shootAbility == null)
 			{
 				return filter.IsStateIgnored(AbilityDisabledState.NoSuitableEquipment) ? GetDisabledStateDefaults(filter) : AbilityDisabledState.NoSuitableEquipment;
 			}
-			AbilityDisabledState weaponDisabledState = ability2.GetWeaponDisabledState(filter);
+			AbilityDisabledState weaponDisabledState = shootAbility.GetWeaponDisabledState(filter);
 			if (weaponDisabledState != AbilityDisabledState.NotDisabled)
 			{
 				return weaponDisabledState;
 			}
-			if (!filter.IsStateIgnored(AbilityDisabledState.ActorIsNotProficient) && !TacticalActor.IsProficientWithEquipment(ability2.Weapon))
+			if (!filter.IsStateIgnored(AbilityDisabledState.ActorIsNotProficient) && !TacticalActor.IsProficientWithEquipment(shootAbility.Weapon))
 			{
 				return AbilityDisabledState.ActorIsNotProficient;
 			}
