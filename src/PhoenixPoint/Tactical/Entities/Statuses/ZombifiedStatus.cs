@@ -54,10 +54,10 @@ public class ZombifiedStatus : DamageOverTimeStatus
 		if (TacticalActor.GetAbilityWithDef<Base.Entities.Abilities.Ability>(ZombifiedStatusDef.ZombifiedAbilityDef) == null)
 		{
 			TacticalActor.AddAbility(ZombifiedStatusDef.ZombifiedAbilityDef, this);
-			InfectedStatus status2 = TacticalActor.Status.GetStatus<InfectedStatus>(ZombifiedStatusDef.InfectedStatusDef);
-			if (status2 != null)
+			InfectedStatus infectedStatus = TacticalActor.Status.GetStatus<InfectedStatus>(ZombifiedStatusDef.InfectedStatusDef);
+			if (infectedStatus != null)
 			{
-				statusComponent.UnapplyStatus(status2);
+				statusComponent.UnapplyStatus(infectedStatus);
 			}
 		}
 	}
