@@ -64,9 +64,9 @@ public class StatChangeTracker
         }
 
         this.NonZeroChanges++;
-        float change2 = (float)stat.Value - prevValue;
-        Delta += change2;
-        this.DeltaSinceReset += change2;
+        float valueChange = (float)stat.Value - prevValue;
+        Delta += valueChange;
+        this.DeltaSinceReset += valueChange;
 
         // Reaching the minimum is what the predictor counts as a kill.
         if (Utl.Equals((float)stat.Value, (float)((StatusStat)stat).Min, 0.00001f))
