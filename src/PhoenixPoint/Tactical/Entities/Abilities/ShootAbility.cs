@@ -85,10 +85,10 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 
 		protected override AbilityDisabledState GetDisabledStateInternal(IgnoredAbilityDisabledStatesFilter filter)
 		{
-			AbilityDisabledState weaponDisabledState2 = GetWeaponDisabledState(filter);
-			if (weaponDisabledState2 != AbilityDisabledState.NotDisabled)
+			AbilityDisabledState weaponDisabledState = GetWeaponDisabledState(filter);
+			if (weaponDisabledState != AbilityDisabledState.NotDisabled)
 			{
-				return weaponDisabledState2;
+				return weaponDisabledState;
 			}
 			// Disabled states that the actor's statuses ignore are merged into the caller's filter
 			// before the default checks.
@@ -98,8 +98,8 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			{
 				other.AddRange(status.GetIgnoredDisabledStates());
 			}
-			IgnoredAbilityDisabledStatesFilter filter2 = new IgnoredAbilityDisabledStatesFilter(filter, other.ToArray());
-			return GetDisabledStateDefaults(filter2);
+			IgnoredAbilityDisabledStatesFilter statusFilter = new IgnoredAbilityDisabledStatesFilter(filter, other.ToArray());
+			return GetDisabledStateDefaults(statusFilter);
 		}
 
 		public AbilityDisabledState GetWeaponDisabledState(IgnoredAbilityDisabledStatesFilter filter)
