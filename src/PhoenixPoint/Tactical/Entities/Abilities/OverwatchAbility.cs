@@ -28,14 +28,14 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
     protected override AbilityDisabledState GetDisabledStateInternal(IgnoredAbilityDisabledStatesFilter filter)
     {
       ShootAbility defaultShootAbility = this.GetDefaultShootAbility();
-      IgnoredAbilityDisabledStatesFilter filter2 = new IgnoredAbilityDisabledStatesFilter(filter, AbilityDisabledState.NoValidTarget);
+      IgnoredAbilityDisabledStatesFilter overwatchFilter = new IgnoredAbilityDisabledStatesFilter(filter, AbilityDisabledState.NoValidTarget);
       if (defaultShootAbility == null)
-        return filter.IsStateIgnored(AbilityDisabledState.NoSuitableEquipment) ? this.GetDisabledStateDefaults(filter2) : AbilityDisabledState.NoSuitableEquipment;
+        return filter.IsStateIgnored(AbilityDisabledState.NoSuitableEquipment) ? this.GetDisabledStateDefaults(overwatchFilter) : AbilityDisabledState.NoSuitableEquipment;
       // The shoot ability's check ignores targets and action points, since overwatch has no
       // targets now and uses its own cost.
-      IgnoredAbilityDisabledStatesFilter filter1 = new IgnoredAbilityDisabledStatesFilter(filter, AbilityDisabledState.NoValidTarget, AbilityDisabledState.NotEnoughActionPoints);
-      AbilityDisabledState disabledState = defaultShootAbility.GetDisabledState(filter1);
-      return disabledState != AbilityDisabledState.NotDisabled ? disabledState : this.GetDisabledStateDefaults(filter2);
+      IgnoredAbilityDisabledStatesFilter shootFilter = new IgnoredAbilityDisabledStatesFilter(filter, AbilityDisabledState.NoValidTarget, AbilityDisabledState.NotEnoughActionPoints);
+      AbilityDisabledState disabledState = defaultShootAbility.GetDisabledState(shootFilter);
+      return disabledState != AbilityDisabledState.NotDisabled ? disabledState : this.GetDisabledStateDefaults(overwatchFilter);
     }
 
     public override IEnumerable<TacticalAbilityTarget> GetTargets(
