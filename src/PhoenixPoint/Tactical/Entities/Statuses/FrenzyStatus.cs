@@ -31,8 +31,8 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 			}
 			if (!Utl.IsZero(FrenzyStatusDef.SpeedCoefficient))
 			{
-				float maxMultiplier2 = 1f + FrenzyStatusDef.SpeedCoefficient;
-				ModifyStat(TacticalActor.CharacterStats.Speed, maxMultiplier2);
+				float maxMultiplier = 1f + FrenzyStatusDef.SpeedCoefficient;
+				ModifyStat(TacticalActor.CharacterStats.Speed, maxMultiplier);
 			}
 		}
 
