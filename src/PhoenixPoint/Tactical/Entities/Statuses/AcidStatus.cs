@@ -90,7 +90,7 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
     /// On a TacticalActor the receiver is the named body slot, or null without a slot name; any
     /// other actor type takes damage as a whole.
     /// </summary>
-    private IDamageReceiver GetDamageReceiver() => this.TacStatusComponent.TacticalActorBase is TacticalActor tacticalActorBase1 ? (!string.IsNullOrEmpty(this._targetSlotName) ? (IDamageReceiver) tacticalActorBase1.BodyState.GetSlot(this._targetSlotName) : (IDamageReceiver) null) : this.TacStatusComponent.TacticalActorBase;
+    private IDamageReceiver GetDamageReceiver() => this.TacStatusComponent.TacticalActorBase is TacticalActor targetActor ? (!string.IsNullOrEmpty(this._targetSlotName) ? (IDamageReceiver) targetActor.BodyState.GetSlot(this._targetSlotName) : (IDamageReceiver) null) : this.TacStatusComponent.TacticalActorBase;
 
     private bool UnapplyIfReceiverIsDisabled()
     {
