@@ -226,11 +226,11 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
                     return;
                 }
             }
-            foreach (EquipmentItemTagStatModification equipmentItemTagStatModification2 in from m in this.TacticalActor.ItemTagModifications
+            foreach (EquipmentItemTagStatModification equipmentItemTagStatModification in from m in this.TacticalActor.ItemTagModifications
                                                                                             where m.ItemTag == this.ItemTypeTag || m.ItemTag == this.ItemClassTag
                                                                                             select m)
             {
-                this.TacticalActor.Status.RemoveStatModification(equipmentItemTagStatModification2.GetStatModification(null));
+                this.TacticalActor.Status.RemoveStatModification(equipmentItemTagStatModification.GetStatModification(null));
             }
         }
 
