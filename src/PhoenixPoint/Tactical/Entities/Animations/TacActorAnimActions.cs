@@ -103,10 +103,10 @@ namespace PhoenixPoint.Tactical.Entities.Animations
 				return null;
 			}
 			AnimationClip[] allClips = animAction.GetAllClips((shootAbility != null) ? shootAbility.ShootAbilityDef : null);
-			TacActorShootAnimActionDef animAction2 = this.GetAnimAction<TacActorShootAnimActionDef>(new DefaultAnimActionContext());
+			TacActorShootAnimActionDef defaultAnimAction = this.GetAnimAction<TacActorShootAnimActionDef>(new DefaultAnimActionContext());
 			// A missing default shooting set makes this line throw, because GetAnimAction returns
 			// null after logging.
-			AnimationClip[] original = animAction2.GetAllClips(null);
+			AnimationClip[] original = defaultAnimAction.GetAllClips(null);
 			this._animatorOverrides.ApplyOverrides(original, allClips);
 			return animAction;
 		}
