@@ -61,7 +61,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 		protected override AbilityDisabledState GetDisabledStateInternal(IgnoredAbilityDisabledStatesFilter filter)
 		{
 			// OffMap is ignored, so an actor inside a vehicle can still use this ability.
-			IgnoredAbilityDisabledStatesFilter filter2 = new IgnoredAbilityDisabledStatesFilter(filter, new AbilityDisabledState[]
+			IgnoredAbilityDisabledStatesFilter offMapFilter = new IgnoredAbilityDisabledStatesFilter(filter, new AbilityDisabledState[]
 			{
 				AbilityDisabledState.OffMap
 			});
@@ -70,7 +70,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			{
 				return AbilityDisabledState.NotMounted;
 			}
-			return base.GetDisabledStateInternal(filter2);
+			return base.GetDisabledStateInternal(offMapFilter);
 		}
 
 		private IEnumerator<NextUpdate> NavigateOutside(TacticalActor vehicleActor, Vector3 targetPos)
