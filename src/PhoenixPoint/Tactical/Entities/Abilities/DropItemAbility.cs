@@ -79,13 +79,12 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 		/// </summary>
 		protected override AbilityDisabledState GetDisabledStateInternal(IgnoredAbilityDisabledStatesFilter filter)
 		{
-			IgnoredAbilityDisabledStatesFilter filter2 = new IgnoredAbilityDisabledStatesFilter(filter, new AbilityDisabledState[]
+			IgnoredAbilityDisabledStatesFilter dropFilter = new IgnoredAbilityDisabledStatesFilter(filter, new AbilityDisabledState[]
 			{
 				AbilityDisabledState.NoMoreCharges,
 				AbilityDisabledState.EquipmentIsDisabled
 			});
-			AbilityDisabledState disabledStateInternal = base.GetDisabledStateInternal(filter2);
-			return disabledStateInternal;
+			return base.GetDisabledStateInternal(dropFilter);
 		}
 	}
 }
