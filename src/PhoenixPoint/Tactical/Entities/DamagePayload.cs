@@ -488,30 +488,30 @@ namespace PhoenixPoint.Tactical.Entities
 						}
 						// The damage is averaged over all receivers (body parts), then multiplied
 						// by the total number of projectiles.
-						hpDamage += damageSum / (float)receiverCount * (float)shotCount;
+						hpDamage += damageSum / receiverCount * shotCount;
 					}
 					else if (damageKeywordPair.DamageKeywordDef == sharedDamageKeywords.BlastKeyword)
 					{
 						float maxDamage = 0f;
-						foreach (IDamageReceiver damageReceiver2 in receivers)
+						foreach (IDamageReceiver damageReceiver in receivers)
 						{
-							if (maxDamage < Mathf.Max(damageKeywordPair.Value - Mathf.Max((float)damageReceiver2.GetArmor() - piercing, 0f), 0f))
+							if (maxDamage < Mathf.Max(damageKeywordPair.Value - Mathf.Max((float)damageReceiver.GetArmor() - piercing, 0f), 0f))
 							{
-								maxDamage = Mathf.Max(damageKeywordPair.Value - Mathf.Max((float)damageReceiver2.GetArmor() - piercing, 0f), 0f);
+								maxDamage = Mathf.Max(damageKeywordPair.Value - Mathf.Max((float)damageReceiver.GetArmor() - piercing, 0f), 0f);
 							}
 						}
 						// Blast is scored by its best single receiver rather than the average,
 						// since it is not averaged like standard damage.
-						hpDamage += maxDamage * (float)shotCount;
+						hpDamage += maxDamage * shotCount;
 					}
 					else if (damageKeywordPair.DamageKeywordDef == sharedDamageKeywords.ShreddingKeyword)
 					{
 						float shredTotal = 0f;
 						List<float> armorValues = new List<float>();
 						float shredPerReceiver = 0f;
-						foreach (IDamageReceiver damageReceiver3 in receivers)
+						foreach (IDamageReceiver damageReceiver in receivers)
 						{
-							armorValues.Add((float)damageReceiver3.GetArmor());
+							armorValues.Add((float)damageReceiver.GetArmor());
 						}
 						if (isSphere)
 						{
@@ -539,7 +539,7 @@ namespace PhoenixPoint.Tactical.Entities
 									// Outside a sphere only one receiver is taken to be hit per
 									// shot, so each receiver's shred is divided by the receiver
 									// count.
-									shredPerReceiver = Mathf.Min(damageKeywordPair.Value, armorValues[armorIndex]) / (float)receiverCount;
+									shredPerReceiver = Mathf.Min(damageKeywordPair.Value, armorValues[armorIndex]) / receiverCount;
 									armorValues[armorIndex] -= Mathf.Min(damageKeywordPair.Value, armorValues[armorIndex]);
 									shredTotal += shredPerReceiver;
 									armorIndex++;
@@ -555,11 +555,11 @@ namespace PhoenixPoint.Tactical.Entities
 					else if (damageKeywordPair.DamageKeywordDef == sharedDamageKeywords.SyphonKeyword)
 					{
 						float syphonSum = 0f;
-						foreach (IDamageReceiver damageReceiver4 in receivers)
+						foreach (IDamageReceiver damageReceiver in receivers)
 						{
-							syphonSum += Mathf.Max(damageKeywordPair.Value - Mathf.Max((float)damageReceiver4.GetArmor() - piercing, 0f), 0f);
+							syphonSum += Mathf.Max(damageKeywordPair.Value - Mathf.Max((float)damageReceiver.GetArmor() - piercing, 0f), 0f);
 						}
-						hpDamage += syphonSum / (float)receiverCount * (float)shotCount;
+						hpDamage += syphonSum / receiverCount * shotCount;
 						// This adds the running hit-point total, not just the syphon part, so
 						// damage scored by earlier keywords also counts as healing.
 						hpHeal += hpDamage;
@@ -568,37 +568,37 @@ namespace PhoenixPoint.Tactical.Entities
 					{
 						if (isSphere)
 						{
-							hpDotDamage += damageKeywordPair.Value * (float)shotCount * (float)receiverCount;
+							hpDotDamage += damageKeywordPair.Value * shotCount * receiverCount;
 						}
 						else
 						{
-							hpDotDamage += damageKeywordPair.Value * (float)shotCount;
+							hpDotDamage += damageKeywordPair.Value * shotCount;
 						}
 					}
 					else if (damageKeywordPair.DamageKeywordDef == sharedDamageKeywords.BleedingKeyword)
 					{
 						if (hpDamage > 0f)
 						{
-							hpDotDamage += damageKeywordPair.Value * (float)shotCount * 3f;
-							immediateDotDamage += damageKeywordPair.Value * (float)shotCount;
+							hpDotDamage += damageKeywordPair.Value * shotCount * 3f;
+							immediateDotDamage += damageKeywordPair.Value * shotCount;
 						}
 					}
 					else if (damageKeywordPair.DamageKeywordDef == sharedDamageKeywords.PoisonousKeyword)
 					{
 						if (hpDamage > 0f)
 						{
-							hpDotDamage += (10f + damageKeywordPair.Value * (float)shotCount + 2f * (float)poisonStacks) * damageKeywordPair.Value * (float)shotCount / 20f;
+							hpDotDamage += (10f + damageKeywordPair.Value * shotCount + 2f * poisonStacks) * damageKeywordPair.Value * shotCount / 20f;
 							// This assigns rather than adds, unlike the bleeding branch, so it
 							// replaces any earlier immediate damage over time.
-							immediateDotDamage = damageKeywordPair.Value * (float)shotCount;
+							immediateDotDamage = damageKeywordPair.Value * shotCount;
 						}
 					}
 					else if (damageKeywordPair.DamageKeywordDef == sharedDamageKeywords.PsychicKeyword)
 					{
 						if (willPoints != -1)
 						{
-							wpDamage += Mathf.Min(damageKeywordPair.Value * (float)shotCount, (float)willPoints);
-							if ((float)willPoints < damageKeywordPair.Value * (float)shotCount)
+							wpDamage += Mathf.Min(damageKeywordPair.Value * shotCount, (float)willPoints);
+							if (willPoints < damageKeywordPair.Value * shotCount)
 							{
 								willPanic = true;
 							}
@@ -608,8 +608,8 @@ namespace PhoenixPoint.Tactical.Entities
 					{
 						if (willPoints != -1 && hpDamage > 0f)
 						{
-							wpDotDamage += (damageKeywordPair.Value * (float)shotCount + 1f + 2f * (float)viralStacks) * damageKeywordPair.Value * (float)shotCount / 2f;
-							if ((float)willPoints < damageKeywordPair.Value * (float)shotCount)
+							wpDotDamage += (damageKeywordPair.Value * shotCount + 1f + 2f * viralStacks) * damageKeywordPair.Value * shotCount / 2f;
+							if (willPoints < damageKeywordPair.Value * shotCount)
 							{
 								willPanic = true;
 							}
@@ -617,7 +617,7 @@ namespace PhoenixPoint.Tactical.Entities
 					}
 					else if (damageKeywordPair.DamageKeywordDef == sharedDamageKeywords.SonicKeyword)
 					{
-						if (willpower != -1 && (float)willpower <= damageKeywordPair.Value)
+						if (willpower != -1 && willpower <= damageKeywordPair.Value)
 						{
 							dazed = true;
 						}
@@ -633,23 +633,23 @@ namespace PhoenixPoint.Tactical.Entities
 					{
 						if (paralysisStacks < endurance && hpDamage > 0f)
 						{
-							paralysed = (float)paralysisStacks + damageKeywordPair.Value * (float)shotCount >= (float)endurance;
+							paralysed = paralysisStacks + damageKeywordPair.Value * shotCount >= endurance;
 							// Action points lost are quarters of endurance crossed. Example: 2
 							// stacks, value 3, endurance 8 gives (int)(5/8*4) - 2/8*4 = 2 - 0 = 2.
 							// The check paralysisStacks < endurance makes endurance positive here,
 							// so the division is safe. For actors with no endurance the value is
 							// -1, so this check fails.
-							apDamage = (int)(((float)paralysisStacks + damageKeywordPair.Value * (float)shotCount) / (float)endurance * 4f) - paralysisStacks / endurance * 4;
+							apDamage = (int)((paralysisStacks + damageKeywordPair.Value * shotCount) / endurance * 4f) - paralysisStacks / endurance * 4;
 						}
 					}
 					else if (damageKeywordPair.DamageKeywordDef == sharedDamageKeywords.BurningKeyword)
 					{
 						float maxBurn = 0f;
-						foreach (IDamageReceiver damageReceiver5 in receivers)
+						foreach (IDamageReceiver damageReceiver in receivers)
 						{
-							if (maxBurn < Mathf.Max(damageKeywordPair.Value - (float)damageReceiver5.GetArmor(), 0f))
+							if (maxBurn < Mathf.Max(damageKeywordPair.Value - (float)damageReceiver.GetArmor(), 0f))
 							{
-								maxBurn = Mathf.Max(damageKeywordPair.Value - (float)damageReceiver5.GetArmor(), 0f);
+								maxBurn = Mathf.Max(damageKeywordPair.Value - (float)damageReceiver.GetArmor(), 0f);
 							}
 						}
 						burnDamage += maxBurn;
