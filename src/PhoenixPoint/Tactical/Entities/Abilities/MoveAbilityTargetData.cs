@@ -52,7 +52,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
     {
       // Zone limit is maxAP times zone fraction minus AP already unusable for movement; e.g. maxAP
       // 20, maxMove 16, 2 zones: zone 1 reaches 6, zone 2 reaches 16.
-      return Utl.LesserThanOrEqualTo(this.PathLength, maxActionPoints * (float) actionZoneNumber * actionZoneDivision - (maxActionPoints - maxMoveRange), 1E-05f);
+      return Utl.LesserThanOrEqualTo(this.PathLength, maxActionPoints * actionZoneNumber * actionZoneDivision - (maxActionPoints - maxMoveRange), 1E-05f);
     }
 
     public int GetActorActionZoneNumber(TacticalActor actor, int actionZonesCount)
@@ -62,7 +62,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
         return 0;
       if (!Utl.LesserThanOrEqualTo(this.PathLength, actor.MaxMoveRange, 1E-05f))
         return actionZonesCount + 1;
-      float actionZoneDivision = 1f / (float) actionZonesCount;
+      float actionZoneDivision = 1f / actionZonesCount;
       for (int actionZoneNumber = 1; actionZoneNumber <= actionZonesCount; ++actionZoneNumber)
       {
         if (this.IsPositionInActionZoneRange(actor.MaxMoveRange, actor.MaxActionPoints, actionZoneNumber, actionZoneDivision))
