@@ -680,7 +680,7 @@ namespace PhoenixPoint.Tactical.Entities
 						if (willPoints != -1)
 						{
 							wpDotDamage += 2f;
-							if ((float)willPoints < 2f)
+							if (willPoints < 2f)
 							{
 								willPanic = true;
 							}
@@ -693,11 +693,11 @@ namespace PhoenixPoint.Tactical.Entities
 			// burn 3x, armour shred 2x, and other hit-point damage over time 0.5x. Paralysis is
 			// scored as full max health; otherwise each action point lost is worth a quarter of
 			// max health. Panic adds half of max health and daze adds a quarter.
-			float totalScore = hpDamage + wpDamage * 20f + burnDamage * 3f + armorDamage * 2f + (paralysed ? maxHealth : ((float)apDamage * maxHealth / 4f)) + hpHeal * 0.3f + wpHeal + hpDotDamage * 0.5f + wpDotDamage * 10f + (willPanic ? (maxHealth / 2f) : 0f) + (dazed ? (maxHealth / 4f) : 0f) + (float)spawnedMist * 2f + (float)spawnedGoo * 2f + ((speed <= 0) ? 0f : Mathf.Min((float)speed, speedDamage)) * 10f;
+			float totalScore = hpDamage + wpDamage * 20f + burnDamage * 3f + armorDamage * 2f + (paralysed ? maxHealth : (apDamage * maxHealth / 4f)) + hpHeal * 0.3f + wpHeal + hpDotDamage * 0.5f + wpDotDamage * 10f + (willPanic ? (maxHealth / 2f) : 0f) + (dazed ? (maxHealth / 4f) : 0f) + spawnedMist * 2f + spawnedGoo * 2f + ((speed <= 0) ? 0f : Mathf.Min((float)speed, speedDamage)) * 10f;
 			// A shot that would bring health to zero or below, counting direct damage, immediate
 			// damage over time, burn and existing poison and bleed stacks, replaces the whole
 			// score with max health. A kill therefore never scores above max health.
-			bool willKill = health - hpDamage - immediateDotDamage - burnDamage - (float)poisonStacks - (float)bleedStacks <= 0f;
+			bool willKill = health - hpDamage - immediateDotDamage - burnDamage - poisonStacks - bleedStacks <= 0f;
 			if (DamagePayload.debugAiScore)
 			{
 				Debug.Log(targetActorBase.DisplayName + "\nTotal Score: " + totalScore + "\nPiercing: " + piercing + "\nHPDamage: " + hpDamage + "\nburnDamage: " + burnDamage + "\nWPDamage: " + wpDamage + "\nArmorDamage: " + armorDamage + "\nAPDamage: " + apDamage + "\nSpeedDamage: " + speedDamage + "\nHPHeal: " + hpHeal + "\nWPHeal: " + wpHeal + "\nHPDotDamage: " + hpDotDamage + "\nWPDotDamage: " + wpDotDamage + "\nwillPanic: " + willPanic.ToString() + "\ndazed: " + dazed.ToString() + "\nparalysed: " + paralysed.ToString() + "\nspawnedMist: " + spawnedMist.ToString() + "\nspawnedGoo: " + spawnedGoo.ToString() + "\nparalisisStacks: " + paralysisStacks.ToString() + "\npoisonStacks: " + poisonStacks.ToString() + "\nviralStacks: " + viralStacks.ToString());
