@@ -25,7 +25,7 @@ public sealed class DamagePrediction
     public Dictionary<DamageTracker, DamagePrediction> PartPredictions = new Dictionary<DamageTracker, DamagePrediction>();
     public float HitChancePerBullet => (float)Hits / (float)Shots;
     public float HitChancePerBurst => (float)BurstHits / (float)Simulations;
-    public float AverageHealthDamage => HealthDamage / (float)Simulations;
+    public float AverageHealthDamage => HealthDamage / Simulations;
     public float KillChance => (float)TimesAtMinHealth / (float)Simulations;
 
     /// <summary>
