@@ -93,7 +93,7 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 					int obstacleCount = Mathf.Max(wallCast.Results.Count(), 0);
 					int falloffPerObstacle = Mathf.RoundToInt(param?.DamageFalloffPerObstacle ?? 0f);
 					int falloff = Mathf.RoundToInt(obstacleCount * falloffPerObstacle);
-					damageAccumulation.Amount = Mathf.Max(damageAccumulation.Amount - (float)falloff, 0f);
+					damageAccumulation.Amount = Mathf.Max(damageAccumulation.Amount - falloff, 0f);
 					int stunAmount = Mathf.RoundToInt(damageAccumulation.Amount);
 					if (StunDamageEffectDef.LoweredByArmour)
 					{
