@@ -126,7 +126,7 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
                     sumDamage += manager.CurrentDamage;
                     count++;
                 }
-                return sumDamage / (float)count;
+                return sumDamage / count;
             }
             return 0f;
         }
