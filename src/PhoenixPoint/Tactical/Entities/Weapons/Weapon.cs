@@ -396,8 +396,7 @@ namespace PhoenixPoint.Tactical.Entities.Weapons
                 return null;
             }
 
-            GameObject shell = UnityEngine.Object.Instantiate(WeaponDef.VisualEffects?.Shell, shellEjector.position, shellEjector.rotation);
-            return shell;
+            return UnityEngine.Object.Instantiate(WeaponDef.VisualEffects?.Shell, shellEjector.position, shellEjector.rotation);
         }
 
         /// <summary>
