@@ -34,8 +34,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			{
 				if (Weapon != null)
 				{
-					IList<string> aiActionTraits = base.TraitsToApply.Concat(Weapon.Traits).ToList();
-					return aiActionTraits;
+					return base.TraitsToApply.Concat(Weapon.Traits).ToList();
 				}
 				return base.TraitsToApply;
 			}
