@@ -678,10 +678,10 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 
         public IEnumerable<TacticalAbilityTarget> GetTargetInventoryComponents(TacticalTargetData targetData, TacticalActorBase sourceActor, Vector3 sourcePosition)
         {
-            IEnumerable<TacticalActorBase> enumerable = from targetActor in sourceActor.Map.GetActors<TacticalActorBase>(null)
+            IEnumerable<TacticalActorBase> inventoryActors = from targetActor in sourceActor.Map.GetActors<TacticalActorBase>(null)
                                                         where targetActor.GetComponent<InventoryComponent>() != null && this.TargetFilterPredicate(targetData, sourceActor, sourcePosition, targetActor, targetActor.Pos)
                                                         select targetActor;
-            foreach (TacticalActorBase tacticalActorBase in enumerable)
+            foreach (TacticalActorBase tacticalActorBase in inventoryActors)
             {
                 foreach (InventoryComponent inventoryComponent in tacticalActorBase.GetComponentsInChildren<InventoryComponent>())
                 {
