@@ -157,7 +157,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
         Debug.LogError((object) (this.GetType().Name + ".GetTargetsData() shouldn't be called while " + this.TacticalActor.name + " is executing abilities. This will invalidate the situation cache at wrong time."));
       }
       object cachedTargets;
-      IEnumerable<MoveAbilityTargetData> val;
+      IEnumerable<MoveAbilityTargetData> targetsData;
       if (!this.TacticalActor.TacticalLevel.SituationCache.Cache.TryGetValue((object)this, out cachedTargets))
       {
         if (pathRequest == null)
@@ -165,15 +165,15 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
           pathRequest = this.CreatePathRequest();
           pathRequest.MaxPathLength = this.TacticalActor.MaxMoveRange;
         }
-        val = this.GetTargetsDataInternal(pathRequest);
+        targetsData = this.GetTargetsDataInternal(pathRequest);
         // Made cached so the lazy flood-fill enumeration runs once, however often the cached value
         // is enumerated.
-        val = CachedEnumerableExtensions.ToCached(val);
-        this.TacticalActor.TacticalLevel.SituationCache.Cache.Add((object)this, (object)val);
+        targetsData = CachedEnumerableExtensions.ToCached(targetsData);
+        this.TacticalActor.TacticalLevel.SituationCache.Cache.Add((object)this, (object)targetsData);
       }
       else
-        val = (IEnumerable<MoveAbilityTargetData>) cachedTargets;
-      return val;
+        targetsData = (IEnumerable<MoveAbilityTargetData>) cachedTargets;
+      return targetsData;
     }
 
     private IEnumerable<MoveAbilityTargetData> GetTargetsDataInternal(TacticalPathRequest pathRequest)
