@@ -28,12 +28,12 @@ namespace PhoenixPoint.Tactical.Entities.Animations
 		/// </summary>
 		public T GetAnimAction<T>(TacticalItem source, object context = null) where T : TacItemAnimActionBaseDef
 		{
-			T val = TryGetAnimAction<T>(source, context);
-			if (val == null)
+			T animAction = TryGetAnimAction<T>(source, context);
+			if (animAction == null)
 			{
 				Debug.LogError($"Could not find proper Anim Action for context {context} in {source}.");
 			}
-			return val;
+			return animAction;
 		}
 
 		public T TryGetAnimAction<T>(TacticalItem source, object context = null) where T : TacItemAnimActionBaseDef
