@@ -32,12 +32,12 @@ namespace PhoenixPoint.Tactical.Entities
         return;
       }
 
-      foreach (ListWrapper list in TacticalActorRandomTagsDef.PossibleTagsList)
+      foreach (ListWrapper tagList in TacticalActorRandomTagsDef.PossibleTagsList)
       {
         // Next(Count) yields 0 to Count-1, so a list of 3 tags picks index 0, 1 or 2; an empty
         // list throws.
-        int randomIndex = random.Next(list.PossibleTags.Count);
-        tacticalActorBase.GameTags.Add(list.PossibleTags[randomIndex]);
+        int randomIndex = random.Next(tagList.PossibleTags.Count);
+        tacticalActorBase.GameTags.Add(tagList.PossibleTags[randomIndex]);
       }
     }
 
