@@ -662,7 +662,7 @@ namespace PhoenixPoint.Tactical.Entities
 							// A sphere counts its circle area, pi times radius squared. Any other
 							// delivery type counts 1. The (int) cast on the area drops the
 							// fraction before it is multiplied by shots.
-							gooArea = this.AoeRadius * this.AoeRadius * 3.1415927f;
+							gooArea = this.AoeRadius * this.AoeRadius * Mathf.PI;
 						}
 						if (speed > 0)
 						{
@@ -675,7 +675,7 @@ namespace PhoenixPoint.Tactical.Entities
 						float mistArea = 1f;
 						if (isSphere)
 						{
-							mistArea = this.AoeRadius * this.AoeRadius * 3.1415927f;
+							mistArea = this.AoeRadius * this.AoeRadius * Mathf.PI;
 						}
 						if (willPoints != -1)
 						{
