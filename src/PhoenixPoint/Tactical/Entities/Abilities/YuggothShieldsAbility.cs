@@ -464,9 +464,9 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			PlayAction(LowerQueensWallCrt);
 		}
 
-		private bool IsQueen(TacticalActorBase a)
+		private bool IsQueen(TacticalActorBase actor)
 		{
-			return a.HasGameTag(YuggothShieldsAbilityDef.QueenTag);
+			return actor.HasGameTag(YuggothShieldsAbilityDef.QueenTag);
 		}
 
 		private int GetNumQueens()
