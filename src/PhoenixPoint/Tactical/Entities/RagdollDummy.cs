@@ -67,9 +67,9 @@ namespace PhoenixPoint.Tactical.Entities
 			});
 			// Snapshot of the actor's rig-only bones, used to restore their local positions after
 			// a flinch.
-			foreach (Transform transform in this.Actor.AddonsManager.GetAllRigOnlyBones())
+			foreach (Transform rigBone in this.Actor.AddonsManager.GetAllRigOnlyBones())
 			{
-				this._rigTransforms.Add(transform, new AddonsManager.TransformState(transform));
+				this._rigTransforms.Add(rigBone, new AddonsManager.TransformState(rigBone));
 			}
 			((CharacterAddonsManager)this._addonsManager).Intent = CharacterAddonsManager.AddonManagerIntent.Dummy;
 		}
