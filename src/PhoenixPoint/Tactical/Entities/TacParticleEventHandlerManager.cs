@@ -101,11 +101,11 @@ namespace PhoenixPoint.Tactical.Entities
         /// </summary>
         private void RemoveParticle(GameObject particlePrefab, IWorldEventContext worldContext)
         {
-            foreach (Transform transform in UnityUtil.GetChildren(worldContext.TargetTransform))
+            foreach (Transform child in UnityUtil.GetChildren(worldContext.TargetTransform))
             {
-                if (transform.name.StartsWith(particlePrefab.name))
+                if (child.name.StartsWith(particlePrefab.name))
                 {
-                    UnityEngine.Object.Destroy(transform.gameObject);
+                    UnityEngine.Object.Destroy(child.gameObject);
                 }
             }
         }
