@@ -106,13 +106,13 @@ namespace PhoenixPoint.Tactical.Entities.StructuralTargets
                 Debug.Log(string.Format("Spawning {0} structural target with low health: {1:0.00} HP. StartingHealthRatio {2}. InitialHealthRatio {3}.", name, structuralTargetInstanceData.Health, StartingHealthRatio, initalHealthRatio), this);
             }
             StructuralTarget structuralTarget = ActorSpawner.SpawnActor<StructuralTarget>(tacActorData.GenerateInstanceComponentSetDef(), baseData, false);
-            GameObject gameObject = structuralTarget.gameObject;
-            Transform transform = base.transform;
+            GameObject targetObject = structuralTarget.gameObject;
+            Transform deploymentTransform = base.transform;
             // Position is snapped on X and Z to the tactical grid; rotation and scale are copied
             // unchanged.
-            gameObject.transform.position = TacticalMap.SnapXZToGrid(transform.position);
-            gameObject.transform.rotation = transform.rotation;
-            gameObject.transform.localScale = transform.localScale;
+            targetObject.transform.position = TacticalMap.SnapXZToGrid(deploymentTransform.position);
+            targetObject.transform.rotation = deploymentTransform.rotation;
+            targetObject.transform.localScale = deploymentTransform.localScale;
             // Deployment is linked before DoEnterPlay so the target can reach its source during
             // entering play.
             structuralTarget.Deployment = this;
