@@ -369,15 +369,15 @@ public class BashAbility : TacticalAbility, IDamageDealer, IAttackAbility
 				{
 					continue;
 				}
-				GameObject gameObject = result.Collider.gameObject;
+				GameObject hitObject = result.Collider.gameObject;
 				// The first DamageProxy's object is the hit object when one exists, so impacts
 				// land on the proxy rather than the raw collider.
 				DamageProxy damageProxy = tacticalItem.GetAllComponents<DamageProxy>().FirstOrDefault();
 				if (damageProxy != null)
 				{
-					gameObject = damageProxy.gameObject;
+					hitObject = damageProxy.gameObject;
 				}
-				yield return new TacticalAbilityTarget(gameObject, damageReceiver.GetActor().Pos)
+				yield return new TacticalAbilityTarget(hitObject, damageReceiver.GetActor().Pos)
 				{
 					DamageReceiver = tacticalItem,
 					Actor = tacticalItem.TacticalActorBase,
