@@ -68,15 +68,15 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 				return false;
 			}
 			ParticleEffectDef bleedParticleEffectDef = bleedSource.OwnerItem.TacticalActor.BodyState.CharacterAddonsManagerDef.BleedParticleEffectDef;
-			Transform transform = bleedSource.OwnerItem.FindTransform(bleedParticleEffectDef.AttachmentSocketName);
-			if (transform == null)
+			Transform bleedPoint = bleedSource.OwnerItem.FindTransform(bleedParticleEffectDef.AttachmentSocketName);
+			if (bleedPoint == null)
 			{
 				Debug.LogError(string.Format("Could not find bleed point '{0}' for {1}.", bleedParticleEffectDef.AttachmentSocketName, bleedSource), bleedParticleEffectDef);
 				return false;
 			}
 			Base.Entities.Effects.EffectTarget target = new Base.Entities.Effects.EffectTarget
 			{
-				GameObject = transform.gameObject
+				GameObject = bleedPoint.gameObject
 			};
 			Base.Entities.Effects.ParticleEffect particleEffect = Repo.Instantiate<Base.Entities.Effects.ParticleEffect>(bleedParticleEffectDef, null, null, null, false);
 			particleEffect.Source = this.Source;
