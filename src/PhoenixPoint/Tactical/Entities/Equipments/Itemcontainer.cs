@@ -98,17 +98,17 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
                 }
                 if (AddonsManager.CollidersRagdollMode != CollidersRagdollActivationMode.Ragdoll)
                 {
-                    Transform transform = item.FindTransform(ItemContainerDef.ItemPivot);
-                    if (transform == null)
+                    Transform pivot = item.FindTransform(ItemContainerDef.ItemPivot);
+                    if (pivot == null)
                     {
                         UnityEngine.Debug.LogError((object)string.Format("The model of the '{0}' doesn't have a pivot point '{1}'", item, ItemContainerDef.ItemPivot), (UnityEngine.Object)this);
                     }
-                    if (transform != null)
+                    if (pivot != null)
                     {
                         // Offsets the visual root by the pivot's rotated position and turns it by
                         // the pivot's rotation, so the pivot point lands on the container origin.
-                        item.VisualRoot.transform.localPosition -= transform.localRotation * transform.localPosition;
-                        item.VisualRoot.transform.localRotation *= transform.localRotation;
+                        item.VisualRoot.transform.localPosition -= pivot.localRotation * pivot.localPosition;
+                        item.VisualRoot.transform.localRotation *= pivot.localRotation;
                     }
                 }
             }
