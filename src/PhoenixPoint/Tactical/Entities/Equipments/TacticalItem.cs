@@ -979,11 +979,11 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
             foreach (Collider collider in this.GetAllComponents<Collider>())
             {
-                GameObject gameObject = collider.gameObject;
+                GameObject colliderObject = collider.gameObject;
                 // Only colliders on the Characters layer get a damage proxy; a collider that
                 // already proxies to this item is kept, and a foreign proxy is logged before
                 // another is added.
-                if (gameObject.layer == UnityLayers.Characters.Index)
+                if (colliderObject.layer == UnityLayers.Characters.Index)
                 {
                     DamageProxy existingProxy = collider.GetComponent<DamageProxy>();
                     if (existingProxy != null)
@@ -994,7 +994,7 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
                         }
                         Debug.LogError(string.Format("Two proxies on on the same collider: {0} at {1}", this, existingProxy.name), existingProxy);
                     }
-                    DamageProxy damageProxy = gameObject.AddComponent<DamageProxy>();
+                    DamageProxy damageProxy = colliderObject.AddComponent<DamageProxy>();
                     damageProxy.SetAgent(this);
                 }
             }
