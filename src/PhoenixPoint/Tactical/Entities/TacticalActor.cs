@@ -823,14 +823,14 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 	{
 		// Each modification is copied with the given source, so removal with the same source must
 		// produce equal copies.
-		foreach (EquipmentItemTagStatModification item in itemTagMods.Select((EquipmentItemTagStatModification t) => new EquipmentItemTagStatModification(t, source)))
+		foreach (EquipmentItemTagStatModification tagMod in itemTagMods.Select((EquipmentItemTagStatModification t) => new EquipmentItemTagStatModification(t, source)))
 		{
-			ItemTagModifications.Add(item);
-			GameTags.Merge(item.ItemTag);
-			if (Equipments.SelectedEquipment != null && Equipments.SelectedEquipment.GameTags.Contains(item.ItemTag))
+			ItemTagModifications.Add(tagMod);
+			GameTags.Merge(tagMod.ItemTag);
+			if (Equipments.SelectedEquipment != null && Equipments.SelectedEquipment.GameTags.Contains(tagMod.ItemTag))
 			{
 				// The stat bonus applies now only if the selected equipment carries the tag.
-				Status.AddStatModification(item.GetStatModification());
+				Status.AddStatModification(tagMod.GetStatModification());
 			}
 		}
 	}
@@ -927,9 +927,9 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		Map.OnMapUpdated -= OnMapUpdated;
 		// Abilities that subscribed to events are released too, so a dead or removed actor stops
 		// reacting.
-		foreach (IEventfulAbility item in GetAbilities<TacticalAbility>().OfType<IEventfulAbility>())
+		foreach (IEventfulAbility eventfulAbility in GetAbilities<TacticalAbility>().OfType<IEventfulAbility>())
 		{
-			item.UnsubscribeEvents();
+			eventfulAbility.UnsubscribeEvents();
 		}
 	}
 
@@ -961,11 +961,11 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		IdleAbility.ForceRefresh();
 		// Other turn-based components on the same object get the turn start; this one is skipped
 		// to avoid recursion.
-		foreach (ITurnBased item in GetComponents<ITurnBased>())
+		foreach (ITurnBased turnBased in GetComponents<ITurnBased>())
 		{
-			if (item != this)
+			if (turnBased != this)
 			{
-				item.StartTurn();
+				turnBased.StartTurn();
 			}
 		}
 		TrySetStandBy(true);
@@ -975,9 +975,9 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 	public void EndTurn()
 	{
 		// A copy is iterated because ending an ability's turn may add or remove abilities.
-		foreach (TacticalAbility item in GetAbilities<TacticalAbility>().ToList())
+		foreach (TacticalAbility ability in GetAbilities<TacticalAbility>().ToList())
 		{
-			item.EndTurn();
+			ability.EndTurn();
 		}
 		foreach (ITurnBased turnBased in GetComponents<ITurnBased>())
 		{
@@ -1003,9 +1003,9 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		{
 			AbilityTraits.Remove("DoNotResetThisTurn");
 		}
-		foreach (TacticalAbility item in GetAbilities<TacticalAbility>().ToList())
+		foreach (TacticalAbility ability in GetAbilities<TacticalAbility>().ToList())
 		{
-			item.StartTurn();
+			ability.StartTurn();
 		}
 	}
 
@@ -1015,11 +1015,11 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		{
 			Status.ApplyStatusIfUnique(statusEffect, TacticalActorDef);
 		}
-		foreach (ApplyStatusAbility item in from a in GetAbilities<ApplyStatusAbility>()
+		foreach (ApplyStatusAbility ability in from a in GetAbilities<ApplyStatusAbility>()
 			where a.ShouldApplyOnAdding
 			select a)
 		{
-			item.ApplyStatusIfNotApplied(this);
+			ability.ApplyStatusIfNotApplied(this);
 		}
 	}
 
@@ -1418,11 +1418,11 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 		base.PostProcessDeath(duringDeserialization);
 		// Aura and proximity effects stop with death; a list copy is taken because removal changes
 		// the ability set.
-		foreach (ApplyStatusAbility item in (from a in GetAbilities<ApplyStatusAbility>()
+		foreach (ApplyStatusAbility ability in (from a in GetAbilities<ApplyStatusAbility>()
 			where a.IsAura || a.IsProximity
 			select a).ToList())
 		{
-			RemoveAbility(item);
+			RemoveAbility(ability);
 		}
 		if (CanLeaveHulk())
 		{
@@ -1469,11 +1469,11 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 	private void SyncTimeScale()
 	{
 		Animator.speed = Timing.EffectiveScale;
-		foreach (TacticalItem item in AddonsManager.RootAddon.OfType<TacticalItem>())
+		foreach (TacticalItem tacticalItem in AddonsManager.RootAddon.OfType<TacticalItem>())
 		{
-			if ((bool)item.SideAnimator)
+			if ((bool)tacticalItem.SideAnimator)
 			{
-				item.SideAnimator.speed = Timing.EffectiveScale;
+				tacticalItem.SideAnimator.speed = Timing.EffectiveScale;
 			}
 		}
 	}
@@ -1556,11 +1556,11 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 
 	public void OnAddonAttached(Addon addon)
 	{
-		foreach (ItemSlot item in addon.ProvidedSlots.OfType<ItemSlot>())
+		foreach (ItemSlot slot in addon.ProvidedSlots.OfType<ItemSlot>())
 		{
-			if (item.DamageHandler == DamageHandler.Slot)
+			if (slot.DamageHandler == DamageHandler.Slot)
 			{
-				item.GetHealth().StatChangeEvent += OnSlotHealthChange;
+				slot.GetHealth().StatChangeEvent += OnSlotHealthChange;
 			}
 		}
 		if (addon is Equipment equipment)
@@ -1573,11 +1573,11 @@ public class TacticalActor : TacticalActorBase, ITurnBased, ICommonActor, StatHo
 
 	public void OnAddonDetached(Addon addon)
 	{
-		foreach (ItemSlot item in addon.ProvidedSlots.OfType<ItemSlot>())
+		foreach (ItemSlot slot in addon.ProvidedSlots.OfType<ItemSlot>())
 		{
-			if (item.DamageHandler == DamageHandler.Slot)
+			if (slot.DamageHandler == DamageHandler.Slot)
 			{
-				item.GetHealth().StatChangeEvent -= OnSlotHealthChange;
+				slot.GetHealth().StatChangeEvent -= OnSlotHealthChange;
 			}
 		}
 		if (addon is Equipment equipment)
