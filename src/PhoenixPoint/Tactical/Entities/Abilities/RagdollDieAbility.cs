@@ -289,12 +289,12 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			// Includes inactive children so every rigidbody is covered, adding a proxy where one
 			// is missing.
 			Rigidbody[] rigidbodies = TacticalActor.GetComponentsInChildren<Rigidbody>(true);
-			foreach (Rigidbody item in rigidbodies)
+			foreach (Rigidbody body in rigidbodies)
 			{
-				CollisionProxy proxy = item.GetComponent<CollisionProxy>();
+				CollisionProxy proxy = body.GetComponent<CollisionProxy>();
 				if (proxy == null)
 				{
-					proxy = item.gameObject.AddComponent<CollisionProxy>();
+					proxy = body.gameObject.AddComponent<CollisionProxy>();
 				}
 
 				proxy.SetEnabled(enabled);
