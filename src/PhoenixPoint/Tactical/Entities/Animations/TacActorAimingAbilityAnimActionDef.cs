@@ -59,9 +59,9 @@ namespace PhoenixPoint.Tactical.Entities.Animations
 			// check.
 			if (aimingAbilityContext.SubItems != null)
 			{
-				foreach (TacticalItemDef item in aimingAbilityContext.SubItems)
+				foreach (TacticalItemDef subItem in aimingAbilityContext.SubItems)
 				{
-					if (Array.IndexOf(SubItems, item) < 0)
+					if (Array.IndexOf(SubItems, subItem) < 0)
 					{
 						return false;
 					}
