@@ -105,9 +105,9 @@ namespace PhoenixPoint.Tactical.Entities.Animations
 			}
 			if (BodyParts.Length != 0)
 			{
-				foreach (Addon item in reactionContext.Actor.AddonsManager.RootAddon)
+				foreach (Addon addon in reactionContext.Actor.AddonsManager.RootAddon)
 				{
-					if (Array.IndexOf(BodyParts, item.AddonDef) >= 0)
+					if (Array.IndexOf(BodyParts, addon.AddonDef) >= 0)
 					{
 						return true;
 					}
