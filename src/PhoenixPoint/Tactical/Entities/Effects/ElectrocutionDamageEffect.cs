@@ -25,10 +25,10 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 			float damage = accum.Amount;
 			IEnumerable<IDamageReceiver> healthSlots = this.GetActorHealthSlots(target, tacticalActor);
 
-			foreach (IDamageReceiver item in healthSlots)
+			foreach (IDamageReceiver slot in healthSlots)
 			{
 				accum.Amount = damage;
-				base.AddTarget(target, accum, item, damageOrigin, impactForce, impactHit);
+				base.AddTarget(target, accum, slot, damageOrigin, impactForce, impactHit);
 			}
 		}
 
@@ -39,9 +39,9 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 		{
 			if (DamageEffect.GetPredictor(target) != null)
 			{
-				foreach (ItemSlot item in actor.BodyState.GetHealthSlots())
+				foreach (ItemSlot healthSlot in actor.BodyState.GetHealthSlots())
 				{
-					yield return DamageEffect.GetPredictor(target).GetPredictingReceiver(item);
+					yield return DamageEffect.GetPredictor(target).GetPredictingReceiver(healthSlot);
 				}
 				yield break;
 			}
