@@ -187,11 +187,11 @@ namespace PhoenixPoint.Tactical.Entities.Effects
 		{
 			// Distinct stops a receiver found through several colliders from being damaged twice.
 			IEnumerable<IDamageReceiver> damageReceivers = this.GetDamageReceivers(target).Distinct();
-			foreach (IDamageReceiver item in damageReceivers)
+			foreach (IDamageReceiver damageReceiver in damageReceivers)
 			{
 				yield return new EffectTarget
 				{
-					Object = item
+					Object = damageReceiver
 				};
 			}
 		}
