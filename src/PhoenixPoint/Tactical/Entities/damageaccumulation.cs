@@ -767,14 +767,14 @@ namespace PhoenixPoint.Tactical.Entities
 			float multiplier = 1;
 			if (SourceActor != null && damageType != null)
 			{
-				foreach (IDamageMultiplier item in SourceActor.GetDamageMultipliers(
+				foreach (IDamageMultiplier damageMultiplier in SourceActor.GetDamageMultipliers(
 					DamageMultiplierType.Outgoing,
 					damageType
 				))
 				{
 					// Each multiplier adds its own part above 1. For example, 1.2 and 1.3 give
 					// 1.5, not 1.56.
-					multiplier += item.GetMultiplier(SourceActor, target) - 1f;
+					multiplier += damageMultiplier.GetMultiplier(SourceActor, target) - 1f;
 				}
 			}
 			return multiplier;
