@@ -33,8 +33,8 @@ namespace PhoenixPoint.Tactical.Entities.Animations
 			}
 			// Vertical offset from the shooter to the target. Example: target y 3, shooter y 1
 			// gives 2, tested against VerticalRange.
-			Vector3 a = shootContext.Target.GetWorkingPosition() - shootContext.ShootFromPos;
-			return this.VerticalRange.IsInRange(a.y);
+			Vector3 toTarget = shootContext.Target.GetWorkingPosition() - shootContext.ShootFromPos;
+			return this.VerticalRange.IsInRange(toTarget.y);
 		}
 
 		/// <summary>
