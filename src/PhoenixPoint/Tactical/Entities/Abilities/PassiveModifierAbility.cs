@@ -18,8 +18,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
       // not stack them.
       foreach (EquipmentItemTagStatModification tagStatModification in this.PassiveModifierAbilityDef.ItemTagStatModifications)
       {
-        EquipmentItemTagStatModification item = tagStatModification;
-        this.TacticalActor.CharacterStats.TryGetStat(item.EquipmentStatModification.TargetStat)?.RemoveStatModificationsWithSource((object) this.PassiveModifierAbilityDef);
+        this.TacticalActor.CharacterStats.TryGetStat(tagStatModification.EquipmentStatModification.TargetStat)?.RemoveStatModificationsWithSource((object) this.PassiveModifierAbilityDef);
       }
       foreach (ItemStatModification statModification in this.PassiveModifierAbilityDef.StatModifications)
         this.TacticalActor.CharacterStats.TryGetStat(statModification.TargetStat)?.RemoveStatModificationsWithSource((object) this.PassiveModifierAbilityDef);
