@@ -118,8 +118,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
       navigationSettings.AccountForAnimationOffsets = true;
       navigationSettings.AccountForInplaceTurns = true;
       navigationSettings.TriggerOverwatch = true;
-      NavigationSettings settings = navigationSettings;
-      this.TacticalActor.TacticalNav.Navigate(target.PositionToApply, settings);
+      this.TacticalActor.TacticalNav.Navigate(target.PositionToApply, navigationSettings);
       yield return Timing.Call(this.TacticalActor.TacticalNav.WaitUntilFinished());
       this.TacticalActor.IdleAbility.SetIdleParams(this.TacticalActor.TacticalPerception.GetBestIdleCoverPoseAt(target.PositionToApply, true));
       List<TacticalActorBase> uncoveredActors = Enumerable.ToList<TacticalActorBase>(Enumerable.Where<TacticalActorBase>((IEnumerable<TacticalActorBase>) viewerFaction.Vision.GetKnownActors(KnownState.Revealed, FactionRelation.All), (Func<TacticalActorBase, bool>) (ac => !oldVisibleActors.Contains(ac))));
