@@ -40,20 +40,19 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 
     protected virtual IEnumerator<NextUpdate> SpawnMistCrt(PlayingAction action)
     {
-      SpawnMistAbility mistAbility = this;
-      AnimationClip animClip = mistAbility.TacticalActor.ActorAnimActions.GetAnimAction<TacActorSimpleAbilityAnimActionDef>((TacticalAbility) mistAbility)?.Clip;
-      AnimationClip defaultActionClip = mistAbility.TacticalActor.ActorAnimActions.TacActorAnimActionsDef.DefaultActionClip;
-      mistAbility.TacticalActor.AnimatorOverrides[defaultActionClip] = animClip;
-      mistAbility.TacticalActor.AnimatorOverrides.ApplyOverrides();
-      yield return Timing.Call(mistAbility.DoActionAnimation(false));
+      AnimationClip animClip = this.TacticalActor.ActorAnimActions.GetAnimAction<TacActorSimpleAbilityAnimActionDef>((TacticalAbility) this)?.Clip;
+      AnimationClip defaultActionClip = this.TacticalActor.ActorAnimActions.TacActorAnimActionsDef.DefaultActionClip;
+      this.TacticalActor.AnimatorOverrides[defaultActionClip] = animClip;
+      this.TacticalActor.AnimatorOverrides.ApplyOverrides();
+      yield return Timing.Call(this.DoActionAnimation(false));
       // Mist starts on the SpawnMist animation event. The wait gives up after 10 seconds, so a
       // missing event cannot stall the action.
-      yield return Timing.Call(mistAbility.AnimEvents.WaitForEvent("SpawnMist", 10f));
-      yield return NextUpdate.Seconds(mistAbility.SpawnMistAbilityDef.PropagationsDelay);
+      yield return Timing.Call(this.AnimEvents.WaitForEvent("SpawnMist", 10f));
+      yield return NextUpdate.Seconds(this.SpawnMistAbilityDef.PropagationsDelay);
       // One propagation per radius step plus the centre; a radius of 5 gives 6 steps.
-      int maxCounter = mistAbility.SpawnMistAbilityDef.HorizontalRadius + 1;
-      Vector3 origin = mistAbility.Actor.Pos + mistAbility.SpawnMistAbilityDef.SpawnPositionOffset;
-      TacticalVoxelMatrix voxelMatrix = mistAbility.TacticalActor.TacticalLevel.VoxelMatrix;
+      int maxCounter = this.SpawnMistAbilityDef.HorizontalRadius + 1;
+      Vector3 origin = this.Actor.Pos + this.SpawnMistAbilityDef.SpawnPositionOffset;
+      TacticalVoxelMatrix voxelMatrix = this.TacticalActor.TacticalLevel.VoxelMatrix;
       List<TacticalVoxel> voxels = voxelMatrix.GetMistVoxelsForPropagationIterations(origin, maxCounter);
       // Nearest voxels come first, so the mist visibly grows outward.
       voxels.Sort((Comparison<TacticalVoxel>) ((x, y) =>
@@ -72,12 +71,12 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
         voxels[i].SetVoxelType(TacticalVoxelType.Mist, 0f, 0f);
         voxels[i].SetTouchingGround(false);
         if (i != 0 && voxelsPerPropagation != 0 && i % voxelsPerPropagation == 0)
-          yield return NextUpdate.Seconds(mistAbility.SpawnMistAbilityDef.SecondsBetweenPropagations);
+          yield return NextUpdate.Seconds(this.SpawnMistAbilityDef.SecondsBetweenPropagations);
       }
       // The matrix is refreshed once, after all voxels are set, rather than once per voxel.
       voxelMatrix.UpdateVoxelMatrix();
-      if ((UnityEngine.Object) mistAbility.SpawnMistAbilityDef.CooldownStatusDef != (UnityEngine.Object) null)
-        mistAbility.TacticalActor.Status.ApplyStatus<CooldownStatus>((StatusDef) mistAbility.SpawnMistAbilityDef.CooldownStatusDef, (object) null);
+      if ((UnityEngine.Object) this.SpawnMistAbilityDef.CooldownStatusDef != (UnityEngine.Object) null)
+        this.TacticalActor.Status.ApplyStatus<CooldownStatus>((StatusDef) this.SpawnMistAbilityDef.CooldownStatusDef, (object) null);
     }
   }
 }
