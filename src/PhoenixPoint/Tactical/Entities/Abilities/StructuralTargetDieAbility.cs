@@ -23,8 +23,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 
     protected override IEnumerator<NextUpdate> Die(PlayingAction action)
     {
-      StructuralTargetDieAbility blowUpAbility = this;
-      StructuralTarget structuralTarget = (StructuralTarget) blowUpAbility.Actor;
+      StructuralTarget structuralTarget = (StructuralTarget) this.Actor;
       foreach (Transform rootObject in structuralTarget.GetRootObjects())
       {
         bool explosionPerformed = false;
@@ -35,38 +34,38 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
           // still applies but no effect plays.
           if ((UnityEngine.Object) explosionPoint.ExplosionEffect != (UnityEngine.Object) null)
             effectDef = explosionPoint.ExplosionEffect;
-          else if ((bool) (UnityEngine.Object) blowUpAbility.DieAbilityDef.DeathEffect)
-            effectDef = (EffectDef) blowUpAbility.DieAbilityDef.DeathEffect;
+          else if ((bool) (UnityEngine.Object) this.DieAbilityDef.DeathEffect)
+            effectDef = (EffectDef) this.DieAbilityDef.DeathEffect;
           SphereCollider explosionSphere = explosionPoint.GetComponent<SphereCollider>();
           // The blast centre is the sphere collider's centre, so each point needs a
           // SphereCollider.
           Vector3 position = explosionPoint.transform.position + explosionSphere.center;
           // A force of zero or less on the point falls back to DefaultExplosionForce.
-          float force = (double) explosionPoint.ExplosionForce <= 0.0 ? blowUpAbility.StructuralTargetDieAbilityDef.DefaultExplosionForce : explosionPoint.ExplosionForce;
+          float force = (double) explosionPoint.ExplosionForce <= 0.0 ? this.StructuralTargetDieAbilityDef.DefaultExplosionForce : explosionPoint.ExplosionForce;
           structuralTarget.ApplyDamageToRootObject(rootObject, position, explosionSphere.radius, force);
           if ((UnityEngine.Object) effectDef != (UnityEngine.Object) null)
-            Effect.Apply(blowUpAbility.Repo, effectDef, new EffectTarget()
+            Effect.Apply(this.Repo, effectDef, new EffectTarget()
             {
               Position = position
-            }, (object) blowUpAbility);
+            }, (object) this);
           explosionPerformed = true;
         }
         if (!explosionPerformed)
         {
           // A root object with no explosion points still takes damage, and the effect plays where
           // the call reports.
-          Vector3 effectPosition = structuralTarget.ApplyDamageToRootObject(rootObject, blowUpAbility.StructuralTargetDieAbilityDef.DefaultExplosionForce);
-          if ((bool) (UnityEngine.Object) blowUpAbility.DieAbilityDef.DeathEffect)
-            Effect.Apply(blowUpAbility.Repo, (EffectDef) blowUpAbility.DieAbilityDef.DeathEffect, new EffectTarget()
+          Vector3 effectPosition = structuralTarget.ApplyDamageToRootObject(rootObject, this.StructuralTargetDieAbilityDef.DefaultExplosionForce);
+          if ((bool) (UnityEngine.Object) this.DieAbilityDef.DeathEffect)
+            Effect.Apply(this.Repo, (EffectDef) this.DieAbilityDef.DeathEffect, new EffectTarget()
             {
               Position = effectPosition
-            }, (object) blowUpAbility);
+            }, (object) this);
         }
       }
       // Waits one frame before hiding the objects so the damage and effects just started can run
       // first.
       yield return NextUpdate.NextFrame;
-      blowUpAbility.PostProcessDeath();
+      this.PostProcessDeath();
     }
 
     public override void PostProcessDeath()
