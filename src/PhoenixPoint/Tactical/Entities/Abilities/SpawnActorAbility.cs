@@ -147,66 +147,65 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
     /// </summary>
     protected virtual IEnumerator<NextUpdate> SpawnActorCrt(PlayingAction action)
     {
-      SpawnActorAbility spawnActorAbility = this;
       TacticalAbilityTarget abilityTarget = (TacticalAbilityTarget) action.Param;
       Vector3 workingPosition = abilityTarget.GetWorkingPosition();
       // A NaN working position means the target has no explicit point, so the first valid target's
       // position is used instead.
-      Vector3 deployPos = workingPosition.IsNaN() ? spawnActorAbility.GetTargets().FirstOrDefault<TacticalAbilityTarget>().PositionToApply : workingPosition;
-      Vector3 direction = deployPos - spawnActorAbility.TacticalActor.Pos;
+      Vector3 deployPos = workingPosition.IsNaN() ? this.GetTargets().FirstOrDefault<TacticalAbilityTarget>().PositionToApply : workingPosition;
+      Vector3 direction = deployPos - this.TacticalActor.Pos;
       // A target on the owner's own position gives a zero direction that cannot be snapped, so it
       // falls back to Vector3.back.
       if (direction.Equals(Vector3.zero, 1E-05f))
         direction = Vector3.back;
       Vector3 forward = TacticalMap.SnapToDirection(direction, TacticalMap.OrthogonalGridDirections);
-      if (spawnActorAbility.SpawnActorAbilityDef.FacePosition)
-        yield return Timing.Call(spawnActorAbility.TacticalActor.TacticalNav.Face(forward, false));
-      if (spawnActorAbility.SpawnActorAbilityDef.OverrideDefaultActionAnimation)
+      if (this.SpawnActorAbilityDef.FacePosition)
+        yield return Timing.Call(this.TacticalActor.TacticalNav.Face(forward, false));
+      if (this.SpawnActorAbilityDef.OverrideDefaultActionAnimation)
       {
-        AnimationClip animClip = spawnActorAbility.TacticalActor.ActorAnimActions.GetAnimAction<TacActorSimpleAbilityAnimActionDef>((TacticalAbility) spawnActorAbility)?.Clip;
-        AnimationClip defaultActionClip = spawnActorAbility.TacticalActor.ActorAnimActions.TacActorAnimActionsDef.DefaultActionClip;
+        AnimationClip animClip = this.TacticalActor.ActorAnimActions.GetAnimAction<TacActorSimpleAbilityAnimActionDef>((TacticalAbility) this)?.Clip;
+        AnimationClip defaultActionClip = this.TacticalActor.ActorAnimActions.TacActorAnimActionsDef.DefaultActionClip;
         // Swaps the generic action clip for this ability's clip before DoActionAnimation plays it.
-        spawnActorAbility.TacticalActor.AnimatorOverrides[defaultActionClip] = animClip;
-        spawnActorAbility.TacticalActor.AnimatorOverrides.ApplyOverrides();
+        this.TacticalActor.AnimatorOverrides[defaultActionClip] = animClip;
+        this.TacticalActor.AnimatorOverrides.ApplyOverrides();
       }
-      yield return Timing.Call(spawnActorAbility.DoActionAnimation(false));
-      yield return Timing.Call(spawnActorAbility.OnActionDo(abilityTarget));
-      TacActorInstanceData actorInstanceData = spawnActorAbility.GetActorInstanceData(deployPos);
-      TacticalActor spawnedActor = ActorSpawner.SpawnActor<TacticalActor>(spawnActorAbility.InstanceComponentSetDef, actorInstanceData, true);
+      yield return Timing.Call(this.DoActionAnimation(false));
+      yield return Timing.Call(this.OnActionDo(abilityTarget));
+      TacActorInstanceData actorInstanceData = this.GetActorInstanceData(deployPos);
+      TacticalActor spawnedActor = ActorSpawner.SpawnActor<TacticalActor>(this.InstanceComponentSetDef, actorInstanceData, true);
       // Matches the owner's visibility so the spawn does not appear while its parent is hidden.
-      spawnedActor.TacticalActorView.SetShownMode(spawnActorAbility.TacticalActor.TacticalActorView.ShownMode);
-      if (spawnActorAbility.SpawnActorAbilityDef.PlaySpawningActorAnimation)
+      spawnedActor.TacticalActorView.SetShownMode(this.TacticalActor.TacticalActorView.ShownMode);
+      if (this.SpawnActorAbilityDef.PlaySpawningActorAnimation)
       {
-        AnimationClip animClip = spawnedActor.ActorAnimActions.GetAnimAction<TacActorSimpleAbilityAnimActionDef>((TacticalAbility) spawnActorAbility)?.Clip;
+        AnimationClip animClip = spawnedActor.ActorAnimActions.GetAnimAction<TacActorSimpleAbilityAnimActionDef>((TacticalAbility) this)?.Clip;
         AnimationClip defaultActionClip = spawnedActor.ActorAnimActions.TacActorAnimActionsDef.DefaultActionClip;
         spawnedActor.AnimatorOverrides[defaultActionClip] = animClip;
         spawnedActor.AnimatorOverrides.ApplyOverrides();
         spawnedActor.Animator.Play("Action", 0);
         // The camera hint is sent only when the owner is shown at least at ShownModeToTrack.
-        if (spawnActorAbility.SpawnActorAbilityDef.HintCamera && spawnActorAbility.TacticalActor.TacticalActorViewBase.ShownMode >= spawnActorAbility.SpawnActorAbilityDef.ShownModeToTrack)
+        if (this.SpawnActorAbilityDef.HintCamera && this.TacticalActor.TacticalActorViewBase.ShownMode >= this.SpawnActorAbilityDef.ShownModeToTrack)
         {
-          spawnActorAbility.TacticalActor.CameraDirector.Hint(CameraDirectorHint.AbilityActivated, (CameraDirectorParams) new TacAbilityDirectorParams((TacticalAbility) spawnActorAbility));
+          this.TacticalActor.CameraDirector.Hint(CameraDirectorHint.AbilityActivated, (CameraDirectorParams) new TacAbilityDirectorParams((TacticalAbility) this));
           Action<AnimationEvent> actionEndEvent = null;
           // The handler removes both the hint and itself on ActionEnd, so it fires only once.
           actionEndEvent = (Action<AnimationEvent>) (animEvent =>
           {
-            spawnActorAbility.TacticalActor.CameraDirector.RemoveHint(CameraDirectorHint.AbilityActivated);
+            this.TacticalActor.CameraDirector.RemoveHint(CameraDirectorHint.AbilityActivated);
             spawnedActor.AnimEvents.RemoveEvent("ActionEnd", actionEndEvent);
           });
           spawnedActor.AnimEvents.AddEvent("ActionEnd", actionEndEvent);
         }
       }
-      if (spawnActorAbility.SpawnActorAbilityDef.WaitsForActionEnd)
+      if (this.SpawnActorAbilityDef.WaitsForActionEnd)
       {
-        yield return Timing.Call(spawnActorAbility.WaitForActionAnimationEnd());
-        spawnActorAbility.TacticalActor.RefreshAnimations();
+        yield return Timing.Call(this.WaitForActionAnimationEnd());
+        this.TacticalActor.RefreshAnimations();
       }
       spawnedActor.RestartAbilities();
       // ActorActionPoints is a fraction of the spawn's maximum; for example, 0.5 × 4 max gives 2
       // points.
-      float actionPoints = spawnActorAbility.SpawnActorAbilityDef.ActorActionPoints * (float) spawnedActor.CharacterStats.ActionPoints.Max;
+      float actionPoints = this.SpawnActorAbilityDef.ActorActionPoints * (float) spawnedActor.CharacterStats.ActionPoints.Max;
       spawnedActor.CharacterStats.ActionPoints.Set(actionPoints, true);
-      yield return Timing.Call(spawnActorAbility.OnActorSpawned(spawnedActor));
+      yield return Timing.Call(this.OnActorSpawned(spawnedActor));
     }
 
     protected virtual IEnumerator<NextUpdate> OnActionDo(TacticalAbilityTarget target)
