@@ -47,8 +47,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 
         private IEnumerator<NextUpdate> MassHatchCrt(PlayingAction action)
         {
-            TacticalActor tacticalActor = this.TacticalActor;
-            tacticalActor.TacticalActorView.ShowNotification("Ability", this);
+            this.TacticalActor.TacticalActorView.ShowNotification("Ability", this);
             yield return Timing.Call(DoActionAnimation(), null);
             // Targets are gathered after the caster animation starts, and non-TacticalActor
             // targets are dropped.
