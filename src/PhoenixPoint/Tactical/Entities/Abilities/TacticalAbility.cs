@@ -914,8 +914,7 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
             {
                 this
             });
-            TacticalEventDef tacticalEventDef = PhoenixPoint.Common.Core.SharedData.GetSharedDataFromGame().SharedSoundEvents.Fumble;
-            TacticalActor.TacActorEventusComponent.RaiseEvent(tacticalEventDef, false);
+            TacticalActor.TacActorEventusComponent.RaiseEvent(PhoenixPoint.Common.Core.SharedData.GetSharedDataFromGame().SharedSoundEvents.Fumble, false);
             yield break;
         }
 
