@@ -48,8 +48,7 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 
 		private void HealthChangedHandler(BaseStat stat, StatChangeType change, float prevValue, float unclampedValue)
 		{
-			StatusStat statusStat = stat as StatusStat;
-			this.ApplyModification(statusStat);
+			this.ApplyModification(stat as StatusStat);
 		}
 
 		public override void OnApply(StatusComponent statusComponent)
