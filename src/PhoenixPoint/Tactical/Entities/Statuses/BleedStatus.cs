@@ -200,8 +200,7 @@ namespace PhoenixPoint.Tactical.Entities.Statuses
 		/// </summary>
 		private string GetTargetSlotName(object target)
 		{
-			ItemSlot itemSlot = target as ItemSlot;
-			return itemSlot?.GetSlotName() ?? ((string)target);
+			return (target as ItemSlot)?.GetSlotName() ?? ((string)target);
 		}
 
 		public override void SetParticleSystemsVisibleState(bool visible)
