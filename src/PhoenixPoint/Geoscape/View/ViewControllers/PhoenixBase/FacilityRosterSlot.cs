@@ -72,42 +72,42 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.PhoenixBase
 		{
 			// True when the soldier occupies any User or Worker slot of the given component only,
 			// not of the whole base.
-			bool flag = this._soldierComponent.IsSoldierInAnySlot(this.Character, UseSoldiersFacilityComponent.SlotType.User) || this._soldierComponent.IsSoldierInAnySlot(this.Character, UseSoldiersFacilityComponent.SlotType.Worker);
-			this.BackgroundColorController.UseSecondaryColor = !flag;
+			bool busy = this._soldierComponent.IsSoldierInAnySlot(this.Character, UseSoldiersFacilityComponent.SlotType.User) || this._soldierComponent.IsSoldierInAnySlot(this.Character, UseSoldiersFacilityComponent.SlotType.Worker);
+			this.BackgroundColorController.UseSecondaryColor = !busy;
 			// Colour rules: when busy, the background shows a warning and the detail elements use
 			// their secondary colour. When free, the detail elements show warnings instead.
-			this.BackgroundColorController.SetWarningActive(flag, true);
-			this.HealthColorController.UseSecondaryColor = flag;
-			this.StaminaColorController.UseSecondaryColor = flag;
-			this.HealthValueColorController.UseSecondaryColor = flag;
-			this.StaminaValueColorController.UseSecondaryColor = flag;
-			this.FirstLocationColorController.UseSecondaryColor = flag;
-			this.FirstLocationColorController.SetWarningActive(!flag, true);
-			this.SecondLocationColorController.UseSecondaryColor = flag;
-			this.SecondLocationColorController.SetWarningActive(!flag, true);
-			this.ThirdLocationColorController.UseSecondaryColor = flag;
-			this.ThirdLocationColorController.SetWarningActive(!flag, true);
-			this.ClassIconColorController.UseSecondaryColor = flag;
-			this.ClassIconColorController.SetWarningActive(!flag, true);
-			this.CharacterNameColorController.UseSecondaryColor = flag;
-			this.CharacterNameColorController.SetWarningActive(!flag, true);
-			this.LevelTextColorController.UseSecondaryColor = flag;
-			this.LevelTextColorController.SetWarningActive(!flag, true);
+			this.BackgroundColorController.SetWarningActive(busy, true);
+			this.HealthColorController.UseSecondaryColor = busy;
+			this.StaminaColorController.UseSecondaryColor = busy;
+			this.HealthValueColorController.UseSecondaryColor = busy;
+			this.StaminaValueColorController.UseSecondaryColor = busy;
+			this.FirstLocationColorController.UseSecondaryColor = busy;
+			this.FirstLocationColorController.SetWarningActive(!busy, true);
+			this.SecondLocationColorController.UseSecondaryColor = busy;
+			this.SecondLocationColorController.SetWarningActive(!busy, true);
+			this.ThirdLocationColorController.UseSecondaryColor = busy;
+			this.ThirdLocationColorController.SetWarningActive(!busy, true);
+			this.ClassIconColorController.UseSecondaryColor = busy;
+			this.ClassIconColorController.SetWarningActive(!busy, true);
+			this.CharacterNameColorController.UseSecondaryColor = busy;
+			this.CharacterNameColorController.SetWarningActive(!busy, true);
+			this.LevelTextColorController.UseSecondaryColor = busy;
+			this.LevelTextColorController.SetWarningActive(!busy, true);
 			// Repeats the class icon warning set a few lines above, with the same value.
-			this.ClassIconColorController.SetWarningActive(!flag, true);
-			this.SecondaryClassIconColorController.SetWarningActive(!flag, true);
+			this.ClassIconColorController.SetWarningActive(!busy, true);
+			this.SecondaryClassIconColorController.SetWarningActive(!busy, true);
 		}
 
 		private void UpdateStatBars()
 		{
-			int intValue = this.Character.Health.IntValue;
-			int intMax = this.Character.Health.IntMax;
-			this.HPBar.SetValue((float)intValue, (float)intMax);
-			this.HPValue.text = string.Format("{0}/{1}", intValue, intMax);
-			int intValue2 = this.Character.Fatigue.Stamina.IntValue;
-			int intMax2 = this.Character.Fatigue.Stamina.IntMax;
-			this.StaminaBar.SetValue((float)intValue2, (float)intMax2);
-			this.StaminaValue.text = string.Format("{0}/{1}", intValue2, intMax2);
+			int health = this.Character.Health.IntValue;
+			int maxHealth = this.Character.Health.IntMax;
+			this.HPBar.SetValue((float)health, (float)maxHealth);
+			this.HPValue.text = string.Format("{0}/{1}", health, maxHealth);
+			int stamina = this.Character.Fatigue.Stamina.IntValue;
+			int maxStamina = this.Character.Fatigue.Stamina.IntMax;
+			this.StaminaBar.SetValue((float)stamina, (float)maxStamina);
+			this.StaminaValue.text = string.Format("{0}/{1}", stamina, maxStamina);
 		}
 
 		public void UpdateStatus()
@@ -117,30 +117,30 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.PhoenixBase
 			this.CharacterStatusText.gameObject.SetActive(true);
 			// Covers every facility in the base that uses soldiers, unlike UpdateState which
 			// checks a single component.
-			IEnumerable<UseSoldiersFacilityComponent> enumerable = this._soldierComponent.Context.Facility.PxBase.Layout.QueryFacilitiesWithComponent<UseSoldiersFacilityComponent>(true);
-			GeoPhoenixFacility geoPhoenixFacility = (from p in enumerable
+			IEnumerable<UseSoldiersFacilityComponent> soldierFacilities = this._soldierComponent.Context.Facility.PxBase.Layout.QueryFacilitiesWithComponent<UseSoldiersFacilityComponent>(true);
+			GeoPhoenixFacility userFacility = (from p in soldierFacilities
 			where p.IsSoldierInAnySlot(this.Character, UseSoldiersFacilityComponent.SlotType.User)
 			select p).FirstOrDefault<UseSoldiersFacilityComponent>()?.Context.Facility;
 			// Working takes priority over any User slot, so a soldier who is both shows Working.
-			if ((from c in enumerable
+			if ((from c in soldierFacilities
 			where c.IsSoldierInAnySlot(this.Character, UseSoldiersFacilityComponent.SlotType.Worker)
 			select c).Any<UseSoldiersFacilityComponent>())
 			{
 				this.CharacterStatusText.text = this.WorkingText.Localize(null);
 				return;
 			}
-			if (geoPhoenixFacility != null)
+			if (userFacility != null)
 			{
-				HealFacilityComponent component = geoPhoenixFacility.GetComponent<HealFacilityComponent>();
-				if (component != null)
+				HealFacilityComponent healFacility = userFacility.GetComponent<HealFacilityComponent>();
+				if (healFacility != null)
 				{
 					// Healing facilities show remaining HP as the format argument. Example: max
 					// 20, current 14 gives 6. Facilities with no base heal show the resting text
 					// instead.
-					this.CharacterStatusText.text = ((component.Def.BaseHeal > 0f) ? string.Format(this.RecoveryTimeText.Localize(null), (float)this.Character.Health.Max - (float)this.Character.Health) : this.RestingTimeText.Localize(null));
+					this.CharacterStatusText.text = ((healFacility.Def.BaseHeal > 0f) ? string.Format(this.RecoveryTimeText.Localize(null), (float)this.Character.Health.Max - (float)this.Character.Health) : this.RestingTimeText.Localize(null));
 					return;
 				}
-				if (geoPhoenixFacility.GetComponent<ExperienceFacilityComponent>() != null)
+				if (userFacility.GetComponent<ExperienceFacilityComponent>() != null)
 				{
 					this.CharacterStatusText.text = this.TrainingStatusText.Localize(null);
 					return;
@@ -183,19 +183,19 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.PhoenixBase
 			this.SecondLocationSpotText.text = "";
 			this.FirstLocationSpot.enabled = false;
 			this.FirstLocationSpotText.text = "";
-			Image image = this.ThirdLocationSpot;
-			Text text = this.ThirdLocationSpotText;
-			UseSoldiersFacilityComponent useSoldiersFacilityComponent = this._soldierComponent.Context.Facility.PxBase.Layout.QueryFacilitiesWithComponent<UseSoldiersFacilityComponent>(true).FirstOrDefault((UseSoldiersFacilityComponent c) => c.IsSoldierInAnySlot(this.Character, UseSoldiersFacilityComponent.SlotType.User) || c.IsSoldierInAnySlot(this.Character, UseSoldiersFacilityComponent.SlotType.Worker));
-			if (useSoldiersFacilityComponent != null)
+			Image spotImage = this.ThirdLocationSpot;
+			Text spotText = this.ThirdLocationSpotText;
+			UseSoldiersFacilityComponent occupiedFacilityComponent = this._soldierComponent.Context.Facility.PxBase.Layout.QueryFacilitiesWithComponent<UseSoldiersFacilityComponent>(true).FirstOrDefault((UseSoldiersFacilityComponent c) => c.IsSoldierInAnySlot(this.Character, UseSoldiersFacilityComponent.SlotType.User) || c.IsSoldierInAnySlot(this.Character, UseSoldiersFacilityComponent.SlotType.Worker));
+			if (occupiedFacilityComponent != null)
 			{
-				GeoPhoenixFacility facility = useSoldiersFacilityComponent.Context.Facility;
+				GeoPhoenixFacility facility = occupiedFacilityComponent.Context.Facility;
 				this.CharacterSubLocationText.enabled = true;
 				this.CharacterSubLocationText.GetComponent<I2.Loc.Localize>().SetTerm(facility.Def.ViewElementDef.DisplayName1.LocalizationKey);
-				image.sprite = facility.Def.ViewElementDef.SmallIcon;
-				text.text = "";
-				image.enabled = true;
-				image = this.SecondLocationSpot;
-				text = this.SecondLocationSpotText;
+				spotImage.sprite = facility.Def.ViewElementDef.SmallIcon;
+				spotText.text = "";
+				spotImage.enabled = true;
+				spotImage = this.SecondLocationSpot;
+				spotText = this.SecondLocationSpotText;
 			}
 			else
 			{
@@ -205,27 +205,27 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.PhoenixBase
 			// Only vehicles parked at this base are searched, so a soldier in an aircraft
 			// elsewhere shows no vehicle icon.
 			GeoVehicle vehicle = pxbase.VehiclesAtBase.FirstOrDefault((GeoVehicle p) => p.Characters.Contains(this.Character));
-			bool flag = pxbase.Site.Characters.Contains(this.Character);
-			bool flag2 = vehicle != null;
-			if (flag)
+			bool atBaseSite = pxbase.Site.Characters.Contains(this.Character);
+			bool inVehicle = vehicle != null;
+			if (atBaseSite)
 			{
 				this.CharacterLocationText.enabled = true;
 				this.CharacterLocationText.GetComponent<I2.Loc.Localize>().SetTerm(pxbase.Site.SiteName.LocalizationKey);
-				image.sprite = this.BaseSprite;
-				text.text = "";
-				image.enabled = true;
-				image = this.FirstLocationSpot;
-				text = this.FirstLocationSpotText;
+				spotImage.sprite = this.BaseSprite;
+				spotText.text = "";
+				spotImage.enabled = true;
+				spotImage = this.FirstLocationSpot;
+				spotText = this.FirstLocationSpotText;
 			}
 			if (vehicle != null)
 			{
 				// If both a facility and the base were found, the vehicle takes the first spot. If
 				// neither was, it takes the third.
-				image.enabled = true;
-				image.sprite = vehicle.Image;
-				text.text = vehicle.VehicleID.ToString();
+				spotImage.enabled = true;
+				spotImage.sprite = vehicle.Image;
+				spotText.text = vehicle.VehicleID.ToString();
 				// The base name wins over the vehicle name for the location text.
-				if (!flag)
+				if (!atBaseSite)
 				{
 					this.CharacterLocationText.enabled = true;
 					// Passes a null term when the vehicle definition has no view element.
@@ -234,7 +234,7 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.PhoenixBase
 			}
 			// The location text is hidden only when the soldier is neither at the base site nor in
 			// a parked vehicle.
-			if (!flag2 && !flag)
+			if (!inVehicle && !atBaseSite)
 			{
 				this.CharacterLocationText.enabled = false;
 			}
