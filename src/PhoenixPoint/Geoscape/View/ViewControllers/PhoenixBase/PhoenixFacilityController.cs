@@ -287,28 +287,28 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.PhoenixBase
 			{
 				FunctionalityContainer.SetActive(Facility.State == GeoPhoenixFacility.FacilityState.Functioning);
 				GeoFaction owner = Facility.PxBase.Site.Owner;
-				bool flag = Facility.State == GeoPhoenixFacility.FacilityState.UnderContstruction;
+				bool underConstruction = Facility.State == GeoPhoenixFacility.FacilityState.UnderContstruction;
 				bool isDamaged = Facility.IsDamaged;
 				bool isRepairing = Facility.IsRepairing;
 				// Show the repair button only when the facility is damaged and no repair is
 				// running.
-				bool flag2 = isDamaged && !isRepairing;
-				RepairBuildContainer.SetActive(isDamaged || flag);
-				RepairButton.gameObject.SetActive(flag2);
+				bool showRepairButton = isDamaged && !isRepairing;
+				RepairBuildContainer.SetActive(isDamaged || underConstruction);
+				RepairButton.gameObject.SetActive(showRepairButton);
 				RepairStateImg.gameObject.SetActive(isRepairing);
-				BuildStateImg.gameObject.SetActive(flag);
-				RepairBuildSlidingContainer.gameObject.SetActive(isDamaged || flag);
-				if (flag2)
+				BuildStateImg.gameObject.SetActive(underConstruction);
+				RepairBuildSlidingContainer.gameObject.SetActive(isDamaged || underConstruction);
+				if (showRepairButton)
 				{
 					// The button becomes non-interactable when the owning faction cannot afford
 					// the full repair cost.
 					RepairButton.SetInteractable(owner.Wallet.HasResources(Facility.GetRepairCost()));
 				}
 				// Fill fraction of the info panel, where 1 means full height.
-				float num = 1f;
+				float fillFraction = 1f;
 				if (isDamaged)
 				{
-					num = Facility.HealthPercentage;
+					fillFraction = Facility.HealthPercentage;
 				}
 				if (isRepairing)
 				{
@@ -316,22 +316,22 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.PhoenixBase
 					float updatePercentage = Facility.GetUpdatePercentage();
 					// Repair starts from the current health and fills the rest, e.g. health 0.4
 					// with update 0.5 gives 0.4 + 0.5*0.6 = 0.7.
-					num = healthPercentage + updatePercentage * (1f - healthPercentage);
+					fillFraction = healthPercentage + updatePercentage * (1f - healthPercentage);
 				}
-				else if (flag && Facility.Def.ConstructionTimeDays > 0f)
+				else if (underConstruction && Facility.Def.ConstructionTimeDays > 0f)
 				{
-					num = 1f - (float)(Facility.GetTimeLeftToUpdate().TimeSpan.TotalDays / (double)Facility.Def.ConstructionTimeDays);
+					fillFraction = 1f - (float)(Facility.GetTimeLeftToUpdate().TimeSpan.TotalDays / Facility.Def.ConstructionTimeDays);
 				}
 				// The bottom offset grows with the fill, so the sliding overlay shrinks as work
 				// progresses.
-				RepairBuildSlidingContainer.offsetMin = new Vector2(RepairBuildSlidingContainer.offsetMin.x, num * FacilityInfoContainer.rect.height);
-				bool flag3 = isRepairing || flag;
-				RepairBuildText.enabled = flag3;
+				RepairBuildSlidingContainer.offsetMin = new Vector2(RepairBuildSlidingContainer.offsetMin.x, fillFraction * FacilityInfoContainer.rect.height);
+				bool workInProgress = isRepairing || underConstruction;
+				RepairBuildText.enabled = workInProgress;
 				RepairBuildText.GetComponent<Localize>().SetTerm(isRepairing ? UnderRepairLocText.LocalizationKey : UnderConstructionLocText.LocalizationKey);
-				RepairBuildTimeText.enabled = flag3;
-				RepairBuildAnimation.SetActive(flag3);
+				RepairBuildTimeText.enabled = workInProgress;
+				RepairBuildAnimation.SetActive(workInProgress);
 				RepairBuildAnimationCC.WarningActive = isRepairing;
-				if (flag3)
+				if (workInProgress)
 				{
 					RepairBuildTimeText.text = GetTimeToUpdate();
 				}
@@ -429,42 +429,40 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.PhoenixBase
 
 		private void SetupSoldiers()
 		{
-			UseSoldiersFacilityComponent component = Facility.GetComponent<UseSoldiersFacilityComponent>();
+			UseSoldiersFacilityComponent soldiersComponent = Facility.GetComponent<UseSoldiersFacilityComponent>();
 			// Buttons are hidden when the component is missing or defines no slots of that kind;
 			// SetupUserSlots and SetupWorkerSlots may hide them again when the slot list is empty.
-			UserSlotsButton.gameObject.SetActive(component != null && component.Def.UserSlots > 0);
-			WorkerSlotsButton.gameObject.SetActive(component != null && component.Def.WorkerSlots > 0);
-			if (component != null)
+			UserSlotsButton.gameObject.SetActive(soldiersComponent != null && soldiersComponent.Def.UserSlots > 0);
+			WorkerSlotsButton.gameObject.SetActive(soldiersComponent != null && soldiersComponent.Def.WorkerSlots > 0);
+			if (soldiersComponent != null)
 			{
-				SetupUserSlots(UnityUtil.GetEnumerator<GeoCharacter>(component.GetSoldierSlots(UseSoldiersFacilityComponent.SlotType.User)));
-				SetupWorkerSlots(UnityUtil.GetEnumerator<GeoCharacter>(component.GetSoldierSlots(UseSoldiersFacilityComponent.SlotType.Worker)));
+				SetupUserSlots(UnityUtil.GetEnumerator<GeoCharacter>(soldiersComponent.GetSoldierSlots(UseSoldiersFacilityComponent.SlotType.User)));
+				SetupWorkerSlots(UnityUtil.GetEnumerator<GeoCharacter>(soldiersComponent.GetSoldierSlots(UseSoldiersFacilityComponent.SlotType.Worker)));
 			}
 		}
 
 		private void SetupUserSlots(IEnumerable<GeoCharacter> characters)
 		{
-			bool flag = characters.Any();
-			UserSlotsButton.gameObject.SetActive(flag);
+			UserSlotsButton.gameObject.SetActive(characters.Any());
 			// One indicator per slot; empty slots (null characters) use the secondary color.
-			List<UIColorController> list = UIUtil.EnsureActiveComponentsInContainer(UserSlotsContainer, UserSlotsPrefab, characters.Count()).ToList();
-			for (int i = 0; i < list.Count; i++)
+			List<UIColorController> slotIndicators = UIUtil.EnsureActiveComponentsInContainer(UserSlotsContainer, UserSlotsPrefab, characters.Count()).ToList();
+			for (int i = 0; i < slotIndicators.Count; i++)
 			{
-				UIColorController uIColorController = list[i];
-				uIColorController.UseSecondaryColor = characters.ElementAt(i) == null;
-				uIColorController.UpdateColor();
+				UIColorController slotIndicator = slotIndicators[i];
+				slotIndicator.UseSecondaryColor = characters.ElementAt(i) == null;
+				slotIndicator.UpdateColor();
 			}
 		}
 
 		private void SetupWorkerSlots(IEnumerable<GeoCharacter> characters)
 		{
-			bool flag = characters.Any();
-			WorkerSlotsButton.gameObject.SetActive(flag);
-			List<UIColorController> list = UIUtil.EnsureActiveComponentsInContainer(WorkerSlotsContainer, WorkerSlotsPrefab, characters.Count()).ToList();
-			for (int i = 0; i < list.Count; i++)
+			WorkerSlotsButton.gameObject.SetActive(characters.Any());
+			List<UIColorController> slotIndicators = UIUtil.EnsureActiveComponentsInContainer(WorkerSlotsContainer, WorkerSlotsPrefab, characters.Count()).ToList();
+			for (int i = 0; i < slotIndicators.Count; i++)
 			{
-				UIColorController uIColorController = list[i];
-				uIColorController.UseSecondaryColor = characters.ElementAt(i) == null;
-				uIColorController.UpdateColor();
+				UIColorController slotIndicator = slotIndicators[i];
+				slotIndicator.UseSecondaryColor = characters.ElementAt(i) == null;
+				slotIndicator.UpdateColor();
 			}
 		}
 
@@ -486,9 +484,9 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.PhoenixBase
 		public void UpdatePowerState()
 		{
 			// Facilities that cost no power never show a power button.
-			bool flag = ContainedFacility != null && ContainedFacility.Def.PowerCost > 0 && CanTogglePower;
-			PowerButton.gameObject.SetActive(flag);
-			if (flag)
+			bool showPowerButton = ContainedFacility != null && ContainedFacility.Def.PowerCost > 0 && CanTogglePower;
+			PowerButton.gameObject.SetActive(showPowerButton);
+			if (showPowerButton)
 			{
 				PowerText.text = ContainedFacility.Def.PowerCost.ToString();
 				PowerButton.IsEnabled = true;
