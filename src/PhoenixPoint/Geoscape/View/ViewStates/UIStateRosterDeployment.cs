@@ -121,7 +121,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
       }
       // Cleared so that re-entering the state picks again from the actor cycle instead of reusing
       // a stale character.
-      this._initialCharacter = (GeoCharacter) null;
+      this._initialCharacter = null;
     }
 
     protected override void ExitState()
@@ -132,8 +132,8 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
       this._actorCycleModule.OnCharacterRenamed -= new UIModuleActorCycle.CharacterRenamed(this.OnCharacterRenamed);
       // Each slot was subscribed in SetUpInitialDeployment; all roster slots are unhooked,
       // including hidden ones that were never subscribed, which does no harm.
-      foreach (GeoRosterDeploymentItem geoRosterDeploymentItem in this._geoRosterModule.Slots.OfType<GeoRosterDeploymentItem>())
-        geoRosterDeploymentItem.EnrollmentChanged -= new Action<GeoRosterDeploymentItem>(this.OnEnrollmentChanged);
+      foreach (GeoRosterDeploymentItem rosterSlot in this._geoRosterModule.Slots.OfType<GeoRosterDeploymentItem>())
+        rosterSlot.EnrollmentChanged -= new Action<GeoRosterDeploymentItem>(this.OnEnrollmentChanged);
       this._missionBriefingModule.DeploySquad -= new Action(this.OnDeploySquad);
       this.Context.CameraDirector.RemoveHint(CameraDirectorHint.GeoscapeSoldierEdit);
       this.Context.LightingManager.SetLighting(this.Context.Level.View.DefaultLightingSettings, null, false);
@@ -153,31 +153,31 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
 
     protected override bool OnInputEvent(InputEvent ev)
     {
-      bool flag = false;
+      bool handled = false;
       if (ev.Type == InputEventType.Pressed)
       {
         if (ev.Name == "Cancel")
         {
           this.OnCancel();
-          flag = true;
+          handled = true;
         }
         else if (ev.Name == "PrevCharacter")
         {
           this._actorCycleModule.PrevSoldier();
-          flag = true;
+          handled = true;
         }
         else if (ev.Name == "NextCharacter")
         {
           this._actorCycleModule.NextSoldier();
-          flag = true;
+          handled = true;
         }
       }
       else if (ev.Type == InputEventType.AxisUpdate && ev.Name == "Joystick Scroll Horizontal")
       {
         this._actorCycleModule.RotateCharacter(ev.AxisValue);
-        flag = true;
+        handled = true;
       }
-      return flag;
+      return handled;
     }
 
     /// <summary>
@@ -271,10 +271,10 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
       item.RefreshCheckVisuals();
       if (item.Character.ClassDef.IsVehicle || item.Character.ClassDef.IsMutog)
       {
-        int num = this._deploymentItems.Where<GeoRosterDeploymentItem>((Func<GeoRosterDeploymentItem, bool>) (s => s.EnrollForDeployment && (s.Character.ClassDef.IsVehicle || s.Character.ClassDef.IsMutog))).Count<GeoRosterDeploymentItem>();
+        int vehicleOrMutogCount = this._deploymentItems.Where<GeoRosterDeploymentItem>((Func<GeoRosterDeploymentItem, bool>) (s => s.EnrollForDeployment && (s.Character.ClassDef.IsVehicle || s.Character.ClassDef.IsMutog))).Count<GeoRosterDeploymentItem>();
         // A second vehicle or mutog is still enrolled; the message only informs, and
         // CheckForDeployment locks the deploy button.
-        if (num > 1)
+        if (vehicleOrMutogCount > 1)
         {
           if ((UnityEngine.Object) this._confirmationBox == (UnityEngine.Object) null)
             this._confirmationBox = GameUtl.GetMessageBox();
@@ -292,35 +292,35 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
     /// </summary>
     private void CheckForDeployment(IEnumerable<GeoRosterDeploymentItem> squad)
     {
-      bool flag = false;
+      bool anyEnrolled = false;
       using (IEnumerator<GeoRosterDeploymentItem> enumerator = squad.GetEnumerator())
       {
         while (enumerator.MoveNext())
         {
           if (enumerator.Current.EnrollForDeployment)
           {
-            flag = true;
+            anyEnrolled = true;
             break;
           }
         }
       }
-      int num1 = 0;
-      foreach (GeoRosterDeploymentItem geoRosterDeploymentItem in squad)
+      int squadVolume = 0;
+      foreach (GeoRosterDeploymentItem deploymentItem in squad)
       {
-        if (geoRosterDeploymentItem.EnrollForDeployment)
-          num1 += geoRosterDeploymentItem.Character.ClassDef.Volume;
+        if (deploymentItem.EnrollForDeployment)
+          squadVolume += deploymentItem.Character.ClassDef.Volume;
       }
-      int num2 = 0;
-      foreach (GeoRosterDeploymentItem geoRosterDeploymentItem in squad)
+      int vehicleOrMutogCount = 0;
+      foreach (GeoRosterDeploymentItem deploymentItem in squad)
       {
-        if (geoRosterDeploymentItem.EnrollForDeployment && (geoRosterDeploymentItem.Character.ClassDef.IsVehicle || geoRosterDeploymentItem.Character.ClassDef.IsMutog))
-          ++num2;
+        if (deploymentItem.EnrollForDeployment && (deploymentItem.Character.ClassDef.IsVehicle || deploymentItem.Character.ClassDef.IsMutog))
+          ++vehicleOrMutogCount;
       }
-      this._missionBriefingModule.SetCurrentDeployment(num1, this._squadMaxDeployment);
+      this._missionBriefingModule.SetCurrentDeployment(squadVolume, this._squadMaxDeployment);
       // Reaching the limit exactly is allowed: volume 8 against a limit of 8 passes.
-      bool flag1 = num1 <= this._squadMaxDeployment;
-      bool flag2 = num2 < 2;
-      this._missionBriefingModule.DeployButton.SetInteractable(flag & flag2 & flag1);
+      bool withinLimit = squadVolume <= this._squadMaxDeployment;
+      bool vehicleLimitKept = vehicleOrMutogCount < 2;
+      this._missionBriefingModule.DeployButton.SetInteractable(anyEnrolled & vehicleLimitKept & withinLimit);
       this._missionBriefingModule.DeployButton.ResetButtonAnimations();
     }
 
@@ -328,14 +328,14 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
     {
       // The mission picks the default squad from the visible characters; the rest start
       // unenrolled.
-      List<GeoCharacter> list = this._mission.GetDefaultDeploymentSetup(this._deploymentItems.Select<GeoRosterDeploymentItem, GeoCharacter>((Func<GeoRosterDeploymentItem, GeoCharacter>) (i => i.Character))).ToList<GeoCharacter>();
+      List<GeoCharacter> defaultSquad = this._mission.GetDefaultDeploymentSetup(this._deploymentItems.Select<GeoRosterDeploymentItem, GeoCharacter>((Func<GeoRosterDeploymentItem, GeoCharacter>) (i => i.Character))).ToList<GeoCharacter>();
       foreach (GeoRosterDeploymentItem deploymentItem in this._deploymentItems)
       {
-        deploymentItem.EnrollForDeployment = list.Contains(deploymentItem.Character);
+        deploymentItem.EnrollForDeployment = defaultSquad.Contains(deploymentItem.Character);
         deploymentItem.RefreshCheckVisuals();
         deploymentItem.EnrollmentChanged += new Action<GeoRosterDeploymentItem>(this.OnEnrollmentChanged);
       }
-      this.CheckForDeployment((IEnumerable<GeoRosterDeploymentItem>) this._deploymentItems);
+      this.CheckForDeployment(this._deploymentItems);
     }
   }
 }
