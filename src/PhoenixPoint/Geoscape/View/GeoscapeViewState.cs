@@ -60,11 +60,11 @@ namespace PhoenixPoint.Geoscape.View
         {
             // A change in cursor-over-GUI is reported before any input is handled, and the handler
             // may switch state.
-            bool flag = this.Context.View.IsCursorOverGui();
-            if (flag != this.CursorOverGui)
+            bool overGui = this.Context.View.IsCursorOverGui();
+            if (overGui != this.CursorOverGui)
             {
-                this.CursorOverGui = flag;
-                this.OnCursorOverGui(flag);
+                this.CursorOverGui = overGui;
+                this.OnCursorOverGui(overGui);
                 // If the handler switched away from this state, the rest of the update must not
                 // run for a state that is no longer current.
                 if (this._stateStack.CurrentState != this)
@@ -86,7 +86,7 @@ namespace PhoenixPoint.Geoscape.View
             {
                 // Clicks over GUI belong to the GUI, so Select and Cancel are ignored there unless
                 // the state opts in.
-                if (!flag || this.AlwaysProcessSelectCancel)
+                if (!overGui || this.AlwaysProcessSelectCancel)
                 {
                     if (this._selectEventPending)
                     {
