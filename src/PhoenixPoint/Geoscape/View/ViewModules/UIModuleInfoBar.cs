@@ -146,8 +146,8 @@ namespace PhoenixPoint.Geoscape.View.ViewModules {
 		{
 			// Non-Phoenix viewers never see the doomsday bar; it is still refreshed so its value
 			// is current if shown later.
-			bool flag = (_context.ViewerFaction as GeoPhoenixFaction)?.SDIVisibilityUnlocked ?? false;
-			SDIBarRoot.gameObject.SetActive(flag);
+			bool sdiVisible = (_context.ViewerFaction as GeoPhoenixFaction)?.SDIVisibilityUnlocked ?? false;
+			SDIBarRoot.gameObject.SetActive(sdiVisible);
 			UpdateSDI();
 		}
 
@@ -272,13 +272,13 @@ namespace PhoenixPoint.Geoscape.View.ViewModules {
 			{
 				return;
 			}
-			int num = geoPhoenixFaction.GroundVehicles.ToList().Count();
+			int groundVehicleCount = geoPhoenixFaction.GroundVehicles.ToList().Count();
 			int groundVehicleCapacity = geoPhoenixFaction.GroundVehicleCapacity;
-			GroundVehiclesLabel.text = $"{num}/{groundVehicleCapacity}";
+			GroundVehiclesLabel.text = $"{groundVehicleCount}/{groundVehicleCapacity}";
 			GroundVehiclesLabel.transform.parent.gameObject.SetActive(value: true);
-			int num2 = geoPhoenixFaction.Vehicles.ToList().Count();
+			int aircraftCount = geoPhoenixFaction.Vehicles.ToList().Count();
 			int aircraftVehicleCapacity = geoPhoenixFaction.AircraftVehicleCapacity;
-			AirVehiclesLabel.text = $"{num2}/{aircraftVehicleCapacity}";
+			AirVehiclesLabel.text = $"{aircraftCount}/{aircraftVehicleCapacity}";
 			AirVehiclesLabel.transform.parent.gameObject.SetActive(value: true);
 		}
 
@@ -302,9 +302,9 @@ namespace PhoenixPoint.Geoscape.View.ViewModules {
 			{
 				return;
 			}
-			int num = geoPhoenixFaction.Soldiers.ToList().Count();
+			int soldierCount = geoPhoenixFaction.Soldiers.ToList().Count();
 			int soldierCapacity = geoPhoenixFaction.SoldierCapacity;
-			SoldiersLabel.text = $"{num}/{soldierCapacity}";
+			SoldiersLabel.text = $"{soldierCount}/{soldierCapacity}";
 			SoldiersLabel.transform.parent.gameObject.SetActive(value: true);
 		}
 
@@ -378,46 +378,46 @@ namespace PhoenixPoint.Geoscape.View.ViewModules {
 			MaterialsController.RefreshResourceText(wallet[ResourceType.Materials].Value, totalOutput.ByResourceType(ResourceType.Materials).Value, useAnimation);
 			TechController.RefreshResourceText(wallet[ResourceType.Tech].Value, totalOutput.ByResourceType(ResourceType.Tech).Value, useAnimation);
 			MutagensController.RefreshResourceText(wallet[ResourceType.Mutagen].Value, totalOutput.ByResourceType(ResourceType.Mutagen).Value, useAnimation);
-			int num = 0;
-			int num2 = 0;
+			int productionFacilityCount = 0;
+			int researchFacilityCount = 0;
 			// Counts working facilities, not output: a facility whose generator def yields
 			// research or production adds one to that count, and one def yielding both adds to
 			// both.
 			foreach (GeoSite site in faction.Sites)
 			{
-				GeoPhoenixBase component = site.GetComponent<GeoPhoenixBase>();
+				GeoPhoenixBase phoenixBase = site.GetComponent<GeoPhoenixBase>();
 				// Sites without a base component or without a layout contribute nothing.
-				if (!(component == null) && component.Layout != null)
+				if (!(phoenixBase == null) && phoenixBase.Layout != null)
 				{
-					foreach (GeoPhoenixFacility facility in component.Layout.Facilities)
+					foreach (GeoPhoenixFacility facility in phoenixBase.Layout.Facilities)
 					{
 						if (!facility.IsWorking)
 						{
 							continue;
 						}
-						foreach (GeoFacilityComponentDef geoFacilityComponentDef in facility.Def.GeoFacilityComponentDefs)
+						foreach (GeoFacilityComponentDef componentDef in facility.Def.GeoFacilityComponentDefs)
 						{
-							if (geoFacilityComponentDef is ResourceGeneratorFacilityComponentDef resourceGeneratorFacilityComponentDef)
+							if (componentDef is ResourceGeneratorFacilityComponentDef generatorDef)
 							{
-								if (resourceGeneratorFacilityComponentDef.BaseResourcesOutput.ByResourceType(ResourceType.Research).Value > 0f)
+								if (generatorDef.BaseResourcesOutput.ByResourceType(ResourceType.Research).Value > 0f)
 								{
-									num2++;
+									researchFacilityCount++;
 								}
-								if (resourceGeneratorFacilityComponentDef.BaseResourcesOutput.ByResourceType(ResourceType.Production).Value > 0f)
+								if (generatorDef.BaseResourcesOutput.ByResourceType(ResourceType.Production).Value > 0f)
 								{
-									num++;
+									productionFacilityCount++;
 								}
 							}
 						}
 					}
 				}
 			}
-			ProductionLabel.text = $"{num}";
-			ResearchLabel.text = $"{num2}";
+			ProductionLabel.text = $"{productionFacilityCount}";
+			ResearchLabel.text = $"{researchFacilityCount}";
 			// The mutagen group appears once any mutagen is held or income is positive; a rounded
 			// holding of zero with no income hides it.
-			bool flag = wallet[ResourceType.Mutagen].RoundedValue > 0 || totalOutput.ByResourceType(ResourceType.Mutagen).Value > 0f;
-			MutagensController.transform.parent.gameObject.SetActive(flag);
+			bool showMutagens = wallet[ResourceType.Mutagen].RoundedValue > 0 || totalOutput.ByResourceType(ResourceType.Mutagen).Value > 0f;
+			MutagensController.transform.parent.gameObject.SetActive(showMutagens);
 			UpdateAICoresInfo(wallet);
 		}
 
@@ -438,10 +438,10 @@ namespace PhoenixPoint.Geoscape.View.ViewModules {
 		private void UpdateAICoresInfo(Wallet factionResources)
 		{
 			// Three AI core tiers shown as rounded counts in tier order.
-			int roundedValue = factionResources[ResourceType.AICore1].RoundedValue;
-			int roundedValue2 = factionResources[ResourceType.AICore2].RoundedValue;
-			int roundedValue3 = factionResources[ResourceType.AICore3].RoundedValue;
-			AICoresLabel.text = $"{roundedValue}/{roundedValue2}/{roundedValue3}";
+			int aiCore1Count = factionResources[ResourceType.AICore1].RoundedValue;
+			int aiCore2Count = factionResources[ResourceType.AICore2].RoundedValue;
+			int aiCore3Count = factionResources[ResourceType.AICore3].RoundedValue;
+			AICoresLabel.text = $"{aiCore1Count}/{aiCore2Count}/{aiCore3Count}";
 		}
 
 		private void RefreshIncomeResourcesText(Text text, float incomeValue)
