@@ -84,25 +84,25 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Manufacturing
 		{
 			base.gameObject.SetActive(true);
 			float progress = faction.Manufacture.GetProgress(element);
-			bool flag = faction.Manufacture.Current == element;
+			bool isCurrent = faction.Manufacture.Current == element;
 			this.QueueElement = element;
 			this.ItemDef = element.Item.RelatedItemDef;
 			// A missing view element def leaves the icon with no sprite rather than failing.
 			this.ItemIcon.sprite = (this.ItemDef.ViewElementDef != null) ? this.ItemDef.ViewElementDef.InventoryIcon : null;
-			Localize component = this.ItemName.GetComponent<Localize>();
-			if (component != null)
+			Localize nameLocalize = this.ItemName.GetComponent<Localize>();
+			if (nameLocalize != null)
 			{
-				component.SetTerm(this.ItemDef.GetDisplayName().LocalizationKey);
+				nameLocalize.SetTerm(this.ItemDef.GetDisplayName().LocalizationKey);
 			}
 			ClassTagDef classTag = this.ItemDef.Tags.FirstOrDefault((GameTagDef tag) => tag is ClassTagDef) as ClassTagDef;
 			// A class icon is shown only for items tagged with a class that are not aircraft or
 			// ground vehicles.
-			bool flag2 = classTag != null && !(this.ItemDef is VehicleItemDef) && !(this.ItemDef is GroundVehicleItemDef);
-			this.ClassIcon.transform.parent.gameObject.SetActive(flag2);
-			bool flag3 = flag || progress > 0f;
-			this.ProgressBar.gameObject.SetActive(flag3);
-			this.SendToTopButton.gameObject.SetActive(!flag);
-			if (flag3)
+			bool showClassIcon = classTag != null && !(this.ItemDef is VehicleItemDef) && !(this.ItemDef is GroundVehicleItemDef);
+			this.ClassIcon.transform.parent.gameObject.SetActive(showClassIcon);
+			bool showProgress = isCurrent || progress > 0f;
+			this.ProgressBar.gameObject.SetActive(showProgress);
+			this.SendToTopButton.gameObject.SetActive(!isCurrent);
+			if (showProgress)
 			{
 				this.ProgressBar.minValue = 0f;
 				// Progress is a 0 to 1 fraction, matching the slider range set here.
@@ -110,25 +110,25 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Manufacturing
 				this.ProgressBar.maxValue = 1f;
 			}
 			TimeUnit totalTimeLeft = faction.Manufacture.GetTotalTimeLeft(element);
-			Localize component2 = this.ManufactureTimeText.GetComponent<Localize>();
+			Localize timeLocalize = this.ManufactureTimeText.GetComponent<Localize>();
 			if (totalTimeLeft == TimeUnit.Invalid || totalTimeLeft == TimeUnit.Max)
 			{
-				component2.enabled = true;
-				component2.SetTerm(this.InfinityText.LocalizationKey);
+				timeLocalize.enabled = true;
+				timeLocalize.SetTerm(this.InfinityText.LocalizationKey);
 			}
 			else
 			{
 				// Localize is switched off so the finite time written next is not overwritten by
 				// the localized term.
-				component2.enabled = false;
-				int num = Mathf.FloorToInt((float)totalTimeLeft.TimeSpan.TotalDays);
-				int num2 = Mathf.CeilToInt((float)totalTimeLeft.TimeSpan.TotalHours % 24f);
+				timeLocalize.enabled = false;
+				int daysLeft = Mathf.FloorToInt((float)totalTimeLeft.TimeSpan.TotalDays);
+				int hoursLeft = Mathf.CeilToInt((float)totalTimeLeft.TimeSpan.TotalHours % 24f);
 				// Unlike the catalogue entry, days are always shown, even when zero, with no space
 				// before the hours. Hours are rounded up the same way, so a remainder can read as
 				// 24.
-				this.ManufactureTimeText.text = string.Format(this.DaysText.Localize(null), num) + string.Format(this.HoursText.Localize(null), num2);
+				this.ManufactureTimeText.text = string.Format(this.DaysText.Localize(null), daysLeft) + string.Format(this.HoursText.Localize(null), hoursLeft);
 			}
-			if (flag2)
+			if (showClassIcon)
 			{
 				// When the faction has no specialization for the class tag, the class icon is
 				// hidden instead of keeping a stale sprite.
@@ -142,7 +142,7 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Manufacturing
 					this.ClassIcon.transform.parent.gameObject.SetActive(false);
 				}
 			}
-			this._isCurrent = flag;
+			this._isCurrent = isCurrent;
 		}
 
 		/// <summary>
