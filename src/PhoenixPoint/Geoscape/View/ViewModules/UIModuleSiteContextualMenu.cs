@@ -57,8 +57,8 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
             {
                 InitMenuItems();
             }
-            RectTransform component = MenuButtonsContainer.gameObject.GetComponent<RectTransform>();
-            component.position = new Vector3(position.x + (float)CenterXOffset, position.y + (float)CenterYOffset, 0f);
+            RectTransform containerTransform = MenuButtonsContainer.gameObject.GetComponent<RectTransform>();
+            containerTransform.position = new Vector3(position.x + CenterXOffset, position.y + CenterYOffset, 0f);
             // Hides every pooled button first so that none is left over from a longer earlier
             // list.
             foreach (SiteContextualMenuItem menuItem in _menuItems)
@@ -69,14 +69,14 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
             MenuButtonsContainer.gameObject.SetActive(IsContextualMenuVisible);
             DescriptionBox.gameObject.SetActive(value: false);
             SelectedSite = site;
-            List<GeoAbility> list = new List<GeoAbility>();
-            List<GeoAbility> list2 = new List<GeoAbility>();
-            IEnumerable<GeoAbility> enumerable = ((AbilityFilter != null) ? rawAbilities.Where((GeoAbility a) => AbilityFilter(a)) : rawAbilities);
-            foreach (GeoAbility item in enumerable)
+            List<GeoAbility> abilities = new List<GeoAbility>();
+            List<GeoAbility> unusableAbilities = new List<GeoAbility>();
+            IEnumerable<GeoAbility> filteredAbilities = ((AbilityFilter != null) ? rawAbilities.Where((GeoAbility a) => AbilityFilter(a)) : rawAbilities);
+            foreach (GeoAbility item in filteredAbilities)
             {
-                bool flag = false;
+                bool usable = false;
                 // Vehicle moves count as usable based on range to the site, not target validity.
-                flag = ((!(item is MoveVehicleAbility)) ? item.HasValidTargets : isSiteInRange);
+                usable = ((!(item is MoveVehicleAbility)) ? item.HasValidTargets : isSiteInRange);
                 // The encounter action is dropped unless the site exists and has an active
                 // encounter.
                 if (item is TriggerEncounterAbility && ((site != null && !site.HasActiveEncounter) || site == null))
@@ -84,47 +84,47 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
                     continue;
                 }
                 // The enter-base action is never listed greyed out; it is either usable or absent.
-                if (item is EnterBaseAbility && !flag)
+                if (item is EnterBaseAbility && !usable)
                 {
                     continue;
                 }
                 if (!(item is HavenDetailsAbility))
                 {
-                    if (flag)
+                    if (usable)
                     {
-                        list.Add(item);
+                        abilities.Add(item);
                     }
                     else
                     {
-                        list2.Add(item);
+                        unusableAbilities.Add(item);
                     }
                 }
                 else if (site.GetInspected(site.GeoLevel.ViewerFaction))
                 {
-                    if (flag)
+                    if (usable)
                     {
-                        list.Add(item);
+                        abilities.Add(item);
                     }
                     else
                     {
-                        list2.Add(item);
+                        unusableAbilities.Add(item);
                     }
                 }
             }
-            SortAbilities(list);
-            SortAbilities(list2);
+            SortAbilities(abilities);
+            SortAbilities(unusableAbilities);
             // Appends the unusable abilities after the usable ones, so the greyed-out entries
             // always sit at the end.
-            list.AddRange(list2);
-            for (int num = 0; num < list.Count; num++)
+            abilities.AddRange(unusableAbilities);
+            for (int index = 0; index < abilities.Count; index++)
             {
-                SiteContextualMenuItem obj = _menuItems[num];
-                obj.ItemText.text = list[num].GeoscapeAbilityDef.ViewElementDef.DisplayName1.Localize();
-                obj.Ability = list[num];
-                obj.gameObject.SetActive(value: true);
+                SiteContextualMenuItem menuItem = _menuItems[index];
+                menuItem.ItemText.text = abilities[index].GeoscapeAbilityDef.ViewElementDef.DisplayName1.Localize();
+                menuItem.Ability = abilities[index];
+                menuItem.gameObject.SetActive(value: true);
                 // A button is interactable only if its ability did not come from the unusable
                 // group.
-                obj.Button.SetInteractable(list2.IndexOf(list[num]) <= -1);
+                menuItem.Button.SetInteractable(unusableAbilities.IndexOf(abilities[index]) <= -1);
             }
             NavigationHolder.RefreshInteractableList();
         }
@@ -146,14 +146,14 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
         private void InitMenuItems()
         {
             _menuItems = new List<SiteContextualMenuItem>();
-            foreach (object item in ButtonsHolder.transform)
+            foreach (object child in ButtonsHolder.transform)
             {
-                SiteContextualMenuItem component = ((Transform)item).GetComponent<SiteContextualMenuItem>();
-                if (component != null)
+                SiteContextualMenuItem menuItem = ((Transform)child).GetComponent<SiteContextualMenuItem>();
+                if (menuItem != null)
                 {
-                    _menuItems.Add(component);
-                    component.AbilitySelected += OnAbilitySelected;
-                    component.AbilityHover += OnAbilityHover;
+                    _menuItems.Add(menuItem);
+                    menuItem.AbilitySelected += OnAbilitySelected;
+                    menuItem.AbilityHover += OnAbilityHover;
                 }
             }
         }
@@ -179,13 +179,13 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
                     return;
                 }
                 DescriptionBox.gameObject.SetActive(value: true);
-                string empty = string.Empty;
+                string description = string.Empty;
                 // The ability is selected on hover-in and deselected on hover-out; the two calls
                 // must stay paired.
                 menuItem.Ability.OnSelect();
                 // Unusable abilities show their disabled reason instead of the description.
-                empty = ((!hasValidTargets) ? menuItem.Ability.GetDisabledState(null).ToString() : menuItem.Ability.GeoscapeAbilityDef.ViewElementDef.Description.Localize());
-                DescriptionBox.SetDescription(empty, !resourceCost.IsEmpty, hasValidTargets);
+                description = ((!hasValidTargets) ? menuItem.Ability.GetDisabledState(null).ToString() : menuItem.Ability.GeoscapeAbilityDef.ViewElementDef.Description.Localize());
+                DescriptionBox.SetDescription(description, !resourceCost.IsEmpty, hasValidTargets);
                 if (!resourceCost.IsEmpty)
                 {
                     DescriptionBox.SetResources(resourceCost.ByResourceType(ResourceType.Tech).RoundedValue, resourceCost.ByResourceType(ResourceType.Materials).RoundedValue, resourceCost.ByResourceType(ResourceType.Supplies).RoundedValue);
