@@ -96,12 +96,12 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 		{
 			// Must mirror the subscriptions in SetCrew, where Stamina is only subscribed when
 			// Fatigue exists.
-			foreach (GeoCharacter item in _crew)
+			foreach (GeoCharacter crewMember in _crew)
 			{
-				item.Health.StatChangeEvent -= StatChangeEvent;
-				if (item.Fatigue != null)
+				crewMember.Health.StatChangeEvent -= StatChangeEvent;
+				if (crewMember.Fatigue != null)
 				{
-					item.Fatigue.Stamina.StatChangeEvent -= StatChangeEvent;
+					crewMember.Fatigue.Stamina.StatChangeEvent -= StatChangeEvent;
 				}
 			}
 			_crew.Clear();
@@ -142,91 +142,91 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 		{
 			_unitsOnBoardElements.Clear();
 			UIUtil.EnsureActiveComponentsInContainer(CrewContainer.transform, UnitOnBoardPrefab, maxSapce, _unitsOnBoardElements);
-			foreach (UnitOnBoardElementController unitsOnBoardElement in _unitsOnBoardElements)
+			foreach (UnitOnBoardElementController slotElement in _unitsOnBoardElements)
 			{
 				// Removing before adding keeps exactly one handler per slot when pooled elements
 				// are reused across calls.
-				unitsOnBoardElement.SlotClicked = (Action<int>)Delegate.Remove(unitsOnBoardElement.SlotClicked, new Action<int>(OnSoldierSlotClicked));
-				unitsOnBoardElement.SlotCharacterInfoClicked = (Action<int>)Delegate.Remove(unitsOnBoardElement.SlotCharacterInfoClicked, new Action<int>(OnCharInfoSlotClicked));
-				unitsOnBoardElement.SlotClicked = (Action<int>)Delegate.Combine(unitsOnBoardElement.SlotClicked, new Action<int>(OnSoldierSlotClicked));
-				unitsOnBoardElement.SlotCharacterInfoClicked = (Action<int>)Delegate.Combine(unitsOnBoardElement.SlotCharacterInfoClicked, new Action<int>(OnCharInfoSlotClicked));
+				slotElement.SlotClicked = (Action<int>)Delegate.Remove(slotElement.SlotClicked, new Action<int>(OnSoldierSlotClicked));
+				slotElement.SlotCharacterInfoClicked = (Action<int>)Delegate.Remove(slotElement.SlotCharacterInfoClicked, new Action<int>(OnCharInfoSlotClicked));
+				slotElement.SlotClicked = (Action<int>)Delegate.Combine(slotElement.SlotClicked, new Action<int>(OnSoldierSlotClicked));
+				slotElement.SlotCharacterInfoClicked = (Action<int>)Delegate.Combine(slotElement.SlotCharacterInfoClicked, new Action<int>(OnCharInfoSlotClicked));
 			}
 			_crew.Clear();
 			_crew.AddRange(geoCharacters);
-			foreach (UnitOnBoardElementController unitsOnBoardElement2 in _unitsOnBoardElements)
+			foreach (UnitOnBoardElementController slotElement in _unitsOnBoardElements)
 			{
 				// Every slot is reset to empty first, and only occupied slots are overwritten
 				// below.
-				unitsOnBoardElement2.SetEmpty();
-				unitsOnBoardElement2.TooltipText.TipText = EmptySlotTooltipText.Localize();
+				slotElement.SetEmpty();
+				slotElement.TooltipText.TipText = EmptySlotTooltipText.Localize();
 			}
-			List<GeoCharacter> list = new List<GeoCharacter>();
-			foreach (GeoCharacter crew in _crew)
+			List<GeoCharacter> crewMembers = new List<GeoCharacter>();
+			foreach (GeoCharacter crewMember in _crew)
 			{
-				crew.Health.StatChangeEvent += StatChangeEvent;
-				if (crew.Fatigue != null)
+				crewMember.Health.StatChangeEvent += StatChangeEvent;
+				if (crewMember.Fatigue != null)
 				{
-					crew.Fatigue.Stamina.StatChangeEvent += StatChangeEvent;
+					crewMember.Fatigue.Stamina.StatChangeEvent += StatChangeEvent;
 				}
-				list.Add(crew);
+				crewMembers.Add(crewMember);
 			}
-			int num = 0;
-			foreach (GeoCharacter item in from c in list
+			int nextSlot = 0;
+			foreach (GeoCharacter character in from c in crewMembers
 				orderby c.OccupingSpace descending
 				select c)
 			{
 				// Slots store the index into _crew, not into the sorted order, so RefreshCrewBars
 				// and the click events resolve to the right character.
-				int num2 = _crew.IndexOf(item);
-				for (int i = 0; i < item.OccupingSpace; i++)
+				int crewIndex = _crew.IndexOf(character);
+				for (int i = 0; i < character.OccupingSpace; i++)
 				{
-					UnitOnBoardElementController unitOnBoardElementController = _unitsOnBoardElements[i + num];
-					unitOnBoardElementController.SetUsed(num2);
+					UnitOnBoardElementController slotElement = _unitsOnBoardElements[i + nextSlot];
+					slotElement.SetUsed(crewIndex);
 					// The first slot of a character shows its class icons. Later slots are
 					// blocked, and the last one ends the locked line with only a dot.
 					if (i == 0)
 					{
-						unitOnBoardElementController.UnitIcon.SetClassIcons(item.GetClassViewElementDefs());
-						unitOnBoardElementController.UnitIcon.SetColor(true);
-						if (item.OccupingSpace > 1)
+						slotElement.UnitIcon.SetClassIcons(character.GetClassViewElementDefs());
+						slotElement.UnitIcon.SetColor(true);
+						if (character.OccupingSpace > 1)
 						{
-							unitOnBoardElementController.LockedLine.SetActive(value: true);
-							unitOnBoardElementController.LockedDot.SetActive(value: true);
+							slotElement.LockedLine.SetActive(value: true);
+							slotElement.LockedDot.SetActive(value: true);
 						}
 					}
-					else if (i == item.OccupingSpace - 1)
+					else if (i == character.OccupingSpace - 1)
 					{
-						unitOnBoardElementController.LockedLine.SetActive(value: false);
-						unitOnBoardElementController.LockedDot.SetActive(value: true);
-						unitOnBoardElementController.SetBlocked();
+						slotElement.LockedLine.SetActive(value: false);
+						slotElement.LockedDot.SetActive(value: true);
+						slotElement.SetBlocked();
 					}
 					else
 					{
-						unitOnBoardElementController.SetBlocked();
-						unitOnBoardElementController.LockedLine.SetActive(value: true);
-						unitOnBoardElementController.LockedDot.SetActive(value: true);
+						slotElement.SetBlocked();
+						slotElement.LockedLine.SetActive(value: true);
+						slotElement.LockedDot.SetActive(value: true);
 					}
-					if (item.LevelProgression != null)
+					if (character.LevelProgression != null)
 					{
-						List<string> list2 = new List<string>();
-						foreach (ViewElementDef classViewElementDef in item.ClassViewElementDefs)
+						List<string> classNames = new List<string>();
+						foreach (ViewElementDef classViewElementDef in character.ClassViewElementDefs)
 						{
-							list2.Add(classViewElementDef.DisplayName1.Localize());
+							classNames.Add(classViewElementDef.DisplayName1.Localize());
 						}
 						// Class names are joined with a backslash: names a and b give "a\b".
-						string text = string.Join("\\", list2);
-						unitOnBoardElementController.TooltipText.TipText = $"{item.DisplayName}{Environment.NewLine}LVL {item.LevelProgression.Level} - {text}";
-						if (item.LevelProgression?.HasNewLevel ?? false)
+						string classList = string.Join("\\", classNames);
+						slotElement.TooltipText.TipText = $"{character.DisplayName}{Environment.NewLine}LVL {character.LevelProgression.Level} - {classList}";
+						if (character.LevelProgression?.HasNewLevel ?? false)
 						{
-							unitOnBoardElementController.LevelUpIndicator.SetActive(value: true);
+							slotElement.LevelUpIndicator.SetActive(value: true);
 						}
 					}
 					else
 					{
-						unitOnBoardElementController.TooltipText.TipText = item.DisplayName ?? "";
+						slotElement.TooltipText.TipText = character.DisplayName ?? "";
 					}
 				}
-				num += item.OccupingSpace;
+				nextSlot += character.OccupingSpace;
 			}
 			RefreshCrewBars();
 		}
@@ -245,25 +245,25 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 
 		private void RefreshCrewBars()
 		{
-			foreach (UnitOnBoardElementController unitsOnBoardElement in _unitsOnBoardElements)
+			foreach (UnitOnBoardElementController slotElement in _unitsOnBoardElements)
 			{
 				// Blocked slots are the continuation cells of a multi-slot character and carry no
 				// bars.
-				if (unitsOnBoardElement.Blocked || unitsOnBoardElement.CharIndex < 0)
+				if (slotElement.Blocked || slotElement.CharIndex < 0)
 				{
 					continue;
 				}
-				GeoCharacter geoCharacter = _crew[unitsOnBoardElement.CharIndex];
-				unitsOnBoardElement.HealthSlider.gameObject.SetActive(geoCharacter.IsInjured);
-				unitsOnBoardElement.HealthSlider.value = geoCharacter.Health.Ratio;
-				if (geoCharacter.Fatigue != null && !geoCharacter.Fatigue.IsFullyRested)
+				GeoCharacter character = _crew[slotElement.CharIndex];
+				slotElement.HealthSlider.gameObject.SetActive(character.IsInjured);
+				slotElement.HealthSlider.value = character.Health.Ratio;
+				if (character.Fatigue != null && !character.Fatigue.IsFullyRested)
 				{
-					unitsOnBoardElement.StaminaSlider.value = geoCharacter.Fatigue.Ratio;
-					unitsOnBoardElement.StaminaSlider.gameObject.SetActive(value: true);
+					slotElement.StaminaSlider.value = character.Fatigue.Ratio;
+					slotElement.StaminaSlider.gameObject.SetActive(value: true);
 				}
 				else
 				{
-					unitsOnBoardElement.StaminaSlider.gameObject.SetActive(value: false);
+					slotElement.StaminaSlider.gameObject.SetActive(value: false);
 				}
 			}
 		}
@@ -272,10 +272,10 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 		{
 			// The bar shows maxValue minus the maintenance ratio and is hidden, with its
 			// background, when the ratio is zero or below.
-			float num = _currentVehicle.Stats.MaintenancePoints / _currentVehicle.Stats.MaxMaintenancePoints;
-			VehicleHPBar.value = VehicleHPBar.maxValue - num;
-			VehicleHPBar.gameObject.SetActive(num > 0f);
-			VehicleHPBarBackgroundImage.gameObject.SetActive(num > 0f);
+			float maintenanceRatio = _currentVehicle.Stats.MaintenancePoints / _currentVehicle.Stats.MaxMaintenancePoints;
+			VehicleHPBar.value = VehicleHPBar.maxValue - maintenanceRatio;
+			VehicleHPBar.gameObject.SetActive(maintenanceRatio > 0f);
+			VehicleHPBarBackgroundImage.gameObject.SetActive(maintenanceRatio > 0f);
 		}
 
 		private void Update()
