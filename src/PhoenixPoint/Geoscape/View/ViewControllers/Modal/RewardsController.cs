@@ -117,11 +117,10 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Modal
 		{
 			// Object.Destroy only takes effect at the end of the frame, so children are
 			// deactivated first. FixAddedUIElements counts only active children and so skips them.
-			foreach (Transform item in RewardsScrollList.transform)
+			foreach (Transform child in RewardsScrollList.transform)
 			{
-				Transform transform = item;
-				transform.gameObject.SetActive(false);
-				Object.Destroy(transform.gameObject);
+				child.gameObject.SetActive(false);
+				Object.Destroy(child.gameObject);
 			}
 			if (cleanAll)
 			{
@@ -138,53 +137,53 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Modal
 		/// </summary>
 		public void SetResources(ResourcePack reward)
 		{
-			ResourceUnit resourceUnit = reward.ByResourceType(ResourceType.Materials);
-			bool flag = false;
-			if (resourceUnit.RoundedValue == 0)
+			ResourceUnit materialsReward = reward.ByResourceType(ResourceType.Materials);
+			bool anyResource = false;
+			if (materialsReward.RoundedValue == 0)
 			{
 				Materials.SetActive(false);
 			}
 			else
 			{
 				Materials.SetActive(true);
-				MaterialsText.text = resourceUnit.RoundedValue.ToString();
-				flag = true;
+				MaterialsText.text = materialsReward.RoundedValue.ToString();
+				anyResource = true;
 			}
-			ResourceUnit resourceUnit2 = reward.ByResourceType(ResourceType.Tech);
-			if (resourceUnit2.RoundedValue == 0)
+			ResourceUnit techReward = reward.ByResourceType(ResourceType.Tech);
+			if (techReward.RoundedValue == 0)
 			{
 				Tech.SetActive(false);
 			}
 			else
 			{
 				Tech.SetActive(true);
-				TechText.text = resourceUnit2.RoundedValue.ToString();
-				flag = true;
+				TechText.text = techReward.RoundedValue.ToString();
+				anyResource = true;
 			}
-			ResourceUnit resourceUnit3 = reward.ByResourceType(ResourceType.Supplies);
-			if (resourceUnit3.RoundedValue == 0)
+			ResourceUnit suppliesReward = reward.ByResourceType(ResourceType.Supplies);
+			if (suppliesReward.RoundedValue == 0)
 			{
 				Supplies.SetActive(false);
 			}
 			else
 			{
 				Supplies.SetActive(true);
-				SuppliesText.text = resourceUnit3.RoundedValue.ToString();
-				flag = true;
+				SuppliesText.text = suppliesReward.RoundedValue.ToString();
+				anyResource = true;
 			}
-			ResourceUnit resourceUnit4 = reward.ByResourceType(ResourceType.Research);
-			if (resourceUnit4.RoundedValue == 0)
+			ResourceUnit researchReward = reward.ByResourceType(ResourceType.Research);
+			if (researchReward.RoundedValue == 0)
 			{
 				ResearchPoints.SetActive(false);
 			}
 			else
 			{
 				ResearchPoints.SetActive(true);
-				ResearchPointsText.text = resourceUnit4.RoundedValue.ToString();
-				flag = true;
+				ResearchPointsText.text = researchReward.RoundedValue.ToString();
+				anyResource = true;
 			}
-			NoResourcesText.gameObject.SetActive(!flag);
-			ResourcesRewardsParentObject.SetActive(flag);
+			NoResourcesText.gameObject.SetActive(!anyResource);
+			ResourcesRewardsParentObject.SetActive(anyResource);
 		}
 
 		/// <summary>
@@ -193,16 +192,16 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Modal
 		/// </summary>
 		public void SetItems(ItemStorage itemRewards)
 		{
-			foreach (GeoItem item2 in itemRewards.ToList())
+			foreach (GeoItem rewardItem in itemRewards.ToList())
 			{
-				UIInventorySlot uIInventorySlot = Object.Instantiate(ItemRewardPrefab, RewardsScrollList.transform);
-				uIInventorySlot.Item = item2;
-				uIInventorySlot.OnPointerEnteredHandlers.AddUnique(delegate(UIInventorySlot slot)
+				UIInventorySlot itemSlot = Object.Instantiate(ItemRewardPrefab, RewardsScrollList.transform);
+				itemSlot.Item = rewardItem;
+				itemSlot.OnPointerEnteredHandlers.AddUnique(delegate(UIInventorySlot slot)
 				{
 					GeoItem item = slot.Item as GeoItem;
 					InventoryTooltip.ShowStats(item, slot.transform);
 				});
-				uIInventorySlot.OnPointerExitedHandlers.AddUnique(delegate
+				itemSlot.OnPointerExitedHandlers.AddUnique(delegate
 				{
 					InventoryTooltip.HideStats();
 				});
@@ -215,28 +214,28 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Modal
 		/// </summary>
 		public void FixAddedUIElements()
 		{
-			int num = 0;
-			foreach (Transform item in RewardsScrollList.transform)
+			int activeCount = 0;
+			foreach (Transform child in RewardsScrollList.transform)
 			{
-				if (item.gameObject.activeSelf)
+				if (child.gameObject.activeSelf)
 				{
-					num++;
+					activeCount++;
 				}
 			}
 			RewardsLeftTriangle.SetActive(false);
 			RewardsRightTriangle.SetActive(false);
-			bool flag = num > 0;
-			NoItemsText.gameObject.SetActive(!flag);
-			ItemRewardsParentObject.SetActive(flag);
+			bool hasItems = activeCount > 0;
+			NoItemsText.gameObject.SetActive(!hasItems);
+			ItemRewardsParentObject.SetActive(hasItems);
 		}
 
 		private void SetStolenAircraft(List<GeoVehicle> vehicleRewards)
 		{
 			foreach (GeoVehicle vehicleReward in vehicleRewards)
 			{
-				Item_IconCountController item_IconCountController = Object.Instantiate(NonItemRewardPrefab, RewardsScrollList.transform);
-				item_IconCountController.Icon.sprite = vehicleReward.VehicleDef.ViewElement.SmallIcon;
-				item_IconCountController.Tooltip.TipKey = vehicleReward.VehicleDef.ViewElement.Description;
+				Item_IconCountController rewardIcon = Object.Instantiate(NonItemRewardPrefab, RewardsScrollList.transform);
+				rewardIcon.Icon.sprite = vehicleReward.VehicleDef.ViewElement.SmallIcon;
+				rewardIcon.Tooltip.TipKey = vehicleReward.VehicleDef.ViewElement.Description;
 			}
 		}
 
@@ -248,14 +247,14 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Modal
 		{
 			foreach (RewardResearchElement itemReward in itemRewards)
 			{
-				Item_IconCountController item_IconCountController = Object.Instantiate(NonItemRewardPrefab, RewardsScrollList.transform);
-				item_IconCountController.Icon.sprite = itemReward.ReserachDef.ViewElementDef.SmallIcon;
-				if (item_IconCountController.Icon.sprite == null)
+				Item_IconCountController rewardIcon = Object.Instantiate(NonItemRewardPrefab, RewardsScrollList.transform);
+				rewardIcon.Icon.sprite = itemReward.ReserachDef.ViewElementDef.SmallIcon;
+				if (rewardIcon.Icon.sprite == null)
 				{
-					item_IconCountController.Icon.sprite = itemReward.ReserachDef.Faction.GeoFactionViewDef.FactionIcon;
+					rewardIcon.Icon.sprite = itemReward.ReserachDef.Faction.GeoFactionViewDef.FactionIcon;
 				}
-				item_IconCountController.Tooltip.TipKey = itemReward.ReserachDef.ViewElementDef.DisplayName1;
-				item_IconCountController.AmountLabel.gameObject.SetActive(false);
+				rewardIcon.Tooltip.TipKey = itemReward.ReserachDef.ViewElementDef.DisplayName1;
+				rewardIcon.AmountLabel.gameObject.SetActive(false);
 			}
 		}
 
@@ -263,11 +262,11 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Modal
 		{
 			foreach (GeoCharacter itemReward in itemRewards)
 			{
-				Item_IconCountController item_IconCountController = Object.Instantiate(NonItemRewardPrefab, RewardsScrollList.transform);
-				item_IconCountController.ActorIcon.SetClassIcons(itemReward.GetClassViewElementDefs());
-				item_IconCountController.ActorIcon.gameObject.SetActive(true);
-				item_IconCountController.Icon.gameObject.SetActive(false);
-				item_IconCountController.Tooltip.TipText = itemReward.DisplayName;
+				Item_IconCountController rewardIcon = Object.Instantiate(NonItemRewardPrefab, RewardsScrollList.transform);
+				rewardIcon.ActorIcon.SetClassIcons(itemReward.GetClassViewElementDefs());
+				rewardIcon.ActorIcon.gameObject.SetActive(true);
+				rewardIcon.Icon.gameObject.SetActive(false);
+				rewardIcon.Tooltip.TipText = itemReward.DisplayName;
 			}
 		}
 
@@ -278,14 +277,14 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Modal
 		{
 			foreach (GeoTacUnit itemReward in itemRewards)
 			{
-				Item_IconCountController item_IconCountController = Object.Instantiate(NonItemRewardPrefab, RewardsScrollList.transform);
-				item_IconCountController.ActorIcon.SetClassIcons(new ViewElementDef[1]
+				Item_IconCountController rewardIcon = Object.Instantiate(NonItemRewardPrefab, RewardsScrollList.transform);
+				rewardIcon.ActorIcon.SetClassIcons(new ViewElementDef[1]
 				{
 					itemReward.ViewElementDef
 				});
-				item_IconCountController.ActorIcon.gameObject.SetActive(true);
-				item_IconCountController.Icon.gameObject.SetActive(false);
-				item_IconCountController.Tooltip.TipText = itemReward.GetName();
+				rewardIcon.ActorIcon.gameObject.SetActive(true);
+				rewardIcon.Icon.gameObject.SetActive(false);
+				rewardIcon.Tooltip.TipText = itemReward.GetName();
 			}
 		}
 	}
