@@ -65,11 +65,11 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
             {
                 this.Context.CameraDirector.RemoveHint(CameraDirectorHint.GeoscapeSoldierEdit);
                 this.Context.LightingManager.SetLighting(this.Context.Level.View.DefaultLightingSettings, null, false);
-                Behaviour behaviour = GameUtl.GameComponent<CameraManager>().Camera;
+                Behaviour camera = GameUtl.GameComponent<CameraManager>().Camera;
                 // The camera is disabled and enabled again straight away, as is done when the
                 // equip screen closes.
-                behaviour.enabled = false;
-                behaviour.enabled = true;
+                camera.enabled = false;
+                camera.enabled = true;
             }
             Debug.Log("Geoscape UI Exit State: GeoCharacterStatus");
         }
@@ -98,54 +98,54 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
 
         private void SetData(GeoCharacter character)
         {
-            List<UIModuleCharacterStatus.CharacterData.BodyPartData> list = new List<UIModuleCharacterStatus.CharacterData.BodyPartData>();
+            List<UIModuleCharacterStatus.CharacterData.BodyPartData> bodyParts = new List<UIModuleCharacterStatus.CharacterData.BodyPartData>();
             using (IEnumerator<TacticalItemDef> enumerator = character.GetBodyParts().GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
-                    TacticalItemDef tacticalItemDef = enumerator.Current;
-                    UIModuleCharacterStatus.CharacterData.BodyPartData item = new UIModuleCharacterStatus.CharacterData.BodyPartData
+                    TacticalItemDef bodyPartDef = enumerator.Current;
+                    UIModuleCharacterStatus.CharacterData.BodyPartData bodyPartData = new UIModuleCharacterStatus.CharacterData.BodyPartData
                     {
-                        Name = tacticalItemDef.GetDisplayName(),
+                        Name = bodyPartDef.GetDisplayName(),
                         HitPoints = new UIModuleCharacterStatus.CharacterData.ValueBarData
                         {
-                            Current = tacticalItemDef.HitPoints,
-                            Limit = tacticalItemDef.HitPoints,
-                            Max = tacticalItemDef.HitPoints,
+                            Current = bodyPartDef.HitPoints,
+                            Limit = bodyPartDef.HitPoints,
+                            Max = bodyPartDef.HitPoints,
                             Overcharge = 0f
                         },
                         Disabled = false,
                         Armour = new UIModuleCharacterStatus.CharacterData.ValueBarData
                         {
-                            Current = tacticalItemDef.GetCorrectedArmor(),
-                            Limit = tacticalItemDef.GetCorrectedArmor(),
-                            Max = tacticalItemDef.GetCorrectedArmor(),
+                            Current = bodyPartDef.GetCorrectedArmor(),
+                            Limit = bodyPartDef.GetCorrectedArmor(),
+                            Max = bodyPartDef.GetCorrectedArmor(),
                             Overcharge = 0f
                         },
                         BleedValue = 0f,
                         Statuses = new List<UIModuleCharacterStatus.CharacterData.StatusData>()
                     };
-                    list.Add(item);
+                    bodyParts.Add(bodyPartData);
                 }
             }
-            List<ICommonItem> list2 = (from e in character.ArmourItems.OfType<ICommonItem>()
+            List<ICommonItem> armour = (from e in character.ArmourItems.OfType<ICommonItem>()
                                        select e).ToList<ICommonItem>();
-            IEnumerable<TacticalAbilityDef> enumerable = from e in character.GetTacticalAbilities().Distinct<TacticalAbilityDef>()
+            IEnumerable<TacticalAbilityDef> abilityDefs = from e in character.GetTacticalAbilities().Distinct<TacticalAbilityDef>()
                                                          select e;
-            List<UIModuleCharacterStatus.CharacterData.AbilityData> list3 = new List<UIModuleCharacterStatus.CharacterData.AbilityData>();
-            using (IEnumerator<TacticalAbilityDef> enumerator2 = enumerable.GetEnumerator())
+            List<UIModuleCharacterStatus.CharacterData.AbilityData> abilities = new List<UIModuleCharacterStatus.CharacterData.AbilityData>();
+            using (IEnumerator<TacticalAbilityDef> enumerator2 = abilityDefs.GetEnumerator())
             {
                 while (enumerator2.MoveNext())
                 {
-                    TacticalAbilityDef tacticalAbilityDef = enumerator2.Current;
-                    UIModuleCharacterStatus.CharacterData.AbilityData item2 = new UIModuleCharacterStatus.CharacterData.AbilityData
+                    TacticalAbilityDef abilityDef = enumerator2.Current;
+                    UIModuleCharacterStatus.CharacterData.AbilityData abilityData = new UIModuleCharacterStatus.CharacterData.AbilityData
                     {
-                        Name = tacticalAbilityDef.ViewElementDef.DisplayName1,
+                        Name = abilityDef.ViewElementDef.DisplayName1,
                         EquipmentName = null,
-                        Icon = tacticalAbilityDef.ViewElementDef.SmallIcon,
-                        LocalizedDescription = tacticalAbilityDef.ViewElementDef.GetInterpolatedDescription(tacticalAbilityDef)
+                        Icon = abilityDef.ViewElementDef.SmallIcon,
+                        LocalizedDescription = abilityDef.ViewElementDef.GetInterpolatedDescription(abilityDef)
                     };
-                    list3.Add(item2);
+                    abilities.Add(abilityData);
                 }
             }
             UIModuleCharacterStatus.CharacterData data = new UIModuleCharacterStatus.CharacterData
@@ -160,10 +160,10 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
                 Perception = (float)character.CharacterStats.Perception.Value,
                 AccuracyPerc = (float)character.CharacterStats.Accuracy.Value * 100f,
                 StealthPerc = (float)character.CharacterStats.Stealth.Value * 100f,
-                Armour = list2,
+                Armour = armour,
                 Equipment = character.EquipmentItems.ToList<ICommonItem>(),
-                BodyParts = list,
-                Abilities = list3,
+                BodyParts = bodyParts,
+                Abilities = abilities,
                 Tags = character.GameTags
             };
             this._charStatusModule.SetData(data);
@@ -184,18 +184,18 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
         {
             StatusStat willPoints = character.CharacterStats.WillPoints;
             StatusStat willpower = character.CharacterStats.Willpower;
-            float num = (float)willPoints.Value;
+            float willValue = (float)willPoints.Value;
             // Will points above their max are shown as a full bar plus overcharge. For example,
             // with a value of 25 and a max of 20, Current is 20 and Overcharge is 25, the whole
             // value and not only the extra 5. The bar's Max is Willpower's max, not the will
             // points' max.
-            bool flag = num > (float)willPoints.Max;
+            bool overcharged = willValue > (float)willPoints.Max;
             return new UIModuleCharacterStatus.CharacterData.ValueBarData
             {
                 Max = (float)willpower.Max,
                 Limit = (float)willPoints.Max,
-                Current = (flag ? ((float)willPoints.Max) : num),
-                Overcharge = (flag ? num : 0f)
+                Current = (overcharged ? ((float)willPoints.Max) : willValue),
+                Overcharge = (overcharged ? willValue : 0f)
             };
         }
 
