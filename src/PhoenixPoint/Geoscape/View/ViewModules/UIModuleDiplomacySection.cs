@@ -32,8 +32,8 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			this._faction = context.Level.GetFaction(this.SectionFaction);
 			// The cast expects the viewer to be a GeoPhoenixFaction; sections of undiscovered
 			// factions hide unless everything is unlocked.
-			bool flag = (context.ViewerFaction as GeoPhoenixFaction).IsFactionDiscovered(this.SectionFaction);
-			if (!GameUtl.AllUnlocked && !flag)
+			bool discovered = (context.ViewerFaction as GeoPhoenixFaction).IsFactionDiscovered(this.SectionFaction);
+			if (!GameUtl.AllUnlocked && !discovered)
 			{
 				base.gameObject.SetActive(false);
 				return;
@@ -42,11 +42,11 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			this.ResearchedObject.SetActive(true);
 			this.FactionName.SetTerm(this.SectionFaction.Name.LocalizationKey);
 			// Only functioning sites count, both for the site total and for population.
-			List<GeoSite> list = this._faction.Sites.Where((GeoSite s) => s.State == GeoSiteState.Functioning).ToList<GeoSite>();
+			List<GeoSite> liveSites = this._faction.Sites.Where((GeoSite s) => s.State == GeoSiteState.Functioning).ToList<GeoSite>();
 			this.LeaderName.SetTerm(this.SectionFaction.Name.LocalizationKey);
 			this.FactionLeader.sprite = this._faction.Def.GeoFactionViewDef.LeaderArtIcon;
 			// A faction with no functioning sites is shown as dead and gets no mission controls.
-			if (!list.Any<GeoSite>())
+			if (!liveSites.Any<GeoSite>())
 			{
 				this.UnavailableMissionText.SetTerm("KEY_DIPLOMACY_DEATH");
 				this.LocateButton.gameObject.SetActive(false);
@@ -83,17 +83,17 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 					this.UnavailableMissionText.SetTerm("KEY_DIPLOMACY_INCREASE");
 				}
 			}
-			int num = 0;
-			foreach (GeoSite geoSite in list)
+			int totalPopulation = 0;
+			foreach (GeoSite site in liveSites)
 			{
-				GeoHaven component = geoSite.GetComponent<GeoHaven>();
-				if (!(component == null))
+				GeoHaven haven = site.GetComponent<GeoHaven>();
+				if (!(haven == null))
 				{
-					num += component.Population;
+					totalPopulation += haven.Population;
 				}
 			}
-			this.FactionValue.text = list.Count<GeoSite>().ToString();
-			this.Population.text = string.Format("{0:#,0}", num);
+			this.FactionValue.text = liveSites.Count<GeoSite>().ToString();
+			this.Population.text = string.Format("{0:#,0}", totalPopulation);
 			// Term is set a second time, now to the leader's name, replacing the faction name set
 			// earlier.
 			this.LeaderName.Term = this._faction.Def.GeoFactionViewDef.LeaderName.LocalizationKey;
@@ -108,9 +108,9 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			this.ResearchedObject.SetActive(false);
 			this.AvailableMissionParentObj.SetActive(false);
 			this.UnavailableMissionText.SetTerm("KEY_DIPLOMACY_RESEARCH");
-			foreach (UIModuleDiplomacySlider uimoduleDiplomacySlider in this.Sliders)
+			foreach (UIModuleDiplomacySlider slider in this.Sliders)
 			{
-				uimoduleDiplomacySlider.gameObject.SetActive(false);
+				slider.gameObject.SetActive(false);
 			}
 		}
 
@@ -126,30 +126,30 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			GeoFaction faction = context.Level.GetFaction(slider.ViewedFaction);
 			slider.FactionIcon.gameObject.SetActive(true);
 			slider.FactionIcon.sprite = faction.Def.GeoFactionViewDef.FactionIcon;
-			string text = this.RelationText.Localize();
-			text = text.Replace("{0}", slider.ViewedFaction.Name.Localize());
-			slider.RelationsTooltip.TipText = text;
-			GeoFaction faction2 = context.Level.GetFaction(this.SectionFaction);
-			Relation relation = faction2.Diplomacy.GetRelation(faction);
+			string tooltipText = this.RelationText.Localize();
+			tooltipText = tooltipText.Replace("{0}", slider.ViewedFaction.Name.Localize());
+			slider.RelationsTooltip.TipText = tooltipText;
+			GeoFaction sectionFaction = context.Level.GetFaction(this.SectionFaction);
+			Relation relation = sectionFaction.Diplomacy.GetRelation(faction);
 			if (relation == null)
 			{
 				// Zero x scale empties the bar when the two factions have no relation.
 				slider.ModifiedObject.localScale = new Vector3(0f, 1f, 1f);
 				return;
 			}
-			UIColorController component = slider.ModifiedObject.GetComponent<UIColorController>();
+			UIColorController barColor = slider.ModifiedObject.GetComponent<UIColorController>();
 			// Warning and secondary colours are reset first, so a state change doesn't keep an old
 			// highlight.
-			component.SetWarningActive(false, false);
-			component.UseSecondaryColor = false;
-			PartyDiplomacyStateEntry diplomacyStateEntry = faction2.Diplomacy.GetDiplomacyStateEntry(faction);
-			string translation = LocalizationManager.GetTranslation(diplomacyStateEntry.StateText.LocalizationKey, true, 0, true, false, null, null);
-			string translation2 = LocalizationManager.GetTranslation("KEY_PERCENTAGE_VALUE", true, 0, true, false, null, null);
-			translation2 = translation2.Replace("{0}", relation.Diplomacy.ToString());
-			slider.RelationsText.text = translation + " " + translation2;
-			UIColorController component2 = slider.RelationsText.GetComponent<UIColorController>();
-			component2.SetWarningActive(false, false);
-			component2.UseSecondaryColor = false;
+			barColor.SetWarningActive(false, false);
+			barColor.UseSecondaryColor = false;
+			PartyDiplomacyStateEntry diplomacyStateEntry = sectionFaction.Diplomacy.GetDiplomacyStateEntry(faction);
+			string stateText = LocalizationManager.GetTranslation(diplomacyStateEntry.StateText.LocalizationKey, true, 0, true, false, null, null);
+			string percentageText = LocalizationManager.GetTranslation("KEY_PERCENTAGE_VALUE", true, 0, true, false, null, null);
+			percentageText = percentageText.Replace("{0}", relation.Diplomacy.ToString());
+			slider.RelationsText.text = stateText + " " + percentageText;
+			UIColorController textColor = slider.RelationsText.GetComponent<UIColorController>();
+			textColor.SetWarningActive(false, false);
+			textColor.UseSecondaryColor = false;
 			// Hostile states show the warning colour, friendly states the secondary colour and
 			// neutral the base colour; any other state keeps the base colour.
 			switch (diplomacyStateEntry.State)
@@ -157,8 +157,8 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			case PartyDiplomacyState.Conflict:
 			case PartyDiplomacyState.Hostile:
 			case PartyDiplomacyState.Unfriendly:
-				component2.SetWarningActive(true, false);
-				component.SetWarningActive(true, false);
+				textColor.SetWarningActive(true, false);
+				barColor.SetWarningActive(true, false);
 				break;
 			case PartyDiplomacyState.Neutral:
 				break;
@@ -168,18 +168,18 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 				case PartyDiplomacyState.Friendly:
 				case PartyDiplomacyState.Pact:
 				case PartyDiplomacyState.Allied:
-					component2.UseSecondaryColor = true;
-					component.UseSecondaryColor = true;
+					textColor.UseSecondaryColor = true;
+					barColor.UseSecondaryColor = true;
 					break;
 				}
 				break;
 			}
-			component2.UpdateColor();
-			component.UpdateColor();
+			textColor.UpdateColor();
+			barColor.UpdateColor();
 			// Bar width is relation over maximum: 30 of 100 scales x to 0.3. Float division keeps
 			// the fraction, and negative values give a negative scale.
-			float num = (float)relation.Diplomacy / (float)faction2.Diplomacy.MaxDiplomacy;
-			slider.ModifiedObject.localScale = new Vector3(num, 1f, 1f);
+			float relationFraction = (float)relation.Diplomacy / (float)sectionFaction.Diplomacy.MaxDiplomacy;
+			slider.ModifiedObject.localScale = new Vector3(relationFraction, 1f, 1f);
 		}
 
 		private void OnLocateButton()
