@@ -26,42 +26,42 @@ namespace PhoenixPoint.Geoscape.View
             // Rebuilds only when the add-on list differs in count or in order from the last one
             // applied. The sequence is enumerated more than once, so it should give the same items
             // each time.
-            bool flag = this._activeAddons.Count != addons.Count<GeoSiteAddonDef>();
-            if (!flag)
+            bool changed = this._activeAddons.Count != addons.Count<GeoSiteAddonDef>();
+            if (!changed)
             {
-                int num = 0;
-                foreach (GeoSiteAddonDef geoSiteAddonDef in addons)
+                int index = 0;
+                foreach (GeoSiteAddonDef addon in addons)
                 {
-                    if (this._activeAddons[num] != geoSiteAddonDef)
+                    if (this._activeAddons[index] != addon)
                     {
-                        flag = true;
+                        changed = true;
                         break;
                     }
-                    num++;
+                    index++;
                 }
             }
-            if (!flag)
+            if (!changed)
             {
                 return;
             }
 
             // Any number of add-ons collapses to two flags; duplicates of one kind show a single
             // icon.
-            bool flag2 = false;
-            bool flag3 = false;
-            foreach (GeoSiteAddonDef geoSiteAddonDef2 in addons)
+            bool hasRadar = false;
+            bool hasRefill = false;
+            foreach (GeoSiteAddonDef addon in addons)
             {
-                if (geoSiteAddonDef2.Radar)
+                if (addon.Radar)
                 {
-                    flag2 = true;
+                    hasRadar = true;
                 }
-                if (geoSiteAddonDef2.Refill)
+                if (addon.Refill)
                 {
-                    flag3 = true;
+                    hasRefill = true;
                 }
             }
-            this.AddonsContainer.GetChild(0).gameObject.SetActive(flag3);
-            this.AddonsContainer.GetChild(1).gameObject.SetActive(flag2);
+            this.AddonsContainer.GetChild(0).gameObject.SetActive(hasRefill);
+            this.AddonsContainer.GetChild(1).gameObject.SetActive(hasRadar);
 
             this._activeAddons.Clear();
             // The list is copied, so later changes to the caller's collection are only noticed on
