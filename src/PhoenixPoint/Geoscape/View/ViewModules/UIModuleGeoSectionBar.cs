@@ -65,10 +65,8 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
                 onSectionChanged();
             }
             GeoscapeViewContext context = this._context;
-            Timing timing = context.Level.Timing;
             // Every section except the map pauses time. The map path never unpauses it here.
-            bool flag = true;
-            timing.Paused = flag;
+            context.Level.Timing.Paused = true;
             context.View.ToBaseLayoutState(null);
         }
 
@@ -95,9 +93,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
                 onSectionChanged();
             }
             GeoscapeViewContext context = this._context;
-            Timing timing = context.Level.Timing;
-            bool flag = true;
-            timing.Paused = flag;
+            context.Level.Timing.Paused = true;
             context.View.ToRosterState(GeoRosterFilterMode.Soldiers, true);
         }
 
@@ -114,9 +110,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
                 onSectionChanged();
             }
             GeoscapeViewContext context = this._context;
-            Timing timing = context.Level.Timing;
-            bool flag = true;
-            timing.Paused = flag;
+            context.Level.Timing.Paused = true;
             context.View.ToResearchState();
         }
 
@@ -133,9 +127,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
                 onSectionChanged();
             }
             GeoscapeViewContext context = this._context;
-            Timing timing = context.Level.Timing;
-            bool flag = true;
-            timing.Paused = flag;
+            context.Level.Timing.Paused = true;
             context.View.ToManufacturingState(null, null, false);
         }
 
@@ -152,9 +144,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
                 onSectionChanged();
             }
             GeoscapeViewContext context = this._context;
-            Timing timing = context.Level.Timing;
-            bool flag = true;
-            timing.Paused = flag;
+            context.Level.Timing.Paused = true;
             context.View.ToDiplomacyState();
         }
 
@@ -168,9 +158,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
             // Unlike the other tabs, this one switches the view first and notifies listeners
             // afterwards.
             GeoscapeViewContext context = this._context;
-            Timing timing = context.Level.Timing;
-            bool flag = true;
-            timing.Paused = flag;
+            context.Level.Timing.Paused = true;
             context.View.ToPhoenixpediaState();
             Action onSectionChanged = this.OnSectionChanged;
             if (onSectionChanged != null)
@@ -385,11 +373,11 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
         /// </summary>
         private TimeUnit GetNextHourUpdate(Timing timing)
         {
-            DateTime dateTime = timing.Now.DateTime;
-            DateTime dateTime2 = dateTime.AddMinutes(10.0);
+            DateTime now = timing.Now.DateTime;
+            DateTime nextUpdate = now.AddMinutes(10.0);
             // Dropping the seconds and sub-second part aligns refreshes to whole minutes.
-            dateTime2 = new DateTime(dateTime2.Year, dateTime2.Month, dateTime2.Day, dateTime2.Hour, dateTime2.Minute, 0);
-            return TimeUnit.FromMinutes((float)((dateTime2 - dateTime).TotalMinutes - (double)Mathf.Epsilon));
+            nextUpdate = new DateTime(nextUpdate.Year, nextUpdate.Month, nextUpdate.Day, nextUpdate.Hour, nextUpdate.Minute, 0);
+            return TimeUnit.FromMinutes((float)((nextUpdate - now).TotalMinutes - Mathf.Epsilon));
         }
 
         [Header("Linkable objects")]
