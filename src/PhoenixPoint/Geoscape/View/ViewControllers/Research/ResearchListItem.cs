@@ -123,33 +123,33 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Research
                     // A research in this branch cannot be queued yet, so the button is always
                     // disabled here.
                     AddToQueueButton.SetInteractable(isInteractable: false);
-                    UITooltipText component = AddToQueueButton.GetComponent<UITooltipText>();
-                    if (component != null)
+                    UITooltipText tooltip = AddToQueueButton.GetComponent<UITooltipText>();
+                    if (tooltip != null)
                     {
-                        component.TipKey = RequirementsNotMetText;
+                        tooltip.TipKey = RequirementsNotMetText;
                     }
                 }
                 TimeText.gameObject.SetActive(value: false);
 
-                IEnumerable<ResearchRequirement> enumerable = null;
+                IEnumerable<ResearchRequirement> requirements = null;
                 // A Revealed research shows what unlocks it; any other state in this branch shows
                 // what reveals it.
                 if (this.Research.State == ResearchState.Revealed)
                 {
-                    enumerable = this.Research.GetUnlockRequirements();
+                    requirements = this.Research.GetUnlockRequirements();
                 }
                 else
                 {
-                    enumerable = this.Research.GetRevealRequirements();
+                    requirements = this.Research.GetRevealRequirements();
                 }
 
                 // Only the first counter requirement is shown; its progress and total fill the
                 // localized format, for example "{0}/{1}" with 3 and 5 gives "3/5".
-                ResearchRequirement researchRequirement = enumerable.FirstOrDefault((r) => r.IsCounterRequirement);
-                if (researchRequirement != null)
+                ResearchRequirement counterRequirement = requirements.FirstOrDefault((r) => r.IsCounterRequirement);
+                if (counterRequirement != null)
                 {
                     ResearchDescription.gameObject.SetActive(value: true);
-                    ResearchDescription.text = string.Format(researchRequirement.RequirementDef.RequirementText?.Localize() ?? string.Empty, researchRequirement.Progress, researchRequirement.Total);
+                    ResearchDescription.text = string.Format(counterRequirement.RequirementDef.RequirementText?.Localize() ?? string.Empty, counterRequirement.Progress, counterRequirement.Total);
                 }
                 else
                 {
@@ -162,18 +162,18 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Research
                 if (AddToQueueButton != null)
                 {
                     // Research already in progress stays clickable even when CanResearch is false.
-                    bool flag = Research.IsInProgress || research.CanResearch();
-                    AddToQueueButton.SetInteractable(flag);
-                    UITooltipText component2 = AddToQueueButton.GetComponent<UITooltipText>();
-                    if (component2 != null)
+                    bool canQueue = Research.IsInProgress || research.CanResearch();
+                    AddToQueueButton.SetInteractable(canQueue);
+                    UITooltipText tooltip = AddToQueueButton.GetComponent<UITooltipText>();
+                    if (tooltip != null)
                     {
-                        if (flag)
+                        if (canQueue)
                         {
-                            component2.TipKey = StartResearchText;
+                            tooltip.TipKey = StartResearchText;
                         }
                         else
                         {
-                            component2.TipKey = RequirementsNotMetText;
+                            tooltip.TipKey = RequirementsNotMetText;
                         }
                     }
                 }
@@ -241,35 +241,35 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Research
         private void SetTime(Text timeText)
         {
             timeText.gameObject.SetActive(value: true);
-            Localize component = timeText.GetComponent<Localize>();
+            Localize timeLocalize = timeText.GetComponent<Localize>();
             if (Research.ResearchCost == 0)
             {
-                component.SetTerm(InstantText.LocalizationKey);
-                component.enabled = true;
+                timeLocalize.SetTerm(InstantText.LocalizationKey);
+                timeLocalize.enabled = true;
                 return;
             }
             TimeUnit totalTimeLeft = Research.Faction.Research.GetTotalTimeLeft(Research);
             if (totalTimeLeft == TimeUnit.Max)
             {
-                component.SetTerm(InfinityText.LocalizationKey);
-                component.enabled = true;
+                timeLocalize.SetTerm(InfinityText.LocalizationKey);
+                timeLocalize.enabled = true;
                 return;
             }
             // The Localize component is turned off so it does not overwrite the literal text set
             // below.
-            component.enabled = false;
-            int num = Mathf.FloorToInt((float)totalTimeLeft.TimeSpan.TotalDays);
+            timeLocalize.enabled = false;
+            int daysLeft = Mathf.FloorToInt((float)totalTimeLeft.TimeSpan.TotalDays);
             // Hours are the remainder after whole days, rounded up: 50.2 hours gives 2 days and 3
             // hours.
-            int num2 = Mathf.CeilToInt((float)totalTimeLeft.TimeSpan.TotalHours % 24f);
-            string text = "";
+            int hoursLeft = Mathf.CeilToInt((float)totalTimeLeft.TimeSpan.TotalHours % 24f);
+            string timeString = "";
             // Under one day only hours are shown.
-            if (num > 0)
+            if (daysLeft > 0)
             {
-                text = string.Format(DaysText.Localize(), num) + " ";
+                timeString = string.Format(DaysText.Localize(), daysLeft) + " ";
             }
-            text += string.Format(HoursText.Localize(), num2);
-            timeText.text = text;
+            timeString += string.Format(HoursText.Localize(), hoursLeft);
+            timeText.text = timeString;
         }
 
         private void OnAddToQueueButtonClicked()
