@@ -205,31 +205,31 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			ItemQueueContainer.GetComponentsInChildren<GeoManufactureQueueItem>(true);
 			// Creates or activates one queue element per queue entry, and element i shows
 			// Queue[i].
-			GeoManufactureQueueItem[] array = ItemQueueContainer.EnsureActiveComponentsInContainer(ItemQueueElementPrefab, _faction.Manufacture.Count).ToArray<GeoManufactureQueueItem>();
+			GeoManufactureQueueItem[] queueElements = ItemQueueContainer.EnsureActiveComponentsInContainer(ItemQueueElementPrefab, _faction.Manufacture.Count).ToArray<GeoManufactureQueueItem>();
 
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < queueElements.Length; i++)
 			{
 
 				ManufactureQueueItem data = _faction.Manufacture.Queue[i];
-				GeoManufactureQueueItem itemItem = array[i];
-				itemItem.Init(data, _faction);
+				GeoManufactureQueueItem queueElement = queueElements[i];
+				queueElement.Init(data, _faction);
 
 				// Handlers are re-bound only from index 2 on; -= before += keeps one subscription
 				// when SetupQueue runs again.
 				if (i > 1)
 				{
-					itemItem.OnCancel -= CancelItem;
-					itemItem.OnCancel += CancelItem;
+					queueElement.OnCancel -= CancelItem;
+					queueElement.OnCancel += CancelItem;
 
 
-					itemItem.OnEnter -= OnEnterSlot;
-					itemItem.OnEnter += OnEnterSlot;
-					itemItem.OnExit -= OnExitSlot;
-					itemItem.OnExit += OnExitSlot;
+					queueElement.OnEnter -= OnEnterSlot;
+					queueElement.OnEnter += OnEnterSlot;
+					queueElement.OnExit -= OnExitSlot;
+					queueElement.OnExit += OnExitSlot;
 
 
-					itemItem.SendToTopHandler -= SendToTopOfQueue;
-					itemItem.SendToTopHandler += SendToTopOfQueue;
+					queueElement.SendToTopHandler -= SendToTopOfQueue;
+					queueElement.SendToTopHandler += SendToTopOfQueue;
 
 				}
 
@@ -531,9 +531,9 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			// refilled in _missingItems order.
 			Items.Clear();
 
-			foreach (Transform transform in ItemListContainer.transform.GetChildren())
+			foreach (Transform child in ItemListContainer.transform.GetChildren())
 			{
-				UnityEngine.Object.Destroy(transform.gameObject);
+				UnityEngine.Object.Destroy(child.gameObject);
 			}
 
 			int materialsCost = 0;
@@ -571,14 +571,14 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			ResourceUnit materialsRes = new ResourceUnit(ResourceType.Materials, materialsCost);
 			// Affordability is checked against the total for all rows, so each resource is shown
 			// as a whole and not per item.
-			bool reqCost = _faction.Wallet.HasResources(materialsRes);
+			bool canAffordMaterials = _faction.Wallet.HasResources(materialsRes);
 			MaterialsResources.SetResource(materialsRes, true);
-			MaterialsResources.SetAffordability(reqCost);
+			MaterialsResources.SetAffordability(canAffordMaterials);
 
 			ResourceUnit techRes = new ResourceUnit(ResourceType.Tech, techCost);
-			bool techCost2 = _faction.Wallet.HasResources(techRes);
+			bool canAffordTech = _faction.Wallet.HasResources(techRes);
 			TechResources.SetResource(techRes, true);
-			TechResources.SetAffordability(techCost2);
+			TechResources.SetAffordability(canAffordTech);
 			ReplenishAllButton.SetEnabled(isItemMissing);
 		}
 
@@ -650,27 +650,27 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 		public void ShowEquippedMessage(ItemDef def, GeoCharacter actor)
 		{
 
-			string text2 = EquippedToSoldierTranslation.Localize();
+			string message = EquippedToSoldierTranslation.Localize();
 			// The translation uses {item} and {soldier} as placeholders, filled here with the
 			// localized item name and the soldier's name.
-			text2 = text2.Replace("{item}", def.GetDisplayName().Localize());
-			text2 = text2.Replace("{soldier}", actor.DisplayName);
+			message = message.Replace("{item}", def.GetDisplayName().Localize());
+			message = message.Replace("{soldier}", actor.DisplayName);
 			// The text is already localized, so it is wrapped as a LocalizedTextBind and passed on
 			// as the log entry.
-			var text = new GeoscapeLogEntry() { Text = new LocalizedTextBind(text2, true) };
+			var logEntry = new GeoscapeLogEntry() { Text = new LocalizedTextBind(message, true) };
 
-			StatusBarMessagesModule.ShowEventMessage(text);
+			StatusBarMessagesModule.ShowEventMessage(logEntry);
 
 		}
 
 		public void ShowAddToQueueMessage(ItemDef def)
 		{
 
-			string text2 = AddedToQueueTranslation.Localize();
-			text2 = text2.Replace("{item}", def.GetDisplayName().Localize());
-			var text = new GeoscapeLogEntry() { Text = new LocalizedTextBind(text2, true) };
+			string message = AddedToQueueTranslation.Localize();
+			message = message.Replace("{item}", def.GetDisplayName().Localize());
+			var logEntry = new GeoscapeLogEntry() { Text = new LocalizedTextBind(message, true) };
 
-			StatusBarMessagesModule.ShowEventMessage(text);
+			StatusBarMessagesModule.ShowEventMessage(logEntry);
 
 		}
 	}
