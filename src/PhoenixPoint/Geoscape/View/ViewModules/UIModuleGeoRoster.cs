@@ -49,11 +49,11 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
     {
       // Slots already present in the hierarchy are wired here; slots created later are wired in
       // InitRosterSlots, so each slot is subscribed once.
-      foreach (GeoRosterItem componentsInChild in GetComponentsInChildren<GeoRosterItem>(true))
+      foreach (GeoRosterItem slot in GetComponentsInChildren<GeoRosterItem>(true))
       {
-        componentsInChild.OnSelected += SlotSelectedHandler;
-        componentsInChild.OnPointerEntered += SlotEnteredHandler;
-        componentsInChild.OnPointerExited += SlotExitedHandler;
+        slot.OnSelected += SlotSelectedHandler;
+        slot.OnPointerEntered += SlotEnteredHandler;
+        slot.OnPointerExited += SlotExitedHandler;
       }
     }
 
@@ -77,12 +77,12 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
       // excluded from the rest to avoid listing it twice.
       if (primaryContainer != null)
       {
-        List<IGeoCharacterContainer> geoCharacterContainerList = new List<IGeoCharacterContainer>()
+        List<IGeoCharacterContainer> orderedContainers = new List<IGeoCharacterContainer>()
         {
           primaryContainer
         };
-        geoCharacterContainerList.AddRange(characterContainers.Where(c => c != primaryContainer));
-        this._characterContainers = geoCharacterContainerList;
+        orderedContainers.AddRange(characterContainers.Where(c => c != primaryContainer));
+        this._characterContainers = orderedContainers;
       }
       else
         this._characterContainers = characterContainers;
@@ -100,52 +100,52 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
       IGeoCharacterContainer primaryContainer,
       Predicate<GeoCharacter> filter = null)
     {
-      // num1 counts slots already filled by earlier containers; num3 is how many new slots are
-      // needed, e.g. 5 filled, 4 more characters, 7 slots gives 2 new ones.
+      // filledSlots counts slots already filled by earlier containers; missingSlots is how many
+      // new slots are needed, e.g. 5 filled, 4 more characters, 7 slots gives 2 new ones.
       Slots = GetComponentsInChildren<GeoRosterItem>(true).ToList<GeoRosterItem>();
-      int num1 = 0;
-      for (int index1 = 0; index1 < _characterContainers.Count; ++index1)
+      int filledSlots = 0;
+      for (int containerIndex = 0; containerIndex < _characterContainers.Count; ++containerIndex)
       {
-        IEnumerable<GeoCharacter> allCharacters = _characterContainers[index1].GetAllCharacters();
+        IEnumerable<GeoCharacter> allCharacters = _characterContainers[containerIndex].GetAllCharacters();
         if (filter != null)
           allCharacters = allCharacters.Where(c => filter(c));
-        int num2 = allCharacters.Count<GeoCharacter>();
-        int num3 = num2 + num1 - Slots.Count;
-        for (int index2 = 0; index2 < num3; ++index2)
+        int characterCount = allCharacters.Count<GeoCharacter>();
+        int missingSlots = characterCount + filledSlots - Slots.Count;
+        for (int index2 = 0; index2 < missingSlots; ++index2)
         {
-          GeoRosterItem instance = UnityEngine.Object.Instantiate(RosterItemPrefab);
-          instance.name = RosterItemPrefab.name + " " + RosterList.transform.childCount;
-          instance.transform.SetParent(RosterList.transform, false);
+          GeoRosterItem newSlot = UnityEngine.Object.Instantiate(RosterItemPrefab);
+          newSlot.name = RosterItemPrefab.name + " " + RosterList.transform.childCount;
+          newSlot.transform.SetParent(RosterList.transform, false);
           // Z is forced to 0 so the instantiated slot sits on the list's plane.
-          instance.transform.position = new Vector3(instance.transform.position.x, instance.transform.position.y, 0.0f);
-          instance.OnSelected += SlotSelectedHandler;
-          instance.OnPointerEntered += SlotEnteredHandler;
-          instance.OnPointerExited += SlotExitedHandler;
-          Slots.Add(instance);
+          newSlot.transform.position = new Vector3(newSlot.transform.position.x, newSlot.transform.position.y, 0.0f);
+          newSlot.OnSelected += SlotSelectedHandler;
+          newSlot.OnPointerEntered += SlotEnteredHandler;
+          newSlot.OnPointerExited += SlotExitedHandler;
+          Slots.Add(newSlot);
         }
-        for (int index3 = 0; index3 < num2; ++index3)
-          Slots[index3 + num1].Init(allCharacters.ElementAt<GeoCharacter>(index3), _characterContainers[index1], _context.ViewerFaction);
-        num1 += num2;
+        for (int characterIndex = 0; characterIndex < characterCount; ++characterIndex)
+          Slots[characterIndex + filledSlots].Init(allCharacters.ElementAt<GeoCharacter>(characterIndex), _characterContainers[containerIndex], _context.ViewerFaction);
+        filledSlots += characterCount;
       }
       for (int index = 0; index < Slots.Count; ++index)
       {
         GeoRosterItem slot = Slots[index];
         // Slots beyond the filled count are hidden and deselected but kept for later reuse.
-        bool flag = index < num1;
+        bool filled = index < filledSlots;
         slot.PrimaryContainer = primaryContainer;
-        if (_selectedCheck != null && flag)
+        if (_selectedCheck != null && filled)
           slot.Selected = _selectedCheck(slot);
         else
           slot.Selected = false;
-        slot.gameObject.SetActive(flag);
+        slot.gameObject.SetActive(filled);
       }
     }
 
     public void SetSelectSlot(GeoRosterItem slot)
     {
       _selectedSlot = slot;
-      foreach (GeoRosterItem slot1 in Slots)
-        slot1.Selected = _selectedCheck(slot1);
+      foreach (GeoRosterItem rosterSlot in Slots)
+        rosterSlot.Selected = _selectedCheck(rosterSlot);
     }
 
     /// <summary>
@@ -172,8 +172,8 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
       if (onSlotSelected != null)
         onSlotSelected(slot);
       _selectedSlot = slot;
-      foreach (GeoRosterItem slot1 in Slots)
-        slot1.Selected = _selectedCheck(slot1);
+      foreach (GeoRosterItem rosterSlot in Slots)
+        rosterSlot.Selected = _selectedCheck(rosterSlot);
     }
 
     private void SlotEnteredHandler(GeoRosterItem slot)
