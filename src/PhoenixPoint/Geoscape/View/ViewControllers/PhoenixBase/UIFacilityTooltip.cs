@@ -34,15 +34,15 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.PhoenixBase
 		{
 			// A section and its title show only for a positive slot count, so zero slots hide it
 			// just like a missing component.
-			bool flag = soldierComponent != null && soldierComponent.UserSlots > 0;
-			bool flag2 = soldierComponent != null && soldierComponent.WorkerSlots > 0;
-			this.UserSlotsContainer.gameObject.SetActive(flag);
-			this.WorkerSlotsContainer.gameObject.SetActive(flag2);
-			this.UserSlotsTitleContainer.gameObject.SetActive(flag);
-			this.WorkerSlotsTitleContainer.gameObject.SetActive(flag2);
+			bool hasUserSlots = soldierComponent != null && soldierComponent.UserSlots > 0;
+			bool hasWorkerSlots = soldierComponent != null && soldierComponent.WorkerSlots > 0;
+			this.UserSlotsContainer.gameObject.SetActive(hasUserSlots);
+			this.WorkerSlotsContainer.gameObject.SetActive(hasWorkerSlots);
+			this.UserSlotsTitleContainer.gameObject.SetActive(hasUserSlots);
+			this.WorkerSlotsTitleContainer.gameObject.SetActive(hasWorkerSlots);
 			// The count falls back to 0 when hidden, which also avoids reading a null component.
-			UIUtil.EnsureActiveComponentsInContainer<UIColorController>(this.UserSlotsContainer, this.UserSlotPrefab, flag ? soldierComponent.UserSlots : 0);
-			UIUtil.EnsureActiveComponentsInContainer<UIColorController>(this.WorkerSlotsContainer, this.WorkerSlotPrefab, flag2 ? soldierComponent.WorkerSlots : 0);
+			UIUtil.EnsureActiveComponentsInContainer<UIColorController>(this.UserSlotsContainer, this.UserSlotPrefab, hasUserSlots ? soldierComponent.UserSlots : 0);
+			UIUtil.EnsureActiveComponentsInContainer<UIColorController>(this.WorkerSlotsContainer, this.WorkerSlotPrefab, hasWorkerSlots ? soldierComponent.WorkerSlots : 0);
 		}
 
 		private void SetConstructionRequirements(PhoenixFacilityDef facility)
@@ -56,9 +56,9 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.PhoenixBase
 		{
 			// The power row is hidden for a cost of 0 or less, and its text is set only when
 			// shown.
-			bool flag = facility.PowerCost > 0;
-			this.PowerRequirement.gameObject.SetActive(flag);
-			if (flag)
+			bool showPower = facility.PowerCost > 0;
+			this.PowerRequirement.gameObject.SetActive(showPower);
+			if (showPower)
 			{
 				this.PowerRequirement.SetImageAndText(this.PowerIcon, facility.PowerCost.ToString(), true);
 			}
