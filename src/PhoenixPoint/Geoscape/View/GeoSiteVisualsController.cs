@@ -123,9 +123,9 @@ namespace PhoenixPoint.Geoscape.View
             {
                 return;
             }
-            bool flag = site.GetInspected(this.Viewer) || site.GetVisible(this.Viewer);
-            bool flag2 = site.Addons.Count > 0 || this._detailsVisuals.Count > 0;
-            if (flag && flag2)
+            bool knownToViewer = site.GetInspected(this.Viewer) || site.GetVisible(this.Viewer);
+            bool hasContent = site.Addons.Count > 0 || this._detailsVisuals.Count > 0;
+            if (knownToViewer && hasContent)
             {
                 if (!this.CanvasIcons.gameObject.activeSelf)
                 {
@@ -142,7 +142,7 @@ namespace PhoenixPoint.Geoscape.View
 
         private void RefreshSiteVisuals(GeoSite site)
         {
-            GeoSiteVisualsDefs instance = GeoSiteVisualsDefs.Instance;
+            GeoSiteVisualsDefs visualsDefs = GeoSiteVisualsDefs.Instance;
             // Inactive sites show no icon at all, whatever their type.
             if (site.IsActiveSite == false)
             {
@@ -153,19 +153,18 @@ namespace PhoenixPoint.Geoscape.View
             {
 
                 // Hidden sites show no icon unless the cheat shows them with the hidden material.
-                this.ReplaceSiteVisuals(GeoSitesRevealCheat.ShowHiddenSites ? instance.Hidden : null);
+                this.ReplaceSiteVisuals(GeoSitesRevealCheat.ShowHiddenSites ? visualsDefs.Hidden : null);
                 return;
             }
             // Visible but uninspected sites share one unknown icon, which hides their type.
             if (!site.GetInspected(this.Viewer) && !GeoSitesRevealCheat.ShowUnknownSites)
             {
-                this.ReplaceSiteVisuals(instance.Unknown);
+                this.ReplaceSiteVisuals(visualsDefs.Unknown);
                 return;
             }
             if (site.Type == GeoSiteType.PhoenixBase)
             {
-                Material material = instance.GetPhoenixBase(site.IsOwnedByViewer, site.State);
-                this.ReplaceSiteVisuals(material);
+                this.ReplaceSiteVisuals(visualsDefs.GetPhoenixBase(site.IsOwnedByViewer, site.State));
                 if (site.State == GeoSiteState.Functioning)
                 {
                     // A functioning base shows its soldier count; zero hides the counter but still
@@ -184,14 +183,12 @@ namespace PhoenixPoint.Geoscape.View
             {
                 if (site.Type == GeoSiteType.Scavenging)
                 {
-                    Material material2 = (site.State == GeoSiteState.Functioning) ? instance.ScavengingSite : instance.ScavengingSiteDestroyed;
-                    this.ReplaceSiteVisuals(material2);
+                    this.ReplaceSiteVisuals((site.State == GeoSiteState.Functioning) ? visualsDefs.ScavengingSite : visualsDefs.ScavengingSiteDestroyed);
                     return;
                 }
                 if (site.Type == GeoSiteType.Exploration)
                 {
-                    Material material3 = (site.State == GeoSiteState.Functioning) ? instance.ExplorationSite : instance.ExplorationSiteDestroyed;
-                    this.ReplaceSiteVisuals(material3);
+                    this.ReplaceSiteVisuals((site.State == GeoSiteState.Functioning) ? visualsDefs.ExplorationSite : visualsDefs.ExplorationSiteDestroyed);
                     return;
                 }
                 if (site.Type == GeoSiteType.MistGenerator)
@@ -207,15 +204,15 @@ namespace PhoenixPoint.Geoscape.View
                         this.ReplaceSiteVisuals(null);
                         return;
                     }
-                    GeoAlienBase component = site.GetComponent<GeoAlienBase>();
-                    this.ReplaceSiteVisuals(instance.GetAlienBaseByType(component.AlienBaseTypeDef, site.State));
+                    GeoAlienBase alienBase = site.GetComponent<GeoAlienBase>();
+                    this.ReplaceSiteVisuals(visualsDefs.GetAlienBaseByType(alienBase.AlienBaseTypeDef, site.State));
                     return;
                 }
                 else if (site.Type == GeoSiteType.Haven)
                 {
                     // Owner is read without a null check, so a haven is expected to always have an
                     // owner.
-                    this.ReplaceSiteVisuals(instance.GetHavenByFaction(site.Owner.Def, site.State));
+                    this.ReplaceSiteVisuals(visualsDefs.GetHavenByFaction(site.Owner.Def, site.State));
                     if (site.State == GeoSiteState.Functioning)
                     {
                         // Trade and recruit icons are only switched on here; they are hidden only
@@ -294,8 +291,8 @@ namespace PhoenixPoint.Geoscape.View
 
         private void RefreshHavenDetailsInformation(GeoFaction viewer, GeoSite site)
         {
-            GeoHaven component = site.GetComponent<GeoHaven>();
-            if (component == null)
+            GeoHaven haven = site.GetComponent<GeoHaven>();
+            if (haven == null)
             {
                 return;
             }
@@ -313,7 +310,7 @@ namespace PhoenixPoint.Geoscape.View
                     // its icon until HideHavenDetailsInformation runs.
                     foreach (ResourceType resourceType in GeoSiteVisualsController._tradingResources)
                     {
-                        if (component.DoesOfferResource(resourceType))
+                        if (haven.DoesOfferResource(resourceType))
                         {
                             switch (resourceType)
                             {
@@ -330,17 +327,17 @@ namespace PhoenixPoint.Geoscape.View
                         }
                     }
                 }
-                if (geoPhoenixFaction.RecruitmentFunctionalityUnlocked && component.IsRecruitmentEnabled)
+                if (geoPhoenixFaction.RecruitmentFunctionalityUnlocked && haven.IsRecruitmentEnabled)
                 {
                     this.RecruitAvailableIcon.gameObject.SetActive(true);
                     // Recruitment enabled with no recruit still shows the icon, using the
                     // not-available material.
-                    if (component.AvailableRecruit == null)
+                    if (haven.AvailableRecruit == null)
                     {
                         this.RecruitAvailableIcon.GetComponent<MeshRenderer>().material = this.RecruitNotAvailableMaterial;
                         return;
                     }
-                    if (component.Site.GeoLevel.CharacterGenerator.CheckForEliteCharacter(component.Site.Owner, component.AvailableRecruit))
+                    if (haven.Site.GeoLevel.CharacterGenerator.CheckForEliteCharacter(haven.Site.Owner, haven.AvailableRecruit))
                     {
                         this.RecruitAvailableIcon.GetComponent<MeshRenderer>().material = this.RecruitEliteAvailableMaterial;
                         return;
@@ -400,25 +397,25 @@ namespace PhoenixPoint.Geoscape.View
             {
                 return;
             }
-            bool flag = false;
+            bool showAddons = false;
             if (site.GetInspected(this.Viewer))
             {
-                flag = (site.Addons.Count > 0);
+                showAddons = (site.Addons.Count > 0);
             }
             // Without visible add-ons the controller is only hidden and kept for reuse; it is
             // never created just to be hidden.
-            if (!flag && this._addonsController != null)
+            if (!showAddons && this._addonsController != null)
             {
                 this._addonsController.SetVisible(false);
                 return;
             }
-            GeoSiteVisualsDefs instance = GeoSiteVisualsDefs.Instance;
+            GeoSiteVisualsDefs visualsDefs = GeoSiteVisualsDefs.Instance;
             if (this._addonsController == null)
             {
-                this._addonsController = UnityEngine.Object.Instantiate<GeoSiteAddonVisualsController>(instance.AddonVisualsPrefab, this.LocationDetailsParent);
+                this._addonsController = UnityEngine.Object.Instantiate<GeoSiteAddonVisualsController>(visualsDefs.AddonVisualsPrefab, this.LocationDetailsParent);
             }
-            this._addonsController.SetVisible(flag);
-            if (flag)
+            this._addonsController.SetVisible(showAddons);
+            if (showAddons)
             {
                 this._addonsController.SetAddons(site.Addons);
             }
@@ -444,8 +441,8 @@ namespace PhoenixPoint.Geoscape.View
             GeoUpdateableMission geoUpdateableMission = site.ActiveMission as GeoUpdateableMission;
             // A mission overlay needs the site to be visible and inspected, unless the
             // unknown-sites cheat is on.
-            bool flag = (site.GetVisible(this.Viewer) && site.GetInspected(this.Viewer)) || GeoSitesRevealCheat.ShowUnknownSites;
-            if (geoUpdateableMission != null && flag)
+            bool canShowMission = (site.GetVisible(this.Viewer) && site.GetInspected(this.Viewer)) || GeoSitesRevealCheat.ShowUnknownSites;
+            if (geoUpdateableMission != null && canShowMission)
             {
                 // The prefab is chosen from the first mission only; a later mission of another
                 // kind reuses the same controller.
