@@ -263,10 +263,10 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
             // The class tags offered are those found on any manufacturable item, minus the "all
             // classes" tag. They are then put in the order of the shared specialization list, so
             // button i matches classes[i].
-            IEnumerable<GameTagsTypes.ClassTagDef> tags2 = from i in _faction.Manufacture.ManufacturableItems
+            IEnumerable<GameTagsTypes.ClassTagDef> itemClassTags = from i in _faction.Manufacture.ManufacturableItems
                                                            from e in i.RelatedItemDef.Tags.OfType<GameTagsTypes.ClassTagDef>()
                                                            select e;
-            _availableClassTags = tags2.Distinct().ToList();
+            _availableClassTags = itemClassTags.Distinct().ToList();
             _availableClassTags.Remove(tags.AllClassesItemDef as GameTagsTypes.ClassTagDef);
             IEnumerable<SpecializationDef> classes = tags.Specializations.Where(t => _availableClassTags.Contains(t.ClassTag));
             _availableClassTags = classes.Select(i => i.ClassTag).ToList();
@@ -365,38 +365,38 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 
             ScrapConfirmation.SetActive(false);
 
-            bool flag = _faction.Manufacture.Current != null;
-            CurrentItem.gameObject.SetActive(flag);
-            if (flag)
+            bool hasCurrent = _faction.Manufacture.Current != null;
+            CurrentItem.gameObject.SetActive(hasCurrent);
+            if (hasCurrent)
             {
                 CurrentItem.Init(_faction.Manufacture.Current, _faction);
             }
 
             // This snapshot must be taken before EnsureActiveComponentsInContainer so its length
             // reflects the rows that existed before any new ones are created.
-            GeoManufactureQueueItem[] array = ItemQueueContainer.GetComponentsInChildren<GeoManufactureQueueItem>(true);
+            GeoManufactureQueueItem[] existingRows = ItemQueueContainer.GetComponentsInChildren<GeoManufactureQueueItem>(true);
             // Queue index 0 is the item in production, shown by CurrentItem, so only Count - 1
             // extra rows are needed, clamped at zero for an empty queue. For example, a queue of 4
             // needs 3 rows, filled from Queue[1] through Queue[3].
-            int num = Mathf.Max(0, _faction.Manufacture.Count - 1);
+            int rowCount = Mathf.Max(0, _faction.Manufacture.Count - 1);
 
-            GeoManufactureQueueItem[] array2 = ItemQueueContainer.EnsureActiveComponentsInContainer(ItemQueueElementPrefab, num).ToArray();
+            GeoManufactureQueueItem[] queueRows = ItemQueueContainer.EnsureActiveComponentsInContainer(ItemQueueElementPrefab, rowCount).ToArray();
             for (int j = 1; j < _faction.Manufacture.Queue.Count; j++)
             {
-                GeoManufactureQueueItem geoManufactureQueueItem = array2[j - 1];
-                geoManufactureQueueItem.Init(_faction.Manufacture.Queue[j], _faction);
+                GeoManufactureQueueItem queueRow = queueRows[j - 1];
+                queueRow.Init(_faction.Manufacture.Queue[j], _faction);
                 // Rows that already existed at Awake or on an earlier call have their handlers
                 // attached already. Only rows created beyond the old child count get them here, so
                 // repeated calls do not subscribe twice.
-                if (j > array.Length)
+                if (j > existingRows.Length)
                 {
-                    geoManufactureQueueItem.OnCancel += CancelItem;
-                    geoManufactureQueueItem.OnEnter += OnEnterSlot;
-                    geoManufactureQueueItem.OnExit += OnExitSlot;
-                    geoManufactureQueueItem.SendToTopHandler += SendToTopOfQueue;
-                    geoManufactureQueueItem.OnDragHandler += OnDragQueueElement;
-                    geoManufactureQueueItem.OnEnterDragHandler += OnEnterDragQueueElement;
-                    geoManufactureQueueItem.OnExitDragHandler += OnExitDragQueueElement;
+                    queueRow.OnCancel += CancelItem;
+                    queueRow.OnEnter += OnEnterSlot;
+                    queueRow.OnExit += OnExitSlot;
+                    queueRow.SendToTopHandler += SendToTopOfQueue;
+                    queueRow.OnDragHandler += OnDragQueueElement;
+                    queueRow.OnEnterDragHandler += OnEnterDragQueueElement;
+                    queueRow.OnExitDragHandler += OnExitDragQueueElement;
                 }
             }
         }
@@ -447,19 +447,19 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
         {
             if (Mode == UIMode.Manufacture)
             {
-                int num = 0;
+                int queueIndex = 0;
                 // The current item has no queue row and is cancelled at index 0. A queued row at
                 // sibling index n stands for Queue[n + 1] because the current item is not a
                 // sibling. The row is moved last and hidden so the rows after it stay aligned
                 // until SetupQueue runs.
                 if (item.QueueElement != _faction.Manufacture.Current)
                 {
-                    num = item.transform.GetSiblingIndex() + 1;
+                    queueIndex = item.transform.GetSiblingIndex() + 1;
                     item.transform.SetAsLastSibling();
                     item.gameObject.SetActive(false);
                 }
 
-                _faction.Manufacture.Cancel(num);
+                _faction.Manufacture.Cancel(queueIndex);
             }
         }
 
