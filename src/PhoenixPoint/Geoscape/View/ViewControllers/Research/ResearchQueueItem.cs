@@ -94,15 +94,15 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Research
             gameObject.SetActive(value: true);
             Research = research;
             // Send-to-top is hidden for the research currently being worked on.
-            bool flag = faction.Research.Current == Research;
+            bool isCurrent = faction.Research.Current == Research;
             ProgressBar.gameObject.SetActive(research.IsInProgress);
             // Only the faction that owns the research may cancel it or see its time.
-            bool flag2 = faction == research.Faction;
+            bool isOwnResearch = faction == research.Faction;
             if (CancelQueueButton != null)
             {
-                CancelQueueButton.interactable = flag2;
+                CancelQueueButton.interactable = isOwnResearch;
             }
-            SendToTopButton.gameObject.SetActive(!flag);
+            SendToTopButton.gameObject.SetActive(!isCurrent);
             ResearchName.text = research.GetLocalizedName();
             FactionIcon.sprite = Research.ResearchDef.Faction.GeoFactionViewDef.FactionIcon;
             if (research.IsInProgress)
@@ -111,8 +111,8 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Research
                 ProgressBar.value = Research.Progress01;
                 ProgressBar.maxValue = 1f;
             }
-            TimeText.gameObject.SetActive(flag2);
-            if (flag2)
+            TimeText.gameObject.SetActive(isOwnResearch);
+            if (isOwnResearch)
             {
                 TimeUnit totalTimeLeft = Research.Faction.Research.GetTotalTimeLeft(Research);
                 // Both Invalid and Max show the infinity term.
@@ -121,11 +121,11 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Research
                     Base.Localization.LocalizationsTools.GetLocalizeComponent(TimeText.gameObject).SetTerm(InfinityText.LocalizationKey);
                     return;
                 }
-                int num = Mathf.FloorToInt((float)totalTimeLeft.TimeSpan.TotalDays);
-                int num2 = Mathf.CeilToInt((float)totalTimeLeft.TimeSpan.TotalHours % 24f);
+                int daysLeft = Mathf.FloorToInt((float)totalTimeLeft.TimeSpan.TotalDays);
+                int hoursLeft = Mathf.CeilToInt((float)totalTimeLeft.TimeSpan.TotalHours % 24f);
                 // Each count is passed twice, so a format may use {0} or {1}. Days are always
                 // included here, even when zero.
-                TimeText.text = string.Format(DaysText.Localize(), num, num) + string.Format(HoursText.Localize(), num2, num2);
+                TimeText.text = string.Format(DaysText.Localize(), daysLeft, daysLeft) + string.Format(HoursText.Localize(), hoursLeft, hoursLeft);
             }
         }
 
