@@ -115,11 +115,11 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
             // Site storage is used only when global storage is off. In that case the storage comes
             // from the site of the selected vehicle, or from the selected site itself. If neither
             // is selected, _currentSite stays null and StorageItems would fail.
-            GeoVehicle component = this.Context.View.SelectedActor as GeoVehicle;
+            GeoVehicle selectedVehicle = this.Context.View.SelectedActor as GeoVehicle;
             GeoSite currentSite = null;
-            if (component != null)
+            if (selectedVehicle != null)
             {
-                currentSite = component.CurrentSite;
+                currentSite = selectedVehicle.CurrentSite;
             }
             else if (this.Context.View.SelectedActor is GeoSite site)
             {
@@ -330,16 +330,16 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
             // Syncs the real storage with the UI list as two differences. Items only in the real
             // storage are removed, and items only in the list are added. This way items that were
             // moved or manufactured are applied without rebuilding the storage.
-            IEnumerable<GeoItem> enumerable = this._soldierEquipModule.StorageList.UnfilteredItems.OfType<GeoItem>();
-            ItemStorage itemStorage = new ItemStorage();
-            foreach (GeoItem item2 in enumerable)
+            IEnumerable<GeoItem> listItems = this._soldierEquipModule.StorageList.UnfilteredItems.OfType<GeoItem>();
+            ItemStorage listStorage = new ItemStorage();
+            foreach (GeoItem item in listItems)
             {
-                itemStorage.AddItem(item2);
+                listStorage.AddItem(item);
             }
-            ItemStorage itemStorage2 = this.StorageItems().Except(itemStorage);
-            ItemStorage itemStorage3 = itemStorage.Except(this.StorageItems());
-            this.StorageItems().RemoveItems(itemStorage2);
-            this.StorageItems().AddItems(itemStorage3);
+            ItemStorage itemsToRemove = this.StorageItems().Except(listStorage);
+            ItemStorage itemsToAdd = listStorage.Except(this.StorageItems());
+            this.StorageItems().RemoveItems(itemsToRemove);
+            this.StorageItems().AddItems(itemsToAdd);
         }
 
         private void DisplaySoldier(GeoCharacter character, bool updateData = true)
@@ -355,15 +355,15 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
 
         private void RefreshStorage()
         {
-            IEnumerable<ICommonItem> enumerable = this._soldierEquipModule.StorageList.UnfilteredItems;
+            IEnumerable<ICommonItem> listItems = this._soldierEquipModule.StorageList.UnfilteredItems;
             // After the first load, the list's own items are reused, so unsaved moves between
             // soldiers are not thrown away.
-            if (this._refreshStorage || enumerable == null)
+            if (this._refreshStorage || listItems == null)
             {
-                enumerable = this.StorageItems().ToList();
+                listItems = this.StorageItems().ToList();
                 this._refreshStorage = false;
             }
-            this._soldierEquipModule.UpdateData(null, null, null, enumerable);
+            this._soldierEquipModule.UpdateData(null, null, null, listItems);
             this._soldierEquipModule.SetStorage(this._soldierEquipModule.GetStorage(), this._faction.GetTotalStorage());
         }
 
@@ -436,11 +436,11 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
         {
             // In deployment mode the section bar is hidden, made non-interactive and stops
             // blocking clicks, rather than being deactivated.
-            bool flag = !this.Context.View.SetUiInDeploymentMode;
-            this._sectionBarModule.GetComponent<CanvasGroup>().interactable = flag;
-            this._sectionBarModule.GetComponent<CanvasGroup>().alpha = (float)(flag ? 1 : 0);
-            this._sectionBarModule.GetComponent<CanvasGroup>().blocksRaycasts = flag;
-            this._rosterTabsModule.ShowFilterButtons(flag);
+            bool showSections = !this.Context.View.SetUiInDeploymentMode;
+            this._sectionBarModule.GetComponent<CanvasGroup>().interactable = showSections;
+            this._sectionBarModule.GetComponent<CanvasGroup>().alpha = (float)(showSections ? 1 : 0);
+            this._sectionBarModule.GetComponent<CanvasGroup>().blocksRaycasts = showSections;
+            this._rosterTabsModule.ShowFilterButtons(showSections);
         }
     }
 }
