@@ -133,18 +133,18 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 				GeoAbility oldAbility = SelectedAbility;
 				SelectedAbility.OnDeselect();
 				SelectedAbility = null;
-				foreach (AbilityButtonController item in _vehicleActionsBar)
+				foreach (AbilityButtonController button in _vehicleActionsBar)
 				{
-					if (item.Ability == oldAbility)
+					if (button.Ability == oldAbility)
 					{
-						UpdateActionButton(item, oldAbility);
+						UpdateActionButton(button, oldAbility);
 					}
 				}
-				foreach (AbilityButtonController item2 in _baseActionsBar)
+				foreach (AbilityButtonController button in _baseActionsBar)
 				{
-					if (item2.Ability == oldAbility)
+					if (button.Ability == oldAbility)
 					{
-						UpdateActionButton(item2, oldAbility);
+						UpdateActionButton(button, oldAbility);
 					}
 				}
 			}
@@ -154,17 +154,17 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 		{
 			for (int i = 0; i < actionsButtonMax; i++)
 			{
-				AbilityButtonController component = UnityEngine.Object.Instantiate(ActionButtonPrefab, parentRoot.transform).GetComponent<AbilityButtonController>();
-				component.EnterGeoAbilityButton();
-				component.OnAbilityButtonHover += OnAbilityButtonHoverHandler;
-				collection.Add(component);
+				AbilityButtonController abilityButton = UnityEngine.Object.Instantiate(ActionButtonPrefab, parentRoot.transform).GetComponent<AbilityButtonController>();
+				abilityButton.EnterGeoAbilityButton();
+				abilityButton.OnAbilityButtonHover += OnAbilityButtonHoverHandler;
+				collection.Add(abilityButton);
 			}
 		}
 
 		public void SetActions(IEnumerable<GeoAbility> actions)
 		{
-			IEnumerable<GeoAbility> actions2 = (AbilityFilter == null) ? actions : actions.Where((GeoAbility ability) => AbilityFilter(ability));
-			SetActionsBar(actions2, _vehicleActionsBar);
+			IEnumerable<GeoAbility> filteredActions = (AbilityFilter == null) ? actions : actions.Where((GeoAbility ability) => AbilityFilter(ability));
+			SetActionsBar(filteredActions, _vehicleActionsBar);
 		}
 
 		private void SetActionsBar(IEnumerable<GeoAbility> actions, List<AbilityButtonController> actionsCollection)
@@ -172,13 +172,13 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			// Only repair and scan actions are shown. Abilities beyond the button count are
 			// dropped, and spare buttons are hidden; for example 3 matches on 5 buttons fill 0 to
 			// 2 and hide 3 and 4.
-			List<GeoAbility> list = actions.Where((GeoAbility a) => a is EmergencyRepairAbility || a is ScanAbility).ToList();
+			List<GeoAbility> shownActions = actions.Where((GeoAbility a) => a is EmergencyRepairAbility || a is ScanAbility).ToList();
 			int i = 0;
-			for (int num = Math.Min(actionsCollection.Count, list.Count()); i < num; i++)
+			for (int shownCount = Math.Min(actionsCollection.Count, shownActions.Count()); i < shownCount; i++)
 			{
 				AbilityButtonController abilityButtonController = actionsCollection[i];
 				abilityButtonController.gameObject.SetActive(true);
-				UpdateActionButton(abilityButtonController, list[i]);
+				UpdateActionButton(abilityButtonController, shownActions[i]);
 			}
 			for (; i < actionsCollection.Count; i++)
 			{
@@ -307,12 +307,12 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			ResourcePack resourceCost = geoAbility.GetResourceCost();
 			// Find returns the default ResourceUnit when a type is missing from the cost, so that
 			// resource then shows its default rounded value.
-			ResourceUnit resourceUnit = resourceCost.Values.Find((ResourceUnit r) => r.Type == ResourceType.Supplies);
-			ResourceUnit resourceUnit2 = resourceCost.Values.Find((ResourceUnit r) => r.Type == ResourceType.Materials);
-			ResourceUnit resourceUnit3 = resourceCost.Values.Find((ResourceUnit r) => r.Type == ResourceType.Tech);
-			FoodCostValue.text = resourceUnit.RoundedValue.ToString();
-			MaterialsCostValue.text = resourceUnit2.RoundedValue.ToString();
-			TechCostValue.text = resourceUnit3.RoundedValue.ToString();
+			ResourceUnit suppliesCost = resourceCost.Values.Find((ResourceUnit r) => r.Type == ResourceType.Supplies);
+			ResourceUnit materialsCost = resourceCost.Values.Find((ResourceUnit r) => r.Type == ResourceType.Materials);
+			ResourceUnit techCost = resourceCost.Values.Find((ResourceUnit r) => r.Type == ResourceType.Tech);
+			FoodCostValue.text = suppliesCost.RoundedValue.ToString();
+			MaterialsCostValue.text = materialsCost.RoundedValue.ToString();
+			TechCostValue.text = techCost.RoundedValue.ToString();
 			AbilityDisabledState disabledState = geoAbility.GetDisabledState();
 			if (disabledState == AbilityDisabledState.NotDisabled)
 			{
@@ -363,23 +363,23 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			SelectedAbility = null;
 			// Union removes duplicates, so a controller in both lists is refreshed once. The query
 			// is lazy and is evaluated again by the second loop.
-			IEnumerable<AbilityButtonController> enumerable = _vehicleActionsBar.Union(_baseActionsBar);
-			foreach (AbilityButtonController item in enumerable)
+			IEnumerable<AbilityButtonController> allButtons = _vehicleActionsBar.Union(_baseActionsBar);
+			foreach (AbilityButtonController button in allButtons)
 			{
 				// Inactive buttons may still hold an ability from an earlier SetActions call, so
 				// they are skipped.
-				if (item.gameObject.activeInHierarchy)
+				if (button.gameObject.activeInHierarchy)
 				{
-					UpdateActionButton(item, (GeoAbility)item.Ability);
+					UpdateActionButton(button, (GeoAbility)button.Ability);
 				}
 			}
 			SelectedAbility = ability;
-			foreach (AbilityButtonController item2 in enumerable)
+			foreach (AbilityButtonController button in allButtons)
 			{
-				if (item2.gameObject.activeInHierarchy && item2.Ability == SelectedAbility)
+				if (button.gameObject.activeInHierarchy && button.Ability == SelectedAbility)
 				{
 					UpdateAbilityInformation(SelectedAbility);
-					UpdateActionButton(item2, SelectedAbility);
+					UpdateActionButton(button, SelectedAbility);
 				}
 			}
 			SelectedAbility.OnSelect();
