@@ -41,45 +41,45 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Roster
 			this._targetItem = targetItem;
 			// The query is lazy and is re-run by Count and each ElementAt below, so containers
 			// must not change while the menu fills.
-			IEnumerable<IGeoCharacterContainer> enumerable = from c in this._allContainers
+			IEnumerable<IGeoCharacterContainer> targetContainers = from c in this._allContainers
 			where c != targetItem.Container && c.CanTransferBetweenContainer(targetItem.Container)
 			select c;
 			// Inactive children are included so hidden elements from earlier openings are reused
 			// before new ones are made.
-			List<TransferActionMenuElement> list = base.GetComponentsInChildren<TransferActionMenuElement>(true).ToList<TransferActionMenuElement>();
-			int num = enumerable.Count<IGeoCharacterContainer>();
-			int num2 = num - list.Count<TransferActionMenuElement>();
+			List<TransferActionMenuElement> elements = base.GetComponentsInChildren<TransferActionMenuElement>(true).ToList<TransferActionMenuElement>();
+			int targetCount = targetContainers.Count<IGeoCharacterContainer>();
+			int missingElements = targetCount - elements.Count<TransferActionMenuElement>();
 			int siblingIndex = this.InsertBefore.transform.GetSiblingIndex();
-			if (num2 > 0)
+			if (missingElements > 0)
 			{
-				for (int i = 0; i < num2; i++)
+				for (int i = 0; i < missingElements; i++)
 				{
-					TransferActionMenuElement transferActionMenuElement = UnityEngine.Object.Instantiate<TransferActionMenuElement>(this.LocationTransferPrefab, base.transform);
+					TransferActionMenuElement newElement = UnityEngine.Object.Instantiate<TransferActionMenuElement>(this.LocationTransferPrefab, base.transform);
 					// New elements go just above the InsertBefore sibling so the static items keep
 					// their place.
-					transferActionMenuElement.transform.SetSiblingIndex(siblingIndex - 1);
-					list.Add(transferActionMenuElement);
+					newElement.transform.SetSiblingIndex(siblingIndex - 1);
+					elements.Add(newElement);
 				}
 			}
-			else if (num2 < 0)
+			else if (missingElements < 0)
 			{
 				// Extra elements are unhooked and hidden, not destroyed, ready for a later
 				// opening.
-				for (int j = num; j < list.Count<TransferActionMenuElement>(); j++)
+				for (int j = targetCount; j < elements.Count<TransferActionMenuElement>(); j++)
 				{
-					TransferActionMenuElement transferActionMenuElement2 = list[j];
-					transferActionMenuElement2.Uninit();
-					transferActionMenuElement2.TransferToContainer = null;
-					transferActionMenuElement2.gameObject.SetActive(false);
+					TransferActionMenuElement unusedElement = elements[j];
+					unusedElement.Uninit();
+					unusedElement.TransferToContainer = null;
+					unusedElement.gameObject.SetActive(false);
 				}
 			}
-			for (int k = 0; k < num; k++)
+			for (int k = 0; k < targetCount; k++)
 			{
-				TransferActionMenuElement transferActionMenuElement3 = list[k];
-				IGeoCharacterContainer targetContainer = enumerable.ElementAt(k);
-				transferActionMenuElement3.Init(targetContainer, this._targetItem);
-				transferActionMenuElement3.TransferToContainer = new Action<IGeoCharacterContainer>(this.LocationTransferHandler);
-				transferActionMenuElement3.gameObject.SetActive(true);
+				TransferActionMenuElement element = elements[k];
+				IGeoCharacterContainer targetContainer = targetContainers.ElementAt(k);
+				element.Init(targetContainer, this._targetItem);
+				element.TransferToContainer = new Action<IGeoCharacterContainer>(this.LocationTransferHandler);
+				element.gameObject.SetActive(true);
 			}
 		}
 
