@@ -90,10 +90,10 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Manufacturing
 			// The disabled icon mirrors the normal one; UpdateCostData switches which of the two
 			// is shown.
 			this.DisabledItemIcon.sprite = this.ItemIcon.sprite;
-			Localize component = this.ItemName.GetComponent<Localize>();
-			if (component != null)
+			Localize nameLocalize = this.ItemName.GetComponent<Localize>();
+			if (nameLocalize != null)
 			{
-				component.SetTerm(this.ItemDef.GetDisplayName().LocalizationKey);
+				nameLocalize.SetTerm(this.ItemDef.GetDisplayName().LocalizationKey);
 			}
 			this.SetResourceData(mode);
 			if (mode == UIModuleManufacturing.UIMode.Manufacture)
@@ -116,16 +116,16 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Manufacturing
 					// Days are floored and the leftover hours rounded up, so 1.5 days reads as 1
 					// day 12 hours and 30 minutes reads as 0 days, 1 hour. The days part is
 					// dropped when it is zero.
-					int num = Mathf.FloorToInt((float)totalTime.TimeSpan.TotalDays);
+					int days = Mathf.FloorToInt((float)totalTime.TimeSpan.TotalDays);
 					// A remainder that rounds up to 24 is shown as 24 hours, not as an extra day.
-					int num2 = Mathf.CeilToInt((float)totalTime.TimeSpan.TotalHours % 24f);
-					string text = "";
-					if (num > 0)
+					int hours = Mathf.CeilToInt((float)totalTime.TimeSpan.TotalHours % 24f);
+					string timeString = "";
+					if (days > 0)
 					{
-						text = string.Format(this.DaysText.Localize(null), num) + " ";
+						timeString = string.Format(this.DaysText.Localize(null), days) + " ";
 					}
-					text += string.Format(this.HoursText.Localize(null), num2);
-					this.ManufactureTimeText.text = text;
+					timeString += string.Format(this.HoursText.Localize(null), hours);
+					this.ManufactureTimeText.text = timeString;
 				}
 				// Affordability is only checked in manufacturing mode; scrap mode sets the button
 				// enabled in SetResourceData instead.
