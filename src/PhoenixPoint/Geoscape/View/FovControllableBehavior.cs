@@ -73,8 +73,7 @@ namespace PhoenixPoint.Geoscape.View
                 Quaternion quaternion2 = Quaternion.LookRotation(Vector3.right, Vector3.up);
                 // Blends from the original pose toward a camera-facing rotation by
                 // _billboardProgression, 0 meaning original and 1 fully facing.
-                Quaternion quaternion3 = Quaternion.Slerp(originalRotation, Camera.main.transform.rotation * quaternion * quaternion2 * quaternion2, _billboardProgression);
-                base.transform.rotation = quaternion3;
+                base.transform.rotation = Quaternion.Slerp(originalRotation, Camera.main.transform.rotation * quaternion * quaternion2 * quaternion2, _billboardProgression);
             }
         }
 
@@ -87,13 +86,13 @@ namespace PhoenixPoint.Geoscape.View
             }
             else
             {
-                float num = ControllingDef.BillboardFullFov - ControllingDef.BillboardStartFov;
-                float num2 = newFov - ControllingDef.BillboardStartFov;
+                float fovRange = ControllingDef.BillboardFullFov - ControllingDef.BillboardStartFov;
+                float fovPastStart = newFov - ControllingDef.BillboardStartFov;
                 // Guards against a full value not above the start; the previous fraction is then
                 // kept. Example: start 30, full 50, fov 40 gives 0.5.
-                if (num > 0f)
+                if (fovRange > 0f)
                 {
-                    _billboardProgression = num2 / num;
+                    _billboardProgression = fovPastStart / fovRange;
                 }
             }
             if (!_updateBillboard)
