@@ -34,8 +34,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			this.CurrentTagDef = currentTag;
 			// FindIndex returns -1 when currentTag is not in the list; the index is kept at -1 and
 			// the current tag stays as passed in, because the setter only copies in-range entries.
-			int num = this._possibleValues.FindIndex((CustomizationTagDef f) => f == currentTag);
-			this.CurrentIndex = num;
+			this.CurrentIndex = this._possibleValues.FindIndex((CustomizationTagDef f) => f == currentTag);
 			if (this.CurrentIndex < 0)
 			{
 				Debug.LogError(string.Format("negative index with CurrentTagDef:{0} in {1}, possibly soldier from tutorial", this.CurrentTagDef, this));
@@ -142,24 +141,24 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 
 		private void DisplayState()
 		{
-			string text = null;
+			string displayText = null;
 			// A section-wide display key wins only when the index is valid, so an unmatched tag
 			// falls through to the tag's own text.
 			if (this.DisplayLocalization != null && !string.IsNullOrWhiteSpace(this.DisplayLocalization.LocalizationKey) && this.CurrentIndex >= 0)
 			{
-				text = this.DisplayLocalization.Localize();
+				displayText = this.DisplayLocalization.Localize();
 			}
 			else if (this.CurrentTagDef != null)
 			{
 				if (this.CurrentTagDef.CustomizationDisplay != null && !string.IsNullOrWhiteSpace(this.CurrentTagDef.CustomizationDisplay.LocalizationKey))
 				{
-					text = this.CurrentTagDef.CustomizationDisplay.Localize(null);
+					displayText = this.CurrentTagDef.CustomizationDisplay.Localize(null);
 				}
 			}
 			else
 			{
 				// The raw key is shown, not a translation, when no tag is set.
-				text = this.MissingTagLocalization.LocalizationKey;
+				displayText = this.MissingTagLocalization.LocalizationKey;
 			}
 			if (!this._enabled)
 			{
@@ -169,21 +168,21 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			}
 			// Shown number is 1-based and includes the parent's position: with 8 values per page
 			// and Supersection index 2, local index 3 shows 2*8+4 = 20.
-			int num = 1 + this.CurrentIndex;
+			int shownNumber = 1 + this.CurrentIndex;
 			if (this.Supersection != null)
 			{
-				num += this.Supersection.CurrentIndex * this._possibleValues.Count;
+				shownNumber += this.Supersection.CurrentIndex * this._possibleValues.Count;
 			}
 			// Without a display text the bare number is shown; otherwise "{0}" in the text is
 			// swapped for it.
-			if (string.IsNullOrWhiteSpace(text))
+			if (string.IsNullOrWhiteSpace(displayText))
 			{
-				this.CurrentItem.GetComponent<Text>().text = num.ToString();
+				this.CurrentItem.GetComponent<Text>().text = shownNumber.ToString();
 			}
 			else
 			{
-				text = text.Replace("{0}", num.ToString());
-				this.CurrentItem.GetComponent<Text>().text = text;
+				displayText = displayText.Replace("{0}", shownNumber.ToString());
+				this.CurrentItem.GetComponent<Text>().text = displayText;
 			}
 			// Only colour tags show the swatch; every other tag hides the swatch's parent.
 			CustomizationColorTagDef customizationColorTagDef = this.CurrentTagDef as CustomizationColorTagDef;
