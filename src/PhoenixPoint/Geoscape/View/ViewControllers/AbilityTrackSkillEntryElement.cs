@@ -163,12 +163,12 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers
 			{
 				// Triangle wave from 0 to 1 and back each second: t = 0.75 gives 1.5, which is
 				// mirrored to 0.5.
-				float num = Time.time * 2f % 2f;
-				if (num > 1f)
+				float pulse = Time.time * 2f % 2f;
+				if (pulse > 1f)
 				{
-					num = 1f - (num - 1f);
+					pulse = 1f - (pulse - 1f);
 				}
-				Available.color = Color.Lerp(PhoenixColor, Color.white, num);
+				Available.color = Color.Lerp(PhoenixColor, Color.white, pulse);
 			}
 		}
 
