@@ -67,7 +67,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
         {
             this.Context.View.MainUILayer.SetActiveState("GeoRosterAliens");
             this.Context.View.SetInputState("GeoRosterAliens");
-            Debug.Log((object)"Geoscape UI State: GeoRosterAliens");
+            Debug.Log("Geoscape UI State: GeoRosterAliens");
             this._phoenixFaction = this.Context.ViewerFaction as GeoPhoenixFaction;
             // A snapshot copy of the captured units. Later changes to the faction list are not
             // seen here until the state is entered again, which is why every kill or harvest
@@ -259,11 +259,11 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
         {
             // In deployment mode the section bar is hidden, made non-interactive and stops
             // catching raycasts. Alpha 0 alone would still block clicks.
-            bool flag = !this.Context.View.SetUiInDeploymentMode;
-            ((Component)this._sectionBarModule).GetComponent<CanvasGroup>().interactable = flag;
-            ((Component)this._sectionBarModule).GetComponent<CanvasGroup>().alpha = (float)(flag ? 1 : 0);
-            ((Component)this._sectionBarModule).GetComponent<CanvasGroup>().blocksRaycasts = flag;
-            this._rosterTabsModule.ShowFilterButtons(flag);
+            bool showSections = !this.Context.View.SetUiInDeploymentMode;
+            this._sectionBarModule.GetComponent<CanvasGroup>().interactable = showSections;
+            this._sectionBarModule.GetComponent<CanvasGroup>().alpha = (float)(showSections ? 1 : 0);
+            this._sectionBarModule.GetComponent<CanvasGroup>().blocksRaycasts = showSections;
+            this._rosterTabsModule.ShowFilterButtons(showSections);
         }
 
         private void OnKillAlien(GeoRosterAlienContainmentItem item)
