@@ -74,7 +74,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
     {
       this.Context.View.MainUILayer.SetActiveState("GeoRosterDeployment");
       this.Context.View.SetInputState("GeoRosterDeployment");
-      Debug.Log((object) "Geoscape UI State: GeoRosterDeployment");
+      Debug.Log("Geoscape UI State: GeoRosterDeployment");
       this._geoRosterModule.ScrollController.Init(this.Context.Input);
       this._geoRosterModule.Init(this.Context, this._characterContainers, this._initialContainer, this._preferableFilterMode, RosterSelectionMode.SingleSelect);
       this._geoRosterModule.OnSlotSelected += new Action<GeoRosterItem>(this.OnRosterSlotSelected);
