@@ -140,8 +140,8 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
                     // Localized entries are pooled and only grown: with 12 cached and 15 entries,
                     // 3 are added; with 20 cached, none are, and only the first 15 are
                     // re-initialised.
-                    int num = entries.Count - _locEntries.Count;
-                    for (int i = 0; i < num; i++)
+                    int missingEntries = entries.Count - _locEntries.Count;
+                    for (int i = 0; i < missingEntries; i++)
                     {
                         _locEntries.Add(new PhoenixpediaEntryController.LocalizedEntry());
                     }
@@ -190,33 +190,33 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
             List<PhoenixpediaEntry> entries = this.CurrentSection.Category.Entries;
             // Take limits the pool to this category's count, since the pool may hold stale entries
             // from a larger category.
-            IEnumerable<PhoenixpediaEntryController.LocalizedEntry> enumerable = this._locEntries.Take(entries.Count);
+            IEnumerable<PhoenixpediaEntryController.LocalizedEntry> shownEntries = this._locEntries.Take(entries.Count);
             if (!string.IsNullOrEmpty(_textFilter))
             {
                 // The filter is already lower-cased by ApplyTextFilter, so matching is
                 // case-insensitive against the lowered title.
-                enumerable = from s in enumerable
+                shownEntries = from s in shownEntries
                              where s.LocalizedTitleLower.Contains(this._textFilter)
                              select s;
             }
             if (this.CurrentSection.OrderFunction != null)
             {
                 // Ordering is applied after filtering, on the reduced set.
-                enumerable = this.CurrentSection.OrderFunction(enumerable);
+                shownEntries = this.CurrentSection.OrderFunction(shownEntries);
             }
             // Rows are filled through InitEntry, which appends to _entries rather than replacing
             // it.
-            UIUtil.EnsureActiveComponentsInContainer<PhoenixpediaEntryController, PhoenixpediaEntryController.LocalizedEntry>(this.EntriesContainer, this.EntryPrefab, enumerable, new Action<PhoenixpediaEntryController, PhoenixpediaEntryController.LocalizedEntry>(this.InitEntry));
+            UIUtil.EnsureActiveComponentsInContainer<PhoenixpediaEntryController, PhoenixpediaEntryController.LocalizedEntry>(this.EntriesContainer, this.EntryPrefab, shownEntries, new Action<PhoenixpediaEntryController, PhoenixpediaEntryController.LocalizedEntry>(this.InitEntry));
         }
 
         public void SelectEntry(PhoenixpediaEntry entry)
         {
-            PhoenixpediaEntryController phoenixpediaEntryController = null;
+            PhoenixpediaEntryController entryController = null;
             if (entry != null)
             {
                 // The controller can be null when the entry is filtered out or belongs to another
                 // category; the detail view is still shown.
-                phoenixpediaEntryController = this._entries.FirstOrDefault((PhoenixpediaEntryController e) => e.Entry == entry);
+                entryController = this._entries.FirstOrDefault((PhoenixpediaEntryController e) => e.Entry == entry);
                 _currentEntry = entry;
                 EntryImage.sprite = entry.GetDetalImage();
                 EntryImageRoot.gameObject.SetActive(EntryImage.sprite != null);
@@ -225,14 +225,14 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
                 // Item descriptions are interpolated with this module as the value source, which
                 // resolves keys from the current item's abilities; _currentEntry is set just above
                 // so GetValue sees it.
-                string text = entry.Source is ItemDef ? ((ItemDef)entry.Source).ViewElementDef.GetInterpolatedDescription(this) : entry.Description.Localize(null);
+                string description = entry.Source is ItemDef ? ((ItemDef)entry.Source).ViewElementDef.GetInterpolatedDescription(this) : entry.Description.Localize(null);
                 EntryDescriptionText.gameObject.SetActive(true);
-                EntryDescriptionText.Text = text;
+                EntryDescriptionText.Text = description;
                 // The stat tooltip appears only for tactical items, a narrower check than the
                 // ItemDef test used for the description.
-                bool flag = entry.Source is TacticalItemDef;
-                ItemTooltip.gameObject.SetActive(flag);
-                if (flag)
+                bool isTacticalItem = entry.Source is TacticalItemDef;
+                ItemTooltip.gameObject.SetActive(isTacticalItem);
+                if (isTacticalItem)
                 {
                     ItemTooltip.ShowItem((TacticalItemDef)entry.Source);
                 }
@@ -251,14 +251,14 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
                 _queryWhenVisible = true;
                 EntryDescriptionRoot.alpha = 0f;
             }
-            if (phoenixpediaEntryController != null)
+            if (entryController != null)
             {
-                phoenixpediaEntryController.SetInspected();
+                entryController.SetInspected();
             }
             Action<PhoenixpediaEntryController> entrySelected = EntrySelected;
             if (entrySelected != null)
             {
-                entrySelected(phoenixpediaEntryController);
+                entrySelected(entryController);
             }
             PhoenixpediaSectionController currentSection = CurrentSection;
             if (currentSection == null)
