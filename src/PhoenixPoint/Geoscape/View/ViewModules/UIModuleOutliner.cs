@@ -19,13 +19,13 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
         {
             // Destroy is deferred to end of frame, so old rows stay as children while new ones are
             // added; anything counting children this frame sees both.
-            foreach (object obj in this.BaseItemsContainer.transform)
+            foreach (object child in this.BaseItemsContainer.transform)
             {
-                UnityEngine.Object.Destroy(((Transform)obj).gameObject);
+                UnityEngine.Object.Destroy(((Transform)child).gameObject);
             }
-            foreach (object obj2 in this.VehicleItemsContainer.transform)
+            foreach (object child in this.VehicleItemsContainer.transform)
             {
-                UnityEngine.Object.Destroy(((Transform)obj2).gameObject);
+                UnityEngine.Object.Destroy(((Transform)child).gameObject);
             }
             // Maps are rebuilt in full each refresh; a vehicle or site listed twice by the faction
             // would make Add throw.
@@ -33,15 +33,15 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
             this._bases.Clear();
             foreach (GeoVehicle geoVehicle in this.Context.ViewerFaction.Vehicles)
             {
-                GeoOutlinerVehicleItem component = this.CreateOutlinerElement(this.VehicleItemPrefab, this.VehicleItemsContainer.transform, geoVehicle).GetComponent<GeoOutlinerVehicleItem>();
-                component.Refresh(geoVehicle);
-                this._vehicles.Add(geoVehicle, component);
+                GeoOutlinerVehicleItem vehicleItem = this.CreateOutlinerElement(this.VehicleItemPrefab, this.VehicleItemsContainer.transform, geoVehicle).GetComponent<GeoOutlinerVehicleItem>();
+                vehicleItem.Refresh(geoVehicle);
+                this._vehicles.Add(geoVehicle, vehicleItem);
             }
             foreach (GeoSite geoSite in this.Context.ViewerFaction.Sites)
             {
-                GeoOutlinerBaseItem component2 = this.CreateOutlinerElement(this.BaseItemPrefab, this.BaseItemsContainer.transform, geoSite).GetComponent<GeoOutlinerBaseItem>();
-                component2.Refresh(geoSite);
-                this._bases.Add(geoSite, component2);
+                GeoOutlinerBaseItem baseItem = this.CreateOutlinerElement(this.BaseItemPrefab, this.BaseItemsContainer.transform, geoSite).GetComponent<GeoOutlinerBaseItem>();
+                baseItem.Refresh(geoSite);
+                this._bases.Add(geoSite, baseItem);
             }
         }
 
