@@ -30,11 +30,11 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
     private void InitDialog()
     {
       this._baseButtons = new List<GeoDeployAssetBaseElementController>();
-      foreach (Component component in BasesContainer.transform)
+      foreach (Component child in BasesContainer.transform)
       {
-        GeoDeployAssetBaseElementController component1 = component.GetComponent<GeoDeployAssetBaseElementController>();
-        if (component1 != null)
-          _baseButtons.Add(component1);
+        GeoDeployAssetBaseElementController baseElement = child.GetComponent<GeoDeployAssetBaseElementController>();
+        if (baseElement != null)
+          _baseButtons.Add(baseElement);
       }
       foreach (GeoDeployAssetBaseElementController baseButton in this._baseButtons)
       {
@@ -84,10 +84,9 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
     {
       element.Site = site;
       // Assumes every offered site carries a GeoPhoenixBase component.
-      GeoPhoenixBase component = site.GetComponent<GeoPhoenixBase>();
-      element.BaseLabelText.text = component.Site.LocalizedSiteName ?? "";
-      bool flag = true;
-      element.DeployInBaseButton.SetInteractable(flag);
+      GeoPhoenixBase phoenixBase = site.GetComponent<GeoPhoenixBase>();
+      element.BaseLabelText.text = phoenixBase.Site.LocalizedSiteName ?? "";
+      element.DeployInBaseButton.SetInteractable(true);
     }
 
     private void OnLocateSiteButtonClicked(GeoSite site) => _context.View.ChaseTarget(site, false);
