@@ -23,48 +23,48 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			// Old pips are destroyed and row handlers removed before Init attaches new ones, so
 			// repeated calls don't stack pips or subscriptions.
 			this.ClearDiplomacyDisplay();
-			foreach (MainDiplomacyRelationDisplayRowElement mainDiplomacyRelationDisplayRowElement in this.ViewerRelations)
+			foreach (MainDiplomacyRelationDisplayRowElement relationRow in this.ViewerRelations)
 			{
-				mainDiplomacyRelationDisplayRowElement.Init(context, new Relation.DiplomacyChangedHandler(this.OnFactionDiplomacyChanged));
+				relationRow.Init(context, new Relation.DiplomacyChangedHandler(this.OnFactionDiplomacyChanged));
 				// A missing relation counts as 0, which leaves both rows empty.
-				int num = (mainDiplomacyRelationDisplayRowElement.DiplomacyRelation != null) ? mainDiplomacyRelationDisplayRowElement.DiplomacyRelation.Diplomacy : 0;
-				if (num < 0)
+				int diplomacy = (relationRow.DiplomacyRelation != null) ? relationRow.DiplomacyRelation.Diplomacy : 0;
+				if (diplomacy < 0)
 				{
-					this.FillDiplomacyRow(0, mainDiplomacyRelationDisplayRowElement.PositiveRow, true);
+					this.FillDiplomacyRow(0, relationRow.PositiveRow, true);
 					// Pip count is |diplomacy| / 10 + 1 with integer division: -5 gives 1 pip, -25
 					// gives 3, -100 gives 11, then capped to 10.
-					this.FillDiplomacyRow((-1 * num + 10) / 10, mainDiplomacyRelationDisplayRowElement.NegativeRow, false);
+					this.FillDiplomacyRow((-1 * diplomacy + 10) / 10, relationRow.NegativeRow, false);
 				}
-				else if (num > 0)
+				else if (diplomacy > 0)
 				{
-					this.FillDiplomacyRow((num + 10) / 10, mainDiplomacyRelationDisplayRowElement.PositiveRow, true);
-					this.FillDiplomacyRow(0, mainDiplomacyRelationDisplayRowElement.NegativeRow, false);
+					this.FillDiplomacyRow((diplomacy + 10) / 10, relationRow.PositiveRow, true);
+					this.FillDiplomacyRow(0, relationRow.NegativeRow, false);
 				}
 				else
 				{
-					this.FillDiplomacyRow(0, mainDiplomacyRelationDisplayRowElement.PositiveRow, true);
-					this.FillDiplomacyRow(0, mainDiplomacyRelationDisplayRowElement.NegativeRow, false);
+					this.FillDiplomacyRow(0, relationRow.PositiveRow, true);
+					this.FillDiplomacyRow(0, relationRow.NegativeRow, false);
 				}
 			}
 		}
 
 		public void ClearDiplomacyDisplay()
 		{
-			foreach (MainDiplomacyRelationDisplayRowElement mainDiplomacyRelationDisplayRowElement in this.ViewerRelations)
+			foreach (MainDiplomacyRelationDisplayRowElement relationRow in this.ViewerRelations)
 			{
-				this.ClearDiplomacyRow(mainDiplomacyRelationDisplayRowElement.PositiveRow);
-				this.ClearDiplomacyRow(mainDiplomacyRelationDisplayRowElement.NegativeRow);
-				mainDiplomacyRelationDisplayRowElement.Uninit();
+				this.ClearDiplomacyRow(relationRow.PositiveRow);
+				this.ClearDiplomacyRow(relationRow.NegativeRow);
+				relationRow.Uninit();
 			}
 		}
 
 		private void ClearDiplomacyRow(GameObject diplomacyRow)
 		{
-			foreach (object obj in diplomacyRow.transform)
+			foreach (object child in diplomacyRow.transform)
 			{
 				// Destroy is deferred to the end of the frame, so children are not removed from
 				// the transform while it is being iterated.
-				UnityEngine.Object.Destroy(((Transform)obj).gameObject);
+				UnityEngine.Object.Destroy(((Transform)child).gameObject);
 			}
 		}
 
