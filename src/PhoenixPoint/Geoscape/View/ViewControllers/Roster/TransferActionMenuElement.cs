@@ -19,7 +19,7 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Roster
 		{
 			this.TargetContainer = targetContainer;
 			this.ContainerTextLabel.text = targetContainer.Name;
-			bool flag = true;
+			bool canTransfer = true;
 			// Capacity is checked only for limited containers; e.g. 6 max, 4 used leaves 2, so a
 			// volume 3 character is refused.
 			if (targetContainer.MaxCharacterSpace < int.MaxValue)
@@ -27,11 +27,11 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Roster
 				this.ContainerTextLabel.text += string.Format(" [{0}/{1}]", targetContainer.CurrentOccupiedSpace, targetContainer.MaxCharacterSpace);
 				if (targetContainer.MaxCharacterSpace - targetContainer.CurrentOccupiedSpace >= targetItem.Character.ClassDef.Volume)
 				{
-					flag = true;
+					canTransfer = true;
 				}
 				else
 				{
-					flag = false;
+					canTransfer = false;
 				}
 			}
 			this.ErrorTooltip.gameObject.SetActive(false);
@@ -39,17 +39,17 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Roster
 			// the entry and shows the vehicle error.
 			if (targetItem.Character.ClassDef.Volume == 3 && targetContainer.MaxCharacterSpace < int.MaxValue)
 			{
-				foreach (GeoCharacter geoCharacter in targetContainer.GetAllCharacters())
+				foreach (GeoCharacter occupant in targetContainer.GetAllCharacters())
 				{
-					if (geoCharacter.ClassDef.Volume == targetItem.Character.ClassDef.Volume)
+					if (occupant.ClassDef.Volume == targetItem.Character.ClassDef.Volume)
 					{
 						this.ErrorTooltip.TipKey = this.VehicleErrorTextBind;
 						this.ErrorTooltip.gameObject.SetActive(true);
-						flag = false;
+						canTransfer = false;
 					}
 				}
 			}
-			this.Button.interactable = flag;
+			this.Button.interactable = canTransfer;
 		}
 
 		public void TransferCharacter()
