@@ -96,13 +96,13 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.PhoenixBase
 
 		private void SetAssignmentSlots()
 		{
-			UseSoldiersFacilityComponent component = this._facility.GetComponent<UseSoldiersFacilityComponent>();
+			UseSoldiersFacilityComponent soldiersComponent = this._facility.GetComponent<UseSoldiersFacilityComponent>();
 			// Icons count occupied slots: 4 user slots with 1 free shows 3. With no soldier
 			// component both counts are 0.
-			int num = (component == null) ? 0 : (component.Def.UserSlots - component.GetFreeSlots(UseSoldiersFacilityComponent.SlotType.User));
-			int num2 = (component == null) ? 0 : (component.Def.WorkerSlots - component.GetFreeSlots(UseSoldiersFacilityComponent.SlotType.Worker));
-			UIUtil.EnsureActiveComponentsInContainer<UIColorController>(this.UserSlotsContainer, this.UserSlotPrefab, num);
-			UIUtil.EnsureActiveComponentsInContainer<UIColorController>(this.WorkerContainer, this.WorkerSlotPrefab, num2);
+			int usedUserSlots = (soldiersComponent == null) ? 0 : (soldiersComponent.Def.UserSlots - soldiersComponent.GetFreeSlots(UseSoldiersFacilityComponent.SlotType.User));
+			int usedWorkerSlots = (soldiersComponent == null) ? 0 : (soldiersComponent.Def.WorkerSlots - soldiersComponent.GetFreeSlots(UseSoldiersFacilityComponent.SlotType.Worker));
+			UIUtil.EnsureActiveComponentsInContainer<UIColorController>(this.UserSlotsContainer, this.UserSlotPrefab, usedUserSlots);
+			UIUtil.EnsureActiveComponentsInContainer<UIColorController>(this.WorkerContainer, this.WorkerSlotPrefab, usedWorkerSlots);
 		}
 
 		public void Hide()
