@@ -163,14 +163,14 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
                 // user or worker slot holding the soldier. Clicking a soldier already in this
                 // facility unassigns them. A soldier free everywhere is assigned here. A soldier
                 // held by another facility is left untouched.
-                UseSoldiersFacilityComponent useSoldiersFacilityComponent = pxBase.Layout.QueryFacilitiesWithComponent<UseSoldiersFacilityComponent>(true).FirstOrDefault((UseSoldiersFacilityComponent p) => p.IsSoldierInAnySlot(slot.Character, UseSoldiersFacilityComponent.SlotType.User) || p.IsSoldierInAnySlot(slot.Character, UseSoldiersFacilityComponent.SlotType.Worker));
-                bool flag = useSoldiersFacilityComponent != null;
-				if (useSoldiersFacilityComponent == _soldierComponent)
+                UseSoldiersFacilityComponent occupyingComponent = pxBase.Layout.QueryFacilitiesWithComponent<UseSoldiersFacilityComponent>(true).FirstOrDefault((UseSoldiersFacilityComponent p) => p.IsSoldierInAnySlot(slot.Character, UseSoldiersFacilityComponent.SlotType.User) || p.IsSoldierInAnySlot(slot.Character, UseSoldiersFacilityComponent.SlotType.Worker));
+                bool isAssigned = occupyingComponent != null;
+				if (occupyingComponent == _soldierComponent)
 				{
-					useSoldiersFacilityComponent.UnassignSoldier(slot.Character, UseSoldiersFacilityComponent.SlotChangeSource.User);
+					occupyingComponent.UnassignSoldier(slot.Character, UseSoldiersFacilityComponent.SlotChangeSource.User);
 					return;
 				}
-				if (!flag)
+				if (!isAssigned)
 				{
 					_soldierComponent.AssignSoldierToFreeSlot(slot.Character, slotType, UseSoldiersFacilityComponent.SlotChangeSource.User);
 				}
@@ -210,20 +210,20 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			// show the new location, state and status.
 			if (context.NewValue == null)
 			{
-				FacilityRosterSlot facilityRosterSlot = this.Slots.FirstOrDefault((FacilityRosterSlot s) => s.Character == context.OldValue);
-				facilityRosterSlot.UpdateLocation();
-				facilityRosterSlot.UpdateState();
-				facilityRosterSlot.UpdateStatus();
+				FacilityRosterSlot changedSlot = this.Slots.FirstOrDefault((FacilityRosterSlot s) => s.Character == context.OldValue);
+				changedSlot.UpdateLocation();
+				changedSlot.UpdateState();
+				changedSlot.UpdateStatus();
 				return;
 			}
 			// A null OldValue means the soldier was placed into a slot, so the row for the new
 			// soldier is refreshed.
 			if (context.OldValue == null)
 			{
-				FacilityRosterSlot facilityRosterSlot2 = this.Slots.FirstOrDefault((FacilityRosterSlot s) => s.Character == context.NewValue);
-				facilityRosterSlot2.UpdateLocation();
-				facilityRosterSlot2.UpdateState();
-				facilityRosterSlot2.UpdateStatus();
+				FacilityRosterSlot changedSlot = this.Slots.FirstOrDefault((FacilityRosterSlot s) => s.Character == context.NewValue);
+				changedSlot.UpdateLocation();
+				changedSlot.UpdateState();
+				changedSlot.UpdateStatus();
 			}
 		}
 
@@ -259,14 +259,14 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 
 		public void OrderByMissingHealth(bool descending)
 		{
-			Func<FacilityRosterSlot, int> func = (FacilityRosterSlot s) => s.Character.Health.IntValue;
+			Func<FacilityRosterSlot, int> byHealth = (FacilityRosterSlot s) => s.Character.Health.IntValue;
 			if (descending)
 			{
-				this.Slots = this.Slots.OrderByDescending(func).ToList<FacilityRosterSlot>();
+				this.Slots = this.Slots.OrderByDescending(byHealth).ToList<FacilityRosterSlot>();
 			}
 			else
 			{
-				this.Slots = this.Slots.OrderBy(func).ToList<FacilityRosterSlot>();
+				this.Slots = this.Slots.OrderBy(byHealth).ToList<FacilityRosterSlot>();
 			}
 			for (int i = 0; i < this.Slots.Count; i++)
 			{
@@ -278,14 +278,14 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 
 		public void OrderByCharacterName(bool descending)
 		{
-			Func<FacilityRosterSlot, string> func = (FacilityRosterSlot s) => s.Character.GetName();
+			Func<FacilityRosterSlot, string> byName = (FacilityRosterSlot s) => s.Character.GetName();
 			if (descending)
 			{
-				this.Slots = this.Slots.OrderByDescending(func).ToList<FacilityRosterSlot>();
+				this.Slots = this.Slots.OrderByDescending(byName).ToList<FacilityRosterSlot>();
 			}
 			else
 			{
-				this.Slots = this.Slots.OrderBy(func).ToList<FacilityRosterSlot>();
+				this.Slots = this.Slots.OrderBy(byName).ToList<FacilityRosterSlot>();
 			}
 			for (int i = 0; i < this.Slots.Count; i++)
 			{
@@ -302,22 +302,22 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			IEnumerable<UseSoldiersFacilityComponent> soldierComponents = this._soldierComponent.Context.Facility.PxBase.Layout.QueryFacilitiesWithComponent<UseSoldiersFacilityComponent>(true);
 			UseSoldiersFacilityComponent.SlotType slotType = ((this._facilityRosterContext == UIModulePXBaseFacilityRoster.FacilityRosterContext.AssigningUsers) ? UseSoldiersFacilityComponent.SlotType.User : UseSoldiersFacilityComponent.SlotType.Worker);
 			// First key: the soldier holds any slot, user or worker, in this facility.
-			Func<FacilityRosterSlot, bool> func = (FacilityRosterSlot s) => this._soldierComponent.IsSoldierInAnySlot(s.Character, UseSoldiersFacilityComponent.SlotType.Worker) || this._soldierComponent.IsSoldierInAnySlot(s.Character, UseSoldiersFacilityComponent.SlotType.User);
+			Func<FacilityRosterSlot, bool> inThisFacility = (FacilityRosterSlot s) => this._soldierComponent.IsSoldierInAnySlot(s.Character, UseSoldiersFacilityComponent.SlotType.Worker) || this._soldierComponent.IsSoldierInAnySlot(s.Character, UseSoldiersFacilityComponent.SlotType.User);
 			// Second key: the soldier holds a slot of the current type in any facility of the
 			// base.
-			Func<FacilityRosterSlot, bool> func2 = (FacilityRosterSlot s) => soldierComponents.Any((UseSoldiersFacilityComponent p) => p.IsSoldierInAnySlot(s.Character, slotType));
+			Func<FacilityRosterSlot, bool> holdsSlotOfType = (FacilityRosterSlot s) => soldierComponents.Any((UseSoldiersFacilityComponent p) => p.IsSoldierInAnySlot(s.Character, slotType));
 			// Third key: the soldier is neither injured nor tired. A missing Fatigue counts as not
 			// tired. Since false sorts before true, ascending order puts unassigned and
 			// unavailable soldiers first.
-			Func<FacilityRosterSlot, bool> func3 = (FacilityRosterSlot s) => !s.Character.IsInjured && !(s.Character.Fatigue?.IsTired ?? false);
+			Func<FacilityRosterSlot, bool> isAvailable = (FacilityRosterSlot s) => !s.Character.IsInjured && !(s.Character.Fatigue?.IsTired ?? false);
 			if (descending)
 			{
-				this.Slots = this.Slots.OrderByDescending(func).ThenByDescending(func2).ThenByDescending(func3)
+				this.Slots = this.Slots.OrderByDescending(inThisFacility).ThenByDescending(holdsSlotOfType).ThenByDescending(isAvailable)
 					.ToList<FacilityRosterSlot>();
 			}
 			else
 			{
-				this.Slots = this.Slots.OrderBy(func).ThenBy(func2).ThenBy(func3)
+				this.Slots = this.Slots.OrderBy(inThisFacility).ThenBy(holdsSlotOfType).ThenBy(isAvailable)
 					.ToList<FacilityRosterSlot>();
 			}
 			for (int i = 0; i < this.Slots.Count; i++)
