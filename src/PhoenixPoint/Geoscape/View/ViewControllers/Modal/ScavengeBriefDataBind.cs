@@ -73,13 +73,13 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Modal
 
 		private Sprite GetBackgroundImage(PhoenixPoint.Geoscape.Entities.GeoMission mission)
 		{
-			int num = BackgroundImages.Length;
-			if (num > 0)
+			int imageCount = BackgroundImages.Length;
+			if (imageCount > 0)
 			{
 				// Math.Abs keeps the index non-negative for a negative seed. For example, seed -7
 				// with 3 images gives 7 % 3 = 1, so the same site always gets the same image.
-				int num2 = Math.Abs(mission.Site.RandomSeed) % num;
-				return BackgroundImages[num2];
+				int imageIndex = Math.Abs(mission.Site.RandomSeed) % imageCount;
+				return BackgroundImages[imageIndex];
 			}
 			return null;
 		}
