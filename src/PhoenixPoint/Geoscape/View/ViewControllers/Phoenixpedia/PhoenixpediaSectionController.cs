@@ -58,10 +58,10 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Phoenixpedia
         /// </summary>
         public void RefreshEntriesState()
         {
-            bool flag = Category.Entries.Count > 0;
-            Button.SetInteractable(flag);
-            Button.SetEnabled(flag);
-            if (flag)
+            bool hasEntries = Category.Entries.Count > 0;
+            Button.SetInteractable(hasEntries);
+            Button.SetEnabled(hasEntries);
+            if (hasEntries)
             {
                 NewIndicatorRoot.gameObject.SetActive(Category.HasNewEntries);
             }
