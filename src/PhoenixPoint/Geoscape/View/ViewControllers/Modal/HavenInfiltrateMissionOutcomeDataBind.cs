@@ -45,7 +45,7 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Modal
 					_modal = GetComponent<global::PhoenixPoint.Common.View.ViewControllers.UIModal>();
 					_modal.OnModalHide += ModalHideHandler;
 				}
-				GeoMission obj = null;
+				GeoMission mission = null;
 				GeoHavenZone zone = null;
 				// Each haven mission kind stores its zone under its own member name.
 				if (_modal.Data is GeoStealResourcesFromHavenMission)
@@ -53,67 +53,67 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Modal
 					GeoStealResourcesFromHavenMission geoStealResourcesFromHavenMission = (GeoStealResourcesFromHavenMission)_modal.Data;
 					_ = geoStealResourcesFromHavenMission.Haven;
 					zone = geoStealResourcesFromHavenMission.AttackedZone;
-					obj = geoStealResourcesFromHavenMission;
+					mission = geoStealResourcesFromHavenMission;
 				}
 				else if (_modal.Data is GeoSabotageZoneMission)
 				{
 					GeoSabotageZoneMission geoSabotageZoneMission = (GeoSabotageZoneMission)_modal.Data;
 					_ = geoSabotageZoneMission.Haven;
 					zone = geoSabotageZoneMission.AttackedZone;
-					obj = geoSabotageZoneMission;
+					mission = geoSabotageZoneMission;
 				}
 				else if (_modal.Data is GeoStealResearchMission)
 				{
 					GeoStealResearchMission geoStealResearchMission = (GeoStealResearchMission)_modal.Data;
 					_ = geoStealResearchMission.Haven;
 					zone = geoStealResearchMission.AttackedZone;
-					obj = geoStealResearchMission;
+					mission = geoStealResearchMission;
 				}
 				else if (_modal.Data is GeoStealAircraftMission)
 				{
 					GeoStealAircraftMission geoStealAircraftMission = (GeoStealAircraftMission)_modal.Data;
 					_ = geoStealAircraftMission.Haven;
 					zone = geoStealAircraftMission.Zone;
-					obj = geoStealAircraftMission;
+					mission = geoStealAircraftMission;
 				}
 				else if (_modal.Data is GeoAssassinateHavenLeaderMission)
 				{
 					// The assassination keeps no zone: its art is the first zone that offers it.
 					GeoAssassinateHavenLeaderMission geoAssassinateHavenLeaderMission = (GeoAssassinateHavenLeaderMission)_modal.Data;
 					zone = geoAssassinateHavenLeaderMission.Haven.Zones.FirstOrDefault((GeoHavenZone z) => z.Def.AvailableMissions.Contains(geoAssassinateHavenLeaderMission.MissionDef));
-					obj = geoAssassinateHavenLeaderMission;
+					mission = geoAssassinateHavenLeaderMission;
 				}
 				// Any other data type logs an error and closes the modal instead of showing an
 				// empty outcome.
-				if (obj == null)
+				if (mission == null)
 				{
-					Debug.LogError((object)"ModalModule: Haven Missions Outcome type is not found. Skipping haven mission outcome.");
+					Debug.LogError("ModalModule: Haven Missions Outcome type is not found. Skipping haven mission outcome.");
 					_modal.Close();
 					return;
 				}
 				// The outcome is read from the viewer faction's result, so "won" means the player
 				// won.
-				FactionResult resultByFacionDef = obj.Result.GetResultByFacionDef(obj.Site.GeoLevel.ViewerFaction.Def.PPFactionDef);
-				HavenInfiltrateMissionOutcomeFactionDataEntry havenInfiltrateMissionOutcomeFactionDataEntry = Binds.Missions.FirstOrDefault((HavenInfiltrateMissionOutcomeFactionDataEntry e) => e.Mission == obj.MissionDef);
+				FactionResult resultByFacionDef = mission.Result.GetResultByFacionDef(mission.Site.GeoLevel.ViewerFaction.Def.PPFactionDef);
+				HavenInfiltrateMissionOutcomeFactionDataEntry outcomeEntry = Binds.Missions.FirstOrDefault((HavenInfiltrateMissionOutcomeFactionDataEntry e) => e.Mission == mission.MissionDef);
 				// A mission type with no entry in Binds closes the modal, so each handled mission
 				// type needs one there.
-				if (havenInfiltrateMissionOutcomeFactionDataEntry == null)
+				if (outcomeEntry == null)
 				{
-					Debug.LogError((object)"ModalModule: Haven Missions Outcome mission data bind is not found. Skipping haven mission outcome.");
+					Debug.LogError("ModalModule: Haven Missions Outcome mission data bind is not found. Skipping haven mission outcome.");
 					_modal.Close();
 					return;
 				}
-				bool flag = resultByFacionDef.State == TacFactionState.Won;
-				TopBar.Icon.sprite = obj.Site.Owner.Def.GeoFactionViewDef.DefaultBaseIconLarge;
-				TopBar.Title.text = (flag ? havenInfiltrateMissionOutcomeFactionDataEntry.VictoryKey.Localize() : havenInfiltrateMissionOutcomeFactionDataEntry.DefeatKey.Localize());
-				TopBar.Title.color = (flag ? PositiveColor : NegativeColor);
-				TopBar.Subtitle.text = obj.Site.LocalizedSiteName;
+				bool won = resultByFacionDef.State == TacFactionState.Won;
+				TopBar.Icon.sprite = mission.Site.Owner.Def.GeoFactionViewDef.DefaultBaseIconLarge;
+				TopBar.Title.text = (won ? outcomeEntry.VictoryKey.Localize() : outcomeEntry.DefeatKey.Localize());
+				TopBar.Title.color = (won ? PositiveColor : NegativeColor);
+				TopBar.Subtitle.text = mission.Site.LocalizedSiteName;
 				Background.sprite = zone.GetZoneArt();
 				// Attitude changes come from the reward as already applied, not from a prediction.
-				GeoFactionRewardApplyResult applyResult = obj.Reward.ApplyResult;
+				GeoFactionRewardApplyResult applyResult = mission.Reward.ApplyResult;
 				Attitude.SetAttitudes(applyResult.Diplomacy);
-				Description.Description.text = (flag ? havenInfiltrateMissionOutcomeFactionDataEntry.VictoryDescription.Localize() : havenInfiltrateMissionOutcomeFactionDataEntry.DefeatDescription.Localize());
-				Rewards.SetReward(obj.Reward);
+				Description.Description.text = (won ? outcomeEntry.VictoryDescription.Localize() : outcomeEntry.DefeatDescription.Localize());
+				Rewards.SetReward(mission.Reward);
 			}
 		}
 
