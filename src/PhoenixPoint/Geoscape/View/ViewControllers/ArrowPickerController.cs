@@ -60,8 +60,7 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers
 		{
 			if (_enabled)
 			{
-				int num = CurrentIndex - 1;
-				CurrentIndex = num;
+				CurrentIndex = CurrentIndex - 1;
 				// Wraps to the last value: with 3 values, 0 steps back to 2.
 				if (CurrentIndex < 0)
 				{
@@ -75,8 +74,7 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers
 		{
 			if (_enabled)
 			{
-				int num = CurrentIndex + 1;
-				CurrentIndex = num;
+				CurrentIndex = CurrentIndex + 1;
 				if (CurrentIndex >= _possibleValues)
 				{
 					CurrentIndex = 0;
