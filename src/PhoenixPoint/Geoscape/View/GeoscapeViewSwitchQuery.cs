@@ -43,12 +43,12 @@ namespace PhoenixPoint.Geoscape.View
             // Inserted before the first request of strictly lower priority, so equal priorities
             // keep arrival order. Example: queue priorities [5,3,3] and a new 3 goes to index 3,
             // after both 3s.
-            int num = this._viewStateSwitchRequests.FindIndex((GeoscapeViewStateSwitchRequest r) => r.Priority < request.Priority);
-            if (num < 0)
+            int insertIndex = this._viewStateSwitchRequests.FindIndex((GeoscapeViewStateSwitchRequest r) => r.Priority < request.Priority);
+            if (insertIndex < 0)
             {
-                num = this._viewStateSwitchRequests.Count;
+                insertIndex = this._viewStateSwitchRequests.Count;
             }
-            this._viewStateSwitchRequests.Insert(num, request);
+            this._viewStateSwitchRequests.Insert(insertIndex, request);
             Debug.Log(string.Format("Queuerd state switch {0} with priority {1}", request.State, request.Priority));
         }
 
