@@ -62,21 +62,20 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
       characterContainerList.AddRange(context.ViewerFaction.Vehicles);
       // Only vehicles and functioning sites are searched for vehicles or mutogs.
       characterContainerList.AddRange(context.ViewerFaction.Sites.Where(s => s.State == PhoenixPoint.Common.Core.GeoSiteState.Functioning));
-      bool flag = false;
+      bool hasVehicles = false;
       foreach (IGeoCharacterContainer characterContainer in characterContainerList)
       {
-        IGeoCharacterContainer container = characterContainer;
-        foreach (GeoCharacter allCharacter in container.GetAllCharacters())
+        foreach (GeoCharacter character in characterContainer.GetAllCharacters())
         {
-          if (allCharacter.ClassDef.CheckIsVehicle() || allCharacter.ClassDef.CheckIsMutog())
+          if (character.ClassDef.CheckIsVehicle() || character.ClassDef.CheckIsMutog())
           {
-            flag = true;
+            hasVehicles = true;
             // Leaves only the inner loop; the outer loop keeps scanning containers after a match.
             break;
           }
         }
       }
-      VehiclesTab.SetInteractable(flag);
+      VehiclesTab.SetInteractable(hasVehicles);
     }
 
     public void SetTab(PhoenixGeneralButton button) => TabbingController.SelectedButton = button;
