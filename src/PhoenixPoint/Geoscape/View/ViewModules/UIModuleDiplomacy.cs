@@ -12,16 +12,16 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 		/// </summary>
 		public void Init(GeoscapeViewContext context)
 		{
-			bool flag = false;
-			foreach (UIModuleDiplomacySection uimoduleDiplomacySection in this.Sections)
+			bool anySectionActive = false;
+			foreach (UIModuleDiplomacySection section in this.Sections)
 			{
-				uimoduleDiplomacySection.Init(context);
-				if (uimoduleDiplomacySection.gameObject.activeInHierarchy)
+				section.Init(context);
+				if (section.gameObject.activeInHierarchy)
 				{
-					flag = true;
+					anySectionActive = true;
 				}
 			}
-			this.NoContactBackgroundObject.SetActive(!flag);
+			this.NoContactBackgroundObject.SetActive(!anySectionActive);
 		}
 
 		public List<UIModuleDiplomacySection> Sections;
