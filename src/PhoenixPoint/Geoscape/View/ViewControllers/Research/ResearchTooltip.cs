@@ -137,7 +137,7 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Research
         {
             ResearchViewElementDef viewElementDef = _research.ResearchDef.ViewElementDef;
             // Rewards are listed only for research not yet completed and with non-empty resources.
-            bool flag = !_research.IsCompleted && !_research.ResearchDef.Resources.IsEmpty;
+            bool showRewards = !_research.IsCompleted && !_research.ResearchDef.Resources.IsEmpty;
             if (_locBenefits == null)
             {
                 _locBenefits = Base.Localization.LocalizationsTools.GetLocalizeComponent(Benefits.gameObject);
@@ -145,7 +145,7 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Research
             // With no benefits text, the container is shown only if there are rewards to list.
             if (viewElementDef.BenefitsText.LocalizationKey == "")
             {
-                BenefitsContainer.SetActive(flag);
+                BenefitsContainer.SetActive(showRewards);
                 _locBenefits.gameObject.SetActive(value: false);
             }
             else
@@ -154,7 +154,7 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Research
                 _locBenefits.gameObject.SetActive(value: true);
                 _locBenefits.SetTerm(viewElementDef.BenefitsText?.LocalizationKey);
             }
-            if (flag)
+            if (showRewards)
             {
                 ResourceContainer.SetActive(value: true);
                 TechReward.SetResource(_research.ResearchDef.Resources.ByResourceType(ResourceType.Tech), true, true);
