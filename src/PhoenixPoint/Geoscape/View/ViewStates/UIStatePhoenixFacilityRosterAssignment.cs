@@ -139,18 +139,18 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
 		{
 			if (context.OldValue != null)
 			{
-				GeoRosterItem geoRosterItem = this._rosterModule.Slots.FirstOrDefault((GeoRosterItem c) => c.Character == context.OldValue);
-				if (geoRosterItem)
+				GeoRosterItem changedItem = this._rosterModule.Slots.FirstOrDefault((GeoRosterItem c) => c.Character == context.OldValue);
+				if (changedItem)
 				{
-					geoRosterItem.UpdateCharacterData();
+					changedItem.UpdateCharacterData();
 				}
 			}
 			if (context.NewValue != null)
 			{
-				GeoRosterItem geoRosterItem2 = this._rosterModule.Slots.FirstOrDefault((GeoRosterItem c) => c.Character == context.NewValue);
-				if (geoRosterItem2)
+				GeoRosterItem changedItem = this._rosterModule.Slots.FirstOrDefault((GeoRosterItem c) => c.Character == context.NewValue);
+				if (changedItem)
 				{
-					geoRosterItem2.UpdateCharacterData();
+					changedItem.UpdateCharacterData();
 				}
 			}
 		}
@@ -182,17 +182,17 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
 		/// </summary>
 		private void OnRosterSlotSlected(GeoRosterItem slot)
 		{
-			UseSoldiersFacilityComponent useSoldiersFacilityComponent;
-			this._base.AssignmentCache.TryGetValue(slot.Character, out useSoldiersFacilityComponent);
+			UseSoldiersFacilityComponent assignedComponent;
+			this._base.AssignmentCache.TryGetValue(slot.Character, out assignedComponent);
 			UseSoldiersFacilityComponent.SlotType slotType = (this._mode == UIStatePhoenixFacilityRosterAssignment.UIContextMode.Worker) ? UseSoldiersFacilityComponent.SlotType.Worker : UseSoldiersFacilityComponent.SlotType.User;
-			if (useSoldiersFacilityComponent != null)
+			if (assignedComponent != null)
 			{
-				bool flag = useSoldiersFacilityComponent == this._soldierComponent && this._soldierComponent.IsSoldierInAnySlot(slot.Character, slotType);
+				bool alreadyHere = assignedComponent == this._soldierComponent && this._soldierComponent.IsSoldierInAnySlot(slot.Character, slotType);
 				bool selected = false;
 				// Unassigning first frees the soldier, so assigning them to this component can
 				// succeed.
-				useSoldiersFacilityComponent.UnassignSoldier(slot.Character, UseSoldiersFacilityComponent.SlotChangeSource.User);
-				if (!flag)
+				assignedComponent.UnassignSoldier(slot.Character, UseSoldiersFacilityComponent.SlotChangeSource.User);
+				if (!alreadyHere)
 				{
 					selected = this._soldierComponent.AssignSoldierToFreeSlot(slot.Character, slotType, UseSoldiersFacilityComponent.SlotChangeSource.User);
 				}
