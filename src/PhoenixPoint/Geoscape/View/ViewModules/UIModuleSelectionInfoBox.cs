@@ -122,12 +122,12 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
         // The module root is placed at the screen position with z forced to zero. The inner panel
         // is then moved relative to that root.
         this.gameObject.GetComponent<RectTransform>().position = new Vector3(tooltipPosition.x, tooltipPosition.y, 0.0f);
-        RectTransform component = this.PanelAlpha.gameObject.GetComponent<RectTransform>();
+        RectTransform panelTransform = this.PanelAlpha.gameObject.GetComponent<RectTransform>();
         // The offset is reset to zero before the curves are added, so offsets do not pile up
         // across calls. The curve outputs are sampled with the camera fov, which lets the panel
         // shift with zoom level.
-        component.anchoredPosition = (Vector2) new Vector3(0.0f, 0.0f, 0.0f);
-        component.anchoredPosition = (Vector2) new Vector3(component.anchoredPosition.x + this.CenterXOffset.Evaluate(fov), component.anchoredPosition.y + this.CenterYOffset.Evaluate(fov), 0.0f);
+        panelTransform.anchoredPosition = (Vector2) new Vector3(0.0f, 0.0f, 0.0f);
+        panelTransform.anchoredPosition = (Vector2) new Vector3(panelTransform.anchoredPosition.x + this.CenterXOffset.Evaluate(fov), panelTransform.anchoredPosition.y + this.CenterYOffset.Evaluate(fov), 0.0f);
       }
       else
         this._showTooltip = false;
@@ -139,9 +139,9 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
       // their range indicators, and the ring must go away when the selection changes.
       if ((UnityEngine.Object) this._site != (UnityEngine.Object) null)
       {
-        GeoRangeComponent component = this._site.GetComponent<GeoRangeComponent>();
-        if ((UnityEngine.Object) component != (UnityEngine.Object) null && component.Type == GeoRangeComponentDef.RangeType.ActorRange)
-          component.RangeIndicatorVisible = false;
+        GeoRangeComponent rangeComponent = this._site.GetComponent<GeoRangeComponent>();
+        if ((UnityEngine.Object) rangeComponent != (UnityEngine.Object) null && rangeComponent.Type == GeoRangeComponentDef.RangeType.ActorRange)
+          rangeComponent.RangeIndicatorVisible = false;
       }
       this.SelectionInfoParentObject.SetActive(false);
       this.BaseInformation.SetActive(false);
@@ -245,8 +245,8 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
     {
       this.SelectionInfoParentObject.SetActive(true);
       this.BaseInformation.SetActive(true);
-      GeoAlienBase component = this._site.GetComponent<GeoAlienBase>();
-      GeoAlienBaseTypeDef alienBaseTypeDef = component.AlienBaseTypeDef;
+      GeoAlienBase alienBase = this._site.GetComponent<GeoAlienBase>();
+      GeoAlienBaseTypeDef alienBaseTypeDef = alienBase.AlienBaseTypeDef;
       this.SiteTittleText.gameObject.SetActive(true);
       // Any state other than Abandoned or Destroyed is treated as an active base, and only an
       // active base shows its operation range and ring.
@@ -256,9 +256,9 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
           this.SiteTittleText.text = alienBaseTypeDef.Name.Localize();
           // The callback supplies the range parameters to the localised text whenever the term is
           // resolved, so the text follows the component's current range.
-          LocalizationsTools.GetLocalizeComponent(this.AlienBaseOperationRangeText.gameObject, (UnityAction) (() => ((ILocalizationParamHandler) component.Range.Range).DefaultLocalize())).Term = this.OperationalRangeTextKey.LocalizationKey;
+          LocalizationsTools.GetLocalizeComponent(this.AlienBaseOperationRangeText.gameObject, (UnityAction) (() => ((ILocalizationParamHandler) alienBase.Range.Range).DefaultLocalize())).Term = this.OperationalRangeTextKey.LocalizationKey;
           this.AlienBaseOperationRangeText.gameObject.SetActive(true);
-          component.Range.RangeIndicatorVisible = true;
+          alienBase.Range.RangeIndicatorVisible = true;
           break;
         case GeoSiteState.Abandoned:
           this.SiteTittleText.text = alienBaseTypeDef.AbandonedName.Localize();
@@ -307,7 +307,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
     {
       this.SelectionInfoParentObject.SetActive(true);
       this.BaseInformation.SetActive(true);
-      GeoHaven component = this._site.GetComponent<GeoHaven>();
+      GeoHaven haven = this._site.GetComponent<GeoHaven>();
       if (this._site.State == GeoSiteState.Destroyed)
       {
         this.SiteTittleText.gameObject.SetActive(true);
@@ -327,7 +327,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
         LocalizationsTools.GetLocalizeComponent(this.SiteTittleText.gameObject, (UnityAction) (() => this._site.DefaultLocalize())).Term = this.HavenNameTextKey.LocalizationKey;
         this.SiteFactionText.text = this._site.Owner.Def.Name.Localize().ToUpper();
         this.SetSiteFactionColor();
-        LocalizationsTools.GetLocalizeComponent(this.LeaderNameText.gameObject, (UnityAction) (() => component.DefaultLocalize())).Term = this.LeaderNameTextKey.LocalizationKey;
+        LocalizationsTools.GetLocalizeComponent(this.LeaderNameText.gameObject, (UnityAction) (() => haven.DefaultLocalize())).Term = this.LeaderNameTextKey.LocalizationKey;
         // An empty localised motto hides the row rather than showing an empty pair of quotes.
         if (string.IsNullOrEmpty(this._site.Motto.Localize()))
         {
@@ -343,8 +343,8 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
         // standing would stay lit.
         this.ResetDiplomacyRowPipColors(this.LeaderDiplomacyNegativeRow);
         this.ResetDiplomacyRowPipColors(this.LeaderDiplomacyPositiveRow);
-        this.FillDiplomacy(component.Leader.Diplomacy);
-        LocalizationsTools.GetLocalizeComponent(this.SitePopulationText.gameObject, (UnityAction) (() => component.DefaultLocalize())).Term = this.SitePopulationTextKey.LocalizationKey;
+        this.FillDiplomacy(haven.Leader.Diplomacy);
+        LocalizationsTools.GetLocalizeComponent(this.SitePopulationText.gameObject, (UnityAction) (() => haven.DefaultLocalize())).Term = this.SitePopulationTextKey.LocalizationKey;
         // The attacker and defender rows appear only while the active mission is a haven defence.
         // Otherwise they stay hidden from the earlier clear.
         if (this._site.ActiveMission is GeoHavenDefenseMission)
@@ -359,10 +359,10 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
         }
         // The non-short-circuit & evaluates both sides, but the row appears only when a recruit
         // exists and recruiting is unlocked.
-        if (component.AvailableRecruit != null & showRecruits)
+        if (haven.AvailableRecruit != null & showRecruits)
           this.RecruitAvailableText.gameObject.SetActive(true);
-        component.Range.RangeIndicatorVisible = true;
-        LocalizationsTools.GetLocalizeComponent(this.AlienBaseOperationRangeText.gameObject, (UnityAction) (() => ((ILocalizationParamHandler) component.Range.Range).DefaultLocalize())).Term = this.OperationalRangeTextKey.LocalizationKey;
+        haven.Range.RangeIndicatorVisible = true;
+        LocalizationsTools.GetLocalizeComponent(this.AlienBaseOperationRangeText.gameObject, (UnityAction) (() => ((ILocalizationParamHandler) haven.Range.Range).DefaultLocalize())).Term = this.OperationalRangeTextKey.LocalizationKey;
       }
     }
 
@@ -413,10 +413,10 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
     {
       foreach (Transform row in diplomacyRow.transform)
       {
-        UIColorController component = row.GetComponent<UIColorController>();
-        component.WarningActive = true;
-        component.UseSecondaryColor = false;
-        component.UpdateColor();
+        UIColorController pipColor = row.GetComponent<UIColorController>();
+        pipColor.WarningActive = true;
+        pipColor.UseSecondaryColor = false;
+        pipColor.UpdateColor();
       }
     }
 
@@ -425,13 +425,13 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
       // The cap matches the ten pips created in Awake, since GetChild would throw for an index
       // past the last child. A zero or negative count lights nothing and leaves the row in its
       // reset state.
-      int num = Math.Min(diplomacyState, 10);
-      for (int index = 0; index < num; ++index)
+      int litPips = Math.Min(diplomacyState, 10);
+      for (int index = 0; index < litPips; ++index)
       {
-        UIColorController component = diplomacyRow.transform.GetChild(index).gameObject.GetComponent<UIColorController>();
-        component.WarningActive = false;
-        component.UseSecondaryColor = useNegativeColor;
-        component.UpdateColor();
+        UIColorController pipColor = diplomacyRow.transform.GetChild(index).gameObject.GetComponent<UIColorController>();
+        pipColor.WarningActive = false;
+        pipColor.UseSecondaryColor = useNegativeColor;
+        pipColor.UpdateColor();
       }
     }
 
@@ -444,7 +444,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
         // 1, the panel waits about half a second before its alpha starts to rise by FadeSpeed per
         // second.
         this._currentAppear = Mathf.Clamp(this._currentAppear + Time.deltaTime * this.AppearSpeed, 0.0f, this.AppearTime);
-        if ((double) this._currentAppear != (double) this.AppearTime)
+        if (this._currentAppear != this.AppearTime)
           return;
         this.PanelAlpha.alpha += Time.deltaTime * this.FadeSpeed;
       }
@@ -453,7 +453,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
         // The timer resets at once when the tooltip is hidden, so the next show waits the full
         // delay again while the alpha fades out separately.
         this._currentAppear = 0.0f;
-        if ((double) this.PanelAlpha.alpha <= 0.0)
+        if (this.PanelAlpha.alpha <= 0.0)
           return;
         this.PanelAlpha.alpha -= Time.deltaTime * this.FadeSpeed;
       }
