@@ -108,9 +108,9 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
         {
             // Destroy is deferred to the end of the frame, so the old children still exist while
             // new entries are added in the same frame.
-            foreach (object obj in this.SelectableObjectsRoot.transform)
+            foreach (object child in this.SelectableObjectsRoot.transform)
             {
-                Object.Destroy(((Transform)obj).gameObject);
+                Object.Destroy(((Transform)child).gameObject);
             }
         }
 
@@ -118,7 +118,7 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
         {
             for (int i = 0; i < this.AvailableActors.Count; i++)
             {
-                string text = string.Empty;
+                string label = string.Empty;
                 if (this.AvailableActors[i] is GeoSite)
                 {
                     GeoSite geoSite = (GeoSite)this.AvailableActors[i];
@@ -127,21 +127,21 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
                     {
                         // If the localized site name is empty, the site's Type enum name is shown
                         // instead.
-                        text = ((string.IsNullOrEmpty(geoSite.SiteName.Localize(null))) ? ((GeoSite)this.AvailableActors[i]).Type.ToString() : geoSite.SiteName.Localize(null));
+                        label = ((string.IsNullOrEmpty(geoSite.SiteName.Localize(null))) ? ((GeoSite)this.AvailableActors[i]).Type.ToString() : geoSite.SiteName.Localize(null));
                     }
                     else
                     {
-                        text = "Unknown destination";
+                        label = "Unknown destination";
                     }
                 }
                 else if (this.AvailableActors[i] is GeoVehicle)
                 {
-                    string text2 = ((GeoVehicle)this.AvailableActors[i]).VehicleDef.ViewElement.DisplayName1.Localize(null);
+                    string vehicleName = ((GeoVehicle)this.AvailableActors[i]).VehicleDef.ViewElement.DisplayName1.Localize(null);
                     // An actor that is neither a site nor a vehicle gets an empty label.
-                    text = (string.IsNullOrEmpty(text2) ? "MANTICORE" : text2);
+                    label = (string.IsNullOrEmpty(vehicleName) ? "MANTICORE" : vehicleName);
                 }
                 bool isSelected = this.Context.View.SelectedActor == this.AvailableActors[i];
-                Object.Instantiate<GameObject>(this.SelectableGeoActorEntryPrefab, this.SelectableObjectsRoot.transform).GetComponent<SelectableGeoActorEntryElementController>().SetText(text, isSelected);
+                Object.Instantiate<GameObject>(this.SelectableGeoActorEntryPrefab, this.SelectableObjectsRoot.transform).GetComponent<SelectableGeoActorEntryElementController>().SetText(label, isSelected);
             }
         }
     }
