@@ -119,10 +119,10 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			{
 				PhoenixFacilityDef def = this._availableFacilitiesToBuild[i];
 				PhoenixGeneralButton btn = faciltyBtns[i];
-				UIButtonIconController component = btn.GetComponent<UIButtonIconController>();
-				if (component != null)
+				UIButtonIconController iconController = btn.GetComponent<UIButtonIconController>();
+				if (iconController != null)
 				{
-					component.Icon.sprite = def.ViewElementDef.SmallIcon;
+					iconController.Icon.sprite = def.ViewElementDef.SmallIcon;
 				}
 				// Listeners are attached only once per pooled button. They look up the facility by
 				// index at click time, so a reused button follows the current list instead of a
@@ -426,21 +426,21 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 				int index = tile.x + this._base.Layout.Dimensions.x * tile.y;
 				this._slots[index].InitEmptyBlock(false);
 			}
-			foreach (Vector2Int tile2 in buildableTiles)
+			foreach (Vector2Int tile in buildableTiles)
 			{
-				int index2 = tile2.x + this._base.Layout.Dimensions.x * tile2.y;
-				this._slots[index2].InitEmptyBlock(this.BuildFacilityAvailable);
+				int index = tile.x + this._base.Layout.Dimensions.x * tile.y;
+				this._slots[index].InitEmptyBlock(this.BuildFacilityAvailable);
 			}
-			foreach (Vector2Int tile3 in this._base.Layout.RockTiles)
+			foreach (Vector2Int tile in this._base.Layout.RockTiles)
 			{
-				int index3 = tile3.x + this._base.Layout.Dimensions.x * tile3.y;
-				this._slots[index3].InitRockBlock();
+				int index = tile.x + this._base.Layout.Dimensions.x * tile.y;
+				this._slots[index].InitRockBlock();
 			}
 			// The entrance is skipped here. It is represented by a separate view element instead.
 			foreach (GeoPhoenixFacility facility in Enumerable.Where<GeoPhoenixFacility>(this._base.Layout.Facilities, (GeoPhoenixFacility t) => t.Def != this._base.Layout.EntranceFacilityDef))
 			{
-				int index4 = this.GetTileIndexByCoord(facility.GridPosition);
-				this.InstantiateFacility(facility, this._slots[index4]);
+				int index = this.GetTileIndexByCoord(facility.GridPosition);
+				this.InstantiateFacility(facility, this._slots[index]);
 			}
 			GeoPhoenixFacility entranceFacility = Enumerable.FirstOrDefault<GeoPhoenixFacility>(this._base.Layout.Facilities, (GeoPhoenixFacility t) => t.Def == this._base.Layout.EntranceFacilityDef);
 			// The entrance element is aligned horizontally with the row-0 tile in the entrance's
