@@ -111,12 +111,12 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
         {
             // Longest time left comes first: sibling index 0 goes to the largest CurrentTimeLeft,
             // so rows with 5h, 1h and 3h left end up ordered 5h, 3h, 1h.
-            List<UIFactionDataTrackerElement> list = (from t in _currentTrackedElements
+            List<UIFactionDataTrackerElement> orderedElements = (from t in _currentTrackedElements
                                                       orderby t.CurrentTimeLeft descending
                                                       select t).ToList();
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < orderedElements.Count; i++)
             {
-                list[i].transform.SetSiblingIndex(i);
+                orderedElements[i].transform.SetSiblingIndex(i);
             }
         }
 
