@@ -125,8 +125,8 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Inventory
             DecreaseAmountButton.enabled = _scrappedItemsAmount > 1;
             // The total is rounded, not the unit price: a price of 0.4 over 3 items shows 1 (1.2
             // rounded), where rounding per item would show 0.
-            ItemMaterialsCost.text = Mathf.RoundToInt(_slot.Item.ItemDef.ScrapPrice.ByResourceType(ResourceType.Materials).Value * (float)_scrappedItemsAmount).ToString();
-            ItemTechCost.text = Mathf.RoundToInt(_slot.Item.ItemDef.ScrapPrice.ByResourceType(ResourceType.Tech).Value * (float)_scrappedItemsAmount).ToString();
+            ItemMaterialsCost.text = Mathf.RoundToInt(_slot.Item.ItemDef.ScrapPrice.ByResourceType(ResourceType.Materials).Value * _scrappedItemsAmount).ToString();
+            ItemTechCost.text = Mathf.RoundToInt(_slot.Item.ItemDef.ScrapPrice.ByResourceType(ResourceType.Tech).Value * _scrappedItemsAmount).ToString();
         }
 
         public void Hide()
