@@ -38,7 +38,7 @@ namespace PhoenixPoint.Geoscape.View
                 }
                 // Elapsed share of the interval, not clamped: before Start it is negative, after
                 // End above 1. Example: 30 of 120 minutes gives 0.25.
-                return (float)((Timing.Now - Start).TimeSpan.TotalMinutes / (double)_progressMinutes);
+                return (float)((Timing.Now - Start).TimeSpan.TotalMinutes / _progressMinutes);
             }
         }
 
