@@ -304,10 +304,10 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Manufacturing
 			this.ButtonAnimator.SetBool("IsInteractable", this._canAfford || state != GeoManufactureItem.ManufactureButtonState.Disabled);
 			this.ButtonAnimator.SetBool("IsPressed", this._selected);
 			this.ButtonAnimator.SetBool("IsHighlighted", this._selected);
-			GeoManufactureItem.ManufactureButtonState state2 = this._state;
-			if (state2 != GeoManufactureItem.ManufactureButtonState.Normal)
+			GeoManufactureItem.ManufactureButtonState currentState = this._state;
+			if (currentState != GeoManufactureItem.ManufactureButtonState.Normal)
 			{
-				if (state2 != GeoManufactureItem.ManufactureButtonState.Pressed)
+				if (currentState != GeoManufactureItem.ManufactureButtonState.Pressed)
 				{
 					return;
 				}
