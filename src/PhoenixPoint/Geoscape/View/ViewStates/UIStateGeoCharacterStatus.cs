@@ -133,11 +133,11 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
             IEnumerable<TacticalAbilityDef> abilityDefs = from e in character.GetTacticalAbilities().Distinct<TacticalAbilityDef>()
                                                          select e;
             List<UIModuleCharacterStatus.CharacterData.AbilityData> abilities = new List<UIModuleCharacterStatus.CharacterData.AbilityData>();
-            using (IEnumerator<TacticalAbilityDef> enumerator2 = abilityDefs.GetEnumerator())
+            using (IEnumerator<TacticalAbilityDef> enumerator = abilityDefs.GetEnumerator())
             {
-                while (enumerator2.MoveNext())
+                while (enumerator.MoveNext())
                 {
-                    TacticalAbilityDef abilityDef = enumerator2.Current;
+                    TacticalAbilityDef abilityDef = enumerator.Current;
                     UIModuleCharacterStatus.CharacterData.AbilityData abilityData = new UIModuleCharacterStatus.CharacterData.AbilityData
                     {
                         Name = abilityDef.ViewElementDef.DisplayName1,
