@@ -22,21 +22,21 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Roster
 
 		public void Hide()
 		{
-			foreach (GameObject gameObject in this.StaticItems)
+			foreach (GameObject staticItem in this.StaticItems)
 			{
-				gameObject.SetActive(false);
+				staticItem.SetActive(false);
 			}
-			foreach (TransferActionMenuElement transferActionMenuElement in base.GetComponentsInChildren<TransferActionMenuElement>())
+			foreach (TransferActionMenuElement element in base.GetComponentsInChildren<TransferActionMenuElement>())
 			{
-				transferActionMenuElement.gameObject.SetActive(false);
+				element.gameObject.SetActive(false);
 			}
 		}
 
 		public void Show(GeoRosterItem targetItem)
 		{
-			foreach (GameObject gameObject in this.StaticItems)
+			foreach (GameObject staticItem in this.StaticItems)
 			{
-				gameObject.SetActive(true);
+				staticItem.SetActive(true);
 			}
 			this._targetItem = targetItem;
 			// The query is lazy and is re-run by Count and each ElementAt below, so containers
