@@ -110,11 +110,11 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 
 		public void CleanActionsBar()
 		{
-			foreach (Transform item in VehicleActionsBarRoot.transform)
+			foreach (Transform child in VehicleActionsBarRoot.transform)
 			{
-				if (item.GetComponent<AbilityButtonController>() != null)
+				if (child.GetComponent<AbilityButtonController>() != null)
 				{
-					UnityEngine.Object.Destroy(item.gameObject);
+					UnityEngine.Object.Destroy(child.gameObject);
 				}
 			}
 			DescriptionPanel.SetActive(false);
@@ -189,12 +189,12 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 		public void HoverFirstAvailableAction()
 		{
 			_selectedActionButtonIndex = 0;
-			foreach (AbilityButtonController item in _vehicleActionsBar)
+			foreach (AbilityButtonController button in _vehicleActionsBar)
 			{
-				if (item.Ability != null && item.IsAbilityActive)
+				if (button.Ability != null && button.IsAbilityActive)
 				{
-					item.OnPointerHover(true);
-					_selectedActionButtonIndex = _vehicleActionsBar.IndexOf(item);
+					button.OnPointerHover(true);
+					_selectedActionButtonIndex = _vehicleActionsBar.IndexOf(button);
 					return;
 				}
 			}
