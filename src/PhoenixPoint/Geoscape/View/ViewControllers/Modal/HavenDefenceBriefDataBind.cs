@@ -106,41 +106,40 @@ public class HavenDefenceBriefDataBind : MonoBehaviour, IModalHandler
 			// Generates the threat level before CommonMissionData reads the mission.
 			geoHavenDefenseMission.GenerateMissionThreatLevel(geoHavenDefenseMission.MissionDef);
 			CommonMissionData.SetData(CommonResources, geoHavenDefenseMission);
-			HavenFactionImageMapping[] images = Images;
-			HavenFactionImageMapping havenFactionImageMapping = images?.FirstOrDefault((HavenFactionImageMapping fim) => fim.Faction == geoHavenDefenseMission.Site.Owner.Def);
-			if (havenFactionImageMapping != null)
+			HavenFactionImageMapping factionImages = Images?.FirstOrDefault((HavenFactionImageMapping fim) => fim.Faction == geoHavenDefenseMission.Site.Owner.Def);
+			if (factionImages != null)
 			{
-				Sprite[] images2 = null;
-				ImagesFilter[] images3 = havenFactionImageMapping.Images;
+				Sprite[] backgrounds = null;
+				ImagesFilter[] filters = factionImages.Images;
 				// The first matching filter wins, so list specific filters ahead of broader ones.
 				// With no match, the previous background stays.
-				foreach (ImagesFilter obj in images3)
+				foreach (ImagesFilter filter in filters)
 				{
-					if (obj.Match(geoHavenDefenseMission))
+					if (filter.Match(geoHavenDefenseMission))
 					{
-						images2 = obj.Images;
+						backgrounds = filter.Images;
 						break;
 					}
 				}
-				if (images2 != null)
+				if (backgrounds != null)
 				{
-					Background.sprite = images2.GetRandomElement();
+					Background.sprite = backgrounds.GetRandomElement();
 				}
 			}
 			GeoSite site = geoHavenDefenseMission.Site;
-			Sprite icon = CommonResources.GetFactionInfo(site.Owner).Icon;
-			TopBar.Icon.sprite = icon;
+			Sprite ownerIcon = CommonResources.GetFactionInfo(site.Owner).Icon;
+			TopBar.Icon.sprite = ownerIcon;
 			TopBar.Subtitle.text = site.LocalizedSiteName;
 			LeaderInfo.LeaderName.text = geoHavenDefenseMission.Haven.LeaderName;
 			int diplomacy = geoHavenDefenseMission.Haven.Leader.Diplomacy.GetDiplomacy(site.GeoLevel.ViewerFaction);
 			// The sign, then the size: 15 is shown as "+15", -15 as "-15" and 0 as "0".
 			LeaderInfo.Attitude.text = $"{Base.Utils.Maths.Utl.SignString(diplomacy)}{Mathf.Abs(diplomacy)}";
 			GeoFaction faction = site.GeoLevel.GetFaction(geoHavenDefenseMission.AttackerFaction);
-			Sprite icon2 = CommonResources.GetFactionInfo(faction).Icon;
-			StrengthInfo.AttackerIcon.sprite = icon2;
+			Sprite attackerIcon = CommonResources.GetFactionInfo(faction).Icon;
+			StrengthInfo.AttackerIcon.sprite = attackerIcon;
 			int friendlyAttackerDeploymentPoints = geoHavenDefenseMission.FriendlyAttackerDeploymentPoints;
 			StrengthInfo.AttackerStrength.text = friendlyAttackerDeploymentPoints.ToString();
-			StrengthInfo.DefenderIcon.sprite = icon;
+			StrengthInfo.DefenderIcon.sprite = ownerIcon;
 			int friendlyDefenderDeploymentPoints = geoHavenDefenseMission.FriendlyDefenderDeploymentPoints;
 			StrengthInfo.DefenderStrength.text = friendlyDefenderDeploymentPoints.ToString();
 			Objectives.Objectives.text = ((geoHavenDefenseMission.ObjectiveType == HavenDefenseObjectiveType.ProtectCivilians) ? ObjectiveTextCivilians.Localize() : ObjectiveTextStructuralTargets.Localize());
