@@ -340,10 +340,10 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 
                 List<GeoManufactureItem> _scrapQueueItems = ScrapConfirmationContainer.EnsureActiveComponentsInContainer(ScrapQueuePrefab, _scrapItems.Items.Count).ToList();
                 int i = 0;
-                foreach (KeyValuePair<ItemDef, GeoItem> keyValuePair in _scrapItems.Items)
+                foreach (KeyValuePair<ItemDef, GeoItem> scrapEntry in _scrapItems.Items)
                 {
                     GeoManufactureItem _element = _scrapQueueItems[i];
-                    _element.Init(keyValuePair.Key, _faction, UIMode.Scrap, _scrapItems, false);
+                    _element.Init(scrapEntry.Key, _faction, UIMode.Scrap, _scrapItems, false);
                     // Unsubscribing first keeps pooled elements, which are reused on every
                     // refresh, from firing RemoveFromScrapQueue more than once per click.
                     _element.OnSelected -= RemoveFromScrapQueue;
