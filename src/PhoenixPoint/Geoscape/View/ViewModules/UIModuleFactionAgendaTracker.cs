@@ -77,9 +77,9 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
         {
             // Rows already placed under CurrentEventsContainer, including inactive ones, seed the
             // pool so they are reused before any new instance is made.
-            foreach (UIFactionDataTrackerElement component in CurrentEventsContainer.GetComponentsInChildren<UIFactionDataTrackerElement>(true))
+            foreach (UIFactionDataTrackerElement element in CurrentEventsContainer.GetComponentsInChildren<UIFactionDataTrackerElement>(true))
             {
-                this.CurrentEventsPool.Enqueue(component);
+                this.CurrentEventsPool.Enqueue(element);
             }
             this.LogButton.BaseButton.onClick.AddListener(new UnityAction(this.ToGeoscapeLog));
         }
