@@ -218,11 +218,11 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
             {
                 if (geoCharacter.Progression != null)
                 {
-                    foreach (SpecializationDef item in geoCharacter.Progression.GetSpecializations().ToList<SpecializationDef>())
+                    foreach (SpecializationDef specialization in geoCharacter.Progression.GetSpecializations().ToList<SpecializationDef>())
                     {
-                        if (!filter.Contains(item))
+                        if (!filter.Contains(specialization))
                         {
-                            filter.Add(item);
+                            filter.Add(specialization);
                         }
                     }
                 }
@@ -410,9 +410,9 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
             // scrapped along with the weapon.
             if (slot.Item.CommonItemData.Ammo != null)
             {
-                foreach (ICommonItem item in slot.Item.CommonItemData.Ammo.UnloadMagazines())
+                foreach (ICommonItem magazine in slot.Item.CommonItemData.Ammo.UnloadMagazines())
                 {
-                    this._soldierEquipModule.StorageList.AddItem(item, null, null);
+                    this._soldierEquipModule.StorageList.AddItem(magazine, null, null);
                 }
             }
             this._faction.ScrapItem(geoItem, scrappedAmount);
