@@ -835,15 +835,15 @@ namespace PhoenixPoint.Geoscape.View
                 bool doChase = chaseMode == SelectActorCameraChaseMode.DoCameraChase || chaseMode == SelectActorCameraChaseMode.InstantCameraChase || sameActor;
                 if (!doChase)
                 {
-                    Vector3 vector = _context.CameraDirector.Camera.WorldToViewportPoint(actor.WorldPosition);
+                    Vector3 viewportPos = _context.CameraDirector.Camera.WorldToViewportPoint(actor.WorldPosition);
                     // This applies only when the actor is on screen. Viewport coordinates run from
                     // 0 to 1, so with a 0.15 margin the camera chases when the actor is within 15%
                     // of any edge. An actor off screen entirely is not chased unless the chase is
                     // forced.
-                    if (vector.x > 0f && vector.x < 1f && vector.y > 0f && vector.y < 1f)
+                    if (viewportPos.x > 0f && viewportPos.x < 1f && viewportPos.y > 0f && viewportPos.y < 1f)
                     {
                         float edgeMargin = 0.15f;
-                        doChase = (vector.x < edgeMargin || vector.x > 1f - edgeMargin || vector.y < edgeMargin || vector.y > 1f - edgeMargin);
+                        doChase = (viewportPos.x < edgeMargin || viewportPos.x > 1f - edgeMargin || viewportPos.y < edgeMargin || viewportPos.y > 1f - edgeMargin);
                     }
                 }
                 bool instant = chaseMode == SelectActorCameraChaseMode.InstantCameraChase;
