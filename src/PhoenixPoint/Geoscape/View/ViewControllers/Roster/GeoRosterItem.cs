@@ -248,21 +248,21 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Roster
 				this.FacilityAssignmentContainer.SetActive(geoPhoenixBase != null);
 				if (geoPhoenixBase != null)
 				{
-					UseSoldiersFacilityComponent useSoldiersFacilityComponent;
-					geoPhoenixBase.AssignmentCache.TryGetValue(this.Character, out useSoldiersFacilityComponent);
-					this.FacilityAssignmentIcon.sprite = ((useSoldiersFacilityComponent.Facility.ViewElementDef != null) ? useSoldiersFacilityComponent.Facility.ViewElementDef.SmallIcon : null);
-					this.CharacterSubLocationText.text = ((useSoldiersFacilityComponent.Facility.ViewElementDef != null) ? useSoldiersFacilityComponent.Facility.ViewElementDef.DisplayName1.Localize(null) : null);
+					UseSoldiersFacilityComponent assignedComponent;
+					geoPhoenixBase.AssignmentCache.TryGetValue(this.Character, out assignedComponent);
+					this.FacilityAssignmentIcon.sprite = ((assignedComponent.Facility.ViewElementDef != null) ? assignedComponent.Facility.ViewElementDef.SmallIcon : null);
+					this.CharacterSubLocationText.text = ((assignedComponent.Facility.ViewElementDef != null) ? assignedComponent.Facility.ViewElementDef.DisplayName1.Localize(null) : null);
 					// Training outranks working, and working outranks healing; a healing facility
 					// user shows recovery hours.
-					if (useSoldiersFacilityComponent.Facility.GetComponent<ExperienceFacilityComponent>() != null)
+					if (assignedComponent.Facility.GetComponent<ExperienceFacilityComponent>() != null)
 					{
 						this.CharacterStatusText.text = this.TrainingStatusText.Localize(null);
 					}
-					else if (useSoldiersFacilityComponent.IsSoldierInAnySlot(this.Character, UseSoldiersFacilityComponent.SlotType.Worker))
+					else if (assignedComponent.IsSoldierInAnySlot(this.Character, UseSoldiersFacilityComponent.SlotType.Worker))
 					{
 						this.CharacterStatusText.text = this.WorkingStatusText.Localize(null);
 					}
-					else if (useSoldiersFacilityComponent.Facility.GetComponent<HealFacilityComponent>() != null && useSoldiersFacilityComponent.IsSoldierInAnySlot(this.Character, UseSoldiersFacilityComponent.SlotType.User))
+					else if (assignedComponent.Facility.GetComponent<HealFacilityComponent>() != null && assignedComponent.IsSoldierInAnySlot(this.Character, UseSoldiersFacilityComponent.SlotType.User))
 					{
 						this.CharacterStatusText.text = string.Format(this.RecoveryTimeText.Localize(null), this.GetHoursToHeal(this.Character));
 					}
@@ -375,11 +375,11 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.Roster
 					if (this.Character.EquipmentItems.Count < maxItems)
 					{
 						this.NoWeaponNotification.gameObject.SetActive(true);
-						string text = this.FreeReadySlots.Localize(null);
+						string tooltipText = this.FreeReadySlots.Localize(null);
 						// Tooltip gets the free and total slot counts, e.g. 1 of 3 with 2 items
 						// equipped.
-						text = string.Format(text, (maxItems - this.Character.EquipmentItems.Count).ToString(), maxItems.ToString());
-						this.NoWeaponNotification.GetComponent<UITooltipText>().TipText = text;
+						tooltipText = string.Format(tooltipText, (maxItems - this.Character.EquipmentItems.Count).ToString(), maxItems.ToString());
+						this.NoWeaponNotification.GetComponent<UITooltipText>().TipText = tooltipText;
 						return true;
 					}
 					return false;
