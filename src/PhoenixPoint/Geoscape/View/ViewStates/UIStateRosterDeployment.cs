@@ -227,8 +227,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
         if (!t.EnrollForDeployment)
           return false;
         bool? isTired = t.Character.Fatigue?.IsTired;
-        bool flag = true;
-        return isTired.GetValueOrDefault() == flag & isTired.HasValue;
+        return isTired.GetValueOrDefault() == true & isTired.HasValue;
       })))
         this.ShowDeploymentConfirmation();
       else
