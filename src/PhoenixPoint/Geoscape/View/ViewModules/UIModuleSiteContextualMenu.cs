@@ -72,42 +72,42 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
             List<GeoAbility> abilities = new List<GeoAbility>();
             List<GeoAbility> unusableAbilities = new List<GeoAbility>();
             IEnumerable<GeoAbility> filteredAbilities = ((AbilityFilter != null) ? rawAbilities.Where((GeoAbility a) => AbilityFilter(a)) : rawAbilities);
-            foreach (GeoAbility item in filteredAbilities)
+            foreach (GeoAbility ability in filteredAbilities)
             {
                 bool usable = false;
                 // Vehicle moves count as usable based on range to the site, not target validity.
-                usable = ((!(item is MoveVehicleAbility)) ? item.HasValidTargets : isSiteInRange);
+                usable = ((!(ability is MoveVehicleAbility)) ? ability.HasValidTargets : isSiteInRange);
                 // The encounter action is dropped unless the site exists and has an active
                 // encounter.
-                if (item is TriggerEncounterAbility && ((site != null && !site.HasActiveEncounter) || site == null))
+                if (ability is TriggerEncounterAbility && ((site != null && !site.HasActiveEncounter) || site == null))
                 {
                     continue;
                 }
                 // The enter-base action is never listed greyed out; it is either usable or absent.
-                if (item is EnterBaseAbility && !usable)
+                if (ability is EnterBaseAbility && !usable)
                 {
                     continue;
                 }
-                if (!(item is HavenDetailsAbility))
+                if (!(ability is HavenDetailsAbility))
                 {
                     if (usable)
                     {
-                        abilities.Add(item);
+                        abilities.Add(ability);
                     }
                     else
                     {
-                        unusableAbilities.Add(item);
+                        unusableAbilities.Add(ability);
                     }
                 }
                 else if (site.GetInspected(site.GeoLevel.ViewerFaction))
                 {
                     if (usable)
                     {
-                        abilities.Add(item);
+                        abilities.Add(ability);
                     }
                     else
                     {
-                        unusableAbilities.Add(item);
+                        unusableAbilities.Add(ability);
                     }
                 }
             }
