@@ -81,20 +81,20 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
 			// screen.
 			if (base.Context.View.SelectedActor == null)
 			{
-				GeoActor geoActor = base.Context.ViewerFaction.Vehicles.FirstOrDefault<GeoVehicle>();
-				if (geoActor == null)
+				GeoActor fallbackActor = base.Context.ViewerFaction.Vehicles.FirstOrDefault<GeoVehicle>();
+				if (fallbackActor == null)
 				{
-					geoActor = 
+					fallbackActor = 
 						(from site in base.Context.ViewerFaction.Sites
 						where site.GetInspected(base.Context.ViewerFaction)
 						select site).FirstOrDefault<GeoSite>();
 				}
-				if (geoActor == null)
+				if (fallbackActor == null)
 				{
 					base.Context.View.SetNothingState();
 					throw new InvalidOperationException(string.Format("Viewer faction {0} does not have vehicles and bases", base.Context.ViewerFaction));
 				}
-				base.Context.View.SetSelectedActor(geoActor, SelectActorCameraChaseMode.DetermineIfChaseIsNeeded);
+				base.Context.View.SetSelectedActor(fallbackActor, SelectActorCameraChaseMode.DetermineIfChaseIsNeeded);
 			}
 			// Loads every root only on the first entry; later entries find a nonzero count and
 			// skip the reload.
@@ -108,37 +108,37 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
 			this.SwitchToState(geoscapeViewState, StateStackAction.ClearStackAndPush);
 			if (this._params != null && this._params.CompletedMission != null)
 			{
-				GeoMission completedMission2 = this._params.CompletedMission;
-				if (completedMission2 is GeoHavenDefenseMission)
+				GeoMission completedMission = this._params.CompletedMission;
+				if (completedMission is GeoHavenDefenseMission)
 				{
-					base.Context.View.OpenModal(ModalType.GeoHavenAttackOutcome, null, completedMission2);
+					base.Context.View.OpenModal(ModalType.GeoHavenAttackOutcome, null, completedMission);
 				}
-				else if (completedMission2 is GeoScavengingMission)
+				else if (completedMission is GeoScavengingMission)
 				{
-					base.Context.View.OpenModal(ModalType.GeoScavengeOutcome, null, completedMission2);
+					base.Context.View.OpenModal(ModalType.GeoScavengeOutcome, null, completedMission);
 				}
-				else if (completedMission2 is GeoAmbushMission)
+				else if (completedMission is GeoAmbushMission)
 				{
-					base.Context.View.OpenModal(ModalType.GeoAmbushOutcome, null, completedMission2);
+					base.Context.View.OpenModal(ModalType.GeoAmbushOutcome, null, completedMission);
 				}
-				else if (completedMission2 is GeoAlienBaseMission)
+				else if (completedMission is GeoAlienBaseMission)
 				{
-					base.Context.View.OpenModal(ModalType.GeoAlienBaseOutcome, null, completedMission2);
+					base.Context.View.OpenModal(ModalType.GeoAlienBaseOutcome, null, completedMission);
 				}
-				else if (completedMission2 is GeoPhoenixBaseDefenseMission)
+				else if (completedMission is GeoPhoenixBaseDefenseMission)
 				{
-					base.Context.View.OpenModal(ModalType.GeoPhoenixBaseDefenseOutcome, null, completedMission2);
+					base.Context.View.OpenModal(ModalType.GeoPhoenixBaseDefenseOutcome, null, completedMission);
 				}
-				else if (completedMission2 is GeoCustomMission)
+				else if (completedMission is GeoCustomMission)
 				{
 					// Custom missions raise their own outcome encounter instead of a fixed modal.
 					// Mission types not listed here get no outcome dialog.
-					GeoCustomMission geoCustomMission = (GeoCustomMission)completedMission2;
-					geoCustomMission.TriggerOutcomeEncounter();
+					GeoCustomMission customMission = (GeoCustomMission)completedMission;
+					customMission.TriggerOutcomeEncounter();
 				}
-				else if (completedMission2 is GeoStealResourcesFromHavenMission || completedMission2 is GeoSabotageZoneMission || completedMission2 is GeoStealResearchMission || completedMission2 is GeoStealAircraftMission || completedMission2 is GeoAssassinateHavenLeaderMission)
+				else if (completedMission is GeoStealResourcesFromHavenMission || completedMission is GeoSabotageZoneMission || completedMission is GeoStealResearchMission || completedMission is GeoStealAircraftMission || completedMission is GeoAssassinateHavenLeaderMission)
 				{
-					base.Context.View.OpenModal(ModalType.HavenInfiltrateOutcome, null, completedMission2);
+					base.Context.View.OpenModal(ModalType.HavenInfiltrateOutcome, null, completedMission);
 				}
 				GeoPhoenixFaction geoPhoenixFaction = base.Context.ViewerFaction as GeoPhoenixFaction;
 				// Queued after the outcome modal so the replenish screen follows it. The return
@@ -152,12 +152,12 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
 			}
 			else if (base.Context.View.SelectedActor is GeoVehicle)
 			{
-				GeoVehicle geoVehicle2 = (GeoVehicle)base.Context.View.SelectedActor;
+				GeoVehicle selectedVehicle = (GeoVehicle)base.Context.View.SelectedActor;
 				// With no completed mission, a parked vehicle on a site that has an active mission
 				// reopens that mission's briefing.
-				if (!geoVehicle2.Travelling && geoVehicle2.CurrentSite.ActiveMission != null)
+				if (!selectedVehicle.Travelling && selectedVehicle.CurrentSite.ActiveMission != null)
 				{
-					base.Context.View.ShowMissionBriefing(geoVehicle2.CurrentSite.ActiveMission, geoVehicle2);
+					base.Context.View.ShowMissionBriefing(selectedVehicle.CurrentSite.ActiveMission, selectedVehicle);
 				}
 			}
 		}
