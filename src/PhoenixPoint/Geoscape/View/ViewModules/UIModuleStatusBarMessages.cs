@@ -209,9 +209,9 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
             }
             if (_timedMessageQueue.Count > 0)
             {
-                foreach (StatusBarTimedMessage message2 in _timedMessageQueue)
+                foreach (StatusBarTimedMessage timedMessage in _timedMessageQueue)
                 {
-                    DisplayTimedEventMessage(message2);
+                    DisplayTimedEventMessage(timedMessage);
                 }
                 _timedMessageQueue.Clear();
             }
