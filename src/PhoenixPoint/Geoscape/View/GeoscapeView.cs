@@ -1711,15 +1711,15 @@ namespace PhoenixPoint.Geoscape.View
         public static void PlayCutscene(IConsole console, string videoNameDef)
         {
             videoNameDef = videoNameDef.ToLowerInvariant();
-            List<VideoPlaybackSourceDef> list = GameUtl.GameComponent<DefRepository>().GetAllDefs<VideoPlaybackSourceDef>().ToList();
-            if (list.Count == 0)
+            List<VideoPlaybackSourceDef> videoDefs = GameUtl.GameComponent<DefRepository>().GetAllDefs<VideoPlaybackSourceDef>().ToList();
+            if (videoDefs.Count == 0)
             {
                 console.WriteLine("No video playback defs found.");
                 return;
             }
             // The name is matched case-insensitively as a prefix, and the first def in repository
             // order wins.
-            VideoPlaybackSourceDef videoPlaybackSourceDef = list.FirstOrDefault((VideoPlaybackSourceDef p) => p.name.ToLowerInvariant().StartsWith(videoNameDef));
+            VideoPlaybackSourceDef videoPlaybackSourceDef = videoDefs.FirstOrDefault((VideoPlaybackSourceDef p) => p.name.ToLowerInvariant().StartsWith(videoNameDef));
             if (videoPlaybackSourceDef == null)
             {
                 console.WriteLine("Video def not found: " + videoNameDef);
