@@ -76,14 +76,14 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 
         private GameObject CreateOutlinerElement(GameObject prefab, Transform visualRoot, GeoActor actor)
         {
-            GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(prefab, visualRoot);
+            GameObject row = UnityEngine.Object.Instantiate<GameObject>(prefab, visualRoot);
             // Only the first Button found under the prefab gets the listener; the lambda captures
             // the actor, so each row selects its own actor.
-            gameObject.GetComponentInChildren<Button>().onClick.AddListener(delegate ()
+            row.GetComponentInChildren<Button>().onClick.AddListener(delegate ()
             {
                 this.SelectObject(actor);
             });
-            return gameObject;
+            return row;
         }
 
         public GameObject BaseItemsContainer;
