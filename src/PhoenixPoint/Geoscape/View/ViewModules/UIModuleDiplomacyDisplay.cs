@@ -74,11 +74,11 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			diplomacyState = Math.Min(diplomacyState, 10);
 			for (int i = 0; i < diplomacyState; i++)
 			{
-				GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.DiplomacyDisplayPipPrefab, diplomacyRow.transform);
+				GameObject pip = UnityEngine.Object.Instantiate<GameObject>(this.DiplomacyDisplayPipPrefab, diplomacyRow.transform);
 				if (!usePrimaryColor)
 				{
-					gameObject.GetComponent<UIColorController>().UseSecondaryColor = true;
-					gameObject.GetComponent<UIColorController>().UpdateColor();
+					pip.GetComponent<UIColorController>().UseSecondaryColor = true;
+					pip.GetComponent<UIColorController>().UpdateColor();
 				}
 			}
 		}
