@@ -66,9 +66,9 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
         /// </summary>
         private void CleanLowPriorityEventRoots()
         {
-            foreach (object obj in LowPriorityEventsRoot.transform)
+            foreach (object child in LowPriorityEventsRoot.transform)
             {
-                Destroy(((Transform)obj).gameObject);
+                Destroy(((Transform)child).gameObject);
             }
             _lowPriorityMessages.Clear();
         }
@@ -136,14 +136,14 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 
         private void DisplayTimedEventMessage(StatusBarTimedMessage message)
         {
-            List<StatusBarTimedMessageElementController> list = new List<StatusBarTimedMessageElementController>();
+            List<StatusBarTimedMessageElementController> timedElements = new List<StatusBarTimedMessageElementController>();
             // Reuses an inactive child or adds one, so expired timed entries, which are only
             // deactivated, get recycled rather than piling up.
-            UIUtil.EnsureAddActiveComponentsInContainer(TimedEventRoot, TimedEventElementPrefab, 1, list);
-            list[0].Init(message);
-            list[0].Clicked = FocusActor;
+            UIUtil.EnsureAddActiveComponentsInContainer(TimedEventRoot, TimedEventElementPrefab, 1, timedElements);
+            timedElements[0].Init(message);
+            timedElements[0].Clicked = FocusActor;
             // Refreshes the timer right away so the first frame does not show stale text.
-            list[0].UpdateTimer(Context.Level.Timing);
+            timedElements[0].UpdateTimer(Context.Level.Timing);
         }
 
         private void FocusActor(GeoActor actor)
@@ -183,10 +183,10 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
         /// </summary>
         public void ShowLowPriorityEventMessage(GeoscapeLogEntry eventMessage, GeoActor chaseActor)
         {
-            StatusBarMessageElementController component = Instantiate(LowPriorityEventTextPrefab, LowPriorityEventsRoot.transform).GetComponent<StatusBarMessageElementController>();
-            component.SetText(eventMessage.GenerateMessage());
-            component.ExpiresAt = MessageTimer.Now + LowPriorityHideSeconds;
-            _lowPriorityMessages.Add(component);
+            StatusBarMessageElementController messageElement = Instantiate(LowPriorityEventTextPrefab, LowPriorityEventsRoot.transform).GetComponent<StatusBarMessageElementController>();
+            messageElement.SetText(eventMessage.GenerateMessage());
+            messageElement.ExpiresAt = MessageTimer.Now + LowPriorityHideSeconds;
+            _lowPriorityMessages.Add(messageElement);
 
             Context.Sound.PlayMessageSoundEvent(eventMessage, null);
         }
