@@ -31,9 +31,9 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
       // list below is cut the same way, so both indices stay in range.
       List<GeoscapeLogEntryController> controllers = UIUtil.EnsureActiveComponentsInContainer(this.Container.transform, this.EntryPrefab, Math.Min(context.Level.Log.Entries.Count<GeoscapeLogEntry>(), this.Limit)).ToList<GeoscapeLogEntryController>();
       // Reversed so the newest entry comes first.
-      List<GeoscapeLogEntry> list = context.Level.Log.Entries.Reverse<GeoscapeLogEntry>().Take<GeoscapeLogEntry>(this.Limit).ToList<GeoscapeLogEntry>();
+      List<GeoscapeLogEntry> newestEntries = context.Level.Log.Entries.Reverse<GeoscapeLogEntry>().Take<GeoscapeLogEntry>(this.Limit).ToList<GeoscapeLogEntry>();
       for (int index = 0; index < controllers.Count; ++index)
-        controllers[index].SetEntry(list[index]);
+        controllers[index].SetEntry(newestEntries[index]);
     }
 
     public void Close()
