@@ -67,20 +67,20 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 
 		private void ClearObjectives()
 		{
-			foreach (object obj in this.ObjectivesTextContainer.transform)
+			foreach (object child in this.ObjectivesTextContainer.transform)
 			{
-				((Transform)obj).gameObject.SetActive(false);
+				((Transform)child).gameObject.SetActive(false);
 			}
 		}
 
 		private void AddObjectivesTexts()
 		{
-			foreach (object obj in this.ObjectivesTextContainer.transform)
+			foreach (object child in this.ObjectivesTextContainer.transform)
 			{
-				Text component = ((Transform)obj).GetComponent<Text>();
-				if (component != null)
+				Text objectiveText = ((Transform)child).GetComponent<Text>();
+				if (objectiveText != null)
 				{
-					this._objectivesTexts.Add(component);
+					this._objectivesTexts.Add(objectiveText);
 				}
 			}
 		}
