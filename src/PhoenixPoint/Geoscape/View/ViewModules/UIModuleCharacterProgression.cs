@@ -76,11 +76,11 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			{
 				while (enumerator.MoveNext())
 				{
-					AbilityTrackSkillEntryElement component = ((Transform)enumerator.Current).gameObject.GetComponent<AbilityTrackSkillEntryElement>();
-					component.TrackSlotPointerClick += this.OnTrackSlotPointerClicked;
-					component.TrackSlotPointerEnter += this.OnTrackSlotPointerEnter;
-					component.TrackSlotPointerExit += this.OnTrackSlotPointerExit;
-					entryCollection.Add(component);
+					AbilityTrackSkillEntryElement skillEntry = ((Transform)enumerator.Current).gameObject.GetComponent<AbilityTrackSkillEntryElement>();
+					skillEntry.TrackSlotPointerClick += this.OnTrackSlotPointerClicked;
+					skillEntry.TrackSlotPointerEnter += this.OnTrackSlotPointerEnter;
+					skillEntry.TrackSlotPointerExit += this.OnTrackSlotPointerExit;
+					entryCollection.Add(skillEntry);
 				}
 			}
 		}
@@ -91,19 +91,17 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 			{
 				while (enumerator.MoveNext())
 				{
-					object obj = enumerator.Current;
-					GameObject gameObject = ((Transform)obj).gameObject;
-					UnityEngine.Object.Destroy(gameObject);
+					UnityEngine.Object.Destroy(((Transform)enumerator.Current).gameObject);
 				}
 			}
 		}
 
 		private AbilityTrackSkillEntryElement AddSkillElementToTrack(GameObject abilityTrack)
 		{
-			AbilityTrackSkillEntryElement component = UnityEngine.Object.Instantiate<GameObject>(this.AbilityTrackEntryPrefab, abilityTrack.transform).GetComponent<AbilityTrackSkillEntryElement>();
-			if (component != null)
+			AbilityTrackSkillEntryElement skillEntry = UnityEngine.Object.Instantiate<GameObject>(this.AbilityTrackEntryPrefab, abilityTrack.transform).GetComponent<AbilityTrackSkillEntryElement>();
+			if (skillEntry != null)
 			{
-				return component;
+				return skillEntry;
 			}
 			return null;
 		}
@@ -225,18 +223,18 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 
 		private void SetCharacterClass()
 		{
-			string text = string.Empty;
+			string classText = string.Empty;
 			// This is a Unity object truth test, so destroyed or missing defs count as absent. The
 			// main spec is assumed to be set.
 			if (this._character.Progression.MainSpecDef && this._character.Progression.SecondarySpecDef)
 			{
-				text = string.Format("{0} / {1}", this._character.Progression.MainSpecDef.ViewElementDef.DisplayName1.Localize(null), this._character.Progression.SecondarySpecDef.ViewElementDef.DisplayName1.Localize(null));
+				classText = string.Format("{0} / {1}", this._character.Progression.MainSpecDef.ViewElementDef.DisplayName1.Localize(null), this._character.Progression.SecondarySpecDef.ViewElementDef.DisplayName1.Localize(null));
 			}
 			else
 			{
-				text = this._character.Progression.MainSpecDef.ViewElementDef.DisplayName1.Localize(null);
+				classText = this._character.Progression.MainSpecDef.ViewElementDef.DisplayName1.Localize(null);
 			}
-			this.CharacterClassText.text = text;
+			this.CharacterClassText.text = classText;
 			this.CharacterClassIcon.SetClassIcons(this._character.GetClassViewElementDefs());
 		}
 
@@ -557,13 +555,13 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 		/// </summary>
 		private void SetBaseStatPriceLabel(CharacterBaseAttribute stat, int overrideValue, Text label)
 		{
-			string text = this.SPParamTextKey.Localize(null);
-			if (!text.Contains("{0}"))
+			string priceFormat = this.SPParamTextKey.Localize(null);
+			if (!priceFormat.Contains("{0}"))
 			{
-				text = "{0} " + text;
+				priceFormat = "{0} " + priceFormat;
 			}
 			int baseStatCost = this._character.Progression.GetBaseStatCost(stat, overrideValue);
-			label.text = string.Format(text, baseStatCost);
+			label.text = string.Format(priceFormat, baseStatCost);
 		}
 
 		/// <summary>
@@ -621,11 +619,11 @@ namespace PhoenixPoint.Geoscape.View.ViewModules
 				PassiveModifierAbilityDef passiveModifierAbilityDef = slot.Ability as PassiveModifierAbilityDef;
 				if (passiveModifierAbilityDef != null)
 				{
-					List<string> list = new List<string>();
+					List<string> statTexts = new List<string>();
 					foreach (ItemStatModification modification in passiveModifierAbilityDef.StatModifications)
 					{
-						string item = this.ParseStatText(modification);
-						list.Add(item);
+						string statText = this.ParseStatText(modification);
+						statTexts.Add(statText);
 					}
 				}
 			}
