@@ -59,13 +59,13 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.PhoenixBase
 			foreach (GeoPhoenixBase geoPhoenixBase in from s in this._component.Context.Facility.PxBase.Site.Owner.Sites.Where((GeoSite s) => s.Type == GeoSiteType.PhoenixBase && s.State == GeoSiteState.Functioning)
 			select s.GetComponent<GeoPhoenixBase>())
 			{
-				VehicleSlotFacilityComponent component = (from p in geoPhoenixBase.Layout.QueryFacilitiesWithComponent<VehicleSlotFacilityComponent>(true)
+				VehicleSlotFacilityComponent assignedSlot = (from p in geoPhoenixBase.Layout.QueryFacilitiesWithComponent<VehicleSlotFacilityComponent>(true)
 					where p.IsAssigned(vehicle)
 					select p).FirstOrDefault<VehicleSlotFacilityComponent>();
 				// Runs for each base, so the label is hidden only if no base has the vehicle
 				// assigned. The first base where it is assigned wins.
-				this.SetAssigned(component);
-				if (component != null)
+				this.SetAssigned(assignedSlot);
+				if (assignedSlot != null)
 				{
 					break;
 				}
