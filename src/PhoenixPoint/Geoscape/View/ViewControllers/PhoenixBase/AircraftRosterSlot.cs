@@ -32,14 +32,14 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.PhoenixBase
 			// another base still shows that bay.
 			foreach (PhoenixPoint.Geoscape.Entities.Sites.GeoPhoenixBase geoPhoenixBase in (this._component.Context.Facility.PxBase.Site.Owner as PhoenixPoint.Geoscape.Levels.Factions.GeoPhoenixFaction).Bases)
 			{
-				PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents.VehicleSlotFacilityComponent component = (from p in geoPhoenixBase.Layout.QueryFacilitiesWithComponent<PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents.VehicleSlotFacilityComponent>(true)
+				PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents.VehicleSlotFacilityComponent assignedSlot = (from p in geoPhoenixBase.Layout.QueryFacilitiesWithComponent<PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents.VehicleSlotFacilityComponent>(true)
 					where p.IsAssigned(vehicle)
 					select p).FirstOrDefault<PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents.VehicleSlotFacilityComponent>();
 				// Called for each base searched, so a null from one base hides the sub-location
 				// until a later base finds the aircraft. The label ends up hidden only when no
 				// base has it.
-				this.SetAssigned(component);
-				if (component != null)
+				this.SetAssigned(assignedSlot);
+				if (assignedSlot != null)
 				{
 					break;
 				}
