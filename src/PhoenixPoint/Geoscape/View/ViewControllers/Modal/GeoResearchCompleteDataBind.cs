@@ -194,8 +194,8 @@ public class GeoReseatchCompleteDataBind : MonoBehaviour, IModalHandler
 
 	private void SetEffectRewards(ResearchViewElementDef viewElement)
 	{
-		string text = viewElement.BenefitsText.Localize();
-		if (string.IsNullOrEmpty(text))
+		string benefitsText = viewElement.BenefitsText.Localize();
+		if (string.IsNullOrEmpty(benefitsText))
 		{
 			NewEffectsLabel.gameObject.SetActive(value: false);
 			NewEffectsText.gameObject.SetActive(value: false);
@@ -204,7 +204,7 @@ public class GeoReseatchCompleteDataBind : MonoBehaviour, IModalHandler
 		{
 			NewEffectsLabel.gameObject.SetActive(value: true);
 			NewEffectsText.gameObject.SetActive(value: true);
-			NewEffectsText.text = text;
+			NewEffectsText.text = benefitsText;
 		}
 	}
 
