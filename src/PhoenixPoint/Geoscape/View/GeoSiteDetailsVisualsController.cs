@@ -27,7 +27,7 @@ namespace PhoenixPoint.Geoscape.View
         {
             // Stays empty, and clears the label, for a site that is not visible and for inspected
             // site types the switch does not list.
-            string text = string.Empty;
+            string siteName = string.Empty;
             // Only an inspected site shows its real name; a visible but uninspected one shows the
             // unknown text.
             if (site.GetVisible(viewer) && site.GetInspected(viewer))
@@ -35,25 +35,25 @@ namespace PhoenixPoint.Geoscape.View
                 switch (site.Type)
                 {
                     case GeoSiteType.AlienBase:
-                        text = site.GetComponent<GeoAlienBase>().AlienBaseTypeDef.Name.Localize(null);
+                        siteName = site.GetComponent<GeoAlienBase>().AlienBaseTypeDef.Name.Localize(null);
                         break;
                     case GeoSiteType.PhoenixBase:
                     case GeoSiteType.Haven:
-                        text = site.SiteName.Localize(null);
+                        siteName = site.SiteName.Localize(null);
                         break;
                     case GeoSiteType.Scavenging:
-                        text = this.ScaveningSiteText.Localize(null);
+                        siteName = this.ScaveningSiteText.Localize(null);
                         break;
                     case GeoSiteType.Exploration:
-                        text = this.ExplorationSiteText.Localize(null);
+                        siteName = this.ExplorationSiteText.Localize(null);
                         break;
                 }
             }
             else if (site.GetVisible(viewer) && !site.GetInspected(viewer))
             {
-                text = this.UnknownSiteText.Localize(null);
+                siteName = this.UnknownSiteText.Localize(null);
             }
-            this.SetName(text);
+            this.SetName(siteName);
         }
 
         [LinkableUIAsset]
