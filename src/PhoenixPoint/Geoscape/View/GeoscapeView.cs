@@ -882,34 +882,34 @@ namespace PhoenixPoint.Geoscape.View
 
         public void SelectVehicleIndexRotation(bool increment)
         {
-            List<GeoVehicle> list = _context.Level.ViewerFaction.Vehicles.ToList();
+            List<GeoVehicle> vehicles = _context.Level.ViewerFaction.Vehicles.ToList();
             if (increment)
             {
                 // Global.IncRotate and DecRotate wrap the index within the vehicle count, so
                 // repeated presses cycle through the viewer's aircraft in list order. With no
                 // vehicles the guard below skips the switch.
-                _lastSelectedVehicle = Global.IncRotate(_lastSelectedVehicle, list.Count);
+                _lastSelectedVehicle = Global.IncRotate(_lastSelectedVehicle, vehicles.Count);
             }
             else
             {
-                _lastSelectedVehicle = Global.DecRotate(_lastSelectedVehicle, list.Count);
+                _lastSelectedVehicle = Global.DecRotate(_lastSelectedVehicle, vehicles.Count);
             }
             // The stored index can outlive the vehicle it pointed at, since vehicles can be
             // removed between presses, so it is checked against the current list size before use.
-            if (_lastSelectedVehicle < list.Count)
+            if (_lastSelectedVehicle < vehicles.Count)
             {
-                _statesStack.SwitchToState(new UIStateVehicleSelected(list[_lastSelectedVehicle]));
+                _statesStack.SwitchToState(new UIStateVehicleSelected(vehicles[_lastSelectedVehicle]));
             }
         }
 
         public void SelectLastSelectedVehicle(bool replaceStack = false)
         {
-            List<GeoVehicle> list = _context.Level.ViewerFaction.Vehicles.ToList();
+            List<GeoVehicle> vehicles = _context.Level.ViewerFaction.Vehicles.ToList();
             // The index is kept from the last rotation and may now be past the end if aircraft
             // were lost; in that case nothing is selected.
-            if (_lastSelectedVehicle < list.Count)
+            if (_lastSelectedVehicle < vehicles.Count)
             {
-                _statesStack.SwitchToState(new UIStateVehicleSelected(list[_lastSelectedVehicle]), replaceStack ? StateStackAction.ReplaceTop : StateStackAction.PushOnTop);
+                _statesStack.SwitchToState(new UIStateVehicleSelected(vehicles[_lastSelectedVehicle]), replaceStack ? StateStackAction.ReplaceTop : StateStackAction.PushOnTop);
             }
         }
 
@@ -961,8 +961,8 @@ namespace PhoenixPoint.Geoscape.View
         {
             foreach (GameObject path in paths)
             {
-                Decal component = path.GetComponent<Decal>();
-                component.AlbedoColor = new Color(component.AlbedoColor.r, component.AlbedoColor.g, component.AlbedoColor.b, transparency);
+                Decal decal = path.GetComponent<Decal>();
+                decal.AlbedoColor = new Color(decal.AlbedoColor.r, decal.AlbedoColor.g, decal.AlbedoColor.b, transparency);
             }
         }
 
@@ -1662,24 +1662,24 @@ namespace PhoenixPoint.Geoscape.View
 
         private List<IGeoCharacterContainer> GetAllFactionContainers()
         {
-            List<IGeoCharacterContainer> list = new List<IGeoCharacterContainer>();
-            list.AddRange(_context.ViewerFaction.Vehicles);
-            list.AddRange(_context.ViewerFaction.Sites.Where((GeoSite s) => s.State == GeoSiteState.Functioning));
-            return list;
+            List<IGeoCharacterContainer> containers = new List<IGeoCharacterContainer>();
+            containers.AddRange(_context.ViewerFaction.Vehicles);
+            containers.AddRange(_context.ViewerFaction.Sites.Where((GeoSite s) => s.State == GeoSiteState.Functioning));
+            return containers;
         }
 
         private IEnumerable<GeoCharacter> GetFactionCharacters(Func<GeoCharacter, bool> filter)
         {
-            List<GeoCharacter> list = new List<GeoCharacter>();
-            foreach (IGeoCharacterContainer allFactionContainer in GetAllFactionContainers())
+            List<GeoCharacter> characters = new List<GeoCharacter>();
+            foreach (IGeoCharacterContainer container in GetAllFactionContainers())
             {
-                list.AddRange(allFactionContainer.GetAllCharacters());
+                characters.AddRange(container.GetAllCharacters());
             }
             if (filter == null)
             {
-                return list;
+                return characters;
             }
-            return list.Where(filter);
+            return characters.Where(filter);
         }
 
         public void QueueLogSound(GeoscapeLogEntry entry, AK.Wwise.Event sound)
