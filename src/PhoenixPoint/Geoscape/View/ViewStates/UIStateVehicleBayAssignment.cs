@@ -63,7 +63,7 @@ namespace PhoenixPoint.Geoscape.View.ViewStates
       // Subscribed last, after the roster is initialised, so slot changes are only heard once the
       // module is set up.
       this._component.OnSlotChanged += new VehicleSlotFacilityComponent.SlotChanged(this.UpdateRoster);
-      UnityEngine.Debug.Log((object) "Geoscape UI State: PhoenixFacilityRosterAssignment");
+      UnityEngine.Debug.Log("Geoscape UI State: PhoenixFacilityRosterAssignment");
     }
 
     public void UpdateRoster(int slotIndex, bool isGroundVehicle)
