@@ -13,10 +13,8 @@ using UnityEngine.UI;
 
 namespace PhoenixPoint.Tactical.View
 {
-    // Token: 0x020011E7 RID: 4583
     public class TacActorHealthbarBodyParts : MonoBehaviour
     {
-        // Token: 0x06007DF6 RID: 32246 RVA: 0x0048AA28 File Offset: 0x00488C28
         public void SetBodyParts(IEnumerable<ItemSlot> actorSlots)
         {
             if (CharacterAddonsManagerDef == null)
@@ -78,10 +76,8 @@ namespace PhoenixPoint.Tactical.View
             base.gameObject.SetActive(anyDamaged);
         }
 
-        // Token: 0x04006424 RID: 25636
         public AddonsManagerDef CharacterAddonsManagerDef;
 
-        // Token: 0x04006426 RID: 25638
         private GameObject[] _partsGroups;
     }
 }

@@ -6,15 +6,10 @@ using UnityEngine.UI;
 
 namespace PhoenixPoint.Tactical.View
 {
-    // Token: 0x020011EA RID: 4586
     public class TacActorHealthbarStatusPopup : MonoBehaviour
     {
-        // Token: 0x170013E2 RID: 5090
-        // (get) Token: 0x06007DF8 RID: 32248 RVA: 0x0048AB73 File Offset: 0x00488D73
-        // (set) Token: 0x06007DF9 RID: 32249 RVA: 0x0048AB7B File Offset: 0x00488D7B
         public TacActorHealthbarPopupInfo PopupInfo { get; private set; }
 
-        // Token: 0x06007DFA RID: 32250 RVA: 0x0048AB84 File Offset: 0x00488D84
         public void SetData(TacActorHealthbarPopupInfo info, Sprite icon, string text, int? val)
         {
             _currentPopupInfo = info;
@@ -94,7 +89,6 @@ namespace PhoenixPoint.Tactical.View
             _currentVal = val;
         }
 
-        // Token: 0x06007DFB RID: 32251 RVA: 0x0048ADC1 File Offset: 0x00488FC1
         private void OnEnable()
         {
             // Remembers the prefab's alpha so the fade scales from it rather than from full
@@ -102,7 +96,6 @@ namespace PhoenixPoint.Tactical.View
             _initialAlpha = GetComponent<CanvasGroup>().alpha;
         }
 
-        // Token: 0x06007DFC RID: 32252 RVA: 0x0048ADD4 File Offset: 0x00488FD4
         private void Update()
         {
             // Before _startTime the factor exceeds 1 and is clamped, so the popup stays at the
@@ -111,13 +104,11 @@ namespace PhoenixPoint.Tactical.View
             GetComponent<CanvasGroup>().alpha = Mathf.Clamp01(fadedAlpha);
         }
 
-        // Token: 0x06007DFD RID: 32253 RVA: 0x0048AE14 File Offset: 0x00489014
         private void DestroyGameObject()
         {
             Destroy(base.gameObject);
         }
 
-        // Token: 0x06007DFE RID: 32254 RVA: 0x0048AE24 File Offset: 0x00489024
         public bool StacksWith(TacActorHealthbarPopupInfo info, Sprite icon, string text, int? val)
         {
             string resolvedText = !string.IsNullOrEmpty(info.LocalizationKey.Localize()) ? info.LocalizationKey.Localize() : (text ?? "");
@@ -126,7 +117,6 @@ namespace PhoenixPoint.Tactical.View
             return _currentPopupInfo == info && _currentText == resolvedText;
         }
 
-        // Token: 0x06007DFF RID: 32255 RVA: 0x0048AE80 File Offset: 0x00489080
         public bool AppendsWith(TacActorHealthbarPopupInfo info, Sprite icon, string text, int? val)
         {
             if (info.MessageId != PopupInfo.MessageId)
@@ -148,32 +138,24 @@ namespace PhoenixPoint.Tactical.View
             return true;
         }
 
-        // Token: 0x06007E01 RID: 32257 RVA: 0x00002BEA File Offset: 0x00000DEA
         public TacActorHealthbarStatusPopup()
         {
         }
 
-        // Token: 0x0400643C RID: 25660
         public float Duration;
 
-        // Token: 0x0400643D RID: 25661
         public float FadeDuration;
 
-        // Token: 0x04006441 RID: 25665
         private float _initialAlpha;
 
-        // Token: 0x04006442 RID: 25666
         private float _startTime;
 
-        // Token: 0x0400643E RID: 25662
         private TacActorHealthbarPopupInfo _currentPopupInfo;
 
-        // Token: 0x04006440 RID: 25664
         private string _currentText;
 
         private string _appendedText;
 
-        // Token: 0x0400643F RID: 25663
         private int? _currentVal;
     }
 }

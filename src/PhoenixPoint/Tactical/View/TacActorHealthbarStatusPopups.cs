@@ -9,14 +9,10 @@ namespace PhoenixPoint.Tactical.View
     /// <summary>
     /// Class that handles notification popups on actors actionpoints ui.
     /// </summary>
-    // Token: 0x020011EB RID: 4587
     public class TacActorHealthbarStatusPopups : MonoBehaviour
     {
-        // Token: 0x170013E3 RID: 5091
-        // (get) Token: 0x06007E03 RID: 32259 RVA: 0x0048B110 File Offset: 0x00489310
         public bool ShowingNotifications => _entryPrefab.transform.parent.childCount > 1;
 
-        // Token: 0x06007E04 RID: 32260 RVA: 0x0048B129 File Offset: 0x00489329
         private void Awake()
         {
             // The template child stays inactive under the same parent as the live popups; every
@@ -25,7 +21,6 @@ namespace PhoenixPoint.Tactical.View
             _entryPrefab.SetActive(false);
         }
 
-        // Token: 0x06007E05 RID: 32261 RVA: 0x0048B14C File Offset: 0x0048934C
         public void AddStatusPopup(string messageId, Sprite icon = null, string text = null, int? val = null)
         {
             // 根据ID查找信息
@@ -39,7 +34,6 @@ namespace PhoenixPoint.Tactical.View
             AddEntry(info, icon, text, val);
         }
 
-        // Token: 0x06007E06 RID: 32262 RVA: 0x0048B1C0 File Offset: 0x004893C0
         public void AddEntry(TacActorHealthbarPopupInfo info, Sprite icon = null, string text = null, int? val = null)
         {
             if (!info.ShowZeroValue && val != null && val == 0)
@@ -90,13 +84,11 @@ namespace PhoenixPoint.Tactical.View
             popup.GetComponent<TacActorHealthbarStatusPopup>().SetData(info, icon, text, val);
         }
 
-        // Token: 0x06007E07 RID: 32263 RVA: 0x0048B288 File Offset: 0x00489488
         public void WaitForClear(Action onClear)
         {
             _onClear = onClear;
         }
 
-        // Token: 0x06007E08 RID: 32264 RVA: 0x0048B291 File Offset: 0x00489491
         public void LateUpdate()
         {
             // ShowingNotifications counts the template as one child, so clear means no popup
@@ -110,13 +102,10 @@ namespace PhoenixPoint.Tactical.View
             }
         }
 
-        // Token: 0x04006444 RID: 25668
         public TacActorHealthbarPopupsDef PopupsDef;
 
-        // Token: 0x04006445 RID: 25669
         private GameObject _entryPrefab;
 
-        // Token: 0x04006446 RID: 25670
         private Action _onClear;
     }
 }

@@ -8,12 +8,9 @@ using UnityEngine;
 
 namespace PhoenixPoint.Tactical.View
 {
-    // Token: 0x02001239 RID: 4665
     [DisallowMultipleComponent]
     public class TacticalGroundMarkers : MonoBehaviour
     {
-        // Token: 0x1700143F RID: 5183
-        // (get) Token: 0x06008000 RID: 32768 RVA: 0x0048F854 File Offset: 0x0048DA54
         private Transform MarkersRoot
         {
             get
@@ -24,8 +21,6 @@ namespace PhoenixPoint.Tactical.View
             }
         }
 
-        // Token: 0x17001440 RID: 5184
-        // (get) Token: 0x06008002 RID: 32770 RVA: 0x0048F893 File Offset: 0x0048DA93
         public Transform SpecialMarkersRoot
         {
             get
@@ -34,12 +29,8 @@ namespace PhoenixPoint.Tactical.View
             }
         }
 
-        // Token: 0x17001441 RID: 5185
-        // (get) Token: 0x06008004 RID: 32772 RVA: 0x0048F8D2 File Offset: 0x0048DAD2
-        // (set) Token: 0x06008005 RID: 32773 RVA: 0x0048F8BB File Offset: 0x0048DABB
         public bool IsEnabled { get; private set; } = true;
 
-        // Token: 0x06008006 RID: 32774 RVA: 0x00735C34 File Offset: 0x00733E34
         public void SetEnabled(bool isEnabled)
         {
             IsEnabled = isEnabled;
@@ -54,7 +45,6 @@ namespace PhoenixPoint.Tactical.View
             }
         }
 
-        // Token: 0x06008007 RID: 32775 RVA: 0x00735CB4 File Offset: 0x00733EB4
         public void ClearGroundMarkers()
         {
             foreach (KeyValuePair<GroundMarkerGroup, IList<GroundMarker>> groupEntry in _groupMarkers)
@@ -68,7 +58,6 @@ namespace PhoenixPoint.Tactical.View
             }
         }
 
-        // Token: 0x06008008 RID: 32776 RVA: 0x00735D14 File Offset: 0x00733F14
         public void ClearGroundMarkers(GroundMarkerGroup group)
         {
             IList<GroundMarker> markers = _groupMarkers[group];
@@ -83,7 +72,6 @@ namespace PhoenixPoint.Tactical.View
             markers.Clear();
         }
 
-        // Token: 0x06008009 RID: 32777 RVA: 0x00735DAC File Offset: 0x00733FAC
         private void LateUpdate()
         {
             // Pooled objects are hidden once per frame, after markers may have taken or returned
@@ -97,7 +85,6 @@ namespace PhoenixPoint.Tactical.View
             }
         }
 
-        // Token: 0x0600800A RID: 32778 RVA: 0x00735E30 File Offset: 0x00734030
         public void UpdateGroundMarkersVisibility(GroundMarkerGroup group, float heightThreshold)
         {
             foreach (GroundMarker groundMarker in _groupMarkers[group])
@@ -108,7 +95,6 @@ namespace PhoenixPoint.Tactical.View
             }
         }
 
-        // Token: 0x0600800B RID: 32779 RVA: 0x0048F8DA File Offset: 0x0048DADA
         public void SetGroundMarkers(GroundMarkerGroup group, GroundMarker marker)
         {
             // Replaces rather than adds: any markers already in the group go back to the pool
@@ -117,14 +103,12 @@ namespace PhoenixPoint.Tactical.View
             AddGroundMarker(group, marker, false);
         }
 
-        // Token: 0x0600800D RID: 32781 RVA: 0x0048F90D File Offset: 0x0048DB0D
         public void SetGroundMarkers(GroundMarkerGroup group, IEnumerable<GroundMarker> markers)
         {
             ClearGroundMarkers(group);
             AddGroundMarkers(group, markers);
         }
 
-        // Token: 0x0600800F RID: 32783 RVA: 0x0048F92E File Offset: 0x0048DB2E
         public void AddGroundMarkers(GroundMarkerGroup group, IEnumerable<GroundMarker> markers)
         {
             foreach (GroundMarker marker in markers)
@@ -133,7 +117,6 @@ namespace PhoenixPoint.Tactical.View
             }
         }
 
-        // Token: 0x06008010 RID: 32784 RVA: 0x00735E94 File Offset: 0x00734094
         public void AddGroundMarker(GroundMarkerGroup group, GroundMarker marker, bool setPosition = false)
         {
             GameObject prefab;
@@ -171,7 +154,6 @@ namespace PhoenixPoint.Tactical.View
             }
         }
 
-        // Token: 0x06008011 RID: 32785 RVA: 0x00735F50 File Offset: 0x00734150
         private void Awake()
         {
             foreach (TacticalMarkerPrefabBind tacticalMarkerPrefabBind in _binds)
@@ -190,19 +172,16 @@ namespace PhoenixPoint.Tactical.View
             }
         }
 
-        // Token: 0x06008015 RID: 32789 RVA: 0x0048F9F1 File Offset: 0x0048DBF1
         public void Cleanup()
         {
             _markersRoot = null;
             _specialMarkersRoot = null;
         }
 
-        // Token: 0x0600801B RID: 32795 RVA: 0x00002BEA File Offset: 0x00000DEA
         public TacticalGroundMarkers()
         {
         }
 
-        // Token: 0x0400659C RID: 26012
         [SerializeField] private List<TacticalMarkerPrefabBind> _binds = new List<TacticalMarkerPrefabBind>();
 
         private EnumLists<GroundMarkerGroup, GroundMarker> _groupMarkers = new EnumLists<GroundMarkerGroup, GroundMarker>();
@@ -212,14 +191,11 @@ namespace PhoenixPoint.Tactical.View
         private readonly Dictionary<GroundMarkerType, GameObject> _markerPrefabs = new Dictionary<GroundMarkerType, GameObject>();
         private Transform _specialMarkersRoot;
 
-        // Token: 0x02001275 RID: 4725
         [Serializable]
         public struct TacticalMarkerPrefabBind
         {
-            // Token: 0x0400665F RID: 26207
             public GroundMarkerType Type;
 
-            // Token: 0x04006660 RID: 26208
             public GameObject Prefab;
         }
     }

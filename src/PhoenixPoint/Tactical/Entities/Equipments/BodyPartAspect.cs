@@ -6,11 +6,8 @@ using System;
 
 namespace PhoenixPoint.Tactical.Entities.Equipments
 {
-    // Token: 0x02000401 RID: 1025
     public class BodyPartAspect : TacticalItemAspectBase
     {
-        // Token: 0x17000542 RID: 1346
-        // (get) Token: 0x06001746 RID: 5958 RVA: 0x0001C11C File Offset: 0x0001A31C
         public BodyPartAspectDef BodyPartAspectDef
         {
             get
@@ -19,8 +16,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x17000543 RID: 1347
-        // (get) Token: 0x06001747 RID: 5959 RVA: 0x00015C25 File Offset: 0x00013E25
         public BodyPartType BodyPartType
         {
             get
@@ -29,8 +24,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x17000544 RID: 1348
-        // (get) Token: 0x06001748 RID: 5960 RVA: 0x0001C124 File Offset: 0x0001A324
         public float Endurance
         {
             get
@@ -39,8 +32,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x17000545 RID: 1349
-        // (get) Token: 0x06001749 RID: 5961 RVA: 0x0001C131 File Offset: 0x0001A331
         public float Speed
         {
             get
@@ -49,8 +40,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x17000546 RID: 1350
-        // (get) Token: 0x0600174A RID: 5962 RVA: 0x0001C13E File Offset: 0x0001A33E
         public float WillPower
         {
             get
@@ -59,8 +48,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x17000547 RID: 1351
-        // (get) Token: 0x0600174B RID: 5963 RVA: 0x0001C14B File Offset: 0x0001A34B
         public float BleedValue
         {
             get
@@ -69,8 +56,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x17000548 RID: 1352
-        // (get) Token: 0x0600174C RID: 5964 RVA: 0x0001C158 File Offset: 0x0001A358
         public float Perception
         {
             get
@@ -79,8 +64,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x17000549 RID: 1353
-        // (get) Token: 0x0600174D RID: 5965 RVA: 0x0001C165 File Offset: 0x0001A365
         public float Stealth
         {
             get
@@ -89,8 +72,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x1700054A RID: 1354
-        // (get) Token: 0x0600174E RID: 5966 RVA: 0x0001C172 File Offset: 0x0001A372
         public float Accuracy
         {
             get
@@ -99,8 +80,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x1700054B RID: 1355
-        // (get) Token: 0x0600174F RID: 5967 RVA: 0x0008CCEC File Offset: 0x0008AEEC
         private bool _armourPiece
         {
             get
@@ -109,7 +88,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x06001750 RID: 5968 RVA: 0x0008CD0C File Offset: 0x0008AF0C
         public override void OnActorEnterPlay()
         {
             base.OnActorEnterPlay();
@@ -126,7 +104,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x06001751 RID: 5969 RVA: 0x0008CD68 File Offset: 0x0008AF68
         public override void OnActorExitPlay()
         {
             base.OnActorExitPlay();
@@ -138,7 +115,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x06001752 RID: 5970 RVA: 0x0008CDBC File Offset: 0x0008AFBC
         public override void OnSetToEnable()
         {
             base.OnSetToEnable();
@@ -159,7 +135,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x06001753 RID: 5971 RVA: 0x0008CE58 File Offset: 0x0008B058
         public override void OnSetToDisabled()
         {
             base.OnSetToDisabled();
@@ -185,7 +160,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x06001754 RID: 5972 RVA: 0x0008CF38 File Offset: 0x0008B138
         public void ApplyBasicStats()
         {
             // Armour pieces also change carry weight by the item's weight modification.
@@ -199,7 +173,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x06001755 RID: 5973 RVA: 0x0008CFC0 File Offset: 0x0008B1C0
         public void UnapplyBasicStats()
         {
             // Armour pieces also undo their carry weight change.

@@ -11,11 +11,8 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 namespace PhoenixPoint.Tactical.Entities.Equipments
 {
-    // Token: 0x02000418 RID: 1048
     public class Equipment : TacticalItem
     {
-        // Token: 0x170005B1 RID: 1457
-        // (get) Token: 0x0600183A RID: 6202 RVA: 0x0001CBAA File Offset: 0x0001ADAA
         public EquipmentDef EquipmentDef
         {
             get
@@ -24,8 +21,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x170005B2 RID: 1458
-        // (get) Token: 0x0600183B RID: 6203 RVA: 0x0001CBB2 File Offset: 0x0001ADB2
         public EquipmentComponent EquipmentComponent
         {
             get
@@ -34,8 +29,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x170005B3 RID: 1459
-        // (get) Token: 0x0600183C RID: 6204 RVA: 0x0001CBBF File Offset: 0x0001ADBF
         public float FractApToUse
         {
             get
@@ -46,8 +39,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x170005B4 RID: 1460
-        // (get) Token: 0x0600183D RID: 6205 RVA: 0x0001CBD2 File Offset: 0x0001ADD2
         public float ApToUse
         {
             get
@@ -56,8 +47,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x170005B5 RID: 1461
-        // (get) Token: 0x0600183E RID: 6206 RVA: 0x0001CBED File Offset: 0x0001ADED
         public bool IsUsable
         {
             get
@@ -66,13 +55,8 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x170005B6 RID: 1462
-        // (get) Token: 0x0600183F RID: 6207 RVA: 0x0001CBFF File Offset: 0x0001ADFF
-        // (set) Token: 0x06001840 RID: 6208 RVA: 0x0001CC07 File Offset: 0x0001AE07
         public bool IsActive { get; private set; }
 
-        // Token: 0x170005B7 RID: 1463
-        // (get) Token: 0x06001841 RID: 6209 RVA: 0x0001CC10 File Offset: 0x0001AE10
         public bool IsSelected
         {
             get
@@ -83,8 +67,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x170005B8 RID: 1464
-        // (get) Token: 0x06001842 RID: 6210 RVA: 0x00007167 File Offset: 0x00005367
         public virtual float AreaRadius
         {
             get
@@ -93,8 +75,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x170005B9 RID: 1465
-        // (get) Token: 0x06001843 RID: 6211 RVA: 0x00007167 File Offset: 0x00005367
         public virtual float MaximumRange
         {
             get
@@ -103,8 +83,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x170005BA RID: 1466
-        // (get) Token: 0x06001844 RID: 6212 RVA: 0x0001CC24 File Offset: 0x0001AE24
         public AddonSlot HolsterSlot
         {
             get
@@ -113,8 +91,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x170005BB RID: 1467
-        // (get) Token: 0x06001845 RID: 6213 RVA: 0x0001CC36 File Offset: 0x0001AE36
         public virtual Transform AimTransform
         {
             get
@@ -123,8 +99,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x170005BC RID: 1468
-        // (get) Token: 0x06001846 RID: 6214 RVA: 0x0001CC45 File Offset: 0x0001AE45
         public virtual bool DisableAimIKForMeleeRange
         {
             get
@@ -133,8 +107,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x170005BD RID: 1469
-        // (get) Token: 0x06001847 RID: 6215 RVA: 0x0001CC52 File Offset: 0x0001AE52
         public ItemClassificationTagDef ItemClassTag
         {
             get
@@ -145,8 +117,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x170005BE RID: 1470
-        // (get) Token: 0x06001848 RID: 6216 RVA: 0x0001CC5A File Offset: 0x0001AE5A
         public ItemTypeTagDef ItemTypeTag
         {
             get
@@ -155,8 +125,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x170005BF RID: 1471
-        // (get) Token: 0x06001849 RID: 6217 RVA: 0x0001CC67 File Offset: 0x0001AE67
         public bool IsMainEquipment
         {
             get
@@ -166,20 +134,17 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x0600184A RID: 6218 RVA: 0x0001CC7D File Offset: 0x0001AE7D
         public bool HasEnoughHandsToUse()
         {
             return base.TacticalActor.GetUsableHands() >= this.HandsToUse;
         }
 
-        // Token: 0x0600184B RID: 6219 RVA: 0x0001CC95 File Offset: 0x0001AE95
         public static string GenerateEquipmentStatName(GameTagDef tag, StatModificationTarget targetStat)
         {
             // Example: a tag named "Pistol" with Accuracy gives "Pistol_Accuracy".
             return tag.name + "_" + targetStat.ToString();
         }
 
-        // Token: 0x0600184C RID: 6220 RVA: 0x0001CCB3 File Offset: 0x0001AEB3
         internal void OnAddedToEquipmentComponent(InventoryComponent equipmentComponent)
         {
             // Activation comes before the visibility update because VisibleWhenActive reads
@@ -193,7 +158,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x0600184D RID: 6221 RVA: 0x0001CCEF File Offset: 0x0001AEEF
         internal void OnRemovedFromEquipmentComponent(InventoryComponent equipmentComponent)
         {
             this.SetActive(false);
@@ -205,7 +169,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x0600184E RID: 6222 RVA: 0x0008E668 File Offset: 0x0008C868
         public void SetSelected(bool selected)
         {
             // Visibility is updated first. Selection then adds, and deselection removes, the
@@ -234,7 +197,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x0600184F RID: 6223 RVA: 0x0001CD2B File Offset: 0x0001AF2B
         public bool ShouldUseAimIK(Vector3 gridPos, Vector3 targetGridPos)
         {
             // Aim IK applies when the def enables it, except at melee range (grid distance under
@@ -242,7 +204,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             return this.EquipmentDef.UseAimIK && (!this.DisableAimIKForMeleeRange || (targetGridPos - gridPos).magnitude >= 1.5f);
         }
 
-        // Token: 0x06001850 RID: 6224 RVA: 0x0008E748 File Offset: 0x0008C948
         public void UpdateModelVisibility()
         {
             // Attaches to the actor's root addon when the model should be shown and detaches when
@@ -261,12 +222,10 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x06001851 RID: 6225 RVA: 0x00003BFF File Offset: 0x00001DFF
         public virtual void UpdateValuesFromIK()
         {
         }
 
-        // Token: 0x06001852 RID: 6226 RVA: 0x0001CD5E File Offset: 0x0001AF5E
         public override bool Equals(object obj)
         {
             // Equality is by reference, with a matching identity hash, so two copies of the same
@@ -274,13 +233,11 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             return ReferenceEquals(this, obj);
         }
 
-        // Token: 0x06001853 RID: 6227 RVA: 0x0001CD67 File Offset: 0x0001AF67
         public override int GetHashCode()
         {
             return RuntimeHelpers.GetHashCode(this);
         }
 
-        // Token: 0x06001854 RID: 6228 RVA: 0x0001CD6F File Offset: 0x0001AF6F
         private void SetActive(bool active)
         {
             this.IsActive = active;
@@ -292,7 +249,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             this.RemoveAbilitiesFromActor();
         }
 
-        // Token: 0x06001856 RID: 6230 RVA: 0x0008E80C File Offset: 0x0008CA0C
         private bool ShouldModelBeVisible()
         {
             switch (this.EquipmentDef.VisibilityType)
@@ -311,7 +267,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             }
         }
 
-        // Token: 0x06001857 RID: 6231 RVA: 0x0008E860 File Offset: 0x0008CA60
         public bool IsCompatibleAmmo(TacticalItem ammo)
         {
             foreach (TacticalItemDef tacticalItemDef in this.EquipmentDef.CompatibleAmmunition)
@@ -326,7 +281,6 @@ namespace PhoenixPoint.Tactical.Entities.Equipments
             return false;
         }
 
-        // Token: 0x06001858 RID: 6232 RVA: 0x0001CD99 File Offset: 0x0001AF99
         public IEnumerable<ClassTagDef> GetClassTags()
         {
             return this.OwnTags.FindTagsOfType<ClassTagDef>();

@@ -17,12 +17,9 @@ using UnityEngine.Serialization;
 
 namespace PhoenixPoint.Tactical.Entities.StructuralTargets
 {
-    // Token: 0x0200027E RID: 638
     [SerializeType(InheritCustomCreateFrom = typeof(TacticalActorBase))]
     public class StructuralTargetDeployment : TacticalActorBase
     {
-        // Token: 0x1700034A RID: 842
-        // (get) Token: 0x06000F53 RID: 3923 RVA: 0x00015C25 File Offset: 0x00013E25
         private StructuralTargetDeploymentDef StructuralTargetDeploymentDef
         {
             get
@@ -31,12 +28,8 @@ namespace PhoenixPoint.Tactical.Entities.StructuralTargets
             }
         }
 
-        // Token: 0x1700034C RID: 844
-        // (get) Token: 0x06000F55 RID: 3925 RVA: 0x00015C7B File Offset: 0x00013E7B
-        // (set) Token: 0x06000F56 RID: 3926 RVA: 0x00015C83 File Offset: 0x00013E83
         public int FacilityID { get; set; }
 
-        // Token: 0x06000F5C RID: 3932 RVA: 0x00091118 File Offset: 0x0008F318
         protected override void OnEnterPlay()
         {
             // The level may not be set yet when entering play, so Initialize runs first; the
@@ -56,7 +49,6 @@ namespace PhoenixPoint.Tactical.Entities.StructuralTargets
             }
         }
 
-        // Token: 0x06000F5E RID: 3934 RVA: 0x00091168 File Offset: 0x0008F368
         public IEnumerable<Transform> GetRootObjects()
         {
             // Nulls are filtered and duplicates removed, so a root list that also holds this
@@ -75,7 +67,6 @@ namespace PhoenixPoint.Tactical.Entities.StructuralTargets
                     select t).Distinct();
         }
 
-        // Token: 0x06000F5F RID: 3935 RVA: 0x000916A4 File Offset: 0x0008F8A4
         private StructuralTarget SpawnStructuralTarget(float initalHealthRatio = 1f)
         {
             // Builds instance data from the def's component set; the view element is overridden
@@ -120,38 +111,28 @@ namespace PhoenixPoint.Tactical.Entities.StructuralTargets
             return structuralTarget;
         }
 
-        // Token: 0x0400086E RID: 2158
         [SerializeField]
         [FormerlySerializedAs("RootObjects")]
         private List<Transform> _rootObjects;
 
-        // Token: 0x0400086F RID: 2159
         public ViewElementDef ViewElementDef;
 
-        // Token: 0x04000870 RID: 2160
         public bool UseSelfAsRootObject = true;
 
-        // Token: 0x04000871 RID: 2161
         [Header("Gameplay")]
         public int MaxHealth;
 
-        // Token: 0x04000872 RID: 2162
         public int MaxArmor;
 
-        // Token: 0x04000873 RID: 2163
         public int StructuralValue;
 
-        // Token: 0x04000874 RID: 2164
         [Header("Visuals")]
         public Vector3 UIElementWorldOffset = Vector3.zero;
 
-        // Token: 0x04000875 RID: 2165
         public Vector3 UIElementScreenOffset = Vector3.zero;
 
-        // Token: 0x04000876 RID: 2166
         public float StartingHealthRatio = 1f;
 
-        // Token: 0x04000877 RID: 2167
         [SerializeMember]
         private StructuralTarget _spawnedStructuralTarget;
     }

@@ -12,7 +12,6 @@ namespace PhoenixPoint.Tactical.Entities.StructuralTargets
     /// </summary>
     [Serializable]
     [CreateAssetMenu(fileName = "StructuralTargetDeploymentDef", menuName = "Defs/Entities/StructuralTargetDeployment")]
-    // Token: 0x0200027F RID: 639
     public class StructuralTargetDeploymentDef : TacticalActorBaseDef
     {
         public ComponentSetDef ComponentSet;

@@ -5,7 +5,6 @@ using UnityEngine;
 
 namespace PhoenixPoint.Tactical.Entities.StructuralTargets
 {
-    // Token: 0x02000281 RID: 641
     [RequireComponent(typeof(SphereCollider))]
     public class StructuralTargetExplosionPoint : MonoBehaviour
     {
