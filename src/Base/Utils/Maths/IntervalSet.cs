@@ -76,7 +76,6 @@ namespace Base.Utils.Maths
                 return;
             }
             // both sides inside
-            Intervals[start] = new Interval(Intervals[start].Min, interval.Min);
             if (end - start - 1 == 0)
             {
                 // One interval splits in two, so a copy is inserted to hold the right part.
@@ -86,6 +85,7 @@ namespace Base.Utils.Maths
             {
                 Intervals.RemoveRange(start + 1, end - start - 2);
             }
+            Intervals[start] = new Interval(Intervals[start].Min, interval.Min);
             Intervals[start + 1] = new Interval(interval.Max, Intervals[start + 1].Max);
         }
         /// <summary>
