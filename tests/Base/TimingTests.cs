@@ -75,6 +75,22 @@ namespace Tests.Base
         }
 
         [Fact]
+        public void TwoCallbacksStartedWithOneDelegateBothWaitOnAMonitorAndBothResumeOnPulse() {
+            var time = new GameObject("Time").AddComponent<TimeComponent>();
+            var monitor = time.Timing.CreateMonitor();
+            int calls = 0;
+            TimingScheduler.UpdateCallback callback = t => ++calls <= 2 ? monitor.WaitFor() : NextUpdate.Never;
+            var first = time.Timing.Start(callback, NextUpdate.Now);
+            var second = time.Timing.Start(callback, NextUpdate.Now);
+
+            monitor.PulseAll();
+            EngineLoop.RunFrame(0.1f);
+            Assert.Equal(4, calls);
+            Assert.True(first.Stopped && second.Stopped);
+            Object.Destroy(time.gameObject);
+        }
+
+        [Fact]
         public void AScheduledActionThatThrowsRunsOnceAndTheActionsAfterItStillRun() {
             var main = new GameObject("Main").AddComponent<ExecuteOnMainThread>();
             main.ScheduleAction(() => { _log.Add("throws"); throw new System.InvalidOperationException("scheduled fault"); });

@@ -140,7 +140,7 @@ namespace Base.Core
 
 			public bool Equals(Updateable other)
 			{
-				return other != null && Callback == other.Callback && Coroutine == other.Coroutine;
+				return ReferenceEquals(this, other);
 			}
 
 			public void Stop(object result = null)
