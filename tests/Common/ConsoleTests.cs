@@ -27,6 +27,18 @@ namespace Tests.Common
         }
 
         [Fact]
+        public void ALineWithTwoSeparatorsInARowStillRunsTheCommandAfterThem()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+
+            string output = session.Run("version;;version");
+
+            string version = RuntimeBuildInfo.Version + ", " + RuntimeBuildInfo.BuildRepoPath;
+            Assert.Equal(2, Regex.Matches(output, "^" + Regex.Escape(version) + "$", RegexOptions.Multiline).Count);
+        }
+
+        [Fact]
         public void TheProfilerDumpPrintsItsTableWhenNoScopeIsRecorded()
         {
             using var session = new PlayerSession();

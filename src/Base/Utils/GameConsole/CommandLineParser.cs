@@ -40,7 +40,7 @@ namespace Base.Utils.GameConsole
                     // of each entry.
                     Helper.SkipWhitespace(textReader);
 
-                    // Every pass adds a command, so "a;;b;" yields a, empty, empty and b, and an
+                    // Every pass adds a command, so "a;;b;" yields a, empty, b and empty, and an
                     // empty line still yields one EmptyCommand.
                     result.Add(ReadCommand(textReader));
 
@@ -87,9 +87,7 @@ namespace Base.Utils.GameConsole
             char nextCh = (char)next;
             if (next == -1 || nextCh == ';')
             {
-                // Read at end of text returns -1 and consumes nothing, so this is harmless when
-                // next is -1.
-                r.Read();
+                // The ';' is left unread so ReadCommandLine can consume it as the separator.
                 return new EmptyCommand();
             }
             else if (nextCh == '#')
