@@ -466,13 +466,13 @@ public class ObstructFader : MonoBehaviour
             type |= StructureElementType.IgnoreNav;
         }
         if (element.GetComponent<PhoenixPoint.Tactical.Levels.Objectives.TacticalZoneObjective>() ||
-            element.transform.parent.GetComponent<PhoenixPoint.Tactical.Levels.Objectives.TacticalZoneObjective>()
+            element.transform.parent?.GetComponent<PhoenixPoint.Tactical.Levels.Objectives.TacticalZoneObjective>()
             )
         {
             type |= StructureElementType.AnyZoneObjective;
         }
         if (element.GetComponent<PhoenixPoint.Tactical.Levels.SlidingDoor>() ||
-            element.transform.parent.GetComponent<PhoenixPoint.Tactical.Levels.SlidingDoor>())
+            element.transform.parent?.GetComponent<PhoenixPoint.Tactical.Levels.SlidingDoor>())
         {
             type |= StructureElementType.Interactive;
         }

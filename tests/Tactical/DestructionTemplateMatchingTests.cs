@@ -20,6 +20,18 @@ namespace Tests.Tactical
             Assert.Equal(ThicknessMatch.Ignored, new GameObject().AddComponent<DestructionTemplateMatching>().Thickness);
         }
 
+        [Fact]
+        public void AFaderOnAnObjectWithNoParentTakesItsTypeFromTheName()
+        {
+            GameObject wall = new GameObject("GEN_WALL_01");
+            wall.AddComponent<MeshRenderer>();
+            ObstructFader fader = wall.AddComponent<ObstructFader>();
+
+            fader.Init();
+            Assert.True(fader.IsInitialized());
+            Assert.Equal(StructureElementType.NamedWall | StructureElementType.GenWall, fader.Privates.ElementType);
+        }
+
         private static ThicknessMatch Classify(Vector3 size, Vector3 scale, bool isHulk)
         {
             GameObject wall = new GameObject("wall");
