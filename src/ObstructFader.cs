@@ -265,7 +265,13 @@ public class ObstructFader : MonoBehaviour
     public void Hide(bool skipFadedShader = false)
     {
         // Clears material replacement so the hidden state falls back to shadows-only or a disabled
-        // renderer.
+        // renderer. The original materials and layer are put back first, as nothing else restores
+        // them once replacement is off.
+        if (Privates.ReplacesMaterialsAndLayer)
+        {
+            MyRenderer.sharedMaterials = Privates.InitialMaterials;
+            gameObject.layer = Privates.InitialLayer;
+        }
         Privates.ReplacesMaterialsAndLayer = false;
         if (IsHidden())
         {

@@ -1,9 +1,11 @@
+using PhoenixPoint.Common.Utils;
 using PhoenixPoint.Tactical.Levels.Destruction;
 using UnityEngine;
 using Xunit;
 
 namespace Tests.Tactical
 {
+    [Collection("EngineLoop")]
     public class DestructionTemplateMatchingTests
     {
         [Fact]
@@ -18,6 +20,28 @@ namespace Tests.Tactical
             // Hulks know only thin and thick.
             Assert.Equal(ThicknessMatch.Thick, Classify(new Vector3(3f, 3f, 3f), Vector3.one, true));
             Assert.Equal(ThicknessMatch.Ignored, new GameObject().AddComponent<DestructionTemplateMatching>().Thickness);
+        }
+
+        [Fact]
+        public void AWallHiddenSolidThenHiddenPlainlyGetsItsOwnMaterialAndLayerBackWhenShown()
+        {
+            Material own = new Material(Shader.Find("Standard"));
+            ObstructFader.SolidMaterialAboveAllHostile = new Material(Shader.Find("Standard"));
+            GameObject wall = new GameObject("Wall") { layer = UnityLayers.WallsHumanoid.Index };
+            wall.transform.SetParent(new GameObject("Building").transform);
+            Renderer renderer = wall.AddComponent<MeshRenderer>();
+            renderer.sharedMaterials = new[] { own };
+            ObstructFader fader = wall.AddComponent<ObstructFader>();
+            fader.Init();
+            // A frame gives the fader a time step, so each call below applies its state at once.
+            EngineLoop.RunFrame(0.1f);
+
+            fader.HideWithSolidShader(hostile: true, useFactions: true);
+            Assert.Same(ObstructFader.SolidMaterialAboveAllHostile, renderer.sharedMaterials[0]);
+            fader.Hide();
+            fader.Show();
+            Assert.Same(own, renderer.sharedMaterials[0]);
+            Assert.Equal(UnityLayers.WallsHumanoid.Index, wall.layer);
         }
 
         [Fact]
