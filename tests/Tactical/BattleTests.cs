@@ -2,10 +2,13 @@ using System.Linq;
 using Base.Core;
 using Base.Entities.Effects.ApplicationConditions;
 using Base.Entities.Statuses;
+using PhoenixPoint.Common.Utils;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Entities.Abilities;
 using PhoenixPoint.Tactical.Entities.Effects;
 using PhoenixPoint.Tactical.Entities.Statuses;
+using PhoenixPoint.Tactical.Eventus.Contexts;
+using PhoenixPoint.Tactical.Eventus.Filters;
 using PhoenixPoint.Tactical.Levels;
 using Tests.Common;
 using UnityEngine;
@@ -98,6 +101,22 @@ namespace Tests.Tactical
             // Of his 14 AP, a 4 m walk spends 4 (1 m an AP); the overwatch costs half of 14, so 3 m are left to move.
             soldier.CharacterStats.ActionPoints.Subtract(4f);
             Assert.Equal(3f, soldier.GetMaxMoveAndActRange(overwatch));
+        }
+
+        [Fact]
+        public void AnActorEventWithNoTargetTransformIsEnclosedByARoofAboveTheActor()
+        {
+            using var session = new PlayerSession();
+            session.StartBattle();
+            TacticalActor soldier = Soldier("Soldier_1");
+            EnclosedSpaceFilterDef enclosed = ScriptableObject.CreateInstance<EnclosedSpaceFilterDef>();
+            var context = new TacActorEventContext(soldier, soldier, null);
+
+            Assert.False(enclosed.ShouldPlayEvent(context));
+            GameObject roof = new GameObject("Roof") { layer = UnityLayers.Floor.Index };
+            roof.transform.position = soldier.Pos + new Vector3(0f, 5f, 0f);
+            roof.AddComponent<BoxCollider>().size = new Vector3(4f, 0.2f, 4f);
+            Assert.True(enclosed.ShouldPlayEvent(context));
         }
     }
 }

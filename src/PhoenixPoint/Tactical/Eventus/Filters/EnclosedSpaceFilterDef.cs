@@ -22,9 +22,10 @@ namespace PhoenixPoint.Tactical.Eventus.Filters
 				return false;
 			}
 
-			// Casts straight up from one unit above the target; any floor or wall within
+			// Casts straight up from one unit above the target, or above the context's target
+			// position when the transform is missing or destroyed; any floor or wall within
 			// MaxDistanceChecked counts as enclosed.
-			var startPos = worldContext.TargetTransform.position + Vector3.up;
+			var startPos = (worldContext.TargetTransform ? worldContext.TargetTransform.position : worldContext.TargetPosition) + Vector3.up;
 			var direction = Vector3.up;
 			var check = new PhysicsCast
 			{
