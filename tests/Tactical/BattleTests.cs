@@ -3,6 +3,7 @@ using Base.Core;
 using Base.Entities.Effects.ApplicationConditions;
 using Base.Entities.Statuses;
 using PhoenixPoint.Common.Utils;
+using PhoenixPoint.Tactical.AI.ConsiderationCombiners;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Entities.Abilities;
 using PhoenixPoint.Tactical.Entities.Effects;
@@ -117,6 +118,17 @@ namespace Tests.Tactical
             roof.transform.position = soldier.Pos + new Vector3(0f, 5f, 0f);
             roof.AddComponent<BoxCollider>().size = new Vector3(4f, 0.2f, 4f);
             Assert.True(enclosed.ShouldPlayEvent(context));
+        }
+
+        [Fact]
+        public void TheWeightedAdditionCombinerAveragesTheScoresSoALowOneDoesNotZeroThem()
+        {
+            var combiner = new AIWeightedAdditionConsiderationCombiner();
+            combiner.AddScore(0f);
+            Assert.False(combiner.CanEarlyExit());
+            combiner.AddScore(1f);
+            combiner.AddScore(0.5f);
+            Assert.Equal(0.5f, combiner.GetCombinedScore(), 3);
         }
     }
 }

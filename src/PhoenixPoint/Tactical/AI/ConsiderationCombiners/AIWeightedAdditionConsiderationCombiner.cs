@@ -19,23 +19,27 @@ namespace PhoenixPoint.Tactical.AI.ConsiderationCombiners
     
     public class AIWeightedAdditionConsiderationCombiner : AIConsiderationCombiner
     {
+        /// <summary>
+        /// No one score settles a sum, so every consideration is scored.
+        /// </summary>
         public override bool CanEarlyExit()
         {
-            return _scores.Any((float score) => score < 0.0001f);
+            return false;
         }
 
         /// <summary>
-        /// This multiplies the scores exactly like the multiply combiner and applies no weights, so
-        /// a near-zero score forces the result to near zero. That is why an early exit is allowed.
+        /// Adds the scores, each weighted by one over their count, so a near-zero score lowers the
+        /// result by its share instead of zeroing it: 1 and 0 give 0.5. No scores give 1, as the
+        /// multiply combiner does.
         /// </summary>
         public override float GetCombinedScore()
         {
-            float product = 1f;
+            float sum = 0f;
             foreach (float score in _scores)
             {
-                product *= score;
+                sum += score;
             }
-            return product;
+            return _scores.Count > 0 ? sum / _scores.Count : 1f;
         }
     }
 }
