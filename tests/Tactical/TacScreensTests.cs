@@ -4,6 +4,7 @@ using Base.Core;
 using Base.Entities.Statuses;
 using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Tactical.Entities;
+using PhoenixPoint.Tactical.Entities.Equipments;
 using PhoenixPoint.Tactical.Levels;
 using Tests.Common;
 using Xunit;
@@ -70,6 +71,19 @@ namespace Tests.Tactical
             Assert.Equal(30, soldier.Equipments.SelectedEquipment.CommonItemData.CurrentCharges);
             // The reload costs a quarter of the soldier's action points.
             Assert.Equal(actionPoints - soldier.CharacterStats.ActionPoints.Max.EndValue / 4, soldier.CharacterStats.ActionPoints.Value.EndValue);
+        }
+
+        [Fact]
+        public void ReloadWithAPartlyFilledBackpackMagazineLoadsItsChargesOnce()
+        {
+            using var session = new PlayerSession();
+            session.StartBattle();
+            session.Run("key f", "wait 10", "click ConfirmationAbilityButton", "wait 200", "key escape", "wait 5");
+            TacticalActor soldier = Soldier("Soldier_1");
+            ((TacticalItem)soldier.Inventory.Items.Single()).CommonItemData.ModifyCharges(-29, false);
+
+            session.Run("key r", "wait 20");
+            Assert.Equal(28, soldier.Equipments.SelectedEquipment.CommonItemData.CurrentCharges);
         }
 
         [Fact]

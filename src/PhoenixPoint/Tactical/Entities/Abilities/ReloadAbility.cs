@@ -184,15 +184,12 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 			}
 			if (this.ReloadAbilityDef.FullyReload)
 			{
-				// Keeps loading clips until the weapon is full or no compatible clip is left; the
-				// replacement clip is looked up only in the inventory.
+				// Keeps loading clips until the weapon is full or no compatible clip is left; Reload
+				// destroys each clip, so the next one is looked up, only in the inventory.
 				while (equipment.CommonItemData.CurrentCharges < equipment.ChargesMax && ammoClip != null)
 				{
 					this.Reload(equipment, ammoClip);
-					if (ammoClip.CommonItemData.CurrentCharges == 0)
-					{
-						ammoClip = this.FindAmmoClipForEquipment(equipment, this.TacticalActor.Inventory);
-					}
+					ammoClip = this.FindAmmoClipForEquipment(equipment, this.TacticalActor.Inventory);
 				}
 				yield break;
 			}
