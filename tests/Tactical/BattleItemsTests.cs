@@ -1,11 +1,13 @@
 using System.Linq;
 using Base.Core;
+using PhoenixPoint.Common.Entities.Items;
 using PhoenixPoint.Geoscape.Levels;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Entities.StructuralTargets;
 using PhoenixPoint.Tactical.Levels;
 using PhoenixPoint.Tactical.Levels.FactionObjectives;
 using Tests.Common;
+using UnityEngine;
 using Xunit;
 
 namespace Tests.Tactical
@@ -96,6 +98,22 @@ namespace Tests.Tactical
 
             string outcome = session.RunUntil("Geoscape UI State: UIStateGeoModal GeoScavengeOutcome", "win", "wait 30", "click ContinueButton") + session.Run("screen");
             Assert.Contains("\"No resources\"", outcome);
+        }
+
+        [Fact]
+        public void ASupplementLeftAtItsDefaultQuantityAddsEachItemThatRolls()
+        {
+            using var session = new PlayerSession();
+            session.StartBattle();
+            TacticalActor soldier = Actor("Soldier_1");
+            ItemDef clip = soldier.Inventory.Items.Single().ItemDef;
+            InventorySupplementComponentDef def = ScriptableObject.CreateInstance<InventorySupplementComponentDef>();
+            def.ItemDefs = new[] { new InventorySupplementComponentDef.ItemChancePair { ItemDef = clip } };
+            InventorySupplementComponent supplement = soldier.gameObject.AddComponent<InventorySupplementComponent>();
+            supplement.BaseDef = def;
+
+            supplement.OnActorEnteredPlay(soldier);
+            Assert.Equal(2, soldier.Inventory.Items.Concat(soldier.Equipments.Items).Count(i => i.ItemDef == clip));
         }
 
         [Fact]

@@ -13,7 +13,8 @@ namespace PhoenixPoint.Common.Entities.Items
         public InventorySupplementComponentDef.ItemChancePair[] ItemDefs;
 
         /// <summary>
-        /// Each roll picks from these pairs weighted by ChanceToPresent.
+        /// Each roll picks from these pairs weighted by ChanceToPresent; a negative quantity rolls
+        /// each pair once instead.
         /// </summary>
         [Tooltip("-1 to means any number of items that manage to roll")]
         public RangeDataInt Quantity = new RangeDataInt(-1, -1);
@@ -25,7 +26,8 @@ namespace PhoenixPoint.Common.Entities.Items
             public ItemDef ItemDef;
 
             /// <summary>
-            /// Used as a relative weight against the other pairs, not as an independent percentage.
+            /// Used as a relative weight against the other pairs, or, with a negative Quantity, as
+            /// this pair's own percentage.
             /// </summary>
             [Range(0f, 100f)]
             public int ChanceToPresent = 100;
