@@ -790,8 +790,8 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 		}
 
 		/// <summary>
-		/// An old item is removed here and again in ItemChangedHandler, so one entry is removed per
-		/// handler.
+		/// The old item's entry is removed from UnfilteredItems here, once; ItemChangedHandler
+		/// then removes it from FilteredItems and adds the new item.
 		/// </summary>
 		private void ItemChangingHandler(UIInventorySlot slot, ICommonItem oldItem, ICommonItem newItem)
 		{
@@ -813,7 +813,6 @@ namespace PhoenixPoint.Common.View.ViewControllers.Inventory
 			}
 			if (oldItem != null)
 			{
-				this.UnfilteredItems.Remove(oldItem);
 				if (this.FilteredItems.Contains(oldItem))
 				{
 					this.FilteredItems.Remove(oldItem);
