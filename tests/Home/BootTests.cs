@@ -1,5 +1,10 @@
+using System.Linq;
 using Base.Core;
+using Base.Defs;
+using Base.Levels;
 using PhoenixPoint.Common.Core;
+using PhoenixPoint.Common.Game;
+using PhoenixPoint.Common.Game.LevelParams.Defs;
 using PhoenixPoint.Common.Levels.Params;
 using PhoenixPoint.Common.View.ViewControllers;
 using PhoenixPoint.Home.View;
@@ -53,6 +58,26 @@ namespace Tests.Home
             Assert.Same(GameUtl.GameComponent<SharedData>().DifficultyLevels[1], geoscape.Difficulty);
             Assert.False(geoscape.TutorialEnabled);
             Assert.Null(Object.FindObjectOfType<HomeScreenView>());
+        }
+
+        [Fact]
+        public void ABattleStartedFromTheMainMenuGoesBackToTheMainMenuWhenItEnds()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.Run("click AcceptButton", "click OKButton", "wait 5");
+            // As a tactical game mode's button starts its battle.
+            DefRepository repo = GameUtl.GameComponent<DefRepository>();
+            LevelSceneBinding battle = repo.GetAllDefs<LevelSceneDef>().Single(d => d.name == "TacticalFlat_LevelSceneDef").Binding
+                .CloneAndAddLevelParams(repo.GetAllDefs<TacticalLevelParamsDef>().Single(d => d.name == "TacticalFlat_LevelParamsDef").LevelParams);
+            GameUtl.GameComponent<PhoenixGame>().FinishLevel(new PlayNewGameResult { LevelSceneBinding = battle });
+            session.RunUntil("Entering UI state UIStateCharacterSelected");
+            session.RunUntilTheCameraStands();
+
+            Assert.Contains("\"Mission Completed\"", session.Run("point Crabman_3", "damage 1000", "wait 60", "screen"));
+            string menu = session.Run("click ContinueButton", "wait 120", "screen");
+            Assert.Contains("HomeScreen UI State: MainMenu", menu);
+            Assert.DoesNotContain("Loading scene TacticalFlat", menu);
         }
 
         [Fact]

@@ -432,6 +432,8 @@ namespace PhoenixPoint.Common.Game
 				{
 					break;
 				}
+
+				newLevelBinding = null;
 			}
 
 			throw new InvalidOperationException(
