@@ -5,6 +5,7 @@ using Base.Defs;
 using Base.Levels;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Common.Game;
+using PhoenixPoint.Common.Levels.Missions;
 using PhoenixPoint.Tactical.Levels;
 using PhoenixPoint.Tactical.Levels.FactionObjectives;
 using UnityEngine;
@@ -70,6 +71,18 @@ namespace Tests.Tactical
             // A settled objective is not evaluated again, so its follow-ups are added only once.
             _faction.Objectives.Evaluate();
             Assert.Equal(2, _faction.Objectives.Count);
+        }
+
+        [Fact]
+        public void AnAlienBasesResidentsWinByWipingOutTheirEnemiesAndLoseWhenWipedOut()
+        {
+            _faction.ParticipantKind = TacMissionParticipant.Residents;
+            ScriptableObject.CreateInstance<AlienBaseMissionTypeDef>().SetupFactionObjectives(_faction.TacticalLevel);
+
+            FactionObjective objective = Assert.Single(_faction.Objectives);
+            Assert.IsType<WipeEnemyFactionObjective>(objective);
+            Assert.True(objective.IsVictoryObjective);
+            Assert.True(objective.IsDefeatObjective);
         }
     }
 }

@@ -29,7 +29,8 @@ namespace PhoenixPoint.Common.Levels.Missions
 
         /// <summary>
         /// Each player faction gets a kill objective that counts for both victory and defeat, then
-        /// a minimum contribution reward objective with -1 passed to it.
+        /// a minimum contribution reward objective with -1 passed to it. Each resident faction wins
+        /// by wiping out its enemies and loses when wiped out.
         /// </summary>
         public override void SetupFactionObjectives(TacticalLevelController tacticalLevel)
         {
@@ -51,7 +52,14 @@ namespace PhoenixPoint.Common.Levels.Missions
                 }
             }
 
-            TacMissionTypeDef.GetFactionsFromParticipants(tacticalLevel, TacMissionParticipant.Residents);
+            foreach (TacticalFaction item in TacMissionTypeDef.GetFactionsFromParticipants(tacticalLevel, TacMissionParticipant.Residents))
+            {
+                item.Objectives.Add(new WipeEnemyFactionObjective
+                {
+                    IsVictoryObjective = true,
+                    IsDefeatObjective = true
+                });
+            }
         }
     }
 }
