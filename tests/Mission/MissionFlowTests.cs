@@ -1,5 +1,12 @@
+using System.Collections.Generic;
+using System.Linq;
 using Base.Core;
+using Base.Utils;
 using PhoenixPoint.Common.Core;
+using PhoenixPoint.Common.Levels.MapGeneration;
+using PhoenixPoint.Common.Levels.Missions;
+using PhoenixPoint.Tactical.Entities.ActorsInstance;
+using UnityEngine;
 using PhoenixPoint.Geoscape.Levels;
 using Tests.Common;
 using Xunit;
@@ -44,6 +51,24 @@ namespace Tests.Mission
             Assert.Contains("\"60\"", outcome);
             level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
             Assert.Equal(materials + 60f, level.PhoenixFaction.Wallet[ResourceType.Materials].Value);
+        }
+
+        [Fact]
+        public void APlotsResourceCratesAreDeployedByTheEnvironment()
+        {
+            ResourceCrateDef crate = ScriptableObject.CreateInstance<ResourceCrateDef>();
+            crate.CrateActorDef = ScriptableObject.CreateInstance<TacGenericActorDef>();
+            MapPlotDef plot = ScriptableObject.CreateInstance<MapPlotDef>();
+            plot.ResourceCratesCount = new RangeDataInt(2, 2);
+            plot.ResourceCratesDeployInfos = new[] { new MapPlotDef.ResourceCrateDeployInfo { CrateDef = crate, SpawnWeight = 1 } };
+            PPFactionDef environment = ScriptableObject.CreateInstance<PPFactionDef>();
+            TacMissionData mission = new TacMissionData { MissionParticipants = new List<TacMissionFactionData>() };
+
+            mission.AddResourceCrates(environment, plot);
+
+            TacMissionFactionData participant = Assert.Single(mission.MissionParticipants);
+            Assert.Equal(TacMissionParticipant.Environment, participant.ParticipantKind);
+            Assert.Equal(new[] { crate.CrateActorDef, crate.CrateActorDef }, participant.ActorDeployData.Select(d => d.InstanceDef));
         }
     }
 }

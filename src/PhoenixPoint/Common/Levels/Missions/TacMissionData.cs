@@ -195,7 +195,14 @@ namespace PhoenixPoint.Common.Levels.Missions
 			int crates = plotDef.ResourceCratesCount.RandomValue();
 			for (int i = 0; i < crates; i++)
 			{	
-				UnityUtil.WeightedRandomElement(plotDef.ResourceCratesDeployInfos, sw => sw.SpawnWeight);
+				MapPlotDef.ResourceCrateDeployInfo crateInfo = UnityUtil.WeightedRandomElement(plotDef.ResourceCratesDeployInfos, sw => sw.SpawnWeight);
+				AddEnvironment(faction).ActorDeployData.Add(new ActorDeployData
+				{
+					InstanceDef = crateInfo.CrateDef.CrateActorDef,
+					DeployCost = 0f,
+					Unique = true,
+					CanFailToSpawn = true
+				});
 			}
 		}
 		public TacMissionFactionData AddEnvironment(PPFactionDef facton)
