@@ -2,6 +2,7 @@ using System.Linq;
 using Base.Core;
 using PhoenixPoint.Common.Core;
 using PhoenixPoint.Geoscape.Entities;
+using PhoenixPoint.Geoscape.Entities.Missions;
 using PhoenixPoint.Geoscape.Levels;
 using Tests.Common;
 using Xunit;
@@ -57,6 +58,26 @@ namespace Tests.Mission
             GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
             Assert.Equal(GeoSiteState.Destroyed, level.Map.AllSites.Single(s => s.name == "Site_AlienBase").State);
             Assert.Empty(level.AlienFaction.Bases);
+        }
+
+        /// <summary>
+        /// Equal forces lose alike each hour, down to the last unit on both sides, and the nest falls.
+        /// </summary>
+        [Fact]
+        public void AFactionAttackingANestWithForcesEqualToItsDefendersWearsBothDownAndDestroysIt()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.NewGame("click GameOptionToggle");
+            session.Run("click ExitButton", "find_tagged_sites AlienPalace", "wait 30", "point Site_AlienBase", "alien_promote_base nest");
+            GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            GeoSite site = level.Map.AllSites.Single(s => s.name == "Site_AlienBase");
+            var missionType = site.GetComponent<GeoAlienBase>().AlienBaseTypeDef.AlienBaseMissionType;
+            int defenders = new GeoAlienBaseAssaultMission(missionType, site, level.NewJerichoFaction, 0).DefenderDeployment;
+
+            site.CreateFactionAttackAlienBaseMission(level.NewJerichoFaction, defenders);
+            session.Run("geo_speed 100", "click PauseTimeButton", "wait 600");
+            Assert.Equal(GeoSiteState.Destroyed, site.State);
         }
     }
 }

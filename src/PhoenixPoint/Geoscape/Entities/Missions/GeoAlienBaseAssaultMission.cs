@@ -132,24 +132,24 @@ namespace PhoenixPoint.Geoscape.Entities.Missions
             if (DefenderDeployment > 0 && AttackerDeployment > 0)
             {
                 int totalDeployment = AttackerDeployment + DefenderDeployment;
-                // Integer division happens before the float scale is applied. With 30 attackers
-                // and 10 defenders, attackers deal 900/40 = 22 times the scale, and defenders deal
-                // 100/40 = 2 times the scale. Both values come from the pre-loss counts, so losses
-                // are simultaneous.
-                float attackerDamage = AttackerDeployment * AttackerDeployment / totalDeployment * MissionTypeDef.DeploymentDamageScale;
-                float defenderDamage = DefenderDeployment * DefenderDeployment / totalDeployment * MissionTypeDef.DeploymentDamageScale;
+                // With 30 attackers and 10 defenders, attackers deal 900/40 = 22.5 times the
+                // scale, and defenders deal 100/40 = 2.5 times the scale. Both values come from
+                // the pre-loss counts, so losses are simultaneous.
+                float attackerDamage = (float)AttackerDeployment * AttackerDeployment / totalDeployment * MissionTypeDef.DeploymentDamageScale;
+                float defenderDamage = (float)DefenderDeployment * DefenderDeployment / totalDeployment * MissionTypeDef.DeploymentDamageScale;
                 if (attackerDamage > 0f)
                 {
-                    // Losses are truncated to whole units and capped at the remaining force, so
-                    // deployment never goes negative and the zero checks below can match.
-                    int defenderLosses = Math.Min((int)attackerDamage,
+                    // Losses are rounded up to whole units, so any damage costs at least one, and
+                    // capped at the remaining force, so deployment never goes negative and the
+                    // zero checks below can match.
+                    int defenderLosses = Math.Min(Mathf.CeilToInt(attackerDamage),
                         DefenderDeployment);
                     _defenderDeployment -= defenderLosses;
                 }
 
                 if (defenderDamage > 0f)
                 {
-                    int attackerLosses = Math.Min((int)defenderDamage,
+                    int attackerLosses = Math.Min(Mathf.CeilToInt(defenderDamage),
                         AttackerDeployment);
                     _attackerDeployment -= attackerLosses;
                 }
