@@ -543,17 +543,13 @@ namespace PhoenixPoint.Geoscape.Achievements
                 return;
             }
 
-            // The pair counts as unordered. If one order is already stored, the reverse order is
-            // tried. A new combo is stored in whichever order is not yet present, so a combo
-            // stored in both orders counts as known.
+            // The pair counts as unordered: a combo already stored in either order is known, and
+            // a new one is stored in the soldier's order.
             string value = specs.First().AchievementID + "," + specs.Last().AchievementID;
-            if (!achievement.AddNotContained(value))
+            string reversed = specs.Last().AchievementID + "," + specs.First().AchievementID;
+            if (((List<string>)achievement.GetProgressToStore()).Contains(reversed) || !achievement.AddNotContained(value))
             {
-                value = specs.Last().AchievementID + "," + specs.First().AchievementID;
-                if (!achievement.AddNotContained(value))
-                {
-                    return;
-                }
+                return;
             }
 
             _tracker.StoreAchievementProgress(achievement);
