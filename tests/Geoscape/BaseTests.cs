@@ -1,9 +1,15 @@
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Base.Core;
+using Base.UI;
 using PhoenixPoint.Geoscape.Entities;
+using PhoenixPoint.Geoscape.Entities.PhoenixBases.FacilityComponents;
 using PhoenixPoint.Geoscape.Levels;
+using PhoenixPoint.Geoscape.View.ViewControllers.PhoenixBase;
 using Tests.Common;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests.Geoscape
@@ -66,6 +72,28 @@ namespace Tests.Geoscape
             Assert.Contains("\"Training Facility\"", Regex.Match(trained, @"\S*RosterItem 0 .*").Value);
             Assert.Equal(2, soldier.LevelProgression.Level);
             Assert.DoesNotContain("at PhoenixPoint.", trained);
+        }
+
+        [Fact]
+        public void AnInjuredSoldierInNoFacilitySlotIsShownInjuredOnAFacilitysRoster()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.NewGame("click GameOptionToggle");
+            GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
+            UseSoldiersFacilityComponent facility = level.PhoenixFaction.Bases.Single().Layout.QueryFacilitiesWithComponent<UseSoldiersFacilityComponent>(true).First();
+            GeoCharacter soldier = level.PhoenixFaction.Soldiers.First();
+            soldier.Health.Set(soldier.Health.Max - 1);
+
+            // The roster's row for the soldier, as the roster module's Init gives it the soldier and the facility.
+            var row = new GameObject("RosterSlot").AddComponent<FacilityRosterSlot>();
+            row.CharacterStatusText = new GameObject("CharacterStatusText").AddComponent<Text>();
+            row.InjuredStatusText = new LocalizedTextBind("Injured", true);
+            row.ReadyStatusText = new LocalizedTextBind("Ready", true);
+            typeof(FacilityRosterSlot).GetProperty(nameof(FacilityRosterSlot.Character)).SetValue(row, soldier);
+            typeof(FacilityRosterSlot).GetField("_soldierComponent", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(row, facility);
+            row.UpdateStatus();
+            Assert.Equal("Injured", row.CharacterStatusText.text);
         }
     }
 }

@@ -145,24 +145,24 @@ namespace PhoenixPoint.Geoscape.View.ViewControllers.PhoenixBase
 					this.CharacterStatusText.text = this.TrainingStatusText.Localize(null);
 					return;
 				}
-				// Injured, exhausted and tired are checked only when the soldier occupies a User
-				// slot in a facility without heal or experience components. Otherwise the status
-				// falls through to Ready.
-				if (this.Character.IsInjured)
-				{
-					this.CharacterStatusText.text = this.InjuredStatusText.Localize(null);
-					return;
-				}
-				if (this.Character.Fatigue?.IsExhausted ?? false)
-				{
-					this.CharacterStatusText.text = this.ExhaustedStatusText.Localize(null);
-					return;
-				}
-				if (this.Character.Fatigue?.IsTired ?? false)
-				{
-					this.CharacterStatusText.text = this.TiredStatusText.Localize(null);
-					return;
-				}
+			}
+			// Injured, exhausted and tired are checked for a soldier in no slot too, and for one
+			// in a User slot of a facility without heal or experience components. A soldier with
+			// none of them is Ready.
+			if (this.Character.IsInjured)
+			{
+				this.CharacterStatusText.text = this.InjuredStatusText.Localize(null);
+				return;
+			}
+			if (this.Character.Fatigue?.IsExhausted ?? false)
+			{
+				this.CharacterStatusText.text = this.ExhaustedStatusText.Localize(null);
+				return;
+			}
+			if (this.Character.Fatigue?.IsTired ?? false)
+			{
+				this.CharacterStatusText.text = this.TiredStatusText.Localize(null);
+				return;
 			}
 			this.CharacterStatusText.text = this.ReadyStatusText.Localize(null);
 		}
