@@ -28,6 +28,19 @@ namespace Tests.Common
         }
 
         [Fact]
+        public void OpeningTheOptionsBeforeTheUsageDataChoiceLeavesItUnanswered()
+        {
+            using var session = new PlayerSession();
+            session.StartBattle();
+            session.Run("key escape", "wait 5", "click OptionsButton", "wait 5", "click CloseButton", "wait 5");
+
+            session.Start();
+            string menu = session.Run("click AcceptButton", "screen");
+
+            Assert.Contains("Toggle SettingButton (on) \"Share usage data\"", menu);
+        }
+
+        [Fact]
         public void TheGamepadSchemeButtonShowsTheGamepadMapping()
         {
             using var session = new PlayerSession();

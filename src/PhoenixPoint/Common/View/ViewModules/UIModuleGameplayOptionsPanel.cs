@@ -46,10 +46,6 @@ namespace PhoenixPoint.Common.View.ViewModules
 			}
 			this.FreeRotationCameraToggle.isOn = this._inputController.IsFreeCameraRotationEnabled;
 			this.FreeRotationCameraToggle.onValueChanged.AddListener(new UnityAction<bool>(this.OnFreeCameraRotationEnableToggle));
-			// This listener is attached before isOn is assigned below. If the stored value differs
-			// from the toggle's current state, that assignment writes it back through
-			// OnCollectTelemetryDataToggle, so an unset value is saved as 1.
-			this.CollectTelemetryDataToggle.onValueChanged.AddListener(new UnityAction<bool>(this.OnCollectTelemetryDataToggle));
 			// Stored as an int: -1 when never set, 0 for declined, above 0 for accepted. Unset is
 			// shown as on.
 			int telemetryAnswer = this.OptionsComponent.Options.Get<int>("TelemetryInformationAccepted", -1);
@@ -65,6 +61,9 @@ namespace PhoenixPoint.Common.View.ViewModules
 			{
 				this.CollectTelemetryDataToggle.isOn = true;
 			}
+			// Attached after isOn is assigned, so showing the stored value writes nothing back and
+			// an unset value stays unset until the user clicks the toggle.
+			this.CollectTelemetryDataToggle.onValueChanged.AddListener(new UnityAction<bool>(this.OnCollectTelemetryDataToggle));
 		}
 
 		public void Deinit()
