@@ -1,4 +1,5 @@
 using System.Linq;
+using Base.Cameras;
 using Base.Core;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Levels;
@@ -54,6 +55,11 @@ namespace Tests.Tactical
             Assert.Contains("\"HEALTH\"", health);
             Assert.Contains("\"COVER\"", session.Run("click CloseButton", "wait 20", "screen"));
             Assert.Contains("\"FREE AIM\"", MoveTo(session, "-4.5 0 3.5"));
+            // Free aim turns at most 30 degrees either way from the line that runs from where the soldier now stands to the gunner.
+            TacticalLevelController battle = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>();
+            TacticalActor gunner = battle.Map.GetActors<TacticalActor>(null).Single(a => a.name == "Crabman_3");
+            FirstPersonCamera fpsCam = battle.View.CameraManager.CameraBehaviors.OfType<FirstPersonCamera>().First();
+            Assert.Equal(0f, Vector3.Angle(gunner.Pos - battle.View.SelectedActor.Pos, fpsCam.YawForwardReference), 1);
             string freeAim = session.Run("click Shoot_AbilityDef", "wait 10", "click AlternateAbilityButton", "wait 30", "key return", "wait 150");
             Assert.Contains("Die_AbilityDef of type DieAbility activated by Crabman_3", freeAim);
 

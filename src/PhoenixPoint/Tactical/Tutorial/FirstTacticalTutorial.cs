@@ -186,7 +186,7 @@ namespace PhoenixPoint.Tactical.Tutorial
 			yield return _timing.Call(WaitForMoveAbility(_pxAssault1, PxPosition2.position));
 
 			OpenPopup(PopupData.FreeAimShooting);
-			yield return _timing.Call(WaitForShootAbilityFPS(_pxAssault1, _alnGunner0, PxPosition0.position, targetDies: true));
+			yield return _timing.Call(WaitForShootAbilityFPS(_pxAssault1, _alnGunner0, PxPosition2.position, targetDies: true));
 
 			ClosePopup();
 
