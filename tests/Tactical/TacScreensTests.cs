@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Base.Core;
 using Base.Entities.Statuses;
@@ -6,7 +7,11 @@ using PhoenixPoint.Common.Entities;
 using PhoenixPoint.Tactical.Entities;
 using PhoenixPoint.Tactical.Entities.Equipments;
 using PhoenixPoint.Tactical.Levels;
+using PhoenixPoint.Tactical.View.ViewControllers;
+using PhoenixPoint.Tactical.View.ViewModules;
 using Tests.Common;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests.Tactical
@@ -84,6 +89,28 @@ namespace Tests.Tactical
 
             session.Run("key r", "wait 20");
             Assert.Equal(28, soldier.Equipments.SelectedEquipment.CommonItemData.CurrentCharges);
+        }
+
+        [Fact]
+        public void TheEquipmentPanelShowsTheSelectedWeaponsDamage()
+        {
+            using var session = new PlayerSession();
+            session.StartBattle();
+            GameObject panel = new GameObject("Equipment");
+            void Child(string name, params System.Type[] components) => new GameObject(name, components).transform.SetParent(panel.transform);
+            Child("DamageTypeIcon", typeof(Image));
+            Child("DamageValue", typeof(Text));
+            Child("RangeValue", typeof(Text));
+            Child("WeaponName", typeof(Text));
+            Child("WeaponIcon", typeof(Image), typeof(Button));
+            Child("DisabledIcon");
+            Child("PassiveAbilitiesPanel", typeof(PassiveAbilitiesController));
+            typeof(PassiveAbilitiesController).GetField("_passiveAbilities", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(panel.GetComponentInChildren<PassiveAbilitiesController>(), new GameObject[0]);
+
+            panel.AddComponent<UIModuleEquipment>().SetEquipment(Soldier("Soldier_1"));
+            // The rifle's damage keyword is 30.
+            Assert.Equal("30", panel.transform.Find("DamageValue").GetComponent<Text>().text);
         }
 
         [Fact]

@@ -48,6 +48,7 @@ namespace PhoenixPoint.Tactical.View.ViewModules
             // Enabled only once a weapon is known, so the panel never shows with stale fields.
             gameObject.SetActive(true);
 
+            _damageValue.text = weapon.GetDamage().ToString();
             _rangeValue.text = weapon.WeaponDef.MaximumRange.ToString();
             _weaponName.text = weapon.WeaponDef.ViewElementDef.Name;
 
