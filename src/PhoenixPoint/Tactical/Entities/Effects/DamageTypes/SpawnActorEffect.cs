@@ -81,10 +81,10 @@ namespace PhoenixPoint.Tactical.Entities.Effects.DamageTypes
             }
             
             FallNoSupportAbility fallAbility =  createdActor.GetAbility<FallNoSupportAbility>();
-            // An airborne actor is kept only if nothing supports it below, in which case it falls.
-            // If there is support below, it is destroyed again.
-            fallAbility.FindFallPosition(null, out Vector3 fallPos, out bool noSupportBelow);
-            if (noSupportBelow)
+            // An airborne actor is kept only if there is a free floor spot below it to stand on, in
+            // which case it falls there. If there is none, it is destroyed again.
+            fallAbility.FindFallPosition(null, out Vector3 fallPos, out bool positionIsFree);
+            if (positionIsFree)
             {
                 fallAbility.Activate(null);
                 return;
