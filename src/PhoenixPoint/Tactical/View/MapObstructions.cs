@@ -131,9 +131,9 @@ namespace PhoenixPoint.Tactical.View
                 SlidingDoor slidingDoor = obstruct.GetComponentInChildren<SlidingDoor>();
                 if (!slidingDoor)
                 {
-                    // When no door is found in the children, the parent is checked instead. This
-                    // assumes the fader has a parent.
-                    slidingDoor = obstruct.transform.parent.GetComponent<SlidingDoor>();
+                    // When no door is found in the children, the parent, if any, is checked
+                    // instead.
+                    slidingDoor = obstruct.transform.parent?.GetComponent<SlidingDoor>();
                 }
                 if (slidingDoor && slidingDoor.IsOpen)
                 {
