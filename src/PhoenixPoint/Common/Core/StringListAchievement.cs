@@ -29,12 +29,17 @@ namespace PhoenixPoint.Common.Core
 			}
 		}
 
+		public bool Contains(string value)
+		{
+			return Values.Contains(value);
+		}
+
 		/// <summary>
 		/// False when the value was already met.
 		/// </summary>
 		public bool AddNotContained(string value)
 		{
-			if (Values.Contains(value))
+			if (Contains(value))
 			{
 				return false;
 			}

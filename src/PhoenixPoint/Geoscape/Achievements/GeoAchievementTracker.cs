@@ -547,7 +547,7 @@ namespace PhoenixPoint.Geoscape.Achievements
             // a new one is stored in the soldier's order.
             string value = specs.First().AchievementID + "," + specs.Last().AchievementID;
             string reversed = specs.Last().AchievementID + "," + specs.First().AchievementID;
-            if (((List<string>)achievement.GetProgressToStore()).Contains(reversed) || !achievement.AddNotContained(value))
+            if (achievement.Contains(reversed) || !achievement.AddNotContained(value))
             {
                 return;
             }
