@@ -133,6 +133,14 @@ namespace Tests.Tactical
         }
 
         [Fact]
+        public void ALineThroughTheWallIsNotClearAndOneThroughTheGapIs()
+        {
+            TacticalMap map = _level.GetComponent<TacticalMap>();
+            Assert.False(map.CheckClearLine(new Vector3(-3.5f, 1f, -1f), new Vector3(3.5f, 1f, -1f), UnityLayers.FloorWallsAll));
+            Assert.True(map.CheckClearLine(new Vector3(-3.5f, 1f, 4f), new Vector3(3.5f, 1f, 4f), UnityLayers.FloorWallsAll));
+        }
+
+        [Fact]
         public void ARangeOfOneFromATileTakesTheTilesOnEverySide()
         {
             // The cells' edges sit on whole numbers, so the range's west and south edges fall on tile centres.

@@ -144,13 +144,13 @@ namespace Base.Levels
         }
 
         /// <summary>
-        /// Returns the result of CastAndReset on the src-to-dst segment unchanged.
+        /// Returns true when nothing on layerMask lies on the src-to-dst segment.
         /// </summary>
         public bool CheckClearLine(Vector3 src, Vector3 dst, int layerMask)
         {
             _castCache.LayerMask = layerMask;
             _castCache.SetLine(src, dst);
-            return _castCache.CastAndReset();
+            return !_castCache.CastAndReset();
         }
 
         /// <summary>
