@@ -2,6 +2,7 @@ using System.Linq;
 using Base.Core;
 using Base.Entities.Effects.ApplicationConditions;
 using Base.Entities.Statuses;
+using PhoenixPoint.Common.Entities.Addons;
 using PhoenixPoint.Common.Utils;
 using PhoenixPoint.Tactical.AI.ConsiderationCombiners;
 using PhoenixPoint.Tactical.Entities;
@@ -118,6 +119,19 @@ namespace Tests.Tactical
             roof.transform.position = soldier.Pos + new Vector3(0f, 5f, 0f);
             roof.AddComponent<BoxCollider>().size = new Vector3(4f, 0.2f, 4f);
             Assert.True(enclosed.ShouldPlayEvent(context));
+        }
+
+        [Fact]
+        public void ARagdolledSoldierSetNonInteractableWhileForcedTargetableKeepsHisRagdoll()
+        {
+            using var session = new PlayerSession();
+            session.StartBattle();
+            TacticalActor soldier = Soldier("Soldier_1");
+            soldier.TacticalPerceptionBase.RequestForceTargetable();
+            soldier.AddonsManager.SetRagdollMode(CollidersRagdollActivationMode.Ragdoll);
+
+            soldier.TacticalPerceptionBase.SetInteractable(false);
+            Assert.Equal(CollidersRagdollActivationMode.Ragdoll, soldier.AddonsManager.CollidersRagdollMode);
         }
 
         [Fact]

@@ -158,11 +158,8 @@ namespace PhoenixPoint.Tactical.Entities
 			Interactable = interactable;
 
 			// A non-interactable actor must not keep targetable colliders, even while requests are
-			// outstanding.
-			if (ForceTargetable.RefCount > 0 && !Interactable)
-			{
-				TacActorBase.AddonsManager.SetRagdollMode(CollidersRagdollActivationMode.InactiveAll);
-			}
+			// outstanding; made interactable again, its outstanding requests apply at once.
+			RefreshCollidersMode();
 
 			// Interactability changes what can be targeted, so cached situation data is stale.
 			TacActorBase.TacticalLevel.SituationCache.Invalidate();
