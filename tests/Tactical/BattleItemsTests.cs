@@ -3,6 +3,8 @@ using Base.Core;
 using PhoenixPoint.Common.Entities.Items;
 using PhoenixPoint.Geoscape.Levels;
 using PhoenixPoint.Tactical.Entities;
+using PhoenixPoint.Tactical.Entities.Abilities;
+using PhoenixPoint.Tactical.Entities.Equipments;
 using PhoenixPoint.Tactical.Entities.StructuralTargets;
 using PhoenixPoint.Tactical.Levels;
 using PhoenixPoint.Tactical.Levels.FactionObjectives;
@@ -12,8 +14,8 @@ using Xunit;
 
 namespace Tests.Tactical
 {
-    /// <summary>What a battle offers beside moving and shooting: the medkit, the grenade's blast, the crate, the located
-    /// beacon, the ambush's evacuation, the battle's texts and the capture of a paralysed alien, played from the player.</summary>
+    /// <summary>What a battle offers beside moving and shooting: the medkit, the grenade's blast, the crate, the items of a
+    /// dying alien, the located beacon, the ambush's evacuation, the battle's texts and the capture of a paralysed alien, played from the player.</summary>
     [Collection("EngineLoop")]
     public class BattleItemsTests
     {
@@ -114,6 +116,29 @@ namespace Tests.Tactical
 
             supplement.OnActorEnteredPlay(soldier);
             Assert.Equal(2, soldier.Inventory.Items.Concat(soldier.Equipments.Items).Count(i => i.ItemDef == clip));
+        }
+
+        [Fact]
+        public void AHulkDeathSetToDestroyItemsDestroysTheItemTheAlienCarried()
+        {
+            using var session = new PlayerSession();
+            session.StartBattle();
+            TacticalActor crabman = Actor("Crabman_3");
+            session.Run("point Crabman_3", "give TutorialGrenade", "wait 10");
+            TacticalItem grenade = crabman.Inventory.Items.OfType<TacticalItem>().Single();
+            grenade.TacticalItemDef.DropOnActorDeath = true;
+            DieAbility die = crabman.GetAbility<DieAbility>();
+            HulkDieAbilityDef hulkDie = ScriptableObject.CreateInstance<HulkDieAbilityDef>();
+            hulkDie.name = "Hulk_DieAbilityDef";
+            hulkDie.TargetingDataDef = die.DieAbilityDef.TargetingDataDef;
+            hulkDie.DestroyItems = hulkDie.MakeBodyInvisible = true;
+            crabman.RemoveAbility(die);
+            crabman.AddAbility(hulkDie, crabman);
+
+            string died = session.Run("point Crabman_3", "damage 200", "wait 30");
+            Assert.Contains("Ability Hulk_DieAbilityDef of type HulkDieAbility activated by Crabman_3", died);
+            Assert.Contains("Item TutorialGrenade_WeaponDef destroyed", died);
+            Assert.Empty(crabman.Inventory.Items);
         }
 
         [Fact]

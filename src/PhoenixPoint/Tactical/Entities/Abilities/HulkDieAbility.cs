@@ -89,9 +89,12 @@ namespace PhoenixPoint.Tactical.Entities.Abilities
 
     protected override void DropItems()
     {
-      // When items are destroyed, no container is spawned and the items stay where they are.
+      // When items are destroyed, no container is spawned and the base destroys every droppable item.
       if (HulkDieAbilityDef.DestroyItems)
+      {
+        base.DropItems();
         return;
+      }
       
       var hulk = ActorSpawner
         .SpawnActor<ItemContainer>(HulkDieAbilityDef.Hulk, new TacActorInstanceData()
