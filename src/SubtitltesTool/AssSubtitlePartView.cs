@@ -14,6 +14,8 @@ namespace SubtitltesTool
         private AssSubtitlePart part;
         private RectTransform rectTransform;
         private TextComponentWrapper textComponent;
+        // End of the karaoke syllables read so far in this walk of the tags, in seconds.
+        private float karaokeTime;
 
         /// <summary>
         /// Indexed by alignment / 3: bottom, middle and top pivots for ASS numpad rows 1-3, 4-6 and
@@ -93,6 +95,9 @@ namespace SubtitltesTool
         internal void SetText(string text)
         {
             textComponent.SetText(text);
+            // Each walk of the tags ends here, so the next walk sums the karaoke times from the
+            // line's start again.
+            karaokeTime = 0;
             // Height follows the new text, so the canvas is rebuilt before reading the text
             // height.
             UpdateElementHeight();
@@ -396,9 +401,10 @@ namespace SubtitltesTool
 
                     //Animation
                     case "k":
-                        float k = float.Parse(commands[0].Remove(0, 1));
-                        // The karaoke value is compared directly with the elapsed time in seconds.
-                        if (k < existingTime)
+                        // Karaoke values are centiseconds and follow one another, so \k50\k50
+                        // highlights its syllables after 0.5 s and 1 s.
+                        karaokeTime += float.Parse(commands[0].Remove(0, 1)) / 100;
+                        if (karaokeTime < existingTime)
                         {
                             PutColorTag(styles.GetColourParam(styleName, "SecondaryColour"), ref result, ref tags);
                         }

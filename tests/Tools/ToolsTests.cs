@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -117,6 +118,27 @@ namespace Tests.Tools
             var parts = (SubtitlePart[]) new AssParser().ParseString("[Events]\nFormat: Layer, Start, End, Style, Text\n"
                 + "Comment: 0,0:00:00.50,0:00:02.00,Default,Old line\nDialogue: 0,0:00:02.50,0:00:04.00,Default,New line\n");
             Assert.Equal(new[] { "New line" }, parts.Select(p => p.GetLinesAsOne()));
+        }
+
+        [Fact]
+        public void AnAssKaraokeSyllableIsHighlightedOnceItsCentisecondsAndThoseBeforeItHavePassed()
+        {
+            var parser = new AssParser();
+            var parts = (SubtitlePart[]) parser.ParseString("[Script Info]\nPlayResX: 1920\nPlayResY: 1080\n\n[V4+ Styles]\n"
+                + "Format: Name, SecondaryColour\nStyle: Default,&H000000FF\n\n[Events]\nFormat: Layer, Start, End, Style, Text\n"
+                + "Dialogue: 0,0:00:00.50,0:00:04.00,Default,{\\k50}Hel{\\k50}lo\n");
+            var view = new GameObject("SubtitleView", typeof(RectTransform));
+            new GameObject("Text", typeof(RectTransform), typeof(Text), typeof(Localize)).transform.SetParent(view.transform);
+            view.AddComponent<TextComponentWrapper>();
+            var partView = view.AddComponent<AssSubtitlePartView>();
+            partView.Init(parser, (AssSubtitlePart) parts[0], null);
+            var result = new StringBuilder();
+            var tags = new Stack<string>();
+            // At 0.75 s the first syllable (0.5 s) is highlighted and the second (1 s) not yet.
+            partView.Execute(0.75f, "k50", ref result, ref tags);
+            partView.Execute(0.75f, "k50", ref result, ref tags);
+            Assert.Equal(new[] { "</color>" }, tags);
+            UnityEngine.Object.Destroy(view);
         }
 
         /// <summary>The cutscene player's objects, as a UI module holds them; the subtitles by the def's kind.</summary>
