@@ -1,3 +1,8 @@
+using System.Linq;
+using Base.Core;
+using Base.Utils;
+using PhoenixPoint.Geoscape.Entities;
+using PhoenixPoint.Geoscape.Levels;
 using Tests.Common;
 using Xunit;
 
@@ -28,6 +33,43 @@ namespace Tests.Saves
             string missing = session.Run("load_game nothere", "wait 5", "research_stats");
             Assert.Contains("Could not find savegame nothere", missing);
             Assert.Contains("PX_AlienWeapons_ResearchDef - State: Unlocked", missing);
+        }
+
+        [Fact]
+        public void AnExplorationSavedMidwayEndsAfterTheLoadAtItsSavedEndTime()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.NewGame("click GameOptionToggle");
+            session.Run("click ExitButton", "wait 5", "click Site_Scavenging", "wait 5", "click MenuItem0", "wait 300");
+            GeoVehicle vehicle = GameUtl.CurrentLevel().GetComponent<GeoLevelController>().PhoenixFaction.Vehicles.First();
+            // The aircraft has arrived and time stands paused, so the exploration starts at this time.
+            TimeUnit started = vehicle.Timing.Now;
+            session.Run("click MenuItem0", "wait 100", "key space", "wait 2");
+            Assert.True(vehicle.IsExploringSite);
+            TimeUnit saved = vehicle.Timing.Now;
+            session.RunUntil("Accessing midway.zsav in mode Write: completed successfully!", "save_game midway");
+
+            session.RunUntil("Geoscape UI State: VehicleSelected", "load_game midway");
+            // Time is resumed once the loading curtain has lifted, as a user sees the map.
+            var curtain = GameUtl.GameComponent<LevelSwitchCurtainController>();
+            for (int frame = 0; frame < 600 && !curtain.IsCurtainLifted; frame += 5)
+            {
+                session.Run("wait 5");
+            }
+            GeoVehicle loaded = GameUtl.CurrentLevel().GetComponent<GeoLevelController>().PhoenixFaction.Vehicles.First();
+            Assert.True(loaded.IsExploringSite);
+            TimeUnit explored = TimeUnit.Invalid;
+            loaded.SiteExplored += explorer => explored = explorer.Timing.Now;
+            session.Run("key space");
+            for (int frame = 0; frame < 600 && !explored.IsValid; frame += 5)
+            {
+                session.Run("wait 5");
+            }
+
+            // The saved end stands: the loaded timer does not run the site's full exploration time again.
+            TimeUnit explorationTime = loaded.CurrentSite.ExplorationTime;
+            Assert.True(explored >= started + explorationTime && explored < saved + explorationTime, $"{started} {saved} {explored}");
         }
     }
 }

@@ -372,9 +372,8 @@ namespace PhoenixPoint.Geoscape.Entities
 
         private void ExploreCurrentSite(TimeUnit start, TimeUnit end)
         {
-            // The timer always runs the site's full ExplorationTime from now. The start and end
-            // values only drive the progress visuals.
-            _explorationUpdateable = Timing.Start(this.SiteExplorationCompleted, NextUpdate.After(CurrentSite.ExplorationTime));
+            // The timer ends at the given end time, so a loaded exploration keeps its saved end.
+            _explorationUpdateable = Timing.Start(this.SiteExplorationCompleted, NextUpdate.Absolute(end));
 
             if (_explorationVisuals == null)
             {
@@ -723,8 +722,8 @@ namespace PhoenixPoint.Geoscape.Entities
             VehicleID = gvData.VehicleID;
 
             StartedExplorationAt = gvData.StartExplorationTime;
-            // Never marks a save with no running exploration. Otherwise the progress visuals
-            // resume from the saved start and next update time.
+            // Never marks a save with no running exploration. Otherwise the timer and the progress
+            // visuals resume from the saved start and next update time.
             if (gvData.NextSiteExplorationUpdate != NextUpdate.Never)
             {
                 this.ExploreCurrentSite(gvData.StartExplorationTime, gvData.NextSiteExplorationUpdate.NextTime);
