@@ -1,10 +1,15 @@
 using System.Linq;
 using Base.Core;
+using Base.Defs;
 using PhoenixPoint.Common.Core;
+using PhoenixPoint.Common.Entities.GameTagsTypes;
 using PhoenixPoint.Geoscape.Entities;
 using PhoenixPoint.Geoscape.Entities.Missions;
 using PhoenixPoint.Geoscape.Levels;
+using PhoenixPoint.Tactical.Entities;
+using PhoenixPoint.Tactical.Levels;
 using Tests.Common;
+using UnityEngine;
 using Xunit;
 
 namespace Tests.Mission
@@ -58,6 +63,35 @@ namespace Tests.Mission
             GeoLevelController level = GameUtl.CurrentLevel().GetComponent<GeoLevelController>();
             Assert.Equal(GeoSiteState.Destroyed, level.Map.AllSites.Single(s => s.name == "Site_AlienBase").State);
             Assert.Empty(level.AlienFaction.Bases);
+        }
+
+        /// <summary>
+        /// With the aliens capped at three at once, the nest's three crabmen fill the cap; one killed,
+        /// the nest's turn brings one more, since the dead crabman no longer counts toward the cap.
+        /// </summary>
+        [Fact]
+        public void ADeadCrabmanLeavesRoomUnderTheAliensActiveActorsCap()
+        {
+            using var session = new PlayerSession();
+            session.Start();
+            session.NewGame("click GameOptionToggle");
+            session.Run("click ExitButton", "find_tagged_sites AlienPalace", "wait 30", "point Site_AlienBase", "alien_promote_base nest",
+                "tpv", "wait 10", "click Site_AlienBase", "wait 5", "click MenuItem0", "geo_speed 100");
+            session.RunUntil("Geoscape UI State: UIStateGeoModal GeoAlienBaseBrief");
+            session.Run("click ConfirmButton", "wait 10", "click GeoSiteEncountersChoiceButtonPrefab(Clone)#2", "wait 5",
+                "click GeoSiteEncountersChoiceButtonPrefab(Clone)", "wait 5");
+            DefRepository defs = GameUtl.GameComponent<DefRepository>();
+            defs.GetAllDefs<TacticalFactionDef>().Single(d => d.name == "Alien_TacticalFactionDef").ActorsCap = new[]
+            {
+                new TacticalFactionDef.ActiveActorsCap { ActorTags = defs.GetAllDefs<ActorDeploymentTagDef>().Where(d => d.name == "Alien_ActorDeploymentTagDef").ToArray(), Cap = 3 }
+            };
+            session.RunUntil("Entering UI state UIStateCharacterSelected", "click DeployButton");
+            Assert.Contains("Crabman_3,Crabman_4,Crabman_5\n", session.Run("list_actors false al"));
+
+            TacticalActorBase crabman = GameUtl.CurrentLevel().GetComponent<TacticalLevelController>().Map.GetActors<TacticalActorBase>(null).Single(a => a.name == "Crabman_4");
+            crabman.ApplyDamage(new DamageResult { HealthDamage = 99999f, ImpactForce = Vector3.up, DamageOrigin = crabman.Pos });
+            session.RunUntil("Deployment at turn 1 for Faction: Alien_TacticalFactionDef", "key backspace");
+            Assert.Contains("Crabman_6", session.Run("list_actors false al"));
         }
 
         /// <summary>

@@ -322,10 +322,10 @@ namespace PhoenixPoint.Tactical.Levels.Missions {
                     return Enumerable.Any<ActorDeploymentTagDef>(Enumerable.Intersect<ActorDeploymentTagDef>(eligibleActor.DeploymentTags, c.ActorTags));
                 }))
                 {
-                    // Counts every actor of the faction on the map whose tags overlap the cap, so
-                    // living and previously spawned units both count toward it.
+                    // Counts the faction's active actors on the map whose tags overlap the cap; the
+                    // map keeps the dead, and they do not count toward it.
                     int matchingActors = Enumerable.Count<TacticalActorBase>(tacActors, (TacticalActorBase a) => {
-                        return Enumerable.Any<GameTagDef>(Enumerable.Intersect<GameTagDef>(a.GameTags, cap.ActorTags));
+                        return a.IsActive && Enumerable.Any<GameTagDef>(Enumerable.Intersect<GameTagDef>(a.GameTags, cap.ActorTags));
                     });
                     if (matchingActors >= cap.Cap)
                     {
