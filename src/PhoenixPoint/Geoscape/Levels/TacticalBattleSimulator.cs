@@ -459,18 +459,10 @@ namespace PhoenixPoint.Geoscape.Levels
 			instance.InventoryItems = new List<ItemData>();
 
 			InventorySupplementComponentDef equipments = deployment.ComponentSetDef.GetComponentDef<InventorySupplementComponentDef>();
-			// The int overload of Range excludes its maximum, so the quantity runs from Min to Max
-			// minus 1. A negative quantity rolls each pair once against its ChanceToPresent.
-			bool rollEachPair = equipments.Quantity.Min < 0;
-			int quanity = rollEachPair ? equipments.ItemDefs.Length : UnityEngine.Random.Range(equipments.Quantity.Min, equipments.Quantity.Max);
-			for (int i = 0; i < quanity; i++)
+			// The def rolls the items, by the rules that an actor's own supplement follows.
+			foreach (ItemDef itemDef in equipments.RollItemDefs())
 			{
-				var itemChancePair = rollEachPair ? equipments.ItemDefs[i] : equipments.ItemDefs.WeightedRandomElement(e => e.ChanceToPresent);
-				if (rollEachPair && UnityEngine.Random.Range(0, 100) >= itemChancePair.ChanceToPresent)
-				{
-					continue;
-				}
-				var item = new Geoscape.Entities.GeoItem(itemChancePair.ItemDef).ToItemData();
+				var item = new Geoscape.Entities.GeoItem(itemDef).ToItemData();
 				item.OwnTags = new List<GameTagDef>();
 				instance.InventoryItems.Add(item);
 			}

@@ -42,20 +42,11 @@ namespace PhoenixPoint.Common.Entities.Items
         {
             InventoryComponent inventory = base.GetComponent<InventoryComponent>();
             InventorySupplementComponentDef def = this.InventorySupplementComponentDef;
-            // Range with ints excludes Max, so Quantity 1..4 gives 1 to 3 items. With a negative
-            // quantity, such as the default -1..-1, each pair rolls once against its
-            // ChanceToPresent and adds its item when the roll succeeds.
-            bool rollEachPair = def.Quantity.Min < 0;
-            for (int i = rollEachPair ? def.ItemDefs.Length : UnityEngine.Random.Range(def.Quantity.Min, def.Quantity.Max); i > 0; i--)
+            // The def rolls the items (RollItemDefs), so the crates that the geoscape fills get
+            // them by the same rules.
+            foreach (ItemDef itemDef in def.RollItemDefs())
             {
-                // In weighted draws an item def can be picked more than once since each draw is
-                // independent.
-                InventorySupplementComponentDef.ItemChancePair itemChancePair = rollEachPair ? def.ItemDefs[def.ItemDefs.Length - i] : Base.UnityUtil.WeightedRandomElement<InventorySupplementComponentDef.ItemChancePair>(def.ItemDefs, (InventorySupplementComponentDef.ItemChancePair e) => e.ChanceToPresent);
-                if (rollEachPair && UnityEngine.Random.Range(0, 100) >= itemChancePair.ChanceToPresent)
-                {
-                    continue;
-                }
-                TacticalItem tacticalItem = inventory.AddItem(itemChancePair.ItemDef, null) as TacticalItem;
+                TacticalItem tacticalItem = inventory.AddItem(itemDef, null) as TacticalItem;
                 if (tacticalItem != null)
                 {
                     // Weapons and similar items start fully loaded without using ammo from the
