@@ -61,7 +61,9 @@ namespace Tests.Saves
             Assert.True(loaded.IsExploringSite);
             TimeUnit explored = TimeUnit.Invalid;
             loaded.SiteExplored += explorer => explored = explorer.Timing.Now;
-            session.Run("key space");
+            // The lift frees the map's keys at the end of a later frame's input update (InputController), so a key in
+            // the frame after the lift is lost: the user presses it a moment later.
+            session.Run("wait 5", "key space");
             for (int frame = 0; frame < 600 && !explored.IsValid; frame += 5)
             {
                 session.Run("wait 5");
