@@ -108,6 +108,12 @@ namespace Tests.Common
             // user may end it, `win`, then the summary's Continue, and the geoscape follows.
             for (int battle = 0; battle < 2 && printed.Contains("====== Run Tactical Game ======") && !printed.Contains("====== Run Geoscape ======"); battle++)
             {
+                // The battle takes `win` once it has written its restart save, which with its map's navigation is done over frames by real time.
+                const string ready = "SAVE OPERATION:CorrespondingRestartSave is now";
+                if (!printed.Substring(printed.LastIndexOf("====== Run Tactical Game ======")).Contains(ready))
+                {
+                    printed += RunUntil(ready);
+                }
                 printed += RunUntil("Entering UI state UIStateBattleSummary", "win") + Run("click ContinueButton", "wait 90");
             }
             return printed;
