@@ -27,7 +27,7 @@ namespace Tests.Common
             session.Run("wait 1");
             geoscapeTracker.TradeResourcesProgress(new[] { new ResourceUnit(ResourceType.Supplies, 30), new ResourceUnit(ResourceType.Materials, -40) });
             geoscapeTracker.TradeResourcesProgress(new[] { new ResourceUnit(ResourceType.Tech, 5) });
-            session.Run("wait 2");
+            session.RunWhileSaving();
 
             session.Start();
 

@@ -25,6 +25,7 @@ namespace Tests.Common
             Assert.Contains("Could not find mixer with this name!", menu);
 
             session.Run("click OptionsButton", "click MasterSound", "click CloseButton");
+            session.RunWhileSaving();
             Assert.Contains("Wwise: MasterVolume = 0\n", session.Start().Replace("\r", ""));
 
             string game = session.Run("click GameModeButton(Clone)", "click GameOptionToggle", "click StartButton", "wait 30");

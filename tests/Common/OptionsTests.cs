@@ -15,6 +15,7 @@ namespace Tests.Common
                 "click GraphicsTab", "click GraphicsPresetPicker/NextArrow", "click ApplyButton",
                 "click GameplayTab", "click CollectTelemetryDataToggle", "click InterfaceTab", "click SubtitlesEnabledToggle",
                 "click CloseButton");
+            session.RunWhileSaving();
 
             string launch = session.Start();
             string options = session.Run("click OptionsButton", "click GraphicsTab", "screen", "click GameplayTab", "screen",

@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using Base.Core;
+using PhoenixPoint.Common.Game;
 using PhoenixPoint.Tactical.Levels;
 using Player;
 using UnityEngine;
@@ -77,6 +78,21 @@ namespace Tests.Common
                 }
             }
             return printed;
+        }
+
+        /// <summary>
+        /// Runs frames, at least one and at most 3000, while a save is under way (the platform's critical operation):
+        /// the options' save is spread over frames by real time, and a launch that cuts it short leaves the next
+        /// launch without what it wrote; a user does not quit within its frames.
+        /// </summary>
+        public void RunWhileSaving()
+        {
+            int frame = 0;
+            do
+            {
+                Run("wait 1");
+            }
+            while (++frame < 3000 && GameUtl.GameComponent<PhoenixGame>().Platform.InCriticalOperation);
         }
 
         /// <summary>
