@@ -21,7 +21,9 @@ namespace Tests.Saves
             // A save and a load spread their work over frames by real time: the user waits for them to end.
             session.RunUntil("Accessing first.zsav in mode Write: completed successfully!", "save_game first");
 
-            string changed = session.Run("research complete px AlienWeapons", "wait 3", "list_games", "wait 5", "research_stats");
+            // The list reads each save's header by real time too: the user waits for the listed save.
+            string changed = session.Run("research complete px AlienWeapons", "wait 3") + session.RunUntil(" first v.1", "list_games")
+                + session.Run("research_stats");
             Assert.Contains(" first v.1", changed);
             Assert.Contains("PX_AlienWeapons_ResearchDef - State: Completed", changed);
 
@@ -30,7 +32,7 @@ namespace Tests.Saves
             Assert.Contains("PX_AlienBiology_ResearchDef - State: Completed", loaded);
             Assert.Contains("PX_AlienWeapons_ResearchDef - State: Unlocked", loaded);
 
-            string missing = session.Run("load_game nothere", "wait 5", "research_stats");
+            string missing = session.RunUntil("Could not find savegame nothere", "load_game nothere") + session.Run("research_stats");
             Assert.Contains("Could not find savegame nothere", missing);
             Assert.Contains("PX_AlienWeapons_ResearchDef - State: Unlocked", missing);
         }
