@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using Base.Core;
+using Base.Utils;
 using PhoenixPoint.Common.Game;
 using PhoenixPoint.Tactical.Levels;
 using Player;
@@ -81,6 +82,21 @@ namespace Tests.Common
         }
 
         /// <summary>
+        /// Runs frames five at a time, at most 600, until the loading curtain has lifted: a loaded level takes
+        /// the user's clicks once it is seen. Returns what they printed.
+        /// </summary>
+        public string RunUntilTheCurtainLifts()
+        {
+            var curtain = GameUtl.GameComponent<LevelSwitchCurtainController>();
+            string printed = "";
+            for (int frame = 0; frame < 600 && !curtain.IsCurtainLifted; frame += 5)
+            {
+                printed += Run("wait 5");
+            }
+            return printed;
+        }
+
+        /// <summary>
         /// Runs frames, at least one and at most 3000, while a save is under way (the platform's critical operation):
         /// the options' save is spread over frames by real time, and a launch that cuts it short leaves the next
         /// launch without what it wrote; a user does not quit within its frames.
@@ -151,10 +167,13 @@ namespace Tests.Common
         /// text: a save, a load and the AI's turn spread their work over frames by real time, so a user
         /// waits for them to finish. Returns what they printed.
         /// </summary>
-        public string RunUntil(string text, params string[] lines)
+        public string RunUntil(string text, params string[] lines) => RunUntil(3000, text, lines);
+
+        /// <summary>RunUntil with at most the given number of frames.</summary>
+        public string RunUntil(int frames, string text, params string[] lines)
         {
             string printed = Run(lines);
-            for (int frame = 0; frame < 3000 && !printed.Contains(text); frame += 10)
+            for (int frame = 0; frame < frames && !printed.Contains(text); frame += 10)
             {
                 printed += Run("wait 10");
             }

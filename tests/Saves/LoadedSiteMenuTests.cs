@@ -20,13 +20,9 @@ namespace Tests.Saves
             session.RunUntil("Accessing first.zsav in mode Write: completed successfully!", "save_game first");
             // The save is read by real time; the map takes clicks once the loaded level plays and its curtain has lifted.
             string loaded = session.RunUntil("Loading scene GeoscapeUI Additive", "load_game first");
-            var curtain = GameUtl.GameComponent<LevelSwitchCurtainController>();
-            for (int frame = 0; frame < 600 && !curtain.IsCurtainLifted; frame += 5)
-            {
-                loaded += session.Run("wait 5");
-            }
+            loaded += session.RunUntilTheCurtainLifts();
             Assert.Matches("Loading savegame first[\\s\\S]*Loading scene GeoscapeUI Additive[\\s\\S]*Geoscape UI State: VehicleSelected", loaded);
-            Assert.True(curtain.IsCurtainLifted);
+            Assert.True(GameUtl.GameComponent<LevelSwitchCurtainController>().IsCurtainLifted);
 
             // The rivals' aircraft stand at the havens that Phoenix has inspected, as in the new game: the sites enter
             // play with their saved state before the aircraft that look at it.

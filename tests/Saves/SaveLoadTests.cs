@@ -1,6 +1,5 @@
 using System.Linq;
 using Base.Core;
-using Base.Utils;
 using PhoenixPoint.Geoscape.Entities;
 using PhoenixPoint.Geoscape.Levels;
 using Tests.Common;
@@ -54,11 +53,7 @@ namespace Tests.Saves
 
             session.RunUntil("Geoscape UI State: VehicleSelected", "load_game midway");
             // Time is resumed once the loading curtain has lifted, as a user sees the map.
-            var curtain = GameUtl.GameComponent<LevelSwitchCurtainController>();
-            for (int frame = 0; frame < 600 && !curtain.IsCurtainLifted; frame += 5)
-            {
-                session.Run("wait 5");
-            }
+            session.RunUntilTheCurtainLifts();
             GeoVehicle loaded = GameUtl.CurrentLevel().GetComponent<GeoLevelController>().PhoenixFaction.Vehicles.First();
             Assert.True(loaded.IsExploringSite);
             TimeUnit explored = TimeUnit.Invalid;

@@ -173,12 +173,7 @@ namespace Tests.Tactical
             // The aliens' AI thinks in slices of real time (AIFaction.TimeBudget), so a loaded machine takes more frames for
             // their own turn: 650 to 850 here, and about 2000 with no time to think at all, as on the slowest machine (each frame
             // still takes one step of the thinking). The test waits for the line that ends the turn, at most 15000 frames.
-            string aliens = session.Run("key backspace");
-            for (int frame = 0; frame < 15000 && !aliens.Contains("Changing turn to \"Phoenix\""); frame += 10)
-            {
-                aliens += session.Run("wait 10");
-            }
-            aliens += session.RunUntil(Selected) + session.Run("wait 20", "screen");
+            string aliens = session.RunUntil(15000, "Changing turn to \"Phoenix\"", "key backspace") + session.RunUntil(Selected) + session.Run("wait 20", "screen");
             Assert.DoesNotContain("Broken coroutine call chain", aliens);
             Assert.Contains("\"Eliminate all enemy units.\"", aliens);
             foreach (TacticalActor alien in battle.Map.GetActors<TacticalActor>(null).Where(a => a.name.StartsWith("Crabman_") && a.IsAlive).ToList())
